@@ -1,0 +1,13 @@
+using AppKit;
+using Foundation;
+
+namespace Amazon.CloudDrive.Campaign
+{
+	/// <summary>
+	/// Registered with the Objective-C runtime as CampaignViewController.
+	/// </summary>
+	[Register ("CampaignViewController")]
+	public class CampaignViewController
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Amazon.CloudDrive.Database.ManualUpload;
+
+public enum Order
+{
+    Ascending,
+    Descending
+}

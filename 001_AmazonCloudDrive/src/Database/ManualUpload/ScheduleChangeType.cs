@@ -1,0 +1,12 @@
+namespace Amazon.CloudDrive.Database.ManualUpload;
+
+/// <summary>
+/// Kind of change made to a schedule.
+/// </summary>
+public enum ScheduleChangeType
+{
+    Unknown,
+    Create,
+    Modify,
+    Delete
+}

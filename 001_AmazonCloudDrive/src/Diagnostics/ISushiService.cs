@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Amazon.CloudDrive.Diagnostics
+{
+    /// <summary>
+    /// Simple interface to allow upload of metrics to Sushi.
+    /// </summary>
+    public interface ISushiService
+    {
+        /// <summary>
+        /// Asynchronously sends metric batches to Sushi.
+        /// </summary>
+        /// <param name="metrics">Metrics to be uploaded.</param>
+        /// <returns>Success of sending metrics to sushi and the total number of requests and failed requests.</returns>
+        Task<(bool success, int totalRequests, int failedRequests)> SendMetricBatchesAsync(IEnumerable<BusinessMetricEvent> metrics);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Amazon.CloudDrive.Helpers;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class ChangeContentViewSegue
+{
+    
+}

@@ -1,0 +1,17 @@
+namespace Amazon.CloudDrive.Infrastructure
+{
+    using Pivots;
+
+    /// <summary>
+    /// Region pivot together with the flags that classify its area.
+    /// </summary>
+    public struct RegionInfo
+    {
+        public Region Pivot { get; set; }
+
+        public bool IsEuropeanUnion { get; set; }
+        public bool IsNorthAmerica { get; set; }
+        public bool IsFERegion { get; set; }
+        public bool IsDeprecated { get; set; }
+    }
+}

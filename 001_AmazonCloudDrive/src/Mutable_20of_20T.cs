@@ -1,0 +1,9 @@
+using JetBrains.Annotations;
+
+namespace Amazon.CloudDrive;
+
+/// <summary>
+/// Defers reading a value until call time; the result may be null.
+/// </summary>
+[return: CanBeNull]
+public delegate T LateBound<out T>();

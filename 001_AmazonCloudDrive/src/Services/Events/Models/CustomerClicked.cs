@@ -1,0 +1,7 @@
+namespace Amazon.CloudDrive.Services.Events.Models;
+
+public enum CustomerClicked
+{
+    Pause,
+    Resume
+}

@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.Services.Events.Models;
+
+public interface IBackupEvent
+{
+    string ScheduleId { get; }
+}

@@ -1,0 +1,9 @@
+namespace Amazon.CloudDrive.Services.Events.Notifications
+{
+    /// <summary>
+    /// Notification with no payload; its type alone carries the meaning.
+    /// </summary>
+    public class ToastUpdateAvailableNotification : CloudDriveNotification
+    {
+    }
+}

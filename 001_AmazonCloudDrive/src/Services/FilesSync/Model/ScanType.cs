@@ -1,0 +1,8 @@
+namespace Amazon.CloudDrive.Services.FilesSync.Model
+{
+    public enum ScanType
+    {
+        FolderScan,
+        CloudScan
+    }
+}

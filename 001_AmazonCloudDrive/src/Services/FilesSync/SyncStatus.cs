@@ -1,0 +1,20 @@
+using System;
+using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
+
+namespace Amazon.CloudDrive.Services.FilesSync
+{
+    /// <summary>
+    /// Flag values; the Dimension attribute records the status as a string in metrics.
+    /// </summary>
+    [Flags, Dimension(MetricType.String)]
+    public enum SyncStatus
+    {
+        None = 0x0,
+        Waiting = 0x1,
+        Processing = 0x2,
+        Completing = 0x10,
+        Synced = 0x20,
+        Errored = 0x200,
+        Ignored = 0x400
+    }
+}

@@ -1,0 +1,9 @@
+namespace Amazon.CloudDrive.Services.ManualUpload
+{
+    /// <summary>
+    /// Empty marker interface for manual upload contexts.
+    /// </summary>
+    public interface IManualUploadContext
+    {
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.Weblab.Model;
+using JetBrains.Annotations;
+
+namespace Amazon.CloudDrive.Services.Weblab
+{
+    /// <summary>
+    /// Wraps another IWeblabService, retrying each call with a fixed delay up to _maxRetries times.
+    /// </summary>
+    public class RetriableWeblabService : RetriableCloudDriveServiceBase, IWeblabService
+    {
+        private readonly IWeblabService _weblabService;
+        private readonly IBackoffStrategy _fixedDelayBackoffStrategy;
+        private readonly int _maxRetries;
+        private readonly Func<int> _maxBackoffInSeconds;
+
+        public Task<AmazonHttpResponse<GetWeblabAssignmentsResponse>> GetWeblabAssignments(
+			[NotNull] IEnumerable<string> weblabs)
+        {
+            if (weblabs == null) throw new ArgumentNullException(nameof(weblabs));
+            // The delegate is invoked again on each attempt, so every retry sends a fresh HTTP
+            // request.
+            return Retriable(
+                () => _weblabService.GetWeblabAssignments(weblabs),
+                _fixedDelayBackoffStrategy,
+                _maxRetries);
+        }
+
+        public Task<AmazonHttpResponse<GetWeblabAssignmentsResponse>> RecordTriggers([NotNull] IEnumerable<Trigger> triggers)
+        {
+            if (triggers == null) throw new ArgumentNullException(nameof(triggers));
+            return Retriable(
+                () => _weblabService.RecordTriggers(triggers ),
+                _fixedDelayBackoffStrategy,
+                _maxRetries);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using ReactiveUI;
+using System;
+using System.Linq.Expressions;
+using System.Reactive.Linq;
+
+namespace Amazon.CloudDrive.UI.Helpers
+{
+    public static class ReactiveObjectExtensions
+    {
+        public static IObservable<TValue> ObservableForPropertyValue<TViewModel, TValue>(this TViewModel source, Expression<Func<TViewModel, TValue>> property)
+        {
+            if (source == null)
+            {
+                throw new ArgumentNullException(nameof(source));
+            }
+            if (property == null)
+            {
+                throw new ArgumentNullException(nameof(property));
+            }
+            // Uses ObservableForProperty with both flags false, so the current value is not
+            // emitted on subscribe; only later changes produce values.
+            return source.ObservableForProperty(property, false, false).Select(c => c.Value);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Amazon.CloudDrive.Diagnostics.Logging;
+using Amazon.CloudDrive.Infrastructure.State;
+using Amazon.CloudDrive.Resources.Localization;
+using AppKit;
+using System.NumericsX;
+
+namespace Amazon.CloudDrive.UI
+{
+    /// <summary>
+    /// Summary icon for a transfer status message. CompletedWithErrors is kept apart from
+    /// Succeeded.
+    /// </summary>
+    public enum TransferStatusMessageIcon
+    {
+        Waiting,
+        Transferring,
+        Succeeded,
+        CompletedWithErrors,
+        Canceled
+    }
+}

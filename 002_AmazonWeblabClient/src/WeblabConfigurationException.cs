@@ -1,0 +1,35 @@
+using System;
+
+namespace Amazon.Weblab.Client;
+
+/// <summary>
+/// Weblab客户端配置异常
+/// </summary>
+public sealed class WeblabConfigurationException : WeblabNativeClientException
+{
+    /// <summary>
+    /// 初始化Weblab客户端配置异常
+    /// </summary>
+    /// <param name="message">错误消息</param>
+    public WeblabConfigurationException(string message) : base(message)
+    {
+    }
+
+    /// <summary>
+    /// 初始化Weblab客户端配置异常
+    /// </summary>
+    /// <param name="message">错误消息</param>
+    /// <param name="errorCode">错误代码</param>
+    public WeblabConfigurationException(string message, int errorCode) : base(message, errorCode)
+    {
+    }
+
+    /// <summary>
+    /// 初始化Weblab客户端配置异常
+    /// </summary>
+    /// <param name="message">错误消息</param>
+    /// <param name="innerException">内部异常</param>
+    public WeblabConfigurationException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
+}
