@@ -44,6 +44,8 @@ using Splat;
 using SQLite;
 using SuperSocket.ClientEngine;
 using ReactiveUI;
+using ILogger = Serilog.ILogger;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using CrashSetting = Amazon.CloudDrive.CrashSetting;
 
 namespace Amazon.CloudDrive

@@ -1,3 +1,8 @@
+using System.IO;
+using System.Threading;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 

@@ -3,6 +3,7 @@ using Amazon.CloudDrive.Services.DragDrop;
 using Amazon.CloudDrive.UI.DragDrop;
 using Autofac;
 using JetBrains.Annotations;
+using Module = Autofac.Module;
 
 namespace Amazon.CloudDrive.Config;
 

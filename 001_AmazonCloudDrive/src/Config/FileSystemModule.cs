@@ -7,6 +7,7 @@ using JetBrains.Annotations;
 using NullGuard;
 using System.Reflection;
 using Autofac.Extras.DynamicProxy;
+using Module = Autofac.Module;
 
 namespace Amazon.CloudDrive.Config
 {

@@ -16,6 +16,7 @@ using JetBrains.Annotations;
 using NullGuard;
 using System.Linq;
 using System.Reflection;
+using Module = Autofac.Module;
 
 namespace Amazon.CloudDrive.Config
 {

@@ -25,6 +25,7 @@ using Amazon.Minerva.Api;
 using Autofac;
 using Serilog;
 using ReactiveUI;
+using Module = Autofac.Module;
 
 namespace Amazon.CloudDrive.Config;
 

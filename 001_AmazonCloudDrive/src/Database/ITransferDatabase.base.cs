@@ -6,6 +6,7 @@ using Amazon.CloudDrive.Transfer;
 using DynamicData;
 using JetBrains.Annotations;
 using SQLite;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.Database;
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using JetBrains.Annotations;
 using NullGuard;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.Infrastructure
 {

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
 using Amazon.CloudDrive.Diagnostics.Metrics;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
 using Amazon.CloudDrive.ExtensionMethods;

@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Helpers;
 using NullGuard;
 using Serilog;
 using Splat;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services {
 

@@ -1,3 +1,6 @@
+using Serilog;
+using System.Threading.Tasks;
+
 namespace Amazon.CloudDrive.StartupTasks
 {
     [RunContext(Mode = AppMode.Sync, Frequency = RunFrequency.Always)]

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System;
 
 namespace Amazon.CloudDrive.StartupTasks

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+
 namespace Amazon.CloudDrive.StartupTasks
 {
     public class InitializeDatabasesTask : StartupTask

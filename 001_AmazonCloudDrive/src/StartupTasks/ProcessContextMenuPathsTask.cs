@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Helpers;
 

@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Net.Http;
 using Amazon.CloudDrive.Database.ManualUpload;

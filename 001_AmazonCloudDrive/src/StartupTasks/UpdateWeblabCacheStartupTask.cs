@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.Weblab;
 
 namespace Amazon.CloudDrive.StartupTasks

@@ -24,6 +24,7 @@ using JetBrains.Annotations;
 using Serilog.Events;
 using SQLite;
 using Foundation;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace System
 {

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Autofac;
+using Module = Autofac.Module;
 using WorkflowManager = Amazon.CloudDrive.Workflow.WorkflowManager;
 
 namespace Amazon.CloudDrive.Workflow

@@ -21,6 +21,7 @@ using Newtonsoft.Json;
 using Serilog;
 using Splat;
 using SQLite;
+using ILogger = Serilog.ILogger;
 using static Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase;
 using HealthMetrics = Amazon.CloudDrive.Diagnostics.HealthMetrics;
 

@@ -9,6 +9,7 @@ using Amazon.CloudDrive.Data;
 using Amazon.CloudDrive.Diagnostics;
 using JetBrains.Annotations;
 using SQLite;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.Database.Metrics;
 

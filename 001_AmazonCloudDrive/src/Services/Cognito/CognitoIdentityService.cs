@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.Cognito.Models;
 using Newtonsoft.Json;
 using System.Net.Http;

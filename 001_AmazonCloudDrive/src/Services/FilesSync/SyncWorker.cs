@@ -27,6 +27,7 @@ using Amazon.CloudDrive.Workers;
 using Splat;
 using Serilog;
 using SQLite;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.FilesSync;
 

@@ -25,6 +25,7 @@ using Amazon.CloudDrive.UI.Schedules;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;
 using Serilog;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using static Amazon.CloudDrive.Services.FileSystem.FileSystemExtensions;
 using static Amazon.CloudDrive.ServiceConstants;
 

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using AllowNullAttribute = NullGuard.AllowNullAttribute;
 
 namespace Amazon.CloudDrive.UI.AlbumPicker
 {

@@ -9,6 +9,7 @@ using Amazon.Auth.Map;
 using Amazon.Auth.Map.Services;
 using Amazon.Auth.Map.Services.Panda;
 using Amazon.CloudDrive.Services;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.CampaignWindow
 {

@@ -21,6 +21,7 @@ using Logger = Amazon.CloudDrive.Diagnostics.Logger;
 
 using UIExtensions = Amazon.CloudDrive.Helpers.UIExtensions;
 using Amazon.CloudDrive.Device.Services;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.CampaignWindow
 {

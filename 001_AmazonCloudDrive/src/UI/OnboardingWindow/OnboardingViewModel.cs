@@ -9,6 +9,7 @@ using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.Helpers;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.OnboardingWindow;
 

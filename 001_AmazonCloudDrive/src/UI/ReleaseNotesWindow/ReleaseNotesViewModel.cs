@@ -6,6 +6,7 @@ using Amazon.CloudDrive.Resources;
 using JetBrains.Annotations;
 using Serilog;
 using Autofac;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.ReleaseNotesWindow
 {

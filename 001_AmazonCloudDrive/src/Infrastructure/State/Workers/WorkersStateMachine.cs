@@ -23,6 +23,7 @@ using NullGuard;
 using ReactiveUI;
 using Serilog;
 using Splat;
+using ILogger = Serilog.ILogger;
 using Pivots = HealthMetrics.ComponentLevel.Pivots;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Workers

@@ -12,6 +12,7 @@ using SQLite;
 using Serilog;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using Node = Amazon.CloudDrive.Services.CloudDrive.Model.Node;
 
 namespace Amazon.CloudDrive.Services.FilesSync.Operations

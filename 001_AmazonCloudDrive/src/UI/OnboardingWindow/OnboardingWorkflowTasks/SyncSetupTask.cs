@@ -6,6 +6,7 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workflow;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.OnboardingWindow.OnboardingWorkflowTasks;
 

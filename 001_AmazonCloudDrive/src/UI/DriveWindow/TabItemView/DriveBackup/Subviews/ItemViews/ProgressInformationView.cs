@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using AppKit;
 using DynamicData;
 using Foundation;
