@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Serilog;
 
@@ -16,6 +17,23 @@ namespace Amazon.CloudDrive.Services.Events
         private readonly CompositeDisposable _disposable;
 
         protected ILogger Logger { get; }
+
+        // Handlers taking longer than this on one event are logged by LogLongerRunningOperations.
+        private const int MaxHandlingMilliseconds = 1000;
+
+        public EventServiceBase(IScheduler scheduler, ILogger logger)
+        {
+            Logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            _producers = new Subject<TEvent>();
+            _consumers = new Subject<TEvent>();
+            // Published events are handed to the consumers one at a time on the service's scheduler.
+            _disposable = new CompositeDisposable(
+                _producers.ObserveOn(scheduler ?? throw new ArgumentNullException(nameof(scheduler)))
+                    .DoWithTimerWarning(_consumers.OnNext, MaxHandlingMilliseconds, LogLongerRunningOperations)
+                    .Subscribe(),
+                _producers,
+                _consumers);
+        }
 
         public void Dispose()
         {

@@ -1,0 +1,9 @@
+namespace Amazon.CloudDrive.Services.Events.EventHandlers
+{
+    /// <summary>
+    /// Published by the account refresh when the account is almost out of storage.
+    /// </summary>
+    public class NearQuotaEvent : ICloudDriveEvent
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Amazon.CloudDrive.Services.Events.Models
+{
+    /// <summary>
+    /// Marker of the events that tell of the download queue (started, stopped, canceled, enumerating).
+    /// </summary>
+    public interface IDownloadQueueEvent : ICloudDriveEvent
+    {
+    }
+}
