@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Amazon.CloudDrive.Database.CloudDrive.Model;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 
 namespace Amazon.CloudDrive.Services.FilesSync

@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.FilesSync.Events;
 using Amazon.CloudDrive.Services.FilesSync.Model;
+using JetBrains.Annotations;
 using SQLite;
 
 namespace Amazon.CloudDrive.Services.FilesSync
@@ -406,5 +407,44 @@ namespace Amazon.CloudDrive.Services.FilesSync
         /// </summary>
         /// <returns>Number of items in errored state.</returns>
         int GetErroredCount();
+    
+        /// <summary>
+        /// Null when no node with this id is stored.
+        /// </summary>
+        [CanBeNull] Node GetNodeByNodeId(string nodeId);
+        int GetDescendantNodeIdCount(string nodeId);
+        [CanBeNull] Node GetParentFolder(string childNodeId);
+        /// <summary>
+        /// status defaults to "AVAILABLE" and kind null, so by default only available children of
+        /// every kind are returned.
+        /// </summary>
+        List<Node> GetChildNodes(string nodeId, string kind = null, string status = "AVAILABLE");
+        bool SaveNode(Node node);
+        /// <summary>
+        /// oldNode may be null when there is no earlier copy to compare against.
+        /// </summary>
+        bool UpdateNode([CanBeNull] Node oldNode, Node newNode);
+        /// <summary>
+        /// deleteChildren defaults to true, so by default a call removes the whole subtree.
+        /// </summary>
+        bool DeleteNode(Node node, bool deleteChildren = true);
+
+        /// <summary>
+        /// Null until the matching cold boot has been timed.
+        /// </summary>
+        TimeSpan? FoldersColdBootTime { get; set; }
+        TimeSpan? SyncColdBootTime { get; set; }
+
+        int GetReuploadRemaining();
+
+        DateTimeOffset? ExcludedFoldersLastModified { get; set; }
+
+
+        /// <summary>
+        /// Takes the cloud database so the files table can be filled from cloud nodes on first run.
+        /// </summary>
+        void ColdBootFilesTable(ICloudDriveDatabase cloudDb);
+        List<Node> GetModifiedNodesAndPopulateNewDownloads(ICloudDriveDatabase cloudDb, bool checkForNewFolders);
+        void ExcludeCloudFoldersInRoot(ICloudDriveDatabase cloudDb);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
-using Amazon.CloudDrive.Services.Metadata;
 using Amazon.CloudDrive.UI;
 
 namespace Amazon.CloudDrive.Services.PopupNotificationCenter

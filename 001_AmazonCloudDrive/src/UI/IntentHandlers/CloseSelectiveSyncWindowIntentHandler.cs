@@ -2,7 +2,6 @@ using System;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.SelectiveSync;
-using Amazon.CloudDrive.UI.StatusWindow;
 using Autofac;
 
 

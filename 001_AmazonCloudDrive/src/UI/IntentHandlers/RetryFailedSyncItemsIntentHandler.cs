@@ -1,7 +1,5 @@
 using System;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Platform.Abstractions;
-using Amazon.CloudDrive.Helpers.SyncProgress;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.FilesSync;

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Amazon.CloudDrive.UI.Commands;
-using Amazon.CloudDrive.UI.DriveWindow.HomeTab;
+using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.Upsell;

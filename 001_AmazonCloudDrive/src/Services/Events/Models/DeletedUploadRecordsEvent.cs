@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Amazon.CloudDrive.Services.Backup;
 using Amazon.CloudDrive.Services.Schedules;
 using JetBrains.Annotations;
 

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 
-using Amazon.CloudDrive.Services.Backup;
 
 namespace Amazon.CloudDrive.Services.Events.Models
 {

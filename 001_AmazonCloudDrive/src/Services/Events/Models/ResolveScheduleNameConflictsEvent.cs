@@ -1,5 +1,4 @@
 using System;
-using Amazon.CloudDrive.Services.Backup;
 using Amazon.CloudDrive.Services.Schedules;
 using JetBrains.Annotations;
 

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 
-using Amazon.CloudDrive.Services.Backup;
 using Amazon.CloudDrive.Services.Schedules;
 
 namespace Amazon.CloudDrive.Services.Events.Models

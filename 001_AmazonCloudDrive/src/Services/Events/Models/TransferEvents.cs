@@ -1,8 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Amazon.CloudDrive.Services.Backup;
-using Amazon.CloudDrive.Services.Restore;
 using Amazon.CloudDrive.Services.Schedules;
-using Amazon.CloudDrive.Services.Sync;
 
 namespace Amazon.CloudDrive.Services.Events.Models
 {

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Services.Licensing;
 
 namespace Amazon.CloudDrive.Services.Events.Models
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.CacheableLogging;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Serilog;
 

@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Contracts;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
