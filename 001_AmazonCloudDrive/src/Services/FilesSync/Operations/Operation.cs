@@ -305,7 +305,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 			
 			// Fetched before this record is deleted, while FileRecord still holds the conflicting
 			// values.
-			var records = FilesSyncDatabase.GetConflictingRecords(FileRecord, e.Columns);
+			var records = FilesSyncDatabase.GetConflictingRecords(FileRecord, e.Column);
 
 			// An Id of 0 means the record was never stored, so there is no row to delete.
 			if (FileRecord?.Id != 0)

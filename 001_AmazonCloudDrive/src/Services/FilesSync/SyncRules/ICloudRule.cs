@@ -1,0 +1,10 @@
+namespace Amazon.CloudDrive.Services.FilesSync.SyncRules
+{
+    /// <summary>
+    /// A sync rule of the cloud side: the resolver asks each in turn whether it matches the record,
+    /// the nodes and the event, and takes the operation of the one that does.
+    /// </summary>
+    public interface ICloudRule : IOperationRule
+    {
+    }
+}
