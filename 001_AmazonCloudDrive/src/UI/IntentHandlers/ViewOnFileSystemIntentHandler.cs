@@ -7,7 +7,7 @@ using NullGuard;
 namespace Amazon.CloudDrive.UI.IntentHandlers
 {
     /// <summary>
-    /// Shows the intent's path in the file browser (Finder) A path that does not exist does nothing.
+    /// Shows the intent's path in the file browser (Finder): a folder is opened, a file is selected. A path that does not exist does nothing.
     /// </summary>
     public class ViewOnFileSystemIntentHandler : IntentEventHandler<ViewOnFileSystemIntent>
     {
@@ -26,7 +26,6 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
             }
 
             _fileSystem.ViewInFileBrowser(value.Path);
-             a folder is opened, a file is selected.:
         }
     }
 }
