@@ -1,0 +1,111 @@
+// The non-cloud hosts: sign-in, documents (settings, kill switch, service status, updates,
+// release notes, notifications, feedback campaign, outage), telemetry uploads and experiments.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.StaticFiles;
+
+namespace LocalServer
+{
+    public static class Others
+    {
+        public static void Map(WebApplication app, string dataDir, Tokens tokens)
+        {
+            // Sign-in: any account, any code; the token exchange hands out tokens the cloud checks.
+            app.MapPost("/auth/{**rest}", (HttpContext ctx) => Results.Json(new Dictionary<string, object>
+            {
+                ["access_token"] = tokens.Issue("Atza|"),
+                ["refresh_token"] = tokens.Issue("Atzr|"),
+                ["token_type"] = "bearer",
+                ["expires_in"] = 3600
+            }));
+            app.MapGet("/auth/{**rest}", (HttpContext ctx, string rest) =>
+            {
+                if(!rest.Contains("signin"))
+                {
+                    return Results.NotFound();
+                }
+                var code = tokens.Issue("code-");
+                string returnTo = ctx.Request.Query["openid.return_to"];
+                var link = string.IsNullOrEmpty(returnTo)
+                    ? code
+                    : $"<a id=\"continue\" href=\"{WebUtility.HtmlEncode(returnTo + (returnTo.Contains('?') ? "&" : "?") + "openid.oa2.authorization_code=" + Uri.EscapeDataString(code))}\">Continue</a>";
+                return Results.Content($"<html><body><h1>Sign in</h1><p>Any account is accepted.</p><p>{link}</p></body></html>", "text/html");
+            });
+
+            // Documents: DATA/docs/HOST/PATH, or 404 (what every client here reads as "nothing").
+            var types = new FileExtensionContentTypeProvider();
+            app.MapGet("/docs/{**rest}", (HttpContext ctx, string rest) =>
+            {
+                var file = SafePath(dataDir, "docs", (string)ctx.Items["host"], rest);
+                if(file == null || !File.Exists(file))
+                {
+                    return Results.NotFound();
+                }
+                return Results.File(file, types.TryGetContentType(file, out var type) ? type : "application/json");
+            });
+
+            // Telemetry, logs, metrics, crash reports, feedback: written as received.
+            app.MapMethods("/docs/{**rest}", new[] { "POST", "PUT" }, async (HttpContext ctx, string rest) =>
+            {
+                await Record(ctx, dataDir, rest);
+                return Results.Json(new { });
+            });
+
+            // Experiments: treatments from DATA/weblab/assignments.json ({"NAME": "T1"}), else "C".
+            app.MapMethods("/weblab/{**rest}", new[] { "GET", "POST" }, async (HttpContext ctx, string rest) =>
+            {
+                if(rest.Contains("trigger"))
+                {
+                    await Record(ctx, dataDir, "triggers");
+                    return Results.NoContent();
+                }
+                var names = new List<string>(ctx.Request.Query["weblab"].Concat(ctx.Request.Query["weblabs"])
+                    .SelectMany(v => v.Split(',', StringSplitOptions.RemoveEmptyEntries)));
+                if(ctx.Request.ContentLength > 0 || ctx.Request.Method == "POST")
+                {
+                    var body = await JsonNode.ParseAsync(ctx.Request.Body).ContinueWith(t => t.IsFaulted ? null : t.Result);
+                    var list = body?["weblabs"] as JsonArray;
+                    names.AddRange(list?.Select(n => (string)n) ?? Enumerable.Empty<string>());
+                }
+                var file = Path.Combine(dataDir, "weblab", "assignments.json");
+                var set = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) as JsonObject : null;
+                var assignments = names.Distinct().ToDictionary(n => n, n => new
+                {
+                    Treatment = set?[n]?.GetValue<string>() ?? "C",
+                    AllocationVersion = "1",
+                    MayTrigger = true,
+                    WeblabAllocationHashToken = ""
+                });
+                return Results.Json(new { Assignments = assignments, InvalidWeblabs = new Dictionary<string, string>() },
+                    new JsonSerializerOptions());
+            });
+        }
+
+        /// <summary>Writes the request body to DATA/received/HOST/PATH/TIME-N.EXT.</summary>
+        private static async Task Record(HttpContext ctx, string dataDir, string rest)
+        {
+            var dir = SafePath(dataDir, "received", (string)ctx.Items["host"], rest) ?? Path.Combine(dataDir, "received");
+            Directory.CreateDirectory(dir);
+            var ext = ctx.Request.ContentType?.Contains("json") == true ? ".json" : ".bin";
+            var file = Path.Combine(dir, DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N")[..6] + ext);
+            await using var output = File.Create(file);
+            await ctx.Request.Body.CopyToAsync(output);
+        }
+
+        /// <summary>DATA/area/host/rest, or null when the path would leave that folder.</summary>
+        private static string SafePath(string dataDir, string area, string host, string rest)
+        {
+            var root = Path.GetFullPath(Path.Combine(dataDir, area));
+            var full = Path.GetFullPath(Path.Combine(root, host, rest ?? ""));
+            return full.StartsWith(root + Path.DirectorySeparatorChar) ? full : null;
+        }
+    }
+}
