@@ -131,11 +131,7 @@ namespace LocalServer
         /// <summary>Moves a stored temp file in as the node's content and sets its content properties.</summary>
         public void SetContent(CloudNode node, string tempFile, string contentType, DateTimeOffset? contentDate)
         {
-            string md5;
-            using(var stream = File.OpenRead(tempFile))
-            {
-                md5 = Convert.ToHexStringLower(MD5.HashData(stream));
-            }
+            var md5 = Md5Of(tempFile);
             File.Move(tempFile, ContentPath(node.Id), true);
             var old = node.ContentProperties;
             node.ContentProperties = new ContentProps
@@ -151,6 +147,12 @@ namespace LocalServer
             {
                 node.Version++;
             }
+        }
+
+        public static string Md5Of(string file)
+        {
+            using var stream = File.OpenRead(file);
+            return Convert.ToHexStringLower(MD5.HashData(stream));
         }
 
         /// <summary>Sets the status of a node and, for folders, of everything under it.</summary>
@@ -223,7 +225,7 @@ namespace LocalServer
             }
         }
 
-        private static string NewId()
+        public static string NewId()
         {
             var bytes = RandomNumberGenerator.GetBytes(16);
             return Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');

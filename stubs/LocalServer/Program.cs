@@ -63,7 +63,7 @@ namespace LocalServer
         {
             dataDir = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(dataDir);
-            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = dataDir });
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseKestrel(o =>
             {
