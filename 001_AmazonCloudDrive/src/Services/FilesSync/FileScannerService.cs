@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.FileSystem;
@@ -352,6 +353,12 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
     public class FileScanRequest
     {
+        public FileScanRequest(string path)
+        {
+            Path = path;
+            Timestamp = DateTimeOffset.Now;
+        }
+
         public DateTimeOffset Timestamp { get; }
         public TimeSpan StartDelay { get; set; }
 

@@ -1,4 +1,5 @@
 using System;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.FileSystem;
 using JetBrains.Annotations;
 using Serilog;

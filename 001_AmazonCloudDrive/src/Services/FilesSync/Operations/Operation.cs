@@ -380,7 +380,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 			// The cloud node is stored only for a resolved result. A conflict saves the record
 			// without it.
 			bool success = FilesSyncDatabase.SaveFile(FileRecord, isResolved ? CloudNode : null);
-			operationStatus = success ? OperationStatus.Success : OperationStatus.FailedToSaveFileRecord;
+			operationStatus = success ? OperationStatus.Completed : OperationStatus.FailedForUnknownReason;
             return success;
 		}
 		
