@@ -15,6 +15,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.FilesSync.Events;
 using Amazon.CloudDrive.Services.FilesSync.Model;
+using Amazon.CloudDrive.Services.FilesSync.Operations;
 using JetBrains.Annotations;
 using Serilog.Events;
 using SQLite;
@@ -2537,14 +2538,15 @@ set reported_status = ifnull(
             {
                 App.Logger.Error(ex, $"Failed to save record = [{record}] due to {ex.Message}");
 
-                if (ex is UniqueConstraintViolationException)
+                var uniqueViolation = UniqueConstraintViolationException.FromConstraintError(ex, conn.GetMapping<FilesSyncRecord>());
+                if (uniqueViolation != null)
                 {
                     App.AddHealthMetric(
                         HealthMetrics.UniqueConstraintViolation.Encountered,
                         1,
                         ex.Message,
                         LogEventLevel.Information);
-                    throw;
+                    throw uniqueViolation;
                 }
             }
 

@@ -11,16 +11,16 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
     /// </summary>
     public class ChooseSyncFolderIntentHandler : IntentEventHandler<ChooseSyncFolderIntent>
     {
-        [AllowNull] private readonly SyncOnboardingPageViewModel _syncOnboardingPage;
+        [AllowNull] private readonly LateBound<SyncOnboardingPageViewModel> _syncOnboardingPage;
 
-        public ChooseSyncFolderIntentHandler([AllowNull] SyncOnboardingPageViewModel syncOnboardingPage)
+        public ChooseSyncFolderIntentHandler([AllowNull] LateBound<SyncOnboardingPageViewModel> syncOnboardingPage)
         {
             _syncOnboardingPage = syncOnboardingPage ?? throw new ArgumentNullException(nameof(syncOnboardingPage));
         }
 
         protected override void Execute(ChooseSyncFolderIntent value)
         {
-            _syncOnboardingPage.ChooseSyncFolder();
+            _syncOnboardingPage().ChooseSyncFolder();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using SQLite;
 
 namespace Amazon.CloudDrive.Services.FilesSync.Operations
@@ -9,6 +10,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
     /// </summary>
     public class UniqueConstraintViolationException : SQLiteException
     {
+        private const string UniqueFailedPrefix = "UNIQUE constraint failed:";
+
         public UniqueConstraintViolationException(TableMapping.Column column, string message)
             : base(SQLite3.Result.Constraint, message)
         {
@@ -16,5 +19,27 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         }
 
         public TableMapping.Column Column { get; }
+
+        /// <summary>
+        /// The unique violation told by a constraint error of SQLite ("UNIQUE constraint failed:
+        /// files.local_path"), or null when the error is another constraint or names no column of
+        /// the table.
+        /// </summary>
+        public static UniqueConstraintViolationException FromConstraintError(SQLiteException e, TableMapping mapping)
+        {
+            if (e is UniqueConstraintViolationException unique)
+            {
+                return unique;
+            }
+
+            if (e?.Message == null || !e.Message.StartsWith(UniqueFailedPrefix))
+            {
+                return null;
+            }
+
+            var columnName = e.Message.Substring(UniqueFailedPrefix.Length).Split(',').First().Trim().Split('.').Last();
+            var column = mapping.Columns.FirstOrDefault(c => c.Name == columnName);
+            return column == null ? null : new UniqueConstraintViolationException(column, e.Message);
+        }
     }
 }
