@@ -1,3 +1,4 @@
+using System;
 using Serilog;
 
 namespace Amazon.CloudDrive.Diagnostics;
@@ -13,8 +14,8 @@ public class RegionalEndpointResolver : IRegionalEndpointResolver
 
     public RegionalEndpointResolver(ILocalization localization, ILogger logger)
     {
-        NullGuard.NotNull(localization);
-        NullGuard.NotNull(logger);
+        ArgumentNullException.ThrowIfNull(localization);
+        ArgumentNullException.ThrowIfNull(logger);
 
         _localization = localization;
         _logger = logger;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -29,10 +30,10 @@ public class SushiService : ISushiService
 
     public SushiService(IRegionalEndpointResolver endpointResolver, HttpClient httpClient, IAppSettings appSettings, Amazon.CloudDrive.Services.IHealthMetricService healthMetricService, Amazon.CloudDrive.Helpers.IDelayProvider? delayProvider = null)
     {
-        NullGuard.NotNull(endpointResolver);
-        NullGuard.NotNull(httpClient);
-        NullGuard.NotNull(appSettings);
-        NullGuard.NotNull(healthMetricService);
+        ArgumentNullException.ThrowIfNull(endpointResolver);
+        ArgumentNullException.ThrowIfNull(httpClient);
+        ArgumentNullException.ThrowIfNull(appSettings);
+        ArgumentNullException.ThrowIfNull(healthMetricService);
 
         _appSettings = appSettings;
         _endpointResolver = endpointResolver;
@@ -77,7 +78,7 @@ public class SushiService : ISushiService
     /// <returns>A task that represents the asynchronous operation, containing a tuple with success status, events processed count, and events sent count.</returns>
     public async Task<(bool success, int eventsProcessed, int eventsSent)> SendMetricBatchesAsync(IEnumerable<BusinessMetricEvent> metrics)
     {
-        NullGuard.NotNull(metrics);
+        ArgumentNullException.ThrowIfNull(metrics);
 
         // Materialized once so the count and the batching see the same events even if the source
         // is lazy.

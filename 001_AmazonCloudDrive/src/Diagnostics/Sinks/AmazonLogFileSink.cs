@@ -17,8 +17,8 @@ namespace Amazon.CloudDrive.Diagnostics.Sinks
                 Action? fileSizeLimitExceededCallBack = null)
             : base(path, textFormatter, fileSizeLimitBytes, encoding, fileSizeLimitExceededCallBack)
         {
-            NullGuard.NotNull(path);
-            NullGuard.NotNull(textFormatter);
+            ArgumentNullException.ThrowIfNull(path);
+            ArgumentNullException.ThrowIfNull(textFormatter);
         }
 
         /// <summary>

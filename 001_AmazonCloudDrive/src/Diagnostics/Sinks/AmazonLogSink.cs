@@ -25,7 +25,7 @@ public class AmazonLogSink : RollingFileSink<LogEvent>, IAmazonLogs
     /// </summary>
     public override async Task<bool> ProcessFilesAsync(IEnumerable<string> potentialMatches)
     {
-        NullGuard.NotNull(potentialMatches);
+        ArgumentNullException.ThrowIfNull(potentialMatches);
 
         (IEnumerable<string> failedUploadFilePaths, bool success) = await UploadLogs(potentialMatches).ConfigureAwait(false);
         if (failedUploadFilePaths.Any())

@@ -25,7 +25,7 @@ public class BusinessMetricSink : RollingFileSink<BusinessMetricEvent>
     /// </summary>
     public override async Task<bool> ProcessFilesAsync(IEnumerable<string> potentialMatches)
     {
-        NullGuard.NotNull(potentialMatches);
+        ArgumentNullException.ThrowIfNull(potentialMatches);
         var success = true;
         foreach (var fileToUpload in potentialMatches)
         {
