@@ -183,7 +183,7 @@ public class NodeRecordMapper : ITableMapper
 
         // The column is built from the record property, so it takes its name and attributes from
         // NodeRecord while values go to the Node object.
-        cols.Add(new TableMapping.Column(p, setFunc, getFunc, createFlags));
+        cols.Add(new MappedColumn(p, setFunc, getFunc, createFlags));
         return true;
     }
 

@@ -328,7 +328,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
                     var ignore = instanceProp.GetCustomAttributes(typeof(IgnoreAttribute), true).Length != 0;
                     if (instanceProp.CanWrite && !ignore)
                     {
-                        colsls.Add(new TableMapping.Column(instanceProp, SetValue, GetValue));
+                        colsls.Add(new MappedColumn(instanceProp, SetValue, GetValue));
                     }
                 }
                 return colsls;

@@ -256,7 +256,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
 
                     if (p.CanWrite && !ignore)
                     {
-                        cols.Add(new TableMapping.Column(p, _setValue, _getValue));
+                        cols.Add(new MappedColumn(p, _setValue, _getValue));
                     }
                 }
 

@@ -75,7 +75,7 @@ public class FileRecordMapper : ITableMapper
                     {
                         SetPropertyValue<FilesSyncRecord, string>(obj, val, static (x, v) => x.SetLocalPathFromDatabase(v));
                     };
-                    cols.Add(new TableMapping.Column(p, action, _getValue, createFlags));
+                    cols.Add(new MappedColumn(p, action, _getValue, createFlags));
                 }
                 break;
             case nameof(FilesSyncRecord.LocalName):
@@ -84,7 +84,7 @@ public class FileRecordMapper : ITableMapper
                     {
                         SetPropertyValue<FilesSyncRecord, string>(obj, val, static (x, v) => x.SetLocalNameFromDatabase(v));
                     };
-                    cols.Add(new TableMapping.Column(p, action, _getValue, createFlags));
+                    cols.Add(new MappedColumn(p, action, _getValue, createFlags));
                 }
                 break;
             case nameof(FilesSyncRecord.LocalParentPath):
@@ -93,7 +93,7 @@ public class FileRecordMapper : ITableMapper
                     {
                         SetPropertyValue<FilesSyncRecord, string>(obj, val, static (x, v) => x.SetLocalParentPathFromDatabase(v));
                     };
-                    cols.Add(new TableMapping.Column(p, action, _getValue, createFlags));
+                    cols.Add(new MappedColumn(p, action, _getValue, createFlags));
                 }
                 break;
             default:
@@ -102,7 +102,7 @@ public class FileRecordMapper : ITableMapper
                     var ignore = p.GetCustomAttributes(typeof(IgnoreAttribute), true).Length > 0;
                     if (p.CanWrite && !ignore)
                     {
-                        cols.Add(new TableMapping.Column(p, _setValue, _getValue, createFlags));
+                        cols.Add(new MappedColumn(p, _setValue, _getValue, createFlags));
                     }
                 }
                 break;
