@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Helpers
 {

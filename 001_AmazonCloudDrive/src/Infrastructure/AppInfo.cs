@@ -3,6 +3,7 @@ namespace Amazon.CloudDrive.Infrastructure
     using System;
     using System.Threading;
     using Amazon.Auth.Map;
+    using IAppInfo = Amazon.CloudDrive.IAppInfo;
     using Foundation;
     using Helpers;
     using Splat;

@@ -15,6 +15,7 @@ using ReactiveUI;
 using Serilog;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Infrastructure
 {

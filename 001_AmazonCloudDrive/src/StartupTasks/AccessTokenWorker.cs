@@ -9,6 +9,7 @@ using System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -13,6 +13,7 @@ using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using Serilog.Events;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Amazon.Auth.Map;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -6,6 +6,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.Photos.Model;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {

@@ -27,6 +27,7 @@ using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI.Intents;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Node = Amazon.CloudDrive.Services.CloudDrive.Model.Node;
 
 namespace Amazon.CloudDrive.Services.Enumeration

@@ -18,6 +18,7 @@ using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.Diagnostics;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.Settings
 {

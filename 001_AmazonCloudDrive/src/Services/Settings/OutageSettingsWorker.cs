@@ -16,6 +16,7 @@ using Serilog.Events;
 using Amazon.Auth.Map;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.Settings
 {

@@ -8,6 +8,7 @@ using System.Runtime.Versioning;
 using System.Text;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Diagnostics;
 

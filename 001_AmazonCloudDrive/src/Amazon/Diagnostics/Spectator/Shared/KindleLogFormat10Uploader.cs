@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using Amazon.Auth.Map;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using Amazon.CloudDrive;
 
 namespace Amazon.Diagnostics.Spectator.Shared

@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Diagnostics.CodeAnalysis;
 using Amazon.Auth.Map;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
 using Amazon.CloudDrive;
 
 namespace Amazon.Diagnostics.Spectator.Shared

@@ -1,0 +1,10 @@
+// Stand-in for the maker's sign-in library Amazon.Auth.Map (not to be had): the customer's store domain and marketplace.
+namespace Amazon.Auth.Map
+{
+    public interface IDomainProvider
+    {
+        string GetDomain();
+
+        string GetMarketplaceId();
+    }
+}
