@@ -6,7 +6,6 @@ using Amazon.CloudDrive.Services.FileSystem;
 using JetBrains.Annotations;
 using NullGuard;
 using System.Reflection;
-using Autofac.Extras.DynamicProxy;
 using Module = Autofac.Module;
 
 namespace Amazon.CloudDrive.Config

@@ -11,7 +11,6 @@ using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.Plugin;
 using Amazon.CloudDrive.Windows.Infrastructure;
 using Autofac;
-using Autofac.Extras.DynamicProxy;
 using JetBrains.Annotations;
 using NullGuard;
 using System.Linq;

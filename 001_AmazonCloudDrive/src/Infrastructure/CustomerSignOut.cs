@@ -3,8 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using JetBrains.Annotations;
-using Amazon.Cdo;
-using Amazon.Cdo.Platform;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
@@ -15,7 +13,6 @@ using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.Weblab;
 using Autofac;
-using Cdo.Infrastructure;
 using NullGuard;
 using Splat;
 

@@ -16,7 +16,6 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Weblab;
-using Amazon.Common.DotNetCommon ;
 using Newtonsoft.Json;
 using Serilog;
 using Splat;

@@ -1,7 +1,6 @@
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
-using Amazon.Photos.Mobile.Pal.Core;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using Amazon.Auth.Map;
@@ -13,7 +12,6 @@ using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Text;
 using System.Threading.Tasks;
-using Amazon.Metrics;
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using Amazon.CloudDrive.Helpers.Metrics;

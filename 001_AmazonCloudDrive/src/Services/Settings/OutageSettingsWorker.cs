@@ -9,8 +9,6 @@ using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
 using Amazon.Diagnostics;
-using Amazon.Metrics;
-using Amazon.Photos.Mobile.Pal.Core;
 using Serilog;
 using Serilog.Events;
 using Amazon.Auth.Map;

@@ -16,7 +16,6 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
-using Amazon.Drive;
 using JetBrains.Annotations;
 using NullGuard;
 using Serilog;
