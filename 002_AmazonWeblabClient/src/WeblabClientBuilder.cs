@@ -20,6 +20,7 @@ namespace Amazon.Weblab.Client
         /// hosts get no default and fail in ApplyDefaults.
         /// </summary>
         private const string OperatingSystemMacOS = "macOS";
+        private const string OperatingSystemLinux = "Linux";
         private const string DefaultWorkingDirectoryName = "WeblabNativeClient";
 
         // AppVersion validation pattern: digits and dots only.
@@ -241,9 +242,14 @@ namespace Amazon.Weblab.Client
                     _operatingSystem ??= OperatingSystemMacOS;
                     _operatingSystemVersion ??= Environment.OSVersion.Version.ToString();
                 }
+                else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+                {
+                    _operatingSystem ??= OperatingSystemLinux;
+                    _operatingSystemVersion ??= Environment.OSVersion.Version.ToString();
+                }
                 else
                 {
-                    // This throws only when an OS field is unset on a non-Windows, non-macOS host;
+                    // This throws only when an OS field is unset on a non-Windows, non-macOS, non-Linux host;
                     // setting both explicitly lets the build go ahead on any platform.
                     throw new PlatformNotSupportedException();
                 }

@@ -102,7 +102,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             try
             {
                 _nativeClient = await WeblabClientBuilder.Create()
-                    .WithDomain(AmazonWeblabDomain.AP_NA_EU)
+                    .WithDomain(AmazonWeblabDomain.Prod)
                     .WithAppId(_appInfo.PackageName)
                     .WithAppVersion(_appInfo.AssemblyVersion)
                     .WithLogHandler(OnWeblabLogReceived)
@@ -145,16 +145,16 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             // Maps native levels onto Serilog; any unlisted level goes to Verbose.
             switch (e.Level)
             {
-                case AmazonWeblabLogLevel.DEBUG:
+                case AmazonWeblabLogLevel.Debug:
                     App.Logger.Debug(e.Message);
                     break;
-                case AmazonWeblabLogLevel.INFO:
+                case AmazonWeblabLogLevel.Info:
                     App.Logger.Information(e.Message);
                     break;
-                case AmazonWeblabLogLevel.WARN:
+                case AmazonWeblabLogLevel.Warn:
                     App.Logger.Warning(e.Message);
                     break;
-                case AmazonWeblabLogLevel.ERROR:
+                case AmazonWeblabLogLevel.Error:
                     App.Logger.Error(e.Message);
                     break;
                 default:
