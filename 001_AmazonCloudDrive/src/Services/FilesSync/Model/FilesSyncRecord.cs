@@ -8,7 +8,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
     /// <summary>
     /// A row of the sync database's files table: one local file or folder of the sync folder and
     /// the cloud node it is linked to. Setting LocalPath also sets LocalName and LocalParentPath;
-    /// rows read from the database set the three columns one by one (FileRecordMapper).
+    /// rows read from the database set the three columns one by one.
     /// </summary>
     [Table("files")]
     [TableMapper(typeof(FileRecordMapper))]
@@ -48,11 +48,20 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
             set => SetPath(value);
         }
 
+        // The name and parent path follow LocalPath; their setters are there for the table mapping.
         [Column("local_name")]
-        public string LocalName => _localName;
+        public string LocalName
+        {
+            get => _localName;
+            set => _localName = value;
+        }
 
         [Column("local_parent_path")]
-        public string LocalParentPath => _localParentPath;
+        public string LocalParentPath
+        {
+            get => _localParentPath;
+            set => _localParentPath = value;
+        }
 
         /// <summary>
         /// The path shown to the customer while the record is in error; cleared when it is retried.
