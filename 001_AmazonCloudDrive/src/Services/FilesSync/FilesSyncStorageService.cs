@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FileSystem.Model;
+using Amazon.CloudDrive.Services.FilesSync.Model;
+
+namespace Amazon.CloudDrive.Services.FilesSync
+{
+    /// <summary>
+    /// The cloud side of the sync operations: creates, uploads, renames, moves and trashes nodes for
+    /// sync records through the cloud drive service. A record's cloud parent is the node linked to
+    /// its local parent folder.
+    /// </summary>
+    public class FilesSyncStorageService : IFilesSyncStorageService
+    {
+        private readonly ICloudDriveService _cloudDriveService;
+        private readonly IFilesSyncDatabase _filesSyncDatabase;
+
+        public FilesSyncStorageService(ICloudDriveService cloudDriveService, IFilesSyncDatabase filesSyncDatabase)
+        {
+            _cloudDriveService = cloudDriveService ?? throw new ArgumentNullException(nameof(cloudDriveService));
+            _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
+        }
+
+        public Task<Node> CreateFolder(FilesSyncRecord file)
+        {
+            if (file == null) throw new ArgumentNullException(nameof(file));
+
+            return _cloudDriveService.CreateFolder(new DirectoryInfo(file.LocalPath).CreateFileSystemObject(), GetParentNodeId(file));
+        }
+
+        public Task<Node> UploadFile(FilesSyncRecord record, HashStream stream, CancellationToken cancellationToken,
+            CloudDriveConflictResolution conflictResolution = CloudDriveConflictResolution.RenameExisting,
+            bool throwOnIgnored = false)
+        {
+            if (record == null) throw new ArgumentNullException(nameof(record));
+            if (stream == null) throw new ArgumentNullException(nameof(stream));
+
+            return _cloudDriveService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
+                GetParentNodeId(record), null, conflictResolution, cancellationToken: cancellationToken,
+                allowResume: true, localId: record.LocalId, retryTimerStart: record.RetryTimerStart, throwOnIgnored: throwOnIgnored);
+        }
+
+        public Task<Node> UpdateFile(FilesSyncRecord record, HashStream stream, Node originalNode,
+            CancellationToken cancellationToken, bool throwOnIgnored = false)
+        {
+            if (record == null) throw new ArgumentNullException(nameof(record));
+            if (stream == null) throw new ArgumentNullException(nameof(stream));
+            if (originalNode == null) throw new ArgumentNullException(nameof(originalNode));
+
+            // A new version of the same node: overwrite it in place.
+            return _cloudDriveService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
+                GetParentNodeId(record), null, cancellationToken: cancellationToken, allowOverwrite: true,
+                localId: record.LocalId, retryTimerStart: record.RetryTimerStart, throwOnIgnored: throwOnIgnored,
+                nodeId: originalNode.NodeId);
+        }
+
+        public async Task<Node> RenameNode(Node node, string name, CloudDriveConflictResolution conflictResolution)
+        {
+            if (node == null) throw new ArgumentNullException(nameof(node));
+
+            var response = await _cloudDriveService.PatchNode(node.NodeId, new RenameNodeChanges { name = name }).ConfigureAwait(false);
+            return response.ReturnOrThrowExceptionOnFailure();
+        }
+
+        public async Task<Node> MoveNode(string fromNodeId, string toNodeId, string nodeId, CloudDriveConflictResolution cloudDriveConflictResolution)
+        {
+            var response = await _cloudDriveService.MoveNode(fromNodeId, toNodeId, nodeId, cloudDriveConflictResolution).ConfigureAwait(false);
+            return response.ReturnOrThrowExceptionOnFailure();
+        }
+
+        public async Task<Node> TrashNode(Node node)
+        {
+            if (node == null) throw new ArgumentNullException(nameof(node));
+
+            var response = await _cloudDriveService.TrashNode(node.NodeId).ConfigureAwait(false);
+            return response.ReturnOrThrowExceptionOnFailure();
+        }
+
+        private string GetParentNodeId(FilesSyncRecord record)
+        {
+            return _filesSyncDatabase.GetNodeIdByLocalPath(record.LocalParentPath)
+                   ?? throw new InvalidOperationException($"the parent folder of {record.LocalPath} is not synced");
+        }
+    }
+}
