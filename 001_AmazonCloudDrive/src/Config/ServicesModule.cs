@@ -51,6 +51,8 @@ public class ServicesModule : Module
         _ = builder.RegisterType<ManualUploadContext>().As<IManualUploadContext>();
         _ = builder.RegisterType<UpsellAvailabilityService>().As<IUpsellAvailabilityService>().SingleInstance();
 
+        _ = builder.RegisterType<FilesSyncDatabase>().As<IFilesSyncDatabase>().SingleInstance();
+        _ = builder.RegisterMutable<IFilesSyncDatabase>().SingleInstance();
         _ = builder.RegisterType<FilesSyncStorageService>().As<IFilesSyncStorageService>().SingleInstance();
         _ = builder.RegisterType<FilesSyncMetadata>().As<IFilesSyncMetadata>().SingleInstance();
         _ = builder.RegisterType<SyncPathMapper>().As<ISyncPathMapper>().SingleInstance();
