@@ -1,6 +1,6 @@
 using System;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
-using Amazon.CloudDrive.UI.ErrorWindow;
+using Amazon.CloudDrive.UI.BackupErrorWindow;
 using Amazon.CloudDrive.UI.Intents;
 using NullGuard;
 

@@ -1,4 +1,8 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules;
@@ -11,5 +15,16 @@ public partial class FixTransferTypeRule : LocalRule
     public FixTransferTypeRule(LateBound<FixTransferTypeOperation> op) : base(op)
     {
         if (op is null) throw new ArgumentNullException(nameof(op));
+    }
+
+    /// <summary>
+    /// The resolver applies this rule itself, to a record read from the database whose operation
+    /// has another transfer type than the record; that comparison needs the operation, so here only
+    /// the record and the event source are checked.
+    /// </summary>
+    public override Task<bool> IsMatch(Node? cloudNode, Node? lastSyncNode, FilesSyncRecord? fileSyncRecord,
+        SyncEvent syncEvent, CancellationToken cancellationToken)
+    {
+        return Task.FromResult(fileSyncRecord != null && syncEvent.EventSource.HasFlag(EventSource.Database));
     }
 }
