@@ -6,7 +6,6 @@ using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.MessageBoxView;
-using App.Diagnostics;
 using Serilog;
 using System;
 using System.Threading.Tasks;

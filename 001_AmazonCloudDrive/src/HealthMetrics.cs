@@ -1,10 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Diagnostics.Metrics.Core;
-using Amazon.CloudDrive.Diagnostics.Metrics.Health;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
-using Pivots;
+using static Amazon.CloudDrive.Pivots;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.Minerva.Api;

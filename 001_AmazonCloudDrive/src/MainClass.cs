@@ -25,7 +25,7 @@ namespace Amazon.CloudDrive
             {
                 // Writes a crash log, then rethrows so the process still ends with the original
                 // exception.
-                App.WriteCrashLog(Diagnostics.HealthMetrics.Crash.MainClass, ex);
+                App.WriteCrashLog(HealthMetrics.Crash.MainClass, ex);
                 throw;
             }
 

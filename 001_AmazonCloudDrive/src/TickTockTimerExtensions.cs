@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Diagnostics;
-using HealthMetrics = Amazon.CloudDrive.Diagnostics.HealthMetrics;
 
 namespace Amazon.CloudDrive
 {

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using IReadOnlyList = System.Collections.Generic.IReadOnlyList<string>;
 
-namespace Amazon.CloudDrive.Abstraction
+namespace Amazon.CloudDrive
 {
 	/// <summary>
 	/// OptIn means only members marked JsonProperty are serialized; HasPlans, UsageByTypesInfo and

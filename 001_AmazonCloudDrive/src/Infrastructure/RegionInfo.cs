@@ -1,6 +1,6 @@
 namespace Amazon.CloudDrive.Infrastructure
 {
-    using Pivots;
+    using static Amazon.CloudDrive.Pivots;
 
     /// <summary>
     /// Region pivot together with the flags that classify its area.

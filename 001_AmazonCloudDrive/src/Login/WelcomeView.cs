@@ -3,7 +3,7 @@ using CoreAnimation;
 using CoreGraphics;
 using Foundation;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.UI.Theme;
+using static Amazon.CloudDrive.UI.Theme;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI;
 

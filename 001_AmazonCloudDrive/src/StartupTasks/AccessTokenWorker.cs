@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;

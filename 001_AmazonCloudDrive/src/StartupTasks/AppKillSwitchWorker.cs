@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.IO;
 using System.Net;
@@ -6,7 +7,7 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
-using Amazon.CloudDrive.HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using Amazon.CloudDrive.App;
+using static Amazon.CloudDrive.App;
 
 namespace System
 {

@@ -13,7 +13,7 @@ using Amazon.CloudDrive.Constants;
 using Amazon.CloudDrive.CrashLog;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Extensions;
-using Amazon.CloudDrive.HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Amazon.CloudDrive.App;
+using static Amazon.CloudDrive.App;
 
 // ReSharper disable once CheckNamespace
 namespace System

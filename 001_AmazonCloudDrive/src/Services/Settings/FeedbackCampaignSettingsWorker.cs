@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.IO;
 using System.Net.Http;
