@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autofac;
+using Autofac.Core;
+
+namespace Amazon.CloudDrive
+{
+    /// <summary>
+    /// The app's dependency resolver (Locator.Current/CurrentMutable): answers from the Autofac
+    /// container built by App, and takes registrations made at run time (App, the logger sinks),
+    /// which win over the container's, the latest first.
+    /// </summary>
+    public class AutofacDependencyResolver : IMutableDependencyResolver
+    {
+        private readonly IContainer _container;
+        private readonly object _lock = new object();
+        private readonly Dictionary<(Type, string), List<Func<object>>> _registrations = new Dictionary<(Type, string), List<Func<object>>>();
+        private readonly Dictionary<(Type, string), List<Action<IDisposable>>> _callbacks = new Dictionary<(Type, string), List<Action<IDisposable>>>();
+
+        public AutofacDependencyResolver(IContainer container)
+        {
+            _container = container ?? throw new ArgumentNullException(nameof(container));
+        }
+
+        public object GetService(Type serviceType, string contract = null)
+        {
+            if (serviceType == null)
+                throw new ArgumentNullException(nameof(serviceType));
+
+            Func<object> factory = null;
+            lock (_lock)
+            {
+                if (_registrations.TryGetValue((serviceType, contract), out var factories))
+                    factory = factories.Last();
+            }
+
+            if (factory != null)
+                return factory();
+
+            return contract == null
+                ? _container.ResolveOptional(serviceType)
+                : _container.ResolveOptionalService(new KeyedService(contract, serviceType));
+        }
+
+        public IEnumerable<object> GetServices(Type serviceType, string contract = null)
+        {
+            if (serviceType == null)
+                throw new ArgumentNullException(nameof(serviceType));
+
+            List<Func<object>> factories;
+            lock (_lock)
+            {
+                factories = _registrations.TryGetValue((serviceType, contract), out var list) ? list.ToList() : new List<Func<object>>();
+            }
+
+            var enumerableType = typeof(IEnumerable<>).MakeGenericType(serviceType);
+            var fromContainer = contract == null
+                ? (IEnumerable<object>)_container.Resolve(enumerableType)
+                : (IEnumerable<object>)_container.ResolveKeyed(contract, enumerableType);
+
+            return fromContainer.Concat(factories.Select(f => f())).ToList();
+        }
+
+        public void Register(Func<object> factory, Type serviceType, string contract = null)
+        {
+            if (factory == null)
+                throw new ArgumentNullException(nameof(factory));
+            if (serviceType == null)
+                throw new ArgumentNullException(nameof(serviceType));
+
+            List<Action<IDisposable>> callbacks;
+            lock (_lock)
+            {
+                if (!_registrations.TryGetValue((serviceType, contract), out var factories))
+                    _registrations[(serviceType, contract)] = factories = new List<Func<object>>();
+                factories.Add(factory);
+
+                callbacks = _callbacks.TryGetValue((serviceType, contract), out var list) ? list.ToList() : new List<Action<IDisposable>>();
+            }
+
+            foreach (var callback in callbacks)
+                callback(new CallbackHandle(this, serviceType, contract, callback));
+        }
+
+        public IDisposable ServiceRegistrationCallback(Type serviceType, string contract, Action<IDisposable> callback)
+        {
+            if (serviceType == null)
+                throw new ArgumentNullException(nameof(serviceType));
+            if (callback == null)
+                throw new ArgumentNullException(nameof(callback));
+
+            var handle = new CallbackHandle(this, serviceType, contract, callback);
+            int existing;
+            lock (_lock)
+            {
+                if (!_callbacks.TryGetValue((serviceType, contract), out var callbacks))
+                    _callbacks[(serviceType, contract)] = callbacks = new List<Action<IDisposable>>();
+                callbacks.Add(callback);
+
+                existing = _registrations.TryGetValue((serviceType, contract), out var factories) ? factories.Count : 0;
+            }
+
+            // Called once for each registration already made, then for each new one.
+            var registered = contract == null ? _container.IsRegistered(serviceType) : _container.IsRegisteredWithKey(contract, serviceType);
+            for (var i = 0; i < existing + (registered ? 1 : 0); i++)
+                callback(handle);
+
+            return handle;
+        }
+
+        public void Dispose()
+        {
+            lock (_lock)
+            {
+                _registrations.Clear();
+                _callbacks.Clear();
+            }
+
+            _container.Dispose();
+        }
+
+        private sealed class CallbackHandle : IDisposable
+        {
+            private readonly AutofacDependencyResolver _resolver;
+            private readonly Type _serviceType;
+            private readonly string _contract;
+            private readonly Action<IDisposable> _callback;
+
+            public CallbackHandle(AutofacDependencyResolver resolver, Type serviceType, string contract, Action<IDisposable> callback)
+            {
+                _resolver = resolver;
+                _serviceType = serviceType;
+                _contract = contract;
+                _callback = callback;
+            }
+
+            public void Dispose()
+            {
+                lock (_resolver._lock)
+                {
+                    if (_resolver._callbacks.TryGetValue((_serviceType, _contract), out var callbacks))
+                        callbacks.Remove(_callback);
+                }
+            }
+        }
+    }
+}
