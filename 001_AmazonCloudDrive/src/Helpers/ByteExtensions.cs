@@ -59,5 +59,15 @@ namespace Amazon.CloudDrive.Helpers {
       }
       return true;
     }
+
+    /// <summary>
+    /// Lower-case hex of the bytes, as the cloud reports MD5 sums.
+    /// </summary>
+    public static string ToHexString(this byte[] bytes) {
+      if (bytes == null)
+        throw new ArgumentNullException(nameof(bytes), "[NullGuard] bytes is null.");
+
+      return Convert.ToHexString(bytes).ToLowerInvariant();
+    }
   }
 }
