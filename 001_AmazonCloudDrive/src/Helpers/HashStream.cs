@@ -69,7 +69,8 @@ namespace Amazon.CloudDrive.Helpers
 			{
 				if (read > 0)
 					Append(buffer, offset, read);
-				else if (count > 0)
+				// Done at the end of the content: a read of nothing, or the last byte of a seekable stream.
+				if ((read == 0 && count > 0) || (InnerStream.CanSeek && _hashedLength == InnerStream.Length))
 					FinishHash();
 			}
 
@@ -107,8 +108,7 @@ namespace Amazon.CloudDrive.Helpers
 		private void Append(byte[] buffer, int offset, int count)
 		{
 			_md5.AppendData(buffer, offset, count);
-			for (var i = offset; i < offset + count; i++)
-				_crc = Crc32Table[(_crc ^ buffer[i]) & 0xFF] ^ (_crc >> 8);
+			_crc = UpdateCrc32(_crc, buffer, offset, count);
 			_hashedLength += count;
 		}
 
@@ -117,6 +117,16 @@ namespace Amazon.CloudDrive.Helpers
 			Md5Hash = _md5.GetHashAndReset();
 			var crc = ~_crc;
 			Crc32Hash = new[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc };
+		}
+
+		/// <summary>
+		/// Adds bytes to a running CRC32 (IEEE); start with 0xFFFFFFFF and invert the end value.
+		/// </summary>
+		internal static uint UpdateCrc32(uint crc, byte[] buffer, int offset, int count)
+		{
+			for (var i = offset; i < offset + count; i++)
+				crc = Crc32Table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
+			return crc;
 		}
 
 		private static uint[] CreateCrc32Table()

@@ -20,5 +20,23 @@ namespace System
             const int secondByteOffset = 8;
             return (((uint)s[0]) << fourthByteOffset) | (((uint)s[1]) << thirdByteOffset) | (((uint)s[2]) << secondByteOffset) | (s[3]);
         }
+
+        /// <summary>
+        /// CRC32 of the UTF-8 bytes, used to spread devices (by serial id) over experiment buckets.
+        /// </summary>
+        public static uint ToCrc32(this String s)
+        {
+            if (s == null) throw new ArgumentNullException(nameof(s));
+            var bytes = Text.Encoding.UTF8.GetBytes(s);
+            return ~Amazon.CloudDrive.Helpers.HashStream.UpdateCrc32(0xFFFFFFFF, bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// The device's place, 0 to 99, in a percentage roll-out (compared with a DialUpValue).
+        /// </summary>
+        public static uint ToDialupValue(this String s)
+        {
+            return s.ToCrc32() % 100;
+        }
     }
 }

@@ -1,0 +1,68 @@
+namespace Amazon.CloudDrive.Infrastructure
+{
+    using System;
+    using System.IO;
+    using Database;
+
+    /// <summary>
+    /// Base of the settings kept in a JSON file (app settings from the settings server, customer
+    /// settings, outage settings, ...): watches the file, reloads it when it changes on disk, and
+    /// calls WatcherChangedAction when its content really differs.
+    /// </summary>
+    public abstract class ReloadSettingsOnChange
+    {
+        private readonly object _reloadLock = new object();
+        private FileSystemWatcher _watcher;
+        private ISettingsDatabase _db;
+
+        protected void SetupWatcher(ISettingsDatabase db)
+        {
+            _db = db ?? throw new ArgumentNullException(nameof(db), "[NullGuard] db is null.");
+
+            var directory = Path.GetDirectoryName(db.SettingsPath);
+            if (string.IsNullOrEmpty(directory) || !Directory.Exists(directory))
+            {
+                App.Logger.Warning("Settings folder of {SettingsPath} does not exist; changes are not watched.", db.SettingsPath);
+                return;
+            }
+
+            _watcher = new FileSystemWatcher(directory, Path.GetFileName(db.SettingsPath))
+            {
+                NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.CreationTime
+            };
+            _watcher.Changed += (sender, args) => Reload();
+            _watcher.Created += (sender, args) => Reload();
+            _watcher.Renamed += (sender, args) => Reload();
+            _watcher.EnableRaisingEvents = true;
+        }
+
+        /// <summary>
+        /// Called after the file was reloaded with a new content.
+        /// </summary>
+        protected virtual void WatcherChangedAction()
+        {
+            App.Logger.Information("Settings reloaded from {SettingsPath}", _db?.SettingsPath);
+        }
+
+        private void Reload()
+        {
+            try
+            {
+                bool changed;
+                lock (_reloadLock)
+                {
+                    if (!_db.Load(out changed)) return;
+                }
+
+                if (changed)
+                {
+                    WatcherChangedAction();
+                }
+            }
+            catch (Exception ex)
+            {
+                App.Logger.Error(ex, "Failed to reload settings from {SettingsPath}", _db?.SettingsPath);
+            }
+        }
+    }
+}
