@@ -1,3 +1,5 @@
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.Weblab;
 using System.Threading.Tasks;
 
 namespace Amazon.CloudDrive.StartupTasks

@@ -1,3 +1,7 @@
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.FilesSync;
 using Serilog;
 using System.Threading.Tasks;
 

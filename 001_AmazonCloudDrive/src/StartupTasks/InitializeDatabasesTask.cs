@@ -1,3 +1,7 @@
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualDownload;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Services.FilesSync;
 using System.Threading.Tasks;
 
 namespace Amazon.CloudDrive.StartupTasks

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.UI;
 using System;
 using System.Threading.Tasks;
 

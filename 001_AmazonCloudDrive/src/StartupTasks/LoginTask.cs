@@ -1,3 +1,5 @@
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Events;
 using System;
 using System.Threading.Tasks;
 

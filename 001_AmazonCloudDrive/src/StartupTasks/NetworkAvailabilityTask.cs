@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.Enumeration;
 using Autofac;
 using Autofac.Features.Indexed;
