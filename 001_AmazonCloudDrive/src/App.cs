@@ -567,6 +567,7 @@ namespace Amazon.CloudDrive
             var builder = new ContainerBuilder();
             builder.RegisterLogger();
             builder.RegisterAssemblyModules(Assembly.GetExecutingAssembly());
+            builder.RegisterSource(new AutofacDependencyResolver.RuntimeRegistrationSource());
 
             // Register Constant so we can access our Dependency Resolver later.
             _container = builder.Build();

@@ -2,25 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autofac;
+using Autofac.Builder;
 using Autofac.Core;
 
 namespace Amazon.CloudDrive
 {
     /// <summary>
     /// The app's dependency resolver (Locator.Current/CurrentMutable): answers from the Autofac
-    /// container built by App, and takes registrations made at run time (App, the logger sinks),
-    /// which win over the container's, the latest first.
+    /// container built by App, and takes registrations made at run time (App, the logger sinks,
+    /// the signed-in customer), which win over the container's, the latest first. When the
+    /// container was built with a RuntimeRegistrationSource, the container sees them too, so
+    /// components made later get them injected.
     /// </summary>
     public class AutofacDependencyResolver : IMutableDependencyResolver
     {
         private readonly IContainer _container;
-        private readonly object _lock = new object();
-        private readonly Dictionary<(Type, string), List<Func<object>>> _registrations = new Dictionary<(Type, string), List<Func<object>>>();
+        private readonly object _lock;
+        private readonly Dictionary<(Type, string), List<Func<object>>> _registrations;
         private readonly Dictionary<(Type, string), List<Action<IDisposable>>> _callbacks = new Dictionary<(Type, string), List<Action<IDisposable>>>();
 
         public AutofacDependencyResolver(IContainer container)
         {
             _container = container ?? throw new ArgumentNullException(nameof(container));
+            _registrations = container.ComponentRegistry.Sources.OfType<RuntimeRegistrationSource>().FirstOrDefault()?.Registrations
+                ?? new Dictionary<(Type, string), List<Func<object>>>();
+            _lock = _registrations;
         }
 
         public object GetService(Type serviceType, string contract = null)
@@ -118,6 +124,40 @@ namespace Amazon.CloudDrive
             }
 
             _container.Dispose();
+        }
+
+        /// <summary>
+        /// Lets the container resolve what was registered on the resolver at run time. Autofac
+        /// asks it once a service, the first time the service is wanted.
+        /// </summary>
+        public sealed class RuntimeRegistrationSource : IRegistrationSource
+        {
+            internal Dictionary<(Type, string), List<Func<object>>> Registrations { get; } = new Dictionary<(Type, string), List<Func<object>>>();
+
+            public bool IsAdapterForIndividualComponents => false;
+
+            public IEnumerable<IComponentRegistration> RegistrationsFor(Service service, Func<Service, IEnumerable<ServiceRegistration>> registrationAccessor)
+            {
+                var key = service switch
+                {
+                    KeyedService keyed when keyed.ServiceKey is string contract => (keyed.ServiceType, contract),
+                    TypedService typed => (typed.ServiceType, (string)null),
+                    _ => ((Type)null, (string)null)
+                };
+
+                lock (Registrations)
+                {
+                    if (key.Item1 == null || !Registrations.ContainsKey(key)) return Array.Empty<IComponentRegistration>();
+                }
+
+                return new[] { (IComponentRegistration)RegistrationBuilder.ForDelegate(key.Item1, (context, parameters) => LatestFactory(key)())
+                    .As(service).ExternallyOwned().CreateRegistration() };
+            }
+
+            private Func<object> LatestFactory((Type, string) key)
+            {
+                lock (Registrations) return Registrations[key].Last();
+            }
         }
 
         private sealed class CallbackHandle : IDisposable

@@ -21,8 +21,9 @@ namespace Amazon.CloudDrive.Config
                 var localContext = context.Resolve<IComponentContext>();
 
                 // T is resolved only when the delegate runs. It yields null rather than throwing
-                // if T is not registered.
-                return new Mutable<T>(() => localContext.ResolveOptional<T>());
+                // if T is not registered. It asks the app's resolver first, which holds what is
+                // registered after the container was built (the signed-in customer).
+                return new Mutable<T>(() => App.DependencyLocator?.GetService(typeof(T)) as T ?? localContext.ResolveOptional<T>());
             }) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'Autofac.Builder.IRegistrationBuilder`3<Amazon.CloudDrive.Mutable`1<T>,Autofac.Builder.SimpleActivatorData,Autofac.Builder.SingleRegistrationStyle> Amazon.CloudDrive.Config.AutofacExtensions::RegisterMutable(Autofac.ContainerBuilder)' is null.");
         }
     }

@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Reactive.Linq;
+using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;
 using System;

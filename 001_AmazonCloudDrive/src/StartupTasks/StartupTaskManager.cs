@@ -1,5 +1,5 @@
-using Amazon.CloudDrive.StartupTasks.BootPerformanceTasks;
-using Amazon.CloudDrive.StartupTasks.MigrationTasks;
+using static Amazon.CloudDrive.StartupTasks.BootPerformanceTasks;
+using static Amazon.CloudDrive.StartupTasks.MigrationTasks;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.OnboardingWindow;
 using Amazon.CloudDrive.Diagnostics;
