@@ -5,6 +5,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;
 using System;
 using System.Threading.Tasks;
+using Amazon.Auth.Map;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -2,6 +2,7 @@ using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.Threading.Tasks;
+using Amazon.Auth.Map;
 
 namespace Amazon.CloudDrive.StartupTasks
 {
