@@ -7,7 +7,6 @@ using Autofac;
 using Foundation;
 using Splat;
 using Amazon.CloudDrive.StartupTasks;
-using Amazon.CloudDrive.SyncOptions;
 using JetBrains.Annotations;
 using Amazon.CloudDrive.Infrastructure.Url;
 using NullGuard;

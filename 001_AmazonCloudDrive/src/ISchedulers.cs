@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Concurrency;
 
-using Amazon.CloudDrive.Services.Operational;
 
 using Splat;
 

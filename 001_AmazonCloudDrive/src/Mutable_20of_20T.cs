@@ -5,5 +5,5 @@ namespace Amazon.CloudDrive;
 /// <summary>
 /// Defers reading a value until call time; the result may be null.
 /// </summary>
-[return: CanBeNull]
+[CanBeNull]
 public delegate T LateBound<out T>();

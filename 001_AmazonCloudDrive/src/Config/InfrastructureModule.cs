@@ -8,8 +8,6 @@ using Amazon.CloudDrive.Services.DragDrop;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.IconOverlays;
 using Amazon.CloudDrive.Services.MenuBar;
-using Amazon.CloudDrive.Services.Plugin;
-using Amazon.CloudDrive.Windows.Infrastructure;
 using Autofac;
 using JetBrains.Annotations;
 using NullGuard;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using Amazon.CloudDrive.Diagnostics.Metrics;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
-using Amazon.CloudDrive.Diagnostics.Metrics.Minerva.HealthMetrics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.AutoFixError;

@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.ErrorHandling;
 using Serilog;
 using System.IO;
 

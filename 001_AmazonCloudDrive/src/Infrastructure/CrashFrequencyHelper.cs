@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Amazon.CloudDrive.ErrorHandling;
 
 #nullable enable
 namespace Amazon.CloudDrive.Infrastructure

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Logging;
 
 namespace Amazon.CloudDrive.Infrastructure
 {

@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Infrastructure.Config;
 using Amazon.CloudDrive.Infrastructure.Native;
 using Amazon.CloudDrive.Infrastructure.SecureStorage;
 using Amazon.CloudDrive.Infrastructure.State.Workers;

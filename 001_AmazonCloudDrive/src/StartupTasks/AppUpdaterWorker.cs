@@ -3,8 +3,6 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
-using Amazon.CloudDrive.Components;
-using Amazon.CloudDrive.Components.Extensions;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;

@@ -9,10 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Security;
 using Amazon.CloudDrive;
-using Amazon.CloudDrive.Constants;
-using Amazon.CloudDrive.CrashLog;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Extensions;
 using static Amazon.CloudDrive.HealthMetrics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
@@ -25,6 +22,7 @@ using Serilog.Events;
 using SQLite;
 using Foundation;
 using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
+using SyncStatus = Amazon.CloudDrive.Services.FilesSync.SyncStatus;
 
 namespace System
 {

@@ -15,7 +15,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
-using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.Diagnostics;
 using ILogger = Serilog.ILogger;
 

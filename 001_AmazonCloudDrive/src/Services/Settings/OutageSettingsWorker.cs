@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
 using Amazon.Diagnostics;
