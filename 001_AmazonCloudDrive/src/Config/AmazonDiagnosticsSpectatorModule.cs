@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Utils;
 using Amazon.Diagnostics.Spectator.Shared;
 using Autofac;
 using Serilog;

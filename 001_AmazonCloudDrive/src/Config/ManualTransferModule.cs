@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Amazon.CloudDrive.Commands;
 using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
