@@ -1,3 +1,5 @@
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
