@@ -13,6 +13,12 @@ namespace Amazon.CloudDrive.Services
 		private readonly HttpMessageInvoker _http;
 		private bool _disposed;
 
+		public AmazonHttpClient(HttpMessageHandler handler)
+		{
+			_http = new HttpMessageInvoker(handler ?? throw new ArgumentNullException(nameof(handler)), true);
+			Timeout = TimeSpan.FromSeconds(100);
+		}
+
 		public TimeSpan Timeout { get; set; }
 
 		public ProductInfoHeaderValue UserAgent { get; set; }

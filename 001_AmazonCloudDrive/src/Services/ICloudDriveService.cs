@@ -6,6 +6,8 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.ContentProps.Model;
+using Amazon.CloudDrive.Services.ReUpdate.Model;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Newtonsoft.Json;
 

@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.CloudDrive.Model.CloudDriveAccountService;
 using NullGuard;
 using Serilog;
+using GetQuotaResponse = Amazon.CloudDrive.Services.CloudDrive.Model.CloudDriveAccountService.GetQuotaResponse;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {

@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using JetBrains.Annotations;
+using Serilog;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {
@@ -31,6 +32,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     {
         private readonly INetworkDetector _network;
         private readonly IAppSettings _appSettings;
+
+        protected RetriableCloudDriveAccountServiceBase(IAppSettings appSettings, Serilog.ILogger logger, INetworkDetector network, IAppStatus appStatus)
+            : base(logger, appStatus, appSettings, () => appSettings.CloudDriveServiceRetries,
+                () => appSettings.CloudDriveServiceBackOffFactor, () => appSettings.CloudDriveServiceMaxBackOffInSeconds)
+        {
+            _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
+            _network = network ?? throw new ArgumentNullException(nameof(network));
+        }
 
         public override Boolean ExceptionShouldBeBackedOff(Exception e)
         {

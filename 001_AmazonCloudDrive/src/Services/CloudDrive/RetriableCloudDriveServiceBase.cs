@@ -21,6 +21,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         private readonly INetworkDetector _network;
         private readonly IAppSettings _appSettings;
 
+        protected RetriableCloudDriveServiceBase(IAppSettings appSettings, Serilog.ILogger logger, INetworkDetector network, IAppStatus appStatus)
+            : base(logger, appStatus, appSettings, () => appSettings.CloudDriveServiceRetries,
+                () => appSettings.CloudDriveServiceBackOffFactor, () => appSettings.CloudDriveServiceMaxBackOffInSeconds)
+        {
+            _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
+            _network = network ?? throw new ArgumentNullException(nameof(network));
+        }
+
         public override Boolean ExceptionShouldBeBackedOff(Exception e)
         {
             if (e == null)

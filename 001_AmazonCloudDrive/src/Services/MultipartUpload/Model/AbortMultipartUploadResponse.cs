@@ -1,0 +1,6 @@
+namespace Amazon.CloudDrive.Services.MultipartUpload.Model
+{
+    public class AbortMultipartUploadResponse : MultipartUploadResponse
+    {
+    }
+}
