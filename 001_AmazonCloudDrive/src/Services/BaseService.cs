@@ -38,6 +38,16 @@ namespace Amazon.CloudDrive.Services
             return new StringContent(json, Encoding.UTF8, "application/json");
         }
 
+        /// <summary>
+        /// With ignoreNullValues, properties that are null are left out of the JSON.
+        /// </summary>
+        protected HttpContent AddJsonObjectContent(object requestObj, bool ignoreNullValues)
+        {
+            return AddJsonObjectContent(requestObj, ignoreNullValues
+                ? new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }
+                : null);
+        }
+
         protected async Task<AmazonHttpResponse<TResult>> AmazonHttpCall<TResult>(HttpMethod method, string url,
             AmazonHttpRequestProperties properties = null, CancellationToken cancellationToken = default)
             where TResult : class, new()

@@ -5,7 +5,6 @@ using Amazon.CloudDrive.Database.Metrics;
 using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Managers;
 using Amazon.CloudDrive.Services.Feedback;
 using Amazon.CloudDrive.Services.Weblab;
 using Serilog.Events;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using App;
+using static Amazon.CloudDrive.App;
 
 namespace Amazon.CloudDrive.Services
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Amazon.CloudDrive.Diagnostics.Metrics;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
-using Amazon.CloudDrive.ExtensionMethods;
 using Amazon.CloudDrive.Services.Metrics;
 using Amazon.Minerva.Api;
 using Newtonsoft.Json;

@@ -7,7 +7,6 @@ using CoreGraphics;
 using CoreMedia;
 using ImageIO;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Database.HealthMetrics;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Thumbnails;
 using Amazon.CloudDrive.Helpers.SupportedContentTypes;

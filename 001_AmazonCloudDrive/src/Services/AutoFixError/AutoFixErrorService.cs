@@ -2,7 +2,6 @@ using System.Diagnostics;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
-using Amazon.CloudDrive.UI.DriveWindow.HomeTab;
 using Amazon.CloudDrive.UI.UpsellWindow;
 
 namespace Amazon.CloudDrive.Services.AutoFixError;

@@ -3,9 +3,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Amazon.CloudDrive.Util;
-using Amazon.CloudDrive.Http;
-using Amazon.CloudDrive.Util.HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {

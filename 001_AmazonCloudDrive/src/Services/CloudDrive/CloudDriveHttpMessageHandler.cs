@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Properties;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -16,16 +16,7 @@ using System.Reactive.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using Enumerations;
-using Net.Http;
-using Abstract;
 using Autofac;
-using Common;
-using Common.Abstract;
-using Common.Implementation;
-using CrossCutting.DependencyInjection;
-using CrossCutting.UnifiedLogger;
-using Extensions;
 using Services;
 using Splat;
 
@@ -70,28 +61,6 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         return await path.TryGetResponseAsync<Node>(_fileTransferClient);
     }
 
-    public async Task<AmazonHttpResponse<GetNodeResumeResponse>> GetNodeResume(
-        [NotNull] string id,
-        CloudDriveIdType resumeIdType
-    )
-    {
-        if (id == null)
-        {
-            throw new ArgumentNullException("id", "[NullGuard] id is null.");
-        }
-
-        // The lowercased enum name forms the parameter name, so a member Foo yields "fooId="
-        // followed by the id.
-        var path = string.Format(
-            "{0}/nodes:resume?{1}Id={2}",
-            await GetMetadataUrl("account"),
-            resumeIdType.ToString().ToLower(),
-            id
-        );
-
-        return await path.TryGetResponseAsync<GetNodeResumeResponse>(_fileTransferClient);
-    }
-
     #endregion
 
     #region Files and folders
@@ -116,101 +85,6 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         );
 
         return await queryPath.TryDeleteEmptyAsync(_fileTransferClient);
-    }
-
-    public async Task<AmazonHttpResponse<Node>> PatchNode([NotNull] string nodeId, [NotNull] INodeChange nodeChanges)
-    {
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-
-        if (nodeChanges == null)
-        {
-            throw new ArgumentNullException("nodeChanges", "[NullGuard] nodeChanges is null.");
-        }
-
-        var path = await GetContentUrl("nodes/" + nodeId);
-
-        // The change set is sent as a JSON string in the PATCH body against the node's content
-        // URL.
-        var patch = JsonConvert.SerializeObject(nodeChanges);
-
-        return await path.TryPatchAsync<Node>(patch, _fileTransferClient);
-    }
-
-    public async Task<AmazonHttpResponse<Node>> MoveNode(
-        [NotNull] string nodeId,
-        [NotNull] string fromParentId,
-        [NotNull] string toParentId,
-        CloudDriveConflictResolution conflictResolutionType
-    )
-    {
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-
-        if (fromParentId == null)
-        {
-            throw new ArgumentNullException("fromParentId", "[NullGuard] fromParentId is null.");
-        }
-
-        if (toParentId == null)
-        {
-            throw new ArgumentNullException("toParentId", "[NullGuard] toParentId is null.");
-        }
-
-        var url = await GetMetadataUrl("account");
-
-        url += "/nodes/move?childId=" + nodeId + "&toParentId=" + toParentId;
-
-        // Unknown omits the parameter so the server default applies; other values are sent as the
-        // enum name, not lowercased.
-        if (conflictResolutionType != CloudDriveConflictResolution.Unknown)
-        {
-            url += "&conflictResolution=" + conflictResolutionType;
-        }
-
-        // The move is carried entirely by the query string; the PATCH body is an empty JSON
-        // object.
-        var resp = await url.TryPatchAsync<Node>(new { }, _fileTransferClient);
-
-        return resp;
-    }
-
-    public async Task<AmazonHttpResponse<Node>> TrashNode([NotNull] string nodeId, bool recurse = true)
-    {
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-
-        var url = await GetMetadataUrl("account");
-
-        // Lowercased so the query reads "recurse=true" or "recurse=false". Trash recurses by
-        // default, while DeleteNode does not.
-        url += "/trash/" + nodeId + "/?recurse=" + recurse.ToString().ToLower();
-
-        var resp = await url.TryPutAsync<Node>(_fileTransferClient);
-
-        return resp;
-    }
-
-    public async Task<AmazonHttpResponse<Node>> RestoreTrashedNode([NotNull] string nodeId)
-    {
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-
-        var url = await GetMetadataUrl("account");
-
-        url += "/restore/" + nodeId;
-
-        var resp = await url.TryPostAsync<Node>(_fileTransferClient);
-
-        return resp;
     }
 
     #endregion
@@ -305,25 +179,6 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
 
     #region Metadata
 
-    public async Task<AmazonHttpResponse<Node>> SetFileMetadata([NotNull] string nodeId, [NotNull] CloudDriveFileMetadata metadata)
-    {
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-        if (metadata == null)
-        {
-            throw new ArgumentNullException("metadata", "[NullGuard] metadata is null.");
-        }
-
-        var path = await GetContentUrl("nodes/" + nodeId);
-
-        // Same PATCH shape as PatchNode, with the file metadata as the body.
-        var patch = JsonConvert.SerializeObject(metadata);
-
-        return await path.TryPatchAsync<Node>(patch, _fileTransferClient);
-    }
-
     #endregion
 
     #region Files
@@ -341,282 +196,26 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         }
 
         var path = await GetDownloadUrl(GetDownloadPath(nodeId, CustomerSettings?.MarketPlaceId));
-        // Taken before the request is sent, so the instrumented duration covers redirects and
-        // response headers.
-        var startTimestamp = DateTimeOffset.Now;
-        var requestProperties = new AmazonHttpRequestProperties
+        try
         {
-            MethodName = HealthMetrics.Request.Download
-        };
-
-        var response = await Instrument(
-            _redirectedDownloadClient.GetContentWithHttpResponseAsync(
-                path,
-                byteFrom,
-                byteTo,
-                true,
-                false,
-                cancellationToken,
-                requestProperties
-            ),
-            startTimestamp
-        );
-
-        // A missing status, a non-2xx status or null content returns the response fields with no
-        // stream; the status is 0 when there was no response at all.
-        if (response?.StatusCode == null
-            || response.StatusCode < 200
-            || response.StatusCode > 299
-            || response.Content == null)
+            return await DownloadFileWithProperties(path, NullProgress<TransferProgress>.Instance,
+                typeof(CloudDriveService), byteFrom, byteTo, cancellationToken).ConfigureAwait(false);
+        }
+        catch (AmazonHttpResponseException ex)
         {
+            // A failed download returns the response fields with no stream.
             return new AmazonHttpResponse<ObservableStream>
             {
-                RequestUrl = response?.RequestUrl,
-                RequestMethod = response?.RequestMethod,
-                StatusCode = response?.StatusCode ?? 0,
-                ETag = response?.ETag,
-                AmazonRequestId = response?.AmazonRequestId,
-                Error = response?.Error,
-                ErrorType = response?.ErrorType,
-                ErrorDetails = response?.ErrorDetails
+                RequestUrl = ex.RequestUrl,
+                RequestMethod = ex.RequestMethod,
+                StatusCode = ex.StatusCode,
+                ETag = ex.ETag,
+                AmazonRequestId = ex.AmazonRequestId,
+                Error = ex.Error,
+                ErrorType = ex.ErrorType,
+                ErrorDetails = ex.ErrorDetails
             };
         }
-
-        // A local source is handed to the stream as its timeout canceller, so a stall or
-        // slow-transfer cancel stops only this stream and never trips the caller's token. The
-        // caller's token still reaches the stream by cancelling this local source.
-        var cancellationTokenSource = new CancellationTokenSource();
-        var providedCancellationTokenDisposable = cancellationToken.Register(() => cancellationTokenSource.Cancel());
-
-        var content = new ObservableStream(
-            await response.Content.ReadAsStreamAsync(),
-            timeoutCancellation: cancellationTokenSource,
-            username: CustomerSettings?.Name,
-            timeout: DownloadTimeout);
-
-        // The registration and the local source must live as long as the returned stream, not this
-        // method, so their disposal is tied to the stream. The registration is disposed first so
-        // the callback cannot run against an already disposed source.
-        content.ScopedDisposable(
-            Disposable.Create(
-                () =>
-                {
-                    providedCancellationTokenDisposable.Dispose();
-                    cancellationTokenSource.Dispose();
-                }));
-
-        var result = new AmazonHttpResponse<ObservableStream>
-        {
-            RequestMethod = response.RequestMethod,
-            RequestUrl = response.RequestUrl,
-            StatusCode = response.StatusCode,
-            ETag = response.ETag,
-            AmazonRequestId = response.AmazonRequestId,
-            Error = response.Error,
-            ErrorType = response.ErrorType,
-            ErrorDetails = response.ErrorDetails,
-            Response = content
-        };
-
-        return result;
-    }
-
-    /// <summary>
-    /// Creates a file.
-    /// </summary>
-    [UsedImplicitly]
-    public async Task<AmazonHttpResponse<TResult>> CreateFile<TResult>(
-        [NotNull] CloudDriveFileMetadata metadata,
-        [NotNull] Stream rawStream,
-        string localId = null,
-        SuppressFileUpload? suppress = SuppressFileUpload.Deduplication,
-        CancellationToken cancellationToken = default
-    ) where TResult : Node, IUploadConflictNode, new()
-    {
-        if (metadata == null)
-        {
-            throw new ArgumentNullException("metadata", "[NullGuard] metadata is null.");
-        }
-
-        if (rawStream == null)
-        {
-            throw new ArgumentNullException("rawStream", "[NullGuard] rawStream is null.");
-        }
-
-        var path = await GetUploadUrl(localId, suppress);
-
-        var observableStream = RewindableObservableStream(rawStream);
-
-        // The hash goes both into the metadata part and into the content part header, so the two
-        // always agree.
-        var md5 = observableStream.GetMd5();
-        var request = new HttpRequestMessage(HttpMethod.Post, path);
-
-        metadata.contentProperties = new
-        {
-            contentMD5 = md5
-        };
-
-        request.Content = new MultipartFormDataContent
-        {
-            {new StringContent(JsonConvert.SerializeObject(metadata)), "metadata"},
-            {CreateFileUploadStreamContent(rawStream, md5, cancellationToken), "content", metadata.name ?? Guid.NewGuid().ToString()}
-        };
-
-        var requestProperties = ConvertStreamToProperties(rawStream, HealthMetrics.Request.Upload);
-
-        return await Instrument(
-            stopwatch => UploadFileWithTimeoutAsync<TResult>(
-                rawStream,
-                md5,
-                request,
-                cancellationToken
-            ),
-            startTimestamp: DateTimeOffset.Now,
-            requestProperties: requestProperties);
-    }
-
-    [UsedImplicitly]
-    public async Task<AmazonHttpResponse<TResult>> UploadFile<TResult>(
-        UploadRequest metadata,
-        [NotNull] Stream rawStream,
-        [NotNull] string md5,
-        CancellationToken cancellationToken = default
-    ) where TResult : Node, IUploadConflictNode, new()
-    {
-        if (rawStream == null)
-        {
-            throw new ArgumentNullException("rawStream", "[NullGuard] rawStream is null.");
-        }
-
-        if (md5 == null)
-        {
-            throw new ArgumentNullException("md5", "[NullGuard] md5 is null.");
-        }
-
-        // Neither suppress nor localId is sent, so this posts to the bare nodes URL.
-        var path = await GetUploadUrl(null, null);
-
-        var request = new HttpRequestMessage(HttpMethod.Post, path);
-
-        request.Content = new MultipartFormDataContent
-        {
-            {new StringContent(JsonConvert.SerializeObject(metadata)), "metadata"},
-            {CreateFileUploadStreamContent(rawStream, md5, cancellationToken), "content", md5}
-        };
-
-        return await Instrument(
-            stopwatch => UploadFileWithTimeoutAsync<TResult>(
-                rawStream,
-                md5,
-                request,
-                cancellationToken
-            ),
-            startTimestamp: DateTimeOffset.Now,
-            requestProperties: ConvertStreamToProperties(rawStream, HealthMetrics.Request.Upload));
-    }
-
-    [UsedImplicitly]
-    public async Task<AmazonHttpResponse<TResult>> ResumeFile<TResult>(
-        [NotNull] GetNodeResumeResponse resumeInfo,
-        [NotNull] Stream rawStream,
-        [NotNull] string md5,
-        CancellationToken cancellationToken = default
-    ) where TResult : Node, IUploadConflictNode, new()
-    {
-        if (resumeInfo == null)
-        {
-            throw new ArgumentNullException("resumeInfo", "[NullGuard] resumeInfo is null.");
-        }
-
-        if (rawStream == null)
-        {
-            throw new ArgumentNullException("rawStream", "[NullGuard] rawStream is null.");
-        }
-
-        if (md5 == null)
-        {
-            throw new ArgumentNullException("md5", "[NullGuard] md5 is null.");
-        }
-
-        // The resume information is sent as the metadata part in place of file metadata.
-        var path = await GetUploadUrl(null, null);
-
-        var request = new HttpRequestMessage(HttpMethod.Post, path);
-
-        request.Content = new MultipartFormDataContent
-        {
-            {new StringContent(JsonConvert.SerializeObject(resumeInfo)), "metadata"},
-            {CreateFileUploadStreamContent(rawStream, md5, cancellationToken), "content", md5}
-        };
-
-        return await Instrument(
-            stopwatch => UploadFileWithTimeoutAsync<TResult>(
-                rawStream,
-                md5,
-                request,
-                cancellationToken
-            ),
-            startTimestamp: DateTimeOffset.Now,
-            requestProperties: ConvertStreamToProperties(rawStream, HealthMetrics.Request.Upload));
-    }
-
-    /// <summary>
-    /// Overwrite a file.
-    /// </summary>
-    [UsedImplicitly]
-    public async Task<AmazonHttpResponse<TResult>> OverwriteFile<TResult>(
-        [NotNull] CloudDriveFileMetadata metadata,
-        [NotNull] string nodeId,
-        [NotNull] Stream rawStream,
-        [NotNull] string md5,
-        bool enforceContentVersion = false,
-        int previousContentVersion = 0,
-        CancellationToken cancellationToken = default
-    ) where TResult : Node, IUploadConflictNode, new()
-    {
-        if (metadata == null)
-        {
-            throw new ArgumentNullException("metadata", "[NullGuard] metadata is null.");
-        }
-
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-
-        if (rawStream == null)
-        {
-            throw new ArgumentNullException("rawStream", "[NullGuard] rawStream is null.");
-        }
-
-        if (md5 == null)
-        {
-            throw new ArgumentNullException("md5", "[NullGuard] md5 is null.");
-        }
-
-        var path = await GetUploadUrl(nodeId, null);
-
-        // The version parameters are added only when enforcement is requested; otherwise
-        // previousContentVersion is not sent at all.
-        if (enforceContentVersion)
-        {
-            path += string.Format("?enforceContentVersion={0}&previousContentVersion={1}", enforceContentVersion, previousContentVersion);
-        }
-
-        var request = new HttpRequestMessage(HttpMethod.Put, path);
-
-
-        // Overwrite sends the raw content alone with PUT; unlike create, upload and resume there
-        // is no multipart metadata part.
-        request.Content = CreateFileUploadStreamContent(rawStream, md5, cancellationToken);
-
-        var resp = await Instrument(
-            stopwatch => UploadFileWithTimeoutAsync<TResult>(rawStream, md5, request, cancellationToken),
-            startTimestamp: DateTimeOffset.Now,
-            requestProperties: ConvertStreamToProperties(rawStream, HealthMetrics.Request.Upload));
-
-        return resp;
     }
 
     #endregion
@@ -689,25 +288,10 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         var tcs = new TaskCompletionSource<AmazonHttpResponse<TResult>>();
         // The send runs on the thread pool and every outcome, result or exception, is routed into
         // the completion source, so this method itself throws only from the argument checks above.
-        Task.Run(async () =>
-        {
-            try
-            {
-                // The packer is applied on the background thread just before sending; with no
-                // packer the content goes out unchanged.
-                request.Content = contentPacker(request.Content);
-
-                var response = await UploadFileWithTimeoutAsync<TResult>(_fileTransferClient, request).ConfigureAwait(false);
-
-                // TrySet rather than Set, so a source that is already completed does not throw
-                // here.
-                tcs.TrySetResult(response);
-            }
-            catch (Exception e)
-            {
-                tcs.TrySetException(e);
-            }
-        });
+        // The send runs on the thread pool through the throttled, time-limited upload, which
+        // routes every outcome into the completion source; the packer wraps the file content
+        // built there.
+        Task.Run(() => UploadFileWithTimeoutAsync(tcs, rawStream, md5, request, cancellationToken, contentPacker));
 
         return tcs.Task ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<Amazon.CloudDrive.Services.AmazonHttpResponse`1<TResult>> Amazon.CloudDrive.Services.CloudDrive.CloudDriveService::UploadFileWithTimeoutAsync(System.IO.Stream,System.String,System.Net.Http.HttpRequestMessage,System.Threading.CancellationToken,System.Func`2<System.Net.Http.HttpContent,System.Net.Http.HttpContent>)' is null.");
     }
@@ -888,105 +472,6 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
     #endregion
 
     #region Files and folders
-
-    public async Task<AmazonHttpResponse<Node>> SetFolderMetadata([NotNull] string nodeId, [NotNull] CloudDriveFolderMetadata metadata)
-    {
-        if (nodeId == null)
-        {
-            throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
-        }
-        if (metadata == null)
-        {
-            throw new ArgumentNullException("metadata", "[NullGuard] metadata is null.");
-        }
-
-        var path = await GetContentUrl("nodes/" + nodeId);
-
-        // Same PATCH shape as PatchNode, with the folder metadata as the body.
-        var patch = JsonConvert.SerializeObject(metadata);
-
-        return await path.TryPatchAsync<Node>(patch, _fileTransferClient);
-    }
-
-    public async Task<AmazonHttpResponse<Node>> CreateFolder([NotNull] CloudDriveFolderMetadata metadata, string localId = null)
-    {
-        if (metadata == null)
-        {
-            throw new ArgumentNullException("metadata", "[NullGuard] metadata is null.");
-        }
-
-        var path = await GetContentUrl("nodes");
-
-        path = path.AppendQueryParams(CloudDriveCreateNodeOptions.AllOptions);
-
-        var queryPath = path.AppendQueryParams(
-            new List<Tuple<string, object>>
-            {
-                new("localId", localId)
-            });
-
-        // ProducesMultiFormData == false, we don't want to use multipart
-        // on create folder.
-        return await queryPath.TryPostAsync<Node>(JsonConvert.SerializeObject(metadata), _fileTransferClient, false);
-    }
-
-    public async Task<AmazonHttpResponse<ListChildrenResponse>> ListChildren(
-        [NotNull] string parentNodeId,
-        string filters = null,
-        string startToken = null,
-        string sort = null,
-        int? limit = null,
-        string assetMapping = null,
-        bool? tempLink = null
-    )
-    {
-        if (parentNodeId == null)
-        {
-            throw new ArgumentNullException("parentNodeId", "[NullGuard] parentNodeId is null.");
-        }
-
-        var path = await GetContentUrl("nodes/" + parentNodeId + "/children");
-
-        // Do not, I repeat, DO NOT change the ordering of these! Amazon's API is case
-        // sensitive and they do not allow duplicates. They require filters to come
-        // before startToken or it will break, then it complains that because it broke,
-        // startToken is a duplicate parameter.
-        path = path.AppendQueryParams(CloudDriveNodeOptions.AllOptions);
-        path = path.AppendQueryParam("filters", filters);
-        path = path.AppendQueryParam("startToken", startToken);
-        path = path.AppendQueryParam("sort", sort);
-        path = path.AppendQueryParam("limit", limit);
-        path = path.AppendQueryParam("assetMapping", assetMapping);
-        path = path.AppendQueryParam("tempLink", tempLink);
-
-        return await path.TryGetResponseAsync<ListChildrenResponse>(_fileTransferClient);
-    }
-
-    public async Task<AmazonHttpResponse<ListNodesResponse>> ListNodes(
-        string filters = null,
-        string startToken = null,
-        string sort = null,
-        int? limit = null,
-        string assetMapping = null,
-        bool? tempLink = null
-    )
-    {
-        var path = await GetContentUrl("nodes");
-
-        // Do not, I repeat, DO NOT change the ordering of these! Amazon's API is case
-        // sensitive and they do not allow duplicates. They require filters to come
-        // before startToken or it will break, then it complains that because it broke,
-        // startToken is a duplicate parameter.
-        path = path.AppendQueryParams(CloudDriveNodeOptions.AllOptions);
-        path = path.AppendQueryParam("filters", filters);
-        path = path.AppendQueryParam("startToken", startToken);
-        path = path.AppendQueryParam("sort", sort);
-        path = path.AppendQueryParam("limit", limit);
-        path = path.AppendQueryParam("assetMapping", assetMapping);
-        path = path.AppendQueryParam("tempLink", tempLink);
-
-        return await path.TryGetResponseAsync<ListNodesResponse>(_fileTransferClient);
-    }
 
     #endregion
 }

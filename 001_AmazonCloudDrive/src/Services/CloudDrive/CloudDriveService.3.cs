@@ -7,13 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Reactive.Threading.Tasks;
 using JetBrains.Annotations;
-using Amazon.CloudDrive.Exceptions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Logging;
+using Amazon.CloudDrive.Services.ReUpdate.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static Amazon.CloudDrive.Logging.Log;
 using System.Security.Cryptography;
 using System.Reactive.Linq;
 
@@ -149,23 +147,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 // throws, _position keeps its old value.
                 set => _position = base.Position = value;
             }
-        }
-
-        /// <summary>
-        /// The larger of the customer and app limits, converted from KB/s to bytes/s. For example,
-        /// 512 and 256 give 512 * 1024 = 524288.
-        /// </summary>
-        private long _getMaxDownloadBytesPerSecond() => Math.Max(CustomerSettings.DownloadTransferKiloBytesPerSecond, _appSettings.NetworkThrottlingMaxDownloadTransferKiloBytesPerSecond) * 1024;
-
-        private long _getMaxUploadBytesPerSecond()
-        {
-            return Math.Max(CustomerSettings.UploadTransferKiloBytesPerSecond, _appSettings.NetworkThrottlingMaxUploadTransferKiloBytesPerSecond) * 1024;
-        }
-
-        private int _getMaxSleepTimeInMilliseconds()
-        {
-            // Seconds to milliseconds, so 5 becomes 5000.
-            return _appSettings.NetworkThrottlingMaxSleepTimeInSeconds * 1000;
         }
 
         public async Task<AmazonHttpResponse<Amazon.CloudDrive.Services.CloudDrive.Model.Node>> CreateFolder(

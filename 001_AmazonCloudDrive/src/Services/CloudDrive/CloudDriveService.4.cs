@@ -1,6 +1,6 @@
 using Amazon.Auth.Map;
-using Amazon.CloudDrive.Services.Cloud;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.ContentProps.Model;
 using JetBrains.Annotations;
 using Serilog;
 using Serilog.Events;
@@ -53,63 +53,5 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             return await response.TryReadAsAmazonResponseAsync<GetPreferencesResponse>().ConfigureAwait(false);
         }
 
-        /// <summary>
-        /// Fetches one page of node ids to be updated again. The request counter goes up before any
-        /// network work, so calls that throw are still counted.
-        /// </summary>
-        public async Task<AmazonHttpResponse<NodeIdListResponse>> GetReupdateList(string startToken, int limit)
-        {
-            // Added to track number of times this method is called
-            App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.RequestMade, 1);
-
-            var uri = await GetMetadataUrl("upload/node").ConfigureAwait(false);
-
-            // The start token pages through the list, and the limit caps each page. The final "V2"
-            // argument is sent on every call.
-            uri += BuildListQueryParameters(null, startToken, null, limit, null, null, "V2");
-
-            var request = CreateRequest(HttpMethod.Get, uri, new AmazonHttpRequestProperties { MethodName = HealthMetrics.Request.GetNodesToUpload });
-            var response = await Client.SendAsync(request).ConfigureAwait(false);
-
-            var results = await response.TryReadAsAmazonResponseAsync<NodeIdListResponse>().ConfigureAwait(false);
-
-            // On success the metric adds the number of nodes returned, not 1, so it totals fetched
-            // nodes across calls. A failure adds 1 per failed call.
-            if (results.IsSuccessStatusCode)
-            {
-                // Added to track the number of nodes Node Updater fetches from the API call              
-                App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.RequestSuccess, results.Data.Count);
-            }
-            else
-            {
-                // Added to track number of failures when making the list of the nodes that will be updated in the database.              
-                App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.RequestFailure, 1);
-            }
-
-            return results;
-        }
-
-        public async Task<AmazonHttpResponse<SearchKeyResponse>> GetSearchKey(SearchContext searchContext, string filter = null, SortOrder sortOrder = default, uint? limit = null)
-        {
-            // The search key URL is always built with a limit of 1, whatever limit the caller
-            // passes.
-            var uri = await CreateSearchKeyUrl(searchContext: searchContext, filter: filter, sortOrder: sortOrder, limit: 1).ConfigureAwait(false);
-
-            var request = CreateRequest(HttpMethod.Get, uri, new AmazonHttpRequestProperties { MethodName = HealthMetrics.Request.GetSearchKey });
-
-            var response = await Client.SendAsync(request).ConfigureAwait(false);
-
-            return await response.TryReadAsAmazonResponseAsync<SearchKeyResponse>().ConfigureAwait(false);
-        }
-
-        public async Task<AmazonHttpResponse<GetUsageResponse>> GetUsage()
-        {
-            var uri = await GetAccountUrl("usage").ConfigureAwait(false);
-            var request = CreateRequest(HttpMethod.Get, uri, new AmazonHttpRequestProperties { MethodName = HealthMetrics.Request.GetUsage });
-
-            var response = await Client.SendAsync(request).ConfigureAwait(false);
-
-            return await response.TryReadAsAmazonResponseAsync<GetUsageResponse>().ConfigureAwait(false);
-        }
     }
 }

@@ -8,24 +8,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 {
     public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpointsService
     {
-        /// <summary>
-        /// Asks the account endpoint for storage usage; errors come back inside the response rather
-        /// than as exceptions.
-        /// </summary>
-        public async Task<AmazonHttpResponse<GetUsageResponse>> GetUsage()
-        {
-            var url = await GetAccountUrl("usage").ConfigureAwait(false);
-
-            var request = CreateRequest(HttpMethod.Get, url, new AmazonHttpRequestProperties
-            {
-                MethodName = HealthMetrics.Request.GetUsage
-            });
-
-            var response = await Client.SendAsync(request).ConfigureAwait(false);
-            var amazonResponse = await response.TryReadAsAmazonResponseAsync<GetUsageResponse>().ConfigureAwait(false);
-
-            return amazonResponse;
-        }
 
         public async Task<AmazonHttpResponse<ListChildrenResponse>> ListChildren([AllowNull] string parentNodeId,
                                                                                  [AllowNull] string filters,

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.CloudDrive.Exceptions;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
@@ -11,26 +10,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive
     {
         #region Setup
 
-        public async Task<AmazonHttpResponse> SetupAccount()
-        {
-            var setupAccountUrl = await GetAccountUrl().ConfigureAwait(false);
-
-            // No request properties are passed, so this call carries no health-metrics method
-            // name, unlike the calls below.
-            var request = CreateRequest(HttpMethod.Post, setupAccountUrl);
-
-            // The account is activated with a fixed version and status; no caller input reaches
-            // this body.
-            request.Content = AddJsonObjectContent(new {version = "1.0.0", status = "ACTIVE"});
-
-            var response = await Client.SendAsync(request).ConfigureAwait(false);
-
-            return await response.TryReadAsAmazonResponseAsync().ConfigureAwait(false);
-        }
-
         public async Task<AmazonHttpResponse<SetupSourceResponse>> SetupSource(SetupSourceRequest requestObj)
         {
-            var setupSourceUrl = await GetAccountUrl(relativePath: "source").ConfigureAwait(false);
+            var setupSourceUrl = await GetAccountUrl(path: "source").ConfigureAwait(false);
 
             var request = CreateRequest(HttpMethod.Post, setupSourceUrl, new AmazonHttpRequestProperties()
             {

@@ -1,7 +1,5 @@
-using Amazon.CloudDrive.Core;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Services.Account;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using JetBrains.Annotations;
 using Newtonsoft.Json;

@@ -217,13 +217,6 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         return await AmazonHttpCall<GetAccountInfoResponse>(HttpMethod.Get, accountInfoUrl).ConfigureAwait(false);
     }
 
-    public async Task<AmazonHttpResponse<GetPreferencesResponse>> GetPreferences()
-    {
-        var url = await GetAccountUrl("dataUsagePreferences").ConfigureAwait(false);
-
-        return await AmazonHttpCall<GetPreferencesResponse>(HttpMethod.Get, url).ConfigureAwait(false);
-    }
-
     public async Task<AmazonHttpResponse<GetUsageResponse>> GetUsage()
     {
         var usageUrl = await GetAccountUrl("usage").ConfigureAwait(false);
@@ -231,21 +224,11 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         return await AmazonHttpCall<GetUsageResponse>(HttpMethod.Get, usageUrl).ConfigureAwait(false);
     }
 
-    public async Task<AmazonHttpResponse<SetupSourceResponse>> SetupSource(SetupSourceRequest requestObj)
-    {
-        if (requestObj == null) throw new ArgumentNullException(nameof(requestObj));
-        var url = await GetAccountUrl("sourceStatus").ConfigureAwait(false);
-
-        return await AmazonHttpCall<SetupSourceResponse, SetupSourceRequest>(HttpMethod.Post, url,
-                requestObj: requestObj)
-            .ConfigureAwait(false);
-    }
-
     public async Task<string> GetAccountUrl(string? path = null)
     {
         if (_domainProvider != null)
             return await _domainProvider
-                .GetHostName(path, DataEnvironment.Account, _customerSettings.ServiceEnvironment)
+                .GetHostName(path, DataEnvironment.Account, CustomerSettings.ServiceEnvironment)
                 .ConfigureAwait(false);
 
         return await GetAccountUrlV2(path).ConfigureAwait(false);
@@ -557,14 +540,9 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         return nextCheckpoint;
     }
 
-    async Task<AmazonHttpResponse<GetEndpointsResponse>> IEndpointsService.GetEndpoints()
-    {
-        return await _endpointsProvider.GetService().GetEndpoints().ConfigureAwait(false);
-    }
-
-    public CloudDriveService(IHttpClient client,
-        IHttpClient redirectedDownloadClient,
-        IHttpClient fileTransferClient,
+    public CloudDriveService(IHttpClient httpClient,
+        IHttpClient unauthenticatedUploadClient,
+        IHttpClient uploadClient,
         IAppSettings appSettings,
         IAppInfo appInfo,
         Mutable<ICustomerSettings> customerSettings,
@@ -572,13 +550,13 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         ILocalization localization,
         EndpointsProvider endpointsProvider,
         ILogger logger) :
-        base(client)
+        base(httpClient)
     {
-        if (redirectedDownloadClient == null)
-            throw new ArgumentNullException(nameof(redirectedDownloadClient));
-        if (fileTransferClient == null) throw new ArgumentNullException(nameof(fileTransferClient));
-        _redirectedDownloadClient = redirectedDownloadClient;
-        _fileTransferClient = fileTransferClient;
+        if (unauthenticatedUploadClient == null)
+            throw new ArgumentNullException(nameof(unauthenticatedUploadClient));
+        if (uploadClient == null) throw new ArgumentNullException(nameof(uploadClient));
+        _redirectedDownloadClient = unauthenticatedUploadClient;
+        _fileTransferClient = uploadClient;
 
         _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
         _appInfo = appInfo ?? throw new ArgumentNullException(nameof(appInfo));
@@ -614,5 +592,82 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
 
         return await AmazonHttpCall<GetNodeIdForLocalIdResponse>(HttpMethod.Get, getCollectionUrl)
             .ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// The account URL on the metadata endpoint: ".../account" or ".../account/PATH".
+    /// </summary>
+    private Task<string> GetAccountUrlV2(string? path)
+    {
+        return GetMetadataUrl(string.IsNullOrEmpty(path) ? "account" : "account/" + path.TrimStart('/'));
+    }
+
+    /// <summary>
+    /// A created node comes back in the legacy shape; on success the full node is read again by
+    /// its id, otherwise the failure is returned with the same fields.
+    /// </summary>
+    private async Task<AmazonHttpResponse<Node>> TryGetCompleteNode(AmazonHttpResponse<LegacyUploadResponseNode> response)
+    {
+        if (response.IsSuccessStatusCode && response.Data?.NodeId != null)
+        {
+            return await GetNode(response.Data.NodeId).ConfigureAwait(false);
+        }
+
+        return new AmazonHttpResponse<Node>
+        {
+            RequestUrl = response.RequestUrl,
+            RequestMethod = response.RequestMethod,
+            StatusCode = response.StatusCode,
+            ETag = response.ETag,
+            AmazonRequestId = response.AmazonRequestId,
+            Error = response.Error,
+            ErrorType = response.ErrorType,
+            ErrorDetails = response.ErrorDetails,
+            Data = response.Data
+        };
+    }
+
+    /// <summary>
+    /// Opens the content at url (optionally one byte range) through the authenticated transfer
+    /// client. A redirect to a signed address is followed once without the access token. Any
+    /// failure throws an AmazonHttpResponseException; on success the open stream owns the
+    /// response.
+    /// </summary>
+    private async Task<AmazonHttpResponse<ObservableStream>> DownloadFileWithProperties(string url,
+        IProgress<TransferProgress> progress, Type caller, long? byteFrom = null, long? byteTo = null,
+        CancellationToken cancellationToken = default)
+    {
+        var request = CreateRequest(HttpMethod.Get, url, new AmazonHttpRequestProperties { MethodName = HealthMetrics.Request.Download });
+        if (byteFrom != null || byteTo != null)
+        {
+            request.Headers.Range = new RangeHeaderValue(byteFrom ?? 0, byteTo);
+        }
+
+        var response = await _fileTransferClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
+        if ((int)response.StatusCode >= 300 && (int)response.StatusCode <= 399 && response.Headers.Location != null)
+        {
+            var redirect = new HttpRequestMessage(HttpMethod.Get, response.Headers.Location);
+            redirect.Headers.Range = request.Headers.Range;
+            response.Dispose();
+            response = await _redirectedDownloadClient.SendAsync(redirect, cancellationToken).ConfigureAwait(false);
+        }
+
+        if (!response.IsSuccessStatusCode)
+        {
+            var error = await response.TryReadAsAmazonResponseAsync().ConfigureAwait(false);
+            error.ErrorDetails ??= caller.Name;
+            throw error.ToException();
+        }
+
+        var content = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
+        return new AmazonHttpResponse<ObservableStream>
+        {
+            RequestUrl = response.RequestMessage?.RequestUri?.ToString(),
+            RequestMethod = response.RequestMessage?.Method?.ToString(),
+            StatusCode = response.StatusCode,
+            ETag = response.Headers.ETag?.ToString(),
+            AmazonRequestId = response.Headers.GetValue(UploadHeaderRequestId),
+            Data = new ObservableStream(new DownloadStream(content, response), true)
+        };
     }
 }

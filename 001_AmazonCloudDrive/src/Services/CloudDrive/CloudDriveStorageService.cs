@@ -14,7 +14,7 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Helpers.SupportedContentTypes;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.Events.Events;
+using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FileSystem.Model;

@@ -6,22 +6,18 @@ using System.Net.Http;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Akavache;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Properties;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
-using Amazon.CloudDrive.ViewModels;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.CloudDrive;
 using JetBrains.Annotations;
 using System.Reactive;
 using Splat;
 using System.Linq.Expressions;
-using Amazon.CloudDrive.Services.Weblab.TreatmentQueries;
 using System.Reactive.Subjects;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
@@ -228,7 +224,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             return new Node { Name = string.Empty, NodeId = null, Kind = "FOLDER", IsRoot = true };
         }
 
-        [return: CanBeNull]
+        [CanBeNull]
         public async Task<Node> GetNodeByNameAndParentIfExists(string name, Node parentNode, string nodeKind)
         {
             // Only cached nodes that are still alive are searched. A miss falls back to the
@@ -418,7 +414,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
         // Get the parent node of the specified child id. This method checks the child's parents for one that matches "kind" and "status" (if specified).
         // Clients should call this method with ConfigureAwait(false)
-        [return: ItemCanBeNull]
+        [ItemCanBeNull]
         public async Task<Node> GetParent(string childNodeId, string nodeKind = "FOLDER", string status = null, NodeSource source = NodeSource.NetworkIfNotInDatabase)
         {
             var node = await GetNode(childNodeId, source).ConfigureAwait(false);
@@ -497,7 +493,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         }
 
         // Clients should call this method with ConfigureAwait(false)
-        public async Task<(List<Node> nodes, string nextToken)> GetChildrenPaginated(
+        public async Task<(List<Node> Children, string NextToken)> GetChildrenPaginated(
             string nodeId,
             string nodeKind = null,
             string status = "AVAILABLE",

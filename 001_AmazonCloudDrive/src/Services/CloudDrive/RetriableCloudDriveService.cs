@@ -111,7 +111,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
         public Task<AmazonHttpResponse<Node>> MoveNode(string fromParentId, string toParentId, string nodeId,
             CloudDriveConflictResolution conflictResolution) =>
-            Retriable(() => _base.MoveNode(fromParentId, toParentId, nodeId, conflictResolution));
+            Retriable(() => _base.MoveNode(toParentId: toParentId, fromParentId: fromParentId, nodeId: nodeId, conflictResolutionType: conflictResolution));
 
         public Task<AmazonHttpResponse<Node>> TrashNode(string nodeId, bool recurse = true) =>
             Retriable(() => _base.TrashNode(nodeId, recurse));

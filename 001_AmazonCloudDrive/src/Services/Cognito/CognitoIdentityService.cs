@@ -245,7 +245,7 @@ namespace Amazon.CloudDrive.Services.Cognito.Models
         /// <summary>
         /// The Unix timestamp in seconds.
         /// </summary>
-        [JsonConverter(typeof(Helpers.UnixDateTimeConverter))]
+        [JsonConverter(typeof(Newtonsoft.Json.Converters.UnixDateTimeConverter))]
         public DateTimeOffset Expiration { get; set; }
 
         public string SecretKey { get; set; }

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Models;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Photos.Model;
 using Amazon.CloudDrive.Services.Weblab;

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.Diagnostics.Logging;
 using ReactiveUI;
 
 namespace Amazon.CloudDrive.Services.Thumbnails

@@ -1,5 +1,4 @@
 using System.IO;
-using Amazon.CloudDrive.Diagnostics.Logging;
 
 namespace Amazon.CloudDrive.Services.Thumbnails
 {

@@ -1,7 +1,6 @@
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.Events;
-using Amazon.CloudDrive.Services.CommonMessages;
 using NullGuard;
 using ReactiveUI;
 using Serilog.Events;

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Amazon.CloudDrive.Services.Requests;
 
 namespace Amazon.CloudDrive.Services.CloudDrive.Model
 {
