@@ -19,6 +19,7 @@ using Amazon.CloudDrive.Workers;
 using DynamicData;
 using JetBrains.Annotations;
 using Serilog;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Services.Photos
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Services.Quota
 {

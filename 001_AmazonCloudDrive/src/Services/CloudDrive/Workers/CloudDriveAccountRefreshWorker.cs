@@ -14,6 +14,7 @@ using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.Workers;
 using Serilog.Events;
 using AccountInfo = Amazon.CloudDrive.Infrastructure.AccountInfo;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Services.CloudDrive.Workers
 {
