@@ -1,3 +1,4 @@
+using Akavache;
 using System;
 using System.Collections.Generic;
 using System.Linq;
