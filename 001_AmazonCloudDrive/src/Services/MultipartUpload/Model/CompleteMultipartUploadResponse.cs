@@ -7,7 +7,7 @@ namespace Amazon.CloudDrive.Services.MultipartUpload.Model
         /// <summary>
         /// A MultipartUploadStatus wire value; joining may still be in progress (UPLOAD_COMPLETING).
         /// </summary>
-        [JsonProperty("status")]
+        [JsonProperty("uploadStatus")]
         public string Status { get; set; }
     }
 }
