@@ -22,7 +22,7 @@ public interface ISettingsDatabase
     /// <summary>
     /// Returns defaultValue when the key is missing.
     /// </summary>
-    [return: CanBeNull]
+    [CanBeNull]
     public T Get<T>( string name, [CanBeNull] T defaultValue = default );
 
     public bool Set<T>( string name, [CanBeNull] T value );

@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.Data;
 
 namespace Amazon.CloudDrive.Database
 {

@@ -1,8 +1,4 @@
 using System;
-using Amazon.CloudDrive.Data;
-using Amazon.CloudDrive.Model;
-using Amazon.CloudDrive.Transfer;
-using Amazon.CloudDrive.Transfer.Nodes;
 using Autofac;
 using Force.DeepCloner;
 using JetBrains.Annotations;

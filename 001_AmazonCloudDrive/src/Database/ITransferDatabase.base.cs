@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using Amazon.CloudDrive.Data;
-using Amazon.CloudDrive.Transfer;
 using DynamicData;
 using JetBrains.Annotations;
 using SQLite;

@@ -1,6 +1,3 @@
-using Amazon.CloudDrive.Data;
-using Amazon.CloudDrive.Model;
-using Amazon.CloudDrive.Transfer;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Database;

@@ -3,7 +3,7 @@ using Amazon.CloudDrive.StartupTasks;
 using Autofac.Core;
 using JetBrains.Annotations;
 using Serilog;
-using HealthMetrics = Amazon.CloudDrive.Diagnostics.HealthMetrics;
+using HealthMetrics = Amazon.CloudDrive.HealthMetrics;
 
 namespace Amazon.CloudDrive.Workflow
 {

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Diagnostics;
-using HealthMetrics = Amazon.CloudDrive.Diagnostics.HealthMetrics;
+using HealthMetrics = Amazon.CloudDrive.HealthMetrics;
 
 namespace Amazon.CloudDrive.Workflow
 {

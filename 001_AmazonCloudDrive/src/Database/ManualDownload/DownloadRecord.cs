@@ -48,7 +48,7 @@ namespace Amazon.CloudDrive.Database.ManualDownload
             }
         }
 
-        [Column("path"), Indexed("IX_path")]
+        [Column("path"), Indexed(Name = "IX_path")]
         public string Path { get; set; }
 
         [Column("size")]
@@ -62,7 +62,7 @@ namespace Amazon.CloudDrive.Database.ManualDownload
         [Column("modified_date")]
         public DateTimeOffset ModifiedDate { get; set; }
 
-        [Column("status"), Indexed("IX_status")]
+        [Column("status"), Indexed(Name = "IX_status")]
         public TransferStatus Status { get; set; }
 
         [Column("status_changed")]
@@ -83,7 +83,7 @@ namespace Amazon.CloudDrive.Database.ManualDownload
         [Column("error_code")]
         public TransferError ErrorCode { get; set; }
 
-        [Column("parent_path"), Indexed("IX_downloads_parent_path")]
+        [Column("parent_path"), Indexed(Name = "IX_downloads_parent_path")]
         public string ParentPath { get; set; }
 
         [Column("is_expanded")]

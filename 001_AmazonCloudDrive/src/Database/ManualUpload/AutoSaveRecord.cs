@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Equality;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Newtonsoft.Json;

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Security ;
 using System.Text;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.Models;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Helpers.SupportedContentTypes;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
@@ -16,14 +15,14 @@ using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Weblab;
-using Amazon.Common.DotNetCommon ;
 using Newtonsoft.Json;
 using Serilog;
 using Splat;
 using SQLite;
 using ILogger = Serilog.ILogger;
 using static Amazon.CloudDrive.Database.ManualUpload.ManualUploadDatabase;
-using HealthMetrics = Amazon.CloudDrive.Diagnostics.HealthMetrics;
+using HealthMetrics = Amazon.CloudDrive.HealthMetrics;
+using Amazon.CloudDrive.Services.CloudDrive;
 
 namespace Amazon.CloudDrive.Database.ManualUpload {
     /// <summary>

@@ -6,7 +6,7 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive;
-using HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 using JetBrains.Annotations;
 using SQLite;
 
@@ -56,7 +56,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         /// Path, DestinationNodeId and ScheduleId together form the unique index UIX_upload_record,
         /// so the same file may be queued once per destination and schedule.
         /// </summary>
-        [Column("path"), Indexed("UIX_upload_record", 1, true), Indexed("IX_uploads_path")]
+        [Column("path"), Indexed("UIX_upload_record", 1, Unique = true), Indexed(Name = "IX_uploads_path")]
         public string Path { get; set; }
 
         [Column("edited_path")]
@@ -81,7 +81,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         [Column("size")]
         public long Size { get; set; }
 
-        [Column("status"), Indexed("IX_uploads_status")]
+        [Column("status"), Indexed(Name = "IX_uploads_status")]
         public TransferStatus Status { get; set; }
 
         [Column("status_changed")]
@@ -102,7 +102,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         [Column("error_code")]
         public TransferError ErrorCode { get; set; }
 
-        [Column("destination_node_id"), Indexed("UIX_upload_record", 2, true)]
+        [Column("destination_node_id"), Indexed("UIX_upload_record", 2, Unique = true)]
         public string DestinationNodeId { get; set; }
 
         [Column("local_id")]
@@ -121,7 +121,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         /// Rows written without a schedule default to "ManualUpload", the value IsAutoSave treats
         /// as a manual upload.
         /// </summary>
-        [Column("schedule_id"), Indexed("UIX_upload_record", 3, true), Indexed("IX_uploads_schedule_id")]
+        [Column("schedule_id"), Indexed("UIX_upload_record", 3, Unique = true), Indexed(Name = "IX_uploads_schedule_id")]
         [Default("ManualUpload")]
         public string ScheduleId { get; set; }
 
@@ -130,7 +130,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
         /// </summary>
         public bool IsSuspended => SuspendedReason != UploadSuspendedReason.None;
 
-        [Column("suspended_reason"), Default(UploadSuspendedReason.None), Indexed("IX_upload_suspended", 1, false)]
+        [Column("suspended_reason"), Default(UploadSuspendedReason.None), Indexed("IX_upload_suspended", 1, Unique = false)]
         public UploadSuspendedReason SuspendedReason { get; set; }
 
         [CanBeNull]

@@ -5,7 +5,7 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
-using HealthMetrics;
+using static Amazon.CloudDrive.HealthMetrics;
 using SQLite;
 
 namespace Amazon.CloudDrive.Database.ManualUpload

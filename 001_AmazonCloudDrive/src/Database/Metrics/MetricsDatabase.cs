@@ -4,8 +4,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using Amazon.CloudDrive.Cache;
-using Amazon.CloudDrive.Data;
 using Amazon.CloudDrive.Diagnostics;
 using JetBrains.Annotations;
 using SQLite;

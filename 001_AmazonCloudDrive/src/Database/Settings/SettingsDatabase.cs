@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Text;
-using Amazon.CloudDrive.Data;
 using Amazon.CloudDrive.Helpers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;

@@ -3,7 +3,6 @@ using ReactiveUI;
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 
 namespace Amazon.CloudDrive.Infrastructure.State

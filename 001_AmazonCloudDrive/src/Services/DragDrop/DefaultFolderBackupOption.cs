@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Amazon.CloudDrive.ExternalSettings;
 using Amazon.CloudDrive.Services.Enumeration;
 using Amazon.CloudDrive.Services.Schedules;
 using JetBrains.Annotations;

@@ -4,7 +4,6 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
 using JetBrains.Annotations;
-using ProcessingFilter = Amazon.CloudDrive.Services.ManualUpload.ProcessingFilter;
 
 namespace Amazon.CloudDrive.Services.Enumeration;
 

@@ -9,7 +9,7 @@ using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.ManualUpload;
-using Amazon.CloudDrive.Services.Scheduler;
+using static Amazon.CloudDrive.Services.Scheduler;
 using Amazon.CloudDrive.Services.Schedules;
 
 namespace Amazon.CloudDrive.Services.Enumeration;

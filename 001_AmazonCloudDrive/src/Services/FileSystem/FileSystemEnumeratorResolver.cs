@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.Services.Sync.FileSystem.Enumerators;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FileSystem

@@ -7,7 +7,6 @@ using AppKit;
 using Autofac;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
-using Amazon.CloudDrive.Properties;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Events;

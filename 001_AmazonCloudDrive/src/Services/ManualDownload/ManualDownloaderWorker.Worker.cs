@@ -15,10 +15,10 @@ using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
-using Amazon.CloudDrive.Services.Node;
 using Amazon.CloudDrive.UI.Helpers;
 using Amazon.CloudDrive.Workers;
 using Serilog.Events;
+using Amazon.CloudDrive.Services.CloudDrive;
 
 namespace Amazon.CloudDrive.Services.ManualDownload
 {

@@ -1,9 +1,14 @@
+using System;
+using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Services.ManualUpload.UploadStrategy;
+
 namespace Amazon.CloudDrive.Services.ManualUpload
 {
     /// <summary>
-    /// Empty marker interface for manual upload contexts.
+    /// Hands out upload slots in parallel; StopEnumerating ends enumeration before disposal.
     /// </summary>
-    public interface IManualUploadContext
+    public interface IManualUploadContext : IParallelEnumerator<Slot>, IDisposable
     {
+        void StopEnumerating();
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.ManualUpload.Models;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.ManualUpload.UploadStrategy;
 using JetBrains.Annotations;

@@ -7,10 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Database.Enumeration;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.ManualUpload.UploadRecordViews;
-using Amazon.CloudDrive.Database.Views;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -21,13 +18,11 @@ using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
-using Amazon.CloudDrive.UI.Schedules;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;
 using Serilog;
 using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
-using static Amazon.CloudDrive.Services.FileSystem.FileSystemExtensions;
-using static Amazon.CloudDrive.ServiceConstants;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Services.Schedules
 {

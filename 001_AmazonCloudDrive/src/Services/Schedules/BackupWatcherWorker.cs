@@ -17,6 +17,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Services.Schedules {
     /// <summary>

@@ -1,11 +1,5 @@
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics.Xray.Models;
-using Amazon.CloudDrive.Diagnostics.Xray.Models.ScheduleStats;
-using Amazon.CloudDrive.Diagnostics.Xray.Models.ScheduleStats.Scheduled;
-using Amazon.CloudDrive.Diagnostics.Xray.Models.ScheduleStats.Watchers;
-using Amazon.CloudDrive.Diagnostics.Xray.Models.TransferStats;
-using Amazon.CloudDrive.Diagnostics.Xray.Models.TransferStats.Scheduled;
-using Amazon.CloudDrive.Diagnostics.Xray.Models.TransferStats.Shared;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 {

@@ -6,17 +6,14 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.Sync;
 using Amazon.CloudDrive.Diagnostics.Xray;
 using Amazon.CloudDrive.Diagnostics.Xray.Models;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
-using Amazon.CloudDrive.Properties;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
-using Amazon.Drive;
 using JetBrains.Annotations;
 using NullGuard;
 using Serilog;
@@ -27,6 +24,7 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.UI;
 using Newtonsoft.Json.Linq;
 using Amazon.CloudDrive.UI.Intents;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 {

@@ -13,6 +13,7 @@ using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.UI.Intents;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 {

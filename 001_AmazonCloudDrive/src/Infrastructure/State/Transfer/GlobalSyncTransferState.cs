@@ -14,6 +14,7 @@ using Newtonsoft.Json.Linq;
 using Serilog;
 using JetBrains.Annotations;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 {

@@ -16,6 +16,7 @@ using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 {

@@ -24,7 +24,7 @@ using ReactiveUI;
 using Serilog;
 using Splat;
 using ILogger = Serilog.ILogger;
-using Pivots = HealthMetrics.ComponentLevel.Pivots;
+using Amazon.CloudDrive.Diagnostics;
 
 namespace Amazon.CloudDrive.Infrastructure.State.Workers
 {

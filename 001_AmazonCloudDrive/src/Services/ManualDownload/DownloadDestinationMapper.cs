@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using JetBrains.Annotations;
+using Serilog;
+
+namespace Amazon.CloudDrive.Services.ManualDownload
+{
+    /// <summary>
+    /// Maps a cloud node to the local path it is downloaded to: its local name inside the folder
+    /// its parent is downloaded to.
+    /// </summary>
+    public class DownloadDestinationMapper
+    {
+        private readonly ILogger _logger;
+
+        public DownloadDestinationMapper([NotNull] ILogger logger)
+        {
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+        }
+
+        public string GetLocalPathForNode([NotNull] string parentPath, [NotNull] Node node)
+        {
+            var localPath = Path.Combine(parentPath, node.Name.GetLocalName());
+            _logger.Verbose("Node {nodeId} maps to {path}", node.NodeId, localPath);
+            return localPath;
+        }
+    }
+}
