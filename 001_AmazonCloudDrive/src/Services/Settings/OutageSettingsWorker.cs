@@ -9,13 +9,12 @@ using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
 using Amazon.Diagnostics;
-using Amazon.Metrics;
-using Amazon.Photos.Mobile.Pal.Core;
 using Serilog;
 using Serilog.Events;
 using Amazon.Auth.Map;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.Settings
 {
