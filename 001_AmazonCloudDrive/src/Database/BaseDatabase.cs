@@ -13,7 +13,7 @@ namespace Amazon.CloudDrive.Database
     /// <summary>
     /// One SQLite file behind one connection. Every access runs under the database's write lock, and
     /// a busy or locked database is retried before the failure is wrapped in
-    /// DatabaseRetryFailedException. The schema version is kept in PRAGMA user_version and raised one
+    /// DatabaseRetryFailedException. The schema version is kept in the settings table and raised one
     /// MigrateDatabase step at a time up to LatestDatabaseVersion.
     /// </summary>
     public abstract class BaseDatabase
@@ -21,6 +21,7 @@ namespace Amazon.CloudDrive.Database
         public const string InMemoryDatabase = ":memory:";
 
         private const int DefaultRetries = 5;
+        private const string DatabaseVersionSetting = "DatabaseVersion";
         private static readonly TimeSpan DefaultWriteLockTimeout = TimeSpan.FromSeconds(600);
         private static readonly TimeSpan RetryDelay = TimeSpan.FromMilliseconds(100);
 
@@ -43,14 +44,16 @@ namespace Amazon.CloudDrive.Database
 
             lock (_writeLock)
             {
-                var version = _connection.ExecuteScalar<int>("pragma user_version");
+                var version = _connection.GetTableInfo("settings").Count == 0
+                    ? 0
+                    : GetSetting(0, DatabaseVersionSetting);
                 while (version < LatestDatabaseVersion)
                 {
                     var from = version;
                     MigrateDatabase(from, step => _connection.RunInTransaction(() =>
                     {
                         version = step(_connection);
-                        _connection.Execute($"pragma user_version = {version}");
+                        _connection.InsertOrReplace(new SettingRecord { Name = DatabaseVersionSetting, Type = typeof(int).FullName, Value = JsonConvert.SerializeObject(version) });
                     }));
                     if (version <= from)
                         throw new InvalidOperationException($"{GetType().Name}: no migration from version {from}");
