@@ -12,7 +12,7 @@ namespace Amazon.CloudDrive.Diagnostics
         /// Asynchronously sends metric batches to Sushi.
         /// </summary>
         /// <param name="metrics">Metrics to be uploaded.</param>
-        /// <returns>Success of sending metrics to sushi and the total number of requests and failed requests.</returns>
-        Task<(bool success, int totalRequests, int failedRequests)> SendMetricBatchesAsync(IEnumerable<BusinessMetricEvent> metrics);
+        /// <returns>Success of sending metrics to sushi, the number of events processed and the number sent.</returns>
+        Task<(bool success, int eventsProcessed, int eventsSent)> SendMetricBatchesAsync(IEnumerable<BusinessMetricEvent> metrics);
     }
 }

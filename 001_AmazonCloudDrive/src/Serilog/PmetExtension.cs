@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Diagnostics.Sinks;
 using Amazon.Diagnostics.Spectator.Shared;
 using Serilog.Configuration;

@@ -14,6 +14,12 @@ public class AmazonLogSink : RollingFileSink<LogEvent>, IAmazonLogs
 {
     private readonly Amazon.Diagnostics.Spectator.Shared.LogUploader _logUploader;
 
+    public AmazonLogSink(string path, Amazon.Diagnostics.Spectator.Shared.LogUploader logUploader, ITextFormatter textFormatter, long? fileSizeLimitBytes, int? retainedFileCountLimit, Encoding? encoding)
+        : base(path, textFormatter, fileSizeLimitBytes, retainedFileCountLimit, encoding)
+    {
+        _logUploader = logUploader ?? throw new ArgumentNullException(nameof(logUploader));
+    }
+
     protected override FileSink CreateNewFileSink(string path, ITextFormatter textFormatter, long? fileSizeLimitBytes, Encoding? encoding = null, Action? fileSizeLimitExceededCallBack = null)
     {
         return new AmazonLogFileSink(path, textFormatter, fileSizeLimitBytes, encoding, fileSizeLimitExceededCallBack);

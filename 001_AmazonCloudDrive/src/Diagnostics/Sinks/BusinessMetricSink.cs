@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Serilog.Debugging;
+using Serilog.Formatting.Json;
 
 namespace Amazon.CloudDrive.Diagnostics.Sinks;
 
@@ -11,6 +12,16 @@ public class BusinessMetricSink : RollingFileSink<BusinessMetricEvent>
 {
     private readonly BusinessMetricUploader _businessMetricUploader;
     private readonly IDisposable? _unsubscribeTimer;
+
+    /// <summary>
+    /// Each event is one JSON line; the closed files are sent every SendBusinessMetricsTimeInSeconds.
+    /// </summary>
+    public BusinessMetricSink(string path, long fileSizeLimit, int retainedFileCountLimit, BusinessMetricUploader businessMetricUploader, TickTockTimer timer, IAppSettings appSettings)
+        : base(path, new JsonFormatter(), fileSizeLimit, retainedFileCountLimit)
+    {
+        _businessMetricUploader = businessMetricUploader ?? throw new ArgumentNullException(nameof(businessMetricUploader));
+        _unsubscribeTimer = timer.TickEvery(() => TimeSpan.FromSeconds(appSettings.SendBusinessMetricsTimeInSeconds), _ => SendLogsForProcessing(), null, DateTimeOffset.Now);
+    }
     /// <summary>
     /// The base sink is disposed first, then the timer subscription.
     /// </summary>

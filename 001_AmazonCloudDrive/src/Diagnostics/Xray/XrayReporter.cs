@@ -7,7 +7,6 @@ using Amazon.CloudDrive.Services;
 using Amazon.Diagnostics.Spectator.Shared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Amazon.CloudDrive.DeviceClients;
 using Foundation;
 using Newtonsoft.Json.Serialization;
 

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Diagnostics;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.Workers;

@@ -4,7 +4,9 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Weblab.Model;
+using Amazon.Auth.Map;
 using JetBrains.Annotations;
+using Serilog;
 
 namespace Amazon.CloudDrive.Services.Weblab
 {
@@ -17,6 +19,15 @@ namespace Amazon.CloudDrive.Services.Weblab
         private readonly IBackoffStrategy _fixedDelayBackoffStrategy;
         private readonly int _maxRetries;
         private readonly Func<int> _maxBackoffInSeconds;
+
+        public RetriableWeblabService(IWeblabService weblabService, IAppSettings appSettings, ILogger logger, INetworkDetector network, IAppStatus appStatus)
+            : base(appSettings, logger, network, appStatus)
+        {
+            _weblabService = weblabService ?? throw new ArgumentNullException(nameof(weblabService));
+            _maxRetries = appSettings.WeblabMaxRetries;
+            _maxBackoffInSeconds = () => appSettings.WeblabMaxBackoffInSeconds;
+            _fixedDelayBackoffStrategy = new FixedDelayBackoffStrategy(() => TimeSpan.FromMilliseconds(appSettings.WeblabRetryFixedDelayInMilliseconds));
+        }
 
         public Task<AmazonHttpResponse<GetWeblabAssignmentsResponse>> GetWeblabAssignments(
 			[NotNull] IEnumerable<string> weblabs)

@@ -1,4 +1,4 @@
-using Amazon.CloudDrive.Diagnostics.HealthMetrics;
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.Workers;
 using Amazon.Weblab.Client;
@@ -300,12 +300,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             {
                 // Subject runs observers synchronously on the refresh task's thread, so a slow
                 // observer delays that experiment's refresh.
-                TreatmentChanges.OnNext(new TreatmentChange
-                {
-                    Experiment = experiment,
-                    PreviousTreatment = previousTreatment,
-                    NewTreatment = newTreatment
-                });
+                TreatmentChanges.OnNext(new TreatmentChange(experiment, previousTreatment, newTreatment));
             }
         }
 

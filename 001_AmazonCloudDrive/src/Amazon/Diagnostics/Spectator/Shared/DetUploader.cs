@@ -56,7 +56,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
         /// <summary>
         /// Null throws here; otherwise the file is handled by the FileInfo overload.
         /// </summary>
-        public async Task<(bool result, HttpRequestMessage? request, HttpResponseMessage? response)> Upload(string filePath)
+        public async Task<(bool success, HttpRequestMessage? commandData, HttpResponseMessage? result)> Upload(string filePath)
         {
             if (filePath is null)
             {
@@ -73,7 +73,7 @@ namespace Amazon.Diagnostics.Spectator.Shared
         /// but a null response.
         /// </summary>
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
-        public virtual async Task<(bool result, HttpRequestMessage? request, HttpResponseMessage? response)>
+        public virtual async Task<(bool Success, HttpRequestMessage? RequestMessage, HttpResponseMessage? ResponseMessage)>
             Upload(FileInfo fileInfo)
         {
             if (fileInfo is null)
