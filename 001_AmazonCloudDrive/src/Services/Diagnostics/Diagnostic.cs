@@ -33,7 +33,7 @@ namespace Amazon.CloudDrive.Services.Diagnostics
             catch (Exception ex)
             {
                 App.Logger.Error(ex.Message);
-                App.AddHealthMetric(HealthMetrics.Performance.CreateCounterError, 1, metricLevel: LogEventLevel.Information);
+                App.AddHealthMetric(HealthMetrics.Performance.CreateCounterError, 1, level: LogEventLevel.Information);
                 result = null;
             }
 
