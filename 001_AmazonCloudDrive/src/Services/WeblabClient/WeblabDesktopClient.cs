@@ -111,6 +111,15 @@ namespace Amazon.CloudDrive.Services.WeblabClient
                     .WithTimeout(TimeSpan.FromSeconds(_appSettings.WeblabNativeClientInitTimeoutInSeconds))
                     .BuildAsync();
 
+                // The --weblab=NAME:TREATMENT start options win over the treatments served.
+                foreach (var weblabOverride in App.WeblabOverrides)
+                {
+                    if (Enum.TryParse(weblabOverride.Value, out WeblabTreatment overrideTreatment))
+                    {
+                        _nativeClient.SetLocalOverride(weblabOverride.Key, (int)overrideTreatment);
+                    }
+                }
+
                 stopwatch.Stop();
                 var initTime = stopwatch.Elapsed.TotalSeconds;
 
@@ -187,7 +196,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             // Required because other components might call this method even when the client is disabled.
             if (!_isEnabled)
             {
-                return WeblabTreatment.C;
+                return WeblabTreatment.Control;
             };            
 
             // The cache is filled only while enabled, so a hit skips the native call.
@@ -251,7 +260,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
                 // Error code -3 yields control; every other native error propagates to the caller.
                 if (ex.ErrorCode == -3)
                 {
-                    return WeblabTreatment.C;
+                    return WeblabTreatment.Control;
                 }
 
                 throw;
@@ -276,7 +285,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             var treatmentChanged = false;
             // Stays C when nothing was cached, so the first notification for an experiment always
             // reports C as previous.
-            var previousTreatment = WeblabTreatment.C;
+            var previousTreatment = WeblabTreatment.Control;
 
             // Check if treatment has actually changed
             if (_treatmentCache.TryGetValue(experimentId, out var cachedTreatment))
