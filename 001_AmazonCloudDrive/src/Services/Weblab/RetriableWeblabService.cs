@@ -7,6 +7,7 @@ using Amazon.CloudDrive.Services.Weblab.Model;
 using Amazon.Auth.Map;
 using JetBrains.Annotations;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.Weblab
 {
