@@ -56,7 +56,7 @@ namespace Amazon.Diagnostics.Spectator.Shared.Sinks
                 throw new ArgumentNullException(nameof(output));
             }
 
-            var obp = OutputProperties.GetOutputProperties(logEvent);
+            var obp = GetOutputProperties(logEvent);
 
             foreach (var token in _outputTemplate.Tokens)
             {
@@ -96,6 +96,22 @@ namespace Amazon.Diagnostics.Spectator.Shared.Sinks
 
                 token.Render(obp, output, _formatProvider);
             }
+        }
+
+        /// <summary>
+        /// The event's properties plus the output-only ones (Message, Timestamp, NewLine,
+        /// Exception), as Serilog's OutputProperties.GetOutputProperties gave them before Serilog 3.
+        /// </summary>
+        private IReadOnlyDictionary<string, LogEventPropertyValue> GetOutputProperties(LogEvent logEvent)
+        {
+            var properties = new Dictionary<string, LogEventPropertyValue>(logEvent.Properties)
+            {
+                [OutputProperties.MessagePropertyName] = new LiteralStringValue(logEvent.RenderMessage(_formatProvider)),
+                [OutputProperties.TimestampPropertyName] = new ScalarValue(logEvent.Timestamp),
+                [OutputProperties.NewLinePropertyName] = new LiteralStringValue(Environment.NewLine),
+                [OutputProperties.ExceptionPropertyName] = new LiteralStringValue(logEvent.Exception == null ? "" : logEvent.Exception + Environment.NewLine),
+            };
+            return properties;
         }
     }
 
