@@ -30,6 +30,23 @@ namespace Amazon.CloudDrive.Services
         private readonly Random _random = new Random();
 
         /// <summary>
+        /// The aggregator is made here with this service's aggregation windows, and is owned (and
+        /// disposed on ShutDown) by this service.
+        /// </summary>
+        public MinervaHealthMetricService(IAmazonMinerva amazonMinerva, IMetadataConverter metadataConverter, IMetadataProvider metadataProvider,
+            Func<Func<Enum, TimeSpan>, MinervaMetricAggregator> aggregatorFactory, ILogger logger, IAppSettings appSettings, IMetricsDenier metricsDenier)
+        {
+            _amazonMinerva = amazonMinerva ?? throw new ArgumentNullException(nameof(amazonMinerva));
+            _metadataConverter = metadataConverter ?? throw new ArgumentNullException(nameof(metadataConverter));
+            _metadataProvider = metadataProvider ?? throw new ArgumentNullException(nameof(metadataProvider));
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
+            _metricsDenier = metricsDenier ?? throw new ArgumentNullException(nameof(metricsDenier));
+            _longAggregator = aggregatorFactory(AggregationTimeSelector);
+            _longAggregator.AggregationComplete += LongAggregatorOnAggregationComplete;
+        }
+
+        /// <summary>
         /// Gets or sets sampling rate on client.
         /// </summary>
         public bool ClientSideSampling { get; set; }
