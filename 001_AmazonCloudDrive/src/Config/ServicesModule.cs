@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using Amazon.CloudDrive.Diagnostics.Metrics;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
-using Amazon.CloudDrive.Diagnostics.Metrics.Minerva.HealthMetrics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.AutoFixError;
@@ -51,6 +50,8 @@ public class ServicesModule : Module
         _ = builder.RegisterType<ManualUploadContext>().As<IManualUploadContext>();
         _ = builder.RegisterType<UpsellAvailabilityService>().As<IUpsellAvailabilityService>().SingleInstance();
 
+        _ = builder.RegisterType<FilesSyncDatabase>().As<IFilesSyncDatabase>().SingleInstance();
+        _ = builder.RegisterMutable<IFilesSyncDatabase>().SingleInstance();
         _ = builder.RegisterType<FilesSyncStorageService>().As<IFilesSyncStorageService>().SingleInstance();
         _ = builder.RegisterType<FilesSyncMetadata>().As<IFilesSyncMetadata>().SingleInstance();
         _ = builder.RegisterType<SyncPathMapper>().As<ISyncPathMapper>().SingleInstance();
