@@ -1,5 +1,4 @@
 using AppKit;
-using System.NumericsX;
 
 namespace Amazon.CloudDrive.UI
 {

@@ -2,7 +2,6 @@ using Amazon.CloudDrive.Diagnostics.Logging;
 using Amazon.CloudDrive.Infrastructure.State;
 using Amazon.CloudDrive.Resources.Localization;
 using AppKit;
-using System.NumericsX;
 
 namespace Amazon.CloudDrive.UI
 {

@@ -17,7 +17,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 	/// window. The window, its view controller and its view model are created together in
 	/// InternalShow.
 	/// </summary>
-	public class PreferencesWindowService : WindowServiceBase<PreferencesViewModel>, IPreferencesWindowService
+	public class PreferencesWindowService : WindowServiceBase<PreferencesViewModel>, IPreferencesWindowService, IPreferenceWindowController
 	{
 		readonly LateBound<PreferencesViewModel> _preferencesViewModel;
 		NSObject _windowCloseToken;
