@@ -1,15 +1,11 @@
 using System;
 using System.ComponentModel;
-using Amazon.CloudDrive.Commands;
 using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Resources.Localization;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Authentication;
-using Amazon.CloudDrive.Services.CloudDrive.Response;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Extensions;
 using System.Collections.Concurrent;
 
 namespace Amazon.CloudDrive.UI

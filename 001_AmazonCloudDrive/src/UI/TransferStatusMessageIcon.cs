@@ -1,6 +1,4 @@
-using Amazon.CloudDrive.Diagnostics.Logging;
 using Amazon.CloudDrive.Infrastructure.State;
-using Amazon.CloudDrive.Resources.Localization;
 using AppKit;
 
 namespace Amazon.CloudDrive.UI

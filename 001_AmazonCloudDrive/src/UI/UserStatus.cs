@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.Resources.Localization;
 
 namespace Amazon.CloudDrive.UI
 {

@@ -13,12 +13,12 @@ namespace Amazon.CloudDrive.Services.MenuBar
         private readonly IAppStatus _appStatus;
         private readonly IMenuBarController _preLoadedMenuBarController;
         private readonly MenuBarController _menuBarController;
-        private readonly Models.Mutable<IPopupNotificationCenter> _popupNotificationCenterMutable;
+        private readonly Mutable<IPopupNotificationCenter> _popupNotificationCenterMutable;
         private readonly IEnvironment _environment;
 
         private MenuBarStatusItemViewController _menuBarStatusItemViewController;
 
-        public MenuBarAppIconService(IAppStatus appStatus, MenuBarController menuBarController, PreloadedMenuBarController preLoadedMenuBarController, Models.Mutable<IPopupNotificationCenter> popupNotificationCenterMutable, IEnvironment environment)
+        public MenuBarAppIconService(IAppStatus appStatus, MenuBarController menuBarController, PreloadedMenuBarController preLoadedMenuBarController, Mutable<IPopupNotificationCenter> popupNotificationCenterMutable, IEnvironment environment)
         {
             Guard.AgainstNull(appStatus);
             Guard.AgainstNull(menuBarController);

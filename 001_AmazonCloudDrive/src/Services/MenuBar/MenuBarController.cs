@@ -4,7 +4,6 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Diagnostics.Sinks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
-using Amazon.CloudDrive.Log;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.AboutWindow;

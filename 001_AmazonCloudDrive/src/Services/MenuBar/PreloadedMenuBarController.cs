@@ -5,7 +5,6 @@ using ObjCRuntime;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Infrastructure.Metrics;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.AboutWindow;
 using JetBrains.Annotations;

@@ -1,7 +1,6 @@
 using System;
 using AppKit;
 using Foundation;
-using OSBase = Amazon.CloudDrive.UI.OSBase;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Controls.Buttons;
 using Amazon.CloudDrive.Resources;
@@ -9,8 +8,7 @@ using CoreGraphics;
 using Amazon.CloudDrive.UI.Utilities;
 using Amazon.CloudDrive.Helpers;
 using static Amazon.CloudDrive.Helpers.UIExtensions;
-using Amazon.CloudDrive.Track.Client.Common.Ember;
-using Theme = Amazon.CloudDrive.Track.Client.Common.Ember.MacOS.Theme;
+using Theme = Amazon.CloudDrive.UI.Theme;
 using System.Reactive;
 using System.Diagnostics.CodeAnalysis;
 

@@ -5,7 +5,6 @@ using JetBrains.Annotations;
 using Serilog.Events;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;

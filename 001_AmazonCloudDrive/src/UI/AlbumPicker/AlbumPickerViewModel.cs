@@ -1,8 +1,8 @@
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
-using Amazon.CloudDrive.Services.Infrastructure.Response;
 using Amazon.CloudDrive.Services.Photos;
 using NullGuard;
 using System;

@@ -13,19 +13,6 @@ using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.CampaignWindow
 {
-#region Campaign status
-    /// <summary>
-    /// Only Closed and Complete trigger any action; None is the reset value set before each
-    /// showing.
-    /// </summary>
-    public enum CampaignState
-    {
-        None = 0,
-        Complete,
-        Error,
-        Closed,
-    }
-    #endregion
     public class CampaignViewModel : ReactiveLiteObject
     {
         #region Fields

@@ -10,17 +10,12 @@ using JetBrains.Annotations;
 using Serilog.Events;
 
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.Analytics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.IOC;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 
-using ILogger = Amazon.CloudDrive.Diagnostics.ILogger;
-using Logger = Amazon.CloudDrive.Diagnostics.Logger;
 
 using UIExtensions = Amazon.CloudDrive.Helpers.UIExtensions;
-using Amazon.CloudDrive.Device.Services;
 using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Amazon.CloudDrive.UI.CampaignWindow

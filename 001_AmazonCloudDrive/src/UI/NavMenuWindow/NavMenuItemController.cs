@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using AppKit;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Helpers;
-using Amazon.CloudDrive.UI.Intents.NavigationMenu;
 using Amazon.CloudDrive.UI.NavigationMenu;
 using Foundation;
 using CoreGraphics;

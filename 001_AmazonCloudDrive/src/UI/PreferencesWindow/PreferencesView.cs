@@ -1,12 +1,9 @@
 using System;
 using System.Reactive.Linq;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Controls.Buttons;
-using Amazon.CloudDrive.UI.Controls.MacCustom.Tableviews;
-using Amazon.CloudDrive.UI.Controls.TextControls;
 using AppKit;
 using CoreGraphics;
 

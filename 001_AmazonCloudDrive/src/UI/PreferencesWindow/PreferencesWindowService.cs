@@ -1,5 +1,4 @@
 using System;
-using AmazonCloudDesktopApp;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Resources;

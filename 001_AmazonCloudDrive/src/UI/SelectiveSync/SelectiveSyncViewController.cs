@@ -5,7 +5,6 @@ using Foundation;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.Intents;
-using Amazon.CloudDrive.UI.Pipelines;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.Controls;
 using System.Reactive.Disposables;

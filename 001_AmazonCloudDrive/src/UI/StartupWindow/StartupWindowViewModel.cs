@@ -6,7 +6,7 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.StartupTasks;
-using AutofacExtensions = Amazon.CloudDrive.Helpers.AutofacExtensions;
+using AutofacExtensions = Amazon.CloudDrive.AutofacExtensions;
 using System.Net;
 
 namespace Amazon.CloudDrive.UI.StartupWindow

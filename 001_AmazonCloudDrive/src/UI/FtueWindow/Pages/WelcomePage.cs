@@ -3,7 +3,6 @@ using System.Reactive;
 using AppKit;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Properties;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Utilities;

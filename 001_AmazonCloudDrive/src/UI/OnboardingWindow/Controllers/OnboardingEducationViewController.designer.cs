@@ -23,7 +23,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.Controllers
 		NSTextField Header { get; set; }
 
 		[Outlet]
-		Amazon.CloudDrive.UI.Controls.OnboardingButton NextButton { get; set; }
+		Amazon.CloudDrive.UI.OnboardingWindow.OnboardingButton NextButton { get; set; }
 
 		[Outlet]
 		NSTextField SyncBackupSettingsLabel { get; set; }

@@ -1,5 +1,4 @@
 using AppKit;
-using Amazon.CloudDrive.Services.NotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Helpers;
 using CoreGraphics;
