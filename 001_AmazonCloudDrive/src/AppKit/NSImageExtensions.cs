@@ -15,7 +15,7 @@ namespace AppKit
         /// </summary>
         public static CGSize ThumbnailSize => new (32, 32);
 
-        public static NSImage TemplateImageNamed(string fileName)
+        public static NSImage TemplateImageNamed(this string fileName)
         {
             _ = fileName ?? throw new ArgumentNullException(nameof(fileName));
             var image = NSImage.ImageNamed(fileName);

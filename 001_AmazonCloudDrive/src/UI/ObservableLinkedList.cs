@@ -249,7 +249,7 @@ namespace Amazon.CloudDrive.UI
 
         #region Collection Base
 
-        [return: NotNull]
+        [NotNull]
         public IEnumerator<T> GetEnumerator()
         {
             // Changing the list while it is being enumerated makes the enumerator throw
@@ -257,7 +257,7 @@ namespace Amazon.CloudDrive.UI
             return List.GetEnumerator();
         }
 
-        [return: NotNull]
+        [NotNull]
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();

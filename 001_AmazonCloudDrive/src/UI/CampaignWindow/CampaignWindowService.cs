@@ -151,6 +151,13 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
             #endregion
         }
 
+        /// <summary>
+        /// The campaign needs its url, so it is shown through ShowAsync; a plain Show opens nothing.
+        /// </summary>
+        protected override void InternalShow()
+        {
+        }
+
         protected override void InternalClose()
         {
             WindowController?.Close();
