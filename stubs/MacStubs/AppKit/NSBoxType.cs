@@ -1,0 +1,38 @@
+// Stands in for Xamarin.Mac AppKit.NSBoxType, AppKit (macOS UI framework).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Runtime.InteropServices;
+using Foundation;
+using ObjCRuntime;
+using CoreGraphics;
+using CoreFoundation;
+using CoreAnimation;
+using WebKit;
+using CoreImage;
+using ImageIO;
+using CoreData;
+using MediaLibrary;
+using AVFoundation;
+using CoreServices;
+using CoreText;
+using CoreMedia;
+using Security;
+using MobileCoreServices;
+
+namespace AppKit
+{
+    public enum NSBoxType : ulong
+    {
+        NSBoxPrimary = 0,
+        NSBoxSeparator = 2,
+        NSBoxCustom = 4,
+        Primary = 0,
+        Separator = 2,
+        Custom = 4,
+    }
+}

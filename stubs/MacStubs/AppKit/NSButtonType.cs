@@ -1,0 +1,40 @@
+// Stands in for Xamarin.Mac AppKit.NSButtonType, AppKit (macOS UI framework).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Runtime.InteropServices;
+using Foundation;
+using ObjCRuntime;
+using CoreGraphics;
+using CoreFoundation;
+using CoreAnimation;
+using WebKit;
+using CoreImage;
+using ImageIO;
+using CoreData;
+using MediaLibrary;
+using AVFoundation;
+using CoreServices;
+using CoreText;
+using CoreMedia;
+using Security;
+using MobileCoreServices;
+
+namespace AppKit
+{
+    public enum NSButtonType : ulong
+    {
+        MomentaryLightButton = 0,
+        PushOnPushOff = 1,
+        Toggle = 2,
+        Switch = 3,
+        Radio = 4,
+        MomentaryChange = 5,
+        OnOff = 6,
+        MomentaryPushIn = 7,
+    }
+}

@@ -1,0 +1,42 @@
+// Stands in for Xamarin.Mac AppKit.NSImageAlignment, AppKit (macOS UI framework).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Runtime.InteropServices;
+using Foundation;
+using ObjCRuntime;
+using CoreGraphics;
+using CoreFoundation;
+using CoreAnimation;
+using WebKit;
+using CoreImage;
+using ImageIO;
+using CoreData;
+using MediaLibrary;
+using AVFoundation;
+using CoreServices;
+using CoreText;
+using CoreMedia;
+using Security;
+using MobileCoreServices;
+
+namespace AppKit
+{
+    public enum NSImageAlignment : ulong
+    {
+        Center = 0,
+        Top = 1,
+        TopLeft = 2,
+        TopRight = 3,
+        Left = 4,
+        Bottom = 5,
+        BottomLeft = 6,
+        BottomRight = 7,
+        Right = 8,
+        AlignCenter = 0,
+    }
+}

@@ -1,0 +1,40 @@
+// Stands in for Xamarin.Mac AppKit.NSSegmentStyle, AppKit (macOS UI framework).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Runtime.InteropServices;
+using Foundation;
+using ObjCRuntime;
+using CoreGraphics;
+using CoreFoundation;
+using CoreAnimation;
+using WebKit;
+using CoreImage;
+using ImageIO;
+using CoreData;
+using MediaLibrary;
+using AVFoundation;
+using CoreServices;
+using CoreText;
+using CoreMedia;
+using Security;
+using MobileCoreServices;
+
+namespace AppKit
+{
+    public enum NSSegmentStyle : long
+    {
+        Automatic = 0,
+        Rounded = 1,
+        TexturedRounded = 2,
+        RoundRect = 3,
+        TexturedSquare = 4,
+        Capsule = 5,
+        SmallSquare = 6,
+        Separated = 8,
+    }
+}

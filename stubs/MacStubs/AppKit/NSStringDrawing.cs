@@ -1,0 +1,39 @@
+// Stands in for Xamarin.Mac AppKit.NSStringDrawing, AppKit (macOS UI framework): Stands in for AppKit's text measuring: an estimate from the font size (no glyphs are laid out).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Runtime.InteropServices;
+using Foundation;
+using ObjCRuntime;
+using CoreGraphics;
+using CoreFoundation;
+using CoreAnimation;
+using WebKit;
+using CoreImage;
+using ImageIO;
+using CoreData;
+using MediaLibrary;
+using AVFoundation;
+using CoreServices;
+using CoreText;
+using CoreMedia;
+using Security;
+using MobileCoreServices;
+
+namespace AppKit
+{
+    internal static class NSStringDrawing
+    {
+        /// <summary>Each character is taken as 0.55 of the point size wide, a line as 1.2 of it high.</summary>
+        public static CGSize Measure(string text, NSFont font)
+        {
+            var size = (double)(font?.PointSize ?? 13);
+            var lines = (text ?? "").Split('\n');
+            return new CGSize(Math.Ceiling(lines.Max(l => l.Length) * size * 0.55), Math.Ceiling(lines.Length * size * 1.2));
+        }
+    }
+}

@@ -1,0 +1,42 @@
+// Stands in for Xamarin.Mac Foundation.NSCocoaError, Foundation (macOS base framework).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Runtime.InteropServices;
+using AppKit;
+using ObjCRuntime;
+using CoreGraphics;
+using CoreFoundation;
+using CoreAnimation;
+using WebKit;
+using CoreImage;
+using ImageIO;
+using CoreData;
+using MediaLibrary;
+using AVFoundation;
+using CoreServices;
+using CoreText;
+using CoreMedia;
+using Security;
+using MobileCoreServices;
+
+namespace Foundation
+{
+    public enum NSCocoaError : long
+    {
+        None = 0,
+        FileNoSuchFile = 4,
+        FileLocking = 255,
+        FileReadUnknown = 256,
+        FileReadNoPermission = 257,
+        FileReadInvalidFileName = 258,
+        FileReadNoSuchFile = 260,
+        FileWriteNoPermission = 513,
+        FileWriteInvalidFileName = 514,
+        FileWriteOutOfSpace = 640,
+    }
+}
