@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive.Workers;
 using JetBrains.Annotations;
@@ -9,6 +10,7 @@ using System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -1,9 +1,8 @@
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
-using Amazon.CloudDrive.Components;
-using Amazon.CloudDrive.Components.Extensions;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -13,6 +12,7 @@ using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using Serilog.Events;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -1,5 +1,11 @@
+using System.Diagnostics;
+using System.Reactive.Linq;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Events;
 using System;
 using System.Threading.Tasks;
+using Amazon.Auth.Map;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -1,5 +1,8 @@
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.Threading.Tasks;
+using Amazon.Auth.Map;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

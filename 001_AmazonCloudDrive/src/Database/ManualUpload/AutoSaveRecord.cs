@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Equality;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.FileSystem.Model;
 using Newtonsoft.Json;
@@ -328,7 +327,7 @@ namespace Amazon.CloudDrive.Database.ManualUpload
                     var ignore = instanceProp.GetCustomAttributes(typeof(IgnoreAttribute), true).Length != 0;
                     if (instanceProp.CanWrite && !ignore)
                     {
-                        colsls.Add(new TableMapping.Column(instanceProp, SetValue, GetValue));
+                        colsls.Add(new MappedColumn(instanceProp, SetValue, GetValue));
                     }
                 }
                 return colsls;

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.IO;
 using System.Net.Http;
@@ -5,17 +6,15 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
 using Amazon.Diagnostics;
-using Amazon.Metrics;
-using Amazon.Photos.Mobile.Pal.Core;
 using Serilog;
 using Serilog.Events;
 using Amazon.Auth.Map;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Services.Settings
 {

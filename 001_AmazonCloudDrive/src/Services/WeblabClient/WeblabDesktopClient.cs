@@ -1,4 +1,4 @@
-using Amazon.CloudDrive.Diagnostics.HealthMetrics;
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.Workers;
 using Amazon.Weblab.Client;
@@ -102,7 +102,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             try
             {
                 _nativeClient = await WeblabClientBuilder.Create()
-                    .WithDomain(AmazonWeblabDomain.AP_NA_EU)
+                    .WithDomain(AmazonWeblabDomain.Prod)
                     .WithAppId(_appInfo.PackageName)
                     .WithAppVersion(_appInfo.AssemblyVersion)
                     .WithLogHandler(OnWeblabLogReceived)
@@ -110,6 +110,15 @@ namespace Amazon.CloudDrive.Services.WeblabClient
                     .WithWorkingDirectory(Constants.WeblabNativeClientPath)
                     .WithTimeout(TimeSpan.FromSeconds(_appSettings.WeblabNativeClientInitTimeoutInSeconds))
                     .BuildAsync();
+
+                // The --weblab=NAME:TREATMENT start options win over the treatments served.
+                foreach (var weblabOverride in App.WeblabOverrides)
+                {
+                    if (Enum.TryParse(weblabOverride.Value, out WeblabTreatment overrideTreatment))
+                    {
+                        _nativeClient.SetLocalOverride(weblabOverride.Key, (int)overrideTreatment);
+                    }
+                }
 
                 stopwatch.Stop();
                 var initTime = stopwatch.Elapsed.TotalSeconds;
@@ -145,16 +154,16 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             // Maps native levels onto Serilog; any unlisted level goes to Verbose.
             switch (e.Level)
             {
-                case AmazonWeblabLogLevel.DEBUG:
+                case AmazonWeblabLogLevel.Debug:
                     App.Logger.Debug(e.Message);
                     break;
-                case AmazonWeblabLogLevel.INFO:
+                case AmazonWeblabLogLevel.Info:
                     App.Logger.Information(e.Message);
                     break;
-                case AmazonWeblabLogLevel.WARN:
+                case AmazonWeblabLogLevel.Warn:
                     App.Logger.Warning(e.Message);
                     break;
-                case AmazonWeblabLogLevel.ERROR:
+                case AmazonWeblabLogLevel.Error:
                     App.Logger.Error(e.Message);
                     break;
                 default:
@@ -187,7 +196,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             // Required because other components might call this method even when the client is disabled.
             if (!_isEnabled)
             {
-                return WeblabTreatment.C;
+                return WeblabTreatment.Control;
             };            
 
             // The cache is filled only while enabled, so a hit skips the native call.
@@ -251,7 +260,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
                 // Error code -3 yields control; every other native error propagates to the caller.
                 if (ex.ErrorCode == -3)
                 {
-                    return WeblabTreatment.C;
+                    return WeblabTreatment.Control;
                 }
 
                 throw;
@@ -276,7 +285,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             var treatmentChanged = false;
             // Stays C when nothing was cached, so the first notification for an experiment always
             // reports C as previous.
-            var previousTreatment = WeblabTreatment.C;
+            var previousTreatment = WeblabTreatment.Control;
 
             // Check if treatment has actually changed
             if (_treatmentCache.TryGetValue(experimentId, out var cachedTreatment))
@@ -300,12 +309,7 @@ namespace Amazon.CloudDrive.Services.WeblabClient
             {
                 // Subject runs observers synchronously on the refresh task's thread, so a slow
                 // observer delays that experiment's refresh.
-                TreatmentChanges.OnNext(new TreatmentChange
-                {
-                    Experiment = experiment,
-                    PreviousTreatment = previousTreatment,
-                    NewTreatment = newTreatment
-                });
+                TreatmentChanges.OnNext(new TreatmentChange(experiment, previousTreatment, newTreatment));
             }
         }
 
