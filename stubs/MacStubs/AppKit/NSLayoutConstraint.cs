@@ -39,8 +39,8 @@ namespace AppKit
         => Create(view1, attribute1, relation, null, NSLayoutAttribute.NoAttribute, 1, 0);
     public static NSLayoutConstraint[] FromVisualFormat(string format, NSLayoutFormatOptions formatOptions, NSDictionary metrics, NSDictionary views) => new NSLayoutConstraint[0];
     public static NSLayoutConstraint[] FromVisualFormat(string format, NSLayoutFormatOptions formatOptions, params object[] viewsAndMetrics) => new NSLayoutConstraint[0];
-    public static void ActivateConstraints(NSLayoutConstraint[] constraints) { foreach (var c in constraints) c.Active = true; }
-    public static void DeactivateConstraints(NSLayoutConstraint[] constraints) { foreach (var c in constraints) c.Active = false; }
+    public static void ActivateConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints) c.Active = true; }
+    public static void DeactivateConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints) c.Active = false; }
     public NSObject FirstItem { get; private set; }
     public NSObject SecondItem { get; private set; }
     public NSLayoutAttribute FirstAttribute { get; private set; }

@@ -99,9 +99,9 @@ namespace AppKit
     public virtual bool AutoresizesSubviews { get; set; } = true;
     public virtual NSLayoutConstraint[] Constraints => _constraints.ToArray();
     public virtual void AddConstraint(NSLayoutConstraint constraint) { if (constraint != null && !_constraints.Contains(constraint)) { _constraints.Add(constraint); constraint.Owner = this; } }
-    public virtual void AddConstraints(NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) AddConstraint(c); }
+    public virtual void AddConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) AddConstraint(c); }
     public virtual void RemoveConstraint(NSLayoutConstraint constraint) { if (_constraints.Remove(constraint)) constraint.Owner = null; }
-    public virtual void RemoveConstraints(NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) RemoveConstraint(c); }
+    public virtual void RemoveConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) RemoveConstraint(c); }
     public virtual NSLayoutConstraint[] GetConstraintsAffectingLayout(NSLayoutConstraintOrientation orientation) => _constraints.ToArray();
     public virtual void SetContentHuggingPriorityForOrientation(float priority, NSLayoutConstraintOrientation orientation) => _hugging[(int)orientation] = priority;
     public virtual float GetContentHuggingPriorityForOrientation(NSLayoutConstraintOrientation orientation) => _hugging[(int)orientation];
