@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
@@ -63,13 +64,13 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (node == null) throw new ArgumentNullException(nameof(node));
 
             var response = await _cloudDriveService.PatchNode(node.NodeId, new RenameNodeChanges { name = name }).ConfigureAwait(false);
-            return response.ReturnOrThrowExceptionOnFailure();
+            return response.ReturnOrThrowExceptionOnFailure().Data;
         }
 
         public async Task<Node> MoveNode(string fromNodeId, string toNodeId, string nodeId, CloudDriveConflictResolution cloudDriveConflictResolution)
         {
             var response = await _cloudDriveService.MoveNode(fromNodeId, toNodeId, nodeId, cloudDriveConflictResolution).ConfigureAwait(false);
-            return response.ReturnOrThrowExceptionOnFailure();
+            return response.ReturnOrThrowExceptionOnFailure().Data;
         }
 
         public async Task<Node> TrashNode(Node node)
@@ -77,7 +78,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (node == null) throw new ArgumentNullException(nameof(node));
 
             var response = await _cloudDriveService.TrashNode(node.NodeId).ConfigureAwait(false);
-            return response.ReturnOrThrowExceptionOnFailure();
+            return response.ReturnOrThrowExceptionOnFailure().Data;
         }
 
         private string GetParentNodeId(FilesSyncRecord record)
