@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace Amazon.CloudDrive.Helpers
+{
+	/// <summary>
+	/// Path helpers of the file-system code. Paths compare without regard to case, as on the
+	/// Mac's default file system, and without regard to a trailing separator.
+	/// </summary>
+	public static class PathEx
+	{
+		public static readonly string DirectorySeparatorString = Path.DirectorySeparatorChar.ToString();
+
+		public static readonly char[] PathSeparatorChars = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+
+		public static string NormalizePathWithoutTrailingSlash(string path)
+		{
+			if (string.IsNullOrEmpty(path)) return path;
+
+			var trimmed = path.TrimEnd(PathSeparatorChars);
+			return trimmed.Length == 0 ? DirectorySeparatorString : trimmed;
+		}
+
+		public static string NormalizePathWithTrailingSlash(string path)
+		{
+			if (string.IsNullOrEmpty(path)) return path;
+
+			return path.TrimEnd(PathSeparatorChars) + DirectorySeparatorString;
+		}
+
+		public static string GetFileName(string path)
+		{
+			return path == null ? null : Path.GetFileName(NormalizePathWithoutTrailingSlash(path));
+		}
+
+		public static string GetExtension(string path)
+		{
+			return path == null ? null : Path.GetExtension(path);
+		}
+
+		public static string GetParentPath(string path)
+		{
+			return path == null ? null : Path.GetDirectoryName(NormalizePathWithoutTrailingSlash(path));
+		}
+
+		/// <summary>
+		/// GetParentPath for paths of any length (no limit applies here).
+		/// </summary>
+		public static string GetParentPathLong(string path)
+		{
+			return GetParentPath(path);
+		}
+
+		public static bool IsSamePath(string first, string second)
+		{
+			if (first == null || second == null) return first == second;
+
+			return string.Equals(NormalizePathWithoutTrailingSlash(first), NormalizePathWithoutTrailingSlash(second), StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>
+		/// True when child lies below parent; a path is not its own child.
+		/// </summary>
+		public static bool IsPathChildOf(string child, string parent)
+		{
+			if (child == null || parent == null) return false;
+
+			return NormalizePathWithoutTrailingSlash(child).StartsWith(NormalizePathWithTrailingSlash(parent), StringComparison.OrdinalIgnoreCase)
+				&& !IsSamePath(child, parent);
+		}
+
+		/// <summary>
+		/// True when the folders are the same, or one holds the other.
+		/// </summary>
+		public static bool IsOverlappingFolder(string first, string second)
+		{
+			return IsSamePath(first, second) || IsPathChildOf(first, second) || IsPathChildOf(second, first);
+		}
+
+		/// <summary>
+		/// The name a cloud node gets on disk: a '/' cannot stand in a file name, and shows as ':'
+		/// (as the Finder does).
+		/// </summary>
+		public static string GetLocalName(string cloudName)
+		{
+			return cloudName?.Replace('/', ':');
+		}
+
+		/// <summary>
+		/// The name as the cloud keeps it: composed Unicode (the Mac file system hands out
+		/// decomposed names), with the Finder's ':' back to '/'.
+		/// </summary>
+		public static string GetCloudName(string name)
+		{
+			return name?.Normalize(NormalizationForm.FormC).Replace(':', '/');
+		}
+
+		/// <summary>
+		/// A path fit for logs: the folder names hidden, the depth and the extension kept, e.g.
+		/// "/Users/ann/Pictures/cat.jpg" gives "/*/*/*/*.jpg".
+		/// </summary>
+		public static string ObfuscatePath(string path)
+		{
+			if (string.IsNullOrEmpty(path)) return path;
+
+			var segments = path.Split(PathSeparatorChars, StringSplitOptions.RemoveEmptyEntries);
+			return string.Concat(segments.Select(_ => DirectorySeparatorString + "*")) + Path.GetExtension(path);
+		}
+
+		public static string GetOrCreateTempDirectory()
+		{
+			var directory = Path.Combine(Path.GetTempPath(), "AmazonCloudDrive");
+			Directory.CreateDirectory(directory);
+			return directory;
+		}
+
+		public static string GetTempFilePath()
+		{
+			return Path.Combine(GetOrCreateTempDirectory(), Guid.NewGuid().ToString("N") + ".tmp");
+		}
+	}
+}

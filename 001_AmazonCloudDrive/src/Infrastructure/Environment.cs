@@ -1,0 +1,41 @@
+namespace Amazon.CloudDrive.Infrastructure
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// The machine the app runs on: its file name limits and the names it will not sync, its OS,
+    /// and the customer's localization and domain.
+    /// </summary>
+    public class Environment : IEnvironment
+    {
+        public Environment(ILocalization localization, IDomainProvider domainProvider)
+        {
+            Localization = localization ?? throw new ArgumentNullException(nameof(localization));
+            DomainProvider = domainProvider ?? throw new ArgumentNullException(nameof(domainProvider));
+        }
+
+        /// <summary>
+        /// NAME_MAX of the Mac file systems.
+        /// </summary>
+        public int OsFileNameLimit => 255;
+
+        /// <summary>
+        /// PATH_MAX of the Mac.
+        /// </summary>
+        public int OsFilePathLimit => 1024;
+
+        public OSType OSType => OSType.Mac;
+
+        public List<string> InvalidFileNames { get; } = new List<string> { ".", "..", ".DS_Store", "Icon\r" };
+
+        public ILocalization Localization { get; }
+
+        public IDomainProvider DomainProvider { get; }
+
+        /// <summary>
+        /// The OS name and version, e.g. for the feedback form.
+        /// </summary>
+        public string OS => System.Environment.OSVersion.VersionString;
+    }
+}
