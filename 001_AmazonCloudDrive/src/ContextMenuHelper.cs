@@ -5,7 +5,6 @@ using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.IntentHandlers;
-using Amazon.CloudDrive.UI.MessageBoxView;
 using Serilog;
 using System;
 using System.Threading.Tasks;

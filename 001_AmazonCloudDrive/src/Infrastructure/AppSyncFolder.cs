@@ -5,6 +5,7 @@ using Foundation;
 using Serilog;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync;
 using System.Collections.Generic;
