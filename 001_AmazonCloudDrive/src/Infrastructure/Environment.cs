@@ -37,5 +37,15 @@ namespace Amazon.CloudDrive.Infrastructure
         /// The OS name and version, e.g. for the feedback form.
         /// </summary>
         public string OS => System.Environment.OSVersion.VersionString;
+
+        /// <summary>
+        /// The version of the running OS (the settings documents and the support check use it).
+        /// </summary>
+        public Version OSVersion => System.Environment.OSVersion.Version;
+
+        /// <summary>
+        /// The machine's model, a word fit for a URL (e.g. linux-x64).
+        /// </summary>
+        public string OSModel => System.Runtime.InteropServices.RuntimeInformation.RuntimeIdentifier;
     }
 }
