@@ -36,11 +36,6 @@ namespace Amazon.CloudDrive.Services
 
         protected override bool TryComputeLength(out long length)
         {
-            if (Headers.ContentLength.HasValue)
-            {
-                length = Headers.ContentLength.Value;
-                return true;
-            }
             if (_stream.CanSeek)
             {
                 length = _stream.Length - _stream.Position;
