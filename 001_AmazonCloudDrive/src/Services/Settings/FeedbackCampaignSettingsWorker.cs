@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
@@ -14,7 +15,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
-using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.Diagnostics;
 using ILogger = Serilog.ILogger;
 

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.IO;
 using System.Net.Http;
@@ -5,7 +6,6 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Helpers.Metrics;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.Workers;
 using Amazon.Diagnostics;

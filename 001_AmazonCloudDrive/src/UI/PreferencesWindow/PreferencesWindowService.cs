@@ -1,5 +1,4 @@
 using System;
-using AmazonCloudDesktopApp;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Resources;
@@ -17,7 +16,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 	/// window. The window, its view controller and its view model are created together in
 	/// InternalShow.
 	/// </summary>
-	public class PreferencesWindowService : WindowServiceBase<PreferencesViewModel>, IPreferencesWindowService
+	public class PreferencesWindowService : WindowServiceBase<PreferencesViewModel>, IPreferencesWindowService, IPreferenceWindowController
 	{
 		readonly LateBound<PreferencesViewModel> _preferencesViewModel;
 		NSObject _windowCloseToken;
