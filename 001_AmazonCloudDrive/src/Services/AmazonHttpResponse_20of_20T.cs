@@ -17,7 +17,7 @@ namespace Amazon.CloudDrive.Services
         /// <summary>
         /// The body of the response, or default when there is no response.
         /// </summary>
-        public static explicit operator T(AmazonHttpResponse<T> response)
+        public static implicit operator T(AmazonHttpResponse<T> response)
         {
             return response == null ? default : response.Data;
         }
