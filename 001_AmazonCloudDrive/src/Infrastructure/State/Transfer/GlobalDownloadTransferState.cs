@@ -58,7 +58,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
             // causes one database query instead of one per item.
             new[] { cloudDriveEvents.OfType<RetryErroredDownloadsIntent>().ToUnit(),
                 transferEvent.OfType<Services.ManualDownload.DownloadStatusEvent>()
-                    .Where(e => e.Status >= TransferStatus.Cancelled)
+                    .Where(e => e.Status >= TransferStatus.Canceled)
                     .Throttle(TimeSpan.FromSeconds(2))
                     .ToUnit()
             }

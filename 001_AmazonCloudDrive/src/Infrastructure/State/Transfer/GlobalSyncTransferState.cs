@@ -74,7 +74,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
             new[] { cloudDriveEvents.OfType<Services.FilesSync.Events.RootFolderStatusEvent>().ToUnit(),
                     cloudDriveEvents.OfType<RetryFailedSyncItemsIntent>().ToUnit(),
                     transferEvent.OfType<Services.FilesSync.Events.SyncStatusEvent>()
-                        .Where(e => e.Status >= TransferStatus.Cancelled)
+                        .Where(e => e.Status >= TransferStatus.Canceled)
                         .Throttle(TimeSpan.FromSeconds(2))
                         .ToUnit()
                     }
