@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using AppKit;
@@ -413,6 +414,31 @@ namespace Amazon.CloudDrive.Services.IconOverlays
                         true);
                 }));
             }
+        }
+
+        /// <summary>
+        /// The overlay status stored for the path; a path not in the store reads as None.
+        /// </summary>
+        public SyncStatus GetStatus(string path)
+        {
+            var status = SyncStatus.None;
+            FetchDataModel(path, managedIconOverlayStatus =>
+            {
+                var code = managedIconOverlayStatus?.Status?.UInt32Value;
+                if (code == FileStatusSynced.UInt32Value) status = SyncStatus.Synced;
+                else if (code == FileStatusSyncing.UInt32Value) status = SyncStatus.Processing;
+                else if (code == FileStatusErrored.UInt32Value) status = SyncStatus.Errored;
+                else if (code == FileStatusIgnored.UInt32Value) status = SyncStatus.Ignored;
+            });
+            return status;
+        }
+
+        /// <summary>
+        /// Stores the status as a sync status change of that path would.
+        /// </summary>
+        public void SetStatus(string path, SyncStatus status)
+        {
+            OnSyncStatusChanged(new StatusChanged(path, status, Directory.Exists(path)));
         }
 
         private void OnSyncStatusChanged(StatusChanged statusChange)
