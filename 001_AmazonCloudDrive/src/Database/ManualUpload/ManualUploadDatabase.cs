@@ -2663,7 +2663,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             if (orderByClause != null) {
                 // The column name is bound as a parameter, so it becomes a constant string value
                 // and does not change the row order.
-                querybuilder.Append($" order by ? {(orderByClause.Value.Order == OrderByClause.OrderByOrder.Ascending ? "asc" : "desc")}");
+                querybuilder.Append($" order by ? {(orderByClause.Value.Order == Order.Ascending ? "asc" : "desc")}");
                 queryParams.Add(orderByClause.Value.ColumnName);
             }
 
