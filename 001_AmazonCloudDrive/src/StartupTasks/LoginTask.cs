@@ -1,3 +1,8 @@
+using System.Diagnostics;
+using System.Reactive.Linq;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Events;
 using System;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
