@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using JetBrains.Annotations;
 using Serilog;
@@ -21,7 +22,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
 
         public string GetLocalPathForNode([NotNull] string parentPath, [NotNull] Node node)
         {
-            var localPath = Path.Combine(parentPath, node.Name.GetLocalName());
+            var localPath = Path.Combine(parentPath, PathEx.GetLocalName(node.Name));
             _logger.Verbose("Node {nodeId} maps to {path}", node.NodeId, localPath);
             return localPath;
         }
