@@ -13,6 +13,8 @@ namespace Amazon.CloudDrive.Database.Metrics;
 
 public class MetricsDatabase : BaseDatabase, IMetricsDatabase
 {
+    private const string MetricsDatabaseName = "app-metrics.db";
+
     public MetricsDatabase([NotNull] IAppInfo appInfo, string databasePath = null)
     {
         if (appInfo == null)
@@ -44,7 +46,7 @@ public class MetricsDatabase : BaseDatabase, IMetricsDatabase
             var metricTable = conn.GetMapping<HealthMetricRecord>();
 
             // The table name comes from the class mapping, never from caller input.
-            var readAll = conn.Query<HealthMetricRecord>($"select * from {metricTable}");
+            var readAll = conn.Query<HealthMetricRecord>($"select * from {metricTable.TableName}");
 
             return new ReadOnlyCollection<HealthMetricRecord>(readAll);
         }, name: nameof(GetAllHealthMetrics)) ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Collections.Generic.IReadOnlyCollection`1<Amazon.CloudDrive.Database.Metrics.HealthMetricRecord> Amazon.CloudDrive.Database.Metrics.MetricsDatabase::GetAllHealthMetrics()' is null.");
@@ -56,7 +58,7 @@ public class MetricsDatabase : BaseDatabase, IMetricsDatabase
         {
             var metricTable = conn.GetMapping<BusinessMetricRecord>();
 
-            var readAll = conn.Query<BusinessMetricRecord>($"select * from {metricTable}");
+            var readAll = conn.Query<BusinessMetricRecord>($"select * from {metricTable.TableName}");
 
             return new ReadOnlyCollection<BusinessMetricRecord>(readAll);
         }, name: nameof(GetAllBusinessMetrics))

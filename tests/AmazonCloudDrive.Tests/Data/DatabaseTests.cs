@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database.Metrics;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.Data
+{
+    public class DatabaseTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("databases").FullName;
+
+        public void Dispose() => Directory.Delete(_folder, true);
+
+        [Fact]
+        public void DatabaseFileIsCreatedMigratedOnceAndKeepsItsRows()
+        {
+            var path = Path.Combine(_folder, "db", "app-metrics.db");
+            var appInfo = DispatchProxy.Create<IAppInfo, NoAppInfo>();
+
+            var first = new MetricsDatabase(appInfo, path);
+            first.AddHealthMetric("Upload", new Dictionary<string, long> { ["FileSuccess"] = 2 });
+            var reopened = new MetricsDatabase(appInfo, path);
+
+            Assert.True(File.Exists(path));
+            var row = Assert.Single(reopened.GetAllHealthMetrics());
+            Assert.Equal(("Upload", "FileSuccess", 2L), (row.Metric, row.Counter, row.Value));
+        }
+
+        public class NoAppInfo : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
+        }
+    }
+}
