@@ -58,7 +58,7 @@ namespace Amazon.CloudDrive.Diagnostics
                 [BusinessMetricFields.CLIENT_VERSION] = appInfo.Version,
                 [BusinessMetricFields.CLIENT_TAG] = appInfo.InternalAppName,
                 [BusinessMetricFields.DEVICE_PLATFORM] = environment.OS,
-                [BusinessMetricFields.DEVICE_VERSION] = environment.OSVersion,
+                [BusinessMetricFields.DEVICE_VERSION] = environment.OSVersion?.ToString(),
                 [BusinessMetricFields.DEVICE_MODEL] = environment.OSModel,
                 [BusinessMetricFields.DEVICE_SERIAL_NUMBER] = appInfo.DeviceSerialId,
             };
