@@ -142,7 +142,7 @@ namespace Amazon.CloudDrive.Services.Feedback
 
         private bool IsValidLanguageCode()
         {
-            return _localization.Culture.Contains(ValidLanguageCode);
+            return _localization.AmazonCulture.Contains(ValidLanguageCode);
         }
 
         private bool IsCustomerEligible(FeedbackCampaign campaign)
