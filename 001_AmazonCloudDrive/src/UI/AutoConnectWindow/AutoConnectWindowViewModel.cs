@@ -57,9 +57,9 @@ namespace Amazon.CloudDrive.UI.AutoConnectWindow
             _eventService = eventService ?? throw new ArgumentNullException(nameof(eventService));
             DeviceName = driveDetails.DisplayName;
 
-            CloseCommand = new DelegateCommand(o => onClose());
-            DontAskAgainCommand = new DelegateCommand(OnDontAskAgain);
-            StartCommand = new DelegateCommand(OnStart);
+            CloseCommand = new DelegateCommand(o => onClose(), _ => true);
+            DontAskAgainCommand = new DelegateCommand(OnDontAskAgain, _ => true);
+            StartCommand = new DelegateCommand(OnStart, _ => true);
         }
 
         /// <summary>

@@ -30,9 +30,9 @@ namespace Amazon.CloudDrive.UI.Feedback
             _log = log ?? throw new ArgumentNullException(nameof(log));
 
             Title = feedbackCampaign.Title;
-            SubmitCommand = new DelegateCommand(Submit);
-            CancelCommand = new DelegateCommand(Cancel);
-            RatingSelectedCommand = new DelegateCommand(RatingSelected);
+            SubmitCommand = new DelegateCommand(Submit, _ => true);
+            CancelCommand = new DelegateCommand(Cancel, _ => true);
+            RatingSelectedCommand = new DelegateCommand(RatingSelected, _ => true);
         }
 
         public string Title { get; }

@@ -43,7 +43,7 @@ public abstract class TransferStateRowViewModel<TGlobalState> : ReactiveLiteObje
         EventService = eventService;
         ColdBootStatus = coldBootStatus;
 
-        OpenTabCommand = new DelegateCommand(OpenTab);
+        OpenTabCommand = new DelegateCommand(OpenTab, _ => true);
         ActionCommand = new DelegateCommand(ExecuteAction, CanExecuteAction);
 
         // Subscriptions are wired before the first refresh, so changes made during construction
