@@ -1,7 +1,6 @@
 using AppKit;
 using Foundation;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Managers;
 
 namespace Amazon.CloudDrive.Controls
 {

@@ -1,4 +1,3 @@
-using Amazon.CloudDrive.Diagnostics.Logging;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Services.Events;
@@ -6,12 +5,9 @@ using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
-using Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ViewModels;
 using Amazon.CloudDrive.Services;
-using Amazon.CloudDrive.Services.ErrorListing;
 using Amazon.CloudDrive.UI.ActivityWindow;
 using System.Numerics;
-using Amazon.CloudDrive.Resources.Localization;
 using Amazon.CloudDrive.Services.Schedules;
 
 namespace Amazon.CloudDrive.UI.DriveWindow

@@ -7,7 +7,6 @@ using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Utilities;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Resources;
-using Amazon.CloudDrive.UI.Constants;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using ReactiveUI;

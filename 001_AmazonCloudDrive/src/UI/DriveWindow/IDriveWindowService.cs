@@ -8,13 +8,11 @@ using Amazon.CloudDrive.Services.ModalWindow;
 using ReactiveUI;
 using System.Reactive.Concurrency;
 using AppKit;
-using Amazon.CloudDrive.Diagnostics.Logging;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.UI.ActivityWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
-using Amazon.CloudDrive.UI.DriveWindow.DriveMainView.ViewModels;
 
 namespace Amazon.CloudDrive.UI.DriveWindow
 {

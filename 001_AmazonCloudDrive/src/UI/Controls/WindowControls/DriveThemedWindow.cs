@@ -4,7 +4,6 @@ using AppKit;
 using CoreGraphics;
 using ObjCRuntime;
 using Amazon.CloudDrive.Helpers;
-using Amazon.CloudDrive.Foundation;
 
 namespace Amazon.CloudDrive.UI.Controls.WindowControls
 {

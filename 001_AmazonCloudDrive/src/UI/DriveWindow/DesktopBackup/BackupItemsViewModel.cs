@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.Model;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
@@ -153,7 +152,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 
                             //trigger change in interval option so that we can force start the running schedules
                             if (!_enableCxUploadSimplification
-                                || (_enableCxUploadSimplification && item.Interval.Option != IntervalOption.Manual
+                                || (_enableCxUploadSimplification && item.Interval.Option != IntervalOption.OneDay
                                                                   && item.Interval.Option != IntervalOption.Never))
                                 App.EventService.Publish(new ChangeBackupIntervalOptionIntent() {
                                                                                                     Item = item,

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Amazon.CloudDrive.Commands;
 using Amazon.CloudDrive.Infrastructure.State;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Services.Schedules;

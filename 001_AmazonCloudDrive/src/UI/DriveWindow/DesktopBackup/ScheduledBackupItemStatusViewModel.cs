@@ -6,7 +6,6 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
     using System.Reactive.Linq;
 
     using Infrastructure;
-    using Infrastructure.State.StateMachines;
     using Infrastructure.State.Transfer;
     using Infrastructure.State.Workers;
 
@@ -14,7 +13,6 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 
     using Helpers;
 
-    using Localization;
 
     using ReactiveUI;
 

@@ -1,5 +1,4 @@
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.QuickUploadFolderIcons;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.Helpers;

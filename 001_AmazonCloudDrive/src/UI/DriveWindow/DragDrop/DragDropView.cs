@@ -16,7 +16,7 @@ using JetBrains.Annotations;
 using ReactiveUI;
 using Splat;
 
-using static Theme.Colors;
+using static Amazon.CloudDrive.UI.Theme.Colors;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DragDrop
 {

@@ -12,7 +12,6 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
     using Amazon.CloudDrive.Database.ManualUpload;
     using Amazon.CloudDrive.Diagnostics;
     using Amazon.CloudDrive.Helpers;
-    using Amazon.CloudDrive.Localization;
     using Amazon.CloudDrive.Resources;
     using Amazon.CloudDrive.Services;
     using Amazon.CloudDrive.Services.AutoFixError;
@@ -106,7 +105,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
                 .ToUnit()
                 .Merge(this._transferEvents
                     .OfType<UploadStatusEvent>()
-                    .Where(e => e.Status >= TransferStatus.Terminal)
+                    .Where(e => e.Status >= TransferStatus.Completed)
                     .Throttle(TimeSpan.FromSeconds(2))
                     .ToUnit())
                 .Merge(this._events
@@ -198,7 +197,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
         protected override IReadOnlyCollection<ITransferRecord> GetRecords(TransferStatus? filter = null)
         {
             return this._db
-                       .GetAll(filter: filter, scheduleId: this._scheduleId, targetType: TargetType.File);
+                       .GetAll(transferStatus: filter, scheduleId: this._scheduleId, targetType: TargetType.File);
         }
         #endregion
 

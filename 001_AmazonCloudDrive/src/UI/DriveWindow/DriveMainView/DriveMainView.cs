@@ -8,8 +8,6 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using AppKit;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.Health;
-using Amazon.CloudDrive.Diagnostics.Logging;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Feedback;

@@ -6,7 +6,6 @@ using Amazon.CloudDrive.UI.Utilities;
 using AppKit;
 using CoreFoundation;
 using static Amazon.CloudDrive.UI.Utilities.ConstraintExtensions;
-using static Amazon.CloudDrive.UI.Utilities.ViewExtensions;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 {

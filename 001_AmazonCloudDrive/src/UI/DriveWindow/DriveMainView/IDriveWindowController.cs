@@ -1,7 +1,6 @@
 using AppKit;
 using Amazon.CloudDrive.Services.ModalWindow;
 using Amazon.CloudDrive.Services.Events;
-using Amazon.CloudDrive.Diagnostics.Logging;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 {

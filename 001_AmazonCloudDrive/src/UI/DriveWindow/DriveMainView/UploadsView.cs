@@ -1,6 +1,5 @@
 using System;
 using AppKit;
-using Amazon.CloudDrive.UI.Properties;
 using Amazon.CloudDrive.Helpers;
 using System.Reactive.Disposables;
 using Foundation;

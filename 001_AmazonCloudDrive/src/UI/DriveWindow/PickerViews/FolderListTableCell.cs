@@ -5,7 +5,6 @@ using AppKit;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.UI.DriveWindow;
-using Amazon.CloudDrive.UI.DriveWindow.Search;
 using CoreGraphics;
 using JetBrains.Annotations;
 using ReactiveUI;

@@ -14,7 +14,7 @@ using Amazon.CloudDrive.UI.Helpers;
 using Amazon.CloudDrive.UI.Utilities;
 using Foundation;
 using ReactiveUI;
-using HealthMetrics = Amazon.CloudDrive.UI.Constants.HealthMetrics;
+using HealthMetrics = Amazon.CloudDrive.HealthMetrics;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
 {

@@ -1,10 +1,8 @@
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Extensions;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
-using Amazon.CloudDrive.Services.Events.Handlers;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Events;

@@ -7,7 +7,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.Controls.Buttons;
 using Amazon.CloudDrive.UI.Utilities;
-using Amazon.CloudDrive.UI.Views;
 using IDisposable = System.IDisposable;
 
 namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable

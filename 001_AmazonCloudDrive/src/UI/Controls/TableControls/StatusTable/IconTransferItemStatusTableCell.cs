@@ -10,7 +10,6 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.Controls.TableControls;
 using Amazon.CloudDrive.UI.Utilities;
-using Amazon.CloudDrive.ViewModels;
 using AppKit;
 using CoreGraphics;
 using Foundation;

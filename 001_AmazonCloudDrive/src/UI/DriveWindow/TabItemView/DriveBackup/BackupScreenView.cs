@@ -1,8 +1,5 @@
 using System.Reactive;
 using AppKit;
-using Amazon.CloudDrive.CloudAgent;
-using Amazon.CloudDrive.CloudAgent.Metrics;
-using Amazon.CloudDrive.CloudAgent.Resources;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
@@ -12,7 +9,6 @@ using Amazon.CloudDrive.UI.Utilities;
 using Splat;
 using ReactiveUI;
 using System.Reactive.Linq;
-using Amazon.CloudDrive.Logging;
 using Serilog.Events;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup

@@ -1,5 +1,4 @@
 using AppKit;
-using Amazon.CloudDrive.CloudAgent;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;

@@ -10,7 +10,6 @@ using Amazon.CloudDrive.UI.DriveWindow.RestoreTab;
 using Amazon.CloudDrive.UI.DriveWindow.PickerViews;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.UI.Helpers;
-using Amazon.CloudDrive.UI.Metrics;
 using Amazon.CloudDrive.UI.Utilities;
 using Serilog.Events;
 using Amazon.CloudDrive.Resources;

@@ -617,7 +617,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 Identifier = "BackupView_SettingsAutoUpload_Checkbox",
                 Title = "",
                 BezelStyle = NSBezelStyle.Rounded,
-                State = _backupConfigurationViewModel.BackupItem.Interval.Option == IntervalOption.Live ? NSCellStateValue.On : NSCellStateValue.Off
+                State = _backupConfigurationViewModel.BackupItem.Interval.Option == IntervalOption.Immediate ? NSCellStateValue.On : NSCellStateValue.Off
             };
             _autoUploadCheckboxControl.SetButtonType(NSButtonType.Switch);
             _autoUploadCheckboxControl.Cell = new CustomCheckboxButtonCell();
@@ -812,7 +812,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                     if (_driveWindowViewModel.EnableCXUploadSimplification)
                     {
                         _backupConfigurationViewModel.BackupItem.Interval.Option = _autoUploadCheckboxControl!.State == NSCellStateValue.On
-                       ? IntervalOption.Live : IntervalOption.Hourly24;
+                       ? IntervalOption.Immediate : IntervalOption.OneDay;
                     }
                     return new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.ApplyAndClose);
                 })
@@ -876,7 +876,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 {
                     if (_autoUploadCheckboxControl != null)
                     {
-                        _autoUploadCheckboxControl.State = (intervalOption == IntervalOption.Live) 
+                        _autoUploadCheckboxControl.State = (intervalOption == IntervalOption.Immediate) 
                                 ? NSCellStateValue.On 
                                 : NSCellStateValue.Off;
                     }

@@ -11,7 +11,6 @@ using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Utilities;
 using Serilog.Events;
 
-using static Amazon.CloudDrive.Helpers.Assets;
 
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView

@@ -12,7 +12,6 @@ using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.UI.Helpers;
 using Amazon.CloudDrive.UI.Intents;
-using Amazon.CloudDrive.UI.Startup;
 using Amazon.CloudDrive.UI.Utilities;
 
 using ReactiveUI;

@@ -6,7 +6,6 @@ using AppKit;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.Schedules;
-using Amazon.CloudDrive.UI.Accessibility;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.Utilities;
 using Foundation;

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using AppKit;
 using CoreGraphics;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
-using Amazon.CloudDrive.UI.Stubs;
 using Amazon.CloudDrive.UI.Utilities;
 
 using static Amazon.CloudDrive.Helpers.UIExtensions;
