@@ -132,7 +132,35 @@ namespace Amazon.CloudDrive.UI.Controls
             }
         }
 
+        public CustomPopupMenuItem(string title, EventHandler<NSEvent> eventHandler) : this(null, title, eventHandler)
+        {
+        }
+
+        public CustomPopupMenuItem(NSImage image, string title, EventHandler<NSEvent> eventHandler)
+        {
+            _height = 32;
+            _fontSize = 13;
+            _enabled = true;
+            SelectedMark = "\u2713";
+            UnselectedMark = string.Empty;
+            BackgroundColor = UIExtensions.BackgroundColor;
+            MouseOverColor = UIExtensions.ButtonBackgroundHoverColor;
+            Initialize(title, image, eventHandler);
+        }
+
         public event EventHandler<NSEvent> Activated;
+
+        /// <summary>A click on an enabled item runs its handler, then raises Activated.</summary>
+        private void OnActivated(object sender, NSEvent theEvent)
+        {
+            if (!Enabled)
+            {
+                return;
+            }
+
+            _eventHandler?.Invoke(this, theEvent);
+            Activated?.Invoke(this, theEvent);
+        }
 
         public string SelectedMark { get; set; }
         public string UnselectedMark { get; set; }

@@ -102,7 +102,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             {
                 App.AddBusinessMetric(BusinessMetrics.BuyMoreStorageButtonClicked, 1, EventTag);
                 eventService.Publish(new LaunchCloudDriveLinkIntent(CloudDriveLink.ManageStorage));
-            });
+            }, _ => true);
 
             // Until SetSelectedScreen is called, the restore model is the selected screen while
             // the IsSelected flags and ActiveTab keep their defaults.

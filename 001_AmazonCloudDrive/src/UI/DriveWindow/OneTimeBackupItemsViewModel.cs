@@ -33,7 +33,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             : base(db, events, performanceEvents, schedulers, bindingOperations, eventService, partCoordinator)
         {
             _db = db;
-            ShowBackupErrorWindowCommand = new DelegateCommand(_ => EventService.Publish(new ShowBackupErrorWindowIntent(OneTimeScheduleId)));
+            ShowBackupErrorWindowCommand = new DelegateCommand(_ => EventService.Publish(new ShowBackupErrorWindowIntent(OneTimeScheduleId)), _ => true);
 
             transferEvents
                 .OfType<UploadStatusEvent>()

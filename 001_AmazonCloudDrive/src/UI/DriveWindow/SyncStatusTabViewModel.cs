@@ -63,8 +63,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             // Visibility is set here as well as in the settings subscription, so the tab state is
             // correct before Initialize subscribes.
             TabState = customerSettings.AppMode.HasFlag(AppMode.Sync)
-                ? DriveWindowTabState.Available
-                : DriveWindowTabState.Hidden;
+                ? DriveWindowTabState.MainTab
+                : DriveWindowTabState.EmptyState;
 
             _scope = new CompositeDisposable();
             Initialize();
@@ -83,8 +83,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 .Subscribe(x =>
                 {
                     TabState = x.AppMode.HasFlag(AppMode.Sync)
-                        ? DriveWindowTabState.Available
-                        : DriveWindowTabState.Hidden;
+                        ? DriveWindowTabState.MainTab
+                        : DriveWindowTabState.EmptyState;
                 })
                 .WithScope(_scope);
 

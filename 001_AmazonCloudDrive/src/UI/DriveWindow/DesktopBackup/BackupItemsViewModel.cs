@@ -94,7 +94,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                                                           if (o is IBackupItem item) {
                                                               Select(item);
                                                           }
-                                                      });
+                                                      }, _ => true);
             // Collection synchronization is registered on the main thread, ahead of the background
             // load that fills the collection under the same lock.
             InvokeOnMainThread(() => {

@@ -70,7 +70,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                                                                                                                                                                  CanChangeSource = true,
                                                                                                                                                                  CanChangeDestination = true
                                                                                                                                                             }));
-                                                           });
+                                                           }, _ => true);
         }
 
         public IGlobalBackupTransferState GlobalBackupTransferState { get; }

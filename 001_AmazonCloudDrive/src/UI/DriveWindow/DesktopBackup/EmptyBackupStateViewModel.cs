@@ -18,7 +18,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             }
             OpenGetStartedCommand = new DelegateCommand(a => {
                                                             eventService.Publish(new LaunchGetStartedIntent());
-                                                        });
+                                                        }, _ => true);
         }
 
         public ICommand OpenGetStartedCommand { get; }

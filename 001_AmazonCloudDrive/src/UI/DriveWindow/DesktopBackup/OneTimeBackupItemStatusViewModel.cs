@@ -14,6 +14,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
     /// </summary>
     public sealed class OneTimeBackupItemStatusViewModel : BackupItemStatusViewModel
     {
+        public OneTimeBackupItemStatusViewModel(IBackupTransferState state, IAppStatus appStatus, IColdBootStatus coldBootStatus)
+            : base(state, coldBootStatus, appStatus)
+        {
+            OnStateChanged(state);
+        }
+
         protected override void OnStateChanged([NotNull] IBackupTransferState state)
         {
             // Any other IBackupTransferState is rejected, so wiring this view model to a scheduled
@@ -82,15 +88,15 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                                  s.State == AggregatedTransferState.Unknown) && isBackupReady:
                 {
                     Update(Strings.clouddrive_desktop_statuswindow_statuswaiting,
-                        tooltip: Strings.clouddrive_desktop_statuswindow_statuswaiting_upload_tooltip,
-                        level: BackupStatusAlertLevel.Info);
+                        statusToolTipText: Strings.clouddrive_desktop_statuswindow_statuswaiting_upload_tooltip,
+                        alertLevel: BackupStatusAlertLevel.Info);
 
                     break;
                 }
                 case AggregatedTransferState.Completed:
                 {
                     Update(Strings.clouddrive_desktop_statuspopup_backupcomplete,
-                        level: BackupStatusAlertLevel.Success);
+                        alertLevel: BackupStatusAlertLevel.Success);
 
                     break;
                 }
@@ -99,7 +105,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                 case AggregatedTransferState.InProgress:
                 {
                     Update(Strings.clouddrive_desktop_upload_statuswindow_statusuploading,
-                        level: BackupStatusAlertLevel.Info);
+                        alertLevel: BackupStatusAlertLevel.Info);
 
                     break;
                 }
@@ -117,11 +123,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                 }
                 case AggregatedTransferState.Preparing:
                 {
-                    Update(Strings.clouddrive_desktop_contextmenu_message_getchanges, level: BackupStatusAlertLevel.Info);
+                    Update(Strings.clouddrive_desktop_contextmenu_message_getchanges, alertLevel: BackupStatusAlertLevel.Info);
 
                     break;
                 }
-                case AggregatedTransferState.Passive:
+                case AggregatedTransferState.Unknown:
                 {
                     // Passive clears the message; states matched by no case leave the previous
                     // message in place.

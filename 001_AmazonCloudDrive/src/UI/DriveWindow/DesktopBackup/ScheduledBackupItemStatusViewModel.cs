@@ -48,6 +48,18 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
 
         #endregion // Private Fields
 
+        public ScheduledBackupItemStatusViewModel(IScheduledBackupTransferState state, IAppStatus appStatus, IColdBootStatus coldBootStatus)
+            : base(state, coldBootStatus, appStatus)
+        {
+            this._scheduledBackupTransferState = state;
+            this._scope = new CompositeDisposable();
+            // The "last updated" label is set again after each enumeration of the folder.
+            this._otherStateChangedSubscriptions = state.ObservableForPropertyValue(x => x.LastEnumerationTime)
+                .Subscribe(_ => this.InitializeLastUpdatedField());
+            this.InitializeLastUpdatedField();
+            this.OnStateChanged(state);
+        }
+
         #region Private Properties and Methods
 
         public string LastUpdatedTextString
@@ -121,7 +133,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             // down is reached only after the initial scan has ended.
             switch (scheduledBackupTransferState)
             {
-                case { Error: var error } when error != ScheduleError.NoError:
+                case { Error: var error } when error != ScheduleError.None:
                     this.Update(error);
                     break;
                 // Paused with failures shows the failure count as subtext, so pausing doesn't hide
@@ -178,7 +190,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                     this.Update(Strings.clouddrive_desktop_contextmenu_message_getchanges, null, BackupStatusAlertLevel.Info);
                     break;
                 // Idle clears the header so that no status text is shown.
-                case { State: AggregatedTransferState.Idle }:
+                case { State: AggregatedTransferState.Unknown }:
                     this.Update(string.Empty, null, BackupStatusAlertLevel.Normal);
                     break;
             }

@@ -94,10 +94,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
                 p => Navigate((AutoSaveFolderNode)p),
                 p => !IsLoading
             );
-            ShowBackupErrorWindowCommand = new DelegateCommand(o => eventService.Publish(new ShowBackupErrorWindowIntent(SelectedBackup.ScheduleId)));
+            ShowBackupErrorWindowCommand = new DelegateCommand(o => eventService.Publish(new ShowBackupErrorWindowIntent(SelectedBackup.ScheduleId)), _ => true);
             // The parameter must be a boxed long; any other type throws InvalidCastException when
             // unboxed.
-            AddSkippedRecordToQueueCommand = new DelegateCommand(backupId => AddSkippedRecordsToQueue((long)backupId));
+            AddSkippedRecordToQueueCommand = new DelegateCommand(backupId => AddSkippedRecordsToQueue((long)backupId), _ => true);
             _manager = new AutoSaveNodeManager(bindingOperations);
             // Starts suspended, so every event filter below drops events until LoadSchedule runs.
             _loadSuspended = true;

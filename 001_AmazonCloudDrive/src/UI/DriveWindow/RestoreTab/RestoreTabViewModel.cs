@@ -232,7 +232,7 @@ public class RestoreTabViewModel : TabScreenViewModel
         // The tab leaves the empty state while a transfer runs or while any item is counted in the
         // stats, including finished, failed or canceled ones.
         TabState = TransferInProgress || StatusMessageViewModel.TotalItemCount != 0
-            ? DriveWindowTabState.TransferWindowState
+            ? DriveWindowTabState.MainTab
             : DriveWindowTabState.EmptyState;
     }
 

@@ -87,7 +87,7 @@ public class RestoreTabItemViewController : NSViewController
             {
                 // Both views fill the tab, so visibility alone decides which shows; in any state
                 // other than Empty or MainTab neither is visible.
-                _chooseRestoreTypeView.Hidden = tabState != DriveWindowTabState.Empty;
+                _chooseRestoreTypeView.Hidden = tabState != DriveWindowTabState.EmptyState;
                 _mainView.Hidden = tabState != DriveWindowTabState.MainTab;
             })
             .WithScope(_scope);
@@ -233,7 +233,7 @@ public class RestoreTabItemViewController : NSViewController
         // Clearing the forced state lets TabState fall back to what the downloads imply, then the
         // chooser is re-shown or hidden to match.
         _restoreTabViewModel.ForceEmptyState = false;
-        _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.Empty;
+        _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.EmptyState;
     }
 
     private void CloseFolderPicker()
@@ -245,7 +245,7 @@ public class RestoreTabItemViewController : NSViewController
         _folderPickerViewController = null;
         _cloudPickerConstraints = null;
         _restoreTabViewModel.ForceEmptyState = false;
-        _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.Empty;
+        _chooseRestoreTypeView.Hidden = _restoreTabViewModel.TabState != DriveWindowTabState.EmptyState;
     }
 
     /// <summary>

@@ -29,6 +29,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
             _transferStatusFilterMenu = CreateTransferStatusFilterMenu();
         }
 
+        public RestoreTransferItemsTableView(TransferItemsViewModel transferItemsViewModel) : this()
+        {
+            _transferItemsViewModel = transferItemsViewModel ?? throw new ArgumentNullException(nameof(transferItemsViewModel));
+            LoadTable(_transferItemsViewModel.TransferItems);
+        }
+
         [Export("TableViewClicked:")]
         public void TableViewClicked(NSObject sender)
         {

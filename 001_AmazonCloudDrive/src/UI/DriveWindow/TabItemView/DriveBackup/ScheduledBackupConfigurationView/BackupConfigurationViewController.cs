@@ -547,7 +547,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
             _fileNameConflictSaveAsNewButton.State = resolutionSetting == ConflictResolution.SaveAsNew ? NSCellStateValue.On : NSCellStateValue.Off;
             _fileNameConflictIgnoreButton.State = resolutionSetting == ConflictResolution.Ignore ? NSCellStateValue.On : NSCellStateValue.Off;
             _fileNameConflictReplaceButton.State = resolutionSetting == ConflictResolution.Replace ? NSCellStateValue.On : NSCellStateValue.Off;
-            _fileNameConflictAskMeEveryTimeButton.State = resolutionSetting == ConflictResolution.Prompt ? NSCellStateValue.On : NSCellStateValue.Off;
+            _fileNameConflictAskMeEveryTimeButton.State = resolutionSetting == ConflictResolution.None ? NSCellStateValue.On : NSCellStateValue.Off;
 
             NSView? prev = null;
 
@@ -803,7 +803,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
 
             _cancelButton
                 .AsObservable()
-                .PublishIntent(() => new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.Close))
+                .PublishIntent(() => new ConfigureBackupActionIntent { BackupConfigurationViewModel = _backupConfigurationViewModel, CloseActionType = CloseAction.Close })
                 .WithScope(_scope);
 
             _saveButton
@@ -814,7 +814,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                         _backupConfigurationViewModel.BackupItem.Interval.Option = _autoUploadCheckboxControl!.State == NSCellStateValue.On
                        ? IntervalOption.Immediate : IntervalOption.OneDay;
                     }
-                    return new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.ApplyAndClose);
+                    return new ConfigureBackupActionIntent { BackupConfigurationViewModel = _backupConfigurationViewModel, CloseActionType = CloseAction.ApplyAndClose };
                 })
                 .WithScope(_scope);
 

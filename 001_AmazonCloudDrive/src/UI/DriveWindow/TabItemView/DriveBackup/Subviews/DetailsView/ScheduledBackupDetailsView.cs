@@ -142,7 +142,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
             // Add another NSBox to enable background color
             if (_driveWindowViewModel.EnableCXUploadSimplification)
             {
-                NSView scrollViewBg = _footerViewContainer.SetBackgroundColor(NSColor.Clear);
+                _footerViewContainer.SetBackgroundColor(NSColor.Clear);
             }
 
             _footerViewTopBorder = UIExtensions.NewDivider();
@@ -205,25 +205,25 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
             // Add another NSBox to enable background color
             if (_driveWindowViewModel.EnableCXUploadSimplification)
             {
-                NSView scrollViewBg = _tableScrollView.SetBackgroundColor(NSColor.Clear);
+                _tableScrollView.SetBackgroundColor(NSColor.Clear);
             }
 
             AddSubview(_tableScrollView);
             _tableViewConstraints = new NSLayoutConstraint[]
             {
-                NSLayoutConstraint.Create(self: _tableScrollView, attribute: NSLayoutAttribute.Leading,
-                    relation: NSLayoutRelation.Equal, item: this, attribute2: NSLayoutAttribute.Leading,
-                    multiplier: 1, constant: 0),
-                NSLayoutConstraint.Create(self: _tableScrollView, attribute: NSLayoutAttribute.Trailing,
-                    relation: NSLayoutRelation.Equal, item: this, attribute2: NSLayoutAttribute.Trailing,
-                    multiplier: 1, constant: _driveWindowViewModel.EnableCXUploadSimplification ? -1 : 0),
+                NSLayoutConstraint.Create(_tableScrollView, NSLayoutAttribute.Leading,
+                    NSLayoutRelation.Equal, this, NSLayoutAttribute.Leading,
+                    1, 0),
+                NSLayoutConstraint.Create(_tableScrollView, NSLayoutAttribute.Trailing,
+                    NSLayoutRelation.Equal, this, NSLayoutAttribute.Trailing,
+                    1, _driveWindowViewModel.EnableCXUploadSimplification ? -1 : 0),
                 // Keep a reference so we can remove it when showing the error
-                _tableScrollViewTopConstraint = NSLayoutConstraint.Create(self: _tableScrollView, attribute: NSLayoutAttribute.Top,
-                    relation: NSLayoutRelation.Equal, item: _headerViewContainer, attribute2: NSLayoutAttribute.Bottom,
-                    multiplier: 1, constant: 0),
-                NSLayoutConstraint.Create(self: _tableScrollView, attribute: NSLayoutAttribute.Bottom,
-                    relation: NSLayoutRelation.Equal, item: _footerViewTopBorder, attribute2: NSLayoutAttribute.Top,
-                    multiplier: 1, constant: 0)
+                _tableScrollViewTopConstraint = NSLayoutConstraint.Create(_tableScrollView, NSLayoutAttribute.Top,
+                    NSLayoutRelation.Equal, _headerViewContainer, NSLayoutAttribute.Bottom,
+                    1, 0),
+                NSLayoutConstraint.Create(_tableScrollView, NSLayoutAttribute.Bottom,
+                    NSLayoutRelation.Equal, _footerViewTopBorder, NSLayoutAttribute.Top,
+                    1, 0)
             };
             AddConstraints(_tableViewConstraints);
         }
@@ -459,12 +459,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
 
             AddSubview(_loadingIndicator);
             AddConstraints(
-                NSLayoutConstraint.Create(self: _loadingIndicator,
-                    attribute: NSLayoutAttribute.CenterX, relation: NSLayoutRelation.Equal, item: this,
-                    attribute2: NSLayoutAttribute.CenterX, multiplier: 1, constant: 0),
-                NSLayoutConstraint.Create(self: _loadingIndicator,
-                    attribute: NSLayoutAttribute.CenterY, relation: NSLayoutRelation.Equal, item: this,
-                    attribute2: NSLayoutAttribute.CenterY, multiplier: 1, constant: 0));
+                NSLayoutConstraint.Create(_loadingIndicator,
+                    NSLayoutAttribute.CenterX, NSLayoutRelation.Equal, this,
+                    NSLayoutAttribute.CenterX, 1, 0),
+                NSLayoutConstraint.Create(_loadingIndicator,
+                    NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, this,
+                    NSLayoutAttribute.CenterY, 1, 0));
             _loadingIndicator.StartAnimation(this);
         }
 
@@ -497,21 +497,21 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
             _errorBannerView.ErrorMessage = errorMessage;
             _errorBannerViewConstraints = new NSLayoutConstraint[]
             {
-                NSLayoutConstraint.Create(self: _errorBannerView, attribute: NSLayoutAttribute.Top,
-                    relation: NSLayoutRelation.Equal, item: _headerViewContainer, attribute2: NSLayoutAttribute.Bottom,
-                    multiplier: 1, constant: 0),
-                NSLayoutConstraint.Create(self: _errorBannerView, attribute: NSLayoutAttribute.Leading,
-                    relation: NSLayoutRelation.Equal, item: this, attribute2: NSLayoutAttribute.Leading,
-                    multiplier: 1, constant: 0),
-                NSLayoutConstraint.Create(self: _errorBannerView, attribute: NSLayoutAttribute.Trailing,
-                    relation: NSLayoutRelation.Equal, item: this, attribute2: NSLayoutAttribute.Trailing,
-                    multiplier: 1, constant: 0),
-                NSLayoutConstraint.Create(self: _errorBannerView, attribute: NSLayoutAttribute.Height,
-                    relation: NSLayoutRelation.Equal, item: null, attribute2: NSLayoutAttribute.NoAttribute,
-                    multiplier: 1, constant: 36),
-                NSLayoutConstraint.Create(self: _errorBannerView, attribute: NSLayoutAttribute.Bottom,
-                    relation: NSLayoutRelation.Equal, item: _tableScrollView, attribute2: NSLayoutAttribute.Top,
-                    multiplier: 1, constant: 0)
+                NSLayoutConstraint.Create(_errorBannerView, NSLayoutAttribute.Top,
+                    NSLayoutRelation.Equal, _headerViewContainer, NSLayoutAttribute.Bottom,
+                    1, 0),
+                NSLayoutConstraint.Create(_errorBannerView, NSLayoutAttribute.Leading,
+                    NSLayoutRelation.Equal, this, NSLayoutAttribute.Leading,
+                    1, 0),
+                NSLayoutConstraint.Create(_errorBannerView, NSLayoutAttribute.Trailing,
+                    NSLayoutRelation.Equal, this, NSLayoutAttribute.Trailing,
+                    1, 0),
+                NSLayoutConstraint.Create(_errorBannerView, NSLayoutAttribute.Height,
+                    NSLayoutRelation.Equal, null, NSLayoutAttribute.NoAttribute,
+                    1, 36),
+                NSLayoutConstraint.Create(_errorBannerView, NSLayoutAttribute.Bottom,
+                    NSLayoutRelation.Equal, _tableScrollView, NSLayoutAttribute.Top,
+                    1, 0)
             };
             AddConstraints(_errorBannerViewConstraints);
         }
