@@ -1,3 +1,5 @@
+using System;
+
 namespace Amazon.CloudDrive.Services;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;

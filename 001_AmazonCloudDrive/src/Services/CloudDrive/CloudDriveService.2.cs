@@ -54,11 +54,11 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
             throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
         }
 
-        // Every node option is requested on the single-node read.
         var path = await GetContentUrl("nodes/" + nodeId);
 
-        path = path.AppendQueryParams(CloudDriveNodeOptions.AllOptions);
-        return await path.TryGetResponseAsync<Node>(_fileTransferClient);
+        var request = CreateRequest(HttpMethod.Get, path, new AmazonHttpRequestProperties { MethodName = HealthMetrics.Request.GetNode });
+        var response = await _fileTransferClient.SendAsync(request).ConfigureAwait(false);
+        return await response.TryReadAsAmazonResponseAsync<Node>().ConfigureAwait(false);
     }
 
     #endregion
@@ -74,17 +74,10 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
 
         var path = await GetContentUrl("nodes/" + nodeId);
 
-        path = path.AppendQueryParams(CloudDriveDeleteOptions.AllOptions);
-
-        // The recurse flag is appended after the fixed delete options.
-        var queryPath = path.AppendQueryParams(
-            new List<Tuple<string, bool>>
-            {
-                new("recurse", recurse)
-            }
-        );
-
-        return await queryPath.TryDeleteEmptyAsync(_fileTransferClient);
+        // The recurse flag is sent as "true" or "false".
+        var request = CreateRequest(HttpMethod.Delete, path + "?recurse=" + recurse.ToString().ToLowerInvariant());
+        var response = await _fileTransferClient.SendAsync(request).ConfigureAwait(false);
+        return await response.TryReadAsAmazonResponseAsync().ConfigureAwait(false);
     }
 
     #endregion
@@ -195,7 +188,7 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
             throw new ArgumentNullException("nodeId", "[NullGuard] nodeId is null.");
         }
 
-        var path = await GetDownloadUrl(GetDownloadPath(nodeId, CustomerSettings?.MarketPlaceId));
+        var path = await GetDownloadUrl(GetDownloadPath(nodeId, _domainProvider.GetMarketplaceId()));
         try
         {
             return await DownloadFileWithProperties(path, NullProgress<TransferProgress>.Instance,

@@ -27,7 +27,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
             var properties = new AmazonHttpRequestProperties()
             {
-                MethodName = HealthMetrics.Request.GetReupdateList
+                MethodName = HealthMetrics.Request.GetNodesToUpload
             };
 
             // Only startToken and limit vary here; a null startToken leaves it out of the query.
@@ -159,7 +159,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
             var properties = new AmazonHttpRequestProperties()
             {
-                MethodName = HealthMetrics.Request.CreateFolder
+                MethodName = HealthMetrics.Request.CdsPostNode
             };
 
             // Concatenating null leaves the URL unchanged when there is no localId.

@@ -150,7 +150,7 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         try
         {
             var microServicePath = string.Format(DownloadMicroServicePath, nodeId);
-            var urlBuilder = new UriBuilder(await GetCloudDriveContentV1Url(microServicePath).ConfigureAwait(false));
+            var urlBuilder = new UriBuilder(await GetDownloadUrl(microServicePath).ConfigureAwait(false));
 
             // Keeps any query parameters already on the content URL and appends only the options
             // that are non-null.
@@ -571,13 +571,13 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         // 2000 gives 2,048,000 B/s. A missing customer value falls back to the app setting.
         _getMaxDownloadBytesPerSecond = CacheHelper.CacheValue(() => Math.Max(
             CustomerSettings?.DownloadTransferKiloBytesPerSecond ?? _appSettings.NetworkThrottlingMaxDownloadTransferKiloBytesPerSecond,
-            _appSettings.NetworkThrottlingMaxDownloadTransferKiloBytesPerSecond) * 1024, TimeSpan.FromSeconds(10));
+            _appSettings.NetworkThrottlingMaxDownloadTransferKiloBytesPerSecond) * 1024L, TimeSpan.FromSeconds(10));
 
         // Same rule as downloads: the larger of the customer and app KB/s, times 1024, cached for
         // 10 seconds.
         _getMaxUploadBytesPerSecond = CacheHelper.CacheValue(() => Math.Max((
             CustomerSettings?.UploadTransferKiloBytesPerSecond ?? _appSettings.NetworkThrottlingMaxUploadTransferKiloBytesPerSecond),
-            _appSettings.NetworkThrottlingMaxUploadTransferKiloBytesPerSecond) * 1024, TimeSpan.FromSeconds(10));
+            _appSettings.NetworkThrottlingMaxUploadTransferKiloBytesPerSecond) * 1024L, TimeSpan.FromSeconds(10));
 
         // Converts the configured seconds to milliseconds, for example 5 s to 5000 ms, cached for
         // 10 seconds.
@@ -637,7 +637,7 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
         IProgress<TransferProgress> progress, Type caller, long? byteFrom = null, long? byteTo = null,
         CancellationToken cancellationToken = default)
     {
-        var request = CreateRequest(HttpMethod.Get, url, new AmazonHttpRequestProperties { MethodName = HealthMetrics.Request.Download });
+        var request = CreateRequest(HttpMethod.Get, url);
         if (byteFrom != null || byteTo != null)
         {
             request.Headers.Range = new RangeHeaderValue(byteFrom ?? 0, byteTo);

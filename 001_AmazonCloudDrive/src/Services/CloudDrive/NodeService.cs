@@ -562,8 +562,8 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 filter = status != null ? (filter == null ? "status:" + status : string.Concat(filter, " AND status:", status)) : filter;
                 var response = await _cloudDriveService.ListChildren(
                     nodeId,
-                    nodeFilter: filter,
-                    maxResults: 1).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
+                    filters: filter,
+                    limit: 1).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
                 var data = response.Data;
 
                 // The network count is not written back and does not flag the node. Only
@@ -581,8 +581,8 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             filter = status != null ? (filter == null ? "status:" + status : filter + " AND status:" + status) : filter;
             var response = await _cloudDriveService.ListChildren(
                 nodeId,
-                nodeFilter: filter,
-                maxResults: 1).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
+                filters: filter,
+                limit: 1).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
             var data = response.Data;
 
             var count = data.Count;
@@ -616,7 +616,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             var albumMetadata = new List<AlbumMetadata>();
             // Albums come only from the local database. Their child counts may go to the network,
             // one request per album, run one after another.
-            foreach (var album in _cloudDriveDatabase.ListNodes(nodeKind: "VISUAL_COLLECTION", status: "AVAILABLE"))
+            foreach (var album in _cloudDriveDatabase.ListNodes(kind: "VISUAL_COLLECTION", status: "AVAILABLE"))
             {
                 var covers = _thumbnailService.GetAlbumCovers(album.NodeId);
                 var directChildCount = EnableGetChildrenPaginated ?

@@ -57,7 +57,7 @@ namespace Amazon.CloudDrive.Services.Cognito
             // ArgumentNullException even after disposal.
             ThrowIfDisposed();
 
-            Require.IsNotNullOrEmpty(request.IdentityPoolId);
+            Require.IsNotNullOrEmpty(request.IdentityPoolId, nameof(request.IdentityPoolId));
 
             return SendAsync<GetIdRequest, GetIdResponse>(request);
         }
@@ -75,7 +75,7 @@ namespace Amazon.CloudDrive.Services.Cognito
             if (request == null) throw new ArgumentNullException(nameof(request));
             ThrowIfDisposed();
 
-            Require.IsNotNullOrEmpty(request.IdentityId);
+            Require.IsNotNullOrEmpty(request.IdentityId, nameof(request.IdentityId));
 
             return SendAsync<GetCredentialsForIdentityRequest, GetCredentialsForIdentityResponse>(request);
         }

@@ -369,8 +369,8 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
             string url = await GetUploadUrl(path, query).ConfigureAwait(false);
 
             var healthMetricName = overwrite ?
-                HealthMetrics.Request.MultipartUploadOverwrite :
-                HealthMetrics.Request.MultipartUpload;
+                HealthMetrics.Request.InitiateMultipartUploadPut :
+                HealthMetrics.Request.InitiateMultipartUploadPost;
 
             HttpRequestMessage requestMessage = CreateRequest(
                 initiateMultipartUploadRequest.Method,

@@ -48,8 +48,8 @@ namespace Amazon.CloudDrive.Services.Photos
             // Metrics are split by endpoint so the dedicated endpoint and the metadata endpoint
             // can be tracked separately.
             var healthMetricsRequest = usingPhotosBff ?
-                HealthMetrics.Request.GetAccountFeaturesAPIBFF :
-                HealthMetrics.Request.GetAccountFeaturesAPI;
+                HealthMetrics.Request.GetAccountFeaturesPhotosBff :
+                HealthMetrics.Request.GetAccountFeatures;
 
             var request = CreateRequest(HttpMethod.Get, getUrl, new AmazonHttpRequestProperties
             {

@@ -239,7 +239,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
                 accountInfo.Plans = quotaData.plans;
                 accountInfo.Available = quotaData.available;
                 accountInfo.IsUnlimitedPhotosFeatureEnabled =
-                    quotaData.unlimitedPhotosFeature?.featureType == CloudDriveAccountService.FeatureType.UNLIMITED_PHOTOS &&
+                    quotaData.unlimitedPhotosFeature?.featureType == Model.CloudDriveAccountService.FeatureType.UNLIMITED_PHOTOS &&
                     quotaData.unlimitedPhotosFeature is {enabled: true};
                 accountInfo.Quota = quotaData.quota;
                 // A missing lastCalculated becomes an empty string, which TryParseUnixTimestamp
