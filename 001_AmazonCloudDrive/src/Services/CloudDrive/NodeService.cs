@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.StartupTasks;

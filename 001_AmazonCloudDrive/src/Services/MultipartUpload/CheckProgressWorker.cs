@@ -39,6 +39,31 @@ namespace Amazon.CloudDrive.Services.MultipartUpload
         private ConcurrentDictionary<string, DateTimeOffset> _checkStartTimeMap;
         public const int IterationRecordLimit = 10;
 
+        public CheckProgressWorker(IAppSettings appSettings, TickTockTimer timer, ILogger logger,
+            IManualUploadDatabase manualUploadDatabase, ICheckProgressService checkProgressService, IClock clock,
+            ICloudDriveDatabase cloudDriveDatabase, ISchedulers schedulers, IMultipartDatabase multipartDatabase,
+            INodeService nodeService, ITransferEventService transferEventService)
+            : base(appSettings, timer, logger)
+        {
+            _manualUploadDatabase = manualUploadDatabase ?? throw new ArgumentNullException(nameof(manualUploadDatabase));
+            _checkProgressService = checkProgressService ?? throw new ArgumentNullException(nameof(checkProgressService));
+            _clock = clock ?? throw new ArgumentNullException(nameof(clock));
+            _cloudDriveDatabase = cloudDriveDatabase ?? throw new ArgumentNullException(nameof(cloudDriveDatabase));
+            _schedulers = schedulers ?? throw new ArgumentNullException(nameof(schedulers));
+            _multipartDatabase = multipartDatabase ?? throw new ArgumentNullException(nameof(multipartDatabase));
+            _nodeService = nodeService ?? throw new ArgumentNullException(nameof(nodeService));
+            _scope = new CompositeDisposable();
+            _pollingEvent = new AutoResetEvent(false);
+            _retriesCountMap = new ConcurrentDictionary<string, int>();
+            _checkStartTimeMap = new ConcurrentDictionary<string, DateTimeOffset>();
+            // Polls back off from the minimum to the maximum wait once the minimum number of
+            // retries has passed.
+            _backoffStrategy = new ExponentialBackoffStrategy(() => appSettings.CheckProgressMinRetriesBeforeBackoff,
+                () => TimeSpan.FromMilliseconds(appSettings.CheckProgressMinBackOffMilliseconds),
+                () => TimeSpan.FromMilliseconds(appSettings.CheckProgressMaxBackOffMilliseconds));
+            WireEvents(transferEventService);
+        }
+
         private void WireEvents(IObservable<ITransferEvent> transferEventService)
         {
             // Bursts of Completing status events are sampled to at most one wake-up every 2
