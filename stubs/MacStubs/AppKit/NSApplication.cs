@@ -68,7 +68,6 @@ namespace AppKit
             app?.WillTerminate(NSNotification.FromName("NSApplicationWillTerminateNotification", this));
             _stop = true;
         });
-        if (!MainThreadQueue.IsRunning && _stop) Environment.Exit(0);
     }
     public virtual void Stop(NSObject sender) => _stop = true;
     public virtual void ReplyToApplicationShouldTerminate(bool shouldTerminate) { if (shouldTerminate) _stop = true; }

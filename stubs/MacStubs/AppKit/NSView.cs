@@ -190,5 +190,14 @@ namespace AppKit
     public virtual string AccessibilityTitle { get; set; }
     public virtual string AccessibilityHelp { get; set; }
     public virtual bool AccessibilityElement { get; set; }
+    public virtual bool ClipsToBounds { get; set; }
+    public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) { }
+    /// <summary>Orders the subviews by the comparison (a stable sort).</summary>
+    public virtual void SortSubviews(Func<NSView, NSView, NSComparisonResult> comparer)
+    {
+        var sorted = _subviews.Select((v, i) => (v, i)).OrderBy(x => x, Comparer<(NSView v, int i)>.Create((a, b) => { var r = (int)comparer(a.v, b.v); return r != 0 ? r : a.i.CompareTo(b.i); })).Select(x => x.v).ToList();
+        _subviews.Clear();
+        _subviews.AddRange(sorted);
+    }
     }
 }

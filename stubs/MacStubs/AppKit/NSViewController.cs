@@ -64,5 +64,6 @@ namespace AppKit
     public virtual void DismissViewController(NSViewController viewController) { }
     public virtual void DismissController(NSObject sender) { }
     public virtual void PerformSegue(string identifier, NSObject sender) { }
+    public virtual bool ViewLoaded => IsViewLoaded;
     }
 }

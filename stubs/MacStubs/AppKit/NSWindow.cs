@@ -187,5 +187,7 @@ namespace AppKit
     public virtual CGPoint ConvertPointToScreen(CGPoint point) => point;
     public virtual bool IsMovable { get => Movable; set => Movable = value; }
     public virtual bool IsReleasedWhenClosed { get => ReleasedWhenClosed; set => ReleasedWhenClosed = value; }
+    public virtual void RemoveTitlebarAccessoryViewControllerAtIndex(nint index) => _accessories.RemoveAt((int)index);
+    public virtual void InsertTitlebarAccessoryViewController(NSTitlebarAccessoryViewController childViewController, nint index) => _accessories.Insert((int)index, childViewController);
     }
 }

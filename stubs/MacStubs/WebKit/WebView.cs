@@ -99,11 +99,15 @@ namespace WebKit
                 }
                 var title = System.Text.RegularExpressions.Regex.Match(html ?? "", "<title>(.*?)</title>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
                 MainFrameTitle = title;
+                DidCreateJavaScriptContext?.Invoke(this, new WebFrameJavaScriptContextEventArgs(frame));
                 CommitedLoad?.Invoke(this, new WebFrameEventArgs(frame));
                 if (title.Length > 0) ReceivedTitle?.Invoke(this, new WebFrameTitleEventArgs(title, frame));
                 FinishedLoad?.Invoke(this, new WebFrameEventArgs(frame));
             });
         });
     }
+    public virtual void SetMaintainsBackForwardList(bool flag) { }
+    public event EventHandler<WebFrameJavaScriptContextEventArgs> DidCreateJavaScriptContext;
+    public virtual WebScriptObject WindowScriptObject { get; } = new WebScriptObject();
     }
 }
