@@ -1,37 +1,15 @@
 // Stands in for Xamarin.Mac AppKit.NSAffineTransform, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSAffineTransform : NSObject
     {
-    public NSAffineTransform() { }
-    public virtual void Translate(nfloat deltaX, nfloat deltaY) { }
-    public virtual void RotateByDegrees(nfloat angle) { }
-    public virtual void Scale(nfloat scale) { }
-    public virtual void Concat() { }
+        public NSAffineTransform() { }
+        public virtual void Translate(nfloat deltaX, nfloat deltaY) { }
+        public virtual void RotateByDegrees(nfloat angle) { }
+        public virtual void Scale(nfloat scale) { }
+        public virtual void Concat() { }
     }
 }

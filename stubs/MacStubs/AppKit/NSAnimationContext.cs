@@ -1,41 +1,20 @@
 // Stands in for Xamarin.Mac AppKit.NSAnimationContext, AppKit (macOS UI framework): changes happen at once; the completion runs right after.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
 using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSAnimationContext : NSObject
     {
-    public static NSAnimationContext CurrentContext { get; } = new NSAnimationContext();
-    public virtual double Duration { get; set; }
-    public virtual bool AllowsImplicitAnimation { get; set; }
-    public virtual CAMediaTimingFunction TimingFunction { get; set; }
-    public virtual Action CompletionHandler { get; set; }
-    public static void RunAnimation(Action<NSAnimationContext> changes, Action completionHandler) { changes?.Invoke(CurrentContext); completionHandler?.Invoke(); }
-    public static void RunAnimation(Action<NSAnimationContext> changes) => changes?.Invoke(CurrentContext);
-    public static void BeginGrouping() { }
-    public static void EndGrouping() { var h = CurrentContext.CompletionHandler; CurrentContext.CompletionHandler = null; h?.Invoke(); }
+        public static NSAnimationContext CurrentContext { get; } = new NSAnimationContext();
+        public virtual double Duration { get; set; }
+        public virtual bool AllowsImplicitAnimation { get; set; }
+        public virtual CAMediaTimingFunction TimingFunction { get; set; }
+        public virtual Action CompletionHandler { get; set; }
+        public static void RunAnimation(Action<NSAnimationContext> changes, Action completionHandler) { changes?.Invoke(CurrentContext); completionHandler?.Invoke(); }
+        public static void RunAnimation(Action<NSAnimationContext> changes) => changes?.Invoke(CurrentContext);
+        public static void BeginGrouping() { }
+        public static void EndGrouping() { var h = CurrentContext.CompletionHandler; CurrentContext.CompletionHandler = null; h?.Invoke(); }
     }
 }

@@ -1,37 +1,16 @@
 // Stands in for Xamarin.Mac AppKit.NSClickGestureRecognizer, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSClickGestureRecognizer : NSGestureRecognizer
     {
-    public NSClickGestureRecognizer() { }
-    public NSClickGestureRecognizer(NSObject target, Selector action) : base(target, action) { }
-    public NSClickGestureRecognizer(Action action) : base(action) { }
-    public virtual nint NumberOfClicksRequired { get; set; } = 1;
-    public virtual nuint ButtonMask { get; set; } = 1;
+        public NSClickGestureRecognizer() { }
+        public NSClickGestureRecognizer(NSObject target, Selector action) : base(target, action) { }
+        public NSClickGestureRecognizer(Action action) : base(action) { }
+        public virtual nint NumberOfClicksRequired { get; set; } = 1;
+        public virtual nuint ButtonMask { get; set; } = 1;
     }
 }

@@ -1,45 +1,24 @@
 // Stands in for Xamarin.Mac AppKit.NSClipView, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSClipView : NSView
     {
-    public NSClipView() { }
-    public NSClipView(CGRect frameRect) : base(frameRect) { }
-    protected internal NSClipView(NativeHandle handle) : base(handle) { }
-    NSView _document;
-    public virtual NSView DocumentView { get => _document; set { _document?.RemoveFromSuperview(); _document = value; if (value != null) AddSubview(value); } }
-    public virtual bool DrawsBackground { get; set; }
-    public virtual NSColor BackgroundColor { get; set; }
-    public virtual CGRect DocumentVisibleRect => Bounds;
-    public virtual CGPoint ConstrainScrollPoint(CGPoint newOrigin) => newOrigin;
-    public virtual CGRect ConstrainBoundsRect(CGRect proposedBounds) => proposedBounds;
-    public override bool IsFlipped => true;
-    public virtual void ScrollToPoint(CGPoint newOrigin) => Bounds = new CGRect(newOrigin, Bounds.Size);
-    public virtual bool CopiesOnScroll { get; set; } = true;
+        public NSClipView() { }
+        public NSClipView(CGRect frameRect) : base(frameRect) { }
+        protected internal NSClipView(NativeHandle handle) : base(handle) { }
+        NSView _document;
+        public virtual NSView DocumentView { get => _document; set { _document?.RemoveFromSuperview(); _document = value; if (value != null) AddSubview(value); } }
+        public virtual bool DrawsBackground { get; set; }
+        public virtual NSColor BackgroundColor { get; set; }
+        public virtual CGRect DocumentVisibleRect => Bounds;
+        public virtual CGPoint ConstrainScrollPoint(CGPoint newOrigin) => newOrigin;
+        public virtual CGRect ConstrainBoundsRect(CGRect proposedBounds) => proposedBounds;
+        public override bool IsFlipped => true;
+        public virtual void ScrollToPoint(CGPoint newOrigin) => Bounds = new CGRect(newOrigin, Bounds.Size);
+        public virtual bool CopiesOnScroll { get; set; } = true;
     }
 }

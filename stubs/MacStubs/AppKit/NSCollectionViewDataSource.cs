@@ -1,36 +1,14 @@
 // Stands in for Xamarin.Mac AppKit.NSCollectionViewDataSource, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSCollectionViewDataSource : NSObject, INSCollectionViewDataSource
     {
-    public NSCollectionViewDataSource() { }
-    public virtual nint GetNumberofItems(NSCollectionView collectionView, nint section) => 0;
-    public virtual NSCollectionViewItem GetItem(NSCollectionView collectionView, NSIndexPath indexPath) => null;
-    public virtual nint GetNumberOfSections(NSCollectionView collectionView) => 1;
+        public NSCollectionViewDataSource() { }
+        public virtual nint GetNumberofItems(NSCollectionView collectionView, nint section) => 0;
+        public virtual NSCollectionViewItem GetItem(NSCollectionView collectionView, NSIndexPath indexPath) => null;
+        public virtual nint GetNumberOfSections(NSCollectionView collectionView) => 1;
     }
 }

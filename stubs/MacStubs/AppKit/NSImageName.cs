@@ -1,37 +1,15 @@
 // Stands in for Xamarin.Mac AppKit.NSImageName, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public static class NSImageName
     {
-    public static readonly NSString StatusAvailable = new NSString("NSStatusAvailable");
-    public static readonly NSString StatusUnavailable = new NSString("NSStatusUnavailable");
-    public static readonly NSString StatusPartiallyAvailable = new NSString("NSStatusPartiallyAvailable");
-    public static readonly NSString Caution = new NSString("NSCaution");
-    public static readonly NSString Folder = new NSString("NSFolder");
+        public static readonly NSString StatusAvailable = new NSString("NSStatusAvailable");
+        public static readonly NSString StatusUnavailable = new NSString("NSStatusUnavailable");
+        public static readonly NSString StatusPartiallyAvailable = new NSString("NSStatusPartiallyAvailable");
+        public static readonly NSString Caution = new NSString("NSCaution");
+        public static readonly NSString Folder = new NSString("NSFolder");
     }
 }

@@ -3,61 +3,44 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSMenu : NSObject, IEnumerable<NSMenuItem>
     {
-    readonly List<NSMenuItem> _items = new List<NSMenuItem>();
-    public NSMenu() : this("") { }
-    public NSMenu(string aTitle) { Title = aTitle; }
-    public virtual string Title { get; set; }
-    public virtual NSMenuItem[] Items { get => _items.ToArray(); set { RemoveAllItems(); foreach (var i in value) AddItem(i); } }
-    public virtual nint Count => _items.Count;
-    public virtual void AddItem(NSMenuItem newItem) { _items.Add(newItem); newItem.Menu = this; }
-    public virtual NSMenuItem AddItem(string title, Selector action, string charCode) { var item = new NSMenuItem(title, action, charCode); AddItem(item); return item; }
-    public virtual void InsertItem(NSMenuItem newItem, nint index) { _items.Insert((int)index, newItem); newItem.Menu = this; }
-    public virtual void RemoveItem(NSMenuItem item) { _items.Remove(item); item.Menu = null; }
-    public virtual void RemoveItemAt(nint index) => RemoveItem(_items[(int)index]);
-    public virtual void RemoveAllItems() { foreach (var i in _items.ToArray()) RemoveItem(i); }
-    public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < _items.Count ? _items[(int)index] : null;
-    public virtual NSMenuItem ItemWithTitle(string title) => _items.FirstOrDefault(i => i.Title == title);
-    public virtual NSMenuItem ItemWithTag(nint tag) => _items.FirstOrDefault(i => i.Tag == tag);
-    public virtual nint IndexOf(NSMenuItem item) => _items.IndexOf(item);
-    public virtual bool AutoEnablesItems { get; set; } = true;
-    public virtual NSFont Font { get; set; }
-    public virtual INSMenuDelegate Delegate { get; set; }
-    public virtual NSMenuItem HighlightedItem => null;
-    public virtual CGSize Size => CGSize.Empty;
-    public virtual nfloat MinimumWidth { get; set; }
-    public virtual void Update() { }
-    public virtual void CancelTracking() { }
-    public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => true;
-    public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) { }
-    public virtual bool PerformKeyEquivalent(NSEvent theEvent) => false;
-    public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
-    public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
-    public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSMenuDelegate; }
+        readonly List<NSMenuItem> _items = new List<NSMenuItem>();
+        public NSMenu() : this("") { }
+        public NSMenu(string aTitle) { Title = aTitle; }
+        public virtual string Title { get; set; }
+        public virtual NSMenuItem[] Items { get => _items.ToArray(); set { RemoveAllItems(); foreach (var i in value) AddItem(i); } }
+        public virtual nint Count => _items.Count;
+        public virtual void AddItem(NSMenuItem newItem) { _items.Add(newItem); newItem.Menu = this; }
+        public virtual NSMenuItem AddItem(string title, Selector action, string charCode) { var item = new NSMenuItem(title, action, charCode); AddItem(item); return item; }
+        public virtual void InsertItem(NSMenuItem newItem, nint index) { _items.Insert((int)index, newItem); newItem.Menu = this; }
+        public virtual void RemoveItem(NSMenuItem item) { _items.Remove(item); item.Menu = null; }
+        public virtual void RemoveItemAt(nint index) => RemoveItem(_items[(int)index]);
+        public virtual void RemoveAllItems() { foreach (var i in _items.ToArray()) RemoveItem(i); }
+        public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < _items.Count ? _items[(int)index] : null;
+        public virtual NSMenuItem ItemWithTitle(string title) => _items.FirstOrDefault(i => i.Title == title);
+        public virtual NSMenuItem ItemWithTag(nint tag) => _items.FirstOrDefault(i => i.Tag == tag);
+        public virtual nint IndexOf(NSMenuItem item) => _items.IndexOf(item);
+        public virtual bool AutoEnablesItems { get; set; } = true;
+        public virtual NSFont Font { get; set; }
+        public virtual INSMenuDelegate Delegate { get; set; }
+        public virtual NSMenuItem HighlightedItem => null;
+        public virtual CGSize Size => CGSize.Empty;
+        public virtual nfloat MinimumWidth { get; set; }
+        public virtual void Update() { }
+        public virtual void CancelTracking() { }
+        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => true;
+        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) { }
+        public virtual bool PerformKeyEquivalent(NSEvent theEvent) => false;
+        public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
+        public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
+        public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSMenuDelegate; }
     }
 }

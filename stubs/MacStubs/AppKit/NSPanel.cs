@@ -1,37 +1,15 @@
 // Stands in for Xamarin.Mac AppKit.NSPanel, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using Foundation;
-using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSPanel : NSWindow
     {
-    public NSPanel() { }
-    public NSPanel(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : base(contentRect, aStyle, bufferingType, deferCreation) { }
-    public virtual bool FloatingPanel { get; set; }
-    public virtual bool BecomesKeyOnlyIfNeeded { get; set; }
-    public virtual bool WorksWhenModal { get; set; }
+        public NSPanel() { }
+        public NSPanel(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : base(contentRect, aStyle, bufferingType, deferCreation) { }
+        public virtual bool FloatingPanel { get; set; }
+        public virtual bool BecomesKeyOnlyIfNeeded { get; set; }
+        public virtual bool WorksWhenModal { get; set; }
     }
 }

@@ -1,41 +1,20 @@
 // Stands in for Xamarin.Mac AppKit.NSStoryboardSegue, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSStoryboardSegue : NSObject
     {
-    public NSStoryboardSegue() { }
-    public NSStoryboardSegue(string identifier, NSObject sourceController, NSObject destinationController) { Identifier = identifier; SourceController = sourceController; DestinationController = destinationController; }
-    public NSStoryboardSegue(NativeHandle handle) : base(handle) { }
-    public virtual string Identifier { get; }
-    public virtual NSObject SourceController { get; }
-    public virtual NSObject DestinationController { get; }
-    public virtual void Perform() { }
-    protected NSStoryboardSegue(NSObjectFlag t) { }
-    
+        public NSStoryboardSegue() { }
+        public NSStoryboardSegue(string identifier, NSObject sourceController, NSObject destinationController) { Identifier = identifier; SourceController = sourceController; DestinationController = destinationController; }
+        public NSStoryboardSegue(NativeHandle handle) : base(handle) { }
+        public virtual string Identifier { get; }
+        public virtual NSObject SourceController { get; }
+        public virtual NSObject DestinationController { get; }
+        public virtual void Perform() { }
+        protected NSStoryboardSegue(NSObjectFlag t) { }
+
     }
 }

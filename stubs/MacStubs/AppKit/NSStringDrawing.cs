@@ -1,28 +1,7 @@
-// Stands in for Xamarin.Mac AppKit.NSStringDrawing, AppKit (macOS UI framework): Stands in for AppKit's text measuring: an estimate from the font size (no glyphs are laid out).
+// Stands in for AppKit's text measuring: an estimate from the font size (no glyphs are laid out).
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using Foundation;
-using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {

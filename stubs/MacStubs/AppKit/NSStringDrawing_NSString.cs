@@ -1,37 +1,16 @@
 // Stands in for Xamarin.Mac AppKit.NSStringDrawing_NSString, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public static class NSStringDrawing_NSString
     {
-    public static CGSize StringSize(this NSString This, NSStringAttributes attributes) => NSStringDrawing.Measure(This?.ToString(), attributes?.Font);
-    public static CGSize StringSize(this NSString This, NSDictionary attributes) => NSStringDrawing.Measure(This?.ToString(), new NSStringAttributes(attributes).Font);
-    public static void DrawAtPoint(this NSString This, CGPoint point, NSStringAttributes attributes) { }
-    public static void DrawInRect(this NSString This, CGRect rect, NSStringAttributes attributes) { }
-    public static CGRect BoundingRectWithSize(this NSString This, CGSize size, NSStringDrawingOptions options, NSStringAttributes attributes) => new CGRect(CGPoint.Empty, StringSize(This, attributes));
+        public static CGSize StringSize(this NSString This, NSStringAttributes attributes) => NSStringDrawing.Measure(This?.ToString(), attributes?.Font);
+        public static CGSize StringSize(this NSString This, NSDictionary attributes) => NSStringDrawing.Measure(This?.ToString(), new NSStringAttributes(attributes).Font);
+        public static void DrawAtPoint(this NSString This, CGPoint point, NSStringAttributes attributes) { }
+        public static void DrawInRect(this NSString This, CGRect rect, NSStringAttributes attributes) { }
+        public static CGRect BoundingRectWithSize(this NSString This, CGSize size, NSStringDrawingOptions options, NSStringAttributes attributes) => new CGRect(CGPoint.Empty, StringSize(This, attributes));
     }
 }

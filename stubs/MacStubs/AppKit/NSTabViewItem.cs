@@ -1,46 +1,25 @@
 // Stands in for Xamarin.Mac AppKit.NSTabViewItem, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSTabViewItem : NSObject
     {
-    public NSTabViewItem() { }
-    public NSTabViewItem(NSObject identifier) { Identifier = identifier; }
-    public static NSTabViewItem GetTabViewItem(NSViewController viewController) => new NSTabViewItem { ViewController = viewController };
-    NSView _view;
-    public virtual NSView View { get => _view ?? ViewController?.View; set => _view = value; }
-    public virtual NSViewController ViewController { get; set; }
-    public virtual NSObject Identifier { get; set; }
-    public virtual string Label { get; set; }
-    public virtual string ToolTip { get; set; }
-    public virtual NSImage Image { get; set; }
-    public virtual NSColor Color { get; set; }
-    public virtual NSTabView TabView { get; internal set; }
-    protected internal NSTabViewItem(NativeHandle handle) { }
-    public NSTabViewItem(NSCoder coder) { }
+        public NSTabViewItem() { }
+        public NSTabViewItem(NSObject identifier) { Identifier = identifier; }
+        public static NSTabViewItem GetTabViewItem(NSViewController viewController) => new NSTabViewItem { ViewController = viewController };
+        NSView _view;
+        public virtual NSView View { get => _view ?? ViewController?.View; set => _view = value; }
+        public virtual NSViewController ViewController { get; set; }
+        public virtual NSObject Identifier { get; set; }
+        public virtual string Label { get; set; }
+        public virtual string ToolTip { get; set; }
+        public virtual NSImage Image { get; set; }
+        public virtual NSColor Color { get; set; }
+        public virtual NSTabView TabView { get; internal set; }
+        protected internal NSTabViewItem(NativeHandle handle) { }
+        public NSTabViewItem(NSCoder coder) { }
     }
 }

@@ -1,37 +1,17 @@
 // Stands in for Xamarin.Mac AppKit.NSTableHeaderCell, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSTableHeaderCell : NSTextFieldCell
     {
-    public NSTableHeaderCell() { }
-    public NSTableHeaderCell(string aString) : base(aString) { }
-    protected internal NSTableHeaderCell(NativeHandle handle) : base(handle) { }
-    public NSTableHeaderCell(NSCoder coder) { }
-    public virtual void DrawSortIndicator(CGRect cellFrame, NSView controlView, bool ascending, nint priority) { }
+        public NSTableHeaderCell() { }
+        public NSTableHeaderCell(string aString) : base(aString) { }
+        protected internal NSTableHeaderCell(NativeHandle handle) : base(handle) { }
+        public NSTableHeaderCell(NSCoder coder) { }
+        public virtual void DrawSortIndicator(CGRect cellFrame, NSView controlView, bool ascending, nint priority) { }
     }
 }

@@ -1,48 +1,29 @@
 // Stands in for Xamarin.Mac AppKit.NSTableRowView, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSTableRowView : NSView
     {
-    public NSTableRowView() { }
-    public NSTableRowView(CGRect frameRect) : base(frameRect) { }
-    protected internal NSTableRowView(NativeHandle handle) : base(handle) { }
-    public NSTableRowView(NSCoder coder) : base(coder) { }
-    public virtual bool Selected { get; set; }
-    public virtual bool Emphasized { get; set; }
-    public virtual bool GroupRowStyle { get; set; }
-    public virtual NSColor BackgroundColor { get; set; }
-    public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
-    public virtual NSBackgroundStyle InteriorBackgroundStyle => Selected ? NSBackgroundStyle.Emphasized : NSBackgroundStyle.Normal;
-    public virtual void DrawSelection(CGRect dirtyRect) { }
-    public virtual void DrawBackground(CGRect dirtyRect) { }
-    public virtual void DrawSeparator(CGRect dirtyRect) { }
-    public virtual nint NumberOfColumns => 1;
-    public virtual NSView ViewAtColumn(nint column) => Subviews.ElementAtOrDefault((int)column);
-    public virtual void PrepareForReuse() { }
+        public NSTableRowView() { }
+        public NSTableRowView(CGRect frameRect) : base(frameRect) { }
+        protected internal NSTableRowView(NativeHandle handle) : base(handle) { }
+        public NSTableRowView(NSCoder coder) : base(coder) { }
+        public virtual bool Selected { get; set; }
+        public virtual bool Emphasized { get; set; }
+        public virtual bool GroupRowStyle { get; set; }
+        public virtual NSColor BackgroundColor { get; set; }
+        public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
+        public virtual NSBackgroundStyle InteriorBackgroundStyle => Selected ? NSBackgroundStyle.Emphasized : NSBackgroundStyle.Normal;
+        public virtual void DrawSelection(CGRect dirtyRect) { }
+        public virtual void DrawBackground(CGRect dirtyRect) { }
+        public virtual void DrawSeparator(CGRect dirtyRect) { }
+        public virtual nint NumberOfColumns => 1;
+        public virtual NSView ViewAtColumn(nint column) => Subviews.ElementAtOrDefault((int)column);
+        public virtual void PrepareForReuse() { }
     }
 }

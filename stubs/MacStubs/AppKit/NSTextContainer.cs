@@ -1,36 +1,15 @@
 // Stands in for Xamarin.Mac AppKit.NSTextContainer, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSTextContainer : NSObject
     {
-    public virtual CGSize Size { get; set; }
-    public virtual bool WidthTracksTextView { get; set; } = true;
-    public virtual bool HeightTracksTextView { get; set; }
-    public virtual nfloat LineFragmentPadding { get; set; } = 5;
+        public virtual CGSize Size { get; set; }
+        public virtual bool WidthTracksTextView { get; set; } = true;
+        public virtual bool HeightTracksTextView { get; set; }
+        public virtual nfloat LineFragmentPadding { get; set; } = 5;
     }
 }

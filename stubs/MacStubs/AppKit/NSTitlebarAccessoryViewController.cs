@@ -1,36 +1,13 @@
 // Stands in for Xamarin.Mac AppKit.NSTitlebarAccessoryViewController, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSTitlebarAccessoryViewController : NSViewController
     {
-    public NSTitlebarAccessoryViewController() { }
-    public virtual NSLayoutAttribute LayoutAttribute { get; set; }
-    public virtual bool IsHidden { get; set; }
-    public virtual nfloat FullScreenMinHeight { get; set; }
+        public NSTitlebarAccessoryViewController() { }
+        public virtual NSLayoutAttribute LayoutAttribute { get; set; }
+        public virtual bool IsHidden { get; set; }
+        public virtual nfloat FullScreenMinHeight { get; set; }
     }
 }

@@ -1,35 +1,13 @@
 // Stands in for Xamarin.Mac AppKit.NSToolbar, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSToolbar : NSObject
     {
-    public NSToolbar(string identifier) { Identifier = identifier; }
-    public string Identifier { get; }
-    public bool Visible { get; set; } = true;
+        public NSToolbar(string identifier) { Identifier = identifier; }
+        public string Identifier { get; }
+        public bool Visible { get; set; } = true;
     }
 }

@@ -1,37 +1,16 @@
 // Stands in for Xamarin.Mac AppKit.NSTrackingArea, AppKit (macOS UI framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using Foundation;
-using ObjCRuntime;
 using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
     public class NSTrackingArea : NSObject
     {
-    public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo) { Rect = rect; Options = options; Owner = owner; UserInfo = userInfo; }
-    public virtual CGRect Rect { get; }
-    public virtual NSTrackingAreaOptions Options { get; }
-    public virtual NSObject Owner { get; }
-    public virtual NSDictionary UserInfo { get; }
+        public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo) { Rect = rect; Options = options; Owner = owner; UserInfo = userInfo; }
+        public virtual CGRect Rect { get; }
+        public virtual NSTrackingAreaOptions Options { get; }
+        public virtual NSObject Owner { get; }
+        public virtual NSDictionary UserInfo { get; }
     }
 }

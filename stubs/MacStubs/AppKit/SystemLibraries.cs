@@ -1,28 +1,7 @@
-// Stands in for Xamarin.Mac AppKit.SystemLibraries, AppKit (macOS UI framework): Stands in for the macOS system libraries the app imports (libSystem, LaunchServices, CoreFoundation): routes them to this machine's libc where it can.
+// Stands in for the macOS system libraries the app imports (libSystem, LaunchServices, CoreFoundation): routes them to this machine's libc where it can.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
 using System.Runtime.InteropServices;
-using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace AppKit
 {
@@ -35,7 +14,7 @@ namespace AppKit
     internal static class SystemLibraries
     {
         static readonly HashSet<System.Reflection.Assembly> Routed = new HashSet<System.Reflection.Assembly>();
-    
+
         public static void Route(System.Reflection.Assembly assembly)
         {
             if (assembly == null || !OperatingSystem.IsLinux()) return;
@@ -46,7 +25,7 @@ namespace AppKit
                 catch (InvalidOperationException) { }
             }
         }
-    
+
         static IntPtr Resolve(string libraryName, System.Reflection.Assembly assembly, DllImportSearchPath? searchPath)
         {
             if (libraryName.EndsWith("libSystem.dylib", StringComparison.Ordinal) || libraryName.EndsWith("libSystem.B.dylib", StringComparison.Ordinal))
@@ -57,5 +36,5 @@ namespace AppKit
             return IntPtr.Zero;
         }
     }
-    
+
 }

@@ -1,40 +1,17 @@
 // Stands in for Xamarin.Mac CoreAnimation.CATransaction, CoreAnimation (macOS layers): changes apply at once; the completion block runs at Commit.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreAnimation
 {
     public static class CATransaction
     {
-    [ThreadStatic] static Action _completion;
-    public static double AnimationDuration { get; set; }
-    public static bool DisableActions { get; set; }
-    public static CAMediaTimingFunction AnimationTimingFunction { get; set; }
-    public static Action CompletionBlock { get => _completion; set => _completion = value; }
-    public static void Begin() { }
-    public static void Commit() { var c = _completion; _completion = null; c?.Invoke(); }
-    public static void Flush() { }
+        [ThreadStatic] static Action _completion;
+        public static double AnimationDuration { get; set; }
+        public static bool DisableActions { get; set; }
+        public static CAMediaTimingFunction AnimationTimingFunction { get; set; }
+        public static Action CompletionBlock { get => _completion; set => _completion = value; }
+        public static void Begin() { }
+        public static void Commit() { var c = _completion; _completion = null; c?.Invoke(); }
+        public static void Flush() { }
     }
 }

@@ -1,36 +1,14 @@
 // Stands in for Xamarin.Mac CoreData.NSEntityDescription, CoreData (macOS object store).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreData
 {
     public class NSEntityDescription : NSObject
     {
-    NSEntityDescription(string name) { Name = name; }
-    public static NSEntityDescription EntityForName(string entityName, NSManagedObjectContext context) => new NSEntityDescription(entityName);
-    public static NSObject InsertNewObjectForEntityForName(string entityName, NSManagedObjectContext context) => new NSManagedObject(EntityForName(entityName, context), context);
-    public virtual string Name { get; }
+        NSEntityDescription(string name) { Name = name; }
+        public static NSEntityDescription EntityForName(string entityName, NSManagedObjectContext context) => new NSEntityDescription(entityName);
+        public static NSObject InsertNewObjectForEntityForName(string entityName, NSManagedObjectContext context) => new NSManagedObject(EntityForName(entityName, context), context);
+        public virtual string Name { get; }
     }
 }

@@ -1,41 +1,21 @@
 // Stands in for Xamarin.Mac CoreData.NSManagedObject, CoreData (macOS object store): its values by key.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
 using Foundation;
 using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreData
 {
     public class NSManagedObject : NSObject
     {
-    readonly Dictionary<string, NSObject> _values = new Dictionary<string, NSObject>();
-    public NSManagedObject() { }
-    protected internal NSManagedObject(NativeHandle handle) : base(handle) { }
-    public NSManagedObject(NSEntityDescription entity, NSManagedObjectContext context) { Entity = entity; ManagedObjectContext = context; context?.Insert(this); }
-    public virtual NSEntityDescription Entity { get; }
-    public virtual NSManagedObjectContext ManagedObjectContext { get; internal set; }
-    public virtual bool IsDeleted { get; internal set; }
-    public override NSObject ValueForKey(NSString key) { lock (_values) return _values.TryGetValue(key, out var v) ? v : null; }
-    public override void SetValueForKey(NSObject value, NSString key) { lock (_values) _values[key] = value; ManagedObjectContext?.MarkChanged(); }
+        readonly Dictionary<string, NSObject> _values = new Dictionary<string, NSObject>();
+        public NSManagedObject() { }
+        protected internal NSManagedObject(NativeHandle handle) : base(handle) { }
+        public NSManagedObject(NSEntityDescription entity, NSManagedObjectContext context) { Entity = entity; ManagedObjectContext = context; context?.Insert(this); }
+        public virtual NSEntityDescription Entity { get; }
+        public virtual NSManagedObjectContext ManagedObjectContext { get; internal set; }
+        public virtual bool IsDeleted { get; internal set; }
+        public override NSObject ValueForKey(NSString key) { lock (_values) return _values.TryGetValue(key, out var v) ? v : null; }
+        public override void SetValueForKey(NSObject value, NSString key) { lock (_values) _values[key] = value; ManagedObjectContext?.MarkChanged(); }
     }
 }

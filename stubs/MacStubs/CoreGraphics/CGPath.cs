@@ -1,46 +1,24 @@
 // Stands in for Xamarin.Mac CoreGraphics.CGPath, CoreGraphics (macOS 2D graphics): keeps the rectangle it covers.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using Foundation;
-using ObjCRuntime;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreGraphics
 {
     public class CGPath : IDisposable
     {
-    public CGPath() { }
-    public static CGPath FromRect(CGRect rectangle) => new CGPath { BoundingBox = rectangle };
-    public static CGPath FromRoundedRect(CGRect rectangle, nfloat cornerWidth, nfloat cornerHeight) => new CGPath { BoundingBox = rectangle };
-    public static CGPath EllipseFromRect(CGRect boundingRect) => new CGPath { BoundingBox = boundingRect };
-    public CGRect BoundingBox { get; private set; }
-    public bool IsEmpty => BoundingBox.IsEmpty;
-    public void MoveToPoint(nfloat x, nfloat y) { }
-    public void AddLineToPoint(nfloat x, nfloat y) { }
-    public void AddRect(CGRect rect) => BoundingBox = BoundingBox.IsEmpty ? rect : BoundingBox;
-    public void AddArc(nfloat x, nfloat y, nfloat radius, nfloat startAngle, nfloat endAngle, bool clockwise) { }
-    public void CloseSubpath() { }
-    public bool ContainsPoint(CGPoint point, bool eoFill) => BoundingBox.Contains(point);
-    public void Dispose() { }
-    public void AddRoundedRect(CGRect rect, nfloat cornerWidth, nfloat cornerHeight) => AddRect(rect);
+        public CGPath() { }
+        public static CGPath FromRect(CGRect rectangle) => new CGPath { BoundingBox = rectangle };
+        public static CGPath FromRoundedRect(CGRect rectangle, nfloat cornerWidth, nfloat cornerHeight) => new CGPath { BoundingBox = rectangle };
+        public static CGPath EllipseFromRect(CGRect boundingRect) => new CGPath { BoundingBox = boundingRect };
+        public CGRect BoundingBox { get; private set; }
+        public bool IsEmpty => BoundingBox.IsEmpty;
+        public void MoveToPoint(nfloat x, nfloat y) { }
+        public void AddLineToPoint(nfloat x, nfloat y) { }
+        public void AddRect(CGRect rect) => BoundingBox = BoundingBox.IsEmpty ? rect : BoundingBox;
+        public void AddArc(nfloat x, nfloat y, nfloat radius, nfloat startAngle, nfloat endAngle, bool clockwise) { }
+        public void CloseSubpath() { }
+        public bool ContainsPoint(CGPoint point, bool eoFill) => BoundingBox.Contains(point);
+        public void Dispose() { }
+        public void AddRoundedRect(CGRect rect, nfloat cornerWidth, nfloat cornerHeight) => AddRect(rect);
     }
 }

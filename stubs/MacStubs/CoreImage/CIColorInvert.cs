@@ -1,33 +1,10 @@
 // Stands in for Xamarin.Mac CoreImage.CIColorInvert, CoreImage (macOS image filters).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreImage
 {
     public class CIColorInvert : CIFilter
     {
-    public CIColorInvert() : base("CIColorInvert") { }
+        public CIColorInvert() : base("CIColorInvert") { }
     }
 }

@@ -1,34 +1,11 @@
 // Stands in for Xamarin.Mac CoreImage.CIGaussianBlur, CoreImage (macOS image filters).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreImage
 {
     public class CIGaussianBlur : CIFilter
     {
-    public CIGaussianBlur() : base("CIGaussianBlur") { }
-    public virtual float Radius { get; set; } = 10;
+        public CIGaussianBlur() : base("CIGaussianBlur") { }
+        public virtual float Radius { get; set; } = 10;
     }
 }

@@ -1,36 +1,15 @@
 // Stands in for Xamarin.Mac CoreText.WebScriptObject, CoreText (macOS text): the page's window object: keeps what the app hands it (no script runs here).
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace CoreText
 {
     public class WebScriptObject : NSObject
     {
-    readonly Dictionary<string, NSObject> _values = new Dictionary<string, NSObject>();
-    public override void SetValueForKey(NSObject value, NSString key) => _values[key] = value;
-    public override NSObject ValueForKey(NSString key) => _values.TryGetValue(key, out var v) ? v : null;
-    public virtual NSObject EvaluateWebScript(string script) => null;
+        readonly Dictionary<string, NSObject> _values = new Dictionary<string, NSObject>();
+        public override void SetValueForKey(NSObject value, NSString key) => _values[key] = value;
+        public override NSObject ValueForKey(NSString key) => _values.TryGetValue(key, out var v) ? v : null;
+        public virtual NSObject EvaluateWebScript(string script) => null;
     }
 }

@@ -1,28 +1,7 @@
-// Stands in for Xamarin.Mac Foundation.MainThreadQueue, Foundation (macOS base framework): Stands in for the Cocoa main run loop: the queue of work NSApplication.Run drains on the main thread.
+// Stands in for the Cocoa main run loop: the queue of work NSApplication.Run drains on the main thread.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
 using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
@@ -35,20 +14,20 @@ namespace Foundation
         static readonly System.Collections.Concurrent.BlockingCollection<Action> Queue = new System.Collections.Concurrent.BlockingCollection<Action>();
         static Thread _mainThread;
         static int _depth;
-    
+
         public static bool HasMainThread => _mainThread != null;
         public static bool IsRunning => _depth > 0;
         public static bool IsMainThread => _mainThread == null || Thread.CurrentThread == _mainThread;
-    
+
         public static void SetMainThread() => _mainThread = Thread.CurrentThread;
-    
+
         public static void Post(Action action)
         {
             if (action == null) return;
             if (_mainThread == null) { action(); return; }
             Queue.Add(action);
         }
-    
+
         public static void Invoke(Action action)
         {
             if (action == null) return;
@@ -61,7 +40,7 @@ namespace Foundation
                 if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             }
         }
-    
+
         /// <summary>Runs posted work on this thread until stop answers true (checked after each item).</summary>
         public static void Run(Func<bool> stop)
         {

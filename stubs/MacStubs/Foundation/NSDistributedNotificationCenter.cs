@@ -1,36 +1,13 @@
 // Stands in for Xamarin.Mac Foundation.NSDistributedNotificationCenter, Foundation (macOS base framework): there are no other processes to hear it, so it acts within this one.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSDistributedNotificationCenter : NSNotificationCenter
     {
-    public static new NSDistributedNotificationCenter DefaultCenter { get; } = new NSDistributedNotificationCenter();
-    public static NSDistributedNotificationCenter GetDefaultCenter() => DefaultCenter;
-    public void PostNotificationName(string aName, string anObject, NSDictionary userInfo, bool deliverImmediately) => PostNotification(NSNotification.FromName(aName, anObject == null ? null : new NSString(anObject), userInfo));
-    public void PostNotificationName(string aName, string anObject, NSDictionary userInfo) => PostNotificationName(aName, anObject, userInfo, false);
+        public static new NSDistributedNotificationCenter DefaultCenter { get; } = new NSDistributedNotificationCenter();
+        public static NSDistributedNotificationCenter GetDefaultCenter() => DefaultCenter;
+        public void PostNotificationName(string aName, string anObject, NSDictionary userInfo, bool deliverImmediately) => PostNotification(NSNotification.FromName(aName, anObject == null ? null : new NSString(anObject), userInfo));
+        public void PostNotificationName(string aName, string anObject, NSDictionary userInfo) => PostNotificationName(aName, anObject, userInfo, false);
     }
 }

@@ -1,35 +1,13 @@
 // Stands in for Xamarin.Mac Foundation.NSEnumerator, Foundation (macOS base framework).
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSEnumerator : NSObject
     {
-    readonly IEnumerator<NSObject> _items;
-    internal NSEnumerator(IEnumerable<NSObject> items) { _items = items.GetEnumerator(); }
-    public NSObject NextObject() => _items.MoveNext() ? _items.Current : null;
+        readonly IEnumerator<NSObject> _items;
+        internal NSEnumerator(IEnumerable<NSObject> items) { _items = items.GetEnumerator(); }
+        public NSObject NextObject() => _items.MoveNext() ? _items.Current : null;
     }
 }

@@ -1,36 +1,13 @@
 // Stands in for Xamarin.Mac Foundation.NSErrorException, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSErrorException : Exception
     {
-    public NSErrorException(NSError error) : base(error?.LocalizedDescription) { Error = error; }
-    public NSError Error { get; }
-    public nint Code => Error?.Code ?? 0;
-    public string Domain => Error?.Domain;
+        public NSErrorException(NSError error) : base(error?.LocalizedDescription) { Error = error; }
+        public NSError Error { get; }
+        public nint Code => Error?.Code ?? 0;
+        public string Domain => Error?.Domain;
     }
 }

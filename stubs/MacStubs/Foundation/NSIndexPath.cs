@@ -1,41 +1,19 @@
 // Stands in for Xamarin.Mac Foundation.NSIndexPath, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSIndexPath : NSObject
     {
-    readonly nuint[] _indexes;
-    public NSIndexPath(params nuint[] indexes) { _indexes = indexes; }
-    public static NSIndexPath FromItemSection(nint item, nint section) => new NSIndexPath((nuint)section, (nuint)item);
-    public static NSIndexPath Create(params nint[] indexes) => new NSIndexPath(indexes.Select(i => (nuint)i).ToArray());
-    public nint Section => (nint)_indexes[0];
-    public nint Item => (nint)_indexes[1];
-    public nint Length => _indexes.Length;
-    public override bool Equals(NSObject obj) => obj is NSIndexPath other && other._indexes.SequenceEqual(_indexes);
-    public override int GetHashCode() => _indexes.Aggregate(17, (h, i) => h * 31 + i.GetHashCode());
+        readonly nuint[] _indexes;
+        public NSIndexPath(params nuint[] indexes) { _indexes = indexes; }
+        public static NSIndexPath FromItemSection(nint item, nint section) => new NSIndexPath((nuint)section, (nuint)item);
+        public static NSIndexPath Create(params nint[] indexes) => new NSIndexPath(indexes.Select(i => (nuint)i).ToArray());
+        public nint Section => (nint)_indexes[0];
+        public nint Item => (nint)_indexes[1];
+        public nint Length => _indexes.Length;
+        public override bool Equals(NSObject obj) => obj is NSIndexPath other && other._indexes.SequenceEqual(_indexes);
+        public override int GetHashCode() => _indexes.Aggregate(17, (h, i) => h * 31 + i.GetHashCode());
     }
 }

@@ -1,37 +1,14 @@
 // Stands in for Xamarin.Mac Foundation.NSNotification, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSNotification : NSObject
     {
-    public NSNotification(string name, NSObject obj, NSDictionary userInfo) { Name = name; Object = obj; UserInfo = userInfo; }
-    public static NSNotification FromName(string name, NSObject obj = null, NSDictionary userInfo = null) => new NSNotification(name, obj, userInfo);
-    public string Name { get; }
-    public NSObject Object { get; }
-    public NSDictionary UserInfo { get; }
+        public NSNotification(string name, NSObject obj, NSDictionary userInfo) { Name = name; Object = obj; UserInfo = userInfo; }
+        public static NSNotification FromName(string name, NSObject obj = null, NSDictionary userInfo = null) => new NSNotification(name, obj, userInfo);
+        public string Name { get; }
+        public NSObject Object { get; }
+        public NSDictionary UserInfo { get; }
     }
 }

@@ -1,34 +1,11 @@
 // Stands in for Xamarin.Mac Foundation.NSObjectFlag, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSObjectFlag
     {
-    public static readonly NSObjectFlag Empty = new NSObjectFlag();
-    NSObjectFlag() { }
+        public static readonly NSObjectFlag Empty = new NSObjectFlag();
+        NSObjectFlag() { }
     }
 }

@@ -1,35 +1,12 @@
 // Stands in for Xamarin.Mac Foundation.NSSortDescriptor, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSSortDescriptor : NSObject
     {
-    public NSSortDescriptor(string key, bool ascending) { Key = key; Ascending = ascending; }
-    public string Key { get; }
-    public bool Ascending { get; }
+        public NSSortDescriptor(string key, bool ascending) { Key = key; Ascending = ascending; }
+        public string Key { get; }
+        public bool Ascending { get; }
     }
 }

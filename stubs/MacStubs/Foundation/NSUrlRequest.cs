@@ -1,38 +1,15 @@
 // Stands in for Xamarin.Mac Foundation.NSUrlRequest, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSUrlRequest : NSObject
     {
-    public NSUrlRequest(NSUrl url) { Url = url; }
-    public NSUrlRequest(NSUrl url, NSUrlRequestCachePolicy cachePolicy, double timeoutInterval) { Url = url; CachePolicy = cachePolicy; TimeoutInterval = timeoutInterval; }
-    public NSUrl Url { get; }
-    public NSUrlRequestCachePolicy CachePolicy { get; }
-    public double TimeoutInterval { get; } = 60;
-    public static NSUrlRequest FromUrl(NSUrl url) => new NSUrlRequest(url);
+        public NSUrlRequest(NSUrl url) { Url = url; }
+        public NSUrlRequest(NSUrl url, NSUrlRequestCachePolicy cachePolicy, double timeoutInterval) { Url = url; CachePolicy = cachePolicy; TimeoutInterval = timeoutInterval; }
+        public NSUrl Url { get; }
+        public NSUrlRequestCachePolicy CachePolicy { get; }
+        public double TimeoutInterval { get; } = 60;
+        public static NSUrlRequest FromUrl(NSUrl url) => new NSUrlRequest(url);
     }
 }

@@ -1,35 +1,12 @@
 // Stands in for Xamarin.Mac Foundation.NSUserNotificationCenterDelegate, Foundation (macOS base framework).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
     public class NSUserNotificationCenterDelegate : NSObject, INSUserNotificationCenterDelegate
     {
-    public virtual void DidDeliverNotification(NSUserNotificationCenter center, NSUserNotification notification) { }
-    public virtual void DidActivateNotification(NSUserNotificationCenter center, NSUserNotification notification) { }
-    public virtual bool ShouldPresentNotification(NSUserNotificationCenter center, NSUserNotification notification) => false;
+        public virtual void DidDeliverNotification(NSUserNotificationCenter center, NSUserNotification notification) { }
+        public virtual void DidActivateNotification(NSUserNotificationCenter center, NSUserNotification notification) { }
+        public virtual bool ShouldPresentNotification(NSUserNotificationCenter center, NSUserNotification notification) => false;
     }
 }

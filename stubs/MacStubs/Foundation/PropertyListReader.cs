@@ -1,28 +1,8 @@
-// Stands in for Xamarin.Mac Foundation.PropertyListReader, Foundation (macOS base framework): Stands in for the property-list parser of Foundation: reads .strings and XML plist files.
+// Stands in for the property-list parser of Foundation: reads .strings and XML plist files.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace Foundation
 {
@@ -34,7 +14,7 @@ namespace Foundation
             if (text.TrimStart().StartsWith("<")) return ((NSDictionary)ReadXml(System.Xml.Linq.XDocument.Parse(text).Root.Elements().First()));
             return ReadStrings(text);
         }
-    
+
         static NSObject ReadXml(System.Xml.Linq.XElement e)
         {
             switch (e.Name.LocalName)
@@ -54,7 +34,7 @@ namespace Foundation
                 default: return new NSString(e.Value);
             }
         }
-    
+
         /// <summary>Reads "key" = "value"; lines, skipping comments; \n, \t, \" and \\ are unescaped.</summary>
         static IEnumerable<KeyValuePair<NSObject, NSObject>> ReadStrings(string text)
         {
@@ -64,7 +44,7 @@ namespace Foundation
                 result.Add(new KeyValuePair<NSObject, NSObject>(new NSString(Unescape(m.Groups[1].Value)), new NSString(Unescape(m.Groups[2].Value))));
             return result;
         }
-    
+
         static string Unescape(string s) => System.Text.RegularExpressions.Regex.Replace(s, @"\\(.)", m => m.Groups[1].Value switch { "n" => "\n", "t" => "\t", "r" => "\r", var c => c });
     }
 }

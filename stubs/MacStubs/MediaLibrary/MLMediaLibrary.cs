@@ -1,38 +1,16 @@
 // Stands in for Xamarin.Mac MediaLibrary.MLMediaLibrary, MediaLibrary (macOS Photos library): there is no Photos library on this machine: it has no media sources.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using Security;
-using MobileCoreServices;
 
 namespace MediaLibrary
 {
     public class MLMediaLibrary : NSObject
     {
-    public static readonly NSString MediaLoadSourceTypesKey = new NSString("MLMediaLoadSourceTypesKey");
-    public static readonly NSString MediaLoadIncludeSourcesKey = new NSString("MLMediaLoadIncludeSourcesKey");
-    public static readonly NSString MediaLoadExcludeSourcesKey = new NSString("MLMediaLoadExcludeSourcesKey");
-    public MLMediaLibrary(NSDictionary options) { Options = options; }
-    internal NSDictionary Options { get; }
-    public virtual NSDictionary<NSString, MLMediaSource> MediaSources { get; } = new NSDictionary<NSString, MLMediaSource>();
+        public static readonly NSString MediaLoadSourceTypesKey = new NSString("MLMediaLoadSourceTypesKey");
+        public static readonly NSString MediaLoadIncludeSourcesKey = new NSString("MLMediaLoadIncludeSourcesKey");
+        public static readonly NSString MediaLoadExcludeSourcesKey = new NSString("MLMediaLoadExcludeSourcesKey");
+        public MLMediaLibrary(NSDictionary options) { Options = options; }
+        internal NSDictionary Options { get; }
+        public virtual NSDictionary<NSString, MLMediaSource> MediaSources { get; } = new NSDictionary<NSString, MLMediaSource>();
     }
 }

@@ -1,43 +1,21 @@
 // Stands in for Xamarin.Mac Security.SecRecord, Security (macOS keychain): a keychain entry: kind, service, account, value.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.IO;
-using System.Runtime.InteropServices;
-using AppKit;
 using Foundation;
-using ObjCRuntime;
-using CoreGraphics;
-using CoreFoundation;
-using CoreAnimation;
-using WebKit;
-using CoreImage;
-using ImageIO;
-using CoreData;
-using MediaLibrary;
-using AVFoundation;
-using CoreServices;
-using CoreText;
-using CoreMedia;
-using MobileCoreServices;
 
 namespace Security
 {
     public class SecRecord
     {
-    public SecRecord(SecKind secKind) { Kind = secKind; }
-    public SecKind Kind { get; }
-    public string Service { get; set; }
-    public string Account { get; set; }
-    public string Label { get; set; }
-    public string Description { get; set; }
-    public string AccessGroup { get; set; }
-    public NSData ValueData { get; set; }
-    public NSData Generic { get; set; }
-    public SecAccessible Accessible { get; set; }
-    public bool? Synchronizable { get; set; }
+        public SecRecord(SecKind secKind) { Kind = secKind; }
+        public SecKind Kind { get; }
+        public string Service { get; set; }
+        public string Account { get; set; }
+        public string Label { get; set; }
+        public string Description { get; set; }
+        public string AccessGroup { get; set; }
+        public NSData ValueData { get; set; }
+        public NSData Generic { get; set; }
+        public SecAccessible Accessible { get; set; }
+        public bool? Synchronizable { get; set; }
     }
 }
