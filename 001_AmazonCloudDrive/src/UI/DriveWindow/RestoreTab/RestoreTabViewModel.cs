@@ -14,7 +14,6 @@ using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
-using Amazon.CloudDrive.Serilog.Enrichment;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
@@ -233,7 +232,7 @@ public class RestoreTabViewModel : TabScreenViewModel
         // The tab leaves the empty state while a transfer runs or while any item is counted in the
         // stats, including finished, failed or canceled ones.
         TabState = TransferInProgress || StatusMessageViewModel.TotalItemCount != 0
-            ? DriveWindowTabState.TransferWindowState
+            ? DriveWindowTabState.MainTab
             : DriveWindowTabState.EmptyState;
     }
 
