@@ -108,5 +108,7 @@ namespace AppKit
         public virtual void NoteHeightOfRowsWithIndexesChanged(NSIndexSet indexSet) { }
         public virtual void SetDraggingSourceOperationMask(NSDragOperation mask, bool isLocal) { }
         public virtual void EnumerateAvailableRowViews(Action<NSTableRowView, nint> handler) { foreach (var row in _views.Keys.Select(k => k.Item1).Distinct()) handler(GetRowView(row, false), row); }
+        public virtual NSSortDescriptor[] SortDescriptors { get; set; } = new NSSortDescriptor[0];
+        public virtual NSTableColumn HighlightedTableColumn { get; set; }
     }
 }

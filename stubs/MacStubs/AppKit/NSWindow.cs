@@ -171,5 +171,7 @@ namespace AppKit
         public virtual bool IsReleasedWhenClosed { get => ReleasedWhenClosed; set => ReleasedWhenClosed = value; }
         public virtual void RemoveTitlebarAccessoryViewControllerAtIndex(nint index) => _accessories.RemoveAt((int)index);
         public virtual void InsertTitlebarAccessoryViewController(NSTitlebarAccessoryViewController childViewController, nint index) => _accessories.Insert((int)index, childViewController);
+        public virtual void DisplayIfNeeded() { }
+        public virtual void SetDynamicDepthLimit(bool flag) { }
     }
 }
