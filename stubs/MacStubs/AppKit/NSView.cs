@@ -182,5 +182,6 @@ namespace AppKit
             _subviews.Clear();
             _subviews.AddRange(sorted);
         }
+        public virtual NSCompositingOperation CompositingOperation { get; set; } = NSCompositingOperation.SourceOver;
     }
 }
