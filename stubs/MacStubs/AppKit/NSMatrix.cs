@@ -33,5 +33,7 @@ namespace AppKit
         public virtual bool AutoRecalculatesCellSize { get; set; }
         public virtual bool AutosizesCells { get; set; }
         public virtual NSCell Prototype { get; set; }
+        /// <summary>What a click on a cell does: selects it, raises the cell's Activated, then sends the matrix's action.</summary>
+        public virtual void ClickCell(nint row, nint column) { SelectCell(row, column); (CellAtRowColumn(row, column) as NSButtonCell)?.RaiseActivated(); SendAction(Action, Target); }
     }
 }
