@@ -19,7 +19,7 @@ namespace Foundation
         public static bool IsRunning => _depth > 0;
         public static bool IsMainThread => _mainThread == null || Thread.CurrentThread == _mainThread;
 
-        public static void SetMainThread() => _mainThread = Thread.CurrentThread;
+        public static void SetMainThread() { _mainThread = Thread.CurrentThread; NSThread.SetMain(); }
 
         public static void Post(Action action)
         {

@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Mac Foundation.NSThread, Foundation (macOS base framework).
 using System;
 using System.Threading;
+using AppKit;
 
 namespace Foundation
 {
@@ -11,9 +12,11 @@ namespace Foundation
         readonly Thread _thread;
         NSThread(Thread thread) { _thread = thread; }
         public static bool IsMain => MainThreadQueue.IsMainThread;
-        public bool IsMainThread => _thread == Thread.CurrentThread ? MainThreadQueue.IsMainThread : _main == this;
+        public bool IsMainThread => MainThreadQueue.HasMainThread ? _main == this : _thread == Thread.CurrentThread;
         public static NSThread Current => CurrentThread.Value;
-        public static NSThread MainThread => _main ?? (MainThreadQueue.IsMainThread ? _main = Current : null);
+        /// <summary>The thread that called NSApplication.Init; before that, the calling thread.</summary>
+        public static NSThread MainThread => MainThreadQueue.HasMainThread ? _main : Current;
+        internal static void SetMain() => _main = Current;
         public string Name { get => _thread.Name; set { } }
         public static void SleepFor(double seconds) => Thread.Sleep(TimeSpan.FromSeconds(seconds));
 
