@@ -9,5 +9,6 @@ namespace CoreText
         public string Name { get; }
         public nfloat Size { get; }
 
+
     }
 }

@@ -6,7 +6,6 @@ using AppKit;
 using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
-using CoreText;
 
 namespace WebKit
 {

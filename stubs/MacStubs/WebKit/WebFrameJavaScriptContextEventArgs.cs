@@ -1,13 +1,11 @@
-// Stands in for Xamarin.Mac CoreText.WebFrameJavaScriptContextEventArgs, CoreText (macOS text).
+// Stands in for Xamarin.Mac WebKit.WebFrameJavaScriptContextEventArgs, WebKit (macOS web view).
 using System;
-using WebKit;
 
-namespace CoreText
+namespace WebKit
 {
     public class WebFrameJavaScriptContextEventArgs : EventArgs
     {
         public WebFrameJavaScriptContextEventArgs(WebFrame forFrame) { ForFrame = forFrame; }
         public WebFrame ForFrame { get; }
-
     }
 }

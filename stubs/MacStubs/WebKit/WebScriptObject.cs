@@ -1,9 +1,9 @@
-// Stands in for Xamarin.Mac CoreText.WebScriptObject, CoreText (macOS text): the page's window object: keeps what the app hands it (no script runs here).
+// Stands in for Xamarin.Mac WebKit.WebScriptObject, WebKit (macOS web view): the page's window object: keeps what the app hands it (no script runs here).
 using System;
 using System.Collections.Generic;
 using Foundation;
 
-namespace CoreText
+namespace WebKit
 {
     public class WebScriptObject : NSObject
     {
