@@ -34,16 +34,34 @@ namespace AmazonCloudDrive.Tests.Sync
             public override void OnNext(SyncStatusEvent value) => Received.Set();
         }
 
+        // A conditional handler whose condition the test sets; it counts what reaches it.
+        private sealed class ConditionalRecorder : IConditionalCloudDriveEventHandler
+        {
+            private IDisposable _subscription;
+            public bool Satisfied;
+            public int Count;
+
+            public bool IsSatisfied() => Satisfied;
+
+            public void Subscribe(IObservable<ICloudDriveEvent> provider) =>
+                _subscription = provider.Subscribe(_ => Interlocked.Increment(ref Count));
+
+            public void Unsubscribe() => _subscription?.Dispose();
+
+            public void Dispose() => Unsubscribe();
+        }
+
         private static ILogger Logger => new LoggerConfiguration().CreateLogger();
 
         private static EventHandlerWorker Worker(IEventService events, ITransferEventService transfers,
-            ICloudDriveEventHandler handler, ITransferEventHandler transferHandler)
+            ICloudDriveEventHandler handler, ITransferEventHandler transferHandler,
+            params IConditionalCloudDriveEventHandler[] conditionalHandlers)
         {
             return new EventHandlerWorker(
                 events, new[] { handler },
                 transfers, new[] { transferHandler },
                 new PerformanceEventService(new EventLoopScheduler(), Logger), Array.Empty<IPerformanceEventHandler>(),
-                Array.Empty<IConditionalTransferEventHandler>(), Array.Empty<IConditionalCloudDriveEventHandler>());
+                Array.Empty<IConditionalTransferEventHandler>(), conditionalHandlers);
         }
 
         [Fact]
@@ -77,6 +95,28 @@ namespace AmazonCloudDrive.Tests.Sync
 
             Assert.False(handler.Received.Wait(TimeSpan.FromMilliseconds(200)));
             Assert.Throws<ArgumentNullException>(() => events.Publish(null));
+        }
+    
+        [Fact]
+        public void OnlyUnsatisfiedConditionalHandlersAreSubscribedAndStopDetachesThem()
+        {
+            IEventService events = new EventService(new EventLoopScheduler(), Logger);
+            var pending = new ConditionalRecorder();
+            var satisfied = new ConditionalRecorder { Satisfied = true };
+            var worker = Worker(events, new TransferEventService(new EventLoopScheduler(), Logger), new AppUiReadyRecorder(), new SyncStatusRecorder(), pending, satisfied);
+            worker.Start().Wait();
+            // Subscribed last, so it sees each event after the worker's handlers did.
+            var seen = new CountdownEvent(2);
+            using var probe = events.Subscribe(_ => seen.Signal());
+
+            events.Publish(new AppUiReadyEvent());
+            Assert.True(SpinWait.SpinUntil(() => seen.CurrentCount == 1, TimeSpan.FromSeconds(5)));
+            worker.Stop().Wait();
+            events.Publish(new AppUiReadyEvent());
+
+            Assert.True(seen.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal(1, pending.Count);
+            Assert.Equal(0, satisfied.Count);
         }
     }
 }

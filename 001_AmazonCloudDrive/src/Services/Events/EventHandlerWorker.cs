@@ -133,6 +133,11 @@ namespace Amazon.CloudDrive.Services.Events
                 tranferHandler.Unsubscribe();
             }
 
+            foreach (var handler in _conditionalCloudDriveEventHandlers)
+            {
+                handler.Unsubscribe();
+            }
+
             return Task.FromResult(true);
         }
 
