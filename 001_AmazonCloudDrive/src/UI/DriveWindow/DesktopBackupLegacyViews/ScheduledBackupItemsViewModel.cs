@@ -1,9 +1,7 @@
 using System.Reactive.Disposables;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.Models;
 using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Diagnostics.CXQuickUploads;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
@@ -11,10 +9,8 @@ using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.MultipartUpload;
 using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
-using Amazon.CloudDrive.UI.DriveWindow.StatusWindow;
 using Amazon.CloudDrive.UI.Helpers;
 using Amazon.CloudDrive.UI.Intents;
-using Amazon.CloudDrive.UI.Services;
 using JetBrains.Annotations;
 using ReactiveUI;
 using Serilog.Events;
@@ -98,10 +94,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
                 p => Navigate((AutoSaveFolderNode)p),
                 p => !IsLoading
             );
-            ShowBackupErrorWindowCommand = new DelegateCommand(o => eventService.Publish(new ShowBackupErrorWindowIntent(SelectedBackup.ScheduleId)));
+            ShowBackupErrorWindowCommand = new DelegateCommand(o => eventService.Publish(new ShowBackupErrorWindowIntent(SelectedBackup.ScheduleId)), _ => true);
             // The parameter must be a boxed long; any other type throws InvalidCastException when
             // unboxed.
-            AddSkippedRecordToQueueCommand = new DelegateCommand(backupId => AddSkippedRecordsToQueue((long)backupId));
+            AddSkippedRecordToQueueCommand = new DelegateCommand(backupId => AddSkippedRecordsToQueue((long)backupId), _ => true);
             _manager = new AutoSaveNodeManager(bindingOperations);
             // Starts suspended, so every event filter below drops events until LoadSchedule runs.
             _loadSuspended = true;

@@ -547,7 +547,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
             _fileNameConflictSaveAsNewButton.State = resolutionSetting == ConflictResolution.SaveAsNew ? NSCellStateValue.On : NSCellStateValue.Off;
             _fileNameConflictIgnoreButton.State = resolutionSetting == ConflictResolution.Ignore ? NSCellStateValue.On : NSCellStateValue.Off;
             _fileNameConflictReplaceButton.State = resolutionSetting == ConflictResolution.Replace ? NSCellStateValue.On : NSCellStateValue.Off;
-            _fileNameConflictAskMeEveryTimeButton.State = resolutionSetting == ConflictResolution.Prompt ? NSCellStateValue.On : NSCellStateValue.Off;
+            _fileNameConflictAskMeEveryTimeButton.State = resolutionSetting == ConflictResolution.None ? NSCellStateValue.On : NSCellStateValue.Off;
 
             NSView? prev = null;
 
@@ -617,7 +617,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 Identifier = "BackupView_SettingsAutoUpload_Checkbox",
                 Title = "",
                 BezelStyle = NSBezelStyle.Rounded,
-                State = _backupConfigurationViewModel.BackupItem.Interval.Option == IntervalOption.Live ? NSCellStateValue.On : NSCellStateValue.Off
+                State = _backupConfigurationViewModel.BackupItem.Interval.Option == IntervalOption.Immediate ? NSCellStateValue.On : NSCellStateValue.Off
             };
             _autoUploadCheckboxControl.SetButtonType(NSButtonType.Switch);
             _autoUploadCheckboxControl.Cell = new CustomCheckboxButtonCell();
@@ -803,7 +803,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
 
             _cancelButton
                 .AsObservable()
-                .PublishIntent(() => new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.Close))
+                .PublishIntent(() => new ConfigureBackupActionIntent { BackupConfigurationViewModel = _backupConfigurationViewModel, CloseActionType = CloseAction.Close })
                 .WithScope(_scope);
 
             _saveButton
@@ -812,9 +812,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                     if (_driveWindowViewModel.EnableCXUploadSimplification)
                     {
                         _backupConfigurationViewModel.BackupItem.Interval.Option = _autoUploadCheckboxControl!.State == NSCellStateValue.On
-                       ? IntervalOption.Live : IntervalOption.Hourly24;
+                       ? IntervalOption.Immediate : IntervalOption.OneDay;
                     }
-                    return new ConfigureBackupActionIntent(_backupConfigurationViewModel, CloseAction.ApplyAndClose);
+                    return new ConfigureBackupActionIntent { BackupConfigurationViewModel = _backupConfigurationViewModel, CloseActionType = CloseAction.ApplyAndClose };
                 })
                 .WithScope(_scope);
 
@@ -876,7 +876,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 {
                     if (_autoUploadCheckboxControl != null)
                     {
-                        _autoUploadCheckboxControl.State = (intervalOption == IntervalOption.Live) 
+                        _autoUploadCheckboxControl.State = (intervalOption == IntervalOption.Immediate) 
                                 ? NSCellStateValue.On 
                                 : NSCellStateValue.Off;
                     }
