@@ -12,17 +12,19 @@ namespace Amazon.CloudDrive.Services.FilesSync
 {
     /// <summary>
     /// The cloud side of the sync operations: creates, uploads, renames, moves and trashes nodes for
-    /// sync records through the cloud drive service. A record's cloud parent is the node linked to
+    /// sync records through the cloud drive services. A record's cloud parent is the node linked to
     /// its local parent folder.
     /// </summary>
     public class FilesSyncStorageService : IFilesSyncStorageService
     {
         private readonly ICloudDriveService _cloudDriveService;
+        private readonly ICloudDriveStorageService _storageService;
         private readonly IFilesSyncDatabase _filesSyncDatabase;
 
-        public FilesSyncStorageService(ICloudDriveService cloudDriveService, IFilesSyncDatabase filesSyncDatabase)
+        public FilesSyncStorageService(ICloudDriveService cloudDriveService, ICloudDriveStorageService storageService, IFilesSyncDatabase filesSyncDatabase)
         {
             _cloudDriveService = cloudDriveService ?? throw new ArgumentNullException(nameof(cloudDriveService));
+            _storageService = storageService ?? throw new ArgumentNullException(nameof(storageService));
             _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
         }
 
@@ -30,7 +32,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         {
             if (file == null) throw new ArgumentNullException(nameof(file));
 
-            return _cloudDriveService.CreateFolder(new DirectoryInfo(file.LocalPath).CreateFileSystemObject(), GetParentNodeId(file));
+            return _storageService.CreateFolder(new DirectoryInfo(file.LocalPath).CreateFileSystemObject(), GetParentNodeId(file));
         }
 
         public Task<Node> UploadFile(FilesSyncRecord record, HashStream stream, CancellationToken cancellationToken,
@@ -40,7 +42,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (record == null) throw new ArgumentNullException(nameof(record));
             if (stream == null) throw new ArgumentNullException(nameof(stream));
 
-            return _cloudDriveService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
+            return _storageService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
                 GetParentNodeId(record), null, conflictResolution, cancellationToken: cancellationToken,
                 allowResume: true, localId: record.LocalId, retryTimerStart: record.RetryTimerStart, throwOnIgnored: throwOnIgnored);
         }
@@ -53,7 +55,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (originalNode == null) throw new ArgumentNullException(nameof(originalNode));
 
             // A new version of the same node: overwrite it in place.
-            return _cloudDriveService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
+            return _storageService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
                 GetParentNodeId(record), null, cancellationToken: cancellationToken, allowOverwrite: true,
                 localId: record.LocalId, retryTimerStart: record.RetryTimerStart, throwOnIgnored: throwOnIgnored,
                 nodeId: originalNode.NodeId);

@@ -14,6 +14,11 @@ namespace Amazon.CloudDrive.Services.FilesSync
         Processing = 0x2,
         Completing = 0x10,
         Synced = 0x20,
+        // Ok is how a completed, resolved operation leaves its record; Conflict and Suspended take
+        // bits TransferStatus leaves free, as the two enums convert by value.
+        Ok = Synced,
+        Conflict = 0x40,
+        Suspended = 0x80,
         Errored = 0x200,
         Ignored = 0x400
     }

@@ -13,6 +13,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         Delete = 0x02,
         Folder = 0x04,
         Upload = 0x200,
-        Download = 0x400
+        Download = 0x400,
+        DownloadThenUpload = Download | Upload
     }
 }

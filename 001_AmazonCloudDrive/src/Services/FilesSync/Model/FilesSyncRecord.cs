@@ -129,6 +129,15 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         [Column("modified_date")]
         public DateTimeOffset ModifiedDate { get; set; }
 
+        /// <summary>
+        /// Hashes of the content last uploaded, as hex text.
+        /// </summary>
+        [Column("crc")]
+        public string Crc { get; set; }
+
+        [Column("md5")]
+        public string Md5 { get; set; }
+
         [Column("local_id")]
         public string LocalId { get; set; }
 

@@ -6,6 +6,12 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
 {
     public partial class FolderScanRequest : ISyncReconciliationRequest, IEquatable<FolderScanRequest>
     {
+        public FolderScanRequest(string path)
+        {
+            Path = path;
+            Timestamp = DateTimeOffset.Now;
+        }
+
         #region Implementation of ISyncReconciliationRequest
 
         public ScanType Type => ScanType.FolderScan;

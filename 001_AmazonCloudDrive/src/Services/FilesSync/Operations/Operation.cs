@@ -311,7 +311,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 			if (FileRecord?.Id != 0)
 			{
 				App.AddHealthMetric(HealthMetrics.UniqueConstraintViolation.RemovedSelf, 1);
-				success = FilesSyncDatabase.DeleteFile(FileRecord, alsoDeleteChildRecords: true, onConstraintFail: true);
+				success = FilesSyncDatabase.DeleteFile(FileRecord, deleteChildren: true, forceDelete: true);
 			}
 			
 			if (records != null && records.Count > 0)
@@ -321,7 +321,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 				{
 					// Once one delete fails, the rest are skipped because of the short-circuit,
 					// and the method returns false.
-					success = success && FilesSyncDatabase.DeleteFile(record, alsoDeleteChildRecords: true, onConstraintFail: true);
+					success = success && FilesSyncDatabase.DeleteFile(record, deleteChildren: true, forceDelete: true);
 				}
 			}
 

@@ -20,6 +20,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         /// FailedForUnknownReason includes the Failed bit, so HasFlag(Failed) matches it too.
         /// </summary>
         FailedForUnknownReason  = Failed    | 0x200000,
+        UnknownError            = FailedForUnknownReason,
         /// <summary>
         /// 0x500000 includes 0x100000, so HasFlag(Failed) is also true for CompletedWithProblems.
         /// </summary>

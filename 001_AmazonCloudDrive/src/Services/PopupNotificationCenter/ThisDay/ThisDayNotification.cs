@@ -15,6 +15,19 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter.ThisDay
     [JsonConverter(typeof(ThisDayNotificationJsonConverter))]
     public sealed class ThisDayNotification : NotificationBase
     {
+        public ThisDayNotification(ThisDayInfo thisDayInfo, [CanBeNull] DateTimeOffset? expiration, string id = null)
+            : base(NotificationType.ThisDay, expiration, id)
+        {
+            ThisDayInfo = thisDayInfo;
+        }
+
+        public ThisDayNotification(ThisDayInfo thisDayInfo, Dictionary<DateTimeOffset, ThisDayInfo> calendarViewInfo,
+            [CanBeNull] DateTimeOffset? expiration, string id = null)
+            : this(thisDayInfo, expiration, id)
+        {
+            CalendarViewInfo = calendarViewInfo;
+        }
+
         public ThisDayInfo ThisDayInfo { get; set; }
 
         public Dictionary<DateTimeOffset, ThisDayInfo> CalendarViewInfo { get; set; }

@@ -15,6 +15,12 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter.Update
     {
         private readonly IUpdateSettings _settings;
 
+        public UpdateAvailableNotification(IUpdateSettings settings)
+            : base(NotificationType.UpdateAvailable)
+        {
+            _settings = settings;
+        }
+
         public override NotificationIcon Icon => NotificationIcon.Information;
 
         public override string MessageText => Strings.clouddrive_desktop_statuspopup_notification_updateavailable;
