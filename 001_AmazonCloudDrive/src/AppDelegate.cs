@@ -103,7 +103,7 @@ namespace Amazon.CloudDrive
             App.AddSessionStartBusinessMetric(arguments);
 
             // set services provider for context menus and start initialization of app
-            NSApplication.SharedApplication.ServicesProvider = Locator.Current.GetService<ContextMenu.AddBackupFromMacContextMenu>();
+            NSApplication.SharedApplication.ServicesProvider = Locator.Current.GetService<AddBackupFromMacContextMenu>();
 
             // Runs last, after the URL handler, the metrics and the services provider are set.
             StartupTaskManager.Run(arguments);

@@ -29,6 +29,13 @@ namespace Amazon.CloudDrive.Infrastructure
 
         public List<string> InvalidFileNames { get; } = new List<string> { ".", "..", ".DS_Store", "Icon\r" };
 
+        /// <summary>
+        /// The machine's, for the settings of this namespace that read Environment.X.
+        /// </summary>
+        public static int ProcessorCount => System.Environment.ProcessorCount;
+
+        public static string MachineName => System.Environment.MachineName;
+
         public ILocalization Localization { get; }
 
         public IDomainProvider DomainProvider { get; }

@@ -38,5 +38,15 @@ namespace System
         {
             return s.ToCrc32() % 100;
         }
+
+        /// <summary>
+        /// Lower-case hex MD5 of the UTF-8 bytes: a short stable key for a text (crash buckets,
+        /// local ids).
+        /// </summary>
+        public static string ToHashString(this String s)
+        {
+            if (s == null) throw new ArgumentNullException(nameof(s));
+            return Convert.ToHexString(Security.Cryptography.MD5.HashData(Text.Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
+        }
     }
 }

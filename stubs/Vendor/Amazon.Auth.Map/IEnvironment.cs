@@ -3,5 +3,13 @@ namespace Amazon.Auth.Map
 {
     public interface IEnvironment
     {
+        /// <summary>The OS name and version.</summary>
+        string OS { get; }
+
+        /// <summary>The OS version (the app's support check and settings documents).</summary>
+        System.Version OSVersion { get; }
+
+        /// <summary>The machine's model, a word fit for a URL.</summary>
+        string OSModel { get; }
     }
 }
