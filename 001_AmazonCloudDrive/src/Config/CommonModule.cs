@@ -38,6 +38,7 @@ using Autofac;
 using Serilog;
 
 using Autofac.Core;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.Config
 {

@@ -76,7 +76,7 @@ namespace Foundation
             {
                 Path = fileUrl.Path,
                 Size = fileUrl.FileSize(),
-                TargetType = fileUrl.IsDirectory() ? TargetType.Dir : TargetType.File
+                TargetType = fileUrl.IsDirectory() ? TargetType.Folder : TargetType.File
             };
             return file ?? throw new InvalidOperationException();
         }

@@ -20,14 +20,13 @@ namespace Amazon.CloudDrive.Helpers
         private bool _disposed;
 
         /// <summary>
-        /// Instances are built only through code inside this class; the stream owns the token
-        /// source and disposes it.
+        /// The stream owns the token source (a new one when none is given) and disposes it.
         /// </summary>
-        private CancellableStream(Stream innerStream, CancellationTokenSource cancellationTokenSource, bool disposeStream = false)
+        public CancellableStream(Stream innerStream, CancellationTokenSource cancellationTokenSource, bool disposeStream = false)
             : base(innerStream, disposeStream)
         {
             _onCancel = new Subject<Unit>();
-            _cancellationTokenSource = cancellationTokenSource;
+            _cancellationTokenSource = cancellationTokenSource ?? new CancellationTokenSource();
             _disposed = false;
         }
 

@@ -92,8 +92,8 @@ namespace Amazon.CloudDrive.Helpers
                         var bps = bytesRead / totalMilliseconds;
                         var baseEvent = Convert.ToInt64(bps * 1000d);
                         var value = Convert.ToInt64(Math.Ceiling(totalMilliseconds));
-                        var isImage = pathName.IsImageType() || pathName.IsImageSidecar();
-                        var isVideo = pathName.IsVideoType() || pathName.IsVideoSidecar();
+                        var isImage = SupportedMimeMapping.IsImageType(pathName) || SupportedMimeMapping.IsImageSidecar(pathName);
+                        var isVideo = SupportedMimeMapping.IsVideoType(pathName) || SupportedMimeMapping.IsVideoSidecar(pathName);
                         var totalBytes = stream.CanSeek ? stream.Length : 0;
                         // A stream that cannot seek has no known length, so it is always reported
                         // as successful with a total of zero.

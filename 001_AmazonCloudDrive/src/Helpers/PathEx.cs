@@ -15,7 +15,7 @@ namespace Amazon.CloudDrive.Helpers
 
 		public static readonly char[] PathSeparatorChars = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
 
-		public static string NormalizePathWithoutTrailingSlash(string path)
+		public static string NormalizePathWithoutTrailingSlash(this string path)
 		{
 			if (string.IsNullOrEmpty(path)) return path;
 
@@ -23,24 +23,24 @@ namespace Amazon.CloudDrive.Helpers
 			return trimmed.Length == 0 ? DirectorySeparatorString : trimmed;
 		}
 
-		public static string NormalizePathWithTrailingSlash(string path)
+		public static string NormalizePathWithTrailingSlash(this string path)
 		{
 			if (string.IsNullOrEmpty(path)) return path;
 
 			return path.TrimEnd(PathSeparatorChars) + DirectorySeparatorString;
 		}
 
-		public static string GetFileName(string path)
+		public static string GetFileName(this string path)
 		{
 			return path == null ? null : Path.GetFileName(NormalizePathWithoutTrailingSlash(path));
 		}
 
-		public static string GetExtension(string path)
+		public static string GetExtension(this string path)
 		{
 			return path == null ? null : Path.GetExtension(path);
 		}
 
-		public static string GetParentPath(string path)
+		public static string GetParentPath(this string path)
 		{
 			return path == null ? null : Path.GetDirectoryName(NormalizePathWithoutTrailingSlash(path));
 		}
@@ -48,12 +48,12 @@ namespace Amazon.CloudDrive.Helpers
 		/// <summary>
 		/// GetParentPath for paths of any length (no limit applies here).
 		/// </summary>
-		public static string GetParentPathLong(string path)
+		public static string GetParentPathLong(this string path)
 		{
 			return GetParentPath(path);
 		}
 
-		public static bool IsSamePath(string first, string second)
+		public static bool IsSamePath(this string first, string second)
 		{
 			if (first == null || second == null) return first == second;
 
@@ -63,7 +63,7 @@ namespace Amazon.CloudDrive.Helpers
 		/// <summary>
 		/// True when child lies below parent; a path is not its own child.
 		/// </summary>
-		public static bool IsPathChildOf(string child, string parent)
+		public static bool IsPathChildOf(this string child, string parent)
 		{
 			if (child == null || parent == null) return false;
 
@@ -74,7 +74,7 @@ namespace Amazon.CloudDrive.Helpers
 		/// <summary>
 		/// True when the folders are the same, or one holds the other.
 		/// </summary>
-		public static bool IsOverlappingFolder(string first, string second)
+		public static bool IsOverlappingFolder(this string first, string second)
 		{
 			return IsSamePath(first, second) || IsPathChildOf(first, second) || IsPathChildOf(second, first);
 		}
@@ -83,7 +83,7 @@ namespace Amazon.CloudDrive.Helpers
 		/// The name a cloud node gets on disk: a '/' cannot stand in a file name, and shows as ':'
 		/// (as the Finder does).
 		/// </summary>
-		public static string GetLocalName(string cloudName)
+		public static string GetLocalName(this string cloudName)
 		{
 			return cloudName?.Replace('/', ':');
 		}
@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.Helpers
 		/// The name as the cloud keeps it: composed Unicode (the Mac file system hands out
 		/// decomposed names), with the Finder's ':' back to '/'.
 		/// </summary>
-		public static string GetCloudName(string name)
+		public static string GetCloudName(this string name)
 		{
 			return name?.Normalize(NormalizationForm.FormC).Replace(':', '/');
 		}
@@ -101,7 +101,7 @@ namespace Amazon.CloudDrive.Helpers
 		/// A path fit for logs: the folder names hidden, the depth and the extension kept, e.g.
 		/// "/Users/ann/Pictures/cat.jpg" gives "/*/*/*/*.jpg".
 		/// </summary>
-		public static string ObfuscatePath(string path)
+		public static string ObfuscatePath(this string path)
 		{
 			if (string.IsNullOrEmpty(path)) return path;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -299,7 +300,7 @@ public static class UIExtensions {
     /// <summary>
     /// Looks the token up under the current ActiveThemeMode at the moment of the call.
     /// </summary>
-    public static NSColor GetNSColor(UI.Theme.Colors token, int a = 255) {
+    public static NSColor GetNSColor(this UI.Theme.Colors token, int a = 255) {
         var themeColor = UI.Theme.GetThemeColorHexStringValue(ActiveThemeMode, token);
         return FromHexString(themeColor, a);
     }

@@ -44,7 +44,7 @@ namespace Amazon.CloudDrive.Infrastructure
             App.Logger.Information("Settings reloaded from {SettingsPath}", _db?.SettingsPath);
         }
 
-        private void Reload()
+        protected void Reload()
         {
             try
             {

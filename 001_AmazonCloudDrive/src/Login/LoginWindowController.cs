@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using System;
 using System.Threading.Tasks;
 using System.Reactive.Linq;

@@ -1,3 +1,5 @@
+using System.IO;
+using System;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Weblab;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using System;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Diagnostics;
 using System.Diagnostics;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Services.Events.Models;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Amazon.CloudDrive.Diagnostics;
 using System;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -10,5 +10,11 @@ namespace Amazon.Auth.Map.Services.Panda
         public string Path { get; set; }
 
         public string Domain { get; set; }
+
+        public bool HttpOnly { get; set; }
+
+        public bool Secure { get; set; }
+
+        public System.DateTime Expires { get; set; }
     }
 }
