@@ -63,11 +63,11 @@ namespace Amazon.CloudDrive.Login
                     //Does not contain auth code, so user is doing some interactive flow such as password reset.
                     if (url.Contains("register"))
                     {
-                        App.AddBusinessMetric(BusinessMetrics.Register, page: "sign-in");
+                        App.AddBusinessMetric(BusinessMetrics.Register, pageName: "sign-in");
                     }
                     if (url.Contains("forgotpassword"))
                     {
-                        App.AddBusinessMetric(BusinessMetrics.ForgotPassword, page: "sign-in");
+                        App.AddBusinessMetric(BusinessMetrics.ForgotPassword, pageName: "sign-in");
                     }
                     WebView.DecideUse(decisionToken);
                 }
@@ -101,7 +101,7 @@ namespace Amazon.CloudDrive.Login
             ArgumentNullException.ThrowIfNull(decisionToken, nameof(decisionToken));
             if (request.Url.ToString().Contains(LoginConstants.TermOfUseNodeId))
             {
-                App.AddBusinessMetric(BusinessMetrics.TermOfUse, page: "sign-in");
+                App.AddBusinessMetric(BusinessMetrics.TermOfUse, pageName: "sign-in");
             }
             NSWorkspace.SharedWorkspace.OpenUrl(request.Url);
         }

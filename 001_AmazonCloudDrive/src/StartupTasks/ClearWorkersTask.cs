@@ -11,7 +11,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public ClearWorkersTask(IWorkersStateMachine workersStateMachine)
         {
-            Guard.NotNull(nameof(workersStateMachine), workersStateMachine);
+            Guard.NotNull(workersStateMachine, nameof(workersStateMachine));
             _workersStateMachine = workersStateMachine;
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Infrastructure;

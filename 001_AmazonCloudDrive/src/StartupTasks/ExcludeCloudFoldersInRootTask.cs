@@ -17,8 +17,8 @@ namespace Amazon.CloudDrive.StartupTasks
         public ExcludeCloudFoldersInRootTask(ISelectiveSyncService selectiveSyncService,
                                              IFolderColdBootInfo folderColdBootInfo)
         {
-            Guard.NotNull(nameof(selectiveSyncService), selectiveSyncService);
-            Guard.NotNull(nameof(folderColdBootInfo), folderColdBootInfo);
+            Guard.NotNull(selectiveSyncService, nameof(selectiveSyncService));
+            Guard.NotNull(folderColdBootInfo, nameof(folderColdBootInfo));
 
             _selectiveSyncService = selectiveSyncService;
             _folderColdBootInfo = folderColdBootInfo;

@@ -15,7 +15,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public InitializeIconOverlayTask(IIconOverlayService iconOverlayService)
         {
-            Guard.NotNull(nameof(iconOverlayService), iconOverlayService);
+            Guard.NotNull(iconOverlayService, nameof(iconOverlayService));
             _iconOverlayService = iconOverlayService;
         }
 

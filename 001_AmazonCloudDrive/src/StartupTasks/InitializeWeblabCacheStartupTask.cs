@@ -14,8 +14,8 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public InitializeWeblabCacheStartupTask(IWeblabManager weblabManager, IWeblabRegistry weblabRegistry)
         {
-            Guard.NotNull(nameof(weblabManager), weblabManager);
-            Guard.NotNull(nameof(weblabRegistry), weblabRegistry);
+            Guard.NotNull(weblabManager, nameof(weblabManager));
+            Guard.NotNull(weblabRegistry, nameof(weblabRegistry));
 
             _weblabManager = weblabManager;
             _weblabRegistry = weblabRegistry;

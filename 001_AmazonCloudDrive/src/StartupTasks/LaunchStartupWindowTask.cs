@@ -11,7 +11,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public LaunchStartupWindowTask(IStartupWindowService startupWindowService)
         {
-            Guard.NotNull(nameof(startupWindowService), startupWindowService);
+            Guard.NotNull(startupWindowService, nameof(startupWindowService));
 
             _startupWindowService = startupWindowService;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Helpers;
@@ -11,8 +12,8 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public ProcessContextMenuPathsTask(IContextMenuPaths contextMenuPaths, ContextMenuHelper contextMenuHelper)
         {
-            Guard.NotNull(nameof(contextMenuPaths), contextMenuPaths);
-            Guard.NotNull(nameof(contextMenuHelper), contextMenuHelper);
+            Guard.NotNull(contextMenuPaths, nameof(contextMenuPaths));
+            Guard.NotNull(contextMenuHelper, nameof(contextMenuHelper));
 
             _contextMenuPaths = contextMenuPaths;
             _contextMenuHelper = contextMenuHelper;

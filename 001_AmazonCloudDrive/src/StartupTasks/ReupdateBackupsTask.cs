@@ -1,3 +1,5 @@
+using Amazon.CloudDrive.Services.ReUpdate.Model;
+using System.Linq;
 using System.Collections.Generic;
 using Amazon.CloudDrive.Diagnostics;
 using System;
@@ -29,12 +31,12 @@ namespace Amazon.CloudDrive.StartupTasks
         public ReupdateBackupsTask(IAppSettings appSettings, TickTockTimer timer, IManualUploadDatabase manualUploadDb, ICloudDriveService cloudDriveService,
             IFilesSyncDatabase syncDb, INodeService nodeService)
         {
-            Guard.NotNull(nameof(appSettings), appSettings);
-            Guard.NotNull(nameof(timer), timer);
-            Guard.NotNull(nameof(manualUploadDb), manualUploadDb);
-            Guard.NotNull(nameof(cloudDriveService), cloudDriveService);
-            Guard.NotNull(nameof(syncDb), syncDb);
-            Guard.NotNull(nameof(nodeService), nodeService);
+            Guard.NotNull(appSettings, nameof(appSettings));
+            Guard.NotNull(timer, nameof(timer));
+            Guard.NotNull(manualUploadDb, nameof(manualUploadDb));
+            Guard.NotNull(cloudDriveService, nameof(cloudDriveService));
+            Guard.NotNull(syncDb, nameof(syncDb));
+            Guard.NotNull(nodeService, nameof(nodeService));
 
             _appSettings = appSettings;
             _timer = timer;

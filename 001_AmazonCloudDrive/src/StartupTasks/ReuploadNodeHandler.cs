@@ -80,7 +80,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 var nodeId = (string)node["id"]!;
                 var nodeName = (string)node["name"]!;
 
-                App.AddBusinessMetric(BusinessMetrics.ReuploadFileFound, dimension1: nodeId);
+                App.AddBusinessMetric(BusinessMetrics.ReuploadFileFound, eventTag: nodeId);
 
                 // The leading % makes this a suffix match, so it can return records whose file
                 // name merely ends with nodeName; the exact file-name filter below removes those.
@@ -97,7 +97,7 @@ namespace Amazon.CloudDrive.StartupTasks
                     // want to reupload if it's in the same folder. We could probably fix the issue with fewer checks, but it'll take a while.
                     if (node["parents"]!.ToObject<List<string>>()?.Contains(lastAncestor.NodeId) == true)
                     {
-                        App.AddBusinessMetric(BusinessMetrics.ReuploadFileMatch, dimension1: nodeId);
+                        App.AddBusinessMetric(BusinessMetrics.ReuploadFileMatch, eventTag: nodeId);
                         if (!File.Exists(record.Path))
                         {
                             // A record whose local file is gone stops the search for this node
@@ -105,7 +105,7 @@ namespace Amazon.CloudDrive.StartupTasks
                             break;
                         }
 
-                        App.AddBusinessMetric(BusinessMetrics.ReuploadFileQueued, dimension1: nodeId);
+                        App.AddBusinessMetric(BusinessMetrics.ReuploadFileQueued, eventTag: nodeId);
 
                         // Mark the record as Waiting so the uploader knows to start the upload immediately.
                         record.UploadType = UploadType.Reupload;

@@ -144,9 +144,9 @@ namespace Amazon.CloudDrive.StartupTasks
             RemoteExperiment remoteConfig = _appSettings.RemoteConfigReliability;
 
             // Record the total dimensions of each config.
-            App.AddHealthMetricWithPivot(HealthMetrics.RemoteConfigReliability.RemoteConfigTreatment, Pivots.WeblabTreatmentType.TreatmentControl, remoteConfig.TreatmentControl);
-            App.AddHealthMetricWithPivot(HealthMetrics.RemoteConfigReliability.RemoteConfigTreatment, Pivots.WeblabTreatmentType.TreatmentT1, remoteConfig.TreatmentT1);
-            App.AddHealthMetricWithPivot(HealthMetrics.RemoteConfigReliability.RemoteConfigTreatment, Pivots.WeblabTreatmentType.TreatmentT2, remoteConfig.TreatmentT2);
+            App.AddHealthMetricWithPivot(HealthMetrics.RemoteConfigReliability.RemoteConfigTreatment, Pivots.WeblabTreatmentType.TreatmentControl, (long)remoteConfig.TreatmentControl);
+            App.AddHealthMetricWithPivot(HealthMetrics.RemoteConfigReliability.RemoteConfigTreatment, Pivots.WeblabTreatmentType.TreatmentT1, (long)remoteConfig.TreatmentT1);
+            App.AddHealthMetricWithPivot(HealthMetrics.RemoteConfigReliability.RemoteConfigTreatment, Pivots.WeblabTreatmentType.TreatmentT2, (long)remoteConfig.TreatmentT2);
 
             // Record which treatment this device is on
             var remoteConfigTreatment = _remoteExperimentHelper.GetTreatment(remoteConfig);

@@ -14,7 +14,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public StartupCompleteTask(IEventService eventService)
         {
-            Guard.NotNull(nameof(eventService), eventService);
+            Guard.NotNull(eventService, nameof(eventService));
 
             _eventService = eventService;
         }

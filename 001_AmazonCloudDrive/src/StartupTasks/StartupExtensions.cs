@@ -24,7 +24,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public static bool ShouldRunAtStartup(this Type targetType)
         {
-            Guard.NotNull(nameof(targetType), targetType);
+            Guard.NotNull(targetType, nameof(targetType));
 
             var isWorker = typeof(IWorker).IsAssignableFrom(targetType);
             var attrs = targetType.GetCustomAttributes(typeof(RunContextAttribute), true)

@@ -12,7 +12,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public UnregisteredUserCacheCleaningTask(IAppInfo appInfo)
         {
-            Guard.NotNull(nameof(appInfo), appInfo);
+            Guard.NotNull(appInfo, nameof(appInfo));
 
             _refreshTokenFilePath = Path.Combine(appInfo.LocalStoragePath, "amzp-rt");
         }

@@ -13,7 +13,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public UpdateWeblabCacheStartupTask(IWeblabManager weblabManager)
         {
-            Guard.NotNull(nameof(weblabManager), weblabManager);
+            Guard.NotNull(weblabManager, nameof(weblabManager));
 
             _weblabManager = weblabManager;
         }
