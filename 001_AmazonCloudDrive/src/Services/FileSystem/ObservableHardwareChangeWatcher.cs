@@ -10,8 +10,8 @@ using Serilog;
 namespace Amazon.CloudDrive.Services.FileSystem
 {
     /// <summary>
-    /// Reports volumes mounted and unmounted: the mounted drives are listed every few seconds and
-    /// compared with the previous list. An arrival carries the new drive's details, a removal the
+    /// Reports volumes mounted and unmounted: the mounted disk, removable and network drives are
+    /// listed every few seconds and compared with the previous list. An arrival carries the new drive's details, a removal the
     /// details last seen at that path.
     /// </summary>
     public class ObservableHardwareChangeWatcher : IObservableHardwareChangeWatcher
@@ -40,7 +40,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
         private Dictionary<string, DriveDetails> ListMounted()
         {
             return DriveInfo.GetDrives()
-                .Where(d => d.IsReady)
+                .Where(d => d.IsReady && d.DriveType is DriveType.Fixed or DriveType.Removable or DriveType.Network)
                 .ToDictionary(d => d.RootDirectory.FullName, d => _driveService.GetDetails(d.RootDirectory.FullName));
         }
 
