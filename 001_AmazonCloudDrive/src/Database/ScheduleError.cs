@@ -26,5 +26,11 @@ public enum ScheduleError
     ExternalDriveMissing  = 3,
 
     [Description("clouddrive_desktop_statuswindow_scheduleconfiguration_nameconflict")]
-    NameConflict  = 4
+    NameConflict  = 4,
+    [Description("")]
+    ConnectionError = 5,
+    [Description("")]
+    ExternalDriveNotIdentified = 6,
+    [Description("")]
+    SourceNodeNotAvailable = 7
 }

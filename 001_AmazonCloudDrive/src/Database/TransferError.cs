@@ -27,6 +27,8 @@ public enum TransferError
     FileInUse                       = 19,
     Security                        = 20,
     UnauthorizedAccess              = 21,
+    FileWithSameNameExists          = 22,
+    FolderWithSameNameExists        = 23,
     FileConflict                    = 24,
     FileNotFound                    = 25,
     FolderNotFound                  = 32,

@@ -23,6 +23,8 @@ public enum TransferStatus
     MultipartUploadCompleting = 0x8,
     Completing  = 0x10,
     Completed   = 0x20,
+    ReusingExisting = 0x40,
+    Downloaded  = 0x80,
     /// <summary>
     /// Canceled, Errored, Ignored and Skipped sit above 0x80, apart from the in-flight states.
     /// </summary>

@@ -310,7 +310,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 					// The upload root is the schedule's LocalPath, not the walk root. Setting
 					// nextUploadTime marks the record as a PackagedFile retry.
 					var uploadRecord = GetUploadRecord(scheduleRecord.LocalPath, fso.FileSystemObject,
-						scheduleRecord.DestinationNodeId, scheduleRecord, photoLibraryPath, nextUploadTime, nextUploadTime != null ? RetryReason.PackagedFile : RetryReason.None);
+						scheduleRecord.DestinationNodeId, scheduleRecord, photoLibraryPath, nextUploadTime, nextUploadTime != null ? RetryReason.DeferredUploads : RetryReason.None);
 					newUploadRecords.Add(uploadRecord);
 					newAutoSaveRecords.Add(new AutoSaveRecord(uploadRecord, scheduleRecord.LocalPath, uniqueFileId));
 				}
@@ -381,7 +381,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 							}
 
 							var uploadRecord = GetUploadRecord(scheduleRecord.LocalPath, fso.FileSystemObject,
-								scheduleRecord.DestinationNodeId, scheduleRecord, photoLibraryPath, nextUploadTime, nextUploadTime != null ? RetryReason.PackagedFile : RetryReason.None);
+								scheduleRecord.DestinationNodeId, scheduleRecord, photoLibraryPath, nextUploadTime, nextUploadTime != null ? RetryReason.DeferredUploads : RetryReason.None);
 							var newFileId = uniqueFileId?.ToString();
 							// Keep the NodeId only while the file id is unchanged.
 							autoSaveRecord.NodeId = newFileId != autoSaveRecord.FileId ? null : autoSaveRecord.NodeId; // Keep the node-id if it still matches the file-id
@@ -638,7 +638,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 
 					_photoLibraryService.TryGetPhotoLibrary(asr.Path, out var photoLibrary);
 
-					uploadRecords.Add(GetUploadRecord(rootDirPath, fso, record.DestinationNodeId, record, photoLibrary?.Path, nextUploadTime, nextUploadTime != null ? RetryReason.PackagedFile : RetryReason.None));
+					uploadRecords.Add(GetUploadRecord(rootDirPath, fso, record.DestinationNodeId, record, photoLibrary?.Path, nextUploadTime, nextUploadTime != null ? RetryReason.DeferredUploads : RetryReason.None));
 				}
 				catch (Exception ex) when (ex is SecurityException or UnauthorizedAccessException or System.IO.IOException)
 				{
@@ -792,7 +792,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 		private void HandleModifications(AutoSaveRecord autoSaveRecord, IFileSystemObject fso, in IDictionary<AutoSaveRecord, IFileSystemObject> potentiallyModifiedFilesMap, in IDictionary<string, long> changesMap, in IDictionary<string, long> ignoredChangesMap, ref long noChangeCount, ref long changedCount, ref long ignoredCount)
 		{
 			// if file is pending upload, missing, or non-visible skip the DeepScan (MD5 check)
-			if (autoSaveRecord.Status < TransferStatus.Complete)
+			if (autoSaveRecord.Status < TransferStatus.Completed)
 				return;
 
 			if (string.IsNullOrEmpty(autoSaveRecord.NodeId))

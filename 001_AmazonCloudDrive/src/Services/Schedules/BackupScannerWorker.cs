@@ -139,8 +139,8 @@ namespace Amazon.CloudDrive.Services.Schedules
                 DeduplicateOptions = AppSettings.DefaultOnboardingContentFilter == ContentFilter.Everything
                     ? (DeduplicateOptions) 0
                     : AppSettings.DefaultOnboardingDedupeChecked 
-                        ? DeduplicateOptions.UseCacheData
-                        : DeduplicateOptions.CheckForExisting
+                        ? DeduplicateOptions.PhotosAndVideos
+                        : DeduplicateOptions.None
             };
             var result = _schedulesManager.SaveScheduleRecord(backupRecord);
             if (result)
@@ -171,8 +171,8 @@ namespace Amazon.CloudDrive.Services.Schedules
                 DeduplicateOptions = AppSettings.DefaultOnboardingContentFilter == ContentFilter.Everything
                 ? (DeduplicateOptions)0
                 : AppSettings.DefaultOnboardingDedupeChecked
-                    ? DeduplicateOptions.UseCacheData
-                    : DeduplicateOptions.CheckForExisting
+                    ? DeduplicateOptions.PhotosAndVideos
+                    : DeduplicateOptions.None
             };
             var result = _schedulesManager.SaveScheduleRecord(backupRecord);
             if (result)
