@@ -167,8 +167,8 @@ namespace Amazon.CloudDrive.Services.Diagnostics
                     }
                     else
                     {
-                        _healthMetricService.AddHealthMetricWithPivots(aggregation.AverageEventName, pivots, metricValue: average);
-                        _healthMetricService.AddHealthMetricWithPivots(aggregation.MaxEventName, pivots, metricValue: max);
+                        _healthMetricService.AddHealthMetricWithPivots(aggregation.AverageEventName, pivots, counterValue: average);
+                        _healthMetricService.AddHealthMetricWithPivots(aggregation.MaxEventName, pivots, counterValue: max);
                         // Only the normalized CPU average also emits a band metric, using the
                         // rounded value.
                         if (aggregation.AverageEventName == HealthMetrics.Performance.NormalizedCpuTimePercentageAverage)
