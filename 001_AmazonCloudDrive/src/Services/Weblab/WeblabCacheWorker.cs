@@ -70,7 +70,7 @@ namespace Amazon.CloudDrive.Services.Weblab
             }
 
             _logger.Debug("Refreshing weblab cache");
-            _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Attempt, logLevel: LogEventLevel.Information);
+            _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Attempt, level: LogEventLevel.Information);
 
             // Keys are upper-cased before lookup; two cached keys differing only in case produce
             // duplicate requests for the same name. An empty cache yields no calls and counts as a
@@ -83,7 +83,7 @@ namespace Amazon.CloudDrive.Services.Weblab
             try
             {
                 await aggregateTask;
-                _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Success, logLevel: LogEventLevel.Information);
+                _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Success, level: LogEventLevel.Information);
             }
             catch
             {
@@ -91,7 +91,7 @@ namespace Amazon.CloudDrive.Services.Weblab
                 // sequence and stop later refreshes. aggregateTask.Exception holds every inner
                 // failure, not just the first one await rethrows.
                 _logger.Error(aggregateTask.Exception, "Failed to refresh weblab cache.");
-                _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Failed, logLevel: LogEventLevel.Information);
+                _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Failed, level: LogEventLevel.Information);
                 // Returning true marks each inner exception handled, so Handle never rethrows
                 // here.
                 aggregateTask.Exception.Handle(ex =>
