@@ -5,15 +5,11 @@ using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services;
-using Amazon.CloudDrive.Services.Events.Handlers;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Events;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.UI.Extensions;
 using Amazon.CloudDrive.UI.Helpers;
-using Amazon.CloudDrive.UI.VirtualDrive.Infrastructure;
-using Amazon.CloudDrive.UI.VirtualDrive.Items;
 using JetBrains.Annotations;
 using NullGuard;
 using Splat;
@@ -67,8 +63,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow
             // Visibility is set here as well as in the settings subscription, so the tab state is
             // correct before Initialize subscribes.
             TabState = customerSettings.AppMode.HasFlag(AppMode.Sync)
-                ? DriveWindowTabState.Available
-                : DriveWindowTabState.Hidden;
+                ? DriveWindowTabState.MainTab
+                : DriveWindowTabState.EmptyState;
 
             _scope = new CompositeDisposable();
             Initialize();
@@ -87,8 +83,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 .Subscribe(x =>
                 {
                     TabState = x.AppMode.HasFlag(AppMode.Sync)
-                        ? DriveWindowTabState.Available
-                        : DriveWindowTabState.Hidden;
+                        ? DriveWindowTabState.MainTab
+                        : DriveWindowTabState.EmptyState;
                 })
                 .WithScope(_scope);
 
