@@ -42,7 +42,7 @@ namespace Amazon.CloudDrive.Diagnostics
         public Task<bool> Start()
         {
             _unsubscribeTimer = _timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.SendCrashLogsTimeInSeconds),
-                _ => _ = UploadCrashReports(int.MaxValue), UnhandledException, DateTimeOffset.Now);
+                tick => _ = UploadCrashReports(int.MaxValue), UnhandledException, DateTimeOffset.Now);
             return Task.FromResult(true);
         }
 

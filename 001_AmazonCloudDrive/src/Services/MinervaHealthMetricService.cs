@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using Amazon.CloudDrive.Diagnostics.Metrics;
 using Amazon.CloudDrive.Diagnostics.Metrics.Minerva;
@@ -176,7 +178,7 @@ namespace Amazon.CloudDrive.Services
 
         private bool IsAggregatedMetric(IMetricMetadata metadata)
         {
-            return metadata.AggregationType != AggregationType.None && metadata.AggregationType != AggregationType.Unknown;
+            return metadata.AggregationType != AggregationType.None && metadata.AggregationType != AggregationType.NotSpecified;
         }
 
         private void LongAggregatorOnAggregationComplete(object sender, AggregationCompleteEventArgs<MinervaAggregationKey, long> eventArgs)
@@ -204,7 +206,7 @@ namespace Amazon.CloudDrive.Services
                     var avg = (long)Math.Round(decimal.Divide(eventArgs.Sum, eventArgs.Count));
                     CreateAndRecordMetric(metadata, avg, eventArgs.Key.Dimensions);
                     break;
-                case AggregationType.Unknown:
+                case AggregationType.NotSpecified:
                     break;
             }
         }

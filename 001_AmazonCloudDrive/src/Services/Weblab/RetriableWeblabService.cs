@@ -50,5 +50,38 @@ namespace Amazon.CloudDrive.Services.Weblab
                 _fixedDelayBackoffStrategy,
                 _maxRetries);
         }
-    }
+    
+        /// <summary>
+        /// Tries the call up to maxRetries times, waiting the strategy's delay after a response or
+        /// exception the base class backs off on; after the last try the max-retries response is
+        /// returned.
+        /// </summary>
+        private async Task<T> Retriable<T>(Func<Task<T>> func, IBackoffStrategy backoffStrategy, int maxRetries) where T : IBaseHttpResponse, new()
+        {
+            for (var retry = 0; retry < maxRetries; retry++)
+            {
+                try
+                {
+                    var networkError = await GetNetworkErrorIfOneOccurs<T>().ConfigureAwait(false);
+                    if (networkError != null)
+                    {
+                        return networkError;
+                    }
+
+                    var response = await func().ConfigureAwait(false);
+                    if (!ResponseShouldBeBackedOff(response))
+                    {
+                        return response;
+                    }
+                }
+                catch (Exception e) when (ExceptionShouldBeBackedOff(e))
+                {
+                }
+
+                await Task.Delay(backoffStrategy.GetBackOff(retry)).ConfigureAwait(false);
+            }
+
+            return GetMaxRetriesExceededResponse<T>(maxRetries);
+        }
+}
 }

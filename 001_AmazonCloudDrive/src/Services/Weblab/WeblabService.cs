@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Weblab.Model;
 using JetBrains.Annotations;
 using Newtonsoft.Json;

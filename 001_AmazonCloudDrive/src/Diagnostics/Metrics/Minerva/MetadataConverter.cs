@@ -66,19 +66,19 @@ namespace Amazon.CloudDrive.Diagnostics.Metrics.Minerva
 		}
 
 		/// <summary>
-		/// Either no aggregation at all (NotAggregated with zero seconds), or a positive window
+		/// Either no aggregation at all (NotSpecified with zero seconds), or a positive window
 		/// paired with Sum or Average; any other combination throws.
 		/// </summary>
 		private void ValidateAggregationConfiguration(MinervaMetricAttribute metricAttribute)
 		{
 			var aggregationSeconds = metricAttribute.AggregationSeconds;
 			var aggregationType = metricAttribute.AggregationType;
-			if (aggregationType == AggregationType.NotAggregated && aggregationSeconds == 0)
+			if (aggregationType == AggregationType.NotSpecified && aggregationSeconds == 0)
 			{
 				return;
 			}
 
-			// Also catches NotAggregated with a nonzero window, and a negative value such as -5.
+			// Also catches NotSpecified with a nonzero window, and a negative value such as -5.
 			Require.IsGreaterThan(aggregationSeconds, 0L, nameof(metricAttribute.AggregationSeconds));
 
 			if (!aggregationType.IsAggregatedType())
