@@ -114,7 +114,9 @@ namespace Amazon.CloudDrive.Services.WeblabClient
                 // The --weblab=NAME:TREATMENT start options win over the treatments served.
                 foreach (var weblabOverride in App.WeblabOverrides)
                 {
-                    if (Enum.TryParse(weblabOverride.Value, out WeblabTreatment overrideTreatment))
+                    // "C" (control) is the name the experiment service and WeblabManager use.
+                    var treatmentName = weblabOverride.Value == "C" ? nameof(WeblabTreatment.Control) : weblabOverride.Value;
+                    if (Enum.TryParse(treatmentName, out WeblabTreatment overrideTreatment))
                     {
                         _nativeClient.SetLocalOverride(weblabOverride.Key, (int)overrideTreatment);
                     }
