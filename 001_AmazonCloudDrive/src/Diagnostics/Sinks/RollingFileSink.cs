@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Serilog.Events;
 using Serilog.Formatting;
@@ -102,9 +103,11 @@ namespace Amazon.CloudDrive.Diagnostics.Sinks
                 return new List<string>();
             }
 
-            var pattern = Path.GetFileNameWithoutExtension(_path) + ".*" + Path.GetExtension(_path);
-            return Directory.GetFiles(directory, pattern)
-                .Where(f => !string.Equals(Path.GetFullPath(f), Path.GetFullPath(_path), StringComparison.Ordinal))
+            // Only this sink's own closed files: AmazonCloudDrive.log's must not take in
+            // AmazonCloudDrive.error.log or AmazonCloudDrive.business.log beside it.
+            var closedName = new Regex("^" + Regex.Escape(Path.GetFileNameWithoutExtension(_path)) + @"\.\d{8}T\d{9}" + Regex.Escape(Path.GetExtension(_path)) + "$");
+            return Directory.GetFiles(directory)
+                .Where(f => closedName.IsMatch(Path.GetFileName(f)))
                 .OrderBy(f => f, StringComparer.Ordinal)
                 .ToList();
         }
