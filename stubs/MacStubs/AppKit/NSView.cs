@@ -100,6 +100,8 @@ namespace AppKit
     public virtual NSLayoutConstraint[] Constraints => _constraints.ToArray();
     public virtual void AddConstraint(NSLayoutConstraint constraint) { if (constraint != null && !_constraints.Contains(constraint)) { _constraints.Add(constraint); constraint.Owner = this; } }
     public virtual void AddConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) AddConstraint(c); }
+    public virtual bool ClipsToBounds { get; set; }
+    public virtual bool IsMouseInRect(CGPoint point, CGRect rect) => rect.Contains(point);
     public virtual void RemoveConstraint(NSLayoutConstraint constraint) { if (_constraints.Remove(constraint)) constraint.Owner = null; }
     public virtual void RemoveConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) RemoveConstraint(c); }
     public virtual NSLayoutConstraint[] GetConstraintsAffectingLayout(NSLayoutConstraintOrientation orientation) => _constraints.ToArray();

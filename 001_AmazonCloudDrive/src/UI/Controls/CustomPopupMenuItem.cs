@@ -150,18 +150,6 @@ namespace Amazon.CloudDrive.UI.Controls
 
         public event EventHandler<NSEvent> Activated;
 
-        /// <summary>A click on an enabled item runs its handler, then raises Activated.</summary>
-        private void OnActivated(object sender, NSEvent theEvent)
-        {
-            if (!Enabled)
-            {
-                return;
-            }
-
-            _eventHandler?.Invoke(this, theEvent);
-            Activated?.Invoke(this, theEvent);
-        }
-
         public string SelectedMark { get; set; }
         public string UnselectedMark { get; set; }
 
