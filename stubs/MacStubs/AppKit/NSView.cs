@@ -101,6 +101,7 @@ namespace AppKit
     public virtual void AddConstraint(NSLayoutConstraint constraint) { if (constraint != null && !_constraints.Contains(constraint)) { _constraints.Add(constraint); constraint.Owner = this; } }
     public virtual void AddConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) AddConstraint(c); }
     public virtual bool ClipsToBounds { get; set; }
+    public virtual CoreImage.CIFilter[] ContentFilters { get; set; }
     public virtual bool IsMouseInRect(CGPoint point, CGRect rect) => rect.Contains(point);
     public virtual void RemoveConstraint(NSLayoutConstraint constraint) { if (_constraints.Remove(constraint)) constraint.Owner = null; }
     public virtual void RemoveConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) RemoveConstraint(c); }
@@ -139,6 +140,7 @@ namespace AppKit
     public virtual void AddTrackingArea(NSTrackingArea trackingArea) { if (trackingArea != null) _trackingAreas.Add(trackingArea); }
     public virtual void RemoveTrackingArea(NSTrackingArea trackingArea) => _trackingAreas.Remove(trackingArea);
     public virtual void AddCursorRect(CGRect aRect, NSCursor cursor) { }
+    public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) { }
     public virtual void ResetCursorRects() { }
     public virtual void DiscardCursorRects() { }
     public virtual CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;

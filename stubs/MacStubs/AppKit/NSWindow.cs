@@ -144,6 +144,8 @@ namespace AppKit
     Action<nint> _sheetHandler;
     public virtual void AddTitlebarAccessoryViewController(NSTitlebarAccessoryViewController childViewController) => _accessories.Add(childViewController);
     public virtual NSTitlebarAccessoryViewController[] TitlebarAccessoryViewControllers => _accessories.ToArray();
+    public virtual void RemoveTitlebarAccessoryViewControllerAtIndex(nint index) => _accessories.RemoveAt((int)index);
+    public virtual void DisplayIfNeeded() { }
     readonly List<NSTitlebarAccessoryViewController> _accessories = new List<NSTitlebarAccessoryViewController>();
     public virtual void InvalidateShadow() { }
     public virtual void Display() { }

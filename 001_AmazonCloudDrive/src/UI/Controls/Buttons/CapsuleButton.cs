@@ -104,7 +104,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
             }
             else
             {
-                return NSFont.SystemFontOfSize(size: FontSize);
+                return NSFont.SystemFontOfSize(fontSize: FontSize);
             }
         }
 

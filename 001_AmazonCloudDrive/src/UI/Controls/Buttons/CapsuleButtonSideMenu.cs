@@ -16,7 +16,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
             BackgroundColorPressed = UIExtensions.GetNSColor(Theme.Colors.Secondary5, 255);
 
             // Both theme branches currently assign identical colours.
-            if (UIExtensions.ActiveThemeMode == ThemeModes.Light)
+            if (UIExtensions.ActiveThemeMode == ThemeMode.Light)
             {
                 SelectedBackgroundColor = UIExtensions.GetNSColor(Theme.Colors.Secondary5, 255);
                 ActiveBackgroundColor = UIExtensions.GetNSColor(Theme.Colors.Secondary5, 255);

@@ -15,6 +15,16 @@ namespace Amazon.CloudDrive.UI.Controls.WindowControls
     {
         NSTextField _titleTextField;
 
+        public DriveTitlebarAccessoryViewController(CGRect windowTitleFrame, string title)
+        {
+            Title = title;
+            TitleFont = NSFont.SystemFontOfSize(13);
+            TitleColor = NSColor.LabelColor;
+            View = new NSView(new CGRect(CGPoint.Empty, windowTitleFrame.Size));
+            AddSubViews();
+            WindowTitleFrameSize = windowTitleFrame.Size;
+        }
+
         void AddSubViews()
         {
             _titleTextField = new NSTextField()

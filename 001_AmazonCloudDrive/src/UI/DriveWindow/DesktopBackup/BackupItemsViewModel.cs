@@ -88,8 +88,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             _remoteExperimentHelper = remoteExperimentHelper;
             // Sorted by schedule creation date, oldest first. An item without a schedule record
             // sorts before the other item; when both lack one the comparer still returns -1.
-            ScheduledBackupItems = new SortedObservableCollection<ScheduledBackupItem>((x, y) => x.ScheduleRecord == null ? -1 : y.ScheduleRecord == null ? 1
-                                                                                              : x.ScheduleRecord.CreatedDate.CompareTo(y.ScheduleRecord.CreatedDate));
+            ScheduledBackupItems = new SortedObservableCollection<ScheduledBackupItem>(new ExpressionComparer<ScheduledBackupItem>((x, y) => x.ScheduleRecord == null ? -1 : y.ScheduleRecord == null ? 1
+                                                                                              : x.ScheduleRecord.CreatedDate.CompareTo(y.ScheduleRecord.CreatedDate)));
             SelectBackupCommand = new DelegateCommand(o => {
                                                           if (o is IBackupItem item) {
                                                               Select(item);
@@ -97,7 +97,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                                                       }, _ => true);
             // Collection synchronization is registered on the main thread, ahead of the background
             // load that fills the collection under the same lock.
-            InvokeOnMainThread(() => {
+            AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => {
                                    bindingOperations.EnableCollectionSynchronization(ScheduledBackupItems, _itemsLock);
                                });
             _stateChangeSubscriptions = GlobalBackupTransferState.OnBackupStateChanged

@@ -171,7 +171,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
                     // swap is marshalled to the main thread. The new collection is synchronized
                     // before it is stored, so it is ready when PropertyChanged fires. Null skips
                     // synchronization.
-                    InvokeOnMainThread(() => {
+                    AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => {
                         RaisePropertyChanging(nameof(DisplayNodes));
                         if (value != null) { _manager.Synchronize(value); }
                         _displayNodes = value;

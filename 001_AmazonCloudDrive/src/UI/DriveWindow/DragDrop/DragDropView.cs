@@ -299,7 +299,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DragDrop
                 else
                 {
                     // This blocks on the dialog's result; the answer is not used.
-                    var confirmed = dialogService.ShowWarning(Strings.clouddrive_desktop_schedules_warningmessage_only_drop_folders).Result;
+                    var confirmed = dialogService.ShowWarning(Strings.clouddrive_desktop_schedules_warningmessage_only_drop_folders, string.Empty).Result;
                 }
             }
 

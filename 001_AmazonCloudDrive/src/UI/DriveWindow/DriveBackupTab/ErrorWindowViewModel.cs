@@ -18,6 +18,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
     using Amazon.CloudDrive.Services.Events;
     using Amazon.CloudDrive.Services.ManualUpload;
     using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
+    using Amazon.CloudDrive.Services.Events.Models;
+    using Amazon.CloudDrive.Services.MultipartUpload;
+    using Amazon.CloudDrive.UI.Commands;
     using Amazon.CloudDrive.UI.Intents;
 
     using ReactiveUI;
@@ -44,6 +47,42 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
         private readonly string? _scheduleId;
         private string? _title;
         #endregion Private Properties
+
+        /// <summary>
+        /// The list of one schedule's failed uploads (null: every schedule); the window service
+        /// creates it with the schedule id of the window.
+        /// </summary>
+        public ErrorWindowViewModel(string? scheduleId, IManualUploadDatabase db, IAutoSaveDatabase autoSaveDb,
+            IObservable<ICloudDriveEvent> events, IObservable<ITransferEvent> transferEvents, IObservable<IPerformanceEvent> performanceEvents,
+            ISchedulers schedulers, IBindingOperations bindingOperations, IEventService eventService, IPartCoordinator partCoordinator,
+            IAutoFixErrorService autoFixErrorService, ISchedulesManager schedulesManager)
+            : base(db, events, performanceEvents, schedulers, bindingOperations, eventService, partCoordinator)
+        {
+            this._scheduleId = scheduleId;
+            this._db = db;
+            this._autoSaveDb = autoSaveDb;
+            this._events = events;
+            this._transferEvents = transferEvents;
+            this._autoFixErrorService = autoFixErrorService;
+            this._schedulesManager = schedulesManager;
+            this._scope = new CompositeDisposable();
+
+            this.RetryErroredUploadsCommand = new DelegateCommand(_ => eventService.Publish(new RetryErroredUploadsIntent(this._scheduleId)), _ => true);
+            this.RetryErroredRecordCommand = new DelegateCommand(id => this.RetryErroredRecord((long)id), _ => true);
+            this.DismissRecordCommand = new DelegateCommand(id => this.RunDbCommand((long)id, this._db.SkipUploadRecord), _ => true);
+            this.FixErrorCommand = new DelegateCommand(id =>
+            {
+                var record = this._db.GetUploadRecordById((long)id);
+                if (record != null && this._autoFixErrorService.TryFixError(record))
+                {
+                    this.ReloadData();
+                }
+            }, _ => true);
+
+            this.SelectedFilter = TransferItemFilter.Failed;
+            this.Title = this.CreateTitle();
+            this.WireEvents();
+        }
 
         private void RetryErroredRecord(long uploadId)
         {

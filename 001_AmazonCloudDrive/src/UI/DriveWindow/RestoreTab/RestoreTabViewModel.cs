@@ -145,7 +145,7 @@ public class RestoreTabViewModel : TabScreenViewModel
 
     public string GetDownloadLocation()
         => _driveWindowService.ShowModalDialog(ds => 
-            ds.ShowFolderSelectionDialog(Strings.clouddrive_desktop_statuswindow_selectdownloadlocation, initialDirectory: null, fileName: null, filter: null)
+            ds.ShowFolderSelectionDialog(Strings.clouddrive_desktop_statuswindow_selectdownloadlocation, initialPath: null)
         )?.FirstOrDefault() ?? string.Empty;
 
     public bool StartFolderDownload(CloudDriveDownloadViewModel cloudDownloadViewModel, string destinationPath)

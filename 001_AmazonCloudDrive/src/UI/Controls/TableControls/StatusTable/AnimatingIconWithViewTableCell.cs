@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
                 // StartAnimating and StopAnimating need the icon set first.
                 if(_layer == null)
                 {
-                    _layer = value.LayerFromImage();
+                    _layer = UIExtensions.LayerFromImage(value);
                     IconView.Layer.AddSublayer(_layer);
                 }
                 _layer.Contents = value.CGImage;

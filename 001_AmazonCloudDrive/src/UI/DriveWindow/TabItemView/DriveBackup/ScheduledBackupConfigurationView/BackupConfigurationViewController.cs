@@ -970,7 +970,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
         {
             var sourceFolderPath = _dialogService.ShowFolderSelectionDialog(
                 Strings.clouddrive_desktop_statuswindow_scheduleconfiguration_select_local_path_dialog_title,
-                defaultDirectory: _backupConfigurationViewModel.BackupItem?.Path);
+                initialPath: _backupConfigurationViewModel.BackupItem?.Path);
 
             if (sourceFolderPath is null)
                 return;

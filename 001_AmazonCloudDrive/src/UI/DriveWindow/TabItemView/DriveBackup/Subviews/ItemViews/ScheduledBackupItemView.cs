@@ -282,7 +282,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                   // The percentage is hidden while the pause button is hidden, so the label never
                   // shows a progress that is not running.
                   var isPauseButtonHidden = scheduledBackupItem.StatusViewModel.PauseButtonVisible == false;
-                  _progressInformationView.UpdatePercentageInformation(percentageCompleted, isHidden: isPauseButtonHidden);
+                  _progressInformationView.UpdatePercentageInformation(percentageCompleted, paused: isPauseButtonHidden);
                }
                else
                {
@@ -424,7 +424,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                if(EnableCXUploadSimplification == true)
                {
                   var isPauseButtonHidden = visible == false;
-                  _progressInformationView.UpdatePercentageInformation(backupItem.State.PercentageCompleted, isHidden: isPauseButtonHidden);
+                  _progressInformationView.UpdatePercentageInformation(backupItem.State.PercentageCompleted, paused: isPauseButtonHidden);
 
                   // Immediate interval means auto-upload, which picks the state-based button rules
                   // rather than the count-based ones.
@@ -900,7 +900,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
       {
          if(EnableCXUploadSimplification == true)
          {
-            _progressInformationView.ToggleLastUpdatedInformation(show: shouldShow);
+            _progressInformationView.ToggleLastUpdatedInformation(shouldShow: shouldShow);
             return;
          }
 

@@ -308,7 +308,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
         {
             float width = default;
 
-            new[] { _uploadedItemsView, _backupToView, _uploadedItemsView, _autoUploadView }.ForEach(view =>
+            Array.ForEach(new[] { _uploadedItemsView, _backupToView, _uploadedItemsView, _autoUploadView }, view =>
             {
                 width = (float)Math.Max(width, view.FittingSize.Width);
             });
