@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.Controls
 			};
 			_transferItemsCompletedView.SetBackgroundColor(UIExtensions.ProgressBarCompletedItemsColor);
 			
-			SetBackgroundColor(UIExtensions.ProgressBarPendingItemsColor);
+			this.SetBackgroundColor(UIExtensions.ProgressBarPendingItemsColor);
 			TranslatesAutoresizingMaskIntoConstraints = false;
 
 			AddSubview(_transferItemsCompletedView);

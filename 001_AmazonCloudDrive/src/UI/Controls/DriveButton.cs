@@ -67,6 +67,9 @@ namespace Amazon.CloudDrive.UI.Controls
         public float TextVerticalOffset { get; set; }
         public NSUnderlineStyle TextUnderlineStyle { get; set; } = NSUnderlineStyle.None;
 
+        /// <summary>How the image is drawn over the background.</summary>
+        public NSCompositingOperation CompositingOperation { get; set; } = NSCompositingOperation.SourceOver;
+
         /// <summary>Clips the image to a circle (avatars).</summary>
         public bool RoundImage { get; set; }
 
@@ -251,7 +254,7 @@ namespace Amazon.CloudDrive.UI.Controls
                     NSGraphicsContext.CurrentContext?.SaveGraphicsState();
                     NSBezierPath.FromOvalInRect(imageRect).AddClip();
                 }
-                Image.Draw(imageRect, CGRect.Empty, NSCompositingOperation.SourceOver, CurrentImageOpacity);
+                Image.Draw(imageRect, CGRect.Empty, CompositingOperation, CurrentImageOpacity);
                 if (RoundImage)
                     NSGraphicsContext.CurrentContext?.RestoreGraphicsState();
                 x += image.Width + gap;

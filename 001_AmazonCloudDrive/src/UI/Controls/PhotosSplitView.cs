@@ -28,7 +28,7 @@ namespace Amazon.CloudDrive.UI.Controls
             TranslatesAutoresizingMaskIntoConstraints = false;
             IsVertical = true;
             Delegate = new SplitViewDelegate();
-            SetBackgroundColor(UIExtensions.BackgroundColor);
+            this.SetBackgroundColor(UIExtensions.BackgroundColor);
         }
 
         public override NSSplitViewDividerStyle DividerStyle

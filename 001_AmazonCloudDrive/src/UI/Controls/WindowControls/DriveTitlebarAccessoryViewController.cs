@@ -15,14 +15,14 @@ namespace Amazon.CloudDrive.UI.Controls.WindowControls
     {
         NSTextField _titleTextField;
 
-        public DriveTitlebarAccessoryViewController(CGRect windowTitleFrame, string title)
+        public DriveTitlebarAccessoryViewController(CGSize windowTitleFrameSize, string title)
         {
             Title = title;
             TitleFont = NSFont.SystemFontOfSize(13);
             TitleColor = NSColor.LabelColor;
-            View = new NSView(new CGRect(CGPoint.Empty, windowTitleFrame.Size));
+            View = new NSView(new CGRect(CGPoint.Empty, windowTitleFrameSize));
             AddSubViews();
-            WindowTitleFrameSize = windowTitleFrame.Size;
+            WindowTitleFrameSize = windowTitleFrameSize;
         }
 
         void AddSubViews()

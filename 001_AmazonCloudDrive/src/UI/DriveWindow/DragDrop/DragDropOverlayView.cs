@@ -23,7 +23,7 @@ public class DragDropOverlayView : NSView
 
 	private void Initialize()
 	{
-		SetBackgroundColor(UIExtensions.OverlayBackground);
+		this.SetBackgroundColor(UIExtensions.OverlayBackground);
 		TranslatesAutoresizingMaskIntoConstraints = false;
 
 		NSTextField headerText = new NSTextField()

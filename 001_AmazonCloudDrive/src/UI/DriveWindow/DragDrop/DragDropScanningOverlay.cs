@@ -35,7 +35,7 @@ public class DragDropScanningOverlay : NSView
 
 	private void Initialize()
 	{
-		SetBackgroundColor(UIExtensions.OverlayScanningBackground);
+		this.SetBackgroundColor(UIExtensions.OverlayScanningBackground);
 		TranslatesAutoresizingMaskIntoConstraints = false;
 
 		NSTextField headerText = new NSTextField()

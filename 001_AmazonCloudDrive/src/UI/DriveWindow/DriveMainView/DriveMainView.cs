@@ -21,6 +21,7 @@ using Amazon.CloudDrive.UI.Utilities;
 using ReactiveUI;
 using Serilog;
 using Splat;
+using ILogger = Serilog.ILogger;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 {
@@ -1009,7 +1010,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 				_headerContainer.WithHeight(70),
 				_headerContainer.SameLeadingAs(_header),
 				_headerContainer.SameTrailingAs(_header),
-				_headerContainer.OrLessThan().SameBottomAs(_header),
+				_headerContainer.SameBottomAs(_header).OrLessThan(),
 
 				_dividerHeaderBottom.SameBottomAs(_headerContainer),
 				_dividerHeaderBottom.WithHeight(1),

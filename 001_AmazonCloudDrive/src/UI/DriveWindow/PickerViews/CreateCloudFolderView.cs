@@ -36,7 +36,7 @@ public class CreateCloudFolderView : NSView
     private void Initialize()
     {
         TranslatesAutoresizingMaskIntoConstraints = false;
-        SetBackgroundColor(UIExtensions.BackgroundColor);
+        this.SetBackgroundColor(UIExtensions.BackgroundColor);
 
         CreateAndAddViews();
         AddConstraints();

@@ -3,7 +3,9 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.UI.Helpers;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Events;
 using Amazon.CloudDrive.Services.FilesSync.Model;
@@ -35,6 +37,47 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
         private bool _transferItemsLoading;
         private bool _syncItemsLoadSuspended;
         private DateTimeOffset _nextDatabaseRequest;
+
+        /// <summary>
+        /// Starts on the Syncing filter; the list is read again when the filter changes, when
+        /// loading resumes and when cold boot completes, and follows sync and progress events
+        /// between reads.
+        /// </summary>
+        public SyncItemsViewModel(IFilesSyncDatabase db, IColdBootStatus coldBootStatus, IAppSettings appSettings,
+            IObservable<ITransferEvent> transferEvents, IObservable<IPerformanceEvent> performanceEvents,
+            ISchedulers schedulers, IBindingOperations bindingOperations)
+        {
+            _db = db;
+            _coldBootStatus = coldBootStatus;
+            _appSettings = appSettings;
+            _itemsLock = new object();
+            _transferItemsMapById = new Dictionary<long, TransferItem>();
+            _updateLocked = new SemaphoreSlim(1, 1);
+            _databaseRequestInterval = TimeSpan.FromSeconds(5);
+            _selectedFilter = TransferItemFilter.Syncing;
+            AvailableFilters = new[] { TransferItemFilter.Syncing, TransferItemFilter.Failed };
+            TransferItems = new RangeObservableCollection<TransferItem>();
+            bindingOperations.EnableCollectionSynchronization(TransferItems, _itemsLock);
+
+            var scope = new CompositeDisposable();
+            this.ObservableForPropertyValue(x => x.SelectedFilter).ToUnit()
+                .Merge(this.ObservableForPropertyValue(x => x.SyncItemsLoadSuspended).Where(suspended => !suspended).ToUnit())
+                .Merge(coldBootStatus.ObservableForPropertyValue(x => x.ColdBootState).Where(state => state == ColdBootState.Complete).ToUnit())
+                .ObserveOn(schedulers.TaskpoolScheduler)
+                .Subscribe(_ => InitializeTransferItemsFromDatabase())
+                .WithScope(scope);
+            transferEvents.OfType<ISyncEvent>()
+                .Where(_ => !SyncItemsLoadSuspended)
+                .ObserveOn(schedulers.TaskpoolScheduler)
+                .Subscribe(ApplyUpdate)
+                .WithScope(scope);
+            performanceEvents.OfType<FileTransferProgressEvent>()
+                .Where(_ => !SyncItemsLoadSuspended)
+                .ObserveOn(schedulers.TaskpoolScheduler)
+                .Subscribe(UpdateProgressAndRemainingTime)
+                .WithScope(scope);
+            _scope = scope;
+        }
 
         protected override void Dispose(bool disposing)
         {
@@ -277,12 +320,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                                                   nameof(InitializeTransferItemsFromDatabase)))
                 {
                     databaseItems = _db.GetAll(
-                        status: filterStatus,
+                        filter: filterStatus,
                         targetType: targetType,
-                        syncTransferType: syncTransferType,
-                        limit: _appSettings.SyncItemsListSizeLimit,
-                        orderByClause: "local_path asc",
-                        deleted: filterStatus == SyncStatus.Errored);
+                        transferType: syncTransferType,
+                        count: _appSettings.SyncItemsListSizeLimit,
+                        orderBy: "local_path asc");
                 }
 
                 // The list is cleared only after the query returns, so a database failure leaves
@@ -338,12 +380,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.SyncTab
                                                   nameof(TryLoadWaitingItemsFromDatabase)))
                 {
                     items = _db.GetAll(
-                        status: status,
+                        filter: status,
                         targetType: targetType,
-                        syncTransferType: syncTransferType,
-                        limit: _appSettings.SyncItemsListSizeLimit,
-                        orderByClause: "local_path asc",
-                        deleted: status == SyncStatus.Errored);
+                        transferType: syncTransferType,
+                        count: _appSettings.SyncItemsListSizeLimit,
+                        orderBy: "local_path asc");
                 }
 
                 lock (_itemsLock)

@@ -48,7 +48,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup
                     // Branch order matters: state None wins over any selection, then the
                     // simplified one-time case, then the selection check.
                     if (backupScreenViewModel.GlobalBackupTransferState.AggregatedBackupTransferState ==
-                        AggregatedBackupTransferState.None)
+                        AggregatedBackupTransferState.NoBackups)
                     {
                         //At the first time the progress card loads, it sends out a notif before anything has loaded yet
                         //We would like at least one card to be loaded first so that we can display a non blank, proper screen 

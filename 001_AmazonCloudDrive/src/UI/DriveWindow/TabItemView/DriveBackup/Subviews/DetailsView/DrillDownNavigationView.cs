@@ -67,7 +67,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
             if (navigationCommand == null) { throw new ArgumentNullException(nameof(navigationCommand), "[NullGuard] navigationCommand is null."); }
 
             // Clear the current layout
-            RemoveAllSubviews();
+            this.RemoveAllSubviews();
             // Removing this view's own constraints drops the height and width constraints that
             // earlier refreshes added to it. Without this, stale constraints pile up and point at
             // removed subviews.

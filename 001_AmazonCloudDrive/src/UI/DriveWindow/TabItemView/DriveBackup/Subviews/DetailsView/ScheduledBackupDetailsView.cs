@@ -319,7 +319,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 Image = Images.Assets[ImageType.FolderDarkGray24]
             };
-            var parentFolderName = parentNode.FriendlyName.NewInstruction();
+            var parentFolderName = UIExtensions.NewInstruction(parentNode.FriendlyName);
             // Priority 600 sits just under the selected folder name's 601, so the parent name is
             // truncated before the current folder's name is.
             parentFolderName.SetContentCompressionResistancePriority(600, NSLayoutConstraintOrientation.Horizontal);
@@ -385,7 +385,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 Image = Images.Assets[ImageType.FolderDarkGray24]
             };
-            var selectedNodeFolderName = selectedNode.FriendlyName.NewInstruction();
+            var selectedNodeFolderName = UIExtensions.NewInstruction(selectedNode.FriendlyName);
             selectedNodeFolderName.Font = NSFont.BoldSystemFontOfSize(14);
             selectedNodeFolderName.SetContentCompressionResistancePriority(601, NSLayoutConstraintOrientation.Horizontal);
             _selectedFolderStackView.SetViews(new NSView[]

@@ -262,7 +262,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
             }
 
             _originalBackgroundColor = originalBackgroundColor;
-            SetBackgroundColor(originalBackgroundColor);
+            this.SetBackgroundColor(originalBackgroundColor);
             ClickAction = clickAction;
             CreateMenu(backupItem);
 
@@ -327,14 +327,14 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
         {
             if (selected)
             {
-                SetBackgroundColor(Theme.Colors.Secondary5.GetNSColor());
+                this.SetBackgroundColor(Theme.Colors.Secondary5.GetNSColor());
                 NameView.Font = EnableCXUploadSimplification
                     ? UIExtensions.GetEmberFontOrDefault(16f, UIExtensions.FontWeight.Regular)
                     : NSFont.BoldSystemFontOfSize(13);
             }
             else
             {
-                SetBackgroundColor(_originalBackgroundColor);
+                this.SetBackgroundColor(_originalBackgroundColor);
                 NameView.Font = EnableCXUploadSimplification
                     ? UIExtensions.GetEmberFontOrDefault(16f, UIExtensions.FontWeight.Regular)
                     : NSFont.SystemFontOfSize(13);
