@@ -51,16 +51,18 @@ namespace Amazon.CloudDrive.UI.Controls
             var topRight = Radius(CornerRadius.R);
             var bottomRight = Radius(CornerRadius.B);
 
+            // Not flipped: the bottom edge is at the smallest y.
+            nfloat left = rect.GetMinX(), right = rect.GetMaxX(), bottom = rect.GetMinY(), top = rect.GetMaxY();
             var path = new NSBezierPath();
-            path.MoveTo(new CGPoint(rect.Left + bottomLeft, rect.Bottom));
-            path.LineTo(new CGPoint(rect.Right - bottomRight, rect.Bottom));
-            path.CurveTo(new CGPoint(rect.Right, rect.Bottom + bottomRight), new CGPoint(rect.Right, rect.Bottom), new CGPoint(rect.Right, rect.Bottom));
-            path.LineTo(new CGPoint(rect.Right, rect.Top - topRight));
-            path.CurveTo(new CGPoint(rect.Right - topRight, rect.Top), new CGPoint(rect.Right, rect.Top), new CGPoint(rect.Right, rect.Top));
-            path.LineTo(new CGPoint(rect.Left + topLeft, rect.Top));
-            path.CurveTo(new CGPoint(rect.Left, rect.Top - topLeft), new CGPoint(rect.Left, rect.Top), new CGPoint(rect.Left, rect.Top));
-            path.LineTo(new CGPoint(rect.Left, rect.Bottom + bottomLeft));
-            path.CurveTo(new CGPoint(rect.Left + bottomLeft, rect.Bottom), new CGPoint(rect.Left, rect.Bottom), new CGPoint(rect.Left, rect.Bottom));
+            path.MoveTo(new CGPoint(left + bottomLeft, bottom));
+            path.LineTo(new CGPoint(right - bottomRight, bottom));
+            path.CurveTo(new CGPoint(right, bottom + bottomRight), new CGPoint(right, bottom), new CGPoint(right, bottom));
+            path.LineTo(new CGPoint(right, top - topRight));
+            path.CurveTo(new CGPoint(right - topRight, top), new CGPoint(right, top), new CGPoint(right, top));
+            path.LineTo(new CGPoint(left + topLeft, top));
+            path.CurveTo(new CGPoint(left, top - topLeft), new CGPoint(left, top), new CGPoint(left, top));
+            path.LineTo(new CGPoint(left, bottom + bottomLeft));
+            path.CurveTo(new CGPoint(left + bottomLeft, bottom), new CGPoint(left, bottom), new CGPoint(left, bottom));
             path.ClosePath();
             return path;
         }
