@@ -113,7 +113,7 @@ namespace Amazon.CloudDrive.Services
 
                 // This runs after the catch, so a failure still reports Fail and publishes the
                 // empty image.
-                App.AddHealthMetricWithPivots(HealthMetrics.Thumbnails.Generation, new Enum[] { hasThumbnail ? Pivots.Attempt.Success : Pivots.Attempt.Fail, Pivots.MediaType.Photos });
+                App.AddHealthMetricWithPivots(HealthMetrics.Thumbnails.Generation, new Enum[] { hasThumbnail ? Pivots.Attempt.Success : Pivots.Attempt.Failed, Pivots.MediaType.Photos });
                 _eventService.Publish(new ThumbnailGenerationFinishedEvent<NSImage>(thumbnail, filePath));
                 return thumbnail;
             });
@@ -158,7 +158,7 @@ namespace Amazon.CloudDrive.Services
                     App.Logger.Error(ex, "Error generating video thumbnail for {FilePath}", filePath);
                 }
 
-                App.AddHealthMetricWithPivots(HealthMetrics.Thumbnails.Generation, new Enum[] { hasThumbnail ? Pivots.Attempt.Success : Pivots.Attempt.Fail, Pivots.MediaType.Videos });
+                App.AddHealthMetricWithPivots(HealthMetrics.Thumbnails.Generation, new Enum[] { hasThumbnail ? Pivots.Attempt.Success : Pivots.Attempt.Failed, Pivots.MediaType.Videos });
                 _eventService.Publish(new ThumbnailGenerationFinishedEvent<NSImage>(thumbnail, filePath));
                 return thumbnail;
             });
