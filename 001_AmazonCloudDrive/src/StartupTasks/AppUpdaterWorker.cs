@@ -71,7 +71,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 {
                     // The interval is read from settings on every tick, so a changed refresh time
                     // takes effect without restarting the worker.
-                    _unsubscribeTimer = _timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.SettingsRefreshTimeInSeconds), TimerTick, startTime: DateTimeOffset.Now); 
+                    _unsubscribeTimer = _timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.SettingsRefreshTimeInSeconds), TimerTick, lastRefreshed: DateTimeOffset.Now); 
                     return true;
                 });
         }

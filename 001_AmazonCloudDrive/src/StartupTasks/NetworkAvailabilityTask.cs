@@ -42,7 +42,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 // The interval is read again on each tick, so the check rate switches between the
                 // connected and disconnected settings as the state changes.
                 return TimeSpan.FromSeconds(_networkDetector.IsAvailable ? _appSettings.NetworkAvailabilityCheckTimeInSeconds : _appSettings.DisconnectedNetworkAvailabilityCheckTimeInSeconds);
-            }, TimerTick, startFireTime: DateTimeOffset.Now);
+            }, TimerTick, lastRefreshed: DateTimeOffset.Now);
         }
     }
 }

@@ -22,6 +22,7 @@ using Serilog.Events;
 using SQLite;
 using Foundation;
 using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
+using App = Amazon.CloudDrive.App;
 using SyncStatus = Amazon.CloudDrive.Services.FilesSync.SyncStatus;
 
 namespace System

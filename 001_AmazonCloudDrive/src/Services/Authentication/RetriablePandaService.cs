@@ -29,6 +29,14 @@ public class RetriablePandaService : RetriableService<IPandaHttpResponse>, IPand
     private readonly PandaService       _base;
     private readonly INetworkDetector   _network;
     private readonly IAppSettings       _appSettings;
+
+    public RetriablePandaService(PandaService @base, INetworkDetector network, IAppSettings appSettings, IAppStatus appStatus, Serilog.ILogger logger)
+        : base(logger, appStatus, appSettings, () => appSettings.PandaServiceRetries, () => appSettings.PandaServiceBackOffFactor, () => appSettings.PandaServiceMaxBackOffInSeconds)
+    {
+        _base = @base ?? throw new ArgumentNullException(nameof(@base));
+        _network = network ?? throw new ArgumentNullException(nameof(network));
+        _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
+    }
     
     /// <inheritdoc />
     public override bool ExceptionShouldBeBackedOff(Exception? e)

@@ -50,7 +50,7 @@ namespace Amazon.CloudDrive.Services.Settings
             // lowest possible value excludes every device.
             var valueFromSerial = serial.ToDialupValue();
             var isEligible = valueFromSerial < settings.DialUpValue;
-            App.AddHealthMetric(isEligible ? HealthMetrics.Updater.CustomerIsInUpdateDialupGroup : HealthMetrics.Updater.CustomerIsNotInUpdateDialupGroup);
+            App.AddHealthMetric(isEligible ? HealthMetrics.Updater.CustomerEligible : HealthMetrics.Updater.CustomerIneligible);
             return isEligible;
         }
 

@@ -144,7 +144,7 @@ namespace Amazon.CloudDrive.Services.Settings
             {
                 // A missing network is recorded as an information-level metric rather than a
                 // failure, and nothing is written to disk.
-                _healthMetricService.AddHealthMetric(HealthMetrics.OutageSettings.FetchOutageInfoNoNetwork, 1, logLevel: LogEventLevel.Information);
+                _healthMetricService.AddHealthMetric(HealthMetrics.OutageSettings.FetchOutageInfoNoNetwork, 1, level: LogEventLevel.Information);
                 return; // Don't hit the urls if we don't have network.
             }
 
