@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using Amazon.Auth.Map;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Infrastructure.State;
+using Amazon.CloudDrive.Infrastructure.State.Transfer;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services.PopupNotificationCenter;
+
+namespace Amazon.CloudDrive
+{
+    /// <summary>
+    /// The app's state as the menu bar shows it, read from its sources when asked: network and
+    /// service availability, the signed-in customer and quota, cold boot, the transfers and
+    /// the notifications. Changed tells when the network or the service comes or goes, and
+    /// whenever UpdateStatus is called.
+    /// </summary>
+    public class AppStatus : IAppStatus, IDisposable
+    {
+        private readonly INetworkDetector _networkDetector;
+        private readonly IServiceDetector _serviceDetector;
+        private readonly Mutable<ICustomerInfo> _customerInfo;
+        private readonly Mutable<ICustomerSettings> _customerSettings;
+        private readonly IAccountInfo _accountInfo;
+        private readonly IFolderColdBootInfo _coldBootInfo;
+        private readonly Lazy<IAppState> _appState;
+        private readonly Lazy<IWorkersStateMachine> _workersStateMachine;
+        private readonly Lazy<IPopupNotificationCenter> _notificationCenter;
+        private readonly Subject<IAppStatus> _changed = new Subject<IAppStatus>();
+        private readonly IDisposable _subscriptions;
+
+        public AppStatus(INetworkDetector networkDetector, IServiceDetector serviceDetector, Mutable<ICustomerInfo> customerInfo,
+            Mutable<ICustomerSettings> customerSettings, IAccountInfo accountInfo, IFolderColdBootInfo coldBootInfo,
+            Lazy<IAppState> appState, Lazy<IWorkersStateMachine> workersStateMachine, Lazy<IPopupNotificationCenter> notificationCenter)
+        {
+            _networkDetector = networkDetector ?? throw new ArgumentNullException(nameof(networkDetector));
+            _serviceDetector = serviceDetector ?? throw new ArgumentNullException(nameof(serviceDetector));
+            _customerInfo = customerInfo ?? throw new ArgumentNullException(nameof(customerInfo));
+            _customerSettings = customerSettings ?? throw new ArgumentNullException(nameof(customerSettings));
+            _accountInfo = accountInfo ?? throw new ArgumentNullException(nameof(accountInfo));
+            _coldBootInfo = coldBootInfo ?? throw new ArgumentNullException(nameof(coldBootInfo));
+            _appState = appState ?? throw new ArgumentNullException(nameof(appState));
+            _workersStateMachine = workersStateMachine ?? throw new ArgumentNullException(nameof(workersStateMachine));
+            _notificationCenter = notificationCenter ?? throw new ArgumentNullException(nameof(notificationCenter));
+
+            _subscriptions = Observable.Merge(
+                    _networkDetector.Select(_ => true),
+                    _serviceDetector.Select(_ => true))
+                .Subscribe(_ => UpdateStatus());
+        }
+
+        public IObservable<IAppStatus> Changed => _changed;
+
+        public void UpdateStatus()
+        {
+            _changed.OnNext(this);
+        }
+
+        public int TotalErroredCount => TransferStates.Sum(state => state?.Stats?.FailedCount ?? 0);
+
+        public bool IsCustomerOverQuota => IsCustomerSignedIn && _accountInfo.IsOverQuota;
+
+        public bool IsNetworkAvailable => _networkDetector.IsAvailable;
+
+        public bool IsServiceAvailable => _serviceDetector.IsAvailable;
+
+        public bool IsCustomerSignedIn => _customerInfo() != null;
+
+        public bool IsColdBooting => _coldBootInfo.IsColdBooting;
+
+        public bool IsSyncing => IsInProgress(_appState.Value.SyncTransferState);
+
+        public bool IsTransferring => TransferStates.Any(IsInProgress);
+
+        public bool IsSyncEnabled => _customerSettings()?.AppMode.HasFlag(AppMode.Sync) ?? false;
+
+        public bool HasUnreadNotifications => _notificationCenter.Value.Notifications.Any();
+
+        public IWorkersStateMachine WorkersStateMachine => _workersStateMachine.Value;
+
+        public void Dispose()
+        {
+            _subscriptions.Dispose();
+            _changed.Dispose();
+        }
+
+        private IGlobalTransferState[] TransferStates => new IGlobalTransferState[]
+        {
+            _appState.Value.BackupTransferState, _appState.Value.DownloadTransferState, _appState.Value.SyncTransferState
+        };
+
+        private static bool IsInProgress(ITransferState state)
+        {
+            return state != null && (state.State == AggregatedTransferState.InProgress || state.State == AggregatedTransferState.Preparing);
+        }
+    }
+}
