@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using System.IO;
 using System;
 using Amazon.CloudDrive.Services;
