@@ -22,6 +22,7 @@ using Amazon.CloudDrive.Services.Cognito;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Feedback;
 using Amazon.CloudDrive.Services.FileSystem;
+using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.ModalWindow;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.Authentication;
