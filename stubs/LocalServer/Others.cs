@@ -1,10 +1,12 @@
-// The non-cloud hosts: sign-in, documents (settings, kill switch, service status, updates,
+// The non-cloud hosts: sign-in (tokens, code pairs, profile, web-site cookies, sign-out), documents (settings, kill switch, service status, updates,
 // release notes, notifications, feedback campaign, outage), telemetry uploads and experiments.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -18,14 +20,78 @@ namespace LocalServer
     {
         public static void Map(WebApplication app, string dataDir, Tokens tokens)
         {
-            // Sign-in: any account, any code; the token exchange hands out tokens the cloud checks.
-            app.MapPost("/auth/{**rest}", (HttpContext ctx) => Results.Json(new Dictionary<string, object>
+            // Sign-in: any account (the password grant's username, else Tokens.DefaultAccount). A
+            // refresh token, sign-in code or device code must be one handed out here; a code is good once.
+            app.MapPost("/auth/token", async (HttpContext ctx) =>
             {
-                ["access_token"] = tokens.Issue("Atza|"),
-                ["refresh_token"] = tokens.Issue("Atzr|"),
-                ["token_type"] = "bearer",
-                ["expires_in"] = 3600
-            }));
+                var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
+                string Field(string name) => form?[name].FirstOrDefault();
+                var grant = Field("grant_type");
+                var given = grant switch
+                {
+                    "refresh_token" => Field("refresh_token"),
+                    "authorization_code" => Field("code"),
+                    "device_code" => Field("private_code"),
+                    "access_token" => Field("access_token"),
+                    _ => null
+                };
+                var found = tokens.Find(given);
+                if(found == null && grant is "refresh_token" or "authorization_code" or "device_code" or "access_token")
+                    return Results.Json(new { error = "invalid_grant", error_description = "unknown or expired " + grant }, statusCode: 400);
+                var account = found?.Account ?? Field("username");
+                if(grant == "refresh_token")
+                    return Results.Json(new { access_token = tokens.Issue("Atza|", account, found.Value.Registration), token_type = "bearer", expires_in = 3600 });
+                if(grant is "authorization_code" or "device_code")
+                    tokens.Forget(found.Value.Registration);
+                var refresh = tokens.Issue("Atzr|", account);
+                return Results.Json(new { access_token = tokens.Issue("Atza|", account, refresh), refresh_token = refresh, token_type = "bearer", expires_in = 3600 });
+            });
+            app.MapPost("/auth/auth/create/codepair", () =>
+            {
+                var code = tokens.Issue("code-");
+                return Results.Json(new { code_pair = new { public_code = code[^6..].ToUpperInvariant(), private_code = code } });
+            });
+            // Signing the device out forgets every token of its registration.
+            app.MapPost("/auth/auth/deregister", (HttpContext ctx) =>
+            {
+                var found = tokens.Find(Tokens.Of(ctx.Request));
+                if(found == null)
+                    return Unauthorized();
+                tokens.Forget(found.Value.Registration);
+                return Results.Json(new { });
+            });
+            app.MapGet("/auth/user/profile", (HttpContext ctx) =>
+            {
+                var found = tokens.Find(Tokens.Of(ctx.Request));
+                if(found == null)
+                    return Unauthorized();
+                var account = found.Value.Account;
+                return Results.Json(new
+                {
+                    user_id = "amzn1.account." + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(account)))[..26],
+                    email = account,
+                    name = account.Split('@')[0],
+                    postal_code = "",
+                    mobile_number = ""
+                });
+            });
+            // The web-site cookies for a refresh token: a session id and an access token of its registration.
+            app.MapPost("/auth/ap/exchangetoken/cookies", async (HttpContext ctx) =>
+            {
+                var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
+                var found = tokens.Find(form?["source_token"].FirstOrDefault());
+                if(found == null)
+                    return Results.Json(new { error = "invalid_grant", error_description = "unknown source_token" }, statusCode: 400);
+                var host = (string)ctx.Items["host"];
+                var domain = "." + host[(host.IndexOf('.') + 1)..];
+                var expires = DateTime.UtcNow.AddYears(1);
+                var cookies = new[]
+                {
+                    new { Name = "session-id", Value = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(10)), Path = "/", Domain = domain, HttpOnly = false, Secure = true, Expires = expires },
+                    new { Name = "at-main", Value = tokens.Issue("Atza|", found.Value.Account, found.Value.Registration), Path = "/", Domain = domain, HttpOnly = true, Secure = true, Expires = expires }
+                };
+                return Results.Json(new { response = new { tokens = new { cookies } } });
+            });
             app.MapGet("/auth/{**rest}", (HttpContext ctx, string rest) =>
             {
                 if(!rest.Contains("signin"))
@@ -88,6 +154,8 @@ namespace LocalServer
                     new JsonSerializerOptions());
             });
         }
+
+        private static IResult Unauthorized() => Results.Json(new { error = "invalid_token" }, statusCode: 401);
 
         /// <summary>Writes the request body to DATA/received/HOST/PATH/TIME-N.EXT.</summary>
         private static async Task Record(HttpContext ctx, string dataDir, string rest)

@@ -2,7 +2,8 @@
 // the settings, kill-switch, service-status, update, release-notes, notifications,
 // feedback-campaign and outage servers (documents from DATA/docs/HOST/PATH), telemetry, logs and
 // crash uploads (written to DATA/received/HOST/PATH), the experiment service (weblab-*.example,
-// DATA/weblab/assignments.json) and sign-in (www.*/ap/signin, POST /auth/token).
+// DATA/weblab/assignments.json) and sign-in (www.*/ap/signin, POST /auth/token, api.*/user/profile,
+// api.*/ap/exchangetoken/cookies, api.*/auth/deregister, api.*/auth/create/codepair).
 // A request for https://HOST/PATH arrives as /HOST/PATH (CLOUDDRIVE_LOCAL_SERVER convention).
 // Start: dotnet run --project stubs/LocalServer -- --data DIR --port 5080
 using System;

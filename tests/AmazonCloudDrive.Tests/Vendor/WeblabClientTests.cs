@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Amazon.Weblab.Client;
 using Xunit;
@@ -12,13 +11,8 @@ namespace AmazonCloudDrive.Tests.Vendor
     [Collection(LocalServerFixture.Collection)]
     public class WeblabClientTests
     {
-        // The native library reads the process environment, which Environment.SetEnvironmentVariable leaves as it is.
-        [DllImport("libc")]
-        private static extern int setenv(string name, string value, int overwrite);
-
         public WeblabClientTests(LocalServerFixture server)
         {
-            setenv("CLOUDDRIVE_LOCAL_SERVER", server.BaseUrl, 1);
             Directory.CreateDirectory(Path.Combine(server.DataDir, "weblab"));
             File.WriteAllText(Path.Combine(server.DataDir, "weblab", "assignments.json"), "{\"DESKTOP_ASSIGNED\": \"T2\", \"DESKTOP_OVERRIDDEN\": \"T2\"}");
         }
