@@ -60,11 +60,11 @@ namespace Amazon.CloudDrive.UI.Commands
                     {
                         if (success)
                         {
-                            await _service.ShowModalDialog(async d => await d.ShowWarning(Strings.clouddrive_desktop_send_logs_success_dialog_title, Strings.clouddrive_desktop_send_logs_success_dialog_message).ConfigureAwait(false) ? DialogResult.OK : DialogResult.None).ConfigureAwait(false);
+                            await _service.ShowModalDialog(async d => await d.ShowWarning(Strings.clouddrive_desktop_send_logs_success_dialog_title, Strings.clouddrive_desktop_send_logs_success_dialog_message).ConfigureAwait(false) ? DialogResult.PositiveActionClicked : DialogResult.CancelClicked).ConfigureAwait(false);
                         }
                         else
                         {
-                            await _service.ShowModalDialog(async d => await d.ShowWarning(Strings.clouddrive_desktop_send_logs_failure_dialog_title, Strings.clouddrive_desktop_send_logs_failure_dialog_message).ConfigureAwait(false) ? DialogResult.OK : DialogResult.None).ConfigureAwait(false);
+                            await _service.ShowModalDialog(async d => await d.ShowWarning(Strings.clouddrive_desktop_send_logs_failure_dialog_title, Strings.clouddrive_desktop_send_logs_failure_dialog_message).ConfigureAwait(false) ? DialogResult.PositiveActionClicked : DialogResult.CancelClicked).ConfigureAwait(false);
                         }
                     }
                 }

@@ -26,9 +26,9 @@ public sealed class PauseAllBackupsIntentHandler : AsyncIntentEventHandler<Pause
     protected override async Task ExecuteAsync(PauseAllBackupsIntent value)
     {
         App.AddBusinessMetric(
-            businessMetricName: BusinessMetrics.StatusClick,
-            value: 1,
-            action: "PauseAll",
+            eventName: BusinessMetrics.StatusClick,
+            eventCount: 1,
+            eventTag: "PauseAll",
             pageName: "ScheduledBackup");
         // PauseSource.UserPaused marks this as a user-initiated pause for the state machine.
         await _wsm.Interrupt<BackupUploaderWorker>(PauseSource.UserPaused, () =>

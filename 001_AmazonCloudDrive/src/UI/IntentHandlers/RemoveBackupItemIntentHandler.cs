@@ -85,7 +85,7 @@ public class RemoveBackupItemIntentHandler : AsyncIntentEventHandler<RemoveBacku
     /// </summary>
     private void RecordUploadFunnelCanceledMetrics(string scheduleId)
     {
-        var waitingCount = _manualUploadDatabase.CountAll(scheduleId, statuses: new[] { TransferStatus.Waiting });
+        var waitingCount = _manualUploadDatabase.CountAll(scheduleId, transferStatus: new[] { TransferStatus.Waiting });
         if (waitingCount > 0)
         {
             _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.UploadFunnel.FileAbandoned,
@@ -93,7 +93,7 @@ public class RemoveBackupItemIntentHandler : AsyncIntentEventHandler<RemoveBacku
         }
 
         var uploadingCount = _manualUploadDatabase.CountAll(scheduleId,
-            statuses: new[]
+            transferStatus: new[]
             {
                 TransferStatus.Processing, TransferStatus.Retrying, TransferStatus.MultipartUploadCompleting,
                 TransferStatus.Completing

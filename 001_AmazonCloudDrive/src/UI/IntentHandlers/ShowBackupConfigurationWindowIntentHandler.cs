@@ -89,7 +89,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
 
                     // Counted only after the folder passed the restriction check, so blocked
                     // attempts are not counted as adds.
-                    App.AddBusinessMetric(BusinessMetrics.NumOfAddClick, 1L, pathName: "backup");
+                    App.AddBusinessMetric(BusinessMetrics.NumOfAddClick, 1L, pageName: "backup");
                     // Replaces any passed-in item, so only the path carries over from the caller.
                     backupConfigurationParams.BackupItem = new ScheduledBackupItem(folderPath);
                     backupConfigurationParams.DefaultContentFilter = _customerSettings.ContentFilter;

@@ -72,7 +72,7 @@ public class SyncToBackupMigrationIntentHandler : AsyncIntentEventHandler<SyncTo
         {
             _healthMetricService.AddHealthMetric(HealthMetrics.SyncToBackupMigrationBanner.MigrationDialogNegativeButtonClicked);
         }
-        else if (userClicked == DialogResult.Cancelled)
+        else if (userClicked == DialogResult.CancelClicked)
         {
             _healthMetricService.AddHealthMetric(HealthMetrics.SyncToBackupMigrationBanner.MigrationDialogCancelButtonClicked);
         }

@@ -96,7 +96,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 // The node source allows a network lookup when the parent is not in the local
                 // database yet.
                 var node = await _nodeService.GetNode(
-                                        nodeId: parentId, nodeSource: NodeSource.NetworkIfNotInDatabase)
+                                        nodeId: parentId, source: NodeSource.NetworkIfNotInDatabase)
                                     .ConfigureAwait(false);
 
                 // A parent that exists but is deleted in the cloud would leave the new folder

@@ -157,9 +157,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
             }
 
             // The count must be taken before the folder is removed, since nothing is left to count
-            // afterwards. Files, subfolders and junction points are all included.
-            int fileCount = FileSystem.Count(FileRecord.LocalPath, SearchOption.AllDirectories, includeFiles: true,
-                includeFolders: true, includeJunctionPoints: true);
+            // afterwards. Files and subfolders are both included.
+            int fileCount = FileSystem.Count(FileRecord.LocalPath, SearchOption.AllDirectories, files: true,
+                folders: true);
 
             bool success = this.HandleFile(this.FileRecord.LocalPath);
 

@@ -149,7 +149,7 @@ public abstract class UploadOperation : CloudOperation
         if (parentNodeId is null)
         {
             FilesSyncDatabase.UpdateStatus(FileRecord, SyncStatus.Errored, FileRecord.StatusChanged, TransferError.None, RetryReason.None);
-            App.AddHealthMetric(HealthMetricsWindowed.SyncEngine.ParentPathNotSynced, 1, FileRecord.LocalParentPath, logLevel: LogEventLevel.Information);
+            App.AddHealthMetric(HealthMetricsWindowed.SyncEngine.ParentPathNotSynced, 1, FileRecord.LocalParentPath, level: LogEventLevel.Information);
             return false;
         }
 

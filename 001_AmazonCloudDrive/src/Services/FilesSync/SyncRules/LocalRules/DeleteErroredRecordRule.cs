@@ -121,7 +121,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
             // a health metric is logged.
             if(hasLocalPath && !PathEx.IsPathChildOf(fileSyncRecord.LocalPath, _syncFolder.Path))
             {
-                App.AddHealthMetric(HealthMetrics.SyncEngine.RecordOutsideSyncFolder, 1, logLevel: Serilog.Events.LogEventLevel.Information);
+                App.AddHealthMetric(HealthMetrics.SyncEngine.RecordOutsideSyncFolder, 1, level: Serilog.Events.LogEventLevel.Information);
 
                 return true;
             }

@@ -64,7 +64,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
                 fileSyncRecord.SetPath(localPath);
                 // Deletes the whole stored subtree recursively, because child records built
                 // without a path would otherwise hang off a wrong parent.
-                _filesSyncDatabase.DeleteNode(lastSyncNode, recursive: true);
+                _filesSyncDatabase.DeleteNode(lastSyncNode, deleteChildren: true);
                 // Clearing LastSynced makes the record look never synced, so it is compared
                 // afresh.
                 fileSyncRecord.LastSynced = null;
