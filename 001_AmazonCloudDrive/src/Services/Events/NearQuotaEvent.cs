@@ -1,4 +1,4 @@
-namespace Amazon.CloudDrive.Services.Events.EventHandlers
+namespace Amazon.CloudDrive.Services.Events
 {
     /// <summary>
     /// Published by the account refresh when the account is almost out of storage.
