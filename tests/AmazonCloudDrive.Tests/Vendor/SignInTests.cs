@@ -30,17 +30,7 @@ namespace AmazonCloudDrive.Tests.Vendor
             var tokens = new EncryptedFileTokenProvider(app);
             var panda = new PandaService(app, app);
             var auth = new AuthService(tokens, panda, app, app);
-            // The login window: load the sign-in page, follow its link and hand back the code.
-            using var login = auth.ShowingAuthPortal.Subscribe(async e =>
-            {
-                var url = new UrlForAuthCode(app);
-                var page = new Uri(url.FullUrl);
-                using var client = new HttpClient();
-                var html = await client.GetStringAsync(_server.BaseUrl + "/" + page.Authority + page.PathAndQuery);
-                var link = WebUtility.HtmlDecode(Regex.Match(html, "href=\"([^\"]+)\"").Groups[1].Value);
-                var code = Uri.UnescapeDataString(Regex.Match(link, "openid.oa2.authorization_code=([^&]+)").Groups[1].Value);
-                e.SetHandled(new AuthPortalResult(url.ClientId, code, url.CodeVerifier));
-            });
+            using var login = auth.ShowingAuthPortal.Subscribe(e => e.SetHandled(SignInPageAsync(app).GetAwaiter().GetResult()));
 
             var signedIn = await auth.RenewAccessTokenAsync();
             Assert.True(signedIn.HasValue);
@@ -57,6 +47,19 @@ namespace AmazonCloudDrive.Tests.Vendor
             await auth.SignOutAsync();
             Assert.False(tokens.GetRefreshToken().HasValue);
             Assert.Equal(HttpStatusCode.Unauthorized, (await panda.GetUserProfileAsync(refreshed)).StatusCode);
+            Directory.Delete(app.LocalStoragePath, true);
+        }
+
+        // The login window: load the sign-in page, follow its link and hand back the code.
+        private async Task<AuthPortalResult> SignInPageAsync(IAuthPortalUrl portal)
+        {
+            var url = new UrlForAuthCode(portal);
+            var page = new Uri(url.FullUrl);
+            using var client = new HttpClient();
+            var html = await client.GetStringAsync(_server.BaseUrl + "/" + page.Authority + page.PathAndQuery);
+            var link = WebUtility.HtmlDecode(Regex.Match(html, "href=\"([^\"]+)\"").Groups[1].Value);
+            var code = Uri.UnescapeDataString(Regex.Match(link, "openid.oa2.authorization_code=([^&]+)").Groups[1].Value);
+            return new AuthPortalResult(url.ClientId, code, url.CodeVerifier);
         }
 
         private sealed class App : IAppInfo, IPandaSettings, IAuthPortalUrl, IInvalidRefreshTokenHandler, ILogger
