@@ -31,13 +31,13 @@ namespace AppKit
             if (!MainThreadQueue.HasMainThread) MainThreadQueue.SetMainThread();
             _stop = false;
             var launched = NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", this);
-            MainThreadQueue.Post(() =>
+            // As in Cocoa, launching finishes before the loop runs what was posted earlier.
+            MainThreadQueue.Run(() => _stop, () =>
             {
                 (Delegate as NSApplicationDelegate)?.WillFinishLaunching(NSNotification.FromName("NSApplicationWillFinishLaunchingNotification", this));
                 (Delegate as NSApplicationDelegate)?.DidFinishLaunching(launched);
                 NSNotificationCenter.DefaultCenter.PostNotification(launched);
             });
-            MainThreadQueue.Run(() => _stop);
         }
         /// <summary>Asks the delegate, tells it the app will end, then ends Run.</summary>
         public virtual void Terminate(NSObject sender)

@@ -42,11 +42,12 @@ namespace Foundation
         }
 
         /// <summary>Runs posted work on this thread until stop answers true (checked after each item).</summary>
-        public static void Run(Func<bool> stop)
+        public static void Run(Func<bool> stop, Action first = null)
         {
             _depth++;
             try
             {
+                first?.Invoke();
                 while (!stop())
                 {
                     if (Queue.TryTake(out var action, 100))
