@@ -26,14 +26,18 @@ namespace AppKit
             var n = NSNotification.FromName("NSPopoverWillShowNotification", this);
             WillShow?.Invoke(this, new NSNotificationEventArgs(n));
             _ = ContentViewController?.View;
+            ContentViewController?.ViewWillAppear();
             Shown = true;
+            ContentViewController?.ViewDidAppear();
             DidShow?.Invoke(this, new NSNotificationEventArgs(NSNotification.FromName("NSPopoverDidShowNotification", this)));
         }
         public virtual void Close()
         {
             if (!Shown) return;
             WillClose?.Invoke(this, new NSNotificationEventArgs(NSNotification.FromName("NSPopoverWillCloseNotification", this)));
+            ContentViewController?.ViewWillDisappear();
             Shown = false;
+            ContentViewController?.ViewDidDisappear();
             var n = NSNotification.FromName("NSPopoverDidCloseNotification", this);
             DidClose?.Invoke(this, new NSNotificationEventArgs(n));
             if (Delegate is NSObject d) new Selector("popoverDidClose:").TryInvoke(d, n);

@@ -61,16 +61,31 @@ namespace AppKit
         {
             foreach (var w in NSApplication.SharedApplication.Windows) if (w != this && w.IsKeyWindow) { w.IsKeyWindow = false; w.OnNotification(DidResignKeyNotification); }
             NSApplication.SharedApplication.AddWindow(this);
-            IsVisible = true;
+            Show();
             IsKeyWindow = true;
             OnNotification(DidBecomeKeyNotification);
         }
         public virtual void MakeKeyWindow() => MakeKeyAndOrderFront(null);
         public virtual void MakeMainWindow() { }
-        public virtual void OrderFront(NSObject sender) { NSApplication.SharedApplication.AddWindow(this); IsVisible = true; }
+        public virtual void OrderFront(NSObject sender) { NSApplication.SharedApplication.AddWindow(this); Show(); }
+        /// <summary>Shows the window; its content controller hears ViewWillAppear and ViewDidAppear, as on screen.</summary>
+        void Show()
+        {
+            if (IsVisible) return;
+            ContentViewController?.ViewWillAppear();
+            IsVisible = true;
+            ContentViewController?.ViewDidAppear();
+        }
+        void Hide()
+        {
+            if (!IsVisible) return;
+            ContentViewController?.ViewWillDisappear();
+            IsVisible = false;
+            ContentViewController?.ViewDidDisappear();
+        }
         public virtual void OrderFrontRegardless() => OrderFront(null);
         public virtual void OrderBack(NSObject sender) => OrderFront(sender);
-        public virtual void OrderOut(NSObject sender) { IsVisible = false; IsKeyWindow = false; }
+        public virtual void OrderOut(NSObject sender) { Hide(); IsKeyWindow = false; }
         public virtual void OrderWindow(NSWindowOrderingMode place, nint relativeTo) { if (place == NSWindowOrderingMode.Out) OrderOut(null); else OrderFront(null); }
         public virtual void Miniaturize(NSObject sender) { IsMiniaturized = true; OnNotification(DidMiniaturizeNotification); }
         public virtual void Deminiaturize(NSObject sender) { IsMiniaturized = false; OnNotification(DidDeminiaturizeNotification); }
@@ -84,7 +99,7 @@ namespace AppKit
             (Delegate as NSWindowDelegate)?.WillClose(n);
             WillClose?.Invoke(this, new NSNotificationEventArgs(n));
             NSNotificationCenter.DefaultCenter.PostNotification(n);
-            IsVisible = false;
+            Hide();
             IsKeyWindow = false;
             NSApplication.SharedApplication.RemoveWindow(this);
         }
