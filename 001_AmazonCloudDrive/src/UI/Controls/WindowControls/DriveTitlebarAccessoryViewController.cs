@@ -15,6 +15,16 @@ namespace Amazon.CloudDrive.UI.Controls.WindowControls
     {
         NSTextField _titleTextField;
 
+        public DriveTitlebarAccessoryViewController(CGSize windowTitleFrameSize, string title)
+        {
+            Title = title;
+            TitleFont = NSFont.SystemFontOfSize(13);
+            TitleColor = NSColor.LabelColor;
+            View = new NSView(new CGRect(CGPoint.Empty, windowTitleFrameSize));
+            AddSubViews();
+            WindowTitleFrameSize = windowTitleFrameSize;
+        }
+
         void AddSubViews()
         {
             _titleTextField = new NSTextField()
