@@ -11,8 +11,6 @@ namespace AVFoundation
         public virtual AVAsset Asset { get; }
         public virtual bool AppliesPreferredTrackTransform { get; set; }
         public virtual CGSize MaximumSize { get; set; }
-        public virtual CoreMedia.CMTime RequestedTimeToleranceBefore { get; set; }
-        public virtual CoreMedia.CMTime RequestedTimeToleranceAfter { get; set; }
         public virtual CGImage CopyCGImageAtTime(CoreMedia.CMTime requestedTime, out CoreMedia.CMTime actualTime, out NSError outError)
         {
             actualTime = requestedTime;

@@ -7,8 +7,6 @@ namespace AppKit
     public static class NSAccessibilityRoles
     {
         public static readonly NSString MenuItemRole = new NSString("AXMenuItem");
-        public static readonly NSString ButtonRole = new NSString("AXButton");
-        public static readonly NSString StaticTextRole = new NSString("AXStaticText");
 
     }
 }

@@ -7,9 +7,6 @@ namespace AppKit
     public class NSAffineTransform : NSObject
     {
         public NSAffineTransform() { }
-        public virtual void Translate(nfloat deltaX, nfloat deltaY) { }
-        public virtual void RotateByDegrees(nfloat angle) { }
-        public virtual void Scale(nfloat scale) { }
         public virtual void Concat() { }
     }
 }

@@ -10,7 +10,6 @@ namespace AppKit
     {
         readonly List<NSButton> _buttons = new List<NSButton>();
         public NSAlert() { }
-        public static NSAlert WithMessage(string message, string defaultButton, string alternateButton, string otherButton, string full) { var a = new NSAlert { MessageText = message, InformativeText = full }; foreach (var b in new[] { defaultButton, alternateButton, otherButton }) if (b != null) a.AddButton(b); return a; }
         public virtual string MessageText { get; set; } = "";
         public virtual string InformativeText { get; set; } = "";
         public virtual NSAlertStyle AlertStyle { get; set; }
@@ -23,7 +22,6 @@ namespace AppKit
         public virtual NSWindow Window { get; } = new NSPanel();
         public virtual NSButton AddButton(string title) { var b = new NSButton { Title = title, Tag = 1000 + _buttons.Count }; _buttons.Add(b); return b; }
         public virtual nint RunModal() { Console.WriteLine($"alert: {MessageText} {InformativeText} [{string.Join("|", _buttons.Select(b => b.Title))}]"); return 1000; }
-        public virtual void BeginSheetForResponse(NSWindow sheetWindow, Action<nint> onEnded) => onEnded?.Invoke(RunModal());
         public virtual void BeginSheet(NSWindow window, Action<nint> handler) => handler?.Invoke(RunModal());
         public virtual void Layout() { }
         public virtual Func<NSAlert, bool> ShowHelp { get; set; }

@@ -11,10 +11,7 @@ namespace AppKit
         public virtual double Duration { get; set; }
         public virtual bool AllowsImplicitAnimation { get; set; }
         public virtual CAMediaTimingFunction TimingFunction { get; set; }
-        public virtual Action CompletionHandler { get; set; }
         public static void RunAnimation(Action<NSAnimationContext> changes, Action completionHandler) { changes?.Invoke(CurrentContext); completionHandler?.Invoke(); }
         public static void RunAnimation(Action<NSAnimationContext> changes) => changes?.Invoke(CurrentContext);
-        public static void BeginGrouping() { }
-        public static void EndGrouping() { var h = CurrentContext.CompletionHandler; CurrentContext.CompletionHandler = null; h?.Invoke(); }
     }
 }

@@ -14,7 +14,6 @@ namespace AppKit
         readonly List<NSWindow> _windows = new List<NSWindow>();
         NSApplication() { }
         public static bool CheckForIllegalCrossThreadCalls { get; set; } = true;
-        public static bool IgnoreMissingAssembliesDuringRegistration { get; set; }
         public static NSApplication SharedApplication => _shared ?? (_shared = new NSApplication());
         /// <summary>Makes this thread the main thread and routes the macOS libraries the entry assembly imports.</summary>
         public static void Init()
@@ -24,7 +23,6 @@ namespace AppKit
             SystemLibraries.Route(System.Reflection.Assembly.GetEntryAssembly());
         }
         public static void Main(string[] args) { Init(); SharedApplication.Run(); }
-        public static void EnsureUIThread() { }
         public virtual INSApplicationDelegate Delegate { get; set; }
         public virtual void Run()
         {
@@ -51,7 +49,6 @@ namespace AppKit
             });
         }
         public virtual void Stop(NSObject sender) => _stop = true;
-        public virtual void ReplyToApplicationShouldTerminate(bool shouldTerminate) { if (shouldTerminate) _stop = true; }
         public virtual NSWindow[] Windows { get { lock (_windows) return _windows.ToArray(); } }
         internal void AddWindow(NSWindow window) { lock (_windows) if (!_windows.Contains(window)) _windows.Add(window); }
         internal void RemoveWindow(NSWindow window) { lock (_windows) _windows.Remove(window); }
@@ -71,27 +68,18 @@ namespace AppKit
             return _modalResponse;
         }
         public virtual void StopModal() { _modalResponse = -1000; _modalStop = true; }
-        public virtual void StopModalWithCode(nint returnCode) { _modalResponse = (int)returnCode; _modalStop = true; }
         public virtual void AbortModal() { _modalResponse = -1001; _modalStop = true; }
         public virtual void ActivateIgnoringOtherApps(bool flag) => Active = true;
         public virtual bool Active { get; private set; }
         public virtual void Hide(NSObject sender) => Active = false;
         public virtual void Unhide(NSObject sender) { }
-        public virtual void RequestUserAttention(NSRequestUserAttentionType requestType) { }
         public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
-        public virtual bool SetActivationPolicy(NSApplicationActivationPolicy activationPolicy) { ActivationPolicy = activationPolicy; return true; }
         public virtual NSMenu MainMenu { get; set; }
-        public virtual NSImage ApplicationIconImage { get; set; }
-        public virtual NSDockTile DockTile { get; } = new NSDockTile();
         public virtual NSAppearance Appearance { get; set; }
         public virtual NSAppearance EffectiveAppearance => Appearance ?? NSAppearance.CurrentAppearance;
-        public virtual NSEvent CurrentEvent { get; internal set; }
         public virtual bool SendAction(Selector theAction, NSObject theTarget, NSObject sender) => theAction?.TryInvoke(theTarget, sender) ?? false;
-        public virtual void OrderFrontStandardAboutPanel(NSObject sender) { }
-        public virtual void RegisterServicesMenubarTypes(string[] sendTypes, string[] returnTypes) { }
         public virtual NSObject ServicesProvider { get; set; }
         public virtual bool IsRunning => MainThreadQueue.IsRunning;
         public virtual void DisableRelaunchOnLogin() { }
-        public virtual void EnableRelaunchOnLogin() { }
     }
 }

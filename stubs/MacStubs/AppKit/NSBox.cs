@@ -24,7 +24,6 @@ namespace AppKit
         public virtual NSColor BorderColor { get; set; }
         public virtual nfloat BorderWidth { get; set; }
         public virtual nfloat CornerRadius { get; set; }
-        public virtual CGSize ContentViewMargins { get; set; }
         public virtual bool Transparent { get; set; }
         public virtual void SizeToFit() { }
     }

@@ -19,27 +19,21 @@ namespace AppKit
         public static NSButton CreateButton(string title, NSImage image, Action action) { var b = new NSButton { Title = title, Image = image }; b.Activated += (s, e) => action?.Invoke(); return b; }
         public static NSButton CreateButton(string title, Action action) => CreateButton(title, null, action);
         public static NSButton CreateCheckbox(string title, Action action) { var b = CreateButton(title, action); b.SetButtonType(NSButtonType.Switch); return b; }
-        public static NSButton CreateRadioButton(string title, Action action) { var b = CreateButton(title, action); b.SetButtonType(NSButtonType.Radio); return b; }
         public virtual string Title { get => Cell.Title; set => Cell.Title = value; }
         public virtual NSAttributedString AttributedTitle { get => Cell.AttributedTitle; set => Cell.AttributedTitle = value; }
         public virtual string AlternateTitle { get => ButtonCell.AlternateTitle; set => ButtonCell.AlternateTitle = value; }
-        public virtual NSAttributedString AttributedAlternateTitle { get; set; }
         public virtual NSImage Image { get => Cell.Image; set => Cell.Image = value; }
         public virtual NSImage AlternateImage { get => ButtonCell.AlternateImage; set => ButtonCell.AlternateImage = value; }
         public virtual NSCellImagePosition ImagePosition { get => ButtonCell.ImagePosition; set => ButtonCell.ImagePosition = value; }
         public virtual NSImageScale ImageScaling { get => ButtonCell.ImageScaling; set => ButtonCell.ImageScaling = value; }
-        public virtual bool ImageHugsTitle { get; set; }
         public virtual NSBezelStyle BezelStyle { get => ButtonCell.BezelStyle; set => ButtonCell.BezelStyle = value; }
         public virtual bool Bordered { get => Cell.Bordered; set => Cell.Bordered = value; }
         public virtual bool Transparent { get; set; }
-        public virtual bool ShowsBorderOnlyWhileMouseInside { get; set; }
         public virtual NSCellStateValue State { get => Cell.State; set => Cell.State = value; }
         public virtual bool AllowsMixedState { get; set; }
         public virtual string KeyEquivalent { get; set; } = "";
         public virtual NSEventModifierMask KeyEquivalentModifierMask { get; set; }
-        public virtual NSColor BezelColor { get; set; }
         public virtual NSColor ContentTintColor { get; set; }
-        public virtual NSSound Sound { get; set; }
         public virtual void SetButtonType(NSButtonType aType) => ButtonCell.SetButtonType(aType);
         internal override void Clicked()
         {

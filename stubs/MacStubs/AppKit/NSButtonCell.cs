@@ -16,14 +16,11 @@ namespace AppKit
         public virtual NSCellImagePosition ImagePosition { get; set; }
         public virtual NSImageScale ImageScaling { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
-        public virtual bool ImageDimsWhenDisabled { get; set; }
         public virtual NSImage AlternateImage { get; set; }
         public virtual string AlternateTitle { get; set; }
         public virtual void SetButtonType(NSButtonType type) => ButtonType = type;
         internal NSButtonType ButtonType { get; set; }
-        public virtual CGRect DrawTitle(NSAttributedString title, CGRect frame, NSView controlView) => frame;
         public virtual void DrawImage(NSImage image, CGRect frame, NSView controlView) { }
-        public virtual void DrawBezelWithFrame(CGRect frame, NSView controlView) { }
         public event EventHandler Activated;
         internal void RaiseActivated() => Activated?.Invoke(this, EventArgs.Empty);
     }

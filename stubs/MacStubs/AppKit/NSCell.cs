@@ -41,10 +41,7 @@ namespace AppKit
         public virtual NSView ControlView { get; set; }
         public virtual nint Tag { get; set; }
         public virtual CGSize CellSize => NSStringDrawing.Measure(StringValue, Font);
-        public virtual CGSize CellSizeForBounds(CGRect bounds) => CellSize;
-        public virtual CGRect DrawingRectForBounds(CGRect theRect) => theRect;
         public virtual CGRect TitleRectForBounds(CGRect theRect) => theRect;
-        public virtual CGRect ImageRectForBounds(CGRect theRect) => theRect;
         public virtual void DrawWithFrame(CGRect cellFrame, NSView inView) { }
         public virtual void DrawInteriorWithFrame(CGRect cellFrame, NSView inView) { }
         public virtual void Highlight(bool flag, CGRect withFrame, NSView inView) => Highlighted = flag;

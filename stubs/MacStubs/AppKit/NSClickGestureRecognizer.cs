@@ -11,6 +11,5 @@ namespace AppKit
         public NSClickGestureRecognizer(NSObject target, Selector action) : base(target, action) { }
         public NSClickGestureRecognizer(Action action) : base(action) { }
         public virtual nint NumberOfClicksRequired { get; set; } = 1;
-        public virtual nuint ButtonMask { get; set; } = 1;
     }
 }

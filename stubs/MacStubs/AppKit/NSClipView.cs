@@ -15,8 +15,6 @@ namespace AppKit
         public virtual bool DrawsBackground { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
         public virtual CGRect DocumentVisibleRect => Bounds;
-        public virtual CGPoint ConstrainScrollPoint(CGPoint newOrigin) => newOrigin;
-        public virtual CGRect ConstrainBoundsRect(CGRect proposedBounds) => proposedBounds;
         public override bool IsFlipped => true;
         public virtual void ScrollToPoint(CGPoint newOrigin) => Bounds = new CGRect(newOrigin, Bounds.Size);
         public virtual bool CopiesOnScroll { get; set; } = true;

@@ -9,6 +9,5 @@ namespace AppKit
         public NSCollectionViewDataSource() { }
         public virtual nint GetNumberofItems(NSCollectionView collectionView, nint section) => 0;
         public virtual NSCollectionViewItem GetItem(NSCollectionView collectionView, NSIndexPath indexPath) => null;
-        public virtual nint GetNumberOfSections(NSCollectionView collectionView) => 1;
     }
 }

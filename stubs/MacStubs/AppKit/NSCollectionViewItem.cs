@@ -15,7 +15,6 @@ namespace AppKit
         public virtual bool Selected { get; set; }
         public virtual NSImageView ImageView { get; set; }
         public virtual NSTextField TextField { get; set; }
-        public virtual NSCollectionViewItemHighlightState HighlightState { get; set; }
         public virtual void PrepareForReuse() { }
     }
 }

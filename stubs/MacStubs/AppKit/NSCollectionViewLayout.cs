@@ -1,7 +1,6 @@
 // Stands in for Xamarin.Mac AppKit.NSCollectionViewLayout, AppKit (macOS UI framework).
 using System;
 using Foundation;
-using CoreGraphics;
 
 namespace AppKit
 {
@@ -9,7 +8,5 @@ namespace AppKit
     {
         public NSCollectionViewLayout() { }
         public virtual NSCollectionView CollectionView { get; internal set; }
-        public virtual void InvalidateLayout() { }
-        public virtual CGSize CollectionViewContentSize => CGSize.Empty;
     }
 }

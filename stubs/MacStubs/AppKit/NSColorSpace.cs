@@ -7,7 +7,5 @@ namespace AppKit
     public class NSColorSpace : NSObject
     {
         public static NSColorSpace DeviceRGBColorSpace { get; } = new NSColorSpace();
-        public static NSColorSpace SRGBColorSpace { get; } = new NSColorSpace();
-        public static NSColorSpace GenericRGBColorSpace { get; } = new NSColorSpace();
     }
 }

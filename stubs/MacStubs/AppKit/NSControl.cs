@@ -19,7 +19,6 @@ namespace AppKit
         public virtual string StringValue { get => Cell.StringValue; set => Cell.StringValue = value; }
         public virtual NSAttributedString AttributedStringValue { get => Cell.AttributedStringValue; set => Cell.AttributedStringValue = value; }
         public virtual int IntValue { get => int.TryParse(StringValue, out var v) ? v : (int)DoubleValue; set => StringValue = value.ToString(); }
-        public virtual nint IntegerValue { get => IntValue; set => IntValue = (int)value; }
         public virtual double DoubleValue { get => double.TryParse(StringValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0; set => StringValue = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
         public virtual float FloatValue { get => (float)DoubleValue; set => DoubleValue = value; }
         public virtual NSObject ObjectValue { get => new NSString(StringValue); set => StringValue = value?.ToString() ?? ""; }
@@ -29,14 +28,11 @@ namespace AppKit
         public virtual bool Enabled { get => Cell.Enabled; set => Cell.Enabled = value; }
         public virtual NSControlSize ControlSize { get; set; }
         public virtual bool Highlighted { get; set; }
-        public virtual bool Continuous { get; set; }
         public virtual bool UsesSingleLineMode { get; set; }
-        public virtual NSObject Formatter { get; set; }
         public virtual NSObject Target { get; set; }
         public virtual Selector Action { get; set; }
         public event EventHandler Activated;
         public virtual void SizeToFit() { var s = IntrinsicContentSize; if (s.Width >= 0) SetFrameSize(s); }
-        public virtual CGSize SizeThatFits(CGSize size) => IntrinsicContentSize;
         public virtual void PerformClick(NSObject sender) { if (!Enabled) return; Clicked(); SendAction(Action, Target); }
         internal virtual void Clicked() { }
         public virtual bool SendAction(Selector theAction, NSObject theTarget)
@@ -44,10 +40,6 @@ namespace AppKit
             Activated?.Invoke(this, EventArgs.Empty);
             return theAction?.TryInvoke(theTarget ?? (NSObject)Window?.WindowController ?? Window?.ContentViewController, this) ?? false;
         }
-        public virtual void ValidateEditing() { }
-        public virtual bool AbortEditing() => true;
-        public virtual NSText CurrentEditor => null;
-        public virtual bool RefusesFirstResponder { get; set; }
         public override CGSize IntrinsicContentSize => Cell.CellSize;
     }
 }

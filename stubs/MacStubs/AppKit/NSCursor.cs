@@ -12,8 +12,6 @@ namespace AppKit
         readonly string _name;
         public static NSCursor ArrowCursor { get; } = new NSCursor("arrow");
         public static NSCursor PointingHandCursor { get; } = new NSCursor("pointingHand");
-        public static NSCursor IBeamCursor { get; } = new NSCursor("iBeam");
-        public static NSCursor ResizeLeftRightCursor { get; } = new NSCursor("resizeLeftRight");
         public static NSCursor CurrentCursor { get; private set; } = ArrowCursor;
         public virtual void Set() => CurrentCursor = this;
         public virtual void Push() => CurrentCursor = this;

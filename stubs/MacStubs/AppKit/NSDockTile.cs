@@ -6,7 +6,6 @@ namespace AppKit
 {
     public class NSDockTile : NSObject
     {
-        public string BadgeLabel { get; set; }
         public NSView ContentView { get; set; }
         public void Display() { }
     }

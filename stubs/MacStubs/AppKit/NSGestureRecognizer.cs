@@ -2,7 +2,6 @@
 using System;
 using Foundation;
 using ObjCRuntime;
-using CoreGraphics;
 
 namespace AppKit
 {
@@ -17,8 +16,6 @@ namespace AppKit
         public virtual NSView View { get; internal set; }
         public virtual bool Enabled { get; set; } = true;
         public virtual NSGestureRecognizerState State { get; set; }
-        public virtual CGPoint LocationInView(NSView view) => CGPoint.Empty;
         /// <summary>What the gesture does when it is recognised: the handler, then the action on the target.</summary>
-        public virtual void Recognize() { if (!Enabled) return; State = NSGestureRecognizerState.Ended; _handler?.Invoke(); Action?.TryInvoke(Target, this); }
     }
 }

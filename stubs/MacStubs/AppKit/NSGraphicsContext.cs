@@ -8,14 +8,9 @@ namespace AppKit
     public class NSGraphicsContext : NSObject
     {
         public static NSGraphicsContext CurrentContext { get; set; }
-        public static void GlobalSaveGraphicsState() { }
-        public static void GlobalRestoreGraphicsState() { }
         public virtual CGContext CGContext { get; } = new CGContext();
-        public virtual CGContext GraphicsPort => CGContext;
-        public virtual bool ShouldAntialias { get; set; } = true;
         public virtual NSCompositingOperation CompositingOperation { get; set; }
         public virtual void SaveGraphicsState() { }
         public virtual void RestoreGraphicsState() { }
-        public virtual void FlushGraphics() { }
     }
 }

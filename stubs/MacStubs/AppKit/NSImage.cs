@@ -31,7 +31,6 @@ namespace AppKit
         public virtual CGSize Size { get; set; }
         public virtual bool Template { get; set; }
         public virtual bool IsValid => true;
-        public virtual string AccessibilityDescription { get; set; }
         public virtual NSImageRep[] Representations() => new NSImageRep[0];
         public virtual void AddRepresentation(NSImageRep imageRep) { }
         public virtual void LockFocus() { }
@@ -40,7 +39,6 @@ namespace AppKit
         public virtual void Draw(CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha) { }
         public virtual void Draw(CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha, bool respectContextIsFlipped, NSDictionary hints) { }
         public virtual void DrawInRect(CGRect dstRect, CGRect srcRect, NSCompositingOperation operation, nfloat delta) { }
-        public virtual CGImage AsCGImage(ref CGRect proposedDestRect, NSGraphicsContext referenceContext, NSDictionary hints) => new CGImage((int)Size.Width, (int)Size.Height);
         public virtual CGImage CGImage => new CGImage((int)Size.Width, (int)Size.Height);
         public virtual NSData AsTiff() => new NSData();
         public virtual NSObject Copy() => new NSImage(Size) { Name = Name, Template = Template };

@@ -13,7 +13,6 @@ namespace AppKit
         public NSImageView(NSCoder coder) : base(coder) { }
         protected NSImageView(NSObjectFlag t) : base(t) { }
         protected internal NSImageView(NativeHandle handle) : base(handle) { }
-        public static NSImageView FromImage(NSImage image) => new NSImageView { Image = image };
         public virtual NSImage Image { get => Cell.Image; set => Cell.Image = value; }
         public virtual NSImageScale ImageScaling { get; set; }
         public virtual NSImageAlignment ImageAlignment { get; set; }

@@ -18,7 +18,6 @@ namespace AppKit
         public static NSLayoutConstraint[] FromVisualFormat(string format, NSLayoutFormatOptions formatOptions, NSDictionary metrics, NSDictionary views) => new NSLayoutConstraint[0];
         public static NSLayoutConstraint[] FromVisualFormat(string format, NSLayoutFormatOptions formatOptions, params object[] viewsAndMetrics) => new NSLayoutConstraint[0];
         public static void ActivateConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints) c.Active = true; }
-        public static void DeactivateConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints) c.Active = false; }
         public NSObject FirstItem { get; private set; }
         public NSObject SecondItem { get; private set; }
         public NSLayoutAttribute FirstAttribute { get; private set; }
@@ -28,7 +27,6 @@ namespace AppKit
         public virtual nfloat Constant { get; set; }
         public virtual float Priority { get; set; } = 1000;
         public virtual string Identifier { get; set; }
-        public virtual bool ShouldBeArchived { get; set; }
         internal NSView Owner { get; set; }
         /// <summary>An active constraint is held by the nearest common superview of its items (or the first item).</summary>
         public virtual bool Active

@@ -25,20 +25,13 @@ namespace AppKit
         public virtual void RemoveAllItems() { foreach (var i in _items.ToArray()) RemoveItem(i); }
         public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < _items.Count ? _items[(int)index] : null;
         public virtual NSMenuItem ItemWithTitle(string title) => _items.FirstOrDefault(i => i.Title == title);
-        public virtual NSMenuItem ItemWithTag(nint tag) => _items.FirstOrDefault(i => i.Tag == tag);
         public virtual nint IndexOf(NSMenuItem item) => _items.IndexOf(item);
         public virtual bool AutoEnablesItems { get; set; } = true;
         public virtual NSFont Font { get; set; }
         public virtual INSMenuDelegate Delegate { get; set; }
-        public virtual NSMenuItem HighlightedItem => null;
         public virtual CGSize Size => CGSize.Empty;
-        public virtual nfloat MinimumWidth { get; set; }
         public virtual void Update() { }
-        public virtual void CancelTracking() { }
         public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => true;
-        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) { }
-        public virtual bool PerformKeyEquivalent(NSEvent theEvent) => false;
-        public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
         public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
         public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSMenuDelegate; }

@@ -24,12 +24,8 @@ namespace AppKit
         public virtual bool Enabled { get; set; } = true;
         public virtual bool Hidden { get; set; }
         public virtual nint Tag { get; set; }
-        public virtual nint IndentationLevel { get; set; }
         public virtual NSImage Image { get; set; }
-        public virtual NSImage OnStateImage { get; set; }
-        public virtual NSImage OffStateImage { get; set; }
         public virtual NSMenu Submenu { get; set; }
-        public virtual bool HasSubmenu => Submenu != null;
         public virtual NSMenu Menu { get; internal set; }
         public virtual NSView View { get; set; }
         public virtual NSObject Target { get; set; }

@@ -18,11 +18,6 @@ namespace AppKit
         public new virtual INSOutlineViewDataSource DataSource { get; set; }
         public new virtual INSOutlineViewDelegate Delegate { get; set; }
         NSOutlineViewDataSource OSource => DataSource as NSOutlineViewDataSource;
-        public virtual NSTableColumn OutlineTableColumn { get; set; }
-        public virtual nfloat IndentationPerLevel { get; set; } = 16;
-        public virtual bool AutoresizesOutlineColumn { get; set; }
-        public virtual bool IsItemExpanded(NSObject item) => _expanded.Contains(item);
-        public virtual bool IsExpandable(NSObject item) => OSource?.ItemExpandable(this, item) ?? false;
         public virtual void ExpandItem(NSObject item) { if (item != null) _expanded.Add(item); }
         public virtual void ExpandItem(NSObject item, bool expandChildren) => ExpandItem(item);
         public virtual void CollapseItem(NSObject item) => _expanded.Remove(item);
@@ -44,10 +39,6 @@ namespace AppKit
             return rows;
         }
         public override nint RowCount => Rows().Count;
-        public virtual NSObject ItemAtRow(nint row) => row >= 0 && row < Rows().Count ? Rows()[(int)row].Item : null;
-        public virtual nint RowForItem(NSObject item) => Rows().FindIndex(r => Equals(r.Item, item));
-        public virtual nint LevelForItem(NSObject item) => Rows().FirstOrDefault(r => Equals(r.Item, item)).Level;
-        public virtual nint LevelForRow(nint row) => row >= 0 && row < Rows().Count ? Rows()[(int)row].Level : -1;
         public virtual NSObject GetParent(NSObject item) => Rows().FirstOrDefault(r => Equals(r.Item, item)).Parent;
         public virtual void ReloadItem(NSObject item) { }
         public virtual void ReloadItem(NSObject item, bool reloadChildren) { }

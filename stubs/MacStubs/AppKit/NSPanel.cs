@@ -8,8 +8,6 @@ namespace AppKit
     {
         public NSPanel() { }
         public NSPanel(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : base(contentRect, aStyle, bufferingType, deferCreation) { }
-        public virtual bool FloatingPanel { get; set; }
-        public virtual bool BecomesKeyOnlyIfNeeded { get; set; }
         public virtual bool WorksWhenModal { get; set; }
     }
 }

@@ -9,27 +9,16 @@ namespace AppKit
     public class NSPasteboard : NSObject
     {
         public static readonly NSString NSFilenamesType = new NSString("NSFilenamesPboardType");
-        public static readonly NSString NSStringType = new NSString("NSStringPboardType");
-        public static readonly NSString NSUrlType = new NSString("NSURLPboardType");
         readonly Dictionary<string, NSObject> _items = new Dictionary<string, NSObject>();
         public NSPasteboard() { }
         public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard();
         public static NSPasteboard FromName(string name) => new NSPasteboard();
-        public static NSPasteboard CreateWithUniqueName() => new NSPasteboard();
         public virtual string[] Types { get { lock (_items) return _items.Keys.ToArray(); } }
-        public virtual nint ClearContents() { lock (_items) _items.Clear(); return ++_changeCount; }
         nint _changeCount;
-        public virtual nint ChangeCount => _changeCount;
         public virtual nint DeclareTypes(string[] newTypes, NSObject newOwner) { lock (_items) { _items.Clear(); foreach (var t in newTypes) _items[t] = null; } return ++_changeCount; }
-        public virtual nint AddTypes(string[] newTypes, NSObject newOwner) { lock (_items) foreach (var t in newTypes) if (!_items.ContainsKey(t)) _items[t] = null; return _changeCount; }
         public virtual bool SetStringForType(string str, string dataType) { lock (_items) _items[dataType] = new NSString(str); return true; }
         public virtual string GetStringForType(string dataType) { lock (_items) return _items.TryGetValue(dataType, out var v) ? v?.ToString() : null; }
-        public virtual bool SetPropertyListForType(NSObject plist, string dataType) { lock (_items) _items[dataType] = plist; return true; }
         public virtual NSObject GetPropertyListForType(string dataType) { lock (_items) return _items.TryGetValue(dataType, out var v) ? v : null; }
-        public virtual bool SetDataForType(NSData data, string dataType) => SetPropertyListForType(data, dataType);
-        public virtual NSData GetDataForType(string dataType) => GetPropertyListForType(dataType) as NSData;
-        public virtual bool WriteObjects(NSObject[] objects) { foreach (var o in objects) SetPropertyListForType(o, o is NSUrl ? NSUrlType : NSStringType); return true; }
-        public virtual NSObject[] ReadObjectsForClasses(NSObject[] classArray, NSDictionary options) { lock (_items) return _items.Values.Where(v => v != null).ToArray(); }
         public virtual NSPasteboardItem[] PasteboardItems => new NSPasteboardItem[0];
         public virtual string Name => "Apple CFPasteboard general";
     }

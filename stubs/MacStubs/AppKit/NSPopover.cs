@@ -15,7 +15,6 @@ namespace AppKit
         public virtual bool Animates { get; set; } = true;
         public virtual NSAppearance Appearance { get; set; }
         public virtual bool Shown { get; private set; }
-        public virtual CGRect PositioningRect { get; set; }
         public virtual INSPopoverDelegate Delegate { get; set; }
         public event EventHandler WillShow;
         public event EventHandler DidShow;

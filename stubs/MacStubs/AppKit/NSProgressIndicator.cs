@@ -24,7 +24,6 @@ namespace AppKit
         public bool IsAnimating { get; private set; }
         public virtual void StartAnimation(NSObject sender) => IsAnimating = true;
         public virtual void StopAnimation(NSObject sender) => IsAnimating = false;
-        public virtual void IncrementBy(double delta) => DoubleValue += delta;
         public virtual void SizeToFit() { }
         public virtual bool IsDisplayedWhenStopped { get => DisplayedWhenStopped; set => DisplayedWhenStopped = value; }
     }

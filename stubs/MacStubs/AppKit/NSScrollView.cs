@@ -26,14 +26,7 @@ namespace AppKit
         public virtual NSBorderType BorderType { get; set; }
         public virtual bool DrawsBackground { get; set; } = true;
         public virtual NSColor BackgroundColor { get; set; }
-        public virtual bool AutomaticallyAdjustsContentInsets { get; set; } = true;
         public virtual NSEdgeInsets ContentInsets { get; set; }
-        public virtual NSEdgeInsets ScrollerInsets { get; set; }
-        public virtual nfloat VerticalLineScroll { get; set; }
-        public virtual nfloat VerticalPageScroll { get; set; }
-        public virtual NSScroller VerticalScroller { get; set; } = new NSScroller();
-        public virtual NSScroller HorizontalScroller { get; set; } = new NSScroller();
-        public virtual void FlashScrollers() { }
         public virtual void ReflectScrolledClipView(NSClipView cView) { }
     }
 }

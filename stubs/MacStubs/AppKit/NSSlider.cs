@@ -20,8 +20,5 @@ namespace AppKit
         public virtual bool AllowsTickMarkValuesOnly { get; set; }
         public virtual NSTickMarkPosition TickMarkPosition { get; set; }
         public virtual bool IsVertical { get; set; }
-        public virtual NSSliderType SliderType { get; set; }
-        public virtual double ClosestTickMarkValueToValue(double value) => TickMarksCount < 2 ? value : MinValue + Math.Round((value - MinValue) / ((MaxValue - MinValue) / (TickMarksCount - 1))) * ((MaxValue - MinValue) / (TickMarksCount - 1));
-        public virtual double TickMarkValue(nint index) => TickMarksCount < 2 ? MinValue : MinValue + index * ((MaxValue - MinValue) / (TickMarksCount - 1));
     }
 }

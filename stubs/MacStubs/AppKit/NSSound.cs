@@ -7,6 +7,5 @@ namespace AppKit
     public class NSSound : NSObject
     {
         public NSSound(string path, bool byRef) { }
-        public virtual bool Play() => true;
     }
 }

@@ -17,9 +17,5 @@ namespace AppKit
         public virtual INSSplitViewDelegate Delegate { get; set; }
         public virtual NSView[] ArrangedSubviews => Subviews;
         public virtual void AddArrangedSubview(NSView view) => AddSubview(view);
-        public virtual void AdjustSubviews() { }
-        public virtual void SetPositionOfDivider(nfloat position, nint dividerIndex) { }
-        public virtual bool IsSubviewCollapsed(NSView subview) => subview.Hidden;
-        public virtual void SetHoldingPriority(float priority, nint subviewIndex) { }
     }
 }

@@ -13,7 +13,5 @@ namespace AppKit
         public virtual bool ShouldHideDivider(NSSplitView splitView, nint dividerIndex) => false;
         public virtual CGRect GetEffectiveRect(NSSplitView splitView, CGRect proposedEffectiveRect, CGRect drawnRect, nint dividerIndex) => proposedEffectiveRect;
         public virtual void Resize(NSSplitView splitView, CGSize oldSize) { }
-        public virtual nfloat SetMinCoordinateOfSubview(NSSplitView splitView, nfloat proposedMinimumPosition, nint subviewDividerIndex) => proposedMinimumPosition;
-        public virtual nfloat SetMaxCoordinateOfSubview(NSSplitView splitView, nfloat proposedMaximumPosition, nint subviewDividerIndex) => proposedMaximumPosition;
     }
 }

@@ -17,17 +17,14 @@ namespace AppKit
         public NSStackView(CGRect frameRect) : base(frameRect) { }
         public NSStackView(NSCoder coder) : base(coder) { }
         protected internal NSStackView(NativeHandle handle) : base(handle) { }
-        public static NSStackView FromViews(NSView[] views) { var s = new NSStackView(); foreach (var v in views) s.AddArrangedSubview(v); return s; }
         public virtual NSView[] ArrangedSubviews => _arranged.ToArray();
         public virtual NSView[] Views => _arranged.ToArray();
         public virtual void AddArrangedSubview(NSView view) { if (view.Superview != this) AddSubview(view); _arranged.Remove(view); _arranged.Add(view); }
         public virtual void InsertArrangedSubview(NSView view, nint index) { if (view.Superview != this) AddSubview(view); _arranged.Remove(view); _arranged.Insert(Math.Min((int)index, _arranged.Count), view); }
-        public virtual void RemoveArrangedSubview(NSView view) => _arranged.Remove(view);
         public virtual void AddView(NSView view, NSStackViewGravity gravity) { AddArrangedSubview(view); _gravity[view] = gravity; }
         public virtual void InsertView(NSView view, nuint index, NSStackViewGravity gravity) { InsertArrangedSubview(view, (nint)index); _gravity[view] = gravity; }
         public virtual void RemoveView(NSView view) { _arranged.Remove(view); view.RemoveFromSuperview(); }
         public virtual void SetViews(NSView[] views, NSStackViewGravity gravity) { foreach (var v in _arranged.Where(v => _gravity.TryGetValue(v, out var g) && g == gravity).ToArray()) RemoveView(v); foreach (var v in views) AddView(v, gravity); }
-        public virtual NSView[] ViewsInGravity(NSStackViewGravity gravity) => _arranged.Where(v => _gravity.TryGetValue(v, out var g) && g == gravity).ToArray();
         public override void RemoveFromSuperview() => base.RemoveFromSuperview();
         public override void AddSubview(NSView aView) { base.AddSubview(aView); }
         public virtual NSUserInterfaceLayoutOrientation Orientation { get; set; }
@@ -35,11 +32,7 @@ namespace AppKit
         public virtual NSStackViewDistribution Distribution { get; set; }
         public virtual nfloat Spacing { get; set; } = 8;
         public virtual NSEdgeInsets EdgeInsets { get; set; }
-        public virtual bool DetachesHiddenViews { get; set; } = true;
         public virtual void SetCustomSpacing(nfloat spacing, NSView view) => _customSpacing[view] = spacing;
-        public virtual nfloat CustomSpacingAfterView(NSView view) => _customSpacing.TryGetValue(view, out var s) ? s : Spacing;
-        public virtual void SetHuggingPriority(float priority, NSLayoutConstraintOrientation orientation) => SetContentHuggingPriorityForOrientation(priority, orientation);
-        public virtual void SetClippingResistancePriority(float priority, NSLayoutConstraintOrientation orientation) => SetContentCompressionResistancePriority(priority, orientation);
         public virtual void SetVisibilityPriority(float priority, NSView view) { }
         public virtual INSStackViewDelegate Delegate { get; set; }
     }

@@ -11,7 +11,5 @@ namespace AppKit
         public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar();
         public virtual NSStatusItem CreateStatusItem(nfloat length) { var item = new NSStatusItem { Length = length }; _items.Add(item); return item; }
         public virtual NSStatusItem CreateStatusItem(NSStatusItemLength length) => CreateStatusItem((nfloat)(int)length);
-        public virtual void RemoveStatusItem(NSStatusItem item) => _items.Remove(item);
-        public virtual nfloat Thickness => 22;
     }
 }

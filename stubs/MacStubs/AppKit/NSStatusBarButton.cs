@@ -6,6 +6,5 @@ namespace AppKit
     public class NSStatusBarButton : NSButton
     {
         public NSStatusBarButton() { }
-        public virtual bool AppearsDisabled { get; set; }
     }
 }

@@ -11,11 +11,9 @@ namespace AppKit
         public virtual NSStatusBarButton Button { get; } = new NSStatusBarButton();
         public virtual NSMenu Menu { get; set; }
         public virtual bool Visible { get; set; } = true;
-        public virtual NSStatusBar StatusBar => NSStatusBar.SystemStatusBar;
         public virtual string Title { get => Button.Title; set => Button.Title = value; }
         public virtual NSImage Image { get => Button.Image; set => Button.Image = value; }
         public virtual string ToolTip { get => Button.ToolTip; set => Button.ToolTip = value; }
-        public virtual bool HighlightMode { get; set; }
         public virtual NSView View { get; set; }
     }
 }

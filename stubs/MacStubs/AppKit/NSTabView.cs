@@ -31,11 +31,7 @@ namespace AppKit
             if (tabViewItem.View != null) AddSubview(tabViewItem.View);
             (Delegate as NSTabViewDelegate)?.DidSelect(this, tabViewItem);
         }
-        public virtual void SelectAt(nint index) => Select(_items[(int)index]);
         public virtual void SelectFirst(NSObject sender) => Select(_items.FirstOrDefault());
-        public virtual void SelectLast(NSObject sender) => Select(_items.LastOrDefault());
-        public virtual void SelectNext(NSObject sender) => Select(_items.ElementAtOrDefault(_items.IndexOf(Selected) + 1) ?? Selected);
-        public virtual void SelectPrevious(NSObject sender) => Select(_items.ElementAtOrDefault(_items.IndexOf(Selected) - 1) ?? Selected);
         public virtual void Select(NSObject identifier) => Select(_items.FirstOrDefault(i => Equals(i.Identifier, identifier)));
         public virtual nint IndexOf(NSTabViewItem tabViewItem) => _items.IndexOf(tabViewItem);
         public virtual nint IndexOf(NSObject identifier) => _items.FindIndex(i => Equals(i.Identifier, identifier));

@@ -9,7 +9,6 @@ namespace AppKit
     {
         public NSTabViewItem() { }
         public NSTabViewItem(NSObject identifier) { Identifier = identifier; }
-        public static NSTabViewItem GetTabViewItem(NSViewController viewController) => new NSTabViewItem { ViewController = viewController };
         NSView _view;
         public virtual NSView View { get => _view ?? ViewController?.View; set => _view = value; }
         public virtual NSViewController ViewController { get; set; }

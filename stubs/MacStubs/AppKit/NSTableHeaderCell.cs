@@ -2,7 +2,6 @@
 using System;
 using Foundation;
 using ObjCRuntime;
-using CoreGraphics;
 
 namespace AppKit
 {
@@ -12,6 +11,5 @@ namespace AppKit
         public NSTableHeaderCell(string aString) : base(aString) { }
         protected internal NSTableHeaderCell(NativeHandle handle) : base(handle) { }
         public NSTableHeaderCell(NSCoder coder) { }
-        public virtual void DrawSortIndicator(CGRect cellFrame, NSView controlView, bool ascending, nint priority) { }
     }
 }

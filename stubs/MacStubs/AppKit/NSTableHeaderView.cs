@@ -11,7 +11,5 @@ namespace AppKit
         public NSTableHeaderView(CGRect frameRect) : base(frameRect) { }
         protected internal NSTableHeaderView(NativeHandle handle) : base(handle) { }
         public virtual NSTableView TableView { get; set; }
-        public virtual nint GetColumn(CGPoint point) => -1;
-        public virtual CGRect GetHeaderRect(nint column) => CGRect.Empty;
     }
 }

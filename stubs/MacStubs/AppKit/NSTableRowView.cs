@@ -15,14 +15,11 @@ namespace AppKit
         public NSTableRowView(NSCoder coder) : base(coder) { }
         public virtual bool Selected { get; set; }
         public virtual bool Emphasized { get; set; }
-        public virtual bool GroupRowStyle { get; set; }
         public virtual NSColor BackgroundColor { get; set; }
         public virtual NSTableViewSelectionHighlightStyle SelectionHighlightStyle { get; set; }
-        public virtual NSBackgroundStyle InteriorBackgroundStyle => Selected ? NSBackgroundStyle.Emphasized : NSBackgroundStyle.Normal;
         public virtual void DrawSelection(CGRect dirtyRect) { }
         public virtual void DrawBackground(CGRect dirtyRect) { }
         public virtual void DrawSeparator(CGRect dirtyRect) { }
-        public virtual nint NumberOfColumns => 1;
         public virtual NSView ViewAtColumn(nint column) => Subviews.ElementAtOrDefault((int)column);
         public virtual void PrepareForReuse() { }
     }

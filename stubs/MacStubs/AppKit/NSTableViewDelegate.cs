@@ -14,6 +14,5 @@ namespace AppKit
         public virtual nfloat GetRowHeight(NSTableView tableView, nint row) => tableView.RowHeight;
         public virtual bool ShouldSelectTableColumn(NSTableView tableView, NSTableColumn tableColumn) => true;
         public virtual void DidAddRowView(NSTableView tableView, NSTableRowView rowView, nint row) { }
-        public virtual void DidRemoveRowView(NSTableView tableView, NSTableRowView rowView, nint row) { }
     }
 }

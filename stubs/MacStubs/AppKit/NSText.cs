@@ -18,11 +18,8 @@ namespace AppKit
         public virtual bool DrawsBackground { get; set; } = true;
         public virtual bool Editable { get; set; } = true;
         public virtual bool Selectable { get; set; } = true;
-        public virtual bool RichText { get; set; } = true;
         public virtual NSTextAlignment Alignment { get; set; }
         public virtual NSRange SelectedRange { get; set; }
-        public virtual bool VerticallyResizable { get; set; } = true;
-        public virtual bool HorizontallyResizable { get; set; }
         public virtual CGSize MaxSize { get; set; }
         public virtual CGSize MinSize { get; set; }
         public virtual void SelectAll(NSObject sender) => SelectedRange = new NSRange(0, Value.Length);

@@ -24,7 +24,6 @@ namespace AppKit
         public virtual CGRect Bounds { get => new CGRect(CGPoint.Empty, _frame.Size); set => _frame.Size = value.Size; }
         public virtual void SetFrameSize(CGSize newSize) { _frame.Size = newSize; }
         public virtual void SetFrameOrigin(CGPoint newOrigin) { _frame.Location = newOrigin; }
-        public virtual CGRect VisibleRect() => Bounds;
         public virtual NSView[] Subviews { get => _subviews.ToArray(); set { foreach (var v in _subviews.ToArray()) v.RemoveFromSuperview(); foreach (var v in value) AddSubview(v); } }
         public virtual NSView Superview { get; private set; }
         public virtual NSWindow Window => _window ?? Superview?.Window;
@@ -67,7 +66,6 @@ namespace AppKit
         public virtual bool IsDescendantOf(NSView view) { for (var v = this; v != null; v = v.Superview) if (v == view) return true; return false; }
         public virtual void ViewWillMoveToSuperview(NSView newSuperview) { }
         public virtual void ViewDidMoveToSuperview() { }
-        public virtual void ViewWillMoveToWindow(NSWindow newWindow) { }
         public virtual void ViewDidMoveToWindow() { }
         public virtual bool Hidden { get; set; }
         public virtual bool IsHiddenOrHasHiddenAncestor => Hidden || (Superview?.IsHiddenOrHasHiddenAncestor ?? false);
@@ -79,53 +77,36 @@ namespace AppKit
         public virtual CALayer MakeBackingLayer() => new CALayer();
         public virtual bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
         public virtual NSViewResizingMask AutoresizingMask { get; set; }
-        public virtual bool AutoresizesSubviews { get; set; } = true;
         public virtual NSLayoutConstraint[] Constraints => _constraints.ToArray();
         public virtual void AddConstraint(NSLayoutConstraint constraint) { if (constraint != null && !_constraints.Contains(constraint)) { _constraints.Add(constraint); constraint.Owner = this; } }
         public virtual void AddConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) AddConstraint(c); }
         public virtual void RemoveConstraint(NSLayoutConstraint constraint) { if (_constraints.Remove(constraint)) constraint.Owner = null; }
         public virtual void RemoveConstraints(params NSLayoutConstraint[] constraints) { foreach (var c in constraints ?? new NSLayoutConstraint[0]) RemoveConstraint(c); }
-        public virtual NSLayoutConstraint[] GetConstraintsAffectingLayout(NSLayoutConstraintOrientation orientation) => _constraints.ToArray();
         public virtual void SetContentHuggingPriorityForOrientation(float priority, NSLayoutConstraintOrientation orientation) => _hugging[(int)orientation] = priority;
-        public virtual float GetContentHuggingPriorityForOrientation(NSLayoutConstraintOrientation orientation) => _hugging[(int)orientation];
         public virtual void SetContentCompressionResistancePriority(float priority, NSLayoutConstraintOrientation orientation) => _compression[(int)orientation] = priority;
-        public virtual float GetContentCompressionResistancePriority(NSLayoutConstraintOrientation orientation) => _compression[(int)orientation];
         readonly float[] _hugging = { 250, 250 };
         readonly float[] _compression = { 750, 750 };
         public virtual CGSize IntrinsicContentSize => new CGSize(-1, -1);
         public virtual void InvalidateIntrinsicContentSize() { }
         public virtual CGSize FittingSize => _frame.Size;
-        public virtual bool NeedsLayout { get; set; }
         public virtual bool NeedsDisplay { get; set; }
         public virtual bool NeedsUpdateConstraints { get; set; }
         public virtual void Layout() { }
         public virtual void LayoutSubtreeIfNeeded() { }
-        public virtual void UpdateConstraints() { }
-        public virtual void UpdateConstraintsForSubtreeIfNeeded() { }
         public virtual void SetNeedsDisplayInRect(CGRect invalidRect) { }
         public virtual void Display() { }
         public virtual void DisplayIfNeeded() { }
         public virtual void DrawRect(CGRect dirtyRect) { }
-        public virtual void ViewDidChangeEffectiveAppearance() { }
-        public virtual void UpdateLayer() { }
-        public virtual void ResizeSubviewsWithOldSize(CGSize oldSize) { }
         public virtual void UpdateTrackingAreas() { }
-        public virtual bool WantsUpdateLayer => false;
         public virtual bool IsFlipped => false;
         public virtual bool IsOpaque => false;
-        public virtual bool MouseDownCanMoveWindow => false;
-        public virtual NSView HitTest(CGPoint aPoint) => this;
-        public virtual bool AcceptsFirstMouse(NSEvent theEvent) => false;
         public virtual NSTrackingArea[] TrackingAreas() => _trackingAreas.ToArray();
         public virtual void AddTrackingArea(NSTrackingArea trackingArea) { if (trackingArea != null) _trackingAreas.Add(trackingArea); }
         public virtual void RemoveTrackingArea(NSTrackingArea trackingArea) => _trackingAreas.Remove(trackingArea);
         public virtual void AddCursorRect(CGRect aRect, NSCursor cursor) { }
         public virtual void ResetCursorRects() { }
-        public virtual void DiscardCursorRects() { }
         public virtual CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;
         public virtual CGPoint ConvertPointToView(CGPoint aPoint, NSView aView) => aPoint;
-        public virtual CGRect ConvertRectToView(CGRect aRect, NSView aView) => aRect;
-        public virtual CGRect ConvertRectFromView(CGRect aRect, NSView aView) => aRect;
         public virtual string ToolTip { get; set; }
         public virtual string Identifier { get; set; }
         public virtual NSAppearance Appearance { get; set; }
@@ -133,45 +114,26 @@ namespace AppKit
         public virtual NSShadow Shadow { get; set; }
         public virtual nint Tag { get; set; }
         public virtual NSFocusRingType FocusRingType { get; set; }
-        public virtual NSUserInterfaceLayoutDirection UserInterfaceLayoutDirection { get; set; }
         public virtual void RegisterForDraggedTypes(string[] newTypes) => RegisteredDragTypes = newTypes;
         public virtual void UnregisterDraggedTypes() => RegisteredDragTypes = new string[0];
         public virtual string[] RegisteredDragTypes { get; private set; } = new string[0];
         public virtual NSDragOperation DraggingEntered(INSDraggingInfo sender) => NSDragOperation.None;
-        public virtual NSDragOperation DraggingUpdated(INSDraggingInfo sender) => NSDragOperation.None;
         public virtual void DraggingExited(INSDraggingInfo sender) { }
         public virtual void DraggingEnded(INSDraggingInfo sender) { }
-        public virtual bool PrepareForDragOperation(INSDraggingInfo sender) => true;
         public virtual bool PerformDragOperation(INSDraggingInfo sender) => false;
-        public virtual void ConcludeDragOperation(INSDraggingInfo sender) { }
-        public virtual void ScrollPoint(CGPoint aPoint) { }
-        public virtual bool ScrollRectToVisible(CGRect aRect) => true;
         public virtual NSLayoutXAxisAnchor LeadingAnchor => new NSLayoutXAxisAnchor(this, NSLayoutAttribute.Leading);
         public virtual NSLayoutXAxisAnchor TrailingAnchor => new NSLayoutXAxisAnchor(this, NSLayoutAttribute.Trailing);
-        public virtual NSLayoutXAxisAnchor LeftAnchor => new NSLayoutXAxisAnchor(this, NSLayoutAttribute.Left);
-        public virtual NSLayoutXAxisAnchor RightAnchor => new NSLayoutXAxisAnchor(this, NSLayoutAttribute.Right);
-        public virtual NSLayoutXAxisAnchor CenterXAnchor => new NSLayoutXAxisAnchor(this, NSLayoutAttribute.CenterX);
-        public virtual NSLayoutYAxisAnchor TopAnchor => new NSLayoutYAxisAnchor(this, NSLayoutAttribute.Top);
-        public virtual NSLayoutYAxisAnchor BottomAnchor => new NSLayoutYAxisAnchor(this, NSLayoutAttribute.Bottom);
-        public virtual NSLayoutYAxisAnchor CenterYAnchor => new NSLayoutYAxisAnchor(this, NSLayoutAttribute.CenterY);
         public virtual NSLayoutDimension WidthAnchor => new NSLayoutDimension(this, NSLayoutAttribute.Width);
         public virtual NSLayoutDimension HeightAnchor => new NSLayoutDimension(this, NSLayoutAttribute.Height);
         public virtual bool CanDrawSubviewsIntoLayer { get; set; }
         public virtual NSScrollView EnclosingScrollView { get { for (var v = Superview; v != null; v = v.Superview) if (v is NSScrollView s) return s; return null; } }
         public virtual void ViewDidEndLiveResize() { }
-        public virtual void ViewWillStartLiveResize() { }
         public virtual void ViewWillDraw() { }
-        public virtual bool InLiveResize => false;
         public virtual void AddGestureRecognizer(NSGestureRecognizer gestureRecognizer) { _gestures.Add(gestureRecognizer); gestureRecognizer.View = this; }
-        public virtual void RemoveGestureRecognizer(NSGestureRecognizer gestureRecognizer) => _gestures.Remove(gestureRecognizer);
-        public virtual NSGestureRecognizer[] GestureRecognizers { get => _gestures.ToArray(); set { _gestures.Clear(); foreach (var g in value) AddGestureRecognizer(g); } }
         readonly List<NSGestureRecognizer> _gestures = new List<NSGestureRecognizer>();
         public virtual bool AccessibilityEnabled { get; set; }
         public virtual string AccessibilityIdentifier { get; set; }
-        public virtual string AccessibilityLabel { get; set; }
         public virtual string AccessibilityRole { get; set; }
-        public virtual string AccessibilityTitle { get; set; }
-        public virtual string AccessibilityHelp { get; set; }
         public virtual bool AccessibilityElement { get; set; }
         public virtual bool ClipsToBounds { get; set; }
         public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) { }

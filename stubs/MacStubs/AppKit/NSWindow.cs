@@ -31,7 +31,6 @@ namespace AppKit
         public NSWindow(NSCoder coder) : this() { }
         protected NSWindow(NSObjectFlag t) : this() { }
         protected internal NSWindow(NativeHandle handle) : this() { }
-        public static NSWindow GetWindowWithContentViewController(NSViewController contentViewController) => new NSWindow { ContentViewController = contentViewController };
         public virtual NSView ContentView { get => _contentView; set { if (_contentView != null) _contentView._window = null; _contentView = value; if (value != null) { value._window = this; value.ViewDidMoveToWindow(); } } }
         public virtual NSViewController ContentViewController { get => _contentViewController; set { _contentViewController = value; if (value != null) ContentView = value.View; } }
         public virtual NSWindowController WindowController { get; set; }
@@ -41,22 +40,13 @@ namespace AppKit
         public virtual void SetFrame(CGRect frameRect, bool display) { _frame = frameRect; OnNotification(DidResizeNotification); }
         public virtual void SetFrame(CGRect frameRect, bool display, bool animate) => SetFrame(frameRect, display);
         public virtual void SetFrameOrigin(CGPoint aPoint) => _frame.Location = aPoint;
-        public virtual void SetFrameTopLeftPoint(CGPoint aPoint) => _frame.Location = new CGPoint(aPoint.X, aPoint.Y - _frame.Height);
         public virtual void SetContentSize(CGSize aSize) { _frame.Size = aSize; OnNotification(DidResizeNotification); }
-        public virtual CGRect ContentRectFor(CGRect frameRect) => frameRect;
-        public virtual CGRect FrameRectFor(CGRect contentRect) => contentRect;
         public virtual CGSize MinSize { get; set; }
         public virtual CGSize MaxSize { get; set; }
-        public virtual CGSize ContentMinSize { get; set; }
-        public virtual CGSize ContentMaxSize { get; set; }
         public virtual void Center() { }
         public virtual NSScreen Screen => NSScreen.MainScreen;
         public virtual bool IsVisible { get; private set; }
         public virtual bool IsKeyWindow { get; private set; }
-        public virtual bool IsMainWindow => IsKeyWindow;
-        public virtual bool IsMiniaturized { get; private set; }
-        public virtual bool IsZoomed { get; private set; }
-        public virtual bool IsSheet => false;
         public virtual void MakeKeyAndOrderFront(NSObject sender)
         {
             foreach (var w in NSApplication.SharedApplication.Windows) if (w != this && w.IsKeyWindow) { w.IsKeyWindow = false; w.OnNotification(DidResignKeyNotification); }
@@ -66,7 +56,6 @@ namespace AppKit
             OnNotification(DidBecomeKeyNotification);
         }
         public virtual void MakeKeyWindow() => MakeKeyAndOrderFront(null);
-        public virtual void MakeMainWindow() { }
         public virtual void OrderFront(NSObject sender) { NSApplication.SharedApplication.AddWindow(this); Show(); }
         /// <summary>Shows the window; its content controller hears ViewWillAppear and ViewDidAppear, as on screen.</summary>
         void Show()
@@ -84,12 +73,7 @@ namespace AppKit
             ContentViewController?.ViewDidDisappear();
         }
         public virtual void OrderFrontRegardless() => OrderFront(null);
-        public virtual void OrderBack(NSObject sender) => OrderFront(sender);
         public virtual void OrderOut(NSObject sender) { Hide(); IsKeyWindow = false; }
-        public virtual void OrderWindow(NSWindowOrderingMode place, nint relativeTo) { if (place == NSWindowOrderingMode.Out) OrderOut(null); else OrderFront(null); }
-        public virtual void Miniaturize(NSObject sender) { IsMiniaturized = true; OnNotification(DidMiniaturizeNotification); }
-        public virtual void Deminiaturize(NSObject sender) { IsMiniaturized = false; OnNotification(DidDeminiaturizeNotification); }
-        public virtual void Zoom(NSObject sender) => IsZoomed = !IsZoomed;
         public virtual void PerformClose(NSObject sender) { if ((Delegate as NSWindowDelegate)?.WindowShouldClose(this) ?? WindowShouldClose?.Invoke(this) ?? true) Close(); }
         public Func<NSObject, bool> WindowShouldClose { get; set; }
         /// <summary>Posts WillClose, hides the window and takes it off the application's list.</summary>
@@ -116,23 +100,13 @@ namespace AppKit
         public virtual NSWindowTitleVisibility TitleVisibility { get; set; }
         public virtual bool MovableByWindowBackground { get; set; }
         public virtual bool Movable { get; set; } = true;
-        public virtual bool Restorable { get; set; }
         public virtual NSWindowCollectionBehavior CollectionBehavior { get; set; }
         public virtual NSAppearance Appearance { get; set; }
         public virtual NSAppearance EffectiveAppearance => Appearance ?? NSAppearance.CurrentAppearance;
-        public virtual bool ShowsResizeIndicator { get; set; }
-        public virtual bool ExcludedFromWindowsMenu { get; set; }
         public virtual bool HidesOnDeactivate { get; set; }
-        public virtual bool AcceptsMouseMovedEvents { get; set; }
-        public virtual bool IgnoresMouseEvents { get; set; }
-        public virtual NSResponder FirstResponder { get; private set; }
-        public virtual bool MakeFirstResponder(NSResponder aResponder) { FirstResponder = aResponder; return true; }
-        public virtual NSButton StandardWindowButton(NSWindowButton b) => _buttons.TryGetValue(b, out var button) ? button : _buttons[b] = new NSButton();
         readonly Dictionary<NSWindowButton, NSButton> _buttons = new Dictionary<NSWindowButton, NSButton>();
         public virtual NSWindow ParentWindow { get; set; }
-        public virtual NSWindow[] ChildWindows => _children.ToArray();
         readonly List<NSWindow> _children = new List<NSWindow>();
-        public virtual void AddChildWindow(NSWindow childWin, NSWindowOrderingMode place) { _children.Add(childWin); childWin.ParentWindow = this; }
         public virtual void RemoveChildWindow(NSWindow childWin) { _children.Remove(childWin); childWin.ParentWindow = null; }
         public virtual NSWindow AttachedSheet { get; private set; }
         public virtual void BeginSheet(NSWindow sheetWindow, Action<nint> completionHandler) { AttachedSheet = sheetWindow; sheetWindow.OrderFront(this); _sheetHandler = completionHandler; }
@@ -142,29 +116,13 @@ namespace AppKit
         public virtual void AddTitlebarAccessoryViewController(NSTitlebarAccessoryViewController childViewController) => _accessories.Add(childViewController);
         public virtual NSTitlebarAccessoryViewController[] TitlebarAccessoryViewControllers => _accessories.ToArray();
         readonly List<NSTitlebarAccessoryViewController> _accessories = new List<NSTitlebarAccessoryViewController>();
-        public virtual void InvalidateShadow() { }
         public virtual void Display() { }
         public virtual void Update() { }
         public virtual void LayoutIfNeeded() { }
-        public virtual void UpdateConstraintsIfNeeded() { }
-        public virtual void DisableCursorRects() { }
-        public virtual void EnableCursorRects() { }
-        public virtual void InvalidateCursorRectsForView(NSView view) { }
         public virtual nfloat BackingScaleFactor => 1;
-        public virtual nint WindowNumber => (nint)(long)Handle.Handle;
         public virtual CGPoint MouseLocationOutsideOfEventStream => CGPoint.Empty;
-        public virtual CGPoint ConvertPointFromScreen(CGPoint point) => point;
         public virtual CGRect ConvertRectToScreen(CGRect aRect) => aRect;
-        public virtual CGRect ConvertRectFromScreen(CGRect aRect) => aRect;
-        public virtual void SetIsVisible(bool flag) { if (flag) OrderFront(null); else OrderOut(null); }
-        public virtual bool CanBecomeKeyWindow => true;
-        public virtual bool CanBecomeMainWindow => true;
         public virtual bool WorksWhenModal => false;
-        public virtual nint OrderedIndex { get; set; }
-        public virtual bool IsDocumentEdited { get; set; }
-        public virtual NSToolbar Toolbar { get; set; }
-        public virtual string FrameAutosaveName { get; set; }
-        public virtual NSImage MiniWindowImage { get; set; }
         public static class Notifications
         {
             static NSObject Observe(string name, NSObject sender, EventHandler<NSNotificationEventArgs> handler) => NSNotificationCenter.DefaultCenter.AddObserver(name, n => handler(n.Object, new NSNotificationEventArgs(n)), sender);
@@ -183,10 +141,7 @@ namespace AppKit
         public virtual bool PreventsApplicationTerminationWhenModal { get; set; } = true;
         public virtual CGPoint ConvertPointToScreen(CGPoint point) => point;
         public virtual bool IsMovable { get => Movable; set => Movable = value; }
-        public virtual bool IsReleasedWhenClosed { get => ReleasedWhenClosed; set => ReleasedWhenClosed = value; }
         public virtual void RemoveTitlebarAccessoryViewControllerAtIndex(nint index) => _accessories.RemoveAt((int)index);
-        public virtual void InsertTitlebarAccessoryViewController(NSTitlebarAccessoryViewController childViewController, nint index) => _accessories.Insert((int)index, childViewController);
         public virtual void DisplayIfNeeded() { }
-        public virtual void SetDynamicDepthLimit(bool flag) { }
     }
 }

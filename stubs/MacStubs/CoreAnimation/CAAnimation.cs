@@ -8,11 +8,7 @@ namespace CoreAnimation
     {
         public CAAnimation() { }
         public virtual double Duration { get; set; }
-        public virtual double BeginTime { get; set; }
-        public virtual float RepeatCount { get; set; }
         public virtual bool Autoreverses { get; set; }
-        public virtual bool RemovedOnCompletion { get; set; } = true;
-        public virtual string FillMode { get; set; }
         public virtual CAMediaTimingFunction TimingFunction { get; set; }
         public virtual CAAnimationDelegate Delegate { get; set; }
         public event EventHandler AnimationStarted;
@@ -27,6 +23,5 @@ namespace CoreAnimation
         public virtual bool AutoReverses { get => Autoreverses; set => Autoreverses = value; }
         public virtual double RepeatDuration { get; set; }
         public virtual float Speed { get; set; } = 1;
-        public virtual double TimeOffset { get; set; }
     }
 }

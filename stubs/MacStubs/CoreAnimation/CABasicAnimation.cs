@@ -13,7 +13,5 @@ namespace CoreAnimation
         public virtual NSObject By { get; set; }
         public virtual T GetFromAs<T>() where T : NSObject => From as T;
         public virtual T GetToAs<T>() where T : NSObject => To as T;
-        public virtual void SetFrom(NSObject value) => From = value;
-        public virtual void SetTo(NSObject value) => To = value;
     }
 }

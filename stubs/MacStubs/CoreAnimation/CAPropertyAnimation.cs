@@ -6,7 +6,5 @@ namespace CoreAnimation
     public class CAPropertyAnimation : CAAnimation
     {
         public virtual string KeyPath { get; set; }
-        public virtual bool Additive { get; set; }
-        public virtual bool Cumulative { get; set; }
     }
 }

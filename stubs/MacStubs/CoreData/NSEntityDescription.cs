@@ -8,7 +8,6 @@ namespace CoreData
     {
         NSEntityDescription(string name) { Name = name; }
         public static NSEntityDescription EntityForName(string entityName, NSManagedObjectContext context) => new NSEntityDescription(entityName);
-        public static NSObject InsertNewObjectForEntityForName(string entityName, NSManagedObjectContext context) => new NSManagedObject(EntityForName(entityName, context), context);
         public virtual string Name { get; }
     }
 }

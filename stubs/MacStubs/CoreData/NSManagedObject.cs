@@ -14,7 +14,6 @@ namespace CoreData
         public NSManagedObject(NSEntityDescription entity, NSManagedObjectContext context) { Entity = entity; ManagedObjectContext = context; context?.Insert(this); }
         public virtual NSEntityDescription Entity { get; }
         public virtual NSManagedObjectContext ManagedObjectContext { get; internal set; }
-        public virtual bool IsDeleted { get; internal set; }
         public override NSObject ValueForKey(NSString key) { lock (_values) return _values.TryGetValue(key, out var v) ? v : null; }
         public override void SetValueForKey(NSObject value, NSString key) { lock (_values) _values[key] = value; ManagedObjectContext?.MarkChanged(); }
     }

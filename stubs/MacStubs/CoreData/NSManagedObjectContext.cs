@@ -20,7 +20,6 @@ namespace CoreData
         internal void MarkChanged() => HasChanges = true;
         internal void Insert(NSManagedObject obj) { lock (_lock) _objects.Add(obj); HasChanges = true; }
         public virtual void InsertObject(NSManagedObject obj) { obj.ManagedObjectContext = this; Insert(obj); }
-        public virtual void DeleteObject(NSManagedObject obj) { lock (_lock) _objects.Remove(obj); obj.IsDeleted = true; HasChanges = true; }
         public virtual bool Save(out NSError error) { error = null; HasChanges = false; return true; }
         public virtual void Perform(Action action) => System.Threading.Tasks.Task.Run(() => { lock (_lock) action(); });
         public virtual void PerformAndWait(Action action) { lock (_lock) action(); }
@@ -37,6 +36,5 @@ namespace CoreData
                 return found.ToArray();
             }
         }
-        public virtual nuint CountForFetchRequest(NSFetchRequest request, out NSError error) => (nuint)ExecuteFetchRequest(request, out error).Length;
     }
 }

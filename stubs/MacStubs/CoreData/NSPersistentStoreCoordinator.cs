@@ -1,7 +1,6 @@
 // Stands in for Xamarin.Mac CoreData.NSPersistentStoreCoordinator, CoreData (macOS object store): keeps the store's address; the objects live in the context's memory.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using Foundation;
 
@@ -10,10 +9,8 @@ namespace CoreData
     public class NSPersistentStoreCoordinator : NSObject
     {
         public static readonly NSString SQLiteStoreType = new NSString("SQLite");
-        public static readonly NSString InMemoryStoreType = new NSString("InMemory");
         public NSPersistentStoreCoordinator(NSManagedObjectModel model) { ManagedObjectModel = model; }
         public virtual NSManagedObjectModel ManagedObjectModel { get; }
-        public virtual NSPersistentStore[] PersistentStores => _stores.ToArray();
         readonly List<NSPersistentStore> _stores = new List<NSPersistentStore>();
         public virtual NSPersistentStore AddPersistentStore(NSString storeType, string configuration, NSUrl storeUrl, NSDictionary options, out NSError error)
         {

@@ -9,7 +9,6 @@ namespace CoreFoundation
         public static CFRunLoop Main { get; } = new CFRunLoop();
         public static CFRunLoop Current => Main;
         public static readonly NSString ModeDefault = new NSString("kCFRunLoopDefaultMode");
-        public static readonly NSString ModeCommon = new NSString("kCFRunLoopCommonModes");
         public void Run() { }
         public void Stop() { }
     }

@@ -11,7 +11,6 @@ namespace CoreGraphics
         public CGColor(nfloat gray, nfloat alpha) : this(gray, gray, gray, alpha) { }
         public CGColor(CGColor source, nfloat alpha) : this(source.Components[0], source.Components[1], source.Components[2], alpha) { }
         public nfloat[] Components { get; }
-        public nint NumberOfComponents => Components.Length;
         public nfloat Alpha => Components[3];
         public void Dispose() { }
         public CGColor(NSString name) : this(name == CGConstantColor.White ? 1 : 0, name == CGConstantColor.White ? 1 : 0, name == CGConstantColor.White ? 1 : 0, name == CGConstantColor.Clear ? 0 : 1) { }

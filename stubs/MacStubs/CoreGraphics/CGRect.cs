@@ -29,7 +29,6 @@ namespace CoreGraphics
         public bool IsEmpty => Width <= 0 || Height <= 0;
         public bool Contains(CGPoint point) => point.X >= X && point.X < Right && point.Y >= Y && point.Y < Bottom;
         public bool Contains(CGRect rect) => rect.X >= X && rect.Right <= Right && rect.Y >= Y && rect.Bottom <= Bottom;
-        public bool IntersectsWith(CGRect rect) => rect.X < Right && X < rect.Right && rect.Y < Bottom && Y < rect.Bottom;
         public CGRect Inset(nfloat dx, nfloat dy) => new CGRect(X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy);
         public void Inflate(nfloat width, nfloat height) { X -= width; Y -= height; Width += 2 * width; Height += 2 * height; }
         public static CGRect Inflate(CGRect rect, nfloat x, nfloat y) { rect.Inflate(x, y); return rect; }

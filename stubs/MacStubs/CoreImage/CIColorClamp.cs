@@ -6,7 +6,5 @@ namespace CoreImage
     public class CIColorClamp : CIFilter
     {
         public CIColorClamp() : base("CIColorClamp") { }
-        public virtual CIVector MinComponents { get; set; }
-        public virtual CIVector MaxComponents { get; set; }
     }
 }

@@ -5,6 +5,5 @@ namespace CoreImage
 {
     public class CIContextOptions
     {
-        public bool? UseSoftwareRenderer { get; set; }
     }
 }

@@ -22,7 +22,6 @@ namespace CoreServices
         public event FSEventStreamEventsHandler Events;
         public void ScheduleWithRunLoop(CFRunLoop runLoop, NSString runLoopMode) { }
         public void ScheduleWithRunLoop(CFRunLoop runLoop) { }
-        public void SetDispatchQueue(DispatchQueue queue) { }
         public bool Start()
         {
             foreach (var path in PathsBeingWatched)
@@ -48,7 +47,6 @@ namespace CoreServices
             }
         }
         /// <summary>Raises what gathered since the last batch.</summary>
-        public void FlushSync() => Flush();
         public void FlushAsync() => Flush();
         void Flush()
         {

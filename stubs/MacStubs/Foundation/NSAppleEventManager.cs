@@ -10,9 +10,7 @@ namespace Foundation
         readonly Dictionary<(AEEventClass, AEEventID), (NSObject, Selector)> _handlers = new Dictionary<(AEEventClass, AEEventID), (NSObject, Selector)>();
         public static NSAppleEventManager SharedAppleEventManager { get; } = new NSAppleEventManager();
         public NSAppleEventDescriptor CurrentAppleEvent { get; internal set; }
-        public NSAppleEventDescriptor CurrentReplyAppleEvent { get; internal set; }
         public void SetEventHandler(NSObject handler, Selector handleEventSelector, AEEventClass eventClass, AEEventID eventID) { lock (_handlers) _handlers[(eventClass, eventID)] = (handler, handleEventSelector); }
-        public void RemoveEventHandler(AEEventClass eventClass, AEEventID eventID) { lock (_handlers) _handlers.Remove((eventClass, eventID)); }
         /// <summary>Hands an event to the handler set for its class and id, as the system would; false when none is set.</summary>
         public bool DispatchRawAppleEvent(NSAppleEventDescriptor theEvent, AEEventClass eventClass, AEEventID eventID)
         {

@@ -14,7 +14,6 @@ namespace Foundation
         internal NSArray(IEnumerable<NSObject> items) { Items.AddRange(items); }
         public static NSArray FromObjects(params object[] items) => new NSArray(items.Select(FromObject));
         public static NSArray FromNSObjects(params NSObject[] items) => new NSArray(items);
-        public static NSArray FromStrings(params string[] items) => new NSArray(items.Select(s => (NSObject)new NSString(s)));
         public static NSArray FromArray<T>(T[] items) where T : NSObject => new NSArray(items);
         public static T[] ArrayFromHandle<T>(IntPtr handle) where T : NSObject => (Runtime.GetNSObject(handle) as NSArray)?.Items.OfType<T>().ToArray();
         public nuint Count => (nuint)Items.Count;

@@ -17,7 +17,6 @@ namespace Foundation
         internal string Value { get; set; }
         internal NSStringAttributes Attributes { get; set; }
         public nint Length => Value.Length;
-        public virtual NSString MutableString => new NSString(Value);
         public CGSize Size => NSStringDrawing.Measure(Value, Attributes?.Font);
         public CGRect BoundingRectWithSize(CGSize size, NSStringDrawingOptions options) => new CGRect(CGPoint.Empty, Size);
         public NSDictionary GetAttributes(nint location, out NSRange effectiveRange) { effectiveRange = new NSRange(0, Length); return Attributes.Dictionary; }

@@ -11,15 +11,10 @@ namespace Foundation
         readonly Dictionary<string, NSDictionary> _tables = new Dictionary<string, NSDictionary>();
         NSBundle(string path) { BundlePath = path; }
         public static NSBundle MainBundle { get; } = new NSBundle(AppContext.BaseDirectory.TrimEnd('/'));
-        public static NSBundle FromPath(string path) => Directory.Exists(path) ? new NSBundle(path) : null;
-        public static NSBundle FromIdentifier(string identifier) => identifier == MainBundle.BundleIdentifier ? MainBundle : null;
         public string BundlePath { get; }
         public string ResourcePath => System.IO.Path.Combine(BundlePath, "Resources");
-        public string ExecutablePath => Environment.ProcessPath;
         public string BuiltinPluginsPath => System.IO.Path.Combine(BundlePath, "PlugIns");
-        public string PrivateFrameworksPath => System.IO.Path.Combine(BundlePath, "Frameworks");
         public NSUrl BundleUrl => NSUrl.FromFilename(BundlePath);
-        public NSUrl ResourceUrl => NSUrl.FromFilename(ResourcePath);
         /// <summary>Info.plist in the resources folder when there is one, else the entry assembly's name and version.</summary>
         public NSDictionary InfoDictionary => _info ??= NSDictionary.FromFile(System.IO.Path.Combine(ResourcePath, "Info.plist")) ?? DefaultInfo();
         NSDictionary _info;
@@ -38,7 +33,6 @@ namespace Foundation
         public string PathForResource(string name, string ofType) => Existing(System.IO.Path.Combine(ResourcePath, string.IsNullOrEmpty(ofType) ? name : name + "." + ofType));
         public string PathForResource(string name, string ofType, string subpath) => Existing(System.IO.Path.Combine(ResourcePath, subpath ?? "", string.IsNullOrEmpty(ofType) ? name : name + "." + ofType));
         public string PathForImageResource(string name) => new[] { "", ".png", ".pdf", ".icns", ".jpg", ".tiff" }.Select(e => Existing(System.IO.Path.Combine(ResourcePath, name + e))).FirstOrDefault(p => p != null);
-        public NSUrl GetUrlForResource(string name, string fileExtension) => PathForResource(name, fileExtension) is { } p ? NSUrl.FromFilename(p) : null;
         static string Existing(string path) => File.Exists(path) || Directory.Exists(path) ? path : null;
         /// <summary>The string of key in the table (Localizable by default) of the first language folder that has the table; else value, or key when value is empty.</summary>
         public string GetLocalizedString(string key, string value, string table)
@@ -60,7 +54,6 @@ namespace Foundation
                 return _tables[table] = file == null ? null : NSDictionary.FromFile(file);
             }
         }
-        public string[] PreferredLocalizations => new[] { System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName };
         public bool Load() => true;
 
     }

@@ -20,7 +20,6 @@ namespace Foundation
         public static NSData FromStream(Stream stream) { var memory = new MemoryStream(); stream.CopyTo(memory); return new NSData(memory.ToArray()); }
         public nuint Length => (nuint)_bytes.Length;
         public byte[] ToArray() => (byte[])_bytes.Clone();
-        public Stream AsStream() => new MemoryStream(_bytes, false);
         public bool Save(string file, bool auxiliaryFile) { File.WriteAllBytes(file, _bytes); return true; }
         public bool Save(NSUrl url, bool auxiliaryFile) => Save(url.Path, auxiliaryFile);
         public IEnumerator<byte> GetEnumerator() => ((IEnumerable<byte>)_bytes).GetEnumerator();

@@ -15,7 +15,6 @@ namespace Foundation
         public NSDictionary(object key, object value) { Items[FromObject(key)] = FromObject(value); }
         internal NSDictionary(IEnumerable<KeyValuePair<NSObject, NSObject>> items) { foreach (var item in items) Items[item.Key] = item.Value; }
         public static NSDictionary FromFile(string path) => File.Exists(path) ? new NSDictionary(PropertyListReader.Read(path)) : null;
-        public static NSDictionary FromObjectAndKey(NSObject obj, NSObject key) => new NSDictionary(key, obj);
         public static NSDictionary FromObjectsAndKeys(object[] objects, object[] keys) { var d = new NSDictionary(); for (var i = 0; i < keys.Length; i++) d.Items[FromObject(keys[i])] = FromObject(objects[i]); return d; }
         public static NSDictionary FromObjectsAndKeys(NSObject[] objects, NSObject[] keys) => FromObjectsAndKeys((object[])objects, (object[])keys);
         public virtual NSObject this[NSObject key] { get => key != null && Items.TryGetValue(key, out var value) ? value : null; set => Items[key] = value; }

@@ -6,7 +6,6 @@ namespace Foundation
     public class NSDistributedNotificationCenter : NSNotificationCenter
     {
         public static new NSDistributedNotificationCenter DefaultCenter { get; } = new NSDistributedNotificationCenter();
-        public static NSDistributedNotificationCenter GetDefaultCenter() => DefaultCenter;
         public void PostNotificationName(string aName, string anObject, NSDictionary userInfo, bool deliverImmediately) => PostNotification(NSNotification.FromName(aName, anObject == null ? null : new NSString(anObject), userInfo));
         public void PostNotificationName(string aName, string anObject, NSDictionary userInfo) => PostNotificationName(aName, anObject, userInfo, false);
     }

@@ -15,7 +15,5 @@ namespace Foundation
         public virtual string LocalizedDescription => UserInfo?["NSLocalizedDescription"]?.ToString() ?? $"The operation couldn't be completed. ({Domain} error {Code}.)";
         public override string ToString() => LocalizedDescription;
         public virtual string HelpAnchor => UserInfo?["NSHelpAnchor"]?.ToString();
-        public virtual string LocalizedFailureReason => UserInfo?["NSLocalizedFailureReason"]?.ToString();
-        public virtual string LocalizedRecoverySuggestion => UserInfo?["NSLocalizedRecoverySuggestion"]?.ToString();
     }
 }

@@ -11,7 +11,6 @@ namespace Foundation
         public NSFileType? Type { get; set; }
         public nuint? PosixPermissions { get; set; }
         public bool? Immutable { get; set; }
-        public bool? ExtensionHidden { get; set; }
         public ulong? SystemNumber { get; set; }
         public ulong? SystemFileNumber { get; set; }
     }

@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Mac Foundation.NSFileManager, Foundation (macOS base framework): answers from this machine's file system.
 using System;
-using System.Linq;
 using System.IO;
 
 namespace Foundation
@@ -46,10 +45,7 @@ namespace Foundation
         public NSUrl GetContainerUrl(string securityApplicationGroupIdentifier) { var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Group Containers", securityApplicationGroupIdentifier); Directory.CreateDirectory(path); return NSUrl.FromFilename(path); }
         public NSDirectoryEnumerator GetEnumerator(string path) => new NSDirectoryEnumerator(path, NSDirectoryEnumerationOptions.None, null);
         public NSDirectoryEnumerator GetEnumerator(NSUrl url, NSString[] keys, NSDirectoryEnumerationOptions options, NSEnumerateErrorHandler handler) => new NSDirectoryEnumerator(url.Path, options, handler) { AsUrls = true };
-        public string[] GetDirectoryContent(string path, out NSError error) { error = null; return Directory.Exists(path) ? Directory.EnumerateFileSystemEntries(path).Select(System.IO.Path.GetFileName).ToArray() : new string[0]; }
-        public NSUrl[] GetUrls(NSSearchPathDirectory directory, NSSearchPathDomain domains) => NSSearchPath.GetDirectories(directory, domains, true).Select(NSUrl.FromFilename).ToArray();
         public string CurrentDirectory => Environment.CurrentDirectory;
-        public string GetSymbolicLinkDestination(string path, out NSError error) { error = null; return new FileInfo(path).LinkTarget; }
         public bool Move(string srcPath, string dstPath, out NSError error)
         {
             error = null;

@@ -10,7 +10,6 @@ namespace Foundation
         public NSIndexPath(params nuint[] indexes) { _indexes = indexes; }
         public static NSIndexPath FromItemSection(nint item, nint section) => new NSIndexPath((nuint)section, (nuint)item);
         public static NSIndexPath Create(params nint[] indexes) => new NSIndexPath(indexes.Select(i => (nuint)i).ToArray());
-        public nint Section => (nint)_indexes[0];
         public nint Item => (nint)_indexes[1];
         public nint Length => _indexes.Length;
         public override bool Equals(NSObject obj) => obj is NSIndexPath other && other._indexes.SequenceEqual(_indexes);

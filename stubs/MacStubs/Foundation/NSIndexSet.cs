@@ -16,8 +16,6 @@ namespace Foundation
         public static NSIndexSet FromNSRange(NSRange range) { var s = new NSIndexSet(); for (var i = range.Location; i < range.Location + range.Length; i++) s._items.Add((nuint)i); return s; }
         public static NSIndexSet FromArray(nuint[] items) { var s = new NSIndexSet(); foreach (var i in items) s._items.Add(i); return s; }
         public nuint Count => (nuint)_items.Count;
-        public nuint FirstIndex => _items.Count == 0 ? nuint.MaxValue : _items.Min;
-        public nuint LastIndex => _items.Count == 0 ? nuint.MaxValue : _items.Max;
         public bool Contains(nuint index) => _items.Contains(index);
         public nuint[] ToArray() => _items.ToArray();
         public IEnumerator<nuint> GetEnumerator() => _items.GetEnumerator();

@@ -14,9 +14,7 @@ namespace Foundation
         public void Append(NSAttributedString attrString, params object[] attributes) => Append(attrString);
         public void AddAttribute(NSString attributeName, NSObject value, NSRange range) => Attributes.Dictionary[attributeName] = value;
         public void AddAttributes(NSStringAttributes attrs, NSRange range) { foreach (var kv in attrs.Dictionary) Attributes.Dictionary[kv.Key] = kv.Value; }
-        public void SetAttributes(NSStringAttributes attrs, NSRange range) => Attributes = attrs;
         public void RemoveAttribute(string name, NSRange range) => Attributes.Dictionary.Remove(new NSString(name));
-        public void BeginEditing() { }
         public void EndEditing() { }
         public void Replace(NSRange range, string newValue) => Value = Value.Remove((int)range.Location, (int)range.Length).Insert((int)range.Location, newValue ?? "");
 

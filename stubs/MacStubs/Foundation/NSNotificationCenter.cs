@@ -21,11 +21,9 @@ namespace Foundation
         public NSObject AddObserver(NSString aName, Action<NSNotification> notify) => AddObserver(aName, notify, null);
         public NSObject AddObserver(string aName, Action<NSNotification> notify, NSObject fromObject = null) => Add(new Observer { Name = aName, Handler = notify, Sender = fromObject });
         public void AddObserver(NSObject observer, Selector aSelector, NSString aName, NSObject anObject) => Add(new Observer { Name = aName, Target = observer, Sender = anObject, Handler = n => aSelector.TryInvoke(observer, n) });
-        public NSObject ObserveNotification(string name, Action<NSNotification> notify) => AddObserver(name, notify);
         Observer Add(Observer observer) { lock (_observers) _observers.Add(observer); return observer; }
         public void RemoveObserver(NSObject observer) { lock (_observers) _observers.RemoveAll(o => o == observer || o.Target == observer); }
         public void RemoveObserver(NSObject observer, NSString aName, NSObject anObject) { lock (_observers) _observers.RemoveAll(o => (o == observer || o.Target == observer) && (aName == null || o.Name == aName) && (anObject == null || o.Sender == anObject)); }
-        public void RemoveObservers(IEnumerable<NSObject> keys) { foreach (var key in keys) RemoveObserver(key); }
         public void PostNotification(NSNotification notification)
         {
             Observer[] observers;

@@ -15,22 +15,15 @@ namespace Foundation
         public NSNumber(nfloat value) : this((double)value, TypeCode.Double) { }
         internal NSNumber(double value, TypeCode kind) { _value = value; _kind = kind; }
         public static NSNumber FromBoolean(bool value) => new NSNumber(value);
-        public static NSNumber FromInt32(int value) => new NSNumber(value);
         public static NSNumber FromInt64(long value) => new NSNumber(value);
         public static NSNumber FromUInt64(ulong value) => new NSNumber(value, TypeCode.UInt64);
         public static NSNumber FromDouble(double value) => new NSNumber(value);
-        public static NSNumber FromFloat(float value) => new NSNumber(value);
-        public static NSNumber FromNFloat(nfloat value) => new NSNumber(value);
         public bool BoolValue => _value != 0;
         public int Int32Value => (int)_value;
         public long Int64Value => (long)_value;
         public uint UInt32Value => (uint)_value;
-        public ulong UInt64Value => (ulong)_value;
-        public nint NIntValue => (nint)_value;
-        public nuint NUIntValue => (nuint)_value;
         public double DoubleValue => _value;
         public float FloatValue => (float)_value;
-        public nfloat NFloatValue => (nfloat)_value;
         public string StringValue => ToString();
         public static implicit operator NSNumber(int value) => new NSNumber(value);
         public static implicit operator NSNumber(long value) => new NSNumber(value);
@@ -45,8 +38,5 @@ namespace Foundation
         public override int GetHashCode() => _value.GetHashCode();
         public override string ToString() => _kind == TypeCode.Boolean ? (_value != 0 ? "1" : "0") : _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public long LongValue => (long)_value;
-        public short Int16Value => (short)_value;
-        public ushort UInt16Value => (ushort)_value;
-        public byte ByteValue => (byte)_value;
     }
 }

@@ -25,10 +25,7 @@ namespace Foundation
         }
         internal static NSObject Lookup(IntPtr handle) => handle != IntPtr.Zero && Objects.TryGetValue(handle, out var weak) && weak.TryGetTarget(out var obj) ? obj : null;
         public virtual NativeHandle Handle { get => _handle; set => _handle = value; }
-        public virtual NativeHandle ClassHandle => _handle;
         public virtual string Description => ToString();
-        public virtual string DebugDescription => ToString();
-        public bool IsDirectBinding => true;
         public virtual Class Class => new Class(GetType());
         public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
         protected virtual void Dispose(bool disposing)
@@ -58,7 +55,6 @@ namespace Foundation
                 default: return new NSString(obj.ToString());
             }
         }
-        public virtual bool IsEqual(NSObject anObject) => Equals(anObject);
         public virtual bool Equals(NSObject obj) => base.Equals(obj);
         public override bool Equals(object obj) => obj is NSObject other && Equals(other);
         public override int GetHashCode() => base.GetHashCode();

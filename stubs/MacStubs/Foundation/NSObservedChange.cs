@@ -8,8 +8,6 @@ namespace Foundation
         public NSObservedChange(string key, NSKeyValueChange change) { Key = key; Change = change; }
         public string Key { get; }
         public NSKeyValueChange Change { get; }
-        public NSObject NewValue { get; set; }
-        public NSObject OldValue { get; set; }
 
     }
 }

@@ -10,7 +10,6 @@ namespace Foundation
         public NSPipe() { }
         public static NSPipe Create() => new NSPipe();
         public NSFileHandle ReadHandle => _read;
-        public NSFileHandle WriteHandle { get; } = new NSFileHandle();
         internal void Attach(Stream stream) => _read.Stream = stream;
     }
 }

@@ -12,7 +12,6 @@ namespace Foundation
         public NSSet(params NSObject[] objs) { _items = new HashSet<NSObject>(objs); }
         public nuint Count => (nuint)_items.Count;
         public bool Contains(NSObject obj) => _items.Contains(obj);
-        public NSObject AnyObject => _items.FirstOrDefault();
         public T[] ToArray<T>() where T : NSObject => _items.OfType<T>().ToArray();
         public IEnumerator<NSObject> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();

@@ -20,11 +20,8 @@ namespace Foundation
         public static string FromHandle(IntPtr handle) => Runtime.GetNSObject(handle)?.ToString();
         public static implicit operator string(NSString value) => value?._value;
         public static explicit operator NSString(string value) => value == null ? null : new NSString(value);
-        public NSString StringByAppendingPathComponent(string component) => new NSString(Path.Combine(_value, component));
-        public NSString ExpandTildeInPath() => new NSString(_value.StartsWith("~") ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + _value.Substring(1) : _value);
         public string PathExtension => Path.GetExtension(_value).TrimStart('.');
         public string LastPathComponent => Path.GetFileName(_value.TrimEnd('/'));
-        public NSData Encode(NSStringEncoding encoding, bool allowLossyConversion = false) => NSData.FromString(_value);
         public int CompareTo(NSString other) => string.CompareOrdinal(_value, other?._value);
         public override bool Equals(NSObject obj) => obj is NSString other && other._value == _value;
         public override int GetHashCode() => _value.GetHashCode();

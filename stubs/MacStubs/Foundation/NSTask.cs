@@ -14,7 +14,6 @@ namespace Foundation
         public NSDictionary Environment { get; set; }
         public NSObject StandardOutput { get; set; }
         public NSObject StandardError { get; set; }
-        public NSObject StandardInput { get; set; }
         public static NSTask LaunchFromPath(string path, string[] arguments) { var task = new NSTask { LaunchPath = path, Arguments = arguments }; task.Launch(); return task; }
         public void Launch()
         {

@@ -18,7 +18,6 @@ namespace Foundation
         public static NSThread MainThread => MainThreadQueue.HasMainThread ? _main : Current;
         internal static void SetMain() => _main = Current;
         public string Name { get => _thread.Name; set { } }
-        public static void SleepFor(double seconds) => Thread.Sleep(TimeSpan.FromSeconds(seconds));
 
     }
 }

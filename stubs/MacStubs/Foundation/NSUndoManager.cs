@@ -6,6 +6,5 @@ namespace Foundation
     public class NSUndoManager : NSObject
     {
         public NSUndoManager() { }
-        public virtual void RemoveAllActions() { }
     }
 }

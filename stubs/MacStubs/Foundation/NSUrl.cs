@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Mac Foundation.NSUrl, Foundation (macOS base framework): wraps System.Uri; resource values come from this machine's file system.
 using System;
-using System.Linq;
 using System.IO;
 
 namespace Foundation
@@ -25,10 +24,8 @@ namespace Foundation
         public NSUrl(string path, bool isDir) { _uri = new Uri(System.IO.Path.GetFullPath(path) + (isDir && !path.EndsWith("/") ? "/" : "")); }
         NSUrl(Uri uri) { _uri = uri; }
         public static NSUrl FromFilename(string path) => path == null ? null : new NSUrl(path, Directory.Exists(path));
-        public static NSUrl CreateFileUrl(string path, bool isDir, NSUrl relativeToUrl) => new NSUrl(path, isDir);
         public static NSUrl FromString(string urlString) => Uri.TryCreate(urlString, UriKind.Absolute, out var uri) ? new NSUrl(uri) : null;
         public string AbsoluteString => _uri.IsAbsoluteUri ? _uri.AbsoluteUri : _uri.OriginalString;
-        public NSUrl AbsoluteUrl => this;
         public string Path => _uri.IsAbsoluteUri ? (_uri.IsFile ? _uri.LocalPath.TrimEnd('/') is var p && p.Length > 0 ? p : "/" : Uri.UnescapeDataString(_uri.AbsolutePath)) : _uri.OriginalString;
         public string RelativePath => Path;
         public string Scheme => _uri.IsAbsoluteUri ? _uri.Scheme : null;
@@ -36,13 +33,9 @@ namespace Foundation
         public string Query => _uri.IsAbsoluteUri && _uri.Query.Length > 0 ? _uri.Query.Substring(1) : null;
         public string Fragment => _uri.IsAbsoluteUri && _uri.Fragment.Length > 0 ? _uri.Fragment.Substring(1) : null;
         public bool IsFileUrl => _uri.IsAbsoluteUri && _uri.IsFile;
-        public NSUrl FilePathUrl => this;
         public string PathExtension => System.IO.Path.GetExtension(Path ?? "").TrimStart('.');
         public string LastPathComponent => System.IO.Path.GetFileName(Path?.TrimEnd('/') ?? "");
-        public string[] PathComponents => (Path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries).Prepend("/").ToArray();
-        public NSUrl RemoveLastPathComponent() => FromFilename(System.IO.Path.GetDirectoryName(Path) ?? "/");
         public NSUrl Append(string component, bool isDirectory) => IsFileUrl ? new NSUrl(System.IO.Path.Combine(Path, component), isDirectory) : new NSUrl(new Uri(_uri, component));
-        public NSUrl AppendPathExtension(string extension) => FromFilename(Path + "." + extension);
         public bool TryGetResource(NSString key, out NSObject value, out NSError error) { error = null; value = ResourceValue(key); return true; }
         public bool TryGetResource(NSString key, out NSObject value) => TryGetResource(key, out value, out _);
         public bool SetResource(NSString key, NSObject value, out NSError error) { error = null; return true; }

@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Mac Foundation.NSUserNotification, Foundation (macOS base framework).
 using System;
-using AppKit;
 
 namespace Foundation
 {
@@ -16,8 +15,6 @@ namespace Foundation
         public NSDictionary UserInfo { get; set; }
         public bool HasActionButton { get; set; }
         public string ActionButtonTitle { get; set; }
-        public string OtherButtonTitle { get; set; }
-        public NSImage ContentImage { get; set; }
         public NSDate DeliveryDate { get; set; }
         public NSDate ActualDeliveryDate { get; internal set; }
         public bool Presented { get; internal set; }

@@ -19,7 +19,6 @@ namespace Foundation
             d?.DidDeliverNotification(this, notification);
             notification.Presented = d?.ShouldPresentNotification(this, notification) ?? false;
         }
-        public void ScheduleNotification(NSUserNotification notification) => DeliverNotification(notification);
         public void RemoveDeliveredNotification(NSUserNotification notification) { lock (_delivered) _delivered.Remove(notification); }
         public void RemoveAllDeliveredNotifications() { lock (_delivered) _delivered.Clear(); }
         /// <summary>What a click on the notification does: tells the delegate.</summary>

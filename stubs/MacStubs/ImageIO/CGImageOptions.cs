@@ -5,7 +5,5 @@ namespace ImageIO
 {
     public class CGImageOptions
     {
-        public bool ShouldCache { get; set; }
-        public bool ShouldAllowFloat { get; set; }
     }
 }

@@ -12,9 +12,6 @@ namespace ImageIO
         readonly string _path;
         CGImageSource(string path) { _path = path; }
         public static CGImageSource FromUrl(NSUrl url) => url?.Path != null && File.Exists(url.Path) ? new CGImageSource(url.Path) : null;
-        public nint ImageCount => 1;
-        public string TypeIdentifier => MobileCoreServices.UTType.CreatePreferredIdentifier(MobileCoreServices.UTType.TagClassFilenameExtension, Path.GetExtension(_path).TrimStart('.'), null);
-        public CGImage CreateImage(int index, CGImageOptions options) => new CGImage(Size().Width, Size().Height);
         /// <summary>A thumbnail of the image's size scaled down to MaxPixelSize.</summary>
         public CGImage CreateThumbnail(int imageIndex, CGImageThumbnailOptions options)
         {

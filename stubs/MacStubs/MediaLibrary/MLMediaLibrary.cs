@@ -8,7 +8,6 @@ namespace MediaLibrary
     {
         public static readonly NSString MediaLoadSourceTypesKey = new NSString("MLMediaLoadSourceTypesKey");
         public static readonly NSString MediaLoadIncludeSourcesKey = new NSString("MLMediaLoadIncludeSourcesKey");
-        public static readonly NSString MediaLoadExcludeSourcesKey = new NSString("MLMediaLoadExcludeSourcesKey");
         public MLMediaLibrary(NSDictionary options) { Options = options; }
         internal NSDictionary Options { get; }
         public virtual NSDictionary<NSString, MLMediaSource> MediaSources { get; } = new NSDictionary<NSString, MLMediaSource>();

@@ -9,7 +9,6 @@ namespace MobileCoreServices
     public static class UTType
     {
         public static readonly NSString TagClassFilenameExtension = new NSString("public.filename-extension");
-        public static readonly NSString TagClassMIMEType = new NSString("public.mime-type");
         public static readonly NSString Image = new NSString("public.image");
         public static readonly NSString Movie = new NSString("public.movie");
         public static readonly NSString Item = new NSString("public.item");

@@ -34,7 +34,6 @@ namespace Security
         public static SecStatusCode Update(SecRecord query, SecRecord attributesToUpdate) { lock (Lock) { var items = Load(); if (!items.ContainsKey(Key(query))) return SecStatusCode.ItemNotFound; items[Key(query)] = Convert.ToBase64String(attributesToUpdate.ValueData?.ToArray() ?? new byte[0]); Save(items); return SecStatusCode.Success; } }
         public static NSData QueryAsData(SecRecord query) => QueryAsData(query, out _);
         public static NSData QueryAsData(SecRecord query, out SecStatusCode result) { lock (Lock) { var found = Load().TryGetValue(Key(query), out var v); result = found ? SecStatusCode.Success : SecStatusCode.ItemNotFound; return found ? NSData.FromArray(Convert.FromBase64String(v)) : null; } }
-        public static SecRecord QueryAsRecord(SecRecord query, out SecStatusCode result) { var data = QueryAsData(query, out result); return data == null ? null : new SecRecord(query.Kind) { Service = query.Service, Account = query.Account, ValueData = data }; }
 
     }
 }

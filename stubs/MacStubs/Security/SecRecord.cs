@@ -12,10 +12,8 @@ namespace Security
         public string Account { get; set; }
         public string Label { get; set; }
         public string Description { get; set; }
-        public string AccessGroup { get; set; }
         public NSData ValueData { get; set; }
         public NSData Generic { get; set; }
         public SecAccessible Accessible { get; set; }
-        public bool? Synchronizable { get; set; }
     }
 }

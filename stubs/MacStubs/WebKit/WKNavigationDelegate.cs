@@ -10,7 +10,5 @@ namespace WebKit
         public virtual void DidStartProvisionalNavigation(WKWebView webView, WKNavigation navigation) { }
         public virtual void DidCommitNavigation(WKWebView webView, WKNavigation navigation) { }
         public virtual void DidFinishNavigation(WKWebView webView, WKNavigation navigation) { }
-        public virtual void DidFailNavigation(WKWebView webView, WKNavigation navigation, NSError error) { }
-        public virtual void DidFailProvisionalNavigation(WKWebView webView, WKNavigation navigation, NSError error) { }
     }
 }

@@ -29,9 +29,7 @@ namespace WebKit
             return navigation;
         }
         public virtual WKNavigation LoadHtmlString(string htmlString, NSUrl baseUrl) => LoadRequest(new NSUrlRequest(baseUrl ?? new NSUrl("about:blank")));
-        public virtual WKNavigation LoadFileUrl(NSUrl url, NSUrl readAccessUrl) => LoadRequest(new NSUrlRequest(url));
         public virtual WKNavigation Reload() => Url == null ? null : LoadRequest(new NSUrlRequest(Url));
         public virtual void StopLoading() => IsLoading = false;
-        public virtual void EvaluateJavaScript(string javascript, WKJavascriptEvaluationResult completionHandler) => completionHandler?.Invoke(null, null);
     }
 }

@@ -8,6 +8,5 @@ namespace WebKit
     {
         public WKWebViewConfiguration() { }
         public virtual WKPreferences Preferences { get; set; } = new WKPreferences();
-        public virtual WKWebsiteDataStore WebsiteDataStore { get; set; } = WKWebsiteDataStore.DefaultDataStore;
     }
 }

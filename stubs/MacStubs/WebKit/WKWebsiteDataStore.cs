@@ -6,7 +6,5 @@ namespace WebKit
 {
     public class WKWebsiteDataStore : NSObject
     {
-        public static WKWebsiteDataStore DefaultDataStore { get; } = new WKWebsiteDataStore();
-        public static WKWebsiteDataStore NonPersistentDataStore => new WKWebsiteDataStore();
     }
 }

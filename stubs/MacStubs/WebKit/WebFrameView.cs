@@ -8,6 +8,5 @@ namespace WebKit
     {
         internal WebFrameView(WebView webView) { DocumentView = new NSView(); var scroll = new NSScrollView { DocumentView = DocumentView }; AddSubview(scroll); }
         public virtual NSView DocumentView { get; }
-        public virtual bool AllowsScrolling { get; set; } = true;
     }
 }

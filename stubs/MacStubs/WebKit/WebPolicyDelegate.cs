@@ -8,6 +8,5 @@ namespace WebKit
     {
         public virtual void DecidePolicyForNavigation(WebView webView, NSDictionary actionInformation, NSUrlRequest request, WebFrame frame, NSObject decisionToken) => WebView.DecideUse(decisionToken);
         public virtual void DecidePolicyForNewWindow(WebView webView, NSDictionary actionInformation, NSUrlRequest request, string newFrameName, NSObject decisionToken) => WebView.DecideIgnore(decisionToken);
-        public virtual void DecidePolicyForMimeType(WebView webView, string mimeType, NSUrlRequest request, WebFrame frame, NSObject decisionToken) => WebView.DecideUse(decisionToken);
     }
 }

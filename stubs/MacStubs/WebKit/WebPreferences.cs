@@ -7,7 +7,5 @@ namespace WebKit
     public class WebPreferences : NSObject
     {
         public virtual bool JavaScriptEnabled { get; set; } = true;
-        public virtual bool PlugInsEnabled { get; set; }
-        public virtual bool JavaScriptCanOpenWindowsAutomatically { get; set; }
     }
 }

@@ -10,6 +10,5 @@ namespace WebKit
         readonly Dictionary<string, NSObject> _values = new Dictionary<string, NSObject>();
         public override void SetValueForKey(NSObject value, NSString key) => _values[key] = value;
         public override NSObject ValueForKey(NSString key) => _values.TryGetValue(key, out var v) ? v : null;
-        public virtual NSObject EvaluateWebScript(string script) => null;
     }
 }

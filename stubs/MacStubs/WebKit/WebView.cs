@@ -23,11 +23,7 @@ namespace WebKit
         public virtual bool DrawsBackground { get; set; } = true;
         public virtual bool IsLoading { get; internal set; }
         public virtual WebPolicyDelegate PolicyDelegate { get; set; }
-        public virtual NSObject FrameLoadDelegate { get; set; }
-        public virtual NSObject UIDelegate { get; set; }
-        public virtual NSObject ResourceLoadDelegate { get; set; }
         public virtual WebPreferences Preferences { get; set; } = new WebPreferences();
-        public virtual bool ShouldUpdateWhileOffscreen { get; set; }
         public event EventHandler<WebFrameEventArgs> StartedProvisionalLoad;
         public event EventHandler<WebFrameEventArgs> CommitedLoad;
         public event EventHandler<WebFrameEventArgs> FinishedLoad;
@@ -36,12 +32,8 @@ namespace WebKit
         public event EventHandler<WebFrameTitleEventArgs> ReceivedTitle;
         public static void DecideUse(NSObject decisionToken) { if (decisionToken is WebPolicyDecision d) d.Use = true; }
         public static void DecideIgnore(NSObject decisionToken) { if (decisionToken is WebPolicyDecision d) d.Use = false; }
-        public static void DecideDownload(NSObject decisionToken) => DecideIgnore(decisionToken);
         public virtual void StopLoading(NSObject sender) => IsLoading = false;
         public virtual void Reload(NSObject sender) { if (MainFrameUrl != null) MainFrame.LoadRequest(new NSUrlRequest(new NSUrl(MainFrameUrl))); }
-        public virtual bool GoBack() => false;
-        public virtual bool CanGoBack() => false;
-        public virtual string StringByEvaluatingJavaScriptFromString(string script) => "";
         internal void Load(WebFrame frame, NSUrlRequest request)
         {
             var decision = new WebPolicyDecision();
