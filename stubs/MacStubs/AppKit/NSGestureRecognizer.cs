@@ -17,5 +17,6 @@ namespace AppKit
         public virtual bool Enabled { get; set; } = true;
         public virtual NSGestureRecognizerState State { get; set; }
         /// <summary>What the gesture does when it is recognised: the handler, then the action on the target.</summary>
+        public virtual void Recognize() { if (!Enabled) return; State = NSGestureRecognizerState.Ended; _handler?.Invoke(); Action?.TryInvoke(Target, this); }
     }
 }

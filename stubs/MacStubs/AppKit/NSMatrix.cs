@@ -24,8 +24,10 @@ namespace AppKit
         public virtual NSCell CellAtRowColumn(nint row, nint column) => _cells.ElementAtOrDefault((int)(row * Columns + column));
         public virtual nint SelectedRow => Columns == 0 ? -1 : _cells.FindIndex(c => c.State == NSCellStateValue.On) is var i && i >= 0 ? i / Columns : -1;
         public virtual nint SelectedColumn => Columns == 0 ? -1 : _cells.FindIndex(c => c.State == NSCellStateValue.On) is var i && i >= 0 ? i % Columns : -1;
+        public virtual void SelectCell(nint row, nint column) { if (Mode == NSMatrixMode.Radio) foreach (var c in _cells) c.State = NSCellStateValue.Off; var cell = CellAtRowColumn(row, column); if (cell != null) cell.State = NSCellStateValue.On; }
         public NSCell this[nint row, nint column] => CellAtRowColumn(row, column);
         public virtual bool AutoRecalculatesCellSize { get; set; }
         /// <summary>What a click on a cell does: selects it, raises the cell's Activated, then sends the matrix's action.</summary>
+        public virtual void ClickCell(nint row, nint column) { SelectCell(row, column); (CellAtRowColumn(row, column) as NSButtonCell)?.RaiseActivated(); SendAction(Action, Target); }
     }
 }

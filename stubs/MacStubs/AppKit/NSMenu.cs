@@ -32,6 +32,7 @@ namespace AppKit
         public virtual CGSize Size => CGSize.Empty;
         public virtual void Update() { }
         public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => true;
+        public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
         public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
         public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSMenuDelegate; }

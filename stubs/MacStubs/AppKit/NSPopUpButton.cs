@@ -33,5 +33,6 @@ namespace AppKit
         public override string StringValue { get => TitleOfSelectedItem ?? ""; set => SelectItem(value); }
         public override string Title { get => TitleOfSelectedItem ?? ""; set => SelectItem(value); }
         /// <summary>What choosing an item does: selects it, runs the item's action, then the button's Activated and action.</summary>
+        public virtual void Choose(nint index) { SelectItem(index); SelectedItem?.PerformAction(); SendAction(Action, Target); }
     }
 }

@@ -20,5 +20,6 @@ namespace AppKit
         public virtual bool AllowsTickMarkValuesOnly { get; set; }
         public virtual NSTickMarkPosition TickMarkPosition { get; set; }
         public virtual bool IsVertical { get; set; }
+
     }
 }

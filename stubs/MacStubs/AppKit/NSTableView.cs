@@ -59,6 +59,7 @@ namespace AppKit
         public event EventHandler DoubleClick;
         public virtual Selector DoubleAction { get; set; }
         /// <summary>What a double click on a row does.</summary>
+        public virtual void PerformDoubleClick(nint row) { ClickedRow = row; DoubleClick?.Invoke(this, EventArgs.Empty); DoubleAction?.TryInvoke(Target, this); }
         public virtual bool AllowsMultipleSelection { get; set; }
         public virtual bool AllowsEmptySelection { get; set; } = true;
         public virtual bool AllowsColumnReordering { get; set; } = true;

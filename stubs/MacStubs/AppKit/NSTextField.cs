@@ -32,6 +32,7 @@ namespace AppKit
         public event EventHandler EditingBegan;
         public event EventHandler EditingEnded;
         /// <summary>What typing does: sets the text and raises Changed (and the delegate's Changed).</summary>
+        public virtual void TypeText(string text) { EditingBegan?.Invoke(this, EventArgs.Empty); StringValue = text; var n = NSNotification.FromName("NSControlTextDidChangeNotification", this); Changed?.Invoke(this, new NSNotificationEventArgs(n)); (Delegate as NSTextFieldDelegate)?.Changed(n); }
         public virtual void EndEditing() { var n = NSNotification.FromName("NSControlTextDidEndEditingNotification", this); EditingEnded?.Invoke(this, new NSNotificationEventArgs(n)); (Delegate as NSTextFieldDelegate)?.EditingEnded(n); }
     }
 }

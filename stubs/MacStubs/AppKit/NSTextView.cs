@@ -18,5 +18,6 @@ namespace AppKit
         public virtual NSObject Delegate { get; set; }
         public virtual NSTextViewLink LinkClicked { get; set; }
         /// <summary>What a click on a link does: asks LinkClicked.</summary>
+        public virtual bool ClickOnLink(NSObject link, nuint charIndex) => LinkClicked?.Invoke(this, link, charIndex) ?? false;
     }
 }

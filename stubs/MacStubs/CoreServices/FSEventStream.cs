@@ -47,6 +47,7 @@ namespace CoreServices
             }
         }
         /// <summary>Raises what gathered since the last batch.</summary>
+        public void FlushSync() => Flush();
         public void FlushAsync() => Flush();
         void Flush()
         {
