@@ -15,7 +15,6 @@ namespace AppKit
         public virtual bool Animates { get; set; } = true;
         public virtual NSAppearance Appearance { get; set; }
         public virtual bool Shown { get; private set; }
-        public virtual CGRect PositioningRect { get; set; }
         public virtual INSPopoverDelegate Delegate { get; set; }
         public event EventHandler WillShow;
         public event EventHandler DidShow;
@@ -26,14 +25,18 @@ namespace AppKit
             var n = NSNotification.FromName("NSPopoverWillShowNotification", this);
             WillShow?.Invoke(this, new NSNotificationEventArgs(n));
             _ = ContentViewController?.View;
+            ContentViewController?.ViewWillAppear();
             Shown = true;
+            ContentViewController?.ViewDidAppear();
             DidShow?.Invoke(this, new NSNotificationEventArgs(NSNotification.FromName("NSPopoverDidShowNotification", this)));
         }
         public virtual void Close()
         {
             if (!Shown) return;
             WillClose?.Invoke(this, new NSNotificationEventArgs(NSNotification.FromName("NSPopoverWillCloseNotification", this)));
+            ContentViewController?.ViewWillDisappear();
             Shown = false;
+            ContentViewController?.ViewDidDisappear();
             var n = NSNotification.FromName("NSPopoverDidCloseNotification", this);
             DidClose?.Invoke(this, new NSNotificationEventArgs(n));
             if (Delegate is NSObject d) new Selector("popoverDidClose:").TryInvoke(d, n);

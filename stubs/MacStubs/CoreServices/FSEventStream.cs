@@ -22,7 +22,6 @@ namespace CoreServices
         public event FSEventStreamEventsHandler Events;
         public void ScheduleWithRunLoop(CFRunLoop runLoop, NSString runLoopMode) { }
         public void ScheduleWithRunLoop(CFRunLoop runLoop) { }
-        public void SetDispatchQueue(DispatchQueue queue) { }
         public bool Start()
         {
             foreach (var path in PathsBeingWatched)
