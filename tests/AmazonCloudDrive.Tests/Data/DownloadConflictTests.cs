@@ -18,6 +18,16 @@ namespace AmazonCloudDrive.Tests.Data
         public void Dispose() => Directory.Delete(_folder, true);
 
         [Fact]
+        public void ANodeIsDownloadedUnderItsLocalNameInsideItsParentsFolder()
+        {
+            var mapper = new DownloadDestinationMapper(Serilog.Core.Logger.None);
+
+            var path = mapper.GetLocalPathForNode(_folder, new Node { Name = "2024/05 trip.jpg" });
+
+            Assert.Equal(Path.Combine(_folder, "2024:05 trip.jpg"), path);
+        }
+
+        [Fact]
         public void SiblingsWhoseNamesDifferOnlyInCaseGetNumberedNames()
         {
             var children = new[] { "a.jpg", "A.jpg", "a.jpg", "b.jpg" }.Select(n => new Node { Name = n }).ToList();
