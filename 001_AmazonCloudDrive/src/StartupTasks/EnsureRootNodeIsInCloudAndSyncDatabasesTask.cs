@@ -1,3 +1,5 @@
+using System.Linq;
+using System;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
