@@ -87,6 +87,7 @@ namespace AppKit
     public virtual void ViewWillMoveToWindow(NSWindow newWindow) { }
     public virtual void ViewDidMoveToWindow() { }
     public virtual bool Hidden { get; set; }
+    public virtual bool ClipsToBounds { get; set; }
     public virtual bool IsHiddenOrHasHiddenAncestor => Hidden || (Superview?.IsHiddenOrHasHiddenAncestor ?? false);
     public virtual nfloat AlphaValue { get; set; } = 1;
     public virtual bool WantsLayer { get => _wantsLayer; set { _wantsLayer = value; if (value && _layer == null) _layer = MakeBackingLayer(); } }
