@@ -138,6 +138,7 @@ namespace AppKit
     public virtual void AddTrackingArea(NSTrackingArea trackingArea) { if (trackingArea != null) _trackingAreas.Add(trackingArea); }
     public virtual void RemoveTrackingArea(NSTrackingArea trackingArea) => _trackingAreas.Remove(trackingArea);
     public virtual void AddCursorRect(CGRect aRect, NSCursor cursor) { }
+    public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) { }
     public virtual void ResetCursorRects() { }
     public virtual void DiscardCursorRects() { }
     public virtual CGPoint ConvertPointFromView(CGPoint aPoint, NSView aView) => aPoint;

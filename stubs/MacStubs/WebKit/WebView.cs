@@ -45,6 +45,10 @@ namespace WebKit
     public virtual NSObject ResourceLoadDelegate { get; set; }
     public virtual WebPreferences Preferences { get; set; } = new WebPreferences();
     public virtual bool ShouldUpdateWhileOffscreen { get; set; }
+    public virtual bool MaintainsBackForwardList { get; private set; } = true;
+    public virtual void SetMaintainsBackForwardList(bool flag) => MaintainsBackForwardList = flag;
+    public virtual WebScriptObject WindowScriptObject { get; } = new WebScriptObject();
+    public event EventHandler<WebFrameScriptObjectEventArgs> DidCreateJavaScriptContext;
     public event EventHandler<WebFrameEventArgs> StartedProvisionalLoad;
     public event EventHandler<WebFrameEventArgs> CommitedLoad;
     public event EventHandler<WebFrameEventArgs> FinishedLoad;
@@ -99,6 +103,7 @@ namespace WebKit
                 }
                 var title = System.Text.RegularExpressions.Regex.Match(html ?? "", "<title>(.*?)</title>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
                 MainFrameTitle = title;
+                DidCreateJavaScriptContext?.Invoke(this, new WebFrameScriptObjectEventArgs(frame, WindowScriptObject));
                 CommitedLoad?.Invoke(this, new WebFrameEventArgs(frame));
                 if (title.Length > 0) ReceivedTitle?.Invoke(this, new WebFrameTitleEventArgs(title, frame));
                 FinishedLoad?.Invoke(this, new WebFrameEventArgs(frame));
