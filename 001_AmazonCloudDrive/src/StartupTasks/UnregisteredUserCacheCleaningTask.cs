@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading.Tasks;
 
 namespace Amazon.CloudDrive.StartupTasks
@@ -11,7 +12,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
         public UnregisteredUserCacheCleaningTask(IAppInfo appInfo)
         {
-            Guard.NotNull(nameof(appInfo), appInfo);
+            Guard.NotNull(appInfo, nameof(appInfo));
 
             _refreshTokenFilePath = Path.Combine(appInfo.LocalStoragePath, "amzp-rt");
         }
