@@ -12,6 +12,7 @@ using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.MultipartUpload;
+using Amazon.CloudDrive.UI.Commands;
 using Amazon.CloudDrive.UI.Intents;
 
 namespace Amazon.CloudDrive.UI.DriveWindow
