@@ -67,9 +67,6 @@ namespace Amazon.CloudDrive.UI.Controls
         public float TextVerticalOffset { get; set; }
         public NSUnderlineStyle TextUnderlineStyle { get; set; } = NSUnderlineStyle.None;
 
-        /// <summary>How the image is drawn over the background.</summary>
-        public NSCompositingOperation CompositingOperation { get; set; } = NSCompositingOperation.SourceOver;
-
         /// <summary>Clips the image to a circle (avatars).</summary>
         public bool RoundImage { get; set; }
 
