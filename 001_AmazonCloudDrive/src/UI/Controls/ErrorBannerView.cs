@@ -42,7 +42,7 @@ namespace Amazon.CloudDrive.UI.Controls
         {
             // Danger color at the Transparency20 level, so the banner tints the view behind it
             // rather than covering it.
-            SetBackgroundColor (Theme.Colors.Danger.GetNSColor(Theme.Transparency20));
+            this.SetBackgroundColor (Theme.Colors.Danger.GetNSColor(Theme.Transparency20));
             // Off so the owner can place the banner with its own constraints.
             TranslatesAutoresizingMaskIntoConstraints = false;
             WantsLayer = true;

@@ -159,7 +159,7 @@ public class RestoreTabViewModel : TabScreenViewModel
             return false;
         }
         
-        App.AddBusinessMetric(BusinessMetrics.DownloadStart, EventTag: EventTag.NonMediaCheckbox.ToString(), PageName: PageName.Downloads.ToString(), eventLevel: LogEventLevel.Information);
+        App.AddBusinessMetric(BusinessMetrics.DownloadStart, eventTag: EventTag.NonMediaCheckbox.ToString(), pageName: PageName.Downloads.ToString(), level: LogEventLevel.Information);
 
         // Captured so we don't access dependency property on background thread
         var nodeId = cloudDownloadViewModel.CloudDrivePickerViewModel.SelectedNodeId;
@@ -197,7 +197,7 @@ public class RestoreTabViewModel : TabScreenViewModel
             return false;
         }
 
-        App.AddBusinessMetric(BusinessMetrics.AlbumDownloadStart, eventLevel: LogEventLevel.Information);
+        App.AddBusinessMetric(BusinessMetrics.AlbumDownloadStart, level: LogEventLevel.Information);
 
         // Captured so we don't access dependency property on background thread
         var albumNodeIds = cloudDownloadViewModel.AlbumPickerViewModel.SelectedAlbums.Select(amvm => amvm.AlbumMetadata.NodeId).ToArray();

@@ -32,7 +32,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup
         public override void ViewWillDraw()
         {
             base.ViewWillDraw();
-            App.AddHealthMetricWithPivot(HealthMetrics.CXSimplification.Screen, Screen.Backup, 1, logEventLevel: LogEventLevel.Information);
+            App.AddHealthMetricWithPivot(HealthMetrics.CXSimplification.Screen, Screen.Backup, 1, level: LogEventLevel.Information);
         }
 
         public void Initialize(BackupScreenViewModel viewModel)

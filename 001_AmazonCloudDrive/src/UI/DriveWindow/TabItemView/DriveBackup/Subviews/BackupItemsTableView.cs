@@ -268,7 +268,7 @@ public class BackupItemsTableView : NSTableView
             // SetContext, so the callback always matches the item it currently shows.
             cellView.SetContext(backupItem, () =>
             {
-                App.AddHealthMetric(HealthMetrics.CXSimplification.ClickSelectBackupItem, 1, logLevel: Serilog.Events.LogEventLevel.Information);
+                App.AddHealthMetric(HealthMetrics.CXSimplification.ClickSelectBackupItem, 1, level: Serilog.Events.LogEventLevel.Information);
                 _backupItemsViewModel.SelectBackupCommand?.Execute(backupItem);
             }, _backupItemsViewModel.GlobalBackupTransferState, UIExtensions.BackgroundColor);
 
