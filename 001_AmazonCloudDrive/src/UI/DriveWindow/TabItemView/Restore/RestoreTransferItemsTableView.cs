@@ -186,7 +186,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
                         {
                             var view = (IconWithLabelTableCell)cellView;
                             view.StringValue = item.FriendlyName;
-                            view.Icon = item.GetIconForItem();
+                            view.Icon = UIExtensions.GetIconForItem(item);
                             view.TextColor = UIExtensions.PrimaryTextColor;
                             view.ToolTip = item.FullPath;
                             return view;

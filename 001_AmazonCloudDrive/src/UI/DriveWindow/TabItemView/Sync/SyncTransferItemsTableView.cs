@@ -134,7 +134,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                             }
                             iconWithLabelTableCell.StringValue = item.FriendlyName;
                             iconWithLabelTableCell.ToolTip = item.FullPath;
-                            iconWithLabelTableCell.Icon = item.GetIconForItem();
+                            iconWithLabelTableCell.Icon = UIExtensions.GetIconForItem(item);
                             iconWithLabelTableCell.TextColor = UIExtensions.PrimaryTextColor;
                             return iconWithLabelTableCell;
                         }
