@@ -22,6 +22,11 @@ namespace Amazon.CloudDrive
         [JsonProperty]
         string DeviceSourceId { get; set; }
         /// <summary>
+        /// The service stage the account calls go to; null means production.
+        /// </summary>
+        [JsonProperty]
+        string ServiceEnvironment { get; set; }
+        /// <summary>
         /// Kept for stored settings; the sync folder path should be read through IAppSyncFolder.
         /// </summary>
         [Obsolete("Use IAppSyncFolder.Path instead of directly calling the customer setting.")]

@@ -17,6 +17,10 @@ namespace Amazon.CloudDrive
         List<string> InvalidFileNames { get; }
         ILocalization Localization { get; }
         IDomainProvider DomainProvider { get; }
+        string DotNet { get; }
+        System.Version DotNetVersion { get; }
+        string OSUserName { get; }
+        string MachineName { get; }
     }
     
     /// <summary>

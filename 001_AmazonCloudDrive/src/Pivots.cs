@@ -83,8 +83,8 @@ namespace Amazon.CloudDrive
 
         public enum DownloadPicker
         {
-            Success,
-            Timeout,
+            FolderStatsDidNotTimeout,
+            FolderStatsDidTimeout,
         }
 
         [Dimension(MetricType.String)]
@@ -271,9 +271,9 @@ namespace Amazon.CloudDrive
         [Dimension(MetricType.String)]
         public enum FileSize
         {
-            Small,
-            Medium,
-            Large,
+            SizeZeroTo5Mb,
+            Size5To20Mb,
+            Size20MbPlus,
         }
 
         [Dimension(MetricType.String)]

@@ -172,6 +172,10 @@ namespace Amazon.CloudDrive.Diagnostics
         MultipartUploadsMediumCompletedTime,
         MultipartUploadsLargeCompletingTime,
         MultipartUploadsLargeCompletedTime,
+        MultipartUploadsCompletedTo5GB,
+        MultipartUploadsCompletedLargerThan5GiB,
+        MultipartUploadsCompletionMillisecondsTo5GB,
+        MultipartUploadsCompletionMillisecondsLargerThan5GiB,
         AddBackupFromContextMenu,
 
         // Bulk Download
@@ -207,6 +211,18 @@ namespace Amazon.CloudDrive.Diagnostics
         FolderAdded,
         FolderRemoved,
         NumOfFoldersAddedInFTUE,
+        UpgradeStorageWebView,
+
+        // Drive window
+        LaunchDriveWindow,
+        DragAndDropFilesCount,
+        BackedUpSuccessBytes,
+        NewItemSyncEnabled,
+        NewItemSyncDisabled,
+
+        // Sync deprecation banner
+        ViewImpression,
+        ViewDismissed,
 
         /// <summary>
         /// The last member, placed outside any feature group.

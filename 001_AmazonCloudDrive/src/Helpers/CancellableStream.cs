@@ -30,6 +30,14 @@ namespace Amazon.CloudDrive.Helpers
             _disposed = false;
         }
 
+        /// <summary>
+        /// Follows the given token through a linked source that the stream owns.
+        /// </summary>
+        public CancellableStream(Stream innerStream, CancellationToken cancellationToken, bool disposeStream = false)
+            : this(innerStream, CancellationTokenSource.CreateLinkedTokenSource(cancellationToken), disposeStream)
+        {
+        }
+
         public IObservable<Unit> OnCancel
         {
             get

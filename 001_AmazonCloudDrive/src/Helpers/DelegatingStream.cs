@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.Helpers
 			_disposeStream = disposeStream;
 		}
 
-		protected Stream InnerStream { get; }
+		public Stream InnerStream { get; }
 
 		/// <summary>
 		/// The file name of the inner stream, or its type name when it is no file.

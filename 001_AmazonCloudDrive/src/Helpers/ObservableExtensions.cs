@@ -302,6 +302,26 @@ namespace Amazon.CloudDrive.Helpers
 						.SelectMany(o => o.Take(1)));
 		}
 
+		/// <summary>
+		/// Subscribes again after an error that retryOnError accepts, at most retryCount times,
+		/// waiting strategy(n) before the n-th new try. Other errors, and the error after the last
+		/// try, go on to the subscriber.
+		/// </summary>
+		public static IObservable<TSource> RetryWithBackoffStrategy<TSource>([NotNull] this IObservable<TSource> source, int retryCount,
+			[NotNull] Func<int, TimeSpan> strategy, [NotNull] Func<Exception, bool> retryOnError, IScheduler scheduler = null)
+		{
+			if (source == null) throw new ArgumentNullException(nameof(source));
+			if (strategy == null) throw new ArgumentNullException(nameof(strategy));
+			if (retryOnError == null) throw new ArgumentNullException(nameof(retryOnError));
+			scheduler = scheduler ?? Scheduler.Default;
+
+			IObservable<TSource> Attempt(int attempt) =>
+				(attempt == 0 ? source : source.DelaySubscription(strategy(attempt), scheduler))
+				.Catch<TSource, Exception>(e => attempt < retryCount && retryOnError(e) ? Attempt(attempt + 1) : Observable.Throw<TSource>(e));
+
+			return Observable.Defer(() => Attempt(0));
+		}
+
 		public static IDisposable SubscribeOnError<TSource>([NotNull] this IObservable<TSource> source, [NotNull] Action<Exception> onError)
 		{
 			if (source == null)

@@ -162,7 +162,7 @@ namespace Amazon.CloudDrive.Infrastructure
                     // cancelled on a read stall or when throughput stays below the minimum rate
                     // for the allowed number of consecutive slow intervals, and this surfaces as
                     // ObservableStreamTimeoutException.
-                    using var inputStream = new CancellableStream(s, default, true);
+                    using var inputStream = new CancellableStream(s, null, true);
                     using (inputStream.SlidingReadTimeout(TimeSpan.FromSeconds(_appSettings.CloudDriveServiceDownloadTimeoutInSeconds), _appSettings.CloudDriveServiceDownloadMinTransferBytesPerSecond, _appSettings.MaxConsecutiveSlowDownloadEvents,
                         DownloadTimeout))
                     {

@@ -82,6 +82,18 @@ namespace Amazon.CloudDrive.Infrastructure
             }
         }
 
+        public string ServiceEnvironment
+        {
+            get => _db.AutoGet<string>(null);
+            set
+            {
+                if (ServiceEnvironment != value)
+                {
+                    _db.AutoSet(value);
+                }
+            }
+        }
+
         public string SyncPath
         {
             get

@@ -2,6 +2,7 @@ namespace Amazon.CloudDrive.Infrastructure
 {
     using System;
     using System.Collections.Generic;
+    using System.Threading.Tasks;
     using Helpers;
 
     /// <summary>
@@ -48,6 +49,17 @@ namespace Amazon.CloudDrive.Infrastructure
         public string GetMarketplaceId()
         {
             return MarketplaceIds.TryGetValue(_localization.CustomerRegion ?? Localization.DefaultRegion, out var id) ? id : MarketplaceIds[Localization.DefaultRegion];
+        }
+
+        /// <summary>
+        /// The cloud service URL of a data environment for PATH: the account data on
+        /// drive.example/drive/v1/account, a non-production service environment as the host's first label.
+        /// </summary>
+        public Task<string> GetHostName(string path, Amazon.Auth.Map.DataEnvironment dataEnvironment, string serviceEnvironment)
+        {
+            var host = string.IsNullOrEmpty(serviceEnvironment) ? "drive.example" : serviceEnvironment.ToLowerInvariant() + ".drive.example";
+            var url = $"https://{host}/drive/v1/{dataEnvironment.ToString().ToLowerInvariant()}";
+            return Task.FromResult(string.IsNullOrEmpty(path) ? url : url + "/" + path.TrimStart('/'));
         }
 
         /// <summary>

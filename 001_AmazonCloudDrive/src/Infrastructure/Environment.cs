@@ -36,6 +36,20 @@ namespace Amazon.CloudDrive.Infrastructure
 
         public static string MachineName => System.Environment.MachineName;
 
+        string IEnvironment.MachineName => MachineName;
+
+        /// <summary>
+        /// The name and version of the running .NET, e.g. for the feedback form and the log header.
+        /// </summary>
+        public string DotNet => System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription;
+
+        /// <summary>
+        /// The version of the running .NET (the support check compares it).
+        /// </summary>
+        public Version DotNetVersion => System.Environment.Version;
+
+        public string OSUserName => System.Environment.UserName;
+
         public ILocalization Localization { get; }
 
         public IDomainProvider DomainProvider { get; }

@@ -23,7 +23,7 @@ namespace Amazon.CloudDrive.Services
 
         protected IHttpClient Client { get; }
 
-        protected HttpRequestMessage CreateRequest(HttpMethod method, string url, AmazonHttpRequestProperties properties = null)
+        public static HttpRequestMessage CreateRequest(HttpMethod method, string url, AmazonHttpRequestProperties properties = null)
         {
             var request = new HttpRequestMessage(method, url);
             (properties ?? new AmazonHttpRequestProperties()).CopyTo(request.Properties);

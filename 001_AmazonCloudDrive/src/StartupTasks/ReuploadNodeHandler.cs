@@ -84,7 +84,7 @@ namespace Amazon.CloudDrive.StartupTasks
 
                 // The leading % makes this a suffix match, so it can return records whose file
                 // name merely ends with nodeName; the exact file-name filter below removes those.
-                var folderNodes = _uploadDatabase.GetUploadsByPartialPath(path: $"%{nodeName}");
+                var folderNodes = _uploadDatabase.GetUploadsByPartialPath(partialPath: $"%{nodeName}");
                 foreach (var record in folderNodes.Where(rec => Path.GetFileName(rec.Path) == nodeName))
                 {
                     var fso = new ManualUploadFileSystemObject(record);

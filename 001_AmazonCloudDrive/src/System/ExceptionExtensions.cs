@@ -17,6 +17,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Services.MultipartUpload;
 using JetBrains.Annotations;
 using Serilog.Events;
 using SQLite;
@@ -156,7 +157,7 @@ namespace System
         /// <summary>
         /// Maps a string error type to a TransferError. This may be a CDS codified name or a native exception.
         /// </summary>
-        public static bool TryParseErrorType([JetBrains.Annotations.CanBeNull] string errorType, out TransferError error)
+        public static bool TryParseErrorType([JetBrains.Annotations.CanBeNull] this string errorType, out TransferError error)
         {
             // On a false return, error is left as None. Callers should rely on the return value,
             // not on error.

@@ -48,5 +48,24 @@ namespace System
             if (s == null) throw new ArgumentNullException(nameof(s));
             return Convert.ToHexString(Security.Cryptography.MD5.HashData(Text.Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
         }
+
+        /// <summary>
+        /// The bytes of a hex text, e.g. an MD5 for the Content-MD5 header.
+        /// </summary>
+        public static byte[] ToByteArray(this String hex)
+        {
+            if (hex == null) throw new ArgumentNullException(nameof(hex));
+            return Convert.FromHexString(hex);
+        }
+
+        /// <summary>
+        /// Whether the file name has a photo extension the service supports.
+        /// </summary>
+        public static bool IsImageType(this String fileName) => Amazon.CloudDrive.Helpers.SupportedContentTypes.SupportedMimeMapping.IsImageType(fileName);
+
+        /// <summary>
+        /// Whether the file name has a video extension the service supports.
+        /// </summary>
+        public static bool IsVideoType(this String fileName) => Amazon.CloudDrive.Helpers.SupportedContentTypes.SupportedMimeMapping.IsVideoType(fileName);
     }
 }

@@ -6,5 +6,8 @@ namespace Amazon.Auth.Map
         string GetDomain();
 
         string GetMarketplaceId();
+
+        /// <summary>The service URL for PATH in a data environment of the given service stage.</summary>
+        System.Threading.Tasks.Task<string> GetHostName(string path, DataEnvironment dataEnvironment, string serviceEnvironment);
     }
 }

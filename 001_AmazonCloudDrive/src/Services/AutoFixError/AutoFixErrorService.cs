@@ -3,6 +3,7 @@ using System.Diagnostics;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
+using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.UpsellWindow;
 
 namespace Amazon.CloudDrive.Services.AutoFixError;

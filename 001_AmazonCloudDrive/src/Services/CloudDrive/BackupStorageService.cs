@@ -155,7 +155,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         {
             var schedule = _schedulesManager.GetScheduleRecordById(record.ScheduleId);
             // With no schedule, or a schedule with no filter, the default content filter decides.
-            var scheduleContentFilter = (ContentFilter?)(schedule?.ContentFilter) ?? ContentFilter.Default;
+            var scheduleContentFilter = (ContentFilter?)(schedule?.ContentFilter) ?? ContentFilter.Everything;
             if (!scheduleContentFilter.Matches(record))
             {
                 return new UploadResult() { Status = TransferStatus.Errored, Error = TransferError.FileTypeNotSupported };
@@ -204,7 +204,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                     // Status is chosen before the upload so that the exception handlers below can
                     // replace it.
                     var status = record.IsMultipartUpload(_appSettings.MultipartUploadMinSizeInBytes)
-                        ? TransferStatus.Multipart
+                        ? TransferStatus.MultipartUploadCompleting
                         : TransferStatus.Completed;
 
                     var error = TransferError.None;

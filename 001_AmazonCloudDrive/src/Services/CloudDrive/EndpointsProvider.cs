@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;

@@ -91,7 +91,7 @@ namespace Amazon.CloudDrive.Services.Settings
             var result = await _dialogService.ShowModalDialog(
                 Resources.Strings.clouddrive_desktop_stubupdater_notfound_title,
                 Resources.Strings.clouddrive_desktop_stubupdater_notfound_message,
-                closeOnMaskClick: false, hasCloseButton: false)
+                closeable: false)
             .ConfigureAwait(false);
 
             // Only the positive action opens the download page; any other result just closes the

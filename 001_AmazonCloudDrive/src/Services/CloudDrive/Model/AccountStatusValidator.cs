@@ -63,7 +63,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
                     App.AddHealthMetric(HealthMetrics.AccountStatus.Locked);
                     // Not cancellable, so the call only finishes after the user dismisses the
                     // prompt; the LOCKED status is still returned to the caller.
-                    await _dialogService.ShowModalPrompt(Strings.clouddrive_desktop_lockedaccount_title, Strings.clouddrive_desktop_lockedaccount_subtitle, Strings.clouddrive_desktop_preferences_okButton, isCancellable: false, icon: DialogIcon.Error).ConfigureAwait(false);
+                    await _dialogService.ShowModalPrompt(Strings.clouddrive_desktop_lockedaccount_title, Strings.clouddrive_desktop_lockedaccount_subtitle, Strings.clouddrive_desktop_preferences_okButton, closeable: false, icon: DialogIcon.Error).ConfigureAwait(false);
                     break;
                 case AccountInfoStatus.DELETE_IN_PROGRESS:
                     App.AddHealthMetric(HealthMetrics.AccountStatus.DeleteInProgress);
@@ -132,7 +132,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
 
         private async Task ShowUnsupportedStateDialog()
         {
-            await _dialogService.ShowModalPrompt(Strings.clouddrive_desktop_kill_message, Strings.clouddrive_desktop_crashfrequency_kill_message, Strings.clouddrive_desktop_preferences_okButton, isCancellable: false, icon: DialogIcon.Error).ConfigureAwait(false);
+            await _dialogService.ShowModalPrompt(Strings.clouddrive_desktop_kill_message, Strings.clouddrive_desktop_crashfrequency_kill_message, Strings.clouddrive_desktop_preferences_okButton, closeable: false, icon: DialogIcon.Error).ConfigureAwait(false);
         }
     }
 }

@@ -8,6 +8,7 @@ using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.Weblab;
@@ -314,7 +315,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
             {
                 _notificationCenter.ElapseTypes(NotificationType.OverQuota);
                 // The near-quota notice never pops up; it only sits in the notification center.
-                _notificationCenter.Publish(NotificationFactory.Create(NotificationType.NearQuota, showPopup: false));
+                _notificationCenter.Publish(NotificationFactory.Create(NotificationType.NearQuota, isNew: false));
 
                 if (_customerSettings.FtueVersion == Ftue.PersonalWelcome)
                 {
