@@ -791,6 +791,21 @@ namespace Amazon.CloudDrive
         }
 
         /// <summary>
+        /// Throws ArgumentNullException when one of the given arguments is null (the message tells
+        /// which, by its place).
+        /// </summary>
+        public static void NullGuard(params object[] arguments)
+        {
+            for (var i = 0; i < arguments.Length; i++)
+            {
+                if (arguments[i] == null)
+                {
+                    throw new ArgumentNullException($"argument {i + 1}", "[NullGuard] argument is null.");
+                }
+            }
+        }
+
+        /// <summary>
         /// Add a health metric with any number of pivots.
         /// </summary>
         /// <param name="counterName">The name of the counter</param>

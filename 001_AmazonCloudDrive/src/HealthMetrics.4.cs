@@ -245,9 +245,9 @@ public static partial class HealthMetrics
     [Predefined(Predefined.Item7, Predefined.Item3)]
     public enum Preferences
     {
-        [MinervaMetric("0nvt6izs", "s7pa/2/01330600", MetricType.Long)] ExcludeNewCloudFolders = 0,
+        [MinervaMetric("0nvt6izs", "s7pa/2/01330600", MetricType.Long)] NewItemSyncEnabled = 0,
 
-        [MinervaMetric("0nvt6izs", "s7pa/2/01330600", MetricType.Long)] SyncNewCloudFolders,
+        [MinervaMetric("0nvt6izs", "s7pa/2/01330600", MetricType.Long)] NewItemSyncDisabled,
     }
 
     [Predefined(Predefined.Item7, Predefined.Item3)]

@@ -362,11 +362,11 @@ namespace Amazon.CloudDrive
             /// The unit is in the member name. Values reported here are expected to be seconds.
             /// </summary>
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
-            ColdBootInSeconds,
+            ColdTime,
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
             ColdBootGetChangesInSeconds,
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
-            WarmBootInSeconds,
+            Time,
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
             WarmBootGetChangesInSeconds,
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]

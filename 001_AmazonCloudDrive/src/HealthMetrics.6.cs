@@ -40,7 +40,9 @@ public static partial class HealthMetrics
         [MinervaMetric("4e2dt2tl", "jzti/2/02330460", MetricType.Long)]
         ShouldNotShow,
         [MinervaMetric("4e2dt2tl", "jzti/2/02330460", MetricType.Long)]
-        HyperlinkClicked
+        HyperlinkClicked,
+        [MinervaMetric("4e2dt2tl", "jzti/2/02330460", MetricType.Long)]
+        Created
     }
 
     [Predefined(Predefined.Country, Predefined.Marketplace)]
@@ -259,7 +261,11 @@ public static partial class HealthMetrics
         [MinervaMetric("rzkc3bg4", "03ar/2/01330600", MetricType.Long)]
         Encountered,
         [MinervaMetric("rzkc3bg4", "03ar/2/01330600", MetricType.Long)]
-        AttemptedFix
+        AttemptedFix,
+        [MinervaMetric("rzkc3bg4", "03ar/2/01330600", MetricType.Long)]
+        RemovedSelf,
+        [MinervaMetric("rzkc3bg4", "03ar/2/01330600", MetricType.Long)]
+        ConflictingRecords
     }
 
     [Predefined(Predefined.Country, Predefined.Marketplace)]

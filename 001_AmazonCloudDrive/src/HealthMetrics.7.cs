@@ -21,37 +21,37 @@ public static partial class HealthMetrics
             "3svp/2/02330460",
             MetricType.Long,
             DimensionTypes = [typeof(Pivots.UploadReliabilityRetryIndex)])]
-        UploadSuccessInPeriodicTry,
+        Success,
         [MinervaMetric(
             "zr8z79va",
             "3svp/2/02330460",
             MetricType.Long,
             DimensionTypes = [typeof(Pivots.UploadReliabilityRetryIndex)])]
-        UploadSuccessInManualTry,
+        CompletedManualRetry,
         [MinervaMetric(
             "zr8z79va",
             "3svp/2/02330460",
             MetricType.Long,
             DimensionTypes = [typeof(Pivots.UploadReliabilityRetryIndex)])]
-        UploadSuccessInTotalTry,
+        CombinedSuccess,
         [MinervaMetric(
             "zr8z79va",
             "3svp/2/02330460",
             MetricType.Long,
             DimensionTypes = [typeof(Pivots.UploadReliabilityRetryIndex)])]
-        UploadFailInPeriodicTry,
+        Failure,
         [MinervaMetric(
             "zr8z79va",
             "3svp/2/02330460",
             MetricType.Long,
             DimensionTypes = [typeof(Pivots.UploadReliabilityRetryIndex)])]
-        UploadFailInManualTry,
+        FailedManualRetry,
         [MinervaMetric(
             "zr8z79va",
             "3svp/2/02330460",
             MetricType.Long,
             DimensionTypes = [typeof(Pivots.UploadReliabilityRetryIndex)])]
-        UploadFailInTotalTry,
+        CombinedFailure,
     }
 
     /// <summary>

@@ -505,7 +505,13 @@ namespace Amazon.CloudDrive
             BackupEdited,
 
             [MinervaMetric("e9zjfjwt", "251k/2/03330460", MetricType.Long)]
-            BackupCreatedUsingDragDrop
+            BackupCreatedUsingDragDrop,
+
+            [MinervaMetric("e9zjfjwt", "251k/2/03330460", MetricType.Long)]
+            SettingsSet,
+
+            [MinervaMetric("e9zjfjwt", "251k/2/03330460", MetricType.Long)]
+            SettingsChanged
         }
 
         /// <summary>

@@ -89,6 +89,14 @@ namespace Amazon.CloudDrive.Helpers
 		}
 
 		/// <summary>
+		/// The name the node gets on disk.
+		/// </summary>
+		public static string GetLocalName(this Amazon.CloudDrive.Services.CloudDrive.Model.Node node)
+		{
+			return node?.Name.GetLocalName();
+		}
+
+		/// <summary>
 		/// The name as the cloud keeps it: composed Unicode (the Mac file system hands out
 		/// decomposed names), with the Finder's ':' back to '/'.
 		/// </summary>

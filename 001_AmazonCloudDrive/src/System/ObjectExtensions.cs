@@ -16,6 +16,11 @@ namespace System
             return value;
         }
 
+        /// <summary>
+        /// The name the constructors of the windows' classes use for ThrowIfNull.
+        /// </summary>
+        public static T ArgNotNull<T>(this T value, string name) => ThrowIfNull(value, name);
+
         public static void ThrowArgumentNullExceptionIfNull<T>(this T value, string name)
         {
             if (value == null) throw new ArgumentNullException(name);

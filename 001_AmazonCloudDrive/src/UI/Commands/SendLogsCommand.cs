@@ -1,5 +1,6 @@
 using Amazon.CloudDrive.Diagnostics.Sinks;
 using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events.Models;

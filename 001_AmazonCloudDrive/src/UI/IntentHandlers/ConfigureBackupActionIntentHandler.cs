@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
+using Interlock = Amazon.CloudDrive.Infrastructure.Interlock;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
