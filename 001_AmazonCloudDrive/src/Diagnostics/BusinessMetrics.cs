@@ -200,6 +200,11 @@ namespace Amazon.CloudDrive.Diagnostics
         MigrationFailure,
         MigrationSuccess,
 
+        // Drive window
+        LaunchDriveWindow,
+        DragAndDropFilesCount,
+        BackedUpSuccessBytes,
+
         // FTUE
         FtueShouldOpen,
         FtueOpenGetStarted,

@@ -12,6 +12,7 @@ namespace Amazon.CloudDrive.UI
         NeedsUserAttention,
         Waiting,
         Completed,
-        Skipped
+        Skipped,
+        Unknown
     }
 }

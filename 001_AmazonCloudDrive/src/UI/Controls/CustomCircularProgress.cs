@@ -9,6 +9,7 @@ namespace Amazon.CloudDrive.UI.Controls
     using CoreGraphics;
 
     using Helpers;
+    using Amazon.CloudDrive.Helpers;
 
     /// <summary>
     /// Ring with a full track layer and a progress layer drawn over the same path.

@@ -7,6 +7,7 @@ namespace Amazon.CloudDrive.UI.Controls
     using CoreGraphics;
 
     using Helpers;
+    using Amazon.CloudDrive.Helpers;
 
     /// <summary>
     /// Horizontal row of optional check mark, optional image and truncating title, acting as a menu

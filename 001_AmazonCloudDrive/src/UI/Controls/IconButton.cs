@@ -9,6 +9,8 @@ namespace Amazon.CloudDrive.UI.Controls
     using Helpers;
 
     using ObjCRuntime;
+    using Amazon.CloudDrive.Helpers;
+    using Foundation;
 
     /// <summary>
     /// Button that paints its own background, image and bold title, with a hover/pressed background

@@ -1,5 +1,6 @@
 using ReactiveUI;
 using System;
+using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 
@@ -20,6 +21,15 @@ namespace Amazon.CloudDrive.UI.Helpers
             // Uses ObservableForProperty with both flags false, so the current value is not
             // emitted on subscribe; only later changes produce values.
             return source.ObservableForProperty(property, false, false).Select(c => c.Value);
+        }
+
+        /// <summary>
+        /// Emits on every later property change of the source, whichever the property.
+        /// </summary>
+        public static IObservable<PropertyChangedEventArgs> ObservableForAnyProperty<TViewModel>(this TViewModel source) where TViewModel : INotifyPropertyChanged
+        {
+            return Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(h => source.PropertyChanged += h, h => source.PropertyChanged -= h)
+                .Select(e => e.EventArgs);
         }
     }
 }

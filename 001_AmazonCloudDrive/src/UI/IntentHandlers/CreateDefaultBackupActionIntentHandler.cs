@@ -8,6 +8,7 @@ using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.Intents;
 using Serilog;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 
 namespace Amazon.CloudDrive.UI.IntentHandlers
 {

@@ -23,6 +23,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
     using Services.Weblab;
 
     using Splat;
+    using Amazon.CloudDrive.Helpers;
 
     /// <summary>
     /// Status row for one scheduled folder backup; it maps the scheduled transfer state to a

@@ -18,6 +18,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
         private IntervalOption _option = Automatic;
         private DateTimeOffset _time = DateTimeOffset.Now.Date;
         private DayOfWeek _day = DateTimeOffset.Now.DayOfWeek;
+        private IntervalOption? _recordOption;
 
         public BackupItemInterval()
         {
@@ -63,7 +64,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews
             }
 
             ReadExpression(record.Interval);
+            _recordOption = Option;
         }
+
+        /// <summary>True when the option differs from the one of the schedule read by SetContext.</summary>
+        public bool IntervalOptionDidChange => _recordOption.HasValue && _recordOption != Option;
 
         [CanBeNull]
         public IntervalExpression ConvertToIntervalExpression()

@@ -15,6 +15,7 @@ using Foundation;
 using JetBrains.Annotations;
 using ReactiveUI;
 using Splat;
+using System.Threading.Tasks;
 
 using static Amazon.CloudDrive.UI.Theme.Colors;
 

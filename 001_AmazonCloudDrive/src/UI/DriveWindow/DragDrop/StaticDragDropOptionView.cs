@@ -10,6 +10,7 @@ using CoreAnimation;
 using Foundation;
 using JetBrains.Annotations;
 using ReactiveUI;
+using System.Threading.Tasks;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.DragDrop
 {

@@ -9,6 +9,7 @@ using Amazon.CloudDrive.UI.Utilities;
 using AppKit;
 using ReactiveUI;
 using Splat;
+using System.Reactive.Linq;
 using Color = System.Drawing.Color;
 using ConstraintExtensions = Amazon.CloudDrive.UI.Utilities.ConstraintExtensions;
 

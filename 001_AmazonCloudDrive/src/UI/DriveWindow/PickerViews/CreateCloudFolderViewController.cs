@@ -13,6 +13,7 @@ using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using ReactiveUI;
 using Splat;
+using System.Reactive.Linq;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews;
 

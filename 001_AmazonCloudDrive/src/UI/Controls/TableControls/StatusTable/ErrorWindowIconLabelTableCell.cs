@@ -210,7 +210,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
             _titleStackView.SetViews(new[] { _titleTextView, _additionalInfoTextView }, NSStackViewGravity.Leading);
             // Center gravity keeps the title and description grouped in the middle of the row's
             // height.
-            _textContainer.SetViews(new[] { _titleStackView, _subTextView }, NSStackViewGravity.Center);
+            _textContainer.SetViews(new NSView[] { _titleStackView, _subTextView }, NSStackViewGravity.Center);
             _container.AddSubview(_textContainer);
         }
 

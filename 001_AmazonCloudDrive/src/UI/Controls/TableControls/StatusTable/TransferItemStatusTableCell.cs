@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
                 }
                 _hyperlinkButton.Title = value;
                 // Throws on a null value; pass string.Empty to get the icon-only link.
-                _hyperlinkButton.AttributedTitle = value.FromString(14, FontWeight.Bold, GetNSColor(Theme.Colors.Accent2));
+                _hyperlinkButton.AttributedTitle = UIExtensions.FromString(value, 14, FontWeight.Bold, Theme.Colors.Accent2.GetNSColor());
 
                 // Empty title means icon-only mode: the globe-style image and the generic "view on
                 // web" tooltip. Any other title replaces the image with text.

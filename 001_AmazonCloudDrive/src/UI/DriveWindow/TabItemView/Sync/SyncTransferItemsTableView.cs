@@ -26,6 +26,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
         private SyncTransferItemsTableViewDelegate _delegate;
         private SyncStatusTabViewModel _viewModel;
 
+        public SyncTransferItemsTableView(RangeObservableCollection<TransferItem> transferItems, SyncStatusTabViewModel viewModel)
+        {
+            // Set before LoadTable, which builds the delegate from it.
+            _viewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
+            LoadTable(transferItems);
+        }
+
         protected override void InitializeTableView()
         {
             base.InitializeTableView();

@@ -281,7 +281,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                 Selectable = false,
                 WantsLayer = true,
                 Alignment = NSTextAlignment.Left,
-                TextColor = GetNSColor(Theme.Colors.Primary, 102),
+                TextColor = Theme.Colors.Primary.GetNSColor(102),
                 Font = GetEmberFontOrDefault(10, FontWeight.Regular),
                 StringValue = string.Empty
             };
@@ -299,7 +299,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                 Selectable = false,
                 WantsLayer = true,
                 Alignment = NSTextAlignment.Left,
-                TextColor = GetNSColor(Theme.Colors.WarningSmallText, 255),
+                TextColor = Theme.Colors.WarningSmallText.GetNSColor(255),
                 Font = GetEmberFontOrDefault(9, FontWeight.Regular),
                 StringValue = string.Empty
             };

@@ -35,9 +35,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
         private readonly NSFont _fontSize10 = GetEmberFontOrDefault(10, FontWeight.Regular);
         private readonly NSFont _fontSize8 = GetEmberFontOrDefault(8, FontWeight.Regular);
 
-        private readonly NSColor _textColorPrimary = GetNSColor(Theme.Colors.Primary);
-        private readonly NSColor _textColorSecondary1 = GetNSColor(Theme.Colors.Secondary1);
-        private readonly NSColor _textColorSecondary2 = GetNSColor(Theme.Colors.Secondary2);
+        private readonly NSColor _textColorPrimary = Theme.Colors.Primary.GetNSColor();
+        private readonly NSColor _textColorSecondary1 = Theme.Colors.Secondary1.GetNSColor();
+        private readonly NSColor _textColorSecondary2 = Theme.Colors.Secondary2.GetNSColor();
         private readonly float _uploadedItemsHeight = 24f;
         private readonly float _backupToHeight = 28f;
         private readonly float _autoUploadHeight = 28f;
@@ -238,8 +238,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 BoxType = NSBoxType.NSBoxCustom,
                 BorderType = NSBorderType.LineBorder,
-                BorderColor = GetNSColor(Theme.Colors.Secondary5),
-                FillColor = GetNSColor(Theme.Colors.Secondary5)
+                BorderColor = Theme.Colors.Secondary5.GetNSColor(),
+                FillColor = Theme.Colors.Secondary5.GetNSColor()
             };
             AddSubview(_divider);
 

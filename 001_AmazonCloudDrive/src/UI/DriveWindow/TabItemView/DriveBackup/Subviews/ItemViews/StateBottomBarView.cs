@@ -213,8 +213,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                     currentX += width;
 
                     var color = count > 0
-                        ? GetNSColor(Theme.Colors.Accent4)
-                        : GetNSColor(Theme.Colors.WarningSmallText);
+                        ? Theme.Colors.Accent4.GetNSColor()
+                        : Theme.Colors.WarningSmallText.GetNSColor();
 
                     var box = new NSBox
                     {
