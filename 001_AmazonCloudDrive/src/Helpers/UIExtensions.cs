@@ -133,7 +133,7 @@ public static class UIExtensions {
     /// Folders and albums get fixed icons. Every other item is matched by the extension in its
     /// FriendlyName.
     /// </summary>
-    public static NSImage GetIconForItem(IDisplayItem item) {
+    public static NSImage GetIconForItem(this IDisplayItem item) {
         if (item.TargetType == TargetType.Folder) {
             return Images.Assets[UI.ImageType.FolderDarkGray24];
         }
