@@ -179,11 +179,11 @@ namespace Amazon.CloudDrive.Database.ManualUpload
 
             if (error1 == ScheduleError.ConnectionError || error1 == ScheduleError.ExternalDriveNotIdentified)
             {
-                App.AddHealthMetric(HealthMetrics.Schedules.NumOfSoftError, 1, loggingLevel: LogEventLevel.Information);
+                App.AddHealthMetric(HealthMetrics.Schedules.NumOfSoftError, 1, level: LogEventLevel.Information);
             }
             else if(error1 == ScheduleError.ExternalDriveMissing)
             {
-                App.AddHealthMetric(HealthMetrics.Schedules.NumofHardError, 1, loggingLevel: LogEventLevel.Information);
+                App.AddHealthMetric(HealthMetrics.Schedules.NumofHardError, 1, level: LogEventLevel.Information);
             }
 
             // The database write comes after the in-memory change and the event. A false result

@@ -593,7 +593,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
 					if (transfersCompleted > 0)
 					{
 						string batchId = _db.BatchId ?? "unknown_batch_id";
-						App.AddBusinessMetric(BusinessMetrics.DownloadComplete, transfersCompleted, value1: batchId);
+						App.AddBusinessMetric(BusinessMetrics.DownloadComplete, transfersCompleted, eventTag: batchId);
 					}
 					int remainingCountAfter = _db.GetRemainingFilesAndFoldersCount();
 					// The batch ends only when nothing is queued and no enumeration is still
@@ -651,7 +651,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
 			else
 			{
 				string batchId = _db.BatchId;
-				App.AddBusinessMetric(BusinessMetrics.DownloadFailure, value1: $"{errorCode}|{record.NodeId}|{batchId}");
+				App.AddBusinessMetric(BusinessMetrics.DownloadFailure, eventTag: $"{errorCode}|{record.NodeId}|{batchId}");
 				_logger.Error("download {status} ({error}) {path}", status, errorCode, record.Path);
 			}
 

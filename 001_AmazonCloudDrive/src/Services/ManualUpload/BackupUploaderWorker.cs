@@ -351,7 +351,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
 
             _logger.Debug($"retrying errored upload records");
             int updatedRowCount = _db.RetryErroredRecords(out var firstItemTimestamp, scheduleId);
-            App.AddBusinessMetric(BusinessMetrics.StatusClick, updatedRowCount, metricPivot: "RetryUpload", metricSource: "ManualUpload");
+            App.AddBusinessMetric(BusinessMetrics.StatusClick, updatedRowCount, eventTag: "RetryUpload", pageName: "ManualUpload");
             if (scheduleId == "ManualUpload" && updatedRowCount > 0)
             {
                 // A retry either opens a new batch, with a new id and the first item's timestamp

@@ -56,13 +56,13 @@ namespace Amazon.CloudDrive.Services.MenuBar
 			_appMenu.AddItem(_appStatusMenuItem);
 			_appMenu.AddItem(new NSMenuItem(Strings.clouddrive_desktop_contextmenu_support_about, (s, e) =>
 			{
-				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, metricsValue: "About");
+				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, eventTag: "About");
 				_aboutWindowService.Show();
 			}));
 
 			_appMenu.AddItem(new NSMenuItem(Strings.clouddrive_desktop_mac_quit, (s, e) =>
 			{
-				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, metricsValue: "QuitAmazonDrive");
+				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, eventTag: "QuitAmazonDrive");
 				ShutdownApplication(_appMenu);
 			}));
 
@@ -92,13 +92,13 @@ namespace Amazon.CloudDrive.Services.MenuBar
 			appMenu.Submenu = appSubmenu;
 			appSubmenu.AddItem(new NSMenuItem(Strings.clouddrive_desktop_contextmenu_support_about, (s, e) =>
 			{
-				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, metricsValue: "About");
+				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, eventTag: "About");
 				_aboutWindowService.Show();
 			}));
 
 			appSubmenu.AddItem(new NSMenuItem(Strings.clouddrive_desktop_mac_quit, (s, e) =>
 			{
-				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, metricsValue: "QuitAmazonDrive");
+				App.AddBusinessMetric(BusinessMetrics.TaskbarClick, 1, eventTag: "QuitAmazonDrive");
 				ShutdownApplication(_appMenu);
 			}));
 

@@ -133,7 +133,7 @@ public class SyncOnboardingPageViewModel : OnboardingPageViewModel
             App.AddBusinessMetric(BusinessMetrics.OnboardingSyncEnableDefaultChanged, 1);
         }
         
-        App.AddBusinessMetric(BusinessMetrics.OnboardingToNextClick, 1, part1: "sync");
+        App.AddBusinessMetric(BusinessMetrics.OnboardingToNextClick, 1, eventTag: "sync");
         
         // Turning sync off needs no folder work, so the page moves on at once.
         return !IsSyncEnabled

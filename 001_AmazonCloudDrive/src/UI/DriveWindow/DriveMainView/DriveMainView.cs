@@ -370,7 +370,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 			App.AddBusinessMetric(
 				BusinessMetrics.DragAndDropFilesCount,
 				items.PasteboardItems.Length,
-				billing: _viewModel.ActiveTab.ToString());
+				eventTag: _viewModel.ActiveTab.ToString());
 
 			return operation;
 		}

@@ -38,13 +38,13 @@ public class SyncSetupTask : WorkflowTask
         if(!result)
         {
             stopwatch.Stop();
-            App.AddBusinessMetric(BusinessMetrics.OnboardingAbandoned, 1, part1: "sync");
-            App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, stopwatch.ElapsedMilliseconds, part1: "sync");
+            App.AddBusinessMetric(BusinessMetrics.OnboardingAbandoned, 1, eventTag: "sync");
+            App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, stopwatch.ElapsedMilliseconds, eventTag: "sync");
             OnboardingExtensions.Exit();
             return false;
         }
         stopwatch.Stop();
-        App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, stopwatch.ElapsedMilliseconds, part1: "sync");
+        App.AddBusinessMetric(BusinessMetrics.OnboardingSyncDwellTime, stopwatch.ElapsedMilliseconds, eventTag: "sync");
         return true;
     }
 

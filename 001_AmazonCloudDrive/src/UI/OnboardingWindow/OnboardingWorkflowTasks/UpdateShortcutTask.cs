@@ -1,4 +1,5 @@
 using System;
+using Environment = System.Environment;
 using System.IO;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
