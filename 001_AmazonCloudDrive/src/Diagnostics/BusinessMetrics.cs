@@ -218,10 +218,7 @@ namespace Amazon.CloudDrive.Diagnostics
         NumOfFoldersAddedInFTUE,
         UpgradeStorageWebView,
 
-        // Drive window
-        LaunchDriveWindow,
-        DragAndDropFilesCount,
-        BackedUpSuccessBytes,
+        // Preferences
         NewItemSyncEnabled,
         NewItemSyncDisabled,
 

@@ -27,10 +27,10 @@ namespace Amazon.CloudDrive.Helpers
         /// Batches as Batch does, but the next batch is only handed out once delay has passed
         /// after the previous one was asked for; a cancellation ends the wait and throws.
         /// </summary>
-        public static IEnumerable<IEnumerable<T>> BatchWithDelay<T>(this IEnumerable<T> source, int size, TimeSpan delay, CancellationToken cancellationToken)
+        public static IEnumerable<IEnumerable<T>> BatchWithDelay<T>(this IEnumerable<T> source, long size, TimeSpan delay, CancellationToken cancellationToken)
         {
             var first = true;
-            foreach (var batch in source.Batch(size))
+            foreach (var batch in source.Batch((int)Math.Min(size, int.MaxValue)))
             {
                 if (!first)
                 {

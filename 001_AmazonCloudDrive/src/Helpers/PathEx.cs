@@ -89,6 +89,14 @@ namespace Amazon.CloudDrive.Helpers
 		}
 
 		/// <summary>
+		/// The segments joined into one path by the directory separator.
+		/// </summary>
+		public static string JoinPathSegmentsBySeparator(this System.Collections.Generic.IEnumerable<string> segments)
+		{
+			return string.Join(DirectorySeparatorString, segments);
+		}
+
+		/// <summary>
 		/// The name the node gets on disk.
 		/// </summary>
 		public static string GetLocalName(this Amazon.CloudDrive.Services.CloudDrive.Model.Node node)

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Amazon.CloudDrive.Database;
 
 namespace Amazon.CloudDrive.Helpers.SupportedContentTypes
 {
@@ -23,6 +25,24 @@ namespace Amazon.CloudDrive.Helpers.SupportedContentTypes
             ["zip_file"] = new[] { "zip", "rar", "7z", "gz", "tar", "tgz", "bz2", "dmg" },
             ["app_file"] = new[] { "app", "exe", "pkg", "msi" }
         });
+
+        /// <summary>
+        /// The supported extensions, with their dot, by content type (image, video, and the
+        /// sidecars of both), read once from the supported content types.
+        /// </summary>
+        public static readonly Lazy<IReadOnlyDictionary<ContentType, IEnumerable<string>>> LazyContentMap =
+            new Lazy<IReadOnlyDictionary<ContentType, IEnumerable<string>>>(() =>
+            {
+                var all = SupportedMimeMapping.AllSupportedExtensions.ToList();
+                IEnumerable<string> With(params string[] categories) =>
+                    all.Where(e => e.Value.Categories != null && e.Value.Categories.Any(categories.Contains)).Select(e => "." + e.Key).ToList();
+                return new Dictionary<ContentType, IEnumerable<string>>
+                {
+                    [ContentType.Image] = With("image"),
+                    [ContentType.Video] = With("video"),
+                    [ContentType.Sidecar] = With("image_sidecar", "video_sidecar")
+                };
+            });
 
         public static string GetIconType(string extension)
         {

@@ -52,6 +52,11 @@ namespace Amazon.CloudDrive.Helpers.SupportedContentTypes
         private static IDictionary<string, SupportedExtension> SupportedExtensions =>
             _supportedExtensions ?? (_supportedExtensions = LoadSupportedExtensions());
 
+        /// <summary>
+        /// Every supported extension (key without its dot) with its categories.
+        /// </summary>
+        internal static IEnumerable<KeyValuePair<string, SupportedExtension>> AllSupportedExtensions => SupportedExtensions;
+
         bool IMimeMapping.IsImageType(string fileName) => IsImageType(fileName);
         bool IMimeMapping.IsImageSidecar(string fileName) => IsImageSidecar(fileName);
         bool IMimeMapping.IsVideoType(string fileName) => IsVideoType(fileName);

@@ -215,7 +215,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 
 			// ignore unknown extensions for known file types that do not store useful metadata
 			// these extensions are formatted as '.####' and are all matched by the previous condition
-			if (SupportedContentTypes.FileExtensions.IgnoredSet.Contains(extension))
+			if (FileExtensions.IgnoredSet.Contains(extension))
 				return;
 
 			_metricsAggregator.Record(extension, 1);
