@@ -672,6 +672,16 @@ where
                 });
         }
 
+        /// <summary>
+        /// Runs func on the given connection inside one transaction (a savepoint when one is already open).
+        /// </summary>
+        private static T Transaction<T>(SQLiteConnection conn, Func<SQLiteConnection, T> func)
+        {
+            T result = default;
+            conn.RunInTransaction(() => result = func(conn));
+            return result;
+        }
+
         public void ExcludeCloudFoldersInRoot(ICloudDriveDatabase cloudDb)
         {
             if (cloudDb == null)
@@ -728,8 +738,8 @@ where
 
             var folders = conn.Query<ExcludedFolderRecord>(
                 removePurgedCloudFoldersQuery,
-                nameof(NodeStatus.PURGED),
-                nameof(NodeStatus.TRASH));
+                NodeStatus.Purged,
+                NodeStatus.Trash);
 
             if (folders.Count > 0)
             {
@@ -801,8 +811,8 @@ where
             var excludedFoldersLastModified = ExcludedFoldersLastModified ?? DateTimeOffset.MinValue.ToUniversalTime();
             var nodes = conn.Query<Node>(
                 query,
-                nameof(NodeKind.FOLDER),
-                nameof(NodeStatus.AVAILABLE),
+                NodeKind.Folder,
+                NodeStatus.Available,
                 excludedFoldersLastModified);
 
             var excludedFolders = nodes.Select(
@@ -1812,7 +1822,7 @@ set reported_status = ifnull(
                     return null;
                 }
 
-                var result = conn.PreparedQuery<FilesSyncRecord>(query, parameters.ToArray());
+                var result = conn.Query<FilesSyncRecord>(query, parameters.ToArray());
                 if (result == null)
                 {
                     return null;
@@ -2322,7 +2332,7 @@ set reported_status = ifnull(
 
             // Runs through Write, not Read.
             var result = Write(conn =>
-                conn.PreparedQuery<FilesSyncRecord>(
+                conn.Query<FilesSyncRecord>(
                     finalQuery,
                     queryParams.ToArray()));
 
@@ -2480,7 +2490,7 @@ set reported_status = ifnull(
                 if (includeRetriableErrors)
                 {
                     // The enum values are written into the SQL as names, not numbers.
-                    whereClause += $" or (status = {SyncStatus.Errored} and error_code not in ({TransferError.AuthFailure}, {TransferError.ClientError}, {TransferError.ContentMD5Mismatch}))";
+                    whereClause += $" or (status = {SyncStatus.Errored} and error_code not in ({TransferError.AuthenticationError}, {TransferError.BadRequest}, {TransferError.PreUploadCheckFailed}))";
                 }
 
                 whereClause += ")";

@@ -130,7 +130,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             // string.Join puts the separator before the name, so the result starts with a
             // separator, then BasePath is prefixed directly. For example, parents giving "\A\B"
             // and a node "c.jpg" yield BasePath + "\A\B\c.jpg".
-            var p = string.Join(PathEx.DirectorySeparatorString, path, node.GetLocalName());
+            var p = string.Join(PathEx.DirectorySeparatorString, path, node.Name.GetLocalName());
             return BasePath + p ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.String Amazon.CloudDrive.Services.FilesSync.SyncPathMapper::GetLocalPath(Amazon.CloudDrive.Services.CloudDrive.Model.Node,Amazon.CloudDrive.Services.CloudDrive.Model.PathNodeList)' is null.");
         }
 

@@ -17,6 +17,13 @@ namespace Amazon.CloudDrive.Services.Schedules
         [ExcludeFromCodeCoverage]
         private BackupScanRequest() { }
 
+        public BackupScanRequest(IScheduleRecord record, BackupScanType backupScanType)
+        {
+            Record = record;
+            BackupScanType = backupScanType;
+            _requestCreatedDate = DateTimeOffset.Now;
+        }
+
         public IScheduleRecord Record { get; }
 
         /// <summary>

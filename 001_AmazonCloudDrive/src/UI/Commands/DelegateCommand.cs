@@ -5,27 +5,22 @@ namespace Amazon.CloudDrive.UI.Commands
 {
     /// <summary>
     /// Command that delegates both the run check and the action to delegates supplied at
-    /// construction; both are required, so neither member ever has to handle a missing delegate.
+    /// construction; without a run check the command can always run.
     /// </summary>
     public class DelegateCommand : CommandBase
     {
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
 
-        public DelegateCommand(Action<object> execute, Func<object, bool> canExecute)
+        public DelegateCommand(Action<object> execute, [CanBeNull] Func<object, bool> canExecute = null)
         {
             if (execute == null)
             {
                 throw new ArgumentNullException(nameof(execute), $"[NullGuard] {nameof(execute)} is null.");
             }
-            
-            if (canExecute == null)
-            {
-                throw new ArgumentNullException(nameof(canExecute), $"[NullGuard] {nameof(canExecute)} is null.");
-            }
 
             _execute = execute;
-            _canExecute = canExecute;
+            _canExecute = canExecute ?? (_ => true);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Diagnostics.Sinks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;

@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Infrastructure;
+using Environment = System.Environment;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;

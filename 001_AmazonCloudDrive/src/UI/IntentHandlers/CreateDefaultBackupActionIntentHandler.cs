@@ -6,6 +6,7 @@ using Amazon.CloudDrive.Services.Enumeration;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.UI.Intents;
 using Serilog;
 

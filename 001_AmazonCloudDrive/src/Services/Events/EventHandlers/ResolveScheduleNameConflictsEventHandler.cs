@@ -85,7 +85,7 @@ public class ResolveScheduleNameConflictsEventHandler: AsyncCloudDriveEventHandl
 
         switch (schedule.ConflictResolution)
         {
-            case ConflictResolution.Ask:
+            case ConflictResolution.None:
                 RequestResolution(schedule, value.CountOfConflicts);
                 break;
             default:

@@ -34,6 +34,13 @@ namespace Amazon.CloudDrive.Services.Events.Models
 
     public sealed partial class BackupRecordsChanged : BackupEvent
     {
+        // The records may belong to any schedule, so no schedule id is set.
+        public BackupRecordsChanged(RecordChangeType changeType, IEnumerable<IAutoSaveRecord> records) : base(null)
+        {
+            ChangeType = changeType;
+            Records = records;
+        }
+
         public RecordChangeType ChangeType { get; }
         public IEnumerable<IAutoSaveRecord> Records { get; }
     }

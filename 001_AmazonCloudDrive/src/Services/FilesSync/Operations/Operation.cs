@@ -354,10 +354,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
 
 		protected virtual bool Suspend(Exception exc)
         {
-	        // A null exception maps to TransferError.OK and NoRetry.
-	        var error = exc?.ToTransferError() ?? TransferError.OK;
+	        // A null exception maps to TransferError.None and RetryReason.None.
+	        var error = exc?.ToTransferError() ?? TransferError.None;
 	        var status = error.ToSyncStatus();
-	        var retry = exc?.ToRetryReason() ?? RetryReason.NoRetry;
+	        var retry = exc?.ToRetryReason() ?? RetryReason.None;
 
             var msg = exc == null ? "None" : exc.GetType().Name + " " + exc.Message;
 	        
