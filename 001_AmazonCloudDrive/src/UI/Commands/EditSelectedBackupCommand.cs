@@ -5,13 +5,13 @@ using Amazon.CloudDrive.UI.Intents;
 namespace Amazon.CloudDrive.UI.Commands
 {
     /// <summary>
-    /// Opens the settings of the backup selected in the list, in edit mode: the destination can
+    /// Opens the configuration window on the selected backup, in edit mode: the destination can
     /// change, the source folder cannot.
     /// </summary>
     public class EditSelectedBackupCommand : CommandBase
     {
-        private readonly ScheduledBackupItemsViewModel _viewModel;
-        private readonly IEventService _eventService;
+        readonly ScheduledBackupItemsViewModel _viewModel;
+        readonly IEventService _eventService;
 
         public EditSelectedBackupCommand(ScheduledBackupItemsViewModel viewModel, IEventService eventService)
         {

@@ -6,12 +6,12 @@ using Amazon.CloudDrive.UI.Intents;
 namespace Amazon.CloudDrive.UI.Commands
 {
     /// <summary>
-    /// Shows the local folder of the backup selected in the list.
+    /// Shows the selected backup's local folder in Finder.
     /// </summary>
     public class RevealSelectedBackupCommand : CommandBase
     {
-        private readonly ScheduledBackupItemsViewModel _viewModel;
-        private readonly IEventService _eventService;
+        readonly ScheduledBackupItemsViewModel _viewModel;
+        readonly IEventService _eventService;
 
         public RevealSelectedBackupCommand(ScheduledBackupItemsViewModel viewModel, IEventService eventService)
         {
@@ -21,9 +21,7 @@ namespace Amazon.CloudDrive.UI.Commands
 
         public override bool CanExecute(object parameter) => _viewModel.SelectedBackup != null;
 
-        public override void Execute(object parameter)
-        {
+        public override void Execute(object parameter) =>
             _eventService.Publish(new ShowFolderIntent(_viewModel.SelectedBackup.Path, BusinessMetrics.OverflowMenuClick));
-        }
     }
 }

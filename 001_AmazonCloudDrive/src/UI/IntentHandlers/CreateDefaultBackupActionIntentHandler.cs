@@ -9,6 +9,7 @@ using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.UI.Intents;
 using Serilog;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 
 namespace Amazon.CloudDrive.UI.IntentHandlers
 {
