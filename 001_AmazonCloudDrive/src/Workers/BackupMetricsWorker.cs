@@ -232,8 +232,8 @@ namespace Amazon.CloudDrive.Workers
                 LogEventLevel.Information, BusinessMetricAppStatus(MetricFireSource.BackupComplete).ToString());
             _healthMetricService.AddHealthMetricWithPivots(
                 HealthMetrics.BackupMetrics.BackupComplete,
-                new Enum[] {Pivots.BackupSessionEventType.BackupComplete}, 1, appSession: null, LogEventLevel.Information,
-                additionalMessage: null);
+                new Enum[] {Pivots.BackupSessionEventType.BackupComplete}, 1, message: null, LogEventLevel.Information,
+                suffix: null);
         }
 
         /// <summary>
@@ -347,17 +347,17 @@ namespace Amazon.CloudDrive.Workers
         private void RecordHealthMetric(HealthMetrics.BackupMetrics metricName, IBackupTransferState state, Func<ITransferStats, int> statFunction)
         {
             var photos = state.PhotoStats;
-            _healthMetricService.AddHealthMetricWithPivots(metricName, new Enum[] { Pivots.MediaType.Photos }, statFunction(photos),appSession: null);
+            _healthMetricService.AddHealthMetricWithPivots(metricName, new Enum[] { Pivots.MediaType.Photos }, statFunction(photos),message: null);
             if (IsComplete(photos))
                 _healthMetricService.AddHealthMetric(HealthMetrics.MediaTypeComplete.PhotosComplete, 1);
 
             var videos = state.VideoStats;
-            _healthMetricService.AddHealthMetricWithPivots(metricName, new Enum[] { Pivots.MediaType.Videos }, statFunction(videos), appSession: null);
+            _healthMetricService.AddHealthMetricWithPivots(metricName, new Enum[] { Pivots.MediaType.Videos }, statFunction(videos), message: null);
             if (IsComplete(videos))
                 _healthMetricService.AddHealthMetric(HealthMetrics.MediaTypeComplete.VideosComplete, 1);
 
             var other = state.OtherStats;
-            _healthMetricService.AddHealthMetricWithPivots(metricName, new Enum[] { Pivots.MediaType.Other }, statFunction(other), appSession: null);
+            _healthMetricService.AddHealthMetricWithPivots(metricName, new Enum[] { Pivots.MediaType.Other }, statFunction(other), message: null);
             if (IsComplete(other))
                 _healthMetricService.AddHealthMetric(HealthMetrics.MediaTypeComplete.OtherComplete, 1);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Diagnostics;
 using HealthMetrics = Amazon.CloudDrive.HealthMetrics;

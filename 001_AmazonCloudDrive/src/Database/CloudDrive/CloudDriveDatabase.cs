@@ -355,7 +355,7 @@ where node_id in ('" + idsList + "')";
 
         protected Node GetRootNode()
         {
-            var item = TransactionRead(
+            var item = Read(
                 conn =>
                 conn
                     .Table<Node>()

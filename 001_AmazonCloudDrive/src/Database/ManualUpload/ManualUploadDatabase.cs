@@ -2390,7 +2390,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
         public int CleanupBackupAndUploadsTable() {
             var allScheduleRecords = _schedulesManager.TryInvoke()?.ListSchedules().ToList();
 
-            IScheduleRecord[] schedulesArray = allScheduleRecords as IScheduleRecord[] ?? allScheduleRecords?.ToArray();
+            IScheduleRecord[] schedulesArray = allScheduleRecords?.ToArray();
             if (schedulesArray == null) {
                 return 0;
             }

@@ -52,10 +52,10 @@ namespace Amazon.CloudDrive.Services.Enumeration
             ChangeIndicator changes = ChangeIndicator.None;
 
             if (record.Size != fso.Size)
-                changes = changes.AddFlag(ChangeIndicator.Size);
+                changes = changes.SetFlags(ChangeIndicator.Size);
 
             if (record.ModifiedDate != fso.ModifiedDate)
-                changes = changes.AddFlag(ChangeIndicator.ModifiedDate);
+                changes = changes.SetFlags(ChangeIndicator.ModifiedDate);
 
             // A caller-supplied identifier skips the lookup from the path; if neither it nor the
             // record has one, identifier changes are not reported.
@@ -67,15 +67,15 @@ namespace Amazon.CloudDrive.Services.Enumeration
                 if (record.SystemFileIdentifier.DeviceIdentifier != systemFileIdentifier.DeviceIdentifier &&
                     record.SystemFileIdentifier.FileIdentifier != systemFileIdentifier.FileIdentifier)
                 {
-                    changes = changes.AddFlag(ChangeIndicator.SystemFileIdentifier);
+                    changes = changes.SetFlags(ChangeIndicator.SystemFileIdentifier);
                 }
                 else if (record.SystemFileIdentifier.DeviceIdentifier != systemFileIdentifier.DeviceIdentifier)
                 {
-                    changes = changes.AddFlag(ChangeIndicator.DeviceNumber);
+                    changes = changes.SetFlags(ChangeIndicator.DeviceNumber);
                 }
                 else if (record.SystemFileIdentifier.FileIdentifier != systemFileIdentifier.FileIdentifier)
                 {
-                    changes = changes.AddFlag(ChangeIndicator.FileNumber);
+                    changes = changes.SetFlags(ChangeIndicator.FileNumber);
                 }
             }
 

@@ -1295,7 +1295,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 			var allWalkedFsosPaths = new List<string>();
 
 			var walkedFilesystemObjects = _fileSystemWalker.WalkAsync(path,
-				maxBatchSize: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cancellationToken);
+				capacity: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cancellationToken);
 			{
 				foreach (var walkedFilesystemObjectBatch in walkedFilesystemObjects.GetConsumingEnumerable()
 					.Batch(_appSettings.FileSystemDatabaseMaxInsertSize))
@@ -1480,7 +1480,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 			{
 				var cts = new CancellationTokenSource();
 				var walkedFilesystemObjects = _fileSystemWalker.WalkAsync(path,
-					maxBatchSize: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cts.Token);
+					capacity: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cts.Token);
 				bool hasMedia = walkedFilesystemObjects.GetConsumingEnumerable().Any(WalkedFileIsMedia);
 
 				if (hasMedia)

@@ -1,5 +1,6 @@
 using System;
 using Amazon.CloudDrive.Helpers.SupportedContentTypes;
+using Amazon.CloudDrive.Helpers;
 
 namespace Amazon.CloudDrive.Services.FileSystem
 {

@@ -130,9 +130,9 @@ public class FileSystemWalker : IFileSystemWalker
 						{
 							collection.Add(
 								new WalkedFileSystemObject(
-									localFsoMetadata: localFsoMetadata,
-									errorPath: null,
-									error: null),
+									fso: localFsoMetadata,
+									fsoPath: null,
+									exception: null),
 								cancellationToken);
 							break;
 						}
@@ -149,9 +149,9 @@ public class FileSystemWalker : IFileSystemWalker
 						{
 							collection.Add(
 								new WalkedFileSystemObject(
-									localFsoMetadata: localFsoMetadata,
-									errorPath: null,
-									error: null),
+									fso: localFsoMetadata,
+									fsoPath: null,
+									exception: null),
 								cancellationToken);
 							break;
 						}
@@ -161,9 +161,9 @@ public class FileSystemWalker : IFileSystemWalker
 						{
 							collection.Add(
 								new WalkedFileSystemObject(
-									localFsoMetadata: localFsoMetadata,
-									errorPath: localFsoMetadata.Path,
-									error: new FileOrFolderNotFoundAndTypeUnknownException(localFsoMetadata.Path)),
+									fso: localFsoMetadata,
+									fsoPath: localFsoMetadata.Path,
+									exception: new FileOrFolderNotFoundAndTypeUnknownException(localFsoMetadata.Path)),
 								cancellationToken);
 							break;
 						}
@@ -180,9 +180,9 @@ public class FileSystemWalker : IFileSystemWalker
 
 				collection.Add(
 					new WalkedFileSystemObject(
-						localFsoMetadata: null,
-						errorPath: currentPath,
-						error: accessException),
+						fso: null,
+						fsoPath: currentPath,
+						exception: accessException),
 					cancellationToken);
 			}
 			// Handle unexpected errors in a consistent manner even in the event that the very exceptions we're handling may occur.
@@ -193,9 +193,9 @@ public class FileSystemWalker : IFileSystemWalker
 
 				collection.Add(
 					new WalkedFileSystemObject(
-						localFsoMetadata: null,
-						errorPath: currentPath,
-						error: e),
+						fso: null,
+						fsoPath: currentPath,
+						exception: e),
 					cancellationToken);
 			}
 		}
@@ -249,9 +249,9 @@ public class FileSystemWalker : IFileSystemWalker
 						{
 							fsoDiscoveredAction(
 								new WalkedFileSystemObject(
-									localFsoMetadata: localFsoMetadata,
-									errorPath: null,
-									error: null));
+									fso: localFsoMetadata,
+									fsoPath: null,
+									exception: null));
 							break;
 						}
 						case TargetType.Folder when !localFsoMetadata.Path.Equals(currentPath, StringComparison.Ordinal):
@@ -265,18 +265,18 @@ public class FileSystemWalker : IFileSystemWalker
 						{
 							fsoDiscoveredAction(
 								new WalkedFileSystemObject(
-									localFsoMetadata: localFsoMetadata,
-									errorPath: null,
-									error: null));
+									fso: localFsoMetadata,
+									fsoPath: null,
+									exception: null));
 							break;
 						}
 						case TargetType.Unknown:
 						{
 							fsoDiscoveredAction(
 								new WalkedFileSystemObject(
-									localFsoMetadata: localFsoMetadata,
-									errorPath: localFsoMetadata.Path,
-									error: new FileOrFolderNotFoundAndTypeUnknownException(localFsoMetadata.Path)));
+									fso: localFsoMetadata,
+									fsoPath: localFsoMetadata.Path,
+									exception: new FileOrFolderNotFoundAndTypeUnknownException(localFsoMetadata.Path)));
 							break;
 						}
 					}
@@ -291,9 +291,9 @@ public class FileSystemWalker : IFileSystemWalker
 				aggregatedExceptions.Add(accessException);
 
 				fsoDiscoveredAction(new WalkedFileSystemObject(
-					localFsoMetadata: null,
-					errorPath: currentPath,
-					error: accessException));
+					fso: null,
+					fsoPath: currentPath,
+					exception: accessException));
 			}
 			// Handle unexpected errors in a consistent manner even in the event that the very exceptions we're handling may occur.
 			catch ( Exception e)
@@ -301,9 +301,9 @@ public class FileSystemWalker : IFileSystemWalker
 				aggregatedExceptions.Add(e);
 
 				fsoDiscoveredAction(new WalkedFileSystemObject(
-					localFsoMetadata: null,
-					errorPath: currentPath,
-					error: e));
+					fso: null,
+					fsoPath: currentPath,
+					exception: e));
 			}
 		}
 

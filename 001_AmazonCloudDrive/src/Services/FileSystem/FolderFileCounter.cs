@@ -82,7 +82,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
                 {
                     // Junk entries are skipped before the timer starts and before the cancellation
                     // check.
-                    if (_fileFilter.IsPhotosLibraryJunk(c.Path))
+                    if (_fileFilter.IsPhotosLibraryJunk(c.Path, allowEdits: false))
                     {
                         continue;
                     }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using CoreFoundation;

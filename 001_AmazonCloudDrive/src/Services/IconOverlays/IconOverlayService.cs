@@ -492,8 +492,14 @@ namespace Amazon.CloudDrive.Services.IconOverlays
         private SyncStatus GetRootFolderStatus()
         {
             var rootStatus = _appStatus.GetNotificationMessage(null);
-            // With no notification message, SyncStatus.None is used, which shows as syncing.
-            return rootStatus?.SyncStatus ?? SyncStatus.None;
+            // The message's icon carries the status. With no notification message, or any other
+            // icon, SyncStatus.None is used, which shows as syncing.
+            return rootStatus?.Icon switch
+            {
+                NotificationIcon.Synced => SyncStatus.Synced,
+                NotificationIcon.Errored => SyncStatus.Errored,
+                _ => SyncStatus.None
+            };
         }
     }
 

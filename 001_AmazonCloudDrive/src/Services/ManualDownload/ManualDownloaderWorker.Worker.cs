@@ -342,7 +342,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
 					do
 					{
 						(List<Amazon.CloudDrive.Services.CloudDrive.Model.Node> children, string nextToken) = await _nodeService
-							.GetChildrenPaginated(node.NodeId, limit: null, filters: "AVAILABLE",
+							.GetChildrenPaginated(node.NodeId, status: "AVAILABLE",
 								source: Amazon.CloudDrive.Services.CloudDrive.NodeSource.NetworkIfNotInDatabase,
 								startToken: currentToken).ConfigureAwait(false);
 						// Name clashes among siblings are settled before their records are
@@ -360,7 +360,7 @@ namespace Amazon.CloudDrive.Services.ManualDownload
 				else
 				{
 					List<Amazon.CloudDrive.Services.CloudDrive.Model.Node> children = await _nodeService.GetChildren(node.NodeId,
-						filters: "AVAILABLE", source: Amazon.CloudDrive.Services.CloudDrive.NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
+						status: "AVAILABLE", source: Amazon.CloudDrive.Services.CloudDrive.NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
 					_conflictResolver.ResolveChildrenNameConflicts(children, localPath, cancellationToken);
 					await AddNodes(children, localPath, ++level, nonMediaOnly, cancellationToken).ConfigureAwait(false);
 				}

@@ -205,7 +205,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
                 }
 
                 // A queue of zero is reported as its own QueueEmpty metric, not as a zero count.
-                TransferRemainingStats stats = _db.GetTransferRemainingStats(includeFinalizedFiles: false, scheduleId: "ManualUpload");
+                TransferRemainingStats stats = _db.GetTransferRemainingStats(filterScheduleId: true, scheduleId: "ManualUpload");
                 if (stats.TransferRemainingCount > 0)
                 {
                     App.AddHealthMetric(HealthMetrics.Uploads.QueueCount, stats.TransferRemainingCount);
@@ -339,7 +339,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
             // This covers every state that is not finalized, not only Errored, within the
             // ContentType.Other filter.
             const TransferStatus statuses = TransferStatus.Waiting | TransferStatus.Processing | TransferStatus.Retrying | TransferStatus.Errored;
-            var errors = _db.GetAll(status: statuses, manualUploadRecord: scheduleId, contentTypeFilter: ContentType.Other);
+            var errors = _db.GetAll(transferStatus: statuses, filterScheduleId: true, scheduleId: scheduleId, contentType: ContentType.Other);
             // The upload and auto-save records for these paths are deleted before the retry, so
             // that the files are considered again. Auto-save records are kept for "ManualUpload".
             _db.DeleteUploadRecordsForPaths(errors.Select(r => r.Path), scheduleId: scheduleId);
@@ -465,7 +465,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
 
                 using (new PreventSleep("Uploading to Amazon Drive"))
                 {
-                    await context.ForEach(
+                    await ParallelAsync.ForEach(context,
                         new ParallelAsyncOptions
                         {
                             MaxDegreeOfParallelism = GetQueues,
@@ -490,7 +490,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
             {
                 _currentContext = null;
                 // Reset any non-finalized records back to waiting in-case anything happened while we were uploading.
-                _db.ResetNonFinalizedToWaiting(manualUploadRecord: null);
+                _db.ResetNonFinalizedToWaiting(scheduleId: null);
 
                 // The counter is swapped to zero here, so the business metric counts each
                 // completed transfer once.
@@ -500,7 +500,7 @@ namespace Amazon.CloudDrive.Services.ManualUpload
                     App.AddBusinessMetric(BusinessMetrics.ManualUploadComplete, transferCount);
                 }
 
-                int remaining = _db.GetRemainingFilesAndFoldersCount(includeFinalizedFiles: false, scheduleId: "ManualUpload");
+                int remaining = _db.GetRemainingFilesAndFoldersCount(filterScheduleId: true, scheduleId: "ManualUpload");
                 // The batch id is cleared only when nothing remains and enumeration has stopped.
                 // Otherwise files still being enumerated would land in a closed batch.
                 if (remaining == 0 && !_enumerationService.IsManualUploadsEnumerating)

@@ -3,6 +3,8 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using JetBrains.Annotations;
 using Serilog;
 
@@ -42,16 +44,16 @@ namespace Amazon.CloudDrive.Services.Schedules
                           select backup_original_folders.* from backup backup_original_folders,
                                      (select rtrim(backup_modified_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_modified_folders.relative_path, '{PathEx.DirectorySeparatorString}') as modified_parent_path from backup backup_modified_folders 
                                      join nodes on backup_modified_folders.node_id = nodes.id
-                                        where backup_modified_folders.version != nodes.version and backup_modified_folders.target_type={(int)BackupTargetType.Folder}
+                                        where backup_modified_folders.version != nodes.version and backup_modified_folders.target_type={(int)TargetType.Folder}
                                         and backup_modified_folders.schedule_id = ?
-                                        and (backup_modified_folders.local_name != nodes.name or nodes.status != '{NodeStatus.AVAILABLE}' or nodes.parents != backup_modified_folders.node_parents)
+                                        and (backup_modified_folders.local_name != nodes.name or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_folders.node_parents)
                                      )
                                      where rtrim(backup_original_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_original_folders.relative_path, '{PathEx.DirectorySeparatorString}') like modified_parent_path || '%'
                           union
                           select backup_modified_files.* from backup backup_modified_files 
                           join nodes on backup_modified_files.node_id = nodes.id
-                              where backup_modified_files.version != nodes.version and backup_modified_files.target_type={(int)BackupTargetType.File}
-                                  and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != '{NodeStatus.AVAILABLE}' or nodes.parents != backup_modified_files.node_parents);", scheduleId),
+                              where backup_modified_files.version != nodes.version and backup_modified_files.target_type={(int)TargetType.File}
+                                  and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_files.node_parents);", scheduleId),
                     5, nameof(GetCloudChanges));
 
             return cloudChangesRecords;

@@ -129,7 +129,7 @@ namespace Amazon.CloudDrive.Services.Schedules
 
             var suggestedCloudPathSegments = _backupPathMapper.GetSuggestedCloudPathSegmentsForLocalPath(path);
             var destinationNode = await _backupPathMapper
-                .GetOrCreateBackupDestination(suggestedCloudPathSegments, ignoreExceptions: false).ConfigureAwait(false);
+                .GetOrCreateBackupDestination(suggestedCloudPathSegments, throwOnFailure: true).ConfigureAwait(false);
             var backupRecord = new ScheduleRecord
             {
                 LocalPath = path,
@@ -161,7 +161,7 @@ namespace Amazon.CloudDrive.Services.Schedules
             // Unlike CreateAndScanDefaultBackup, the destination is always Backup/<machine name>,
             // whatever the local path.
             var destinationNode = await _backupPathMapper
-                .GetOrCreateBackupDestination(["Backup", _environment.MachineName], ignoreExceptions: false).ConfigureAwait(false);
+                .GetOrCreateBackupDestination(["Backup", _environment.MachineName], throwOnFailure: true).ConfigureAwait(false);
             var backupRecord = new ScheduleRecord
             {
                 LocalPath = path,
@@ -514,8 +514,8 @@ namespace Amazon.CloudDrive.Services.Schedules
         {
             IReadOnlyCollection<UploadRecord> uploadRecords = _manualUploadDatabase
                 .GetAll(DateTimeOffset.MinValue,
-                    uploadStatus: TransferStatus.Errored,
-                    error: TransferError.NeedsPhotoLibraryPermissions);
+                    transferStatus: TransferStatus.Errored,
+                    transferError: TransferError.NeedsPhotoLibraryPermissions);
             foreach (var uploadRecord in uploadRecords)
             {
                 var scheduleRecord = _schedulesManager.GetScheduleRecordById(uploadRecord.ScheduleId);

@@ -353,7 +353,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                 .OfType<RetryErroredUploadsIntent>().ToUnit()
                 .Merge(transferEvent
                     .OfType<UploadStatusEvent>()
-                    .Where(e => e.Status >= UploadStatus.Failed)
+                    .Where(e => e.Status >= TransferStatus.Errored)
                     .Throttle(TimeSpan.FromSeconds(2)).ToUnit())
                 .ObserveOn(schedulers.TaskpoolScheduler)
                 .Subscribe(_ => Refresh())

@@ -5,6 +5,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database.ManualDownload;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics.Xray;
 using Amazon.CloudDrive.Diagnostics.Xray.Models;
 using Amazon.CloudDrive.Helpers;

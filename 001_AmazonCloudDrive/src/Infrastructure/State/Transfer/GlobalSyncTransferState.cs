@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics.Xray;
 using Amazon.CloudDrive.Diagnostics.Xray.Models;
 using Amazon.CloudDrive.Helpers;
@@ -74,7 +75,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
             new[] { cloudDriveEvents.OfType<Services.FilesSync.Events.RootFolderStatusEvent>().ToUnit(),
                     cloudDriveEvents.OfType<RetryFailedSyncItemsIntent>().ToUnit(),
                     transferEvent.OfType<Services.FilesSync.Events.SyncStatusEvent>()
-                        .Where(e => e.Status >= TransferStatus.Canceled)
+                        .Where(e => (TransferStatus)e.Status >= TransferStatus.Canceled)
                         .Throttle(TimeSpan.FromSeconds(2))
                         .ToUnit()
                     }

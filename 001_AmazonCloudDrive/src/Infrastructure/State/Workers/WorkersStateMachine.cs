@@ -19,6 +19,7 @@ using Amazon.Auth.Map;
 using Autofac;
 using Autofac.Core.Registration;
 using DynamicData.Binding;
+using DynamicData;
 using NullGuard;
 using ReactiveUI;
 using Serilog;
@@ -147,7 +148,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     workerState = WorkerStates.SingleOrDefault(x => x.Worker == worker) ?? new WorkerState(worker);
                 }
 
-                workerState.Refresh(state: AggregatedWorkerState.Transitioning);
+                workerState.Refresh(newState: AggregatedWorkerState.Transitioning);
                 opSuccess = await worker.Start().ConfigureAwait(false);
                 // A new state is only added to WorkerStates after a successful start. The
                 // ForceStopped value matters only for a state that was already tracked.
@@ -213,7 +214,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     {
                         // Stop removes the state from the collection, while StopAll keeps entries
                         // and marks them Stopped.
-                        WorkerStates.RemoveAll(x => x.Worker == worker);
+                        WorkerStates.RemoveMany(WorkerStates.Where(x => x.Worker == worker).ToList());
                     }
                 }
             }
@@ -268,7 +269,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             }
 
             var fallbackStateOnFailure = workerState.State;
-            workerState.Refresh(state: AggregatedWorkerState.Transitioning, source: workerState.PauseSource);
+            workerState.Refresh(state: AggregatedWorkerState.Transitioning, pauseSource: workerState.PauseSource);
             var opSuccess = false;
             try
             {
@@ -287,11 +288,11 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 {
                     // Sources accumulate: pausing for ServicePaused a worker already paused for
                     // NetworkPaused leaves both flags set.
-                    workerState.Refresh(state: AggregatedWorkerState.Paused, source: workerState.PauseSource | pauseSource);
+                    workerState.Refresh(state: AggregatedWorkerState.Paused, pauseSource: workerState.PauseSource | pauseSource);
                 }
                 else
                 {
-                    workerState.Refresh(state: fallbackStateOnFailure, source: PauseSource.None);
+                    workerState.Refresh(state: fallbackStateOnFailure, pauseSource: PauseSource.None);
                 }
             }
 
@@ -324,7 +325,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             }
 
             var fallbackState = workerState.State;
-            workerState.Refresh(state: AggregatedWorkerState.Transitioning, source: workerState.PauseSource);
+            workerState.Refresh(state: AggregatedWorkerState.Transitioning, pauseSource: workerState.PauseSource);
             var opSuccess = false;
             try
             {
@@ -363,7 +364,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     {
                         workerState = WorkerStates.OfType<IPausableWorkerState>().SingleOrDefault(x => x.Worker == pausableWorker);
                     }
-                    workerState?.Refresh(AggregatedWorkerState.Transitioning, source: workerState.PauseSource);
+                    workerState?.Refresh(AggregatedWorkerState.Transitioning, pauseSource: workerState.PauseSource);
 
                     // preAction receives the worker before the interrupt starts;
                     // intermediateAction is handed to the worker's own Interrupt.
@@ -372,7 +373,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     var result = await pausableWorker.Interrupt(intermediateAction).ConfigureAwait(false);
                     // Restores the state held before Transitioning and keeps the pause sources. A
                     // worker with no tracked state is still interrupted.
-                    workerState?.Refresh(workerState.PreviousState, source: workerState.PauseSource);
+                    workerState?.Refresh(workerState.PreviousState, pauseSource: workerState.PauseSource);
                     _logger.Information($"Completed {operationName} on {componentName} | Result = {result}");
                     return result;
                 }
@@ -439,7 +440,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     var fallBackState = pausableWorkerState.State;
 
                     // refresh the state to transitioning for UI to depict updates appropriately.
-                    pausableWorkerState.Refresh(state: AggregatedWorkerState.Transitioning, source: pausableWorkerState.PauseSource);
+                    pausableWorkerState.Refresh(state: AggregatedWorkerState.Transitioning, pauseSource: pausableWorkerState.PauseSource);
                     // Called directly for the same reason. A worker already paused for another
                     // source is not paused again. It only gains the new source flag, so a network
                     // loss followed by a service loss leaves it Paused with both flags.
@@ -510,7 +511,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     var fallBackState = worker.State;
 
                     // refresh the state to transitioning for UI to depict updates appropriately.
-                    worker.Refresh(state: AggregatedWorkerState.Transitioning, source: worker.PauseSource);
+                    worker.Refresh(state: AggregatedWorkerState.Transitioning, pauseSource: worker.PauseSource);
                     // Resume is passed directly rather than through SafeRun, since _opsLock is
                     // already held.
                     var result = await RunResume(pausableWorker.Resume, worker, fallBackState, pauseSourceFilter).ConfigureAwait(false);
@@ -568,7 +569,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     var fallBackState = workerState.State;
 
                     // refresh the state to transitioning for UI to depict updates appropriately.
-                    workerState.Refresh(state: AggregatedWorkerState.Transitioning);
+                    workerState.Refresh(newState: AggregatedWorkerState.Transitioning);
                     // Calls the worker directly, not through SafeRun, because this method already
                     // holds _opsLock. SemaphoreSlim is not reentrant, so SafeRun would wait on
                     // itself forever.
@@ -680,11 +681,11 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 var result = await resumeTask().ConfigureAwait(false);
                 if (result)
                 {
-                    workerState.Refresh(state: AggregatedWorkerState.Running, source: PauseSource.None);
+                    workerState.Refresh(state: AggregatedWorkerState.Running, pauseSource: PauseSource.None);
                 }
                 else
                 {
-                    workerState.Refresh(state: fallbackState, source: workerState.PauseSource);
+                    workerState.Refresh(state: fallbackState, pauseSource: workerState.PauseSource);
                 }
 
                 return result;
@@ -695,11 +696,11 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             if (workerState.PauseSource.HasFlag(pauseSourceFilter.Value))
             {
                 // Clear the specific pauseSourceFilter flag and retain other flages
-                workerState.Refresh(state: fallbackState, source: workerState.PauseSource & ~pauseSourceFilter.Value);
+                workerState.Refresh(state: fallbackState, pauseSource: workerState.PauseSource & ~pauseSourceFilter.Value);
             }
             else
             {
-                workerState.Refresh(state: fallbackState, source: workerState.PauseSource);
+                workerState.Refresh(state: fallbackState, pauseSource: workerState.PauseSource);
             }
 
             return true;
