@@ -69,6 +69,14 @@ namespace Amazon.CloudDrive.Helpers{
         }
 
         /// <summary>
+        /// A link to a path of the site (or a full URL) with the destination it counts under.
+        /// </summary>
+        public CloudDriveLink(string urlPath, CloudDriveLinkDestination destination){
+            UrlPath = urlPath ?? throw new ArgumentNullException(nameof(urlPath));
+            Destination = destination;
+        }
+
+        /// <summary>
         /// The node id is appended unescaped, so it must already be a valid path segment. An empty
         /// id gives a path ending in "/photos/folders/".
         /// </summary>
