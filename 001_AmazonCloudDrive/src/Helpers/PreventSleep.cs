@@ -1,54 +1,33 @@
 using System;
-using System.Diagnostics;
+using System.Threading;
 
 namespace Amazon.CloudDrive.Helpers
 {
     /// <summary>
-    /// Keeps the machine from idle sleep while a transfer runs, until disposed. On the Mac this is
-    /// the system's caffeinate tool holding the assertion for this process; elsewhere nothing is
-    /// held.
+    /// Keeps the computer from idle sleep while a transfer runs, until disposed. Holds nest: the
+    /// computer may sleep again once the last one is released. (The OS power assertion has no
+    /// stand-in here, so a hold is only counted and logged.)
     /// </summary>
     public sealed class PreventSleep : IDisposable
     {
-        private readonly Process _caffeinate;
+        private static int _holds;
+        private readonly string _reason;
+        private int _released;
 
         public PreventSleep(string reason)
         {
-            if (!OperatingSystem.IsMacOS())
-            {
-                return;
-            }
-
-            try
-            {
-                _caffeinate = Process.Start(new ProcessStartInfo("caffeinate", $"-i -w {System.Environment.ProcessId}") { UseShellExecute = false });
-                App.Logger.Debug("Preventing idle sleep: {Reason}", reason);
-            }
-            catch (Exception e)
-            {
-                App.Logger.Warning(e, "Could not prevent idle sleep: {Reason}", reason);
-            }
+            _reason = reason;
+            var holds = Interlocked.Increment(ref _holds);
+            App.Logger.Debug("Preventing sleep: {reason} ({holds} held)", _reason, holds);
         }
 
         public void Dispose()
         {
-            if (_caffeinate == null)
+            if (Interlocked.Exchange(ref _released, 1) == 0)
             {
-                return;
+                var holds = Interlocked.Decrement(ref _holds);
+                App.Logger.Debug("Allowing sleep: {reason} ({holds} held)", _reason, holds);
             }
-
-            try
-            {
-                if (!_caffeinate.HasExited)
-                {
-                    _caffeinate.Kill();
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                // It ended on its own meanwhile.
-            }
-            _caffeinate.Dispose();
         }
     }
 }
