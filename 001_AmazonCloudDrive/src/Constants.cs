@@ -90,11 +90,14 @@ namespace Amazon.CloudDrive
         public static class NodeKind
         {
             public const string ASSET = "ASSET";
+            public const string FOLDER = "FOLDER";
         }
 
         public static class NodeStatus
         {
             public const string AVAILABLE = "AVAILABLE";
+            public const string TRASH = "TRASH";
+            public const string PURGED = "PURGED";
         }
 
         public static class NodeAssetType
