@@ -13,6 +13,7 @@ namespace AppKit
         protected internal NSCollectionViewItem(NativeHandle handle) : base(handle) { }
         public virtual NSCollectionView CollectionView { get; internal set; }
         public virtual bool Selected { get; set; }
+        public virtual string Identifier { get; set; }
         public virtual NSImageView ImageView { get; set; }
         public virtual NSTextField TextField { get; set; }
         public virtual void PrepareForReuse() { }

@@ -136,6 +136,8 @@ namespace AppKit
         public virtual string AccessibilityRole { get; set; }
         public virtual bool AccessibilityElement { get; set; }
         public virtual bool ClipsToBounds { get; set; }
+        public virtual bool IsMouseInRect(CGPoint point, CGRect rect) => rect.Contains(point);
+        public virtual CoreImage.CIFilter[] ContentFilters { get; set; }
         public virtual void RemoveCursorRect(CGRect aRect, NSCursor cursor) { }
         /// <summary>Orders the subviews by the comparison (a stable sort).</summary>
         public virtual void SortSubviews(Func<NSView, NSView, NSComparisonResult> comparer)
