@@ -130,7 +130,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
             _sendLogsText = UIExtensions.NewDescription(
                 text: Strings.clouddrive_desktop_send_logs_tooltip,
                 fontSize: 14,
-                lineBreak: NSLineBreakMode.ByWordWrapping);
+                lineBreakMode: NSLineBreakMode.ByWordWrapping);
             _sendLogsButton = new CapsuleButtonSecondary(Strings.clouddrive_desktop_send_logs_button_text);
             _sendLogsButton.SetIdentifier("AboutView_SendLogs_Button");
 
@@ -153,7 +153,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
             _copyrightLabel = UIExtensions.NewDescription(
                 text: _viewModel.CopyrightNotice,
                 fontSize: 14,
-                lineBreak: NSLineBreakMode.ByWordWrapping);
+                lineBreakMode: NSLineBreakMode.ByWordWrapping);
             _divider = UIExtensions.NewDivider();
 
 

@@ -137,7 +137,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
 
             try
             {
-                var sendLogCommand = UIExtensions.CreateCommand<Commands.SendLogsCommand>();
+                var sendLogCommand = (Commands.SendLogsCommand)UIExtensions.CreateCommand<Commands.SendLogsCommand>();
                 await sendLogCommand.ExecuteAsync();
                 // The spinner is hidden only after a send that completes; if the controller was
                 // disposed meanwhile, ObjectDisposedException skips this and is swallowed.
@@ -165,7 +165,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
 
             try
             {
-                var sendLogCommand = UIExtensions.CreateCommand<Commands.SendLogsCommand>();
+                var sendLogCommand = (Commands.SendLogsCommand)UIExtensions.CreateCommand<Commands.SendLogsCommand>();
                 await sendLogCommand.ExecuteAsync();
                 ViewSimplification?.ToggleSpinner(false);
             }

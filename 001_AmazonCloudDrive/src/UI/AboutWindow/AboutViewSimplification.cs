@@ -162,7 +162,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
 
             _sendLogsText = NewDescription(Strings.clouddrive_desktop_send_logs_tooltip);
             _sendLogsText.Font = GetEmberFontOrDefault(12, FontWeight.Regular);
-            _sendLogsText.TextColor = GetNSColor(Theme.Colors.Secondary1);
+            _sendLogsText.TextColor = UIExtensions.GetNSColor(Theme.Colors.Secondary1);
 
             _sendLogsButton = new CapsuleButtonSecondary(Strings.clouddrive_desktop_send_logs_button_text);
             _sendLogsButton.SetIdentifier("AboutView_SendLogs_Button");
@@ -175,13 +175,13 @@ namespace Amazon.CloudDrive.UI.AboutWindow
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 WantsLayer = true
             };
-            _logsContainer.SetBackgroundColor(GetNSColor(Theme.Colors.Background));
+            _logsContainer.SetBackgroundColor(UIExtensions.GetNSColor(Theme.Colors.Background));
             
             // Layer can be null even with WantsLayer set, so the border styling is skipped rather
             // than risking a null reference.
             if (_logsContainer.Layer != null)
             {
-                _logsContainer.Layer.BorderColor = GetNSColor(Theme.Colors.Secondary4).CGColor;
+                _logsContainer.Layer.BorderColor = UIExtensions.GetNSColor(Theme.Colors.Secondary4).CGColor;
                 _logsContainer.Layer.BorderWidth = 1;
                 _logsContainer.Layer.CornerRadius = 4;
             }
@@ -203,7 +203,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
 
             _copyrightLabel = NewDescription(_viewModel.CopyrightNotice);
             _copyrightLabel.Font = GetEmberFontOrDefault(12, FontWeight.Regular);
-            _copyrightLabel.TextColor = GetNSColor(Theme.Colors.Secondary1);
+            _copyrightLabel.TextColor = UIExtensions.GetNSColor(Theme.Colors.Secondary1);
 
             _divider = NewDivider();
 

@@ -81,7 +81,7 @@ public class ActivityViewModel : ReactiveLiteObject
         ProcessingItemsRemainingSizeInBytes = 0;
         // Both collections share _itemsLock with the binding layer, so every change made off the
         // main thread must hold that lock. The registration itself runs on the main thread.
-        InvokeOnMainThread(() =>
+        AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() =>
         {
             bindingOperations.EnableCollectionSynchronization(ProcessingItems, _itemsLock);
             bindingOperations.EnableCollectionSynchronization(WaitingItems, _itemsLock);
@@ -349,7 +349,7 @@ public class ActivityViewModel : ReactiveLiteObject
         using (((BaseDatabase)_db).GetWriteConnectionLock("ActivityViewModel is loading active upload records from the database"))
         {
             // The statuses are combined as flags, so one query returns every active record.
-            dbItems = _db.GetAll(statusFilter: TransferStatus.Processing |
+            dbItems = _db.GetAll(transferStatus: TransferStatus.Processing |
                                                TransferStatus.Waiting | TransferStatus.Retrying |
                                                TransferStatus.Completing);
         }

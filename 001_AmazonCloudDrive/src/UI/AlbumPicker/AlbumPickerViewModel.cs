@@ -4,6 +4,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Photos;
+using Amazon.CloudDrive.UI.Helpers;
 using NullGuard;
 using System;
 using System.Collections.Generic;
@@ -67,7 +68,7 @@ namespace Amazon.CloudDrive.UI.AlbumPicker
 
             // Binds the collection to _albumsLock so that bound views read it under the same lock
             // used for writes from background threads.
-            InvokeOnMainThread(() => bindingOperations.EnableCollectionSynchronization(Albums, _albumsLock));
+            AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => bindingOperations.EnableCollectionSynchronization(Albums, _albumsLock));
 
             WireEvents(cloudDriveEvents, schedulers);
         }

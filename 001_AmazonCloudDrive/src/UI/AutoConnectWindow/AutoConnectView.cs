@@ -66,7 +66,7 @@ namespace Amazon.CloudDrive.UI.AutoConnectWindow
         {
             // Everything is built from the constructor, in this order: content first, then footer,
             // then constraints, because the constraints reference views from both steps.
-            SetBackgroundColor(NSColor.White);
+            this.SetBackgroundColor(NSColor.White);
 
             AddLogoAndDescriptions();
 

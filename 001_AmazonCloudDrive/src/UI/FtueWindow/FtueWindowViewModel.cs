@@ -299,14 +299,14 @@ namespace Amazon.CloudDrive.UI.FtueWindow
       // fetch.
       _accountInfoSubscription?.Dispose();
       App.Logger.Error(e, "Failed to load account info");
-      InvokeOnMainThread(() => IsFetchingAccountInfo = false);
+      AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => IsFetchingAccountInfo = false);
     }
 
     private void OnAccountInfoUpdated(DateTimeOffset? dto)
     {
       try
       {
-        InvokeOnMainThread(() =>
+        AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() =>
         {
           // Update the selection only if we have the account info
           if (dto != null)

@@ -195,7 +195,7 @@ public class SyncOnboardingPageViewModel : OnboardingPageViewModel
 
     public void ChooseSyncFolder()
     {
-        BeginInvokeOnMainThread(async () =>
+        AppKit.NSApplication.SharedApplication.BeginInvokeOnMainThread(async () =>
         {
             // Moving an existing sync folder needs explicit confirmation; any answer but Yes
             // cancels the change.

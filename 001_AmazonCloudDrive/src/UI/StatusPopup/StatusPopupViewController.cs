@@ -92,7 +92,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup
             _notificationsHeaderView.AddSubview(_notificationsHeaderText);
             _notificationsHeaderView.AddConstraints(
                 _notificationsHeaderText.CenteredVertically(_notificationsHeaderView),
-                _notificationsHeaderText.SameLeadingAs(_notificationsHeaderView).Plus(x: 20));
+                _notificationsHeaderText.SameLeadingAs(_notificationsHeaderView).Plus(20));
 
             _notificationsView = new NotificationsView(_statusPopupViewModel);
             _notificationsView.SetBackgroundColor(UIExtensions.BackgroundColor);
@@ -145,10 +145,10 @@ namespace Amazon.CloudDrive.UI.StatusPopup
                 _statusPopupContentView.Above(_footerView),
                 statsTableContainer
                     .SameLeadingAs(_statusPopupContentView)
-                    .Plus(x: 22),
+                    .Plus(22),
                 statsTableContainer
                     .SameTrailingAs(_statusPopupContentView)
-                    .Plus(x: -18),
+                    .Plus(-18),
                 _statusPopupContentView.SameBottomAs(_notificationsView),
                 _notificationsHeaderView.WithHeight(25),
                 _notificationsHeaderView.SameLeadingAs(_statusPopupContentView),

@@ -61,7 +61,7 @@ public class StatusPopupViewModel : ReactiveLiteObject
         SyncStateRowViewModel = syncStateRowViewModel;
 
         // Sorted by notification Type, so insertion order does not decide the position.
-        Notifications = new SortedObservableCollection<INotification>((n1, n2) => n1.Type.CompareTo(n2.Type));
+        Notifications = new SortedObservableCollection<INotification>(Comparer<INotification>.Create((n1, n2) => n1.Type.CompareTo(n2.Type)));
         // The initial snapshot leaves out both story and this-day notifications. The live streams
         // below filter only StoriesNotification.
         foreach (var notification in notificationCenter.Notifications

@@ -80,7 +80,7 @@ namespace Amazon.CloudDrive.UI.SyncDeprecationBanner
             private set
             {
                 var metric = value ? HealthMetrics.SyncDeprecationBanner.Created : HealthMetrics.SyncDeprecationBanner.Dismissed;
-                _healthMetricService.AddHealthMetric(metric, count: 1);
+                _healthMetricService.AddHealthMetric(metric, counterValue: 1);
 
                 var businessMetric = value ? BusinessMetrics.ViewImpression : BusinessMetrics.ViewDismissed;
                 App.AddBusinessMetric(businessMetric, 1, pageName: BusinessMetricPageName);

@@ -57,7 +57,7 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
                 Editable = false,
                 Bordered = false,
                 DrawsBackground = false,
-                Font = Helpers.UIExtensions.GetEmberFontOrDefault(24, Helpers.UIExtensions.FontWeight.Bold),
+                Font = CloudDrive.Helpers.UIExtensions.GetEmberFontOrDefault(24, CloudDrive.Helpers.UIExtensions.FontWeight.Bold),
                 Alignment = NSTextAlignment.Center,
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 Identifier = "UpsellModal_Title_Text"
@@ -69,7 +69,7 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
                 Editable = false,
                 Bordered = false,
                 DrawsBackground = false,
-                Font = Helpers.UIExtensions.GetEmberFontOrDefault(16, Helpers.UIExtensions.FontWeight.Regular),
+                Font = CloudDrive.Helpers.UIExtensions.GetEmberFontOrDefault(16, CloudDrive.Helpers.UIExtensions.FontWeight.Regular),
                 Alignment = NSTextAlignment.Center,
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 Identifier = "UpsellModal_Subtitle_Text"
@@ -78,7 +78,7 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
             var buyButton = new CapsuleButtonPrimary(null)
             {
                 Title = Strings.clouddrive_desktop_upsell_buy_button,
-                Font = Helpers.UIExtensions.GetEmberFontOrDefault(15, Helpers.UIExtensions.FontWeight.Regular),
+                Font = CloudDrive.Helpers.UIExtensions.GetEmberFontOrDefault(15, CloudDrive.Helpers.UIExtensions.FontWeight.Regular),
                 Bordered = true,
                 WantsLayer = true,
                 TranslatesAutoresizingMaskIntoConstraints = false,
@@ -102,14 +102,14 @@ namespace Amazon.CloudDrive.UI.UpsellWindow
             var notNowButton = new CapsuleButtonSecondary(null)
             {
                 Title = Strings.clouddrive_desktop_upsell_cancel_button,
-                Font = Helpers.UIExtensions.GetEmberFontOrDefault(15, Helpers.UIExtensions.FontWeight.Regular),
+                Font = CloudDrive.Helpers.UIExtensions.GetEmberFontOrDefault(15, CloudDrive.Helpers.UIExtensions.FontWeight.Regular),
                 TranslatesAutoresizingMaskIntoConstraints = false,
                 BezelStyle = NSBezelStyle.Inline,
                 Bordered = false,
                 WantsLayer = true,
                 WantsShadow = false,
                 OuterPadding = 0f,
-                TextColor = Helpers.UIExtensions.SecondaryTextColor,
+                TextColor = CloudDrive.Helpers.UIExtensions.SecondaryTextColor,
                 Identifier = "UpsellModal_Close_Button"
             };
 

@@ -60,7 +60,7 @@ namespace Amazon.CloudDrive.UI.FtueWindow.Pages
                 _titleText.Identifier = "FTUE_FolderSelection_Movies_Text";
                 _removeButton.Identifier = "FTUE_RemoveFolder_Movies_Button";
             }
-            else if (defaultFolderViewModel.FolderType == FolderType.Photos)
+            else if (defaultFolderViewModel.FolderType == FolderType.Pictures)
             {
                 FolderImage = Images.Assets[ImageType.FtuePicturesFolder];
                 _titleText.Identifier = "FTUE_FolderSelection_Pictures_Text";

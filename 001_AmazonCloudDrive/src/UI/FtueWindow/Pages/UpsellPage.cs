@@ -23,13 +23,13 @@ namespace Amazon.CloudDrive.UI.FtueWindow.Pages
             }
 
             TranslatesAutoresizingMaskIntoConstraints = false;
-            SetBackgroundColor(UIExtensions.BackgroundColor);
+            this.SetBackgroundColor(UIExtensions.BackgroundColor);
             _upsellWindowViewModel = upsellWindowViewModel;
             AddSubviews();
 
             // A screen view is recorded once for each page instance, when it is built, not each
             // time it is displayed.
-            App.AddBusinessMetric(BusinessMetrics.ScreenView, 1, Category.FTUE, BusinessMetrics.UpgradeStorageWebView);
+            App.AddBusinessMetric(BusinessMetrics.ScreenView, 1, FtueWindowViewModel.EventTag, BusinessMetrics.UpgradeStorageWebView.ToString());
         }
 
         private void AddSubviews()

@@ -30,9 +30,9 @@ public class BackupStateRowView : TransferStateRowView<IGlobalBackupTransferStat
         {
             CleanUp();
             StatsView = new StatusPopupCell { Icon = _noBackupsIcon };
-            ((StatusPopupCell)StatsView).RefreshView(Strings.clouddrive_desktop_statuspopup_nobackups,
-                                                     retryAction: () => vm.ActionCommand.Execute(null),
-                                                     actionText: Strings.clouddrive_desktop_onboarding_startbackup);
+            ((StatusPopupCell)StatsView).RefreshView(Strings.clouddrive_desktop_statuspopup_nobackups, null, null,
+                                                     cta: () => vm.ActionCommand.Execute(null),
+                                                     ctaText: Strings.clouddrive_desktop_onboarding_startbackup);
             InvalidateView();
             return;
         }
@@ -59,10 +59,10 @@ public class BackupStateRowView : TransferStateRowView<IGlobalBackupTransferStat
 
         StatsView = new StatusPopupCell { Icon = icon, DetailsColor = titleColor };
         ((StatusPopupCell)StatsView).RefreshView(statusText,
-            showStatusPageAction: () => vm.OpenTabCommand.Execute(null),
-            summaryText: vm.GlobalState.ToStatusPopupSummary(),
-            actionText: retryActionText,
-            retryAction: () => vm.ActionCommand.Execute(null));
+            statusAction: () => vm.OpenTabCommand.Execute(null),
+            statusDetailText: vm.GlobalState.ToStatusPopupSummary(),
+            ctaText: retryActionText,
+            cta: () => vm.ActionCommand.Execute(null));
 
         InvalidateView();
     }

@@ -63,7 +63,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
             // Forces the light Aqua appearance so the fixed theme background and icons look the
             // same when the system is in dark mode.
             Appearance = NSAppearance.GetAppearance(NSAppearance.NameAqua);
-            SetBackgroundColor(Theme.Colors.Secondary5.GetNSColor());
+            this.SetBackgroundColor(Theme.Colors.Secondary5.GetNSColor());
 
             AddSubViews();
             SetIdentifiers();
