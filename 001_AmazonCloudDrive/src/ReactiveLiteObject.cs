@@ -8,9 +8,9 @@ namespace Amazon.CloudDrive
     /// <summary>
     /// A light ReactiveObject: raises PropertyChanging/PropertyChanged for its properties, so
     /// WhenAnyValue and bindings observe it, and gives subclasses a Dispose(bool) to free what
-    /// they subscribed to.
+    /// they subscribed to. It is an NSObject, so it can be an outline view item and post to the main thread.
     /// </summary>
-    public abstract class ReactiveLiteObject : INotifyPropertyChanged, INotifyPropertyChanging, IDisposable
+    public abstract class ReactiveLiteObject : Foundation.NSObject, INotifyPropertyChanged, INotifyPropertyChanging
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -40,16 +40,6 @@ namespace Amazon.CloudDrive
         public void RaisePropertyChanging([CallerMemberName] string propertyName = null)
         {
             PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
         }
     }
 }

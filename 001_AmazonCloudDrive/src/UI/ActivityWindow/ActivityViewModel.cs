@@ -81,7 +81,7 @@ public class ActivityViewModel : ReactiveLiteObject
         ProcessingItemsRemainingSizeInBytes = 0;
         // Both collections share _itemsLock with the binding layer, so every change made off the
         // main thread must hold that lock. The registration itself runs on the main thread.
-        AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() =>
+        InvokeOnMainThread(() =>
         {
             bindingOperations.EnableCollectionSynchronization(ProcessingItems, _itemsLock);
             bindingOperations.EnableCollectionSynchronization(WaitingItems, _itemsLock);

@@ -68,7 +68,7 @@ namespace Amazon.CloudDrive.UI.AlbumPicker
 
             // Binds the collection to _albumsLock so that bound views read it under the same lock
             // used for writes from background threads.
-            AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => bindingOperations.EnableCollectionSynchronization(Albums, _albumsLock));
+            InvokeOnMainThread(() => bindingOperations.EnableCollectionSynchronization(Albums, _albumsLock));
 
             WireEvents(cloudDriveEvents, schedulers);
         }

@@ -299,14 +299,14 @@ namespace Amazon.CloudDrive.UI.FtueWindow
       // fetch.
       _accountInfoSubscription?.Dispose();
       App.Logger.Error(e, "Failed to load account info");
-      AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => IsFetchingAccountInfo = false);
+      InvokeOnMainThread(() => IsFetchingAccountInfo = false);
     }
 
     private void OnAccountInfoUpdated(DateTimeOffset? dto)
     {
       try
       {
-        AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() =>
+        InvokeOnMainThread(() =>
         {
           // Update the selection only if we have the account info
           if (dto != null)

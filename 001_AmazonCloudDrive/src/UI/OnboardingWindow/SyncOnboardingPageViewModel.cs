@@ -195,7 +195,7 @@ public class SyncOnboardingPageViewModel : OnboardingPageViewModel
 
     public void ChooseSyncFolder()
     {
-        AppKit.NSApplication.SharedApplication.BeginInvokeOnMainThread(async () =>
+        BeginInvokeOnMainThread(async () =>
         {
             // Moving an existing sync folder needs explicit confirmation; any answer but Yes
             // cancels the change.

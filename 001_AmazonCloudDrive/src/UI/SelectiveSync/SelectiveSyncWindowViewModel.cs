@@ -50,7 +50,7 @@ namespace Amazon.CloudDrive.UI.SelectiveSync
 
             // Bound views may read SyncFolders while it changes off the main thread; every change
             // to the collection must hold _itemsLock.
-            AppKit.NSApplication.SharedApplication.InvokeOnMainThread(() => bindingOperations.EnableCollectionSynchronization(SyncFolders, _itemsLock));
+            this.InvokeOnMainThread(() => bindingOperations.EnableCollectionSynchronization(SyncFolders, _itemsLock));
         }
 
         protected override void Dispose(bool disposing)
