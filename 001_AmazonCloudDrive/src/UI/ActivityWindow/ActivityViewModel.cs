@@ -349,7 +349,7 @@ public class ActivityViewModel : ReactiveLiteObject
         using (((BaseDatabase)_db).GetWriteConnectionLock("ActivityViewModel is loading active upload records from the database"))
         {
             // The statuses are combined as flags, so one query returns every active record.
-            dbItems = _db.GetAll(statusFilter: TransferStatus.Processing |
+            dbItems = _db.GetAll(transferStatus: TransferStatus.Processing |
                                                TransferStatus.Waiting | TransferStatus.Retrying |
                                                TransferStatus.Completing);
         }

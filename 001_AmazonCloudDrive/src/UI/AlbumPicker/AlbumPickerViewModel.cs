@@ -4,6 +4,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Photos;
+using Amazon.CloudDrive.UI.Helpers;
 using NullGuard;
 using System;
 using System.Collections.Generic;
