@@ -740,8 +740,8 @@ where
 
             var folders = conn.Query<ExcludedFolderRecord>(
                 removePurgedCloudFoldersQuery,
-                NodeStatus.Purged,
-                NodeStatus.Trash);
+                nameof(NodeStatus.PURGED),
+                nameof(NodeStatus.TRASH));
 
             if (folders.Count > 0)
             {
@@ -813,8 +813,8 @@ where
             var excludedFoldersLastModified = ExcludedFoldersLastModified ?? DateTimeOffset.MinValue.ToUniversalTime();
             var nodes = conn.Query<Node>(
                 query,
-                NodeKind.Folder,
-                NodeStatus.Available,
+                nameof(NodeKind.FOLDER),
+                nameof(NodeStatus.AVAILABLE),
                 excludedFoldersLastModified);
 
             var excludedFolders = nodes.Select(
