@@ -14,8 +14,6 @@ namespace Amazon.CloudDrive.Helpers{
     public class CloudDriveLink{
         #nullable disable
 
-        public CloudDriveLink(string urlPath, CloudDriveLinkDestination destination) { UrlPath = urlPath; Destination = destination; }
-
         /// <summary>
         /// Most presets hold a site-relative path, so the caller must supply scheme and host. A few
         /// entries instead hold a full URL or a system URL scheme in UrlPath, and those must be

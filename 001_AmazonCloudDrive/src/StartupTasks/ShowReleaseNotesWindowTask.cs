@@ -6,6 +6,7 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
+using MainScreen = Amazon.CloudDrive.UI.DriveWindow.Screen;
 
 namespace Amazon.CloudDrive.StartupTasks
 {

@@ -20,8 +20,8 @@ using JetBrains.Annotations;
 using Serilog.Events;
 using SQLite;
 using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
-using NodeKind = Amazon.CloudDrive.Constants.NodeKind;
-using NodeStatus = Amazon.CloudDrive.Constants.NodeStatus;
+using NodeKind = Amazon.CloudDrive.Services.CloudDrive.Model.NodeKind;
+using NodeStatus = Amazon.CloudDrive.Services.CloudDrive.Model.NodeStatus;
 
 namespace Amazon.CloudDrive.Services.FilesSync
 {

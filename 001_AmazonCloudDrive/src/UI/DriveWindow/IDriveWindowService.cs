@@ -56,6 +56,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
     public enum Screen
     {
 #pragma warning disable CA1707
+        None,
         Backup,
         Restore,
         Sync,
