@@ -740,8 +740,8 @@ where
 
             var folders = conn.Query<ExcludedFolderRecord>(
                 removePurgedCloudFoldersQuery,
-                nameof(NodeStatus.PURGED),
-                nameof(NodeStatus.TRASH));
+                NodeStatus.Purged,
+                NodeStatus.Trash);
 
             if (folders.Count > 0)
             {
@@ -813,8 +813,8 @@ where
             var excludedFoldersLastModified = ExcludedFoldersLastModified ?? DateTimeOffset.MinValue.ToUniversalTime();
             var nodes = conn.Query<Node>(
                 query,
-                nameof(NodeKind.FOLDER),
-                nameof(NodeStatus.AVAILABLE),
+                NodeKind.Folder,
+                NodeStatus.Available,
                 excludedFoldersLastModified);
 
             var excludedFolders = nodes.Select(
