@@ -1,7 +1,7 @@
 using Amazon.CloudDrive.UI.Commands;
 using Xunit;
 
-namespace AmazonCloudDrive.Tests.fixse
+namespace AmazonCloudDrive.Tests.Sync
 {
     // The command the view models build from lambdas: without a run check it can always run;
     // with one, the check decides, and Execute hands the parameter on.
