@@ -10,7 +10,8 @@ namespace AppKit
         public NSTabViewItem() { }
         public NSTabViewItem(NSObject identifier) { Identifier = identifier; }
         NSView _view;
-        public virtual NSView View { get => _view ?? ViewController?.View; set => _view = value; }
+        /// <summary>As in AppKit, an item made in code starts with an empty view of its own.</summary>
+        public virtual NSView View { get => _view ?? ViewController?.View ?? (_view = new NSView()); set => _view = value; }
         public virtual NSViewController ViewController { get; set; }
         public virtual NSObject Identifier { get; set; }
         public virtual string Label { get; set; }

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Reactive.Concurrency;
+using System.Reflection;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Database.Settings;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.FilesSync;
+using Autofac;
+using Serilog;
+
+namespace AmazonCloudDrive.Tests.UI
+{
+    /// <summary>
+    /// The app's container as far as the UI needs it: the UI modules as the app registers them,
+    /// the settings on files in a folder of the test's own, and fakes for the services the
+    /// container gets from ServicesModule (not built yet). App's statics answer from it.
+    /// </summary>
+    public sealed class UiContainer : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"));
+        public readonly IContainer Container;
+        public readonly IEventService Bus;
+        public readonly ICustomerSettings CustomerSettings;
+
+        public UiContainer()
+        {
+            Directory.CreateDirectory(Folder);
+            var logger = new LoggerConfiguration().CreateLogger();
+            Bus = new EventService(new EventLoopScheduler(), logger);
+            var appSettings = new AppSettings(new SettingsDatabase(Path.Combine(Folder, "app-settings.json")));
+            CustomerSettings = new CustomerSettings(new SettingsDatabase(SettingsPath), appSettings);
+
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MacUiModule>();
+            builder.RegisterModule<MacPreferencesModel>();
+            builder.RegisterModule<PreferencesModule>();
+            builder.RegisterModule<AboutWindowModule>();
+            builder.RegisterModule<SharedUIModule>();
+            builder.RegisterModule<StatusPopupWindowModule>();
+            builder.RegisterInstance(logger).As<ILogger>();
+            builder.RegisterInstance(Bus).As<IEventService>().As<IObservable<ICloudDriveEvent>>();
+            builder.RegisterInstance(appSettings).As<IAppSettings>();
+            builder.RegisterInstance(CustomerSettings).As<ICustomerSettings>();
+            builder.RegisterType<AppInfo>().As<IAppInfo>().SingleInstance();
+            builder.RegisterInstance(Fake<ICustomerInfo>.Create(f => { f.Values["Name"] = "Ann"; f.Values["Email"] = "ann@example.com"; }));
+            // The osascript login items the real AppStartup asks are macOS only: a fake keeps the value.
+            builder.RegisterInstance(new LoginItems()).As<IAppStartup>();
+            foreach (var service in new[] { typeof(IHealthMetricService), typeof(IEnvironment), typeof(ISelectiveSyncService), typeof(INodeService), typeof(IFolderColdBootInfo), typeof(ICloudDriveChangesService), typeof(Amazon.CloudDrive.Services.ManualUpload.IManualUploadService) })
+            {
+                var fake = typeof(Fake<>).MakeGenericType(service).GetMethod("Create").Invoke(null, new object[] { null });
+                builder.RegisterInstance(fake).As(service);
+            }
+
+            Container = builder.Build();
+            var app = typeof(App);
+            app.GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Container);
+            app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(Container));
+        }
+
+        /// <summary>The login items, kept in memory.</summary>
+        private sealed class LoginItems : IAppStartup
+        {
+            private bool _listed;
+            public bool GetApplicationStartupStatus() => _listed;
+            public bool SetApplicationStartupStatus(bool listed) => (_listed = listed) == listed;
+        }
+
+        public string SettingsPath => Path.Combine(Folder, "settings.json");
+
+        public void Dispose()
+        {
+            Container.Dispose();
+            Directory.Delete(Folder, true);
+        }
+    }
+}
