@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSPopover, AppKit (macOS UI framework): keeps content and whether it is shown.
+// Stands in for Xamarin.Mac AppKit.NSPopover, AppKit (macOS UI framework): keeps content and whether it is shown; shown content sits in a window of its own.
 using System;
 using Foundation;
 using ObjCRuntime;
@@ -9,6 +9,7 @@ namespace AppKit
     public class NSPopover : NSResponder
     {
         public NSPopover() { }
+        NSWindow _window;
         public virtual NSViewController ContentViewController { get; set; }
         public virtual CGSize ContentSize { get; set; }
         public virtual NSPopoverBehavior Behavior { get; set; }
@@ -24,7 +25,9 @@ namespace AppKit
         {
             var n = NSNotification.FromName("NSPopoverWillShowNotification", this);
             WillShow?.Invoke(this, new NSNotificationEventArgs(n));
-            _ = ContentViewController?.View;
+            // As in AppKit, the content is shown in a window of its own, a child of the anchor's.
+            if (ContentViewController != null && ContentViewController.View.Window == null)
+                _window = new NSWindow { ContentViewController = ContentViewController, ParentWindow = positioningView?.Window };
             ContentViewController?.ViewWillAppear();
             Shown = true;
             ContentViewController?.ViewDidAppear();
@@ -39,6 +42,8 @@ namespace AppKit
             ContentViewController?.ViewDidDisappear();
             var n = NSNotification.FromName("NSPopoverDidCloseNotification", this);
             DidClose?.Invoke(this, new NSNotificationEventArgs(n));
+            _window?.Close();
+            _window = null;
             if (Delegate is NSObject d) new Selector("popoverDidClose:").TryInvoke(d, n);
         }
         public virtual void PerformClose(NSObject sender) => Close();

@@ -6,7 +6,8 @@ namespace AppKit
 {
     public class NSStatusItem : NSObject
     {
-        internal NSStatusItem() { }
+        /// <summary>As in AppKit, the item's button sits in a status bar window.</summary>
+        internal NSStatusItem() { new NSWindow { ContentView = Button }; }
         public virtual nfloat Length { get; set; }
         public virtual NSStatusBarButton Button { get; } = new NSStatusBarButton();
         public virtual NSMenu Menu { get; set; }

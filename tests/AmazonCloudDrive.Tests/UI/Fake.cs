@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 
 namespace AmazonCloudDrive.Tests.UI
 {
     /// <summary>
-    /// An interface stand-in for the tests: property getters answer what was set (or the type's
-    /// default), setters record, methods answer the default.
+    /// An interface stand-in for the tests: property getters answer what was set (or a default),
+    /// setters record, methods answer the default.
     /// </summary>
     public class Fake<T> : DispatchProxy where T : class
     {
@@ -36,7 +39,40 @@ namespace AmazonCloudDrive.Tests.UI
                 return value;
             }
 
-            return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            var type = method.ReturnType;
+            if (type == typeof(void))
+            {
+                return null;
+            }
+
+            // Streams never fire, schedulers run at once, tasks are done, and an interface is
+            // answered by a fake of its own, kept so the same one comes back.
+            object answer = type.IsValueType ? Activator.CreateInstance(type)
+                : type == typeof(IScheduler) ? ImmediateScheduler.Instance
+                : type == typeof(Task) ? Task.CompletedTask
+                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>) ? typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, new object[] { null })
+                : Of(type);
+            if (answer != null && !type.IsValueType)
+            {
+                Values[key] = answer;
+            }
+
+            return answer;
+        }
+
+        /// <summary>
+        /// What stands for an interface nothing else gives: a stream that never fires, or a fake.
+        /// </summary>
+        public static object Of(Type type)
+        {
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>))
+            {
+                return typeof(Observable).GetMethod(nameof(Observable.Never)).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null);
+            }
+
+            return type.IsInterface && !type.IsGenericType
+                ? typeof(Fake<>).MakeGenericType(type).GetMethod(nameof(Create)).Invoke(null, new object[] { null })
+                : null;
         }
     }
 }

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
 using Amazon.CloudDrive.Database.Settings;
@@ -10,7 +13,11 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.UI.DriveWindow;
+using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using Autofac;
+using Autofac.Builder;
+using Autofac.Core;
 using Serilog;
 
 namespace AmazonCloudDrive.Tests.UI
@@ -50,16 +57,38 @@ namespace AmazonCloudDrive.Tests.UI
             builder.RegisterInstance(Fake<ICustomerInfo>.Create(f => { f.Values["Name"] = "Ann"; f.Values["Email"] = "ann@example.com"; }));
             // The osascript login items the real AppStartup asks are macOS only: a fake keeps the value.
             builder.RegisterInstance(new LoginItems()).As<IAppStartup>();
-            foreach (var service in new[] { typeof(IHealthMetricService), typeof(IEnvironment), typeof(ISelectiveSyncService), typeof(INodeService), typeof(IFolderColdBootInfo), typeof(ICloudDriveChangesService), typeof(Amazon.CloudDrive.Services.ManualUpload.IManualUploadService) })
-            {
-                var fake = typeof(Fake<>).MakeGenericType(service).GetMethod("Create").Invoke(null, new object[] { null });
-                builder.RegisterInstance(fake).As(service);
-            }
+            builder.RegisterInstance(Fake<IDriveWindowController>.Create());
+            builder.RegisterSource(new FakeSource());
 
+            // The drive window's view model (ui-drive) only lends the about window its layout flag.
+            builder.Register(_ => (DriveWindowViewModel)RuntimeHelpers.GetUninitializedObject(typeof(DriveWindowViewModel))).ExternallyOwned();
             Container = builder.Build();
             var app = typeof(App);
             app.GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Container);
             app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(Container));
+        }
+
+        /// <summary>
+        /// Answers an app interface nothing registers (the services of ServicesModule, the
+        /// environment) with one fake each.
+        /// </summary>
+        private sealed class FakeSource : IRegistrationSource
+        {
+            public bool IsAdapterForIndividualComponents => false;
+
+            public IEnumerable<IComponentRegistration> RegistrationsFor(Service service, Func<Service, IEnumerable<ServiceRegistration>> registrationAccessor)
+            {
+                var type = (service as IServiceWithType)?.ServiceType;
+                var stream = type is { IsGenericType: true } && type.GetGenericTypeDefinition() == typeof(IObservable<>);
+                if (type == null || registrationAccessor(service).Any() || !stream && !(type.IsInterface && (type.Namespace ?? "").StartsWith("Amazon", StringComparison.Ordinal)))
+                {
+                    return Array.Empty<IComponentRegistration>();
+                }
+
+                var fake = Fake<ICustomerInfo>.Of(type);
+                return fake == null ? Array.Empty<IComponentRegistration>()
+                    : new[] { RegistrationBuilder.ForDelegate(type, (_, _) => fake).As(service).CreateRegistration() };
+            }
         }
 
         /// <summary>The login items, kept in memory.</summary>

@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Services.PopupNotificationCenter;
+using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
+using Amazon.CloudDrive.UI.AboutWindow;
 using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.PreferencesWindow;
+using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.UI.StatusPopup.Views;
 using AppKit;
 using Autofac;
 using Serilog;
@@ -37,6 +43,8 @@ namespace AmazonCloudDrive.Tests.UI
         private static TView OpenedView<TView>() where TView : NSView =>
             NSApplication.SharedApplication.Windows.Select(w => w.ContentView).OfType<TView>().Last();
 
+        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
+
         [Fact]
         public void PreferencesBandwidthLimitIsAppliedAndKept()
         {
@@ -61,6 +69,35 @@ namespace AmazonCloudDrive.Tests.UI
             var kept = new CustomerSettings(new SettingsDatabase(_ui.SettingsPath), c.Resolve<IAppSettings>());
             Assert.Equal(300, kept.UploadTransferKiloBytesPerSecond);
             Assert.Equal(0, kept.DownloadTransferKiloBytesPerSecond);
+        }
+    
+        [Fact]
+        public void AboutWindowShowsTheAppVersion()
+        {
+            var version = _ui.Container.Resolve<IAppInfo>().Version;
+            Assert.Matches(@"^\d+(\.\d+)+", version);
+            _ui.Container.Resolve<IAboutWindowService>().Show();
+
+            var view = OpenedView<AboutView>();
+            var text = Descendants(view).OfType<NSTextField>().Select(f => f.StringValue);
+            Assert.Contains(text, t => t.Contains(version));
+        }
+    
+        [Fact]
+        public void StatusPopupListsTheTransferRowsAndTheNotifications()
+        {
+            _ui.Container.Resolve<IPopupNotificationCenter>().Publish(new AccountOverQuotaNotification());
+            var anchor = NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Square).Button;
+            var popup = _ui.Container.Resolve<IStatusPopupWindowService>();
+            popup.ShowRelativeTo(anchor);
+
+            Assert.True(popup.IsOpen);
+            var content = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<StatusPopupViewController>().Last().View;
+            var views = Descendants(content).ToList();
+            Assert.Single(views.OfType<BackupStateRowView>(), row => !row.Hidden);
+            var notifications = views.OfType<NotificationsTableView>().Single();
+            Assert.Equal(1, (int)notifications.RowCount);
+            popup.Close();
         }
     }
 }
