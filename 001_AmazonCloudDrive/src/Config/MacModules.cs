@@ -268,6 +268,12 @@ namespace Amazon.CloudDrive.Config
                 .As<IWindowServiceBase>()
                 .SingleInstance();
 
+            // The window services above create these anew for each window they open.
+            builder.RegisterType<UpsellWindowViewModel>().AsSelf();
+            builder.RegisterType<FtueWindowViewModel>().AsSelf();
+            builder.RegisterType<FtueFolderListViewModel>().AsSelf();
+            builder.RegisterType<ErrorWindowViewModel>().AsSelf();
+
             // Registered only as its concrete type, as a single shared instance.
             builder.RegisterType<AddBackupFromMacContextMenu>()
                           .SingleInstance();

@@ -1,6 +1,8 @@
-// Stands in for Xamarin.Mac AppKit.NSViewController, AppKit (macOS UI framework): keeps its view (LoadView, ViewDidLoad on first access), title and children.
+// Stands in for Xamarin.Mac AppKit.NSViewController, AppKit (macOS UI framework): keeps its view (LoadView, ViewDidLoad on first access), title and children; a nib name gives a view with the outlets connected.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Foundation;
 using ObjCRuntime;
 
@@ -11,7 +13,8 @@ namespace AppKit
         NSView _view;
         readonly List<NSViewController> _children = new List<NSViewController>();
         public NSViewController() { }
-        public NSViewController(string nibNameOrNull, NSBundle nibBundleOrNull) { }
+        public NSViewController(string nibNameOrNull, NSBundle nibBundleOrNull) { NibName = nibNameOrNull; }
+        public virtual string NibName { get; }
         public NSViewController(NSCoder coder) { }
         protected NSViewController(NSObjectFlag t) { }
         protected internal NSViewController(NativeHandle handle) { }
@@ -21,7 +24,20 @@ namespace AppKit
             set => _view = value;
         }
         public virtual bool IsViewLoaded => _view != null;
-        public virtual void LoadView() { }
+        /// <summary>What loading the nib does here: a plain view holding one new control for each view outlet the controller declares.</summary>
+        public virtual void LoadView()
+        {
+            if (NibName == null) return;
+            var view = new NSView();
+            foreach (var outlet in GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                         .Where(p => p.CanWrite && p.IsDefined(typeof(OutletAttribute), true) && typeof(NSView).IsAssignableFrom(p.PropertyType) && p.PropertyType.GetConstructor(Type.EmptyTypes) != null))
+            {
+                var control = (NSView)Activator.CreateInstance(outlet.PropertyType);
+                view.AddSubview(control);
+                outlet.SetValue(this, control);
+            }
+            View = view;
+        }
         public virtual void ViewDidLoad() { }
         public virtual void ViewWillAppear() { }
         public virtual void ViewDidAppear() { }

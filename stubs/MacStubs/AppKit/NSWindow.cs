@@ -31,13 +31,15 @@ namespace AppKit
         public NSWindow(NSCoder coder) : this() { }
         protected NSWindow(NSObjectFlag t) : this() { }
         protected internal NSWindow(NativeHandle handle) : this() { }
-        public virtual NSView ContentView { get => _contentView; set { if (_contentView != null) _contentView._window = null; _contentView = value; if (value != null) { value._window = this; value.ViewDidMoveToWindow(); } } }
+        /// <summary>As in AppKit, the content view sits in the window's frame view (title bar included).</summary>
+        public virtual NSView ContentView { get => _contentView; set { if (_contentView != null) { _contentView._window = null; _contentView.RemoveFromSuperview(); } _contentView = value; if (value != null) { value._window = this; (_frameView ??= new NSView(new CGRect(CGPoint.Empty, _frame.Size)) { _window = this }).AddSubview(value); } } }
+        NSView _frameView;
         public virtual NSViewController ContentViewController { get => _contentViewController; set { _contentViewController = value; if (value != null) ContentView = value.View; } }
         public virtual NSWindowController WindowController { get; set; }
         public virtual string Title { get; set; } = "";
         public virtual NSWindowStyle StyleMask { get; set; }
         public virtual CGRect Frame => _frame;
-        public virtual void SetFrame(CGRect frameRect, bool display) { _frame = frameRect; OnNotification(DidResizeNotification); }
+        public virtual void SetFrame(CGRect frameRect, bool display) { _frame = frameRect; _frameView?.SetFrameSize(frameRect.Size); OnNotification(DidResizeNotification); }
         public virtual void SetFrame(CGRect frameRect, bool display, bool animate) => SetFrame(frameRect, display);
         public virtual void SetFrameOrigin(CGPoint aPoint) => _frame.Location = aPoint;
         public virtual void SetContentSize(CGSize aSize) { _frame.Size = aSize; OnNotification(DidResizeNotification); }

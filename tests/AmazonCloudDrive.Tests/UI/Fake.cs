@@ -67,7 +67,7 @@ namespace AmazonCloudDrive.Tests.UI
         {
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IObservable<>))
             {
-                return typeof(Observable).GetMethod(nameof(Observable.Never)).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null);
+                return typeof(Observable).GetMethod(nameof(Observable.Never), Type.EmptyTypes).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null);
             }
 
             return type.IsInterface && !type.IsGenericType

@@ -13,6 +13,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using Autofac;
@@ -49,15 +50,19 @@ namespace AmazonCloudDrive.Tests.UI
             builder.RegisterModule<AboutWindowModule>();
             builder.RegisterModule<SharedUIModule>();
             builder.RegisterModule<StatusPopupWindowModule>();
+            builder.RegisterModule<MacCampaignModule>();
+            builder.RegisterModule<OnboardingModule>();
             builder.RegisterInstance(logger).As<ILogger>();
             builder.RegisterInstance(Bus).As<IEventService>().As<IObservable<ICloudDriveEvent>>();
             builder.RegisterInstance(appSettings).As<IAppSettings>();
             builder.RegisterInstance(CustomerSettings).As<ICustomerSettings>();
             builder.RegisterType<AppInfo>().As<IAppInfo>().SingleInstance();
+            builder.RegisterType<Localization>().As<ILocalization>();
             builder.RegisterInstance(Fake<ICustomerInfo>.Create(f => { f.Values["Name"] = "Ann"; f.Values["Email"] = "ann@example.com"; }));
             // The osascript login items the real AppStartup asks are macOS only: a fake keeps the value.
             builder.RegisterInstance(new LoginItems()).As<IAppStartup>();
             builder.RegisterInstance(Fake<IDriveWindowController>.Create());
+            builder.RegisterGeneric(typeof(WindowQueue<>)).As(typeof(IWindowQueue<>)).SingleInstance();
             builder.RegisterSource(new FakeSource());
 
             // The drive window's view model (ui-drive) only lends the about window its layout flag.
