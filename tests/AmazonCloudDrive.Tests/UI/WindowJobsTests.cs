@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Infrastructure;
@@ -10,6 +12,7 @@ using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
 using Amazon.CloudDrive.UI.AboutWindow;
 using Amazon.CloudDrive.UI.IntentHandlers;
+using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
@@ -23,11 +26,14 @@ namespace AmazonCloudDrive.Tests.UI
     /// <summary>
     /// The windows as their services open them from the container, worked through their controls.
     /// </summary>
-    public class WindowJobsTests : IClassFixture<UiContainer>
+    public class WindowJobsTests : IClassFixture<UiContainer>, IDisposable
     {
         private readonly UiContainer _ui;
+        private PreferencesActionIntentHandler _handler;
 
         public WindowJobsTests(UiContainer ui) => _ui = ui;
+
+        public void Dispose() => _handler?.Dispose();
 
         private static void WaitUntil(Func<bool> condition)
         {
@@ -48,13 +54,7 @@ namespace AmazonCloudDrive.Tests.UI
         [Fact]
         public void PreferencesBandwidthLimitIsAppliedAndKept()
         {
-            var c = _ui.Container;
-            using var handler = new PreferencesActionIntentHandler(_ui.CustomerSettings, c.Resolve<IPreferencesWindowService>(),
-                c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
-            handler.Subscribe(_ui.Bus);
-
-            c.Resolve<IPreferencesWindowService>().Show();
-            var view = OpenedView<PreferencesView>();
+            var view = OpenPreferences();
             var bandwidth = view.TabControl.Items.OfType<BandwidthPreferencesTabView>().Single();
             Assert.True(bandwidth.UploadRateDontLimitCheck);
             Assert.False(bandwidth.UploadRateInputField.Editable);
@@ -65,8 +65,8 @@ namespace AmazonCloudDrive.Tests.UI
             bandwidth.UploadRateInputField.EndEditing();
             view.OkButton.PerformClick(null);
 
-            WaitUntil(() => _ui.CustomerSettings.UploadTransferKiloBytesPerSecond == 300);
-            var kept = new CustomerSettings(new SettingsDatabase(_ui.SettingsPath), c.Resolve<IAppSettings>());
+            WaitUntil(() => _ui.CustomerSettings.UploadTransferKiloBytesPerSecond == 300 && !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
+            var kept = new CustomerSettings(new SettingsDatabase(_ui.SettingsPath), _ui.Container.Resolve<IAppSettings>());
             Assert.Equal(300, kept.UploadTransferKiloBytesPerSecond);
             Assert.Equal(0, kept.DownloadTransferKiloBytesPerSecond);
         }
@@ -98,6 +98,56 @@ namespace AmazonCloudDrive.Tests.UI
             var notifications = views.OfType<NotificationsTableView>().Single();
             Assert.Equal(1, (int)notifications.RowCount);
             popup.Close();
+        }
+    
+        /// <summary>Opens preferences with the handler that applies them listening, as the app does.</summary>
+        private PreferencesView OpenPreferences()
+        {
+            var c = _ui.Container;
+            _handler = new PreferencesActionIntentHandler(_ui.CustomerSettings, c.Resolve<IPreferencesWindowService>(),
+                c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
+            _handler.Subscribe(_ui.Bus);
+            c.Resolve<IPreferencesWindowService>().Show();
+            return OpenedView<PreferencesView>();
+        }
+
+        [Fact]
+        public void PreferencesManualProxyIsKeptAndUsedForRequests()
+        {
+            var view = OpenPreferences();
+            var proxy = view.TabControl.Items.OfType<ProxyPreferencesTabView>().Single();
+            // no proxy, auto-detect, manual
+            proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
+            Assert.True(proxy.ManualProxyCheck);
+            Assert.False(proxy.AutoDetectProxyCheck);
+            proxy.ProxyServerAddressInputField.TypeText("proxy.example");
+            proxy.ProxyServerPortInputField.TypeText("8080");
+            view.OkButton.PerformClick(null);
+
+            WaitUntil(() => _ui.CustomerSettings.ProxySettingsType == ProxySettingsType.Manual && !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
+            Assert.Equal(("proxy.example", 8080), (_ui.CustomerSettings.ProxyServer, _ui.CustomerSettings.ProxyPort));
+            var handler = new HttpClientHandler();
+            new WebProxyService(() => _ui.CustomerSettings).ConfigureProxy(handler);
+            Assert.Equal(new Uri("http://proxy.example:8080/"), handler.Proxy.GetProxy(new Uri("https://drive.example/")));
+        }
+    
+        [Fact]
+        public async Task PreferencesWithAManualProxyOutOfRangeAreRefusedAndStayOpen()
+        {
+            var view = OpenPreferences();
+            var service = _ui.Container.Resolve<IPreferencesWindowService>();
+            var proxy = view.TabControl.Items.OfType<ProxyPreferencesTabView>().Single();
+            proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
+            proxy.ProxyServerAddressInputField.TypeText("proxy.example");
+            proxy.ProxyServerPortInputField.TypeText("70000");
+            var before = (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort);
+
+            await _handler.OnNext(new PreferencesActionIntent(CloseAction.ApplyAndClose, ((PreferencesWindowService)service).PreferencesViewModel));
+
+            Assert.True(service.IsOpen);
+            Assert.Equal(before, (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort));
+            view.CancelButton.PerformClick(null);
+            WaitUntil(() => !service.IsOpen);
         }
     }
 }
