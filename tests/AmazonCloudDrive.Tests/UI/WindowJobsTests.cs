@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database.Settings;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
@@ -148,6 +149,33 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.Equal(before, (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort));
             view.CancelButton.PerformClick(null);
             WaitUntil(() => !service.IsOpen);
+        }
+    
+        private sealed class SignOutRecorder : ICustomerSignOut
+        {
+            public readonly TaskCompletionSource<bool> Restart = new TaskCompletionSource<bool>();
+
+            public Task SignOut(bool shouldRestart = true)
+            {
+                Restart.TrySetResult(shouldRestart);
+                return Task.CompletedTask;
+            }
+        }
+
+        [Fact]
+        public async Task PreferencesSignOutAsksThenSignsOutAndRestarts()
+        {
+            var view = OpenPreferences();
+            var service = _ui.Container.Resolve<IPreferencesWindowService>();
+            var signOut = new SignOutRecorder();
+            using var handler = new DeregisterUserIntentHandler(service, signOut, Fake<IAppModeHandler>.Create());
+            handler.Subscribe(_ui.Bus);
+
+            var general = view.TabControl.Items.OfType<GeneralPreferencesTabView>().Single();
+            Descendants(general.View).OfType<NSButton>().Single(b => b.Identifier == "Preferences_SignOut_Button").PerformClick(null);
+
+            Assert.True(await signOut.Restart.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.False(service.IsOpen);
         }
     }
 }
