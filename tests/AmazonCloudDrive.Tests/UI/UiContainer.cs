@@ -13,6 +13,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
@@ -52,6 +53,8 @@ namespace AmazonCloudDrive.Tests.UI
             builder.RegisterModule<StatusPopupWindowModule>();
             builder.RegisterModule<MacCampaignModule>();
             builder.RegisterModule<OnboardingModule>();
+            builder.RegisterModule<DriveWindowModule>();
+            builder.RegisterType<MenuBarController>().SingleInstance();
             builder.RegisterInstance(logger).As<ILogger>();
             builder.RegisterInstance(Bus).As<IEventService>().As<IObservable<ICloudDriveEvent>>();
             builder.RegisterInstance(appSettings).As<IAppSettings>();

@@ -9,6 +9,8 @@ using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
 using Amazon.CloudDrive.UI.AboutWindow;
@@ -176,6 +178,21 @@ namespace AmazonCloudDrive.Tests.UI
 
             Assert.True(await signOut.Restart.Task.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.False(service.IsOpen);
+        }
+    
+        [Fact]
+        public void AppMenuPreferencesItemOpensPreferences()
+        {
+            var service = _ui.Container.Resolve<IPreferencesWindowService>();
+            using var handler = new ShowPreferencesIntentHandler(service);
+            handler.Subscribe(_ui.Bus);
+            _ui.Container.Resolve<MenuBarController>().Initialize();
+
+            var appMenu = NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu;
+            appMenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_contextmenu_preferences).PerformAction();
+
+            WaitUntil(() => service.IsOpen);
+            service.Close();
         }
     }
 }
