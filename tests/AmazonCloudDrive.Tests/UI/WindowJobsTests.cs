@@ -13,10 +13,13 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
+using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.UI.AboutWindow;
+using Amazon.CloudDrive.UI.AutoConnectWindow;
 using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;
+using Amazon.CloudDrive.UI.ReleaseNotesWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
 using AppKit;
@@ -193,6 +196,39 @@ namespace AmazonCloudDrive.Tests.UI
 
             WaitUntil(() => service.IsOpen);
             service.Close();
+        }
+    
+        [Fact]
+        public void ReleaseNotesOpenFromTheAppMenuOnThisVersionsPageAndAreMarkedSeen()
+        {
+            var service = _ui.Container.Resolve<IReleaseNotesWindowService>();
+            using var handler = new ShowReleaseNotesWindowIntentHandler(service);
+            handler.Subscribe(_ui.Bus);
+            _ui.Container.Resolve<MenuBarController>().Initialize();
+
+            var appMenu = NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu;
+            appMenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_contextmenu_releasenotes).PerformAction();
+
+            WaitUntil(() => service.IsOpen);
+            var page = OpenedView<ReleaseNotesView>().MainFrameUrl;
+            Assert.Contains("release_notes_en.html?currentAppVersion=" + _ui.Container.Resolve<IAppInfo>().AssemblyVersion, page);
+            Assert.Equal(CustomerSettings.CurrentReleaseNotesVersion, _ui.CustomerSettings.ReleaseNotesVersion);
+            service.Close();
+        }
+    
+        [Fact]
+        public void AutoConnectWindowNamesTheDriveAndDontAskAgainTurnsAutoConnectOff()
+        {
+            _ui.CustomerSettings.EnableAutoConnect = true;
+            var service = _ui.Container.Resolve<IAutoConnectWindowService>();
+            service.Show(new DriveDetails { FriendlyName = "Camera", Volume = _ui.Folder });
+
+            var view = OpenedView<AutoConnectView>();
+            Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue.Contains("Camera"));
+            Descendants(view).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_autoconnectwindow_dontaskagain).PerformClick(null);
+
+            Assert.False(_ui.CustomerSettings.EnableAutoConnect);
+            Assert.False(service.IsOpen);
         }
     }
 }
