@@ -13,6 +13,7 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
+using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.UI.AboutWindow;
 using Amazon.CloudDrive.UI.AutoConnectWindow;
@@ -20,6 +21,7 @@ using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
+using Amazon.CloudDrive.UI.StartupWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
 using AppKit;
@@ -229,6 +231,21 @@ namespace AmazonCloudDrive.Tests.UI
 
             Assert.False(_ui.CustomerSettings.EnableAutoConnect);
             Assert.False(service.IsOpen);
+        }
+    
+        [Fact]
+        public void StartupWindowGreetsTheCustomerOnceTheirSettingsAreAvailable()
+        {
+            var service = _ui.Container.Resolve<IStartupWindowService>();
+            service.Show();
+            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentView).Last(v => v.Subviews.Any(s => s.Identifier == "_startupProgressView"));
+            var greeting = string.Format(Strings.clouddrive_desktop_startupwindow_greeting, "Ann");
+            Assert.DoesNotContain(Descendants(view).OfType<NSTextField>(), f => !f.Hidden && f.StringValue == greeting);
+
+            _ui.Bus.Publish(new CustomerSettingsAvailableEvent());
+
+            WaitUntil(() => Descendants(view).OfType<NSTextField>().Any(f => !f.Hidden && f.StringValue == greeting));
+            service.Close();
         }
     }
 }
