@@ -28,6 +28,9 @@ namespace Amazon.CloudDrive.Database
         private readonly object _writeLock = new object();
         private SQLiteConnection _connection;
 
+        // The [TableMapper] types (Node, UploadRecord, FilesSyncRecord, ...) are mapped by their mappers on every connection.
+        static BaseDatabase() => TableMappers.Register(typeof(BaseDatabase).Assembly);
+
         public string DatabasePath { get; private set; }
 
         protected abstract int LatestDatabaseVersion { get; }

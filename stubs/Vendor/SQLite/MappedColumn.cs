@@ -1,5 +1,6 @@
 // Stand-in for the 4-argument TableMapping.Column(prop, setFunc, getFunc, flags) of the sqlite-net fork the app was built with:
-// sqlite-net-pcl's Column takes no accessors, so this column keeps them and hands the rest (name, type, keys, indices) to sqlite-net-pcl.
+// sqlite-net-pcl's Column takes no accessors, so this column is built on a MappedProperty that runs them; sqlite-net-pcl
+// takes the rest (name, type, keys, indices) from the property's attributes.
 using System;
 using System.Reflection;
 
@@ -7,20 +8,18 @@ namespace SQLite
 {
     public class MappedColumn : TableMapping.Column
     {
-        private readonly PropertyInfo _property;
-        private readonly Action<PropertyInfo, object, object> _setFunc;
-        private readonly Func<PropertyInfo, object, object> _getFunc;
-
         public MappedColumn(PropertyInfo property, Action<PropertyInfo, object, object> setFunc, Func<PropertyInfo, object, object> getFunc, CreateFlags createFlags = CreateFlags.None)
-            : base(property, createFlags)
+            : this(new MappedProperty(property, setFunc, getFunc), createFlags)
         {
-            _property = property;
-            _setFunc = setFunc;
-            _getFunc = getFunc;
         }
 
-        public new void SetValue(object obj, object val) => _setFunc(_property, obj, val);
+        private MappedColumn(MappedProperty property, CreateFlags createFlags)
+            : base(property, createFlags)
+        {
+            Property = property;
+            property.ColumnBuilt = true;
+        }
 
-        public new object GetValue(object obj) => _getFunc(_property, obj);
+        internal MappedProperty Property { get; }
     }
 }

@@ -121,43 +121,43 @@ public class NodeRecordMapper : ITableMapper
                 // The nested objects must already exist: CreateInstance builds them, and a null
                 // one here throws a NullReferenceException.
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, string v) => x.AssetProperties.AssetType = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.AssetProperties.AssetType);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.AssetProperties?.AssetType);
                 break;
             case nameof(NodeRecord.ContentVersion):
                 // The typed setter is int, so a null value in this column throws
                 // ArgumentNullException.
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, int v) => x.ContentProperties.Version = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties.Version);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties?.Version);
                 break;
             case nameof(NodeRecord.ContentDate):
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, DateTimeOffset? v) => x.ContentProperties.ContentDate = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties.ContentDate);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties?.ContentDate);
                 break;
             case nameof(NodeRecord.ContentExtension):
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, string v) => x.ContentProperties.Extension = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties.Extension);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties?.Extension);
                 break;
             case nameof(NodeRecord.ContentMd5):
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, string v) => x.ContentProperties.MD5 = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties.MD5);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties?.MD5);
                 break;
             case nameof(NodeRecord.ContentSize):
                 // Same rule for long size: a NULL content_size throws instead of defaulting to
                 // zero.
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, long v) => x.ContentProperties.Size = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties.Size);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties?.Size);
                 break;
             case nameof(NodeRecord.ContentType):
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, string v) => x.ContentProperties.ContentType = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties.ContentType);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ContentProperties?.ContentType);
                 break;
             case nameof(NodeRecord.ClientDateCreated):
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, DateTimeOffset? v) => x.ClientProperties.DateCreated = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ClientProperties.DateCreated);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ClientProperties?.DateCreated);
                 break;
             case nameof(NodeRecord.ClientDateUpdated):
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, DateTimeOffset? v) => x.ClientProperties.DateUpdated = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ClientProperties.DateUpdated);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ClientProperties?.DateUpdated);
                 break;
             case nameof(NodeRecord.Hidden):
                 // Settings is not created in CreateInstance, so a row is only read here if

@@ -10,6 +10,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
     /// Lazy values so that rows loaded from the database parse their JSON columns on first read.
     /// </summary>
     [ExcludeFromCodeCoverage]
+    [SQLite.TableMapper(typeof(Database.CloudDrive.NodeRecordMapper))]
     public class Node
     {
         public Node()
