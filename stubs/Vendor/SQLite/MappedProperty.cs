@@ -44,9 +44,11 @@ namespace SQLite
 
         public override void SetValue(object obj, object value, BindingFlags invokeAttr, Binder binder, object[] index, CultureInfo culture)
         {
+            // sqlite-net-pcl makes a row's object with its parameterless constructor: before its first value, it takes the
+            // fields of the object the mapper makes.
             if (!Known.TryGetValue(obj, out _))
             {
-                Known.Add(obj, null);
+                Known.AddOrUpdate(obj, null);
                 var instance = CreateInstance?.Invoke(obj.GetType());
                 if (instance?.GetType() == obj.GetType())
                     for (var type = obj.GetType(); type != null; type = type.BaseType)
