@@ -1,0 +1,49 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FilesSync.Model;
+using Amazon.CloudDrive.Services.FilesSync.Operations;
+using Amazon.CloudDrive.Services.FileSystem;
+using JetBrains.Annotations;
+
+namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
+{
+    /// <summary>
+    /// Matches a synced item deleted from the disk whose cloud node is still there: the delete
+    /// goes up, and the node is moved to the cloud trash.
+    /// </summary>
+    public class TrashCloudNodeRule : LocalRule
+    {
+        private readonly IFileSystem _fileSystem;
+
+        public TrashCloudNodeRule([NotNull] LateBound<TrashCloudNodeOperation> op, IFileSystem fileSystem) : base(op)
+        {
+            _ = op ?? throw new ArgumentNullException(nameof(op));
+            _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
+        }
+
+        public override Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
+        {
+            if (fileSyncRecord?.LocalPath == null)
+            {
+                return TaskConstants.False;
+            }
+
+            // Never synced means never on disk through sync: its absence is no delete (see
+            // LocalNoChangeRule).
+            if (!fileSyncRecord.LastSynced.HasValue)
+            {
+                return TaskConstants.False;
+            }
+
+            // Nothing to trash when the node is gone or already trashed.
+            if (cloudNode == null || cloudNode.Status != "AVAILABLE")
+            {
+                return TaskConstants.False;
+            }
+
+            return Task.FromResult(!_fileSystem.Exists(fileSyncRecord.LocalPath));
+        }
+    }
+}
