@@ -54,7 +54,13 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return Task.FromResult(false);
       }
 
-      var sameParent = lastSyncNode.Parents?.Contains(parentNodeId) == true;
+      // Without the parents it was synced under, a move cannot be told.
+      if (lastSyncNode.Parents == null || lastSyncNode.Parents.Count == 0)
+      {
+        return Task.FromResult(false);
+      }
+
+      var sameParent = lastSyncNode.Parents.Contains(parentNodeId);
 
       return Task.FromResult(!sameParent);
     }

@@ -45,6 +45,12 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return Task.FromResult(false);
       }
 
+      // Cloud events are left to the cloud rules, which take protected folders out of sync.
+      if (syncEvent.EventSource.HasFlag(EventSource.CloudDrive))
+      {
+        return Task.FromResult(false);
+      }
+
       // Nothing local to hold back once the item is gone.
       if (!this._fileSystem.Exists(fileSyncRecord.LocalPath))
       {

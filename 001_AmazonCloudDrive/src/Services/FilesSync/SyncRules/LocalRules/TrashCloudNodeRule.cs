@@ -16,11 +16,13 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
     public class TrashCloudNodeRule : LocalRule
     {
         private readonly IFileSystem _fileSystem;
+        private readonly IFilesSyncDatabase _filesSyncDatabase;
 
-        public TrashCloudNodeRule([NotNull] LateBound<TrashCloudNodeOperation> op, IFileSystem fileSystem) : base(op)
+        public TrashCloudNodeRule([NotNull] LateBound<TrashCloudNodeOperation> op, IFileSystem fileSystem, IFilesSyncDatabase filesSyncDatabase) : base(op)
         {
             _ = op ?? throw new ArgumentNullException(nameof(op));
             _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
+            _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
         }
 
         public override Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
@@ -43,7 +45,17 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
                 return TaskConstants.False;
             }
 
-            return Task.FromResult(!_fileSystem.Exists(fileSyncRecord.LocalPath));
+            if (_fileSystem.Exists(fileSyncRecord.LocalPath))
+            {
+                return TaskConstants.False;
+            }
+
+            // The node's record at another place that is on disk means the item was moved, not
+            // deleted.
+            var current = _filesSyncDatabase.GetFileByNodeId(cloudNode.NodeId);
+            var movedElsewhere = current?.LocalPath != null && current.LocalPath != fileSyncRecord.LocalPath && _fileSystem.Exists(current.LocalPath);
+
+            return Task.FromResult(!movedElsewhere);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
 
         public override Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
         {
-            if (fileSyncRecord?.LocalPath == null || !fileSyncRecord.LastSynced.HasValue)
+            if (fileSyncRecord?.LocalPath == null || !fileSyncRecord.LastSynced.HasValue || cloudNode == null)
             {
                 return TaskConstants.False;
             }
