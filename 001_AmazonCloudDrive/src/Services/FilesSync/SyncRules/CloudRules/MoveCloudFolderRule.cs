@@ -34,9 +34,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return Task.FromResult(false);
       }
 
-      // Only an item synced before, whose node is still live in the cloud, can have moved away
-      // from where it was synced.
-      if (cloudNode == null || lastSyncNode == null || cloudNode.Kind != "FOLDER" || cloudNode.Status != "AVAILABLE")
+      // Only an item synced before can have moved away from where it was synced. A node trashed
+      // in the cloud meanwhile still matches: the conflict rules then pick the cloud side.
+      if (cloudNode == null || lastSyncNode == null || cloudNode.Kind != "FOLDER")
       {
         return Task.FromResult(false);
       }

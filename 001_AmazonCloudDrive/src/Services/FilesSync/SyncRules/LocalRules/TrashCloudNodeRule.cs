@@ -10,7 +10,7 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
 {
     /// <summary>
-    /// Matches a synced item deleted from the disk whose cloud node is still there: the delete
+    /// Matches a synced item deleted from the disk that is linked to a cloud node: the delete
     /// goes up, and the node is moved to the cloud trash.
     /// </summary>
     public class TrashCloudNodeRule : LocalRule
@@ -39,8 +39,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
                 return TaskConstants.False;
             }
 
-            // Nothing to trash when the node is gone or already trashed.
-            if (cloudNode == null || cloudNode.Status != "AVAILABLE")
+            // A record with no node is left to DelinkedRecordRule. A node already gone in the cloud
+            // still matches: the conflict rules then only drop the record.
+            if (cloudNode == null)
             {
                 return TaskConstants.False;
             }

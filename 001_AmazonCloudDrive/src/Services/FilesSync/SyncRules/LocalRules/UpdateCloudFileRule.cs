@@ -33,7 +33,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
                 return TaskConstants.False;
             }
 
-            if (cloudNode == null || cloudNode.Kind != "FILE" || cloudNode.Status != "AVAILABLE")
+            // A node trashed in the cloud meanwhile still matches: the conflict rules then pick the
+            // cloud side.
+            if (cloudNode == null || cloudNode.Kind != "FILE")
             {
                 return TaskConstants.False;
             }
