@@ -10,7 +10,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
-  /// A local rule: a synced file whose folder was taken out of the sync folder is deleted from the disk; the cloud keeps it.
+  /// A local rule: a synced file whose folder was taken out of the sync folder is deleted from the
+  /// disk; the cloud keeps it.
   /// </summary>
   public class DeleteLocalUnselectedSyncedFileRule : LocalRule
   {

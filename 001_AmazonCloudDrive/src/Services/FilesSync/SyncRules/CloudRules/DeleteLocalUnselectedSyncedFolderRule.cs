@@ -10,7 +10,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
-  /// A local rule: a synced folder taken out of the sync folder is deleted from the disk, unless it holds items not synced yet (IgnoreLocalUnselectedFolderRule keeps those).
+  /// A local rule: a synced folder taken out of the sync folder is deleted from the disk, unless it
+  /// holds items not synced yet (IgnoreLocalUnselectedFolderRule keeps those).
   /// </summary>
   public class DeleteLocalUnselectedSyncedFolderRule : LocalRule
   {

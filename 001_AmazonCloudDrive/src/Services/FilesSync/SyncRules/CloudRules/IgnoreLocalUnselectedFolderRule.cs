@@ -10,7 +10,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
-  /// A local rule: a folder on disk in a place taken out of the sync folder that the delete rule left there is kept on disk and ignored, not uploaded.
+  /// A local rule: a folder on disk in a place taken out of the sync folder that the delete rule
+  /// left there is kept on disk and ignored, not uploaded.
   /// </summary>
   public class IgnoreLocalUnselectedFolderRule : LocalRule
   {

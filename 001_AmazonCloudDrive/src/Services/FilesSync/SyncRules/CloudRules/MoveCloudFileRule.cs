@@ -11,7 +11,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
-  /// A local rule: a synced file that now lies under another local folder than the one it was synced in is moved to that folder's cloud node.
+  /// A local rule: a synced file that now lies under another local folder than the one it was
+  /// synced in is moved to that folder's cloud node.
   /// </summary>
   public class MoveCloudFileRule : LocalRule
   {

@@ -11,7 +11,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
-  /// A local rule: a synced folder renamed in place on disk (same parent, a name other than the last synced one) is renamed in the cloud.
+  /// A local rule: a synced folder renamed in place on disk (same parent, a name other than the
+  /// last synced one) is renamed in the cloud.
   /// </summary>
   public class RenameCloudFolderRule : LocalRule
   {
