@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
@@ -40,7 +41,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return false;
       }
 
-      if (!this._fileSystem.Exists(fileSyncRecord.LocalPath))
+      // A copy changed on disk since the sync is not deleted: IgnoreLocalUnselectedFileRule keeps
+      // it.
+      var localFile = this._fileSystem.GetPath(fileSyncRecord.LocalPath);
+      if (localFile == null || !localFile.Exists || localFile.Size != fileSyncRecord.Size || !localFile.ModifiedDate.EqualToSeconds(fileSyncRecord.ModifiedDate))
       {
         return false;
       }
