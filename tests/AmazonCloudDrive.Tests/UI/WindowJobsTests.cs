@@ -21,6 +21,7 @@ using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
+using Amazon.CloudDrive.UI.SelectiveSync;
 using Amazon.CloudDrive.UI.StartupWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
@@ -246,6 +247,24 @@ namespace AmazonCloudDrive.Tests.UI
 
             WaitUntil(() => Descendants(view).OfType<NSTextField>().Any(f => !f.Hidden && f.StringValue == greeting));
             service.Close();
+        }
+    
+        [Fact]
+        public void SelectiveSyncOpensAsASheetOnPreferencesFromTheSyncTab()
+        {
+            _ui.CustomerSettings.PreviouslyEnabledSync = true;
+            var selectiveSync = _ui.Container.Resolve<ISelectiveSyncWindowService>();
+            using var handler = new ShowSelectiveSyncWindowIntentHandler(selectiveSync);
+            handler.Subscribe(_ui.Bus);
+            var view = OpenPreferences();
+
+            view.TabControl.Items.OfType<SyncPreferencesTabView>().Single().SelectiveSyncButton.PerformClick(null);
+
+            WaitUntil(() => view.Window.AttachedSheet != null);
+            Assert.Equal(Strings.clouddrive_desktop_selectivesyncwindow_title, view.Window.AttachedSheet.Title);
+            selectiveSync.Close();
+            view.CancelButton.PerformClick(null);
+            WaitUntil(() => !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
         }
     }
 }
