@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
 using Amazon.CloudDrive.Database.Settings;
@@ -14,6 +15,8 @@ using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.MenuBar;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
@@ -61,10 +64,15 @@ namespace AmazonCloudDrive.Tests.UI
             builder.RegisterInstance(CustomerSettings).As<ICustomerSettings>();
             builder.RegisterType<AppInfo>().As<IAppInfo>().SingleInstance();
             builder.RegisterType<Localization>().As<ILocalization>();
+            builder.RegisterType<RxAppSchedulers>().As<ISchedulers>().SingleInstance();
             builder.RegisterInstance(Fake<ICustomerInfo>.Create(f => { f.Values["Name"] = "Ann"; f.Values["Email"] = "ann@example.com"; }));
             // The osascript login items the real AppStartup asks are macOS only: a fake keeps the value.
             builder.RegisterInstance(new LoginItems()).As<IAppStartup>();
             builder.RegisterInstance(Fake<IDriveWindowController>.Create());
+            // The Pictures folder of the first-run window is a folder of the test's own.
+            Directory.CreateDirectory(PicturesPath);
+            builder.RegisterInstance(Fake<IFolderManager>.Create(f => { f.Values["GetFolderPath"] = PicturesPath; f.Values["GetFolderName"] = "Pictures"; f.Values["IsFolderAvailable"] = true; }));
+            builder.RegisterInstance(BackupScans).As<IBackupScannerService>();
             builder.RegisterGeneric(typeof(WindowQueue<>)).As(typeof(IWindowQueue<>)).SingleInstance();
             builder.RegisterSource(new FakeSource());
 
@@ -106,6 +114,23 @@ namespace AmazonCloudDrive.Tests.UI
             public bool GetApplicationStartupStatus() => _listed;
             public bool SetApplicationStartupStatus(bool listed) => (_listed = listed) == listed;
         }
+
+        public readonly BackupScanRecorder BackupScans = new BackupScanRecorder();
+
+        /// <summary>Records the backups asked for.</summary>
+        public sealed class BackupScanRecorder : IBackupScannerService
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Created = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public void RequestScan(BackupScanRequest backupScanRequest) { }
+            public Task CreateAndScanDefaultBackup(string path) => CreateAndScanBackup(path);
+            public Task CreateAndScanBackup(string path)
+            {
+                Created.Enqueue(path);
+                return Task.CompletedTask;
+            }
+        }
+
+        public string PicturesPath => Path.Combine(Folder, "Pictures");
 
         public string SettingsPath => Path.Combine(Folder, "settings.json");
 

@@ -17,6 +17,7 @@ using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.UI.AboutWindow;
 using Amazon.CloudDrive.UI.AutoConnectWindow;
+using Amazon.CloudDrive.UI.FtueWindow;
 using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.PreferencesWindow;
@@ -265,6 +266,24 @@ namespace AmazonCloudDrive.Tests.UI
             selectiveSync.Close();
             view.CancelButton.PerformClick(null);
             WaitUntil(() => !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
+        }
+    
+        [Fact]
+        public void FirstRunWindowBacksUpThePicturesFolderItOffers()
+        {
+            var account = Fake<IAccountInfo>.Of(_ui.Container.Resolve<IAccountInfo>());
+            account.Values["HasPlans"] = true;
+            account.Values["AccountInfoLastUpdated"] = (DateTimeOffset?)DateTimeOffset.Now;
+            var service = _ui.Container.Resolve<IFtueWindowService>();
+            service.Show(FtueWindowSource.FirstTimeOpened);
+            var view = OpenedView<FtueView>();
+            NSButton Button(string title) => Descendants(view).OfType<NSButton>().Single(b => !b.Hidden && b.Title == title);
+
+            Button(Strings.clouddrive_desktop_ftuewindow_welcomepage_next).PerformClick(null);
+            WaitUntil(() => Descendants(view).OfType<NSButton>().Any(b => !b.Hidden && b.Title == Strings.clouddrive_desktop_ftuewindow_configuredefaultfolderspage_done));
+            Button(Strings.clouddrive_desktop_ftuewindow_configuredefaultfolderspage_done).PerformClick(null);
+
+            WaitUntil(() => _ui.BackupScans.Created.Contains(_ui.PicturesPath));
         }
     }
 }
