@@ -94,8 +94,9 @@ namespace AmazonCloudDrive.Tests.UI
         }
     
         [Fact]
-        public void StatusPopupListsTheTransferRowsAndTheNotifications()
+        public void StatusPopupListsTheTransferRowsTheNotificationsAndTheAvatarMenu()
         {
+            _ui.Container.Resolve<MenuBarController>().Initialize();
             _ui.Container.Resolve<IPopupNotificationCenter>().Publish(new AccountOverQuotaNotification());
             var anchor = NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Square).Button;
             var popup = _ui.Container.Resolve<IStatusPopupWindowService>();
@@ -107,6 +108,8 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.Single(views.OfType<BackupStateRowView>(), row => !row.Hidden);
             var notifications = views.OfType<NotificationsTableView>().Single();
             Assert.Equal(1, (int)notifications.RowCount);
+            var avatarMenu = views.OfType<NSButton>().Single(b => b.ToolTip == Strings.clouddrive_desktop_preferences_account_title).Menu;
+            Assert.Contains(avatarMenu.Items, i => i.Title == Strings.clouddrive_desktop_contextmenu_preferences);
             popup.Close();
         }
     
