@@ -73,6 +73,8 @@ namespace AmazonCloudDrive.Tests.UI
             Directory.CreateDirectory(PicturesPath);
             builder.RegisterInstance(Fake<IFolderManager>.Create(f => { f.Values["GetFolderPath"] = PicturesPath; f.Values["GetFolderName"] = "Pictures"; f.Values["IsFolderAvailable"] = true; }));
             builder.RegisterInstance(BackupScans).As<IBackupScannerService>();
+            builder.RegisterInstance(Browser).As<IBrowserLauncher>();
+            builder.RegisterType<DomainProvider>().As<IDomainProvider>();
             builder.RegisterGeneric(typeof(WindowQueue<>)).As(typeof(IWindowQueue<>)).SingleInstance();
             builder.RegisterSource(new FakeSource());
 
@@ -116,6 +118,14 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         public readonly BackupScanRecorder BackupScans = new BackupScanRecorder();
+        public readonly BrowserRecorder Browser = new BrowserRecorder();
+
+        /// <summary>Records the pages sent to the browser.</summary>
+        public sealed class BrowserRecorder : IBrowserLauncher
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Launched = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public void LaunchUrl(string url) => Launched.Enqueue(url);
+        }
 
         /// <summary>Records the backups asked for.</summary>
         public sealed class BackupScanRecorder : IBackupScannerService

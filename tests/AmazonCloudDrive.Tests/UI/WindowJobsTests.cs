@@ -25,6 +25,7 @@ using Amazon.CloudDrive.UI.ReleaseNotesWindow;
 using Amazon.CloudDrive.UI.SelectiveSync;
 using Amazon.CloudDrive.UI.StartupWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.UI.UpsellWindow;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
 using AppKit;
 using Autofac;
@@ -287,6 +288,19 @@ namespace AmazonCloudDrive.Tests.UI
             Button(Strings.clouddrive_desktop_ftuewindow_configuredefaultfolderspage_done).PerformClick(null);
 
             WaitUntil(() => _ui.BackupScans.Created.Contains(_ui.PicturesPath));
+        }
+    
+        [Fact]
+        public void UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
+        {
+            var service = _ui.Container.Resolve<IUpsellWindowService>();
+            service.Show(UpsellType.NearQuota);
+            var buy = NSApplication.SharedApplication.Windows.SelectMany(w => Descendants(w.ContentView)).OfType<NSButton>().Last(b => b.Identifier == "UpsellModal_BuyMore_Button");
+
+            buy.PerformClick(null);
+
+            Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.ManageStorage.UrlPath));
+            Assert.False(service.IsOpen);
         }
     }
 }
