@@ -75,6 +75,7 @@ namespace AmazonCloudDrive.Tests.UI
             builder.RegisterInstance(BackupScans).As<IBackupScannerService>();
             builder.RegisterInstance(Browser).As<IBrowserLauncher>();
             builder.RegisterType<DomainProvider>().As<IDomainProvider>();
+            builder.RegisterType<CloudDriveWebNavigator>().As<ICloudDriveWebNavigator>().SingleInstance();
             builder.RegisterGeneric(typeof(WindowQueue<>)).As(typeof(IWindowQueue<>)).SingleInstance();
             builder.RegisterSource(new FakeSource());
 

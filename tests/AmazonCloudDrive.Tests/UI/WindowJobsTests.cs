@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -80,18 +81,6 @@ namespace AmazonCloudDrive.Tests.UI
             var kept = new CustomerSettings(new SettingsDatabase(_ui.SettingsPath), _ui.Container.Resolve<IAppSettings>());
             Assert.Equal(300, kept.UploadTransferKiloBytesPerSecond);
             Assert.Equal(0, kept.DownloadTransferKiloBytesPerSecond);
-        }
-    
-        [Fact]
-        public void AboutWindowShowsTheAppVersion()
-        {
-            var version = _ui.Container.Resolve<IAppInfo>().Version;
-            Assert.Matches(@"^\d+(\.\d+)+", version);
-            _ui.Container.Resolve<IAboutWindowService>().Show();
-
-            var view = OpenedView<AboutView>();
-            var text = Descendants(view).OfType<NSTextField>().Select(f => f.StringValue);
-            Assert.Contains(text, t => t.Contains(version));
         }
     
         [Fact]
@@ -301,6 +290,25 @@ namespace AmazonCloudDrive.Tests.UI
 
             Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.ManageStorage.UrlPath));
             Assert.False(service.IsOpen);
+        }
+    
+        [Fact]
+        public void AboutWindowShowsTheVersionOpensThePrivacyNoticeAndSendsTheLogs()
+        {
+            var version = _ui.Container.Resolve<IAppInfo>().Version;
+            Assert.Matches(@"^\d+(\.\d+)+", version);
+            var reports = 0;
+            using var _ = _ui.Bus.OfType<GetReportEvent>().Subscribe(e => Interlocked.Increment(ref reports));
+            _ui.Container.Resolve<IAboutWindowService>().Show();
+            var view = OpenedView<AboutView>();
+            Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue.Contains(version));
+            var buttons = Descendants(view).OfType<NSButton>().ToList();
+
+            buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null);
+            buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null);
+
+            Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.PrivacyNotice.UrlPath));
+            WaitUntil(() => reports == 1);
         }
     }
 }
