@@ -1,0 +1,25 @@
+using Amazon.CloudDrive.Services.FileSystem;
+using JetBrains.Annotations;
+using Serilog;
+
+namespace Amazon.CloudDrive.Services.FilesSync.Operations
+{
+    /// <summary>
+    /// Follows locally a cloud folder that was renamed.
+    /// </summary>
+    public class RenameLocalFolderOperation : BaseMoveLocalOperation
+    {
+        public RenameLocalFolderOperation([NotNull] IFilesSyncDatabase filesSyncDatabase,
+            [NotNull] ILogger logger,
+            [NotNull] ICloudDriveScannerService cloudScanner,
+            [NotNull] ISyncPathMapper pathMapper,
+            [NotNull] IFileSystem fileSystem) : base(filesSyncDatabase, logger, cloudScanner, pathMapper, fileSystem)
+        {
+        }
+
+        protected override bool HandleMove(string fromPath, string toPath)
+        {
+            return FileSystem.Rename(fromPath, toPath);
+        }
+    }
+}
