@@ -135,6 +135,28 @@ namespace AmazonCloudDrive.Tests.Sync
         }
 
         [Fact]
+        public async Task NodeTrashedInTheCloudTakesTheLocalCopyOrOnlyTheRecord()
+        {
+            var path = Path.Combine(_folder, "a.jpg");
+            var trashed = File("n1", "a.jpg", "md5-1");
+            trashed.Status = NodeStatus.Trash;
+            var record = new FilesSyncRecord { LocalPath = path, NodeId = "n1", Status = SyncStatus.Synced };
+            var nodes = Fake<INodeService>.Create(f => f.Values["IsNodeDeleted"] = Task.FromResult(true));
+            var neverSeen = new DoNothingWithUnavailableNodeNeverBeforeSeenRule(() => new DoNothingOperation(_db, _logger));
+            var deleteRecord = new DeleteTrashedInCloudRecordRule(() => new DeleteRecordOperation(_db, _logger), nodes, _fileSystem);
+            var deleteLocal = new DeleteLocalSyncedFileRule(() => null, nodes, _fileSystem);
+
+            Assert.True(await neverSeen.IsMatch(trashed, null, null, CloudEvent, CancellationToken.None));
+            Assert.False(await neverSeen.IsMatch(trashed, trashed, record, CloudEvent, CancellationToken.None));
+            Assert.True(await deleteRecord.IsMatch(trashed, trashed, record, CloudEvent, CancellationToken.None));
+            Assert.False(await deleteLocal.IsMatch(trashed, trashed, record, CloudEvent, CancellationToken.None));
+
+            System.IO.File.WriteAllText(path, "x");
+            Assert.False(await deleteRecord.IsMatch(trashed, trashed, record, CloudEvent, CancellationToken.None));
+            Assert.True(await deleteLocal.IsMatch(trashed, trashed, record, CloudEvent, CancellationToken.None));
+        }
+
+        [Fact]
         public async Task NewFolderAtTheTopIsUnselectedOnlyWhenTheCustomerSaysSo()
         {
             var db = Fake<IFilesSyncDatabase>.Create(f => f.Values["SyncRootNodeId"] = "root");

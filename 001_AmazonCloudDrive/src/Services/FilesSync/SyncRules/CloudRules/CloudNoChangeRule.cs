@@ -32,7 +32,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 
       var unchanged = cloudNode.Status == lastSyncNode.Status
                       && cloudNode.Name == lastSyncNode.Name
-                      && cloudNode.Parents.OrderBy(p => p).SequenceEqual(lastSyncNode.Parents.OrderBy(p => p))
+                      && (cloudNode.Parents ?? Enumerable.Empty<string>()).OrderBy(p => p).SequenceEqual((lastSyncNode.Parents ?? Enumerable.Empty<string>()).OrderBy(p => p))
                       && cloudNode.ContentProperties?.MD5 == lastSyncNode.ContentProperties?.MD5
                       && cloudNode.ContentProperties?.Version == lastSyncNode.ContentProperties?.Version;
 

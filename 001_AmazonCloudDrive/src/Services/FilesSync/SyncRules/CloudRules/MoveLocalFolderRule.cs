@@ -33,7 +33,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return false;
       }
 
-      var sameParents = cloudNode.Parents.OrderBy(p => p).SequenceEqual(lastSyncNode.Parents.OrderBy(p => p));
+      var sameParents = (cloudNode.Parents ?? Enumerable.Empty<string>()).OrderBy(p => p).SequenceEqual((lastSyncNode.Parents ?? Enumerable.Empty<string>()).OrderBy(p => p));
       var moved = !sameParents;
       if (!moved || !_fileSystem.Exists(fileSyncRecord.LocalPath))
       {

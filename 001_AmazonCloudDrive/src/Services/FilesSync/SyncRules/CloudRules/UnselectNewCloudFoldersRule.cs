@@ -42,7 +42,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
       }
 
       var rootNodeId = _filesSyncDatabase.SyncRootNodeId;
-      if (rootNodeId == null || !cloudNode.Parents.Contains(rootNodeId))
+      if (rootNodeId == null || cloudNode.Parents?.Contains(rootNodeId) != true)
       {
         return Task.FromResult(false);
       }
