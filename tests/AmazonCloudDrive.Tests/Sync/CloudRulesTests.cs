@@ -58,15 +58,18 @@ namespace AmazonCloudDrive.Tests.Sync
                 StatusCode = HttpStatusCode.OK,
                 Data = new ObservableStream(new MemoryStream(Encoding.UTF8.GetBytes("jpeg bytes")), true)
             }));
-            LateBound<DownloadFileOperation> op = () => new DownloadFileOperation(_db, _logger, _scanner, cloud, PathMapper(target), _fileSystem);
+            var db = new FilesSyncDatabase(Fake<ICustomerInfo>.Create(), Fake<ICustomerSettings>.Create(), Fake<IAppInfo>.Create(), Fake<IAppSettings>.Create(),
+                Fake<IFilesSyncMetadata>.Create(f => f.Values["Set"] = true), Fake<ITransferEventService>.Create(), Fake<IEventService>.Create(), Path.Combine(_folder, "db", "sync.db"));
+            LateBound<DownloadFileOperation> op = () => new DownloadFileOperation(db, _logger, _scanner, cloud, PathMapper(target), _fileSystem);
             var rule = new DownloadFileRule(op, Selection(true), PathMapper(target), _fileSystem);
 
             Assert.True(await rule.IsMatch(node, null, record, CloudEvent, CancellationToken.None));
-            var status = await rule.GetOperation(node, null, record).Run(Context(), CancellationToken.None);
+            var status = await rule.GetOperation(node, null, record).Run(Context(db), CancellationToken.None);
 
             Assert.Equal(OperationStatus.Completed, status);
             Assert.Equal("jpeg bytes", System.IO.File.ReadAllText(target));
-            Assert.Equal(("n1", "md5-1", SyncStatus.Synced), (record.NodeId, record.Md5, record.Status));
+            var saved = db.GetFileByLocalPath(target);
+            Assert.Equal(("n1", "md5-1", SyncStatus.Synced), (saved.NodeId, saved.Md5, saved.Status));
             // Once on disk, or once synced, the file is not downloaded again.
             Assert.False(await rule.IsMatch(node, null, record, CloudEvent, CancellationToken.None));
             Assert.False(await rule.IsMatch(node, node, new FilesSyncRecord { LocalPath = Path.Combine(_folder, "gone.jpg") }, CloudEvent, CancellationToken.None));
@@ -186,10 +189,10 @@ namespace AmazonCloudDrive.Tests.Sync
 
         private static ISelectiveSyncService Selection(bool selected) => Fake<ISelectiveSyncService>.Create(f => f.Values["IsNodeSelected"] = Task.FromResult(selected));
 
-        private ISyncContext Context()
+        private ISyncContext Context(IFilesSyncDatabase db = null)
         {
             var appSettings = Fake<IAppSettings>.Create(f => f.Values["MaxNumberOfConcurrentNetworkConnections"] = 2);
-            return new SyncContext(_db, Fake<ICloudDriveDatabase>.Create(), Fake<IResolver>.Create(f => f.Values["GetOperation"] = Task.FromResult<Operation>(null)), appSettings, _logger);
+            return new SyncContext(db ?? _db, Fake<ICloudDriveDatabase>.Create(), Fake<IResolver>.Create(f => f.Values["GetOperation"] = Task.FromResult<Operation>(null)), appSettings, _logger);
         }
     }
 }
