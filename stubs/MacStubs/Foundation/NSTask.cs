@@ -17,6 +17,9 @@ namespace Foundation
         public static NSTask LaunchFromPath(string path, string[] arguments) { var task = new NSTask { LaunchPath = path, Arguments = arguments }; task.Launch(); return task; }
         public void Launch()
         {
+            // A macOS tool this machine lacks runs from the stand-ins' macos-tools folder when one stands in for it (osascript).
+            var standIn = Path.Combine(AppContext.BaseDirectory, "macos-tools", Path.GetFileName(LaunchPath ?? ""));
+            if (!File.Exists(LaunchPath) && File.Exists(standIn)) LaunchPath = standIn;
             if (!File.Exists(LaunchPath)) throw new NSErrorException(new NSError(NSError.NSCocoaErrorDomain, (nint)(long)NSCocoaError.FileNoSuchFile, new NSDictionary("NSLocalizedDescription", "launch path not accessible: " + LaunchPath)));
             var info = new System.Diagnostics.ProcessStartInfo(LaunchPath) { UseShellExecute = false, RedirectStandardOutput = StandardOutput is NSPipe, RedirectStandardError = StandardError is NSPipe, WorkingDirectory = CurrentDirectoryPath ?? "" };
             foreach (var a in Arguments ?? new string[0]) info.ArgumentList.Add(a);
