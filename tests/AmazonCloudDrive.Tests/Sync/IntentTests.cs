@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,9 +16,11 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.Events.Notifications;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.Intents;
@@ -25,6 +28,7 @@ using AmazonCloudDrive.Tests.UI;
 using Autofac;
 using Autofac.Builder;
 using Autofac.Core;
+using Foundation;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Sync
@@ -215,6 +219,42 @@ namespace AmazonCloudDrive.Tests.Sync
 
             _app.Updater.WaitFor($"UpdateApp({settings},{StubInstallerMode.Unattended})");
             _app.Updater.WaitFor("ShowUpdateFailedDialogAsync()");
+        }
+
+        [Fact]
+        public void PopupCenterKeepsOneQuotaNoticeTellsTheBusItIsUnreadAndElapsesIt()
+        {
+            var center = _app.Container.Resolve<IPopupNotificationCenter>();
+            var unread = 0;
+            using var subscription = _app.Bus.OfType<PopupNotificationUnreadEvent>().Subscribe(_ => Interlocked.Increment(ref unread));
+
+            center.Publish(NotificationFactory.Create(NotificationType.NearQuota, isNew: true));
+            center.Publish(NotificationFactory.Create(NotificationType.NearQuota, isNew: true));
+
+            Assert.Single(center.Notifications, n => n.Type == NotificationType.NearQuota);
+            Assert.True(SpinWait.SpinUntil(() => unread == 1, TimeSpan.FromSeconds(5)));
+            center.ElapseTypes(NotificationType.NearQuota);
+            Assert.DoesNotContain(center.Notifications, n => n.Type == NotificationType.NearQuota);
+        }
+
+        [Fact]
+        public void ToastIsShownOnceByItsDedupeIdAndItsActionRunsWhenClicked()
+        {
+            var toasts = _app.Container.Resolve<IToastNotificationService>();
+            var toast = new AppStatusNotification { Title = "Backup", Message = Guid.NewGuid().ToString(), ActionButtonText = "Open", DedupeId = Guid.NewGuid().ToString() };
+            var clicked = 0;
+            toast.OnActionClicked.Subscribe(_ => clicked++);
+
+            Assert.True(toasts.Publish(toast));
+            Assert.False(toasts.Publish(toast));
+            var center = NSUserNotificationCenter.DefaultUserNotificationCenter;
+            var shown = center.DeliveredNotifications.Single(n => n.InformativeText == toast.Message);
+            Assert.True(shown.Presented);
+            Assert.Equal("Open", shown.ActionButtonTitle);
+            center.Activate(shown, NSUserNotificationActivationType.ActionButtonClicked);
+
+            Assert.Equal(1, clicked);
+            Assert.True(toasts.Publish(toast));
         }
 
         [Fact]
