@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Infrastructure;
@@ -52,6 +53,10 @@ namespace AmazonCloudDrive.Tests.Sync
         public readonly Recorder<ISchedulesManager> Schedules = Recorder<ISchedulesManager>.Create();
         public readonly Recorder<IBackupScannerService> Scanner = Recorder<IBackupScannerService>.Create();
         public readonly Recorder<IAppUpdateService> Updater = Recorder<IAppUpdateService>.Create();
+        public readonly Recorder<IManualUploadDatabase> UploadHistory = Recorder<IManualUploadDatabase>.Create();
+        public readonly Recorder<IManualDownloadDatabase> DownloadHistory = Recorder<IManualDownloadDatabase>.Create();
+        // The customer's answer to the dialogs the handlers ask.
+        public readonly Recorder<IDialogService> Dialogs = Recorder<IDialogService>.Create();
 
         public IntentContainer()
         {
@@ -71,6 +76,9 @@ namespace AmazonCloudDrive.Tests.Sync
             builder.RegisterInstance((ISchedulesManager)(object)Schedules);
             builder.RegisterInstance((IBackupScannerService)(object)Scanner);
             builder.RegisterInstance((IAppUpdateService)(object)Updater);
+            builder.RegisterInstance((IManualUploadDatabase)(object)UploadHistory);
+            builder.RegisterInstance((IManualDownloadDatabase)(object)DownloadHistory);
+            builder.RegisterInstance((IDialogService)(object)Dialogs);
             builder.RegisterType<SatisfiedOnFirstEvent>().As<IConditionalCloudDriveEventHandler>().AsSelf().SingleInstance();
             builder.RegisterSource(new FakeSource());
             Container = builder.Build();
@@ -147,9 +155,11 @@ namespace AmazonCloudDrive.Tests.Sync
 
         protected override object Invoke(MethodInfo method, object[] args)
         {
+            // Written down once answered, so a test that saw the call may change the next answer.
+            var answer = base.Invoke(method, args);
             Arguments.Enqueue(args);
             Calls.Enqueue($"{method.Name}({string.Join(",", args ?? Array.Empty<object>())})");
-            return base.Invoke(method, args);
+            return answer;
         }
 
         /// <summary>Waits for a call that starts with the text given.</summary>
@@ -191,6 +201,22 @@ namespace AmazonCloudDrive.Tests.Sync
             _app.Uploads.WaitFor("RetryErrored(ManualUpload)");
             _app.Downloads.WaitFor("RetryErrored()");
             _app.Sync.WaitFor("ResetErroredToWaiting()");
+        }
+
+        [Fact]
+        public void ClearIntentsClearTheHistoryOnlyOnceTheCustomerConfirms()
+        {
+            _app.Dialogs.Values["ShowModalDialog"] = Task.FromResult(DialogResult.CancelClicked);
+            _app.Bus.Publish(new ClearCompletedUploadsIntent());
+            _app.Dialogs.WaitFor("ShowModalDialog(");
+            _app.Dialogs.Values["ShowModalDialog"] = Task.FromResult(DialogResult.PositiveActionClicked);
+
+            _app.Bus.Publish(new ClearCompletedUploadsIntent());
+            _app.Bus.Publish(new ClearProcessedDownloadsIntent());
+
+            _app.UploadHistory.WaitFor("ClearCompleted(ManualUpload)");
+            _app.DownloadHistory.WaitFor("ClearProcessed()");
+            Assert.Single(_app.UploadHistory.Calls, c => c.StartsWith("ClearCompleted", StringComparison.Ordinal));
         }
 
         [Fact]
