@@ -12,6 +12,7 @@ using Amazon.CloudDrive.Config;
 using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Database.Settings;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
@@ -300,5 +301,25 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.True(new SatisfiedOnFirstEvent(settings).IsSatisfied());
             Assert.False(new SatisfiedOnFirstEvent(Fake<ICustomerSettings>.Create(f => f.Values["SatisfiedConditonalEventHandlers"] = new Dictionary<ConditionalEventHandlerKey, DateTimeOffset>())).IsSatisfied());
         }
-    }
+    
+        [Fact]
+        public void NearQuotaTriggerRepeatsAfterItsIntervalAndStopsAtItsFinalDate()
+        {
+            var start = DateTimeOffset.Now;
+            var clock = Fake<IClock>.Create(f => f.Values["Now"] = start);
+            var settings = new CustomerSettings(new SettingsDatabase(Path.Combine(_app.Folder, "trigger.json")), _app.Container.Resolve<IAppSettings>());
+            var trigger = new PersistedRepeatableTriggerState(settings, ConditionalEventHandlerKey.NearQuotaEventHandler,
+                ConditionalEventHandlerKey.NearQuotaEventHandlerEnd, NearQuotaEventHandler.DaysUntilNextDisplay, NearQuotaEventHandler.DaysUntilFinalAttempt, clock);
+            Assert.True(trigger.CanRepeat());
+
+            trigger.TriggerSucceeded();
+            Fake<IClock>.Of(clock).Values["Now"] = start.AddDays(29);
+            Assert.False(trigger.CanRepeat());
+            Fake<IClock>.Of(clock).Values["Now"] = start.AddDays(31);
+            Assert.True(trigger.CanRepeat());
+            trigger.TriggerSucceeded();
+            Fake<IClock>.Of(clock).Values["Now"] = start.AddDays(90);
+            Assert.False(trigger.CanRepeat());
+        }
+}
 }
