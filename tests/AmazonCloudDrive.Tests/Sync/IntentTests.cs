@@ -237,6 +237,17 @@ namespace AmazonCloudDrive.Tests.Sync
         }
 
         [Fact]
+        public void NameConflictsOfABackupWithARuleAreResolvedByItInTheUploads()
+        {
+            var schedule = Fake<IScheduleRecord>.Create(f => { f.Values["ScheduleId"] = "documents"; f.Values["ConflictResolution"] = ConflictResolution.SaveAsNew; });
+            _app.Schedules.Values["GetScheduleRecordById"] = schedule;
+
+            _app.Bus.Publish(new ResolveScheduleNameConflictsEvent("documents", 3));
+
+            _app.UploadHistory.WaitFor("ResolveNameConflictsForSchedule(documents,SaveAsNew)");
+        }
+
+        [Fact]
         public void UpdateNowInstallsAndAFailedInstallShowsTheFailedDialog()
         {
             var settings = Fake<IUpdateSettings>.Create();
