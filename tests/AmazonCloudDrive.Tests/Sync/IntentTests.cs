@@ -26,6 +26,7 @@ using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.Intents;
+using Amazon.CloudDrive.UI.BackupErrorWindow;
 using AmazonCloudDrive.Tests.UI;
 using Autofac;
 using Autofac.Builder;
@@ -90,6 +91,11 @@ namespace AmazonCloudDrive.Tests.Sync
             if (container.GetValue(null) == null)
             {
                 container.SetValue(null, Container);
+            }
+
+            if (App.DependencyLocator == null)
+            {
+                app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(Container));
             }
 
             Bus = Container.Resolve<IEventService>();
@@ -245,6 +251,17 @@ namespace AmazonCloudDrive.Tests.Sync
             _app.Bus.Publish(new ResolveScheduleNameConflictsEvent("documents", 3));
 
             _app.UploadHistory.WaitFor("ResolveNameConflictsForSchedule(documents,SaveAsNew)");
+        }
+
+        [Fact]
+        public void ShowBackupErrorsOpensTheErrorWindowOfThatBackup()
+        {
+            var errors = _app.Container.Resolve<IBackupErrorWindowService>();
+
+            _app.Bus.Publish(new ShowBackupErrorWindowIntent("ManualUpload"));
+
+            Assert.True(SpinWait.SpinUntil(() => errors.IsOpen, TimeSpan.FromSeconds(5)));
+            _app.UploadHistory.WaitFor("GetAll(");
         }
 
         [Fact]
