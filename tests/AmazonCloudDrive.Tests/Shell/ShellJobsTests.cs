@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
@@ -16,6 +17,8 @@ using AmazonCloudDrive.Tests.UI;
 using Autofac;
 using Autofac.Builder;
 using Autofac.Core;
+using Foundation;
+using ObjCRuntime;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Shell
@@ -135,6 +138,7 @@ namespace AmazonCloudDrive.Tests.Shell
         public async Task AKillDocumentShowsItsMessageOpensItsLinkAndQuits()
         {
             var worker = _app.Container.Resolve<AppKillSwitchWorker>();
+            _app.Shutdown.Calls.Clear();
             await worker.CheckKillAll();
             Assert.Empty(_app.Shutdown.Calls);
 
@@ -152,6 +156,77 @@ namespace AmazonCloudDrive.Tests.Shell
             _app.Dialogs.WaitFor("ShowWarning(Closed,");
             Assert.Contains("LaunchUrl(https://status.example/)", _app.Browser.Calls);
             Assert.Contains("Quit()", _app.Shutdown.Calls);
+        }
+
+        [Fact]
+        public async Task AnOfferedUpdateDownloadsItsInstallerFromTheServer()
+        {
+            var version = _app.Container.Resolve<IAppInfo>().Version;
+            _app.Serve($"updates.example/update/{version}.update", @"{ ""arguments"": ""--update"", ""stubInstallerUrl"": ""https://downloads.example/mac/Installer.zip"" }");
+            _app.Serve("downloads.example/mac/Installer.zip", "installer bytes");
+
+            await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
+
+            // What was downloaded is no installer: it is not opened, and the customer is told.
+            Assert.Equal("installer bytes", File.ReadAllText(Path.Combine(Path.GetTempPath(), "AmazonCloudDrive", "AmazonPhotosInstallerApp.zip")));
+            _app.Dialogs.WaitFor("ShowModalDialog(");
+        }
+
+        [Fact]
+        public void AnInstallerUrlEventReachesItsHandlerAndQuitsTheApp()
+        {
+            // As DidFinishLaunching sets it once the app is up.
+            var events = NSAppleEventManager.SharedAppleEventManager;
+            events.SetEventHandler(new AppDelegate(), new Selector("handleGetURLEvent:withReplyEvent:"), AEEventClass.Internet, AEEventID.GetUrl);
+            _app.Shutdown.Calls.Clear();
+
+            // A link of another scheme or to no handler is dropped.
+            Assert.True(events.DispatchRawAppleEvent(UrlEvent("https://installer/quit"), AEEventClass.Internet, AEEventID.GetUrl));
+            Assert.True(events.DispatchRawAppleEvent(UrlEvent("amazonphotos://nobody/quit"), AEEventClass.Internet, AEEventID.GetUrl));
+            Assert.True(events.DispatchRawAppleEvent(UrlEvent("amazonphotos://installer/quit"), AEEventClass.Internet, AEEventID.GetUrl));
+
+            _app.Shutdown.WaitFor("Quit()");
+            Assert.Single(_app.Shutdown.Calls);
+        }
+
+        [Fact]
+        public async Task AServiceStatusDocumentMakesTheServiceUnavailableWithItsMessage()
+        {
+            var detector = _app.Container.Resolve<IServiceDetector>();
+            Assert.True(await detector.CheckAvailability());
+
+            _app.Serve("service-status.example/kill/service.unavailable", @"{ ""message"": ""Down for maintenance"" }");
+            try
+            {
+                Assert.False(await detector.CheckAvailability());
+            }
+            finally
+            {
+                _app.Withdraw("service-status.example/kill/service.unavailable");
+            }
+
+            Assert.Equal("Down for maintenance", detector.AvailabilityMessage.Message);
+        }
+
+        [Fact]
+        public async Task TheOutageDocumentReachesTheOutageSettings()
+        {
+            _app.Serve("settings-cdn.example/config/outage-settings.config", @"{ ""outages"": { ""regions"": [ ""EU"" ] } }");
+            var worker = _app.Container.Resolve<OutageSettingsWorker>();
+            Assert.True(await worker.Start());
+            await worker.Stop();
+
+            var outages = _app.Container.Resolve<IOutageSettings>();
+            Assert.True(SpinWait.SpinUntil(() => outages.Outages.Regions.Contains(OutageRegion.EU), TimeSpan.FromSeconds(5)));
+        }
+
+        /// <summary>A get-URL Apple event: the link in its direct-object ("----") parameter.</summary>
+        private static NSAppleEventDescriptor UrlEvent(string url)
+        {
+            var descriptor = new NSAppleEventDescriptor();
+            var parameters = (Dictionary<uint, NSAppleEventDescriptor>)typeof(NSAppleEventDescriptor).GetField("_params", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(descriptor);
+            parameters[0x2D2D2D2D] = new NSAppleEventDescriptor(url);
+            return descriptor;
         }
     }
 }
