@@ -2,6 +2,7 @@ namespace Amazon.CloudDrive.Infrastructure
 {
     using System;
     using System.IO;
+    using System.Threading.Tasks;
     using Database;
 
     /// <summary>
@@ -44,14 +45,26 @@ namespace Amazon.CloudDrive.Infrastructure
             App.Logger.Information("Settings reloaded from {SettingsPath}", _db?.SettingsPath);
         }
 
-        protected void Reload()
+        protected void Reload() => Reload(3);
+
+        private void Reload(int retries)
         {
             try
             {
                 bool changed;
                 lock (_reloadLock)
                 {
-                    if (!_db.Load(out changed)) return;
+                    if (!_db.Load(out changed))
+                    {
+                        // The writer may still hold the file (the watcher fires while it writes):
+                        // look again shortly, so the last write is not missed.
+                        if (retries > 0)
+                        {
+                            Task.Delay(200).ContinueWith(_ => Reload(retries - 1));
+                        }
+
+                        return;
+                    }
                 }
 
                 if (changed)
