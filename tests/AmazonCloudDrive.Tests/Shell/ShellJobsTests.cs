@@ -14,11 +14,15 @@ using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using AmazonCloudDrive.Tests.Sync;
 using AmazonCloudDrive.Tests.UI;
+using Amazon.Auth.Map;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
+using AppKit;
 using Autofac;
 using Autofac.Builder;
 using Autofac.Core;
 using Foundation;
 using ObjCRuntime;
+using Serilog;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Shell
@@ -60,6 +64,8 @@ namespace AmazonCloudDrive.Tests.Shell
             builder.RegisterInstance((IAppShutdown)(object)Shutdown);
             builder.RegisterInstance((IAppRestart)(object)Restart);
             builder.RegisterInstance((IBrowserLauncher)(object)Browser);
+            // The signed-in customer (the app registers it after sign-in).
+            builder.RegisterInstance(Fake<ICustomerInfo>.Create(f => f.Values["CustomerId"] = "CUSTOMER1"));
             builder.RegisterSource(new FakeSource());
             Container = builder.Build();
             ContainerField.SetValue(null, Container);
@@ -218,6 +224,99 @@ namespace AmazonCloudDrive.Tests.Shell
 
             var outages = _app.Container.Resolve<IOutageSettings>();
             Assert.True(SpinWait.SpinUntil(() => outages.Outages.Regions.Contains(OutageRegion.EU), TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void AFatalCrashIsWrittenToTheCrashLogsCountedAndRestartsTheApp()
+        {
+            var crashLogs = _app.Container.Resolve<IAppInfo>().CrashLogsPath;
+            Directory.CreateDirectory(crashLogs);
+            App.DeleteCrashFrequencyCounter();
+            _app.Restart.Calls.Clear();
+            // The crash-report sink of the app's logger (App.BootstrapLogger).
+            var previous = Log.Logger;
+            Log.Logger = new LoggerConfiguration().WriteTo.CrashReport(crashLogs + "/").CreateLogger();
+            try
+            {
+                App.WriteCrashLog(HealthMetrics.Crash.App, new InvalidOperationException("boom"), "test", CrashSetting.RestartApp);
+            }
+            finally
+            {
+                ((IDisposable)Log.Logger).Dispose();
+                Log.Logger = previous;
+            }
+
+            Assert.Contains(Directory.GetFiles(crashLogs), f => File.ReadAllText(f).Contains("boom"));
+            Assert.EndsWith(":1", File.ReadAllText(Constants.CrashFrequencyPath));
+            Assert.Equal(new[] { "Restart()" }, _app.Restart.Calls);
+        }
+
+        [Fact]
+        public void TenRecentCrashesKillTheNextStartAndOlderOnesAreForgotten()
+        {
+            var helper = new KillRecorder();
+            helper.DeleteContents();
+            for (var i = 1; i < 10; i++)
+            {
+                helper.IncrementCrashFrequencyCounter();
+            }
+
+            helper.KillThisInstanceIfCrashedTooFrequently();
+            Assert.Equal(0, helper.Kills);
+
+            var told = false;
+            Assert.Equal(10, helper.IncrementCrashFrequencyCounter());
+            helper.KillThisInstanceIfCrashedTooFrequently(() => told = true);
+            Assert.True(told);
+            Assert.Equal(1, helper.Kills);
+
+            helper.SetContents(DateTimeOffset.UtcNow - Constants.CrashFrequencyMaxCrashesWindow - TimeSpan.FromMinutes(1), 10);
+            helper.KillThisInstanceIfCrashedTooFrequently();
+            Assert.Equal(1, helper.Kills);
+            Assert.Equal("", helper.GetContents());
+        }
+
+        private sealed class KillRecorder : CrashFrequencyHelper
+        {
+            public int Kills;
+            public override void Kill() => Kills++;
+        }
+
+        [Fact]
+        public void SleepStopsTheWorkersWakeRestartsAsAnAutostartAndPowerOffQuits()
+        {
+            App.RegisterActionsForPowerStateChanges();
+            _app.Shutdown.Calls.Clear();
+            _app.Restart.Arguments.Clear();
+            var center = NSWorkspace.SharedWorkspace.NotificationCenter;
+
+            center.PostNotificationName(NSWorkspace.WillSleepNotification.ToString(), null);
+            Assert.Equal(new[] { "Sleep()" }, _app.Shutdown.Calls);
+
+            center.PostNotificationName(NSWorkspace.DidWakeNotification.ToString(), null);
+            Assert.True(_app.Restart.Arguments.TryDequeue(out var wake));
+            Assert.Equal(new[] { "--source-autostart" }, (string[])wake[0]);
+
+            center.PostNotificationName(NSWorkspace.WillPowerOffNotification.ToString(), null);
+            Assert.Equal(new[] { "Sleep()", "Quit()" }, _app.Shutdown.Calls);
+        }
+
+        [Fact]
+        public async Task SigningOutDeletesTheTokensAndTheCustomersSettingsAndRestartsSignedOut()
+        {
+            var tokens = _app.Container.Resolve<ITokenProvider>();
+            tokens.StoreTokens(new AmazonAccessToken(await _app.Server.GetTokenAsync(), DateTime.UtcNow.AddHours(1)), new AmazonRefreshToken("Atzr|refresh"));
+            var settings = Path.Combine(Constants.LocalStoragePath, "CUSTOMER1-settings.json");
+            File.WriteAllText(settings, "{}");
+            _app.Restart.Arguments.Clear();
+
+            await _app.Container.Resolve<ICustomerSignOut>().SignOut();
+
+            Assert.False(File.Exists(settings));
+            Assert.False(tokens.GetRefreshToken().HasValue);
+            Assert.False(tokens.GetAccessToken().HasValue);
+            Assert.True(_app.Restart.Arguments.TryDequeue(out var restart));
+            Assert.Equal(new[] { "--signout" }, (string[])restart[0]);
         }
 
         /// <summary>A get-URL Apple event: the link in its direct-object ("----") parameter.</summary>
