@@ -85,8 +85,30 @@ namespace Amazon.CloudDrive
                 callbacks = _callbacks.TryGetValue((serviceType, contract), out var list) ? list.ToList() : new List<Action<IDisposable>>();
             }
 
+            ForgetAnswersFor(serviceType);
+
             foreach (var callback in callbacks)
                 callback(new CallbackHandle(this, serviceType, contract, callback));
+        }
+
+        /// <summary>
+        /// Autofac asks the registration sources once a service and keeps the answer. A service
+        /// asked for before it was registered here (the customer, before sign-in) is forgotten,
+        /// with the services built on it (Lazy, IEnumerable, ...), so the container asks again.
+        /// </summary>
+        private void ForgetAnswersFor(Type serviceType)
+        {
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var tracker = _container.ComponentRegistry.GetType().GetField("_registeredServicesTracker", Private)?.GetValue(_container.ComponentRegistry);
+            if (tracker?.GetType().GetField("_serviceInfo", Private)?.GetValue(tracker) is not System.Collections.IDictionary answers)
+                return;
+
+            foreach (var service in answers.Keys.OfType<IServiceWithType>().ToList())
+            {
+                var type = service.ServiceType;
+                if (type == serviceType || type.IsGenericType && type.GetGenericArguments().Contains(serviceType))
+                    answers.Remove(service);
+            }
         }
 
         public IDisposable ServiceRegistrationCallback(Type serviceType, string contract, Action<IDisposable> callback)

@@ -100,10 +100,13 @@ namespace LocalServer
                 }
                 var code = tokens.Issue("code-");
                 string returnTo = ctx.Request.Query["openid.return_to"];
+                var target = WebUtility.HtmlEncode(returnTo + (returnTo?.Contains('?') == true ? "&" : "?") + "openid.oa2.authorization_code=" + Uri.EscapeDataString(code));
                 var link = string.IsNullOrEmpty(returnTo)
                     ? code
-                    : $"<a id=\"continue\" href=\"{WebUtility.HtmlEncode(returnTo + (returnTo.Contains('?') ? "&" : "?") + "openid.oa2.authorization_code=" + Uri.EscapeDataString(code))}\">Continue</a>";
-                return Results.Content($"<html><body><h1>Sign in</h1><p>Any account is accepted.</p><p>{link}</p></body></html>", "text/html");
+                    : $"<a id=\"continue\" href=\"{target}\">Continue</a>";
+                // With a return address the page goes on by itself (as for an account already signed in).
+                var refresh = string.IsNullOrEmpty(returnTo) ? "" : $"<meta http-equiv=\"refresh\" content=\"0;url={target}\">";
+                return Results.Content($"<html><head>{refresh}</head><body><h1>Sign in</h1><p>Any account is accepted.</p><p>{link}</p></body></html>", "text/html");
             });
 
             // Documents: DATA/docs/HOST/PATH, or 404 (what every client here reads as "nothing").

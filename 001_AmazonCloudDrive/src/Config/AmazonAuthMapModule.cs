@@ -40,6 +40,10 @@ namespace Amazon.CloudDrive.Config
                 .RegisterType<MAPMetadata>()
                 .As<IMAPMetadata>();
 
+            // One sign-in page address (with its code verifier) for each login window.
+            builder
+                .RegisterType<UrlForAuthCode>();
+
             builder
                 .RegisterType<NetworkDetector>()
                 .As<INetworkDetector>()

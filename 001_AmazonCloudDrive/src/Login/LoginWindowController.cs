@@ -32,7 +32,7 @@ namespace Amazon.CloudDrive.Login
         IMAPMetadata mapMetadata,
         IAppShutdown appShutdown,
         UrlForAuthCode urlForAuthCode
-    ) : NSWindowController
+    ) : NSWindowController(new NSWindow()) // built in code: InitLoginViews lays out this window
     {
         private readonly IAuthPortalUrl _authPortalUrl = authPortalUrl;
         private readonly INetworkDetector _networkDetector = networkDetector;

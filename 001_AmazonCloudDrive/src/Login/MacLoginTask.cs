@@ -56,10 +56,8 @@ namespace Amazon.CloudDrive.Login
                 {
                     _loginWindowController = _loginWindowFactory();
                 }
-                else
-                {
-                    _loginWindowController.Refresh();
-                }
+                // Refresh builds the views and the policy delegate LoginCompletion awaits, for a new window too.
+                _loginWindowController.Refresh();
 
                 _eventService.Publish(new UI.WindowOpenEvent(_identifier));
 

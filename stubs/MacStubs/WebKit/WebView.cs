@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac WebKit.WebView, WebKit (macOS web view): a page load asks the policy delegate, then fetches the page from the local server (CLOUDDRIVE_LOCAL_SERVER, the host as first path segment) and raises the load events; nothing is rendered.
+// Stands in for Xamarin.Mac WebKit.WebView, WebKit (macOS web view): a page load asks the policy delegate, then fetches the page from the local server (CLOUDDRIVE_LOCAL_SERVER, the host as first path segment), raises the load events and follows a meta refresh; nothing is rendered.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -78,6 +78,9 @@ namespace WebKit
                     CommitedLoad?.Invoke(this, new WebFrameEventArgs(frame));
                     if (title.Length > 0) ReceivedTitle?.Invoke(this, new WebFrameTitleEventArgs(title, frame));
                     FinishedLoad?.Invoke(this, new WebFrameEventArgs(frame));
+                    // A page that refreshes to another address loads that one next, asking the policy delegate again.
+                    var refresh = System.Text.RegularExpressions.Regex.Match(html ?? "", "<meta\\s+http-equiv=\"refresh\"\\s+content=\"\\d+;\\s*url=([^\"]+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    if (refresh.Success) frame.LoadRequest(new NSUrlRequest(new NSUrl(System.Net.WebUtility.HtmlDecode(refresh.Groups[1].Value))));
                 });
             });
         }

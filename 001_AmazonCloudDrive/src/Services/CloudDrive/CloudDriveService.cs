@@ -229,7 +229,7 @@ public partial class CloudDriveService : BaseService, ICloudDriveService, IEndpo
     {
         if (_domainProvider != null)
             return await _domainProvider
-                .GetHostName(path, DataEnvironment.Account, CustomerSettings.ServiceEnvironment)
+                .GetHostName(path, DataEnvironment.Account, CustomerSettings?.ServiceEnvironment)
                 .ConfigureAwait(false);
 
         return await GetAccountUrlV2(path).ConfigureAwait(false);

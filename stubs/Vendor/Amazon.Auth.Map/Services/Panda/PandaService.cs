@@ -54,7 +54,10 @@ namespace Amazon.Auth.Map.Services.Panda
 
         private Task<T> Token<T>(Dictionary<string, string> form) where T : PandaHttpResponse, new()
         {
-            form["device_name"] = _appInfo.DeviceName;
+            if (_appInfo.RegisterDeviceNameWithPanda)
+            {
+                form["device_name"] = _appInfo.DeviceName;
+            }
             var server = Environment.GetEnvironmentVariable("CLOUDDRIVE_LOCAL_SERVER");
             var url = string.IsNullOrEmpty(server) ? _settings.BaseUrl.TrimEnd('/') + "/auth/token" : server.TrimEnd('/') + "/auth/token";
             return Call<T>(new HttpRequestMessage(HttpMethod.Post, url) { Content = new FormUrlEncodedContent(form) });
