@@ -14,7 +14,8 @@ namespace Amazon.CloudDrive
     /// <summary>
     /// The app's state as the menu bar shows it, read from its sources when asked: network and
     /// service availability, the signed-in customer and quota, cold boot, the transfers and
-    /// the notifications. Changed tells when the network or the service comes or goes, and
+    /// the notifications. Changed gives the status at once to a new subscriber (the menu bar
+    /// reads it before any change), then when the network or the service comes or goes, and
     /// whenever UpdateStatus is called.
     /// </summary>
     public class AppStatus : IAppStatus, IDisposable
@@ -28,7 +29,7 @@ namespace Amazon.CloudDrive
         private readonly Lazy<IAppState> _appState;
         private readonly Lazy<IWorkersStateMachine> _workersStateMachine;
         private readonly Lazy<IPopupNotificationCenter> _notificationCenter;
-        private readonly Subject<IAppStatus> _changed = new Subject<IAppStatus>();
+        private readonly BehaviorSubject<IAppStatus> _changed;
         private readonly IDisposable _subscriptions;
 
         public AppStatus(INetworkDetector networkDetector, IServiceDetector serviceDetector, Mutable<ICustomerInfo> customerInfo,
@@ -44,6 +45,7 @@ namespace Amazon.CloudDrive
             _appState = appState ?? throw new ArgumentNullException(nameof(appState));
             _workersStateMachine = workersStateMachine ?? throw new ArgumentNullException(nameof(workersStateMachine));
             _notificationCenter = notificationCenter ?? throw new ArgumentNullException(nameof(notificationCenter));
+            _changed = new BehaviorSubject<IAppStatus>(this);
 
             _subscriptions = Observable.Merge(
                     _networkDetector.Select(_ => true),

@@ -31,7 +31,24 @@ namespace AppKit
         public NSWindow(NSCoder coder) : this() { }
         protected NSWindow(NSObjectFlag t) : this() { }
         protected internal NSWindow(NativeHandle handle) : this() { }
-        public virtual NSView ContentView { get => _contentView; set { if (_contentView != null) _contentView._window = null; _contentView = value; if (value != null) { value._window = this; value.ViewDidMoveToWindow(); } } }
+        /// <summary>The content view sits in the window's frame view, which is taller by the title bar (22 points) when the window has one.</summary>
+        public virtual NSView ContentView
+        {
+            get => _contentView;
+            set
+            {
+                if (_contentView != null) { _contentView._window = null; _contentView.RemoveFromSuperview(); }
+                _contentView = value;
+                if (value != null)
+                {
+                    _frameView.SetFrameSize(new CGSize(value.Frame.Width, value.Frame.Height + (StyleMask.HasFlag(NSWindowStyle.Titled) ? 22 : 0)));
+                    _frameView.AddSubview(value);
+                    value._window = this;
+                    value.ViewDidMoveToWindow();
+                }
+            }
+        }
+        readonly NSView _frameView = new NSView();
         public virtual NSViewController ContentViewController { get => _contentViewController; set { _contentViewController = value; if (value != null) ContentView = value.View; } }
         public virtual NSWindowController WindowController { get; set; }
         public virtual string Title { get; set; } = "";

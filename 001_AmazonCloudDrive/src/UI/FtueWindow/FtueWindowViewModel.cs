@@ -161,7 +161,7 @@ namespace Amazon.CloudDrive.UI.FtueWindow
       _ftueFolderListViewModel = ftueFolderListViewModel;
 
       // Counted once per view model construction, before any page is shown.
-      _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.ShouldShowFolderSelectAnyFoldersPage, 1, null);
+      _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.ShouldShowFolderSelectAnyFoldersPage, 1);
       Pictures = new DefaultFolderViewModel(folderManager, FolderType.Pictures);
       Movies = new DefaultFolderViewModel(folderManager, FolderType.Videos);
       // Blocks the constructor until FtueState is built; DefaultFoldersAvailable is read here, so
@@ -264,7 +264,7 @@ namespace Amazon.CloudDrive.UI.FtueWindow
       // The Completed health metric is recorded only after every scan finishes; if any scan fails,
       // it is not recorded.
       await Task.WhenAll(scheduledBackupsTasks);
-      _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.Completed, 1, null);
+      _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.Completed, 1);
     }
 
     private void SubscribeChangesToAccountInfo(ISchedulers schedulers)
@@ -342,16 +342,16 @@ namespace Amazon.CloudDrive.UI.FtueWindow
       switch (page)
       {
         case FtuePage.Welcome:
-          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.WelcomePageOpen, 1, null);
+          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.WelcomePageOpen, 1);
           break;
         case FtuePage.ConfigureAnyFolders:
-          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.FolderSelectAnyFoldersPageOpen, 1, null);
+          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.FolderSelectAnyFoldersPageOpen, 1);
           break;
         case FtuePage.BulkDownload:
-          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.BulkDownloadPageOpen, 1, null);
+          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.BulkDownloadPageOpen, 1);
           break;
         case FtuePage.Upsell:
-          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.UpsellPageOpen, 1, null);
+          _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.UpsellPageOpen, 1);
           break;
         default:
           return;

@@ -25,6 +25,8 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
         private readonly Mutable<ICloudDriveDatabase> _cloudDriveDatabase;
         private readonly Serilog.ILogger _logger;
         private readonly TickTockTimer _timer;
+        private readonly IEventService _eventService;
+        private bool _startCompleted;
 
         private readonly Subject<bool> _completed = new Subject<bool>();
         private readonly Subject<long> _changesFound = new Subject<long>();
@@ -34,13 +36,14 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
         private Task<bool> _pass = Task.FromResult(false);
         private IDisposable _unsubscribeTimer;
 
-        public CloudDriveGetChangesWorker(IAppSettings appSettings, ICloudDriveService cloudDriveService, Mutable<ICloudDriveDatabase> cloudDriveDatabase, Serilog.ILogger logger, TickTockTimer timer)
+        public CloudDriveGetChangesWorker(IAppSettings appSettings, ICloudDriveService cloudDriveService, Mutable<ICloudDriveDatabase> cloudDriveDatabase, Serilog.ILogger logger, TickTockTimer timer, IEventService eventService)
         {
             _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
             _cloudDriveService = cloudDriveService ?? throw new ArgumentNullException(nameof(cloudDriveService));
             _cloudDriveDatabase = cloudDriveDatabase ?? throw new ArgumentNullException(nameof(cloudDriveDatabase));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _timer = timer ?? throw new ArgumentNullException(nameof(timer));
+            _eventService = eventService ?? throw new ArgumentNullException(nameof(eventService));
         }
 
         public HealthMetrics.WorkerCrash WorkerCrashMetric => HealthMetrics.WorkerCrash.CloudDriveGetChanges;
@@ -139,6 +142,12 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
 
                 _getChangesStuck.OnNext(false);
                 _completed.OnNext(true);
+                if (!_startCompleted)
+                {
+                    // The first full pass since the start: the cold boot is over and the uploads can begin.
+                    _startCompleted = true;
+                    _eventService.Publish(new CloudDriveGetChangesStartCompletedEvent());
+                }
                 return true;
             }
             catch (Exception e)
