@@ -60,9 +60,9 @@ namespace Amazon.CloudDrive.Infrastructure
         public string OS => System.Environment.OSVersion.VersionString;
 
         /// <summary>
-        /// The version of the running OS (the settings documents and the support check use it).
+        /// The version of the running macOS (the settings documents and the support check use it).
         /// </summary>
-        public Version OSVersion => System.Environment.OSVersion.Version;
+        public Version OSVersion => new Version((int)Foundation.NSProcessInfo.ProcessInfo.OperatingSystemVersion.Major, (int)Foundation.NSProcessInfo.ProcessInfo.OperatingSystemVersion.Minor, (int)Foundation.NSProcessInfo.ProcessInfo.OperatingSystemVersion.PatchVersion);
 
         /// <summary>
         /// The machine's model, a word fit for a URL (e.g. linux-x64).

@@ -28,7 +28,7 @@ namespace Amazon.CloudDrive.StartupTasks
         {
             // The setting string must parse as a Version, or the constructor throws and the task
             // fails.
-            var minimumSupportedOsVersion = new Version(_appSettings.MinimumSupportedWindowsVersion);
+            var minimumSupportedOsVersion = new Version(_appSettings.MinimumSupportedMacVersion);
             if (_env.OSVersion >= minimumSupportedOsVersion)
             {
                 return;

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac Foundation.NSProcessInfo, Foundation (macOS base framework): answers from this process and machine.
+// Stands in for Xamarin.Mac Foundation.NSProcessInfo, Foundation (macOS base framework): answers from this process and machine; the OS version is the macOS this stand-in plays (11.0, Big Sur, the newest release the app tells apart).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,5 +15,6 @@ namespace Foundation
         public string ProcessName => System.Diagnostics.Process.GetCurrentProcess().ProcessName;
         public ulong PhysicalMemory => (ulong)GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
         public nint ProcessorCount => System.Environment.ProcessorCount;
+        public NSOperatingSystemVersion OperatingSystemVersion => new NSOperatingSystemVersion(11, 0, 0);
     }
 }
