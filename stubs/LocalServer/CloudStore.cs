@@ -7,6 +7,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
@@ -176,9 +177,10 @@ namespace LocalServer
             {
                 return true;
             }
-            return filters.Split(" OR ", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                .Any(any => any.Split(" AND ", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                    .All(term => MatchesTerm(node, term)));
+            // OR and AND inside parentheses belong to one term, e.g. type:(PHOTOS OR VIDEOS).
+            return Regex.Split(filters, @"\s+OR\s+(?![^(]*\))")
+                .Any(any => Regex.Split(any.Trim(), @"\s+AND\s+(?![^(]*\))")
+                    .All(term => MatchesTerm(node, term.Trim())));
         }
 
         private static bool MatchesTerm(CloudNode node, string term)
@@ -205,6 +207,10 @@ namespace LocalServer
                 "contentProperties.md5" => Eq(node.ContentProperties?.Md5),
                 "contentProperties.contentType" => Eq(node.ContentProperties?.ContentType),
                 "contentProperties.extension" => Eq(node.ContentProperties?.Extension),
+                // The search's free text and its kinds of content.
+                "all" => node.Name?.Contains(value, StringComparison.OrdinalIgnoreCase) == true,
+                "type" => value.Split(" OR ", StringSplitOptions.TrimEntries).Any(t => node.ContentProperties?.ContentType?.StartsWith(
+                    t.ToUpperInvariant() switch { "PHOTOS" => "image/", "VIDEOS" => "video/", _ => t }, StringComparison.OrdinalIgnoreCase) == true),
                 _ => true
             };
         }
