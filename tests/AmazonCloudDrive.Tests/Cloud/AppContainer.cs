@@ -15,7 +15,7 @@ namespace AmazonCloudDrive.Tests.Cloud
 {
     /// <summary>
     /// The app's own container, built once as the program builds it (App.BootstrapDependencyInjection:
-    /// every Config module), with HOME moved to a temp folder so the app's folders land there, and
+    /// every Config module), with HOME moved to a temp folder so the app's folders land there, its log files, and
     /// signed in against the local server as the start does (stored tokens, the customer's
     /// registration, the service check).
     /// </summary>
@@ -37,12 +37,13 @@ namespace AmazonCloudDrive.Tests.Cloud
                 {
                     Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N")));
                     App.BootstrapDependencyInjection();
-                    App.BootstrapDirectories();
                     if (typeof(App).Assembly.GetType("Amazon.CloudDrive.Config.ServicesModule") == null)
                     {
                         HealthMetrics = Fake<IHealthMetricService>.Of();
                         App.DependencyLocator.Register(() => HealthMetrics, typeof(IHealthMetricService));
                     }
+                    App.BootstrapDirectories();
+                    App.BootstrapLogger();
 
                     _signedIn = SignInCoreAsync(server);
                 }
