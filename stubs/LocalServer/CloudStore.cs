@@ -83,17 +83,19 @@ namespace LocalServer
         public IEnumerable<CloudNode> All => _state.Nodes;
 
         /// <summary>The quota from DATA/settings.json ({"quota": bytes}), 5 GiB by default.</summary>
-        public long Quota
+        public long Quota => Setting("quota", 5L * 1024 * 1024 * 1024);
+
+        /// <summary>The multipart upload part size from DATA/settings.json ({"partSize": bytes}), 16 MiB by default.</summary>
+        public long PartSize => Setting("partSize", 16L * 1024 * 1024);
+
+        private long Setting(string name, long absent)
         {
-            get
+            var file = Path.Combine(Path.GetDirectoryName(_dir), "settings.json");
+            if(File.Exists(file) && JsonNode.Parse(File.ReadAllText(file))?[name] is JsonNode q)
             {
-                var file = Path.Combine(Path.GetDirectoryName(_dir), "settings.json");
-                if(File.Exists(file) && JsonNode.Parse(File.ReadAllText(file))?["quota"] is JsonNode q)
-                {
-                    return q.GetValue<long>();
-                }
-                return 5L * 1024 * 1024 * 1024;
+                return q.GetValue<long>();
             }
+            return absent;
         }
 
         public long UsedBytes => _state.Nodes
