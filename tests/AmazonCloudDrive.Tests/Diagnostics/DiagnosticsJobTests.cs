@@ -47,17 +47,20 @@ namespace AmazonCloudDrive.Tests.Diagnostics
         }
 
         [Fact]
-        public async Task NativeCrashFileIsUploadedAsACrashReportAtStart()
+        public async Task ManagedAndNativeCrashesAreUploadedAsCrashReportsAtStart()
         {
             await AppContainer.SignInAsync(_server);
             var native = Path.Combine(Constants.NativeCrashLogsPath, Constants.InstallerNativeCrashFilePrefix + "-" + Guid.NewGuid().ToString("N") + ".crash");
             Directory.CreateDirectory(Constants.NativeCrashLogsPath);
             File.WriteAllText(native, "Process: installer\nException Type:        EXC_BAD_ACCESS (SIGSEGV)\nThread 3 Crashed\n");
+            var managed = "managed-" + Guid.NewGuid().ToString("N");
+            App.WriteCrashLog(HealthMetrics.Crash.Background, new InvalidOperationException(managed), crashSetting: CrashSetting.RestartApp);
 
             await AppContainer.Resolve<CrashUploaderTask>().Run(StartupContext.Parse(new string[0]));
 
             Assert.False(File.Exists(native));
             Assert.Contains(Received(LogHost), body => body.Contains("LogType: CrashReport") && body.Contains("CrashType: Installer") && body.Contains("EXC_BAD_ACCESS"));
+            Assert.Contains(Received(LogHost), body => body.Contains("Managed_Background") && body.Contains(managed));
         }
 
         [Fact]
