@@ -27,7 +27,10 @@ namespace AmazonCloudDrive.Tests.Cloud
         /// <summary>The health metrics recorded while the module registering the real ones is not built.</summary>
         public static IHealthMetricService HealthMetrics { get; private set; }
 
-        public static T Resolve<T>() => (T)App.DependencyLocator.GetService(typeof(T));
+        // Kept: other tests may point App's statics at a container of their own.
+        private static AutofacDependencyResolver _resolver;
+
+        public static T Resolve<T>() => (T)_resolver.GetService(typeof(T));
 
         public static Task SignInAsync(LocalServerFixture server)
         {
@@ -37,10 +40,11 @@ namespace AmazonCloudDrive.Tests.Cloud
                 {
                     Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N")));
                     App.BootstrapDependencyInjection();
+                    _resolver = App.DependencyLocator;
                     if (typeof(App).Assembly.GetType("Amazon.CloudDrive.Config.ServicesModule") == null)
                     {
                         HealthMetrics = Fake<IHealthMetricService>.Of();
-                        App.DependencyLocator.Register(() => HealthMetrics, typeof(IHealthMetricService));
+                        _resolver.Register(() => HealthMetrics, typeof(IHealthMetricService));
                     }
                     App.BootstrapDirectories();
                     App.BootstrapLogger();
