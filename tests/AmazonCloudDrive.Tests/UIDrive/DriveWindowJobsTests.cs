@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
+using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
+using Amazon.CloudDrive.UI.SyncToBackupMigrationBanner;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.ItemViews;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
+using Amazon.CloudDrive.Services.Weblab;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.Settings;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Infrastructure.State.Transfer;
+using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.UI.DriveWindow;
+using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
+using Amazon.CloudDrive.UI.IntentHandlers;
+using Amazon.CloudDrive.UI.Intents;
+using AmazonCloudDrive.Tests.UI;
+using AppKit;
+using Autofac;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.UIDrive
+{
+    /// <summary>
+    /// The drive window as ShowDriveWindowIntent opens it, from the UI modules the app registers,
+    /// worked through its controls.
+    /// </summary>
+    /// <remarks>UiContainer points the app's statics at its own container: this class runs alone.</remarks>
+    [CollectionDefinition(nameof(DriveWindowJobsTests), DisableParallelization = true)]
+    [Collection(nameof(DriveWindowJobsTests))]
+    public class DriveWindowJobsTests : IClassFixture<UiContainer>, IDisposable
+    {
+        private readonly UiContainer _ui;
+        private readonly ILifetimeScope _scope;
+        private readonly ISchedulesManager _schedules = Fake<ISchedulesManager>.Create();
+        private readonly IManualUploadDatabase _uploads = Fake<IManualUploadDatabase>.Create();
+
+        public DriveWindowJobsTests(UiContainer ui)
+        {
+            _ui = ui;
+            var status = ui.Container.Resolve<IAppStatus>();
+            Fake<IAppStatus>.Of(status).Values["IsCustomerSignedIn"] = true;
+            Fake<IWorkersStateMachine>.Of(status.WorkersStateMachine).Values["GlobalState"] = AggregatedWorkerState.Running;
+            // The migration banner's experiment is on for every device.
+            var settings = Path.Combine(ui.Folder, "drive-app-settings.json");
+            File.WriteAllText(settings, "{\"ShowSyncToBackupMigrationBanner\": {\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}}");
+            var appSettings = new AppSettings(new SettingsDatabase(settings));
+            // UiContainer lends other windows a bare drive window; here the real one and its view model.
+            _scope = ui.Container.BeginLifetimeScope(b =>
+            {
+                b.RegisterModule<DragDropModule>();
+                b.RegisterInstance(appSettings).As<IAppSettings>();
+                b.RegisterType<RemoteExperimentHelper>().As<IRemoteExperimentHelper>();
+                b.RegisterInstance(new OutageSettings(new SettingsDatabase(Path.Combine(ui.Folder, "outage-settings.json")))).As<IOutageSettings>();
+                // A singleton of the drive window module, here on this scope's transfer state.
+                b.RegisterType<BackupItemsViewModel>().SingleInstance();
+                b.RegisterInstance(_schedules);
+                b.RegisterInstance(_uploads);
+                b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
+                b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
+                b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
+                b.RegisterType<DriveWindowService>().As<IDriveWindowService>().As<IDriveWindowController>().As<ICloudNodeProvider>().SingleInstance();
+            });
+        }
+
+        private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
+
+        public void Dispose()
+        {
+            _subscriptions.ForEach(s => s.Dispose());
+            _scope.Resolve<IDriveWindowService>().Close();
+            _scope.Dispose();
+        }
+
+        private static void WaitUntil(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(5);
+            while (!condition() && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(10);
+            }
+
+            Assert.True(condition());
+        }
+
+        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
+
+        private DriveMainView Open(Screen screen)
+        {
+            var service = _scope.Resolve<IDriveWindowService>();
+            var handler = new ShowDriveWindowIntentHandler(service);
+            handler.Subscribe(_ui.Bus);
+            _subscriptions.Add(handler);
+            _ui.Bus.Publish(new ShowDriveWindowIntent(screen, DriveWindowLaunchSource.FromNavMenu));
+            WaitUntil(() => service.IsOpen);
+            return NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<DriveMainViewController>().Last().View;
+        }
+
+        /// <summary>The intents of one type published on the app's bus while the test runs.</summary>
+        private List<T> Published<T>()
+        {
+            var seen = new List<T>();
+            _subscriptions.Add(_ui.Bus.OfType<T>().Subscribe(e => { lock (seen) { seen.Add(e); } }));
+            return seen;
+        }
+
+        private static T Find<T>(NSView view, string identifier = null) where T : NSView =>
+            Descendants(view).OfType<T>().First(v => identifier == null || v.Identifier == identifier);
+
+        [Fact]
+        public void OpensOnTheAskedTabAndTheNavMenuSwitchesTabs()
+        {
+            var view = Open(Screen.Backup);
+            var tabs = Find<NSTabView>(view, "MainView");
+            WaitUntil(() => Descendants(tabs.Selected.View).OfType<BackupScreenView>().Any());
+
+            Find<NSButton>(view, "DownloadItem").PerformClick(null);
+
+            WaitUntil(() => tabs.Selected.View.Identifier == nameof(RestoreTabItemViewController));
+        }
+
+        [Fact]
+        public void BackupTabAddAsksForANewScheduledBackup()
+        {
+            var asked = Published<ShowBackupConfigurationWindowIntent>();
+            var view = Open(Screen.Backup);
+
+            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
+
+            WaitUntil(() => asked.Count == 1);
+            var param = asked[0].BackupConfigurationParams;
+            Assert.Equal(BackupConfigurationMode.Create, param.BackupConfigurationMode);
+            Assert.True(param.CanChangeSource && param.CanChangeDestination);
+        }
+
+        [Fact]
+        public void ScheduledBackupItemMenuPublishesItsIntents()
+        {
+            var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *" };
+            var schedules = Fake<ISchedulesManager>.Of(_schedules);
+            schedules.Values["ListSchedules"] = new IScheduleRecord[] { record };
+            schedules.Values["GetScheduleRecordById"] = record;
+            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = Array.Empty<BackupTransferStatsValue>();
+            _scope.Resolve<IGlobalBackupTransferState>().Refresh();
+            var pause = Published<PauseBackupItemIntent>();
+            var remove = Published<RemoveBackupItemIntent>();
+            var retry = Published<RetryErroredUploadsIntent>();
+            var view = Open(Screen.Backup);
+
+            var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
+            WaitUntil(() => table.RowCount == 1);
+            var item = (ScheduledBackupItemView)table.GetView(0, 0, true);
+            var menu = item.Menu.Items;
+            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction();
+            menu.Single(i => i.Title == Strings.clouddrive_desktop_login_ui_retry_button).PerformAction();
+            menu.Single(i => i.Identifier == "BackupView_StopBackup_Button").PerformAction();
+
+            WaitUntil(() => pause.Count == 1 && retry.Count == 1 && remove.Count == 1);
+            Assert.Equal("s1", pause[0].Item.ScheduleId);
+            Assert.Equal("s1", retry[0].ScheduleId);
+        }
+
+        [Fact]
+        public void MigrationBannerShowsForSyncUsersAndStartsTheMigration()
+        {
+            _ui.CustomerSettings.AppMode = AppMode.Sync;
+            var started = Published<SyncToBackupMigrationIntent>();
+            var view = Open(Screen.Backup);
+
+            WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any());
+            Find<NSButton>(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA").PerformClick(null);
+
+            WaitUntil(() => started.Count == 1);
+        }
+    }
+}
