@@ -175,6 +175,29 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
+        public void OneTimeBackupItemMenuClearsAndRetriesWhatItCounts()
+        {
+            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
+            {
+                new BackupTransferStatsValue { ScheduleId = "ManualUpload", ContentType = ContentType.Image, CompletedCount = 2, FailedCount = 1 }
+            };
+            _scope.Resolve<IGlobalBackupTransferState>().Refresh();
+            var clear = Published<ClearCompletedUploadsIntent>();
+            var retry = Published<RetryErroredUploadsIntent>();
+            var view = Open(Screen.Backup);
+
+            WaitUntil(() => Descendants(view).OfType<OneTimeBackupItemView>().Any());
+            var menu = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items;
+            var retryItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_retryfailedbuttontitle);
+            WaitUntil(() => retryItem.Enabled);
+            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle).PerformAction();
+            retryItem.PerformAction();
+
+            WaitUntil(() => clear.Count == 1 && retry.Count == 1);
+            Assert.Equal("ManualUpload", retry[0].ScheduleId);
+        }
+
+        [Fact]
         public void MigrationBannerShowsForSyncUsersAndStartsTheMigration()
         {
             _ui.CustomerSettings.AppMode = AppMode.Sync;
