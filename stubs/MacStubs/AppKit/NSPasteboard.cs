@@ -19,6 +19,7 @@ namespace AppKit
         public virtual bool SetStringForType(string str, string dataType) { lock (_items) _items[dataType] = new NSString(str); return true; }
         public virtual string GetStringForType(string dataType) { lock (_items) return _items.TryGetValue(dataType, out var v) ? v?.ToString() : null; }
         public virtual NSObject GetPropertyListForType(string dataType) { lock (_items) return _items.TryGetValue(dataType, out var v) ? v : null; }
+        public virtual bool SetPropertyListForType(NSObject plist, string dataType) { lock (_items) _items[dataType] = plist; return true; }
         public virtual NSPasteboardItem[] PasteboardItems => new NSPasteboardItem[0];
         public virtual string Name => "Apple CFPasteboard general";
     }

@@ -6,6 +6,9 @@ using System.Reactive.Linq;
 using System.Threading;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Services.Enumeration;
+using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
+using Foundation;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
@@ -195,6 +198,26 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
             WaitUntil(() => clear.Count == 1 && retry.Count == 1);
             Assert.Equal("ManualUpload", retry[0].ScheduleId);
+        }
+
+        [Fact]
+        public void DroppedFoldersAreOfferedTheChooseFolderOptionThenThePicker()
+        {
+            Fake<IEnumerationService>.Of(_scope.Resolve<IEnumerationService>()).Values["EnumerateSearchForMediaFiles"] = true;
+            var shown = Published<ShowDriveWindowIntent>();
+            var view = Open(Screen.Backup);
+            var pasteboard = new NSPasteboard();
+            pasteboard.DeclareTypes(new[] { (string)NSPasteboard.NSFilenamesType, "public.file-url" }, null);
+            pasteboard.SetPropertyListForType(NSArray.FromObjects(_ui.PicturesPath), NSPasteboard.NSFilenamesType);
+            var drag = new NSDraggingInfo(pasteboard);
+
+            Assert.Equal(NSDragOperation.Copy, view.DraggingEntered(drag));
+            var option = Find<StaticDragDropOptionView>(view);
+            Assert.Equal(NSDragOperation.Copy, option.DraggingEntered(drag));
+            Assert.True(option.PerformDragOperation(drag));
+
+            WaitUntil(() => Descendants(view).Any(v => v.Identifier == "CloudDrivePicker_FolderView_ListContainer"));
+            Assert.Contains(shown, i => i.LaunchSource == DriveWindowLaunchSource.FromDragAndDrop && i.Screen == Screen.Backup);
         }
 
         [Fact]
