@@ -4,8 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.ManualDownload;
+using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.Services.Enumeration;
 using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
 using Foundation;
@@ -51,6 +56,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         private readonly ILifetimeScope _scope;
         private readonly ISchedulesManager _schedules = Fake<ISchedulesManager>.Create();
         private readonly IManualUploadDatabase _uploads = Fake<IManualUploadDatabase>.Create();
+        private readonly DownloadRecorder _downloads = new DownloadRecorder();
 
         public DriveWindowJobsTests(UiContainer ui)
         {
@@ -73,6 +79,15 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterType<BackupItemsViewModel>().SingleInstance();
                 b.RegisterInstance(_schedules);
                 b.RegisterInstance(_uploads);
+                b.RegisterInstance(_downloads).As<IManualDownloadService>();
+                // The cloud holds one folder, and the user picks the Pictures folder in any folder dialog.
+                var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
+                // (the restore tab takes its picker from the app's locator, on the fixture's container)
+                var nodes = ui.Container.Resolve<INodeService>();
+                Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
+                b.RegisterInstance(nodes);
+                b.RegisterInstance(_enumeration.Proxy);
+                b.RegisterInstance(Fake<IDialogService>.Create(f => f.Values["ShowFolderSelectionDialog"] = (IReadOnlyCollection<string>)new[] { ui.PicturesPath }));
                 b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
                 b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
                 b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
@@ -203,7 +218,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         [Fact]
         public void DroppedFoldersAreOfferedTheChooseFolderOptionThenThePicker()
         {
-            Fake<IEnumerationService>.Of(_scope.Resolve<IEnumerationService>()).Values["EnumerateSearchForMediaFiles"] = true;
+            _enumeration.Values["EnumerateSearchForMediaFiles"] = true;
             var shown = Published<ShowDriveWindowIntent>();
             var view = Open(Screen.Backup);
             var pasteboard = new NSPasteboard();
@@ -218,6 +233,67 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
             WaitUntil(() => Descendants(view).Any(v => v.Identifier == "CloudDrivePicker_FolderView_ListContainer"));
             Assert.Contains(shown, i => i.LaunchSource == DriveWindowLaunchSource.FromDragAndDrop && i.Screen == Screen.Backup);
+            PickCloudFolder(view);
+
+            WaitUntil(() => _enumeration.Calls.Contains(nameof(IEnumerationService.EnumerateOneTimeBackupUploadPaths)));
+            var queued = _enumeration.Args[nameof(IEnumerationService.EnumerateOneTimeBackupUploadPaths)];
+            Assert.Equal(new[] { _ui.PicturesPath }, (IEnumerable<string>)queued[0]);
+            Assert.Equal("folder1", queued[1]);
+        }
+
+        /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
+        private static void PickCloudFolder(NSView view)
+        {
+            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
+            Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null);
+        }
+
+        [Fact]
+        public void RestoreDownloadsTheChosenCloudFolderToTheChosenLocalFolder()
+        {
+            var view = Open(Screen.Restore);
+
+            Find<NSButton>(view, "DownloadView_EmptyStateFolders_Button").PerformClick(null);
+            PickCloudFolder(view);
+
+            WaitUntil(() => _downloads.Started.Count == 1);
+            var (nodes, localPath) = _downloads.Started.Single();
+            Assert.Equal(new[] { "folder1" }, nodes);
+            Assert.Equal(_ui.PicturesPath, localPath);
+        }
+
+        private readonly Recorder<IEnumerationService> _enumeration = Recorder<IEnumerationService>.New();
+
+        /// <summary>A fake that also records the methods called and their last arguments.</summary>
+        public class Recorder<T> : Fake<T> where T : class
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public readonly System.Collections.Concurrent.ConcurrentDictionary<string, object[]> Args = new System.Collections.Concurrent.ConcurrentDictionary<string, object[]>();
+            public T Proxy => (T)(object)this;
+
+            public static Recorder<T> New() => (Recorder<T>)(object)System.Reflection.DispatchProxy.Create<T, Recorder<T>>();
+
+            protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+            {
+                Args[method.Name] = args;
+                Calls.Enqueue(method.Name);
+                return base.Invoke(method, args);
+            }
+        }
+
+        /// <summary>Records the downloads started.</summary>
+        private sealed class DownloadRecorder : IManualDownloadService
+        {
+            public readonly List<(string[], string)> Started = new List<(string[], string)>();
+            public Task DownloadNodes(string[] nodeIds, string localPath)
+            {
+                lock (Started) { Started.Add((nodeIds, localPath)); }
+                return Task.CompletedTask;
+            }
+            public Task DownloadNonMediaNodes(string[] nodeIds, string localPath) => DownloadNodes(nodeIds, localPath);
+            public void RetryErrored() { }
+            public bool IsEnumerating => false;
+            public bool Cancel() => false;
         }
 
         [Fact]
