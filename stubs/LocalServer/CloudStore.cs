@@ -7,6 +7,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
@@ -82,17 +83,19 @@ namespace LocalServer
         public IEnumerable<CloudNode> All => _state.Nodes;
 
         /// <summary>The quota from DATA/settings.json ({"quota": bytes}), 5 GiB by default.</summary>
-        public long Quota
+        public long Quota => Setting("quota", 5L * 1024 * 1024 * 1024);
+
+        /// <summary>The multipart upload part size from DATA/settings.json ({"partSize": bytes}), 16 MiB by default.</summary>
+        public long PartSize => Setting("partSize", 16L * 1024 * 1024);
+
+        private long Setting(string name, long absent)
         {
-            get
+            var file = Path.Combine(Path.GetDirectoryName(_dir), "settings.json");
+            if(File.Exists(file) && JsonNode.Parse(File.ReadAllText(file))?[name] is JsonNode q)
             {
-                var file = Path.Combine(Path.GetDirectoryName(_dir), "settings.json");
-                if(File.Exists(file) && JsonNode.Parse(File.ReadAllText(file))?["quota"] is JsonNode q)
-                {
-                    return q.GetValue<long>();
-                }
-                return 5L * 1024 * 1024 * 1024;
+                return q.GetValue<long>();
             }
+            return absent;
         }
 
         public long UsedBytes => _state.Nodes
@@ -176,9 +179,10 @@ namespace LocalServer
             {
                 return true;
             }
-            return filters.Split(" OR ", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                .Any(any => any.Split(" AND ", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                    .All(term => MatchesTerm(node, term)));
+            // OR and AND inside parentheses belong to one term, e.g. type:(PHOTOS OR VIDEOS).
+            return Regex.Split(filters, @"\s+OR\s+(?![^(]*\))")
+                .Any(any => Regex.Split(any.Trim(), @"\s+AND\s+(?![^(]*\))")
+                    .All(term => MatchesTerm(node, term.Trim())));
         }
 
         private static bool MatchesTerm(CloudNode node, string term)
@@ -205,6 +209,10 @@ namespace LocalServer
                 "contentProperties.md5" => Eq(node.ContentProperties?.Md5),
                 "contentProperties.contentType" => Eq(node.ContentProperties?.ContentType),
                 "contentProperties.extension" => Eq(node.ContentProperties?.Extension),
+                // The search's free text and its kinds of content.
+                "all" => node.Name?.Contains(value, StringComparison.OrdinalIgnoreCase) == true,
+                "type" => value.Split(" OR ", StringSplitOptions.TrimEntries).Any(t => node.ContentProperties?.ContentType?.StartsWith(
+                    t.ToUpperInvariant() switch { "PHOTOS" => "image/", "VIDEOS" => "video/", _ => t }, StringComparison.OrdinalIgnoreCase) == true),
                 _ => true
             };
         }
