@@ -9,6 +9,8 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Settings;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
@@ -16,6 +18,7 @@ using AmazonCloudDrive.Tests.Sync;
 using AmazonCloudDrive.Tests.UI;
 using Amazon.Auth.Map;
 using IAppInfo = Amazon.CloudDrive.IAppInfo;
+using IEnvironment = Amazon.CloudDrive.IEnvironment;
 using AppKit;
 using Autofac;
 using Autofac.Builder;
@@ -60,6 +63,7 @@ namespace AmazonCloudDrive.Tests.Shell
             builder.RegisterAssemblyModules(typeof(App).Assembly);
             // ServicesModule registers them so.
             builder.RegisterType<AppUpdateService>().As<IAppUpdateService>().SingleInstance();
+            builder.RegisterType<CompatibilityChecker>().As<ICompatibilityChecker>().SingleInstance();
             builder.RegisterInstance((IDialogService)(object)Dialogs);
             builder.RegisterInstance((IAppShutdown)(object)Shutdown);
             builder.RegisterInstance((IAppRestart)(object)Restart);
@@ -170,12 +174,39 @@ namespace AmazonCloudDrive.Tests.Shell
             var version = _app.Container.Resolve<IAppInfo>().Version;
             _app.Serve($"updates.example/update/{version}.update", @"{ ""arguments"": ""--update"", ""stubInstallerUrl"": ""https://downloads.example/mac/Installer.zip"" }");
             _app.Serve("downloads.example/mac/Installer.zip", "installer bytes");
+            var installer = Path.Combine(Path.GetTempPath(), "AmazonCloudDrive", "AmazonPhotosInstallerApp.zip");
+            File.Delete(installer);
 
             await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
 
             // What was downloaded is no installer: it is not opened, and the customer is told.
-            Assert.Equal("installer bytes", File.ReadAllText(Path.Combine(Path.GetTempPath(), "AmazonCloudDrive", "AmazonPhotosInstallerApp.zip")));
+            Assert.Equal("installer bytes", File.ReadAllText(installer));
             _app.Dialogs.WaitFor("ShowModalDialog(");
+        }
+
+        [Fact]
+        public async Task AnUpdateForAMacBelowTheMinimumIsOfferedAsIncompatibleAndNotDownloaded()
+        {
+            var version = _app.Container.Resolve<IAppInfo>().Version;
+            var mac = _app.Container.Resolve<IEnvironment>();
+            _app.Serve("updates.example/update/min-supported.update", @"{ ""CloudDriveMac"": ""99.0"" }");
+            var forThisMac = $"updates.example/update/{version}-{mac.OSModel}-{mac.OSVersion.ToString(2)}.update";
+            _app.Serve(forThisMac, @"{ ""arguments"": ""--update"" }");
+            var offered = new TaskCompletionSource<IncompatibleUpdateAvailableEvent>();
+            using var _ = _app.Container.Resolve<IEventService>().Subscribe(e => { if (e is IncompatibleUpdateAvailableEvent update) offered.TrySetResult(update); });
+            _app.Dialogs.Calls.Clear();
+            try
+            {
+                await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
+            }
+            finally
+            {
+                _app.Withdraw("updates.example/update/min-supported.update");
+                _app.Withdraw(forThisMac);
+            }
+
+            Assert.Equal(IncompatibilityReason.OS, (await offered.Task.WaitAsync(TimeSpan.FromSeconds(5))).Reason);
+            Assert.Empty(_app.Dialogs.Calls);
         }
 
         [Fact]
