@@ -182,7 +182,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncResolver
 			// where neither side matched.
 			var operationConflictRule = await ResolveOperationConflict(_conflictRules, localRule, cloudRule, cloudNode, lastSyncNode, filesSyncRecord, cancellationToken).ConfigureAwait(false);
 			// Precedence is conflict rule, then local rule, then cloud rule.
-			var correctRule = operationConflictRule ?? localRule ?? cloudRule;
+			var correctRule = operationConflictRule ?? (IRule)localRule ?? cloudRule;
 
 			var operation = correctRule?.GetOperation(cloudNode, lastSyncNode, filesSyncRecord);
 

@@ -1,0 +1,17 @@
+using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
+using JetBrains.Annotations;
+
+namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.OperationConflictRule
+{
+    /// <summary>
+    /// A file deleted locally and updated in the cloud: the cloud file is downloaded again.
+    /// </summary>
+    public class DeleteLocalFileAndUpdateCloudFileConflictRule : DeleteLocalFileAndChangedCloudFileConflictRuleBase
+    {
+        public DeleteLocalFileAndUpdateCloudFileConflictRule(DownloadFileRule downloadFileRule) : base(downloadFileRule)
+        {
+        }
+
+        protected override bool IsMatch([CanBeNull] ICloudRule cloudRule) => cloudRule is UpdateLocalFileRule;
+    }
+}

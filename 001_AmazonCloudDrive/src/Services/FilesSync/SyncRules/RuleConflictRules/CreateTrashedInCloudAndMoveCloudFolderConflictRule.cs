@@ -1,0 +1,28 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FilesSync.Model;
+using Amazon.CloudDrive.Services.FilesSync.Operations;
+using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
+using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
+using JetBrains.Annotations;
+
+namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
+{
+    /// <summary>
+    /// A folder moved locally and trashed in the cloud before the move was synced: the trashed node is not moved; the link is cleared and the folder is created again.
+    /// </summary>
+    public class CreateTrashedInCloudAndMoveCloudFolderConflictRule : RuleConflictRule
+    {
+        public CreateTrashedInCloudAndMoveCloudFolderConflictRule() : base(null)
+        {
+        }
+
+        protected override Task<IRule> Choose([CanBeNull] ILocalRule localRule, [CanBeNull] ICloudRule cloudRule, [CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, CancellationToken cancellationToken)
+        {
+            // The cloud rule clears the link to the trashed node, so the next pass creates the folder.
+            return Task.FromResult<IRule>(localRule is MoveCloudFolderRule && cloudRule is TrashedInCloudUnsyncedFolderRule ? cloudRule : null);
+        }
+    }
+}
