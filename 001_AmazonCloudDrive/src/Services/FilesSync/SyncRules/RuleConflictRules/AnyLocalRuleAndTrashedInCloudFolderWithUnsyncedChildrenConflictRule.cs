@@ -1,17 +1,15 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
-using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A folder trashed in the cloud that still holds local children never synced is recreated in the cloud before any local change of the folder is sent, so the children are not lost.
+    /// A folder trashed in the cloud that still holds local children never synced is recreated in
+    /// the cloud before any local change of the folder is sent, so the children are not lost.
     /// </summary>
     public class AnyLocalRuleAndTrashedInCloudFolderWithUnsyncedChildrenConflictRule : RuleConflictRule
     {

@@ -1,17 +1,15 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
-using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A new cloud folder the customer's settings leave unselected is unselected whatever the local side found at its path: the choice the customer made wins over a local change.
+    /// A new cloud folder the customer's settings leave unselected is unselected whatever the local
+    /// side found at its path: the choice the customer made wins over a local change.
     /// </summary>
     public class AnyLocalRuleAndUnselectNewCloudFoldersConflictRule : RuleConflictRule
     {

@@ -1,17 +1,15 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
-using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A node the service purged on its own takes the record's link with it before any local change is sent: the local rule would act on a node that no longer exists.
+    /// A node the service purged on its own takes the record's link with it before any local change
+    /// is sent: the local rule would act on a node that no longer exists.
     /// </summary>
     public class AutoPurgedNodeConflictRule : RuleConflictRule
     {

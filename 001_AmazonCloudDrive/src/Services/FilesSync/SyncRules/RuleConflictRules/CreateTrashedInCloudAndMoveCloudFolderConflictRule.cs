@@ -1,17 +1,15 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
-using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A folder moved locally and trashed in the cloud before the move was synced: the trashed node is not moved; the link is cleared and the folder is created again.
+    /// A folder moved locally and trashed in the cloud before the move was synced: the trashed node
+    /// is not moved; the link is cleared and the folder is created again.
     /// </summary>
     public class CreateTrashedInCloudAndMoveCloudFolderConflictRule : RuleConflictRule
     {

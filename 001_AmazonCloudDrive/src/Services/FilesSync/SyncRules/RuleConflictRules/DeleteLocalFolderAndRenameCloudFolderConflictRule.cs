@@ -10,7 +10,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
     /// A folder deleted locally and renamed in the cloud: the local delete wins and the cloud folder
-    /// goes to the trash, where it can be restored; renaming a folder that is gone locally cannot be done.
+    /// goes to the trash, where it can be restored; renaming a folder that is gone locally cannot
+    /// be done.
     /// </summary>
     public class DeleteLocalFolderAndRenameCloudFolderConflictRule : RuleConflictRule
     {

@@ -1,17 +1,15 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
-using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A file moved locally and trashed in the cloud before the move was synced: the trashed node is not moved; the link is cleared and the file is uploaded again.
+    /// A file moved locally and trashed in the cloud before the move was synced: the trashed node
+    /// is not moved; the link is cleared and the file is uploaded again.
     /// </summary>
     public class UploadTrashedInCloudAndMoveCloudFileConflictRule : RuleConflictRule
     {

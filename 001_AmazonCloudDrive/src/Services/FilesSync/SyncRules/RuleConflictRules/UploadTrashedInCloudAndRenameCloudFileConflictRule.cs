@@ -1,17 +1,15 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
-using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A file renamed locally and trashed in the cloud before the rename was synced: the trashed node is not renamed; the link is cleared and the file is uploaded again.
+    /// A file renamed locally and trashed in the cloud before the rename was synced: the trashed
+    /// node is not renamed; the link is cleared and the file is uploaded again.
     /// </summary>
     public class UploadTrashedInCloudAndRenameCloudFileConflictRule : RuleConflictRule
     {

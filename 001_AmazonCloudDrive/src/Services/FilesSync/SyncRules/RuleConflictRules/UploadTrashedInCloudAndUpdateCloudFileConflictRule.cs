@@ -1,9 +1,7 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
-using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using JetBrains.Annotations;
@@ -11,7 +9,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
 {
     /// <summary>
-    /// A file changed locally and trashed in the cloud before the change was synced: the change is not sent to the trashed node; the link is cleared and the file is uploaded again.
+    /// A file changed locally and trashed in the cloud before the change was synced: the change is
+    /// not sent to the trashed node; the link is cleared and the file is uploaded again.
     /// </summary>
     public class UploadTrashedInCloudAndUpdateCloudFileConflictRule : RuleConflictRule
     {
