@@ -23,12 +23,17 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.OperationConflictRule
             _downloadFileRule = downloadFileRule ?? throw new ArgumentNullException(nameof(downloadFileRule));
         }
 
-        protected abstract bool IsMatch([CanBeNull] ICloudRule cloudRule);
+        /// <summary>
+        /// The cloud rule that applies this change, or the change seen on the nodes themselves,
+        /// since the cloud rules may leave a file that is gone locally to the local rules.
+        /// </summary>
+        protected abstract bool IsMatch([CanBeNull] ICloudRule cloudRule, [NotNull] Node cloudNode, [NotNull] Node lastSyncNode);
 
         protected override Task<IRule> Choose([CanBeNull] ILocalRule localRule, [CanBeNull] ICloudRule cloudRule, [CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, CancellationToken cancellationToken)
         {
             var isFile = fileSyncRecord?.TargetType == TargetType.File;
-            return Task.FromResult<IRule>(isFile && localRule is TrashCloudNodeRule && IsMatch(cloudRule) ? _downloadFileRule : null);
+            var isAvailable = cloudNode?.Status == "AVAILABLE" && lastSyncNode != null;
+            return Task.FromResult<IRule>(isFile && isAvailable && localRule is TrashCloudNodeRule && IsMatch(cloudRule, cloudNode, lastSyncNode) ? _downloadFileRule : null);
         }
     }
 }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
 using JetBrains.Annotations;
 
@@ -12,6 +15,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.OperationConflictRule
         {
         }
 
-        protected override bool IsMatch([CanBeNull] ICloudRule cloudRule) => cloudRule is MoveLocalFileRule;
+        protected override bool IsMatch([CanBeNull] ICloudRule cloudRule, [NotNull] Node cloudNode, [NotNull] Node lastSyncNode)
+        {
+            return cloudRule is MoveLocalFileRule || !(cloudNode.Parents ?? new List<string>()).OrderBy(p => p).SequenceEqual((lastSyncNode.Parents ?? new List<string>()).OrderBy(p => p));
+        }
     }
 }

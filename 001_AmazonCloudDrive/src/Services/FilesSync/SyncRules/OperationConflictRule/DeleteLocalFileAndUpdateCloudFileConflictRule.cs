@@ -1,3 +1,4 @@
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
 using JetBrains.Annotations;
 
@@ -12,6 +13,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.OperationConflictRule
         {
         }
 
-        protected override bool IsMatch([CanBeNull] ICloudRule cloudRule) => cloudRule is UpdateLocalFileRule;
+        protected override bool IsMatch([CanBeNull] ICloudRule cloudRule, [NotNull] Node cloudNode, [NotNull] Node lastSyncNode)
+        {
+            return cloudRule is UpdateLocalFileRule || (cloudNode.ContentProperties?.MD5 != null && cloudNode.ContentProperties.MD5 != lastSyncNode.ContentProperties?.MD5);
+        }
     }
 }

@@ -12,12 +12,12 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.OperationConflictRule
 {
     /// <summary>
     /// A file updated both locally and in the cloud since the last sync: sending either version
-    /// would overwrite the other, so both are kept. The local version is moved aside to a conflict
-    /// copy, and the cloud version is downloaded on the next pass.
+    /// would overwrite the other, so both are kept. The local version is copied aside to a
+    /// conflict copy, uploaded as a new file, and the cloud version is downloaded over the file.
     /// </summary>
     public class UpdateBothOnLocalAndCloudConflictRule : RuleConflictRule
     {
-        public UpdateBothOnLocalAndCloudConflictRule(LateBound<MoveLocalFileToConflictCopyOperation> op) : base(op)
+        public UpdateBothOnLocalAndCloudConflictRule(LateBound<UpdateLocalFileKeepingConflictCopyOperation> op) : base(op)
         {
             if (op == null) throw new ArgumentNullException(nameof(op));
         }
