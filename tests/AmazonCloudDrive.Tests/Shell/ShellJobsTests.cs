@@ -120,8 +120,9 @@ namespace AmazonCloudDrive.Tests.Shell
         public const string Name = "ShellJobs";
     }
 
-    // The remote-control jobs of the shell, each through the app's own classes against the local
-    // server's documents.
+    // The shell's jobs (remote settings, kill switch, service status, outages, updates, the URL
+    // route, crashes, power events, sign out), each through the app's own classes as the Config
+    // modules register them, against the local server's documents.
     [Collection(ShellCollection.Name)]
     public class ShellJobsTests
     {
