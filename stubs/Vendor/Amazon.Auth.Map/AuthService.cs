@@ -17,6 +17,8 @@ namespace Amazon.Auth.Map
         private readonly ILogger _logger;
         private readonly Subject<ShowAuthPortalEventArgs> _showingAuthPortal = new Subject<ShowAuthPortalEventArgs>();
         private readonly SemaphoreSlim _renewLock = new SemaphoreSlim(1, 1);
+        // The last token handed out: the app may delete the stored tokens before it signs out.
+        private AmazonAccessToken _lastAccessToken = new AmazonAccessToken();
 
         public AuthService(ITokenProvider tokenProvider, IPandaService pandaService, IInvalidRefreshTokenHandler invalidRefreshTokenHandler, ILogger logger)
         {
@@ -34,7 +36,7 @@ namespace Amazon.Auth.Map
             if (token.HasValue && !token.IsExpired)
             {
                 _logger.WritePmetMetric("UseExistingAccessToken", 1);
-                return token;
+                return _lastAccessToken = token;
             }
 
             return await RenewAccessTokenAsync().ConfigureAwait(false);
@@ -87,6 +89,8 @@ namespace Amazon.Auth.Map
         public async Task SignOutAsync()
         {
             var token = _tokenProvider.GetAccessToken();
+            if (!token.HasValue)
+                token = _lastAccessToken;
             if (token.HasValue)
                 await _pandaService.DeregisterDeviceAsync(token).ConfigureAwait(false);
             _tokenProvider.RemoveStoredTokens();
@@ -96,7 +100,7 @@ namespace Amazon.Auth.Map
         {
             var accessToken = new AmazonAccessToken(response.access_token, DateTimeOffset.Now.AddSeconds(response.expires_in));
             _tokenProvider.StoreTokens(accessToken, new AmazonRefreshToken(response.refresh_token ?? refreshToken));
-            return accessToken;
+            return _lastAccessToken = accessToken;
         }
     }
 }
