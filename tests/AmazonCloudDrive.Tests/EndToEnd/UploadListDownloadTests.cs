@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.StartupTasks;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.EndToEnd
+{
+    // The app against the local server, through its own container and startup tasks: it signs in,
+    // discovers its endpoints, uploads the file given with --upload=, and the file is listed and
+    // downloaded back. The app's statics and HOME are the process's: it runs alone, after the rest.
+    [Collection(Collection)]
+    public class UploadListDownloadTests : IClassFixture<LocalServerFixture>
+    {
+        public const string Collection = "EndToEnd";
+
+        // A 1x1 JPEG (the one-time upload takes photos and videos only).
+        private static readonly byte[] Photo = Convert.FromBase64String("/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=");
+
+        [Fact]
+        public async Task StartWithUploadFlagSignsInUploadsAndTheFileIsListedAndDownloaded()
+        {
+            var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
+            Environment.SetEnvironmentVariable("HOME", home);
+            var photo = Path.Combine(home, "photo.jpg");
+            File.WriteAllBytes(photo, Photo);
+            // The uploader looks at its queue every second instead of every 15 (an app setting).
+            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
+            File.WriteAllText(Path.Combine(storage, "app-settings.json"), "{\"ManualUploadPollIntervalInSeconds\": 1}");
+
+            // App keeps what it resolved from the last container (other tests give it theirs).
+            foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
+            {
+                field.SetValue(null, null);
+            }
+
+            var args = StartupContext.Parse(new[] { "--upload=" + photo });
+            App.BootstrapStartup(args);
+            App.BootstrapDependencyInjection();
+            App.BootstrapDirectories();
+            App.BootstrapLogger();
+            _ = StartupTaskManager.Run(args);
+
+            // Signed in once the customer is registered (CustomerAutofacRegistrationTask).
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (Locator.Current.GetService<ICustomerInfo>() == null && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(100);
+            }
+
+            var cloud = Locator.Current.GetService<ICloudDriveService>();
+            var endpoints = await Locator.Current.GetService<IEndpointsProvider>().GetCachedEndpoints();
+            Assert.True(endpoints.IsSuccessStatusCode);
+            Assert.StartsWith("https://", endpoints.Data.contentUrl);
+
+            var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
+            var listed = default(Amazon.CloudDrive.Services.CloudDrive.Model.Node);
+            while (listed == null && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(500);
+                listed = (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "photo.jpg");
+            }
+
+            Assert.NotNull(listed);
+            var download = await cloud.DownloadFile(listed.NodeId);
+            using var copy = new MemoryStream();
+            await download.Data.CopyToAsync(copy);
+            Assert.Equal(Photo, copy.ToArray());
+            Assert.True(File.Exists(Path.Combine(home, "Library", "Logs", "CloudDrive", "AmazonCloudDrive.log")));
+        }
+    }
+
+    [CollectionDefinition(UploadListDownloadTests.Collection, DisableParallelization = true)]
+    public sealed class EndToEndCollection
+    {
+    }
+}
