@@ -7,13 +7,14 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.StartupTasks;
+using AppKit;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.EndToEnd
 {
     // The app against the local server, through its own container and startup tasks: it signs in,
-    // discovers its endpoints, uploads the file given with --upload=, and the file is listed and
-    // downloaded back. The app's statics and HOME are the process's: it runs alone, after the rest.
+    // discovers its endpoints, uploads the file given with --upload=, the file is listed and
+    // downloaded back, and the start runs all its tasks once the first-run window is closed. The app's statics and HOME are the process's: it runs alone, after the rest.
     [Collection(Collection)]
     public class UploadListDownloadTests : IClassFixture<LocalServerFixture>
     {
@@ -23,7 +24,7 @@ namespace AmazonCloudDrive.Tests.EndToEnd
         private static readonly byte[] Photo = Convert.FromBase64String("/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=");
 
         [Fact]
-        public async Task StartWithUploadFlagSignsInUploadsAndTheFileIsListedAndDownloaded()
+        public async Task StartWithUploadFlagSignsInUploadsTheFileListsAndDownloadsItAndRunsEveryStartupTask()
         {
             var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
             Environment.SetEnvironmentVariable("HOME", home);
@@ -44,7 +45,7 @@ namespace AmazonCloudDrive.Tests.EndToEnd
             App.BootstrapDependencyInjection();
             App.BootstrapDirectories();
             App.BootstrapLogger();
-            _ = StartupTaskManager.Run(args);
+            var start = StartupTaskManager.Run(args);
 
             // Signed in once the customer is registered (CustomerAutofacRegistrationTask).
             var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -72,6 +73,15 @@ namespace AmazonCloudDrive.Tests.EndToEnd
             await download.Data.CopyToAsync(copy);
             Assert.Equal(Photo, copy.ToArray());
             Assert.True(File.Exists(Path.Combine(home, "Library", "Logs", "CloudDrive", "AmazonCloudDrive.log")));
+
+            // The first-run window waits for the customer; once it is closed the start runs to its end.
+            foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))
+            {
+                window.PerformClose(null);
+            }
+
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.True(StartupTaskManager.HasRun);
         }
     }
 
