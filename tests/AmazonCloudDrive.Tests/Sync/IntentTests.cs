@@ -84,20 +84,8 @@ namespace AmazonCloudDrive.Tests.Sync
             builder.RegisterType<SatisfiedOnFirstEvent>().As<IConditionalCloudDriveEventHandler>().AsSelf().SingleInstance();
             builder.RegisterSource(new FakeSource());
             Container = builder.Build();
-            // App's statics answer from the app's container (App.Init sets it); the UI tests' one
-            // is kept if it came first.
-            var app = typeof(App);
-            var container = app.GetField("_container", BindingFlags.NonPublic | BindingFlags.Static);
-            if (container.GetValue(null) == null)
-            {
-                container.SetValue(null, Container);
-            }
-
-            if (App.DependencyLocator == null)
-            {
-                app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(Container));
-            }
-
+            // App's statics answer from the app's container (App.Init sets it).
+            UiContainer.PointAppAt(Container);
             Bus = Container.Resolve<IEventService>();
             Worker = Container.Resolve<EventHandlerWorker>();
             Assert.True(Worker.Start().Result);
@@ -176,6 +164,7 @@ namespace AmazonCloudDrive.Tests.Sync
         }
     }
 
+    [Collection(UiContainer.Collection)]
     public class IntentTests : IClassFixture<IntentContainer>
     {
         private readonly IntentContainer _app;

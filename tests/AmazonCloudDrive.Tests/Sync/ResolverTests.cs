@@ -22,11 +22,13 @@ using Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules;
 using Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules;
 using Autofac;
 using Newtonsoft.Json.Linq;
+using AmazonCloudDrive.Tests.UI;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Sync
 {
     // The resolver and its rules as the app's container builds them.
+    [Collection(UiContainer.Collection)]
     public class ResolverTests
     {
         // Services the rules are built with that no class of the app implements yet stand in with

@@ -24,6 +24,7 @@ using Autofac;
 using Autofac.Builder;
 using Autofac.Core;
 using Serilog;
+using Xunit;
 
 namespace AmazonCloudDrive.Tests.UI
 {
@@ -34,6 +35,12 @@ namespace AmazonCloudDrive.Tests.UI
     /// </summary>
     public sealed class UiContainer : IDisposable
     {
+        /// <summary>
+        /// The collection of the classes that point App's statics (container, locator) at their own
+        /// container, set HOME or open windows: they run alone, after the parallel ones.
+        /// </summary>
+        public const string Collection = "AppState";
+
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"));
         public readonly IContainer Container;
         public readonly IEventService Bus;
@@ -82,9 +89,23 @@ namespace AmazonCloudDrive.Tests.UI
             // The drive window's view model (ui-drive) only lends the about window its layout flag.
             builder.Register(_ => (DriveWindowViewModel)RuntimeHelpers.GetUninitializedObject(typeof(DriveWindowViewModel))).ExternallyOwned();
             Container = builder.Build();
+            PointAppAt(Container);
+        }
+
+        /// <summary>
+        /// Points App's statics (container, locator) at the container, dropping what App kept from
+        /// the container of the test class before.
+        /// </summary>
+        public static void PointAppAt(IContainer container)
+        {
             var app = typeof(App);
-            app.GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Container);
-            app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(Container));
+            foreach (var field in app.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
+            {
+                field.SetValue(null, null);
+            }
+
+            app.GetField("_container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, container);
+            app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(container));
         }
 
         /// <summary>
@@ -150,5 +171,10 @@ namespace AmazonCloudDrive.Tests.UI
             Container.Dispose();
             Directory.Delete(Folder, true);
         }
+    }
+
+    [CollectionDefinition(UiContainer.Collection, DisableParallelization = true)]
+    public sealed class AppStateCollection
+    {
     }
 }

@@ -38,6 +38,7 @@ namespace AmazonCloudDrive.Tests.UI
     /// <summary>
     /// The windows as their services open them from the container, worked through their controls.
     /// </summary>
+    [Collection(UiContainer.Collection)]
     public class WindowJobsTests : IClassFixture<UiContainer>, IDisposable
     {
         private readonly UiContainer _ui;

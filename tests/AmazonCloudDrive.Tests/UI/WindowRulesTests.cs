@@ -15,6 +15,7 @@ using Xunit;
 
 namespace AmazonCloudDrive.Tests.UI
 {
+    [Collection(UiContainer.Collection)]
     public class WindowRulesTests
     {
         /// <summary>

@@ -110,15 +110,17 @@ public class SettingsDatabase : ISettingsDatabase
         {
             throw new ArgumentNullException(nameof(name), "[NullGuard] name is null.");
         }
+        bool result;
         lock (SettingsWriteLock)
         {
             // Null is stored as an explicit JSON null, so for reference types later Gets find the
             // key and return null instead of defaultValue.
             SettingsJson[name] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            // Every Set rewrites the whole file, under the lock: a watcher's Load between the change
+            // and the write would put the old file back in memory and the write would lose the change.
+            result = Flush();
         }
 
-        // Every Set rewrites the whole file.
-        var result = Flush();
         if (!result)
         {
             App.Logger.Error("Failed to write '{0}' setting.", name);
