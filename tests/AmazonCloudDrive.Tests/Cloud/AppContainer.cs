@@ -10,6 +10,7 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Services;
 using Amazon.Auth.Map.Services.Panda;
 using AmazonCloudDrive.Tests.Diagnostics;
+using Xunit;
 
 namespace AmazonCloudDrive.Tests.Cloud
 {
@@ -21,6 +22,8 @@ namespace AmazonCloudDrive.Tests.Cloud
     /// </summary>
     public static class AppContainer
     {
+        public const string Collection = "AppContainer";
+
         private static readonly object Lock = new object();
         private static Task _signedIn;
 
@@ -72,5 +75,14 @@ namespace AmazonCloudDrive.Tests.Cloud
             profile.RegisterCustomerAndCustomerSettingsWithAutoFac();
             await Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability();
         }
+    }
+
+    /// <summary>
+    /// The tests on the app's own container point App's statics at it, as other tests do at
+    /// theirs: they run alone, after the tests that run side by side, on a local server of their own.
+    /// </summary>
+    [CollectionDefinition(AppContainer.Collection, DisableParallelization = true)]
+    public sealed class AppContainerCollection : ICollectionFixture<LocalServerFixture>
+    {
     }
 }

@@ -16,7 +16,7 @@ using Xunit;
 namespace AmazonCloudDrive.Tests.Diagnostics
 {
     // The diagnostics jobs through the app's own container and logger, against the local server.
-    [Collection(LocalServerFixture.Collection)]
+    [Collection(AppContainer.Collection)]
     public class DiagnosticsJobTests
     {
         private const string LogHost = "det-ta-g7g.example";
