@@ -8,7 +8,7 @@ using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 
 using Amazon.CloudDrive.Services;
-using Amazon.Auth.Map.Services.Panda;
+using Amazon.CloudDrive.StartupTasks;
 using AmazonCloudDrive.Tests.Diagnostics;
 using Xunit;
 
@@ -17,8 +17,8 @@ namespace AmazonCloudDrive.Tests.Cloud
     /// <summary>
     /// The app's own container, built once as the program builds it (App.BootstrapDependencyInjection:
     /// every Config module), with HOME moved to a temp folder so the app's folders land there, its log files, and
-    /// signed in against the local server as the start does (stored tokens, the customer's
-    /// registration, the service check).
+    /// signed in against the local server as the start does (stored tokens, the service check,
+    /// then the customer's registration).
     /// </summary>
     public static class AppContainer
     {
@@ -68,12 +68,8 @@ namespace AmazonCloudDrive.Tests.Cloud
             var accessToken = new AmazonAccessToken(json.RootElement.GetProperty("access_token").GetString(), DateTimeOffset.Now.AddHours(1));
             Resolve<ITokenProvider>().StoreTokens(accessToken, new AmazonRefreshToken(json.RootElement.GetProperty("refresh_token").GetString()));
 
-            // What CustomerAutofacRegistrationTask does, before anything resolves a Mutable of the
-            // customer's settings: the container answers a service asked before its run-time
-            // registration as absent for good.
-            var profile = await Resolve<PandaService>().GetUserProfileAsync(accessToken);
-            profile.RegisterCustomerAndCustomerSettingsWithAutoFac();
-            await Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability();
+            await Resolve<IServiceDetector>().CheckAvailability();
+            await Resolve<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(new string[0]));
         }
     }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Services.Settings;
 using Amazon.CloudDrive.Services.Feedback;
@@ -123,6 +124,21 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             Assert.Equal("T2", assignment.Treatment);
             Assert.Equal("T1", overriding.Treatment);
             Assert.Contains(Received("weblab-us.example"), body => body.Contains(assigned));
+        }
+
+        [Fact]
+        public async Task SessionPingIsReportedOnTheFirstTick()
+        {
+            await AppContainer.SignInAsync(_server);
+            var database = AppContainer.Resolve<ICloudDriveDatabase>();
+
+            await AppContainer.Resolve<SessionPingTask>().Run(StartupContext.Parse(new string[0]));
+            for (var i = 0; i < 100 && database.LastSessionPingReported == null; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.NotNull(database.LastSessionPingReported);
         }
     }
 }

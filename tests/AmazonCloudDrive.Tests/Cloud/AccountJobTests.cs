@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.CloudDrive.Workers;
+using Amazon.CloudDrive.Services.PopupNotificationCenter;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.Cloud
+{
+    // The account jobs through the app's own container, signed in against the local server.
+    [Collection(AppContainer.Collection)]
+    public class AccountJobTests
+    {
+        private readonly LocalServerFixture _server;
+
+        public AccountJobTests(LocalServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public async Task QuotaRefreshRaisesNearAndOverQuotaNotices()
+        {
+            await AppContainer.SignInAsync(_server);
+            var worker = AppContainer.Resolve<CloudDriveAccountRefreshWorker>();
+            var account = AppContainer.Resolve<IAccountInfo>();
+            var notices = AppContainer.Resolve<IPopupNotificationCenter>();
+            await CloudJobTests.UploadAsync(AppContainer.Resolve<ICloudDriveService>(), "quota-" + Guid.NewGuid().ToString("N") + ".bin", new byte[100]);
+            var settings = Path.Combine(_server.DataDir, "settings.json");
+            // A manual update is refused while the worker's own refresh is in flight.
+            async Task Refresh()
+            {
+                for (var i = 0; i < 50 && !await worker.UpdateAccountInfo(); i++)
+                {
+                    await Task.Delay(100);
+                }
+            }
+
+            try
+            {
+                await Refresh();
+                var used = account.UsedQuota;
+                Assert.True(used >= 100);
+                Assert.NotNull(((AccountInfo)account).LastUsageInfoCalculated);
+
+                File.WriteAllText(settings, "{\"quota\": " + (used + used / 20) + "}");
+                await Refresh();
+                Assert.True(account.IsNearQuota);
+                Assert.Contains(notices.Notifications, n => n.Type == NotificationType.NearQuota);
+
+                File.WriteAllText(settings, "{\"quota\": " + used + "}");
+                await Refresh();
+                Assert.True(account.IsOverQuota);
+                Assert.Contains(notices.Notifications, n => n.Type == NotificationType.OverQuota);
+                Assert.DoesNotContain(notices.Notifications, n => n.Type == NotificationType.NearQuota);
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+        }
+    }
+}
