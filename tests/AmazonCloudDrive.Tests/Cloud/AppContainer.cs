@@ -6,7 +6,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
-
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.StartupTasks;
 using AmazonCloudDrive.Tests.Diagnostics;
@@ -16,7 +15,7 @@ namespace AmazonCloudDrive.Tests.Cloud
 {
     /// <summary>
     /// The app's own container, built once as the program builds it (App.BootstrapDependencyInjection:
-    /// every Config module), with HOME moved to a temp folder so the app's folders land there, its log files, and
+    /// every Config module, then the folders and the logger) with HOME moved to a temp folder, and
     /// signed in against the local server as the start does (stored tokens, the service check,
     /// then the customer's registration).
     /// </summary>
