@@ -10,7 +10,9 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.CloudDrive.Workers;
+using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
+using Amazon.CloudDrive.Services.Upsell;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Cloud
@@ -66,6 +68,30 @@ namespace AmazonCloudDrive.Tests.Cloud
             {
                 File.Delete(settings);
             }
+        }
+
+        [Fact]
+        public async Task UpsellIsOfferedOnlyOnceTheAccountHasTheFeature()
+        {
+            await AppContainer.SignInAsync(_server);
+            var worker = AppContainer.Resolve<CloudDriveAccountRefreshWorker>();
+            var settings = AppContainer.Resolve<ICustomerSettings>();
+            var upsell = AppContainer.Resolve<IUpsellAvailabilityService>();
+            async Task<bool> OfferedWhenTheServerSays(string state)
+            {
+                File.WriteAllText(Path.Combine(_server.DataDir, "cloud", "features.json"), "{\"features\":[{\"name\":\"upsell\",\"state\":\"" + state + "\"}]}");
+                await worker.Start();
+                for (var i = 0; i < 50 && !(settings.AccountFeatures.TryGetValue(AccountFeatureName.Upsell, out var now) && now.ToString().ToLowerInvariant() == state); i++)
+                {
+                    await Task.Delay(100);
+                }
+
+                await worker.Stop();
+                return upsell.ShouldDisplayUpsellWindow();
+            }
+
+            Assert.False(await OfferedWhenTheServerSays("disabled"));
+            Assert.True(await OfferedWhenTheServerSays("enabled"));
         }
     }
 }

@@ -6,9 +6,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
-using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.StartupTasks;
-using AmazonCloudDrive.Tests.Diagnostics;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Cloud
@@ -26,9 +24,6 @@ namespace AmazonCloudDrive.Tests.Cloud
         private static readonly object Lock = new object();
         private static Task _signedIn;
 
-        /// <summary>The health metrics recorded while the module registering the real ones is not built.</summary>
-        public static IHealthMetricService HealthMetrics { get; private set; }
-
         // Kept: other tests may point App's statics at a container of their own.
         private static AutofacDependencyResolver _resolver;
 
@@ -43,11 +38,6 @@ namespace AmazonCloudDrive.Tests.Cloud
                     Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N")));
                     App.BootstrapDependencyInjection();
                     _resolver = App.DependencyLocator;
-                    if (typeof(App).Assembly.GetType("Amazon.CloudDrive.Config.ServicesModule") == null)
-                    {
-                        HealthMetrics = Fake<IHealthMetricService>.Of();
-                        _resolver.Register(() => HealthMetrics, typeof(IHealthMetricService));
-                    }
                     App.BootstrapDirectories();
                     App.BootstrapLogger();
 

@@ -1,15 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Settings;
 using Amazon.CloudDrive.Services.Feedback;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.Commands;
+using Amazon.Minerva.Api;
 using AmazonCloudDrive.Tests.Cloud;
 using Serilog;
 using Xunit;
@@ -36,15 +41,29 @@ namespace AmazonCloudDrive.Tests.Diagnostics
         }
 
         [Fact]
-        public async Task SendLogsUploadsTheLogToTheLogEndpoint()
+        public async Task SendLogsUploadsTheLogAndTheReportToTheLogEndpoint()
         {
             await AppContainer.SignInAsync(_server);
             var marker = "send-logs-" + Guid.NewGuid().ToString("N");
             Log.Information("a line for {Marker}", marker);
 
-            await AppContainer.Resolve<SendLogsCommand>().ExecuteAsync();
+            var handlers = AppContainer.Resolve<EventHandlerWorker>();
+            await handlers.Start();
+            try
+            {
+                await AppContainer.Resolve<SendLogsCommand>().ExecuteAsync();
+                for (var i = 0; i < 50 && !Received(LogHost).Any(body => body.Contains("snp.xray")); i++)
+                {
+                    await Task.Delay(100);
+                }
+            }
+            finally
+            {
+                await handlers.Stop();
+            }
 
             Assert.Contains(Received(LogHost), body => body.StartsWith("MFBS/1.0") && body.Contains(marker));
+            Assert.Contains(Received(LogHost), body => body.Contains("snp.xray"));
         }
 
         [Fact]
@@ -139,6 +158,17 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             }
 
             Assert.NotNull(database.LastSessionPingReported);
+        }
+
+        [Fact]
+        public async Task HealthMetricReachesTheServerThroughTheMetricsClient()
+        {
+            await AppContainer.SignInAsync(_server);
+
+            AppContainer.Resolve<IHealthMetricService>().AddHealthMetric(HealthMetrics.Session.Ping, 1, new Dictionary<Enum, object>());
+            AppContainer.Resolve<IAmazonMinerva>().ShutdownWithUpload(CancellationToken.None);
+
+            Assert.Contains(Received("minerva"), body => body.Contains("\"SessionPing\":1"));
         }
     }
 }
