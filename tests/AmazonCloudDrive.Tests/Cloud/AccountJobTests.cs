@@ -1,14 +1,10 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
-using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
