@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure;
@@ -9,6 +11,7 @@ using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.Photos;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.Upsell;
+using Amazon.CloudDrive.StartupTasks;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Cloud
@@ -88,6 +91,18 @@ namespace AmazonCloudDrive.Tests.Cloud
 
             Assert.False(await OfferedWhenTheServerSays("disabled"));
             Assert.True(await OfferedWhenTheServerSays("enabled"));
+        }
+
+        [Fact]
+        public async Task DeviceIsRegisteredAsASourceOfTheAccount()
+        {
+            await AppContainer.SignInAsync(_server);
+            var settings = AppContainer.Resolve<ICustomerSettings>();
+            var serial = AppContainer.Resolve<IAppInfo>().DeviceSerialId;
+
+            await AppContainer.Resolve<CustomerDeviceRegistrationTask>().Run(StartupContext.Parse(new string[0]));
+
+            Assert.Equal(new Guid(MD5.HashData(Encoding.UTF8.GetBytes(serial))).ToString(), settings.DeviceSourceId);
         }
     }
 }
