@@ -9,16 +9,23 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Settings;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using AmazonCloudDrive.Tests.Sync;
 using AmazonCloudDrive.Tests.UI;
+using Amazon.Auth.Map;
+using IAppInfo = Amazon.CloudDrive.IAppInfo;
+using IEnvironment = Amazon.CloudDrive.IEnvironment;
+using AppKit;
 using Autofac;
 using Autofac.Builder;
 using Autofac.Core;
 using Foundation;
 using ObjCRuntime;
+using Serilog;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Shell
@@ -56,10 +63,13 @@ namespace AmazonCloudDrive.Tests.Shell
             builder.RegisterAssemblyModules(typeof(App).Assembly);
             // ServicesModule registers them so.
             builder.RegisterType<AppUpdateService>().As<IAppUpdateService>().SingleInstance();
+            builder.RegisterType<CompatibilityChecker>().As<ICompatibilityChecker>().SingleInstance();
             builder.RegisterInstance((IDialogService)(object)Dialogs);
             builder.RegisterInstance((IAppShutdown)(object)Shutdown);
             builder.RegisterInstance((IAppRestart)(object)Restart);
             builder.RegisterInstance((IBrowserLauncher)(object)Browser);
+            // The signed-in customer (the app registers it after sign-in).
+            builder.RegisterInstance(Fake<ICustomerInfo>.Create(f => f.Values["CustomerId"] = "CUSTOMER1"));
             builder.RegisterSource(new FakeSource());
             Container = builder.Build();
             ContainerField.SetValue(null, Container);
@@ -110,8 +120,9 @@ namespace AmazonCloudDrive.Tests.Shell
         public const string Name = "ShellJobs";
     }
 
-    // The remote-control jobs of the shell, each through the app's own classes against the local
-    // server's documents.
+    // The shell's jobs (remote settings, kill switch, service status, outages, updates, the URL
+    // route, crashes, power events, sign out), each through the app's own classes as the Config
+    // modules register them, against the local server's documents.
     [Collection(ShellCollection.Name)]
     public class ShellJobsTests
     {
@@ -164,12 +175,39 @@ namespace AmazonCloudDrive.Tests.Shell
             var version = _app.Container.Resolve<IAppInfo>().Version;
             _app.Serve($"updates.example/update/{version}.update", @"{ ""arguments"": ""--update"", ""stubInstallerUrl"": ""https://downloads.example/mac/Installer.zip"" }");
             _app.Serve("downloads.example/mac/Installer.zip", "installer bytes");
+            var installer = Path.Combine(Path.GetTempPath(), "AmazonCloudDrive", "AmazonPhotosInstallerApp.zip");
+            File.Delete(installer);
 
             await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
 
             // What was downloaded is no installer: it is not opened, and the customer is told.
-            Assert.Equal("installer bytes", File.ReadAllText(Path.Combine(Path.GetTempPath(), "AmazonCloudDrive", "AmazonPhotosInstallerApp.zip")));
+            Assert.Equal("installer bytes", File.ReadAllText(installer));
             _app.Dialogs.WaitFor("ShowModalDialog(");
+        }
+
+        [Fact]
+        public async Task AnUpdateForAMacBelowTheMinimumIsOfferedAsIncompatibleAndNotDownloaded()
+        {
+            var version = _app.Container.Resolve<IAppInfo>().Version;
+            var mac = _app.Container.Resolve<IEnvironment>();
+            _app.Serve("updates.example/update/min-supported.update", @"{ ""CloudDriveMac"": ""99.0"" }");
+            var forThisMac = $"updates.example/update/{version}-{mac.OSModel}-{mac.OSVersion.ToString(2)}.update";
+            _app.Serve(forThisMac, @"{ ""arguments"": ""--update"" }");
+            var offered = new TaskCompletionSource<IncompatibleUpdateAvailableEvent>();
+            using var _ = _app.Container.Resolve<IEventService>().Subscribe(e => { if (e is IncompatibleUpdateAvailableEvent update) offered.TrySetResult(update); });
+            _app.Dialogs.Calls.Clear();
+            try
+            {
+                await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
+            }
+            finally
+            {
+                _app.Withdraw("updates.example/update/min-supported.update");
+                _app.Withdraw(forThisMac);
+            }
+
+            Assert.Equal(IncompatibilityReason.OS, (await offered.Task.WaitAsync(TimeSpan.FromSeconds(5))).Reason);
+            Assert.Empty(_app.Dialogs.Calls);
         }
 
         [Fact]
@@ -218,6 +256,99 @@ namespace AmazonCloudDrive.Tests.Shell
 
             var outages = _app.Container.Resolve<IOutageSettings>();
             Assert.True(SpinWait.SpinUntil(() => outages.Outages.Regions.Contains(OutageRegion.EU), TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void AFatalCrashIsWrittenToTheCrashLogsCountedAndRestartsTheApp()
+        {
+            var crashLogs = _app.Container.Resolve<IAppInfo>().CrashLogsPath;
+            Directory.CreateDirectory(crashLogs);
+            App.DeleteCrashFrequencyCounter();
+            _app.Restart.Calls.Clear();
+            // The crash-report sink of the app's logger (App.BootstrapLogger).
+            var previous = Log.Logger;
+            Log.Logger = new LoggerConfiguration().WriteTo.CrashReport(crashLogs + "/").CreateLogger();
+            try
+            {
+                App.WriteCrashLog(HealthMetrics.Crash.App, new InvalidOperationException("boom"), "test", CrashSetting.RestartApp);
+            }
+            finally
+            {
+                ((IDisposable)Log.Logger).Dispose();
+                Log.Logger = previous;
+            }
+
+            Assert.Contains(Directory.GetFiles(crashLogs), f => File.ReadAllText(f).Contains("boom"));
+            Assert.EndsWith(":1", File.ReadAllText(Constants.CrashFrequencyPath));
+            Assert.Equal(new[] { "Restart()" }, _app.Restart.Calls);
+        }
+
+        [Fact]
+        public void TenRecentCrashesKillTheNextStartAndOlderOnesAreForgotten()
+        {
+            var helper = new KillRecorder();
+            helper.DeleteContents();
+            for (var i = 1; i < 10; i++)
+            {
+                helper.IncrementCrashFrequencyCounter();
+            }
+
+            helper.KillThisInstanceIfCrashedTooFrequently();
+            Assert.Equal(0, helper.Kills);
+
+            var told = false;
+            Assert.Equal(10, helper.IncrementCrashFrequencyCounter());
+            helper.KillThisInstanceIfCrashedTooFrequently(() => told = true);
+            Assert.True(told);
+            Assert.Equal(1, helper.Kills);
+
+            helper.SetContents(DateTimeOffset.UtcNow - Constants.CrashFrequencyMaxCrashesWindow - TimeSpan.FromMinutes(1), 10);
+            helper.KillThisInstanceIfCrashedTooFrequently();
+            Assert.Equal(1, helper.Kills);
+            Assert.Equal("", helper.GetContents());
+        }
+
+        private sealed class KillRecorder : CrashFrequencyHelper
+        {
+            public int Kills;
+            public override void Kill() => Kills++;
+        }
+
+        [Fact]
+        public void SleepStopsTheWorkersWakeRestartsAsAnAutostartAndPowerOffQuits()
+        {
+            App.RegisterActionsForPowerStateChanges();
+            _app.Shutdown.Calls.Clear();
+            _app.Restart.Arguments.Clear();
+            var center = NSWorkspace.SharedWorkspace.NotificationCenter;
+
+            center.PostNotificationName(NSWorkspace.WillSleepNotification.ToString(), null);
+            Assert.Equal(new[] { "Sleep()" }, _app.Shutdown.Calls);
+
+            center.PostNotificationName(NSWorkspace.DidWakeNotification.ToString(), null);
+            Assert.True(_app.Restart.Arguments.TryDequeue(out var wake));
+            Assert.Equal(new[] { "--source-autostart" }, (string[])wake[0]);
+
+            center.PostNotificationName(NSWorkspace.WillPowerOffNotification.ToString(), null);
+            Assert.Equal(new[] { "Sleep()", "Quit()" }, _app.Shutdown.Calls);
+        }
+
+        [Fact]
+        public async Task SigningOutDeletesTheTokensAndTheCustomersSettingsAndRestartsSignedOut()
+        {
+            var tokens = _app.Container.Resolve<ITokenProvider>();
+            tokens.StoreTokens(new AmazonAccessToken(await _app.Server.GetTokenAsync(), DateTime.UtcNow.AddHours(1)), new AmazonRefreshToken("Atzr|refresh"));
+            var settings = Path.Combine(Constants.LocalStoragePath, "CUSTOMER1-settings.json");
+            File.WriteAllText(settings, "{}");
+            _app.Restart.Arguments.Clear();
+
+            await _app.Container.Resolve<ICustomerSignOut>().SignOut();
+
+            Assert.False(File.Exists(settings));
+            Assert.False(tokens.GetRefreshToken().HasValue);
+            Assert.False(tokens.GetAccessToken().HasValue);
+            Assert.True(_app.Restart.Arguments.TryDequeue(out var restart));
+            Assert.Equal(new[] { "--signout" }, (string[])restart[0]);
         }
 
         /// <summary>A get-URL Apple event: the link in its direct-object ("----") parameter.</summary>
