@@ -35,7 +35,9 @@ namespace AmazonCloudDrive.Tests.Cloud
             {
                 if (_signedIn == null)
                 {
-                    Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N")));
+                    var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
+                    Environment.SetEnvironmentVariable("HOME", home);
+                    AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };
                     App.BootstrapDependencyInjection();
                     _resolver = App.DependencyLocator;
                     App.BootstrapDirectories();
