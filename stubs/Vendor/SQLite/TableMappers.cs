@@ -19,13 +19,30 @@ namespace SQLite
             foreach (var type in assembly.GetTypes())
             {
                 var attribute = type.GetCustomAttribute<TableMapperAttribute>(true);
-                if (attribute == null)
+                var mapping = attribute != null ? Build(type, attribute.CreateMapper()) : type.IsValueType && !type.IsEnum ? BuildStruct(type) : null;
+                if (mapping == null)
                     continue;
 
-                var mapping = Build(type, attribute.CreateMapper());
                 lock (mappings)
                     mappings[type.FullName] = mapping;
             }
+        }
+
+        /// <summary>
+        /// A struct's own mapping, its columns set through the property: sqlite-net-pcl's fast setters can't bind a struct's set
+        /// method (the query rows the app reads into structs, e.g. the transfer stats).
+        /// </summary>
+        private static TableMapping BuildStruct(Type type)
+        {
+            var mapping = new TableMapping(type);
+            if (mapping.Columns.Length == 0)
+                return null;
+
+            var columns = mapping.Columns.Select(c => (TableMapping.Column)new MappedColumn(type.GetProperty(c.PropertyName), (p, o, v) => p.SetValue(o, v), (p, o) => p.GetValue(o))).ToArray();
+            typeof(TableMapping).GetProperty(nameof(TableMapping.Columns)).SetValue(mapping, columns);
+            typeof(TableMapping).GetField("_insertColumns", Private).SetValue(mapping, columns.Where(c => !c.IsAutoInc).ToArray());
+            typeof(TableMapping).GetField("_insertOrReplaceColumns", Private).SetValue(mapping, columns);
+            return mapping;
         }
 
         /// <summary>
