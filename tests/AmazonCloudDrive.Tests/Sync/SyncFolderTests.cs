@@ -41,7 +41,8 @@ namespace AmazonCloudDrive.Tests.Sync
             _customerSettings = Answering.Of<ICustomerSettings>((m, _) => m.Name == "get_SyncPath" ? _folder : null);
             _fileSystem = new FileSystem(_appSettings);
             _db = Answering.Of<IFilesSyncDatabase>((m, a) => m.Name == "SaveFile" ? (_saved = (FilesSyncRecord)a[0]) != null
-                : m.Name == "GetFileByLocalPath" && (string)a[0] == _saved?.LocalPath ? _saved : null);
+                : m.Name == "GetFileByLocalPath" && (string)a[0] == _saved?.LocalPath ? _saved
+                : m.Name == "GetAllByParentPath" ? new[] { _saved }.Where(x => x?.LocalParentPath == (string)a[0]).ToList() : null);
             var cloudDb = Answering.Of<ICloudDriveDatabase>();
             _reconciliation = new SyncReconciliationWorker(_appSettings, new TickTockTimer(), _logger, _db, cloudDb, _fileSystem,
                 new CloudDriveGetChangesWorker(_appSettings, Answering.Of<ICloudDriveService>(), cloudDb, _logger, new TickTockTimer()), _customerSettings);
@@ -67,6 +68,24 @@ namespace AmazonCloudDrive.Tests.Sync
 
             Assert.Equal(new[] { (ChangeType.Modify, changed), (ChangeType.Create, added) },
                 changes.Select(x => (x.ChangeType, x.Path)).OrderBy(x => x.Item2).ToArray());
+        }
+
+        [Fact]
+        public async Task FolderScanGoesIntoSubFoldersAndReportsGoneRecordsOnlyWhenAsked()
+        {
+            var gone = Path.Combine(_folder, "gone.txt");
+            File.WriteAllText(gone, "a");
+            _db.SaveFile(new FilesSyncRecord(_fileSystem.GetPath(gone)) { NodeId = "node-1", Status = SyncStatus.Synced });
+            File.Delete(gone);
+            var inner = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
+            File.WriteAllText(Path.Combine(inner, "photo.jpg"), "jpg");
+
+            var shallow = await _reconciliation.Scan(new FolderScanRequest(_folder) { ScanSubFolders = true }, CancellationToken.None).ToList();
+            var deep = await _reconciliation.Scan(new FolderScanRequest(_folder) { ScanChildren = true, ScanSubFolders = true, PublishDeletions = true }, CancellationToken.None).ToList();
+
+            Assert.Empty(shallow);
+            Assert.Equal(new[] { (ChangeType.Create, inner), (ChangeType.Create, Path.Combine(inner, "photo.jpg")), (ChangeType.Delete, gone) },
+                deep.Select(x => (x.ChangeType, x.Path)).ToArray());
         }
 
         [Fact]
