@@ -45,7 +45,7 @@ namespace AmazonCloudDrive.Tests.Sync
                 : m.Name == "GetAllByParentPath" ? new[] { _saved }.Where(x => x?.LocalParentPath == (string)a[0]).ToList() : null);
             var cloudDb = Answering.Of<ICloudDriveDatabase>();
             _reconciliation = new SyncReconciliationWorker(_appSettings, new TickTockTimer(), _logger, _db, cloudDb, _fileSystem,
-                new CloudDriveGetChangesWorker(_appSettings, Answering.Of<ICloudDriveService>(), cloudDb, _logger, new TickTockTimer()), _customerSettings);
+                new CloudDriveGetChangesWorker(_appSettings, Answering.Of<ICloudDriveService>(), cloudDb, _logger, new TickTockTimer(), Answering.Of<IEventService>()), _customerSettings);
         }
 
         public void Dispose()

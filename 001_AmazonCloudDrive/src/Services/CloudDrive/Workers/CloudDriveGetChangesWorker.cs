@@ -21,17 +21,19 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
         private readonly ICloudDriveDatabase _cloudDriveDatabase;
         private readonly Serilog.ILogger _logger;
         private readonly TickTockTimer _timer;
+        private readonly IEventService _eventService;
 
         private long _running;
         private IDisposable _unsubscribeTimer;
 
-        public CloudDriveGetChangesWorker(IAppSettings appSettings, ICloudDriveService cloudDriveService, ICloudDriveDatabase cloudDriveDatabase, Serilog.ILogger logger, TickTockTimer timer)
+        public CloudDriveGetChangesWorker(IAppSettings appSettings, ICloudDriveService cloudDriveService, ICloudDriveDatabase cloudDriveDatabase, Serilog.ILogger logger, TickTockTimer timer, IEventService eventService)
         {
             _appSettings = appSettings ?? throw new ArgumentNullException(nameof(appSettings));
             _cloudDriveService = cloudDriveService ?? throw new ArgumentNullException(nameof(cloudDriveService));
             _cloudDriveDatabase = cloudDriveDatabase ?? throw new ArgumentNullException(nameof(cloudDriveDatabase));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _timer = timer ?? throw new ArgumentNullException(nameof(timer));
+            _eventService = eventService ?? throw new ArgumentNullException(nameof(eventService));
         }
 
         public HealthMetrics.WorkerCrash WorkerCrashMetric => HealthMetrics.WorkerCrash.CloudDriveGetChanges;
@@ -40,7 +42,12 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Workers
 
         public Task<bool> Start()
         {
-            _ = Task.Run(GetChanges);
+            // The first pass done, the sync folder's cold boot and the upload queue may start.
+            _ = Task.Run(async () =>
+            {
+                await GetChanges().ConfigureAwait(false);
+                _eventService.Publish(new CloudDriveGetChangesStartCompletedEvent());
+            });
             _unsubscribeTimer = _timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.CloudDriveGetChangesTimeInSeconds), _ => GetChanges());
             return Task.FromResult(true);
         }
