@@ -1,13 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.CloudDrive;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
@@ -18,34 +19,35 @@ using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FilesSync.SyncResolver;
 using Serilog;
+using AmazonCloudDrive.Tests.Diagnostics;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Sync
 {
-    // The legacy sync folder's scanners and watcher, on a temporary sync folder and a real sync
-    // database file; the settings and the cloud side answer their defaults.
+    // The legacy sync folder's scanners and watcher, on a temporary sync folder and real sync and
+    // cloud database files; the settings and the cloud service answer their defaults.
     public class SyncFolderTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("syncfolder").FullName;
         private readonly string _dbFolder = Directory.CreateTempSubdirectory("syncdb").FullName;
         private readonly ILogger _logger = new LoggerConfiguration().CreateLogger();
-        private readonly IAppSettings _appSettings = Answering.Of<IAppSettings>((m, _) => m.ReturnType == typeof(int) ? 60 : null);
+        private readonly IAppSettings _appSettings = Fake<IAppSettings>.Of(new Dictionary<string, object> { ["WorkerRunLoopCheckInSeconds"] = 60 });
         private readonly ICustomerSettings _customerSettings;
         private readonly FileSystem _fileSystem;
-        private readonly IFilesSyncDatabase _db;
-        private FilesSyncRecord _saved;
+        private readonly FilesSyncDatabase _db;
+        private readonly CloudDriveDatabase _cloudDb;
         private readonly SyncReconciliationWorker _reconciliation;
 
         public SyncFolderTests()
         {
-            _customerSettings = Answering.Of<ICustomerSettings>((m, _) => m.Name == "get_SyncPath" ? _folder : null);
+            _customerSettings = Fake<ICustomerSettings>.Of(new Dictionary<string, object> { ["SyncPath"] = _folder });
             _fileSystem = new FileSystem(_appSettings);
-            _db = Answering.Of<IFilesSyncDatabase>((m, a) => m.Name == "SaveFile" ? (_saved = (FilesSyncRecord)a[0]) != null
-                : m.Name == "GetFileByLocalPath" && (string)a[0] == _saved?.LocalPath ? _saved
-                : m.Name == "GetAllByParentPath" ? new[] { _saved }.Where(x => x?.LocalParentPath == (string)a[0]).ToList() : null);
-            var cloudDb = Answering.Of<ICloudDriveDatabase>();
-            _reconciliation = new SyncReconciliationWorker(_appSettings, new TickTockTimer(), _logger, _db, cloudDb, _fileSystem,
-                new CloudDriveGetChangesWorker(_appSettings, Answering.Of<ICloudDriveService>(), cloudDb, _logger, new TickTockTimer(), Answering.Of<IEventService>()), _customerSettings);
+            _db = new FilesSyncDatabase(Fake<ICustomerInfo>.Of(), _customerSettings, Fake<IAppInfo>.Of(), _appSettings,
+                Fake<IFilesSyncMetadata>.Of(new Dictionary<string, object> { ["Set"] = true }),
+                Fake<ITransferEventService>.Of(), Fake<IEventService>.Of(), Path.Combine(_dbFolder, "sync.db"));
+            _cloudDb = new CloudDriveDatabase(Fake<ICustomerInfo>.Of(), Fake<IAppInfo>.Of(), Path.Combine(_dbFolder, "cloud.db"));
+            _reconciliation = new SyncReconciliationWorker(_appSettings, new TickTockTimer(), _logger, _db, _cloudDb, _fileSystem,
+                new CloudDriveGetChangesWorker(_appSettings, Fake<ICloudDriveService>.Of(), _cloudDb, _logger, new TickTockTimer(), Fake<IEventService>.Of()), _customerSettings);
         }
 
         public void Dispose()
@@ -54,12 +56,15 @@ namespace AmazonCloudDrive.Tests.Sync
             Directory.Delete(_dbFolder, true);
         }
 
+        // Stores the file's record as the sync database reads it (SaveFile would also count metrics).
+        private void Save(string path) => _db.Write(conn => conn.Insert(new FilesSyncRecord(_fileSystem.GetPath(path)) { NodeId = "node-" + path, Uuid = path }));
+
         [Fact]
         public async Task FolderScanFindsANewAndAChangedFile()
         {
             var changed = Path.Combine(_folder, "changed.txt");
             File.WriteAllText(changed, "a");
-            Assert.True(_db.SaveFile(new FilesSyncRecord(_fileSystem.GetPath(changed)) { NodeId = "node-1", Status = SyncStatus.Synced }));
+            Save(changed);
             File.AppendAllText(changed, "bc");
             var added = Path.Combine(_folder, "new.txt");
             File.WriteAllText(added, "new");
@@ -75,7 +80,7 @@ namespace AmazonCloudDrive.Tests.Sync
         {
             var gone = Path.Combine(_folder, "gone.txt");
             File.WriteAllText(gone, "a");
-            _db.SaveFile(new FilesSyncRecord(_fileSystem.GetPath(gone)) { NodeId = "node-1", Status = SyncStatus.Synced });
+            Save(gone);
             File.Delete(gone);
             var inner = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
             File.WriteAllText(Path.Combine(inner, "photo.jpg"), "jpg");
@@ -89,13 +94,31 @@ namespace AmazonCloudDrive.Tests.Sync
         }
 
         [Fact]
+        public async Task CloudScanReportsTheNodesChangedSinceTheLastSync()
+        {
+            var file = Path.Combine(_folder, "photo.jpg");
+            File.WriteAllText(file, "jpg");
+            Save(file);
+            _db.SaveNode(new Node { NodeId = "node-" + file, Name = "photo.jpg", Kind = "FILE", Status = "AVAILABLE", Version = 1 });
+            _cloudDb.SaveNode(new Node { NodeId = "node-" + file, Name = "photo.jpg", Kind = "FILE", Status = "AVAILABLE", Version = 2 });
+            var changed = _reconciliation.NodesChanged.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+            _reconciliation.RequestScan();
+            await _reconciliation.Start();
+            var nodes = await changed;
+            await _reconciliation.Stop();
+
+            Assert.Equal(2, Assert.Single(nodes).Version);
+        }
+
+        [Fact]
         public async Task WatcherTurnsACreatedFileIntoAnOperation()
         {
             var resolver = new RecordingResolver(new DoNothingOperation(_db, _logger));
             var fileScanner = new FileScannerService(_appSettings, new TickTockTimer(), _logger, _db,
-                Answering.Of<IFilesSyncMetadata>(), Answering.Of<ISelectiveSyncService>(), _fileSystem);
+                Fake<IFilesSyncMetadata>.Of(), Fake<ISelectiveSyncService>.Of(), _fileSystem);
             var watcher = new SyncWatcherWorker(_appSettings, new TickTockTimer(), _logger, _reconciliation, fileScanner, _reconciliation,
-                _db, Answering.Of<ICloudDriveDatabase>(), _fileSystem, resolver, _customerSettings) { UnhandledException = _ => { } };
+                _db, _cloudDb, _fileSystem, resolver, _customerSettings) { UnhandledException = _ => { } };
             var found = watcher.OperationFound.FirstAsync().ToTask();
             await watcher.Start();
 
@@ -130,25 +153,6 @@ namespace AmazonCloudDrive.Tests.Sync
             }
 
             public bool IsResolved(Operation operation) => false;
-        }
-
-        // Answers every call with the given answer, else the return type's default.
-        public class Answering : DispatchProxy
-        {
-            private Func<MethodInfo, object[], object> _answer;
-
-            public static T Of<T>(Func<MethodInfo, object[], object> answer = null)
-            {
-                var proxy = Create<T, Answering>();
-                ((Answering)(object)proxy)._answer = answer;
-                return proxy;
-            }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                var type = targetMethod.ReturnType;
-                return _answer?.Invoke(targetMethod, args) ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
-            }
         }
     }
 }
