@@ -111,30 +111,58 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.Equal(2, Assert.Single(nodes).Version);
         }
 
-        [Fact]
-        public async Task WatcherTurnsACreatedFileIntoAnOperation()
+        // The watcher as the container builds it: the reconciliation worker scans folders and the
+        // cloud, the file scanner paths; the resolver records what it is given.
+        private (SyncWatcherWorker, RecordingResolver) Watcher()
         {
             var resolver = new RecordingResolver(new DoNothingOperation(_db, _logger));
             var fileScanner = new FileScannerService(_appSettings, new TickTockTimer(), _logger, _db,
                 Fake<IFilesSyncMetadata>.Of(), Fake<ISelectiveSyncService>.Of(), _fileSystem);
-            var watcher = new SyncWatcherWorker(_appSettings, new TickTockTimer(), _logger, _reconciliation, fileScanner, _reconciliation,
-                _db, _cloudDb, _fileSystem, resolver, _customerSettings) { UnhandledException = _ => { } };
+            return (new SyncWatcherWorker(_appSettings, new TickTockTimer(), _logger, _reconciliation, fileScanner, _reconciliation,
+                _db, _cloudDb, _fileSystem, resolver, _customerSettings) { UnhandledException = _ => { } }, resolver);
+        }
+
+        // The watcher comes up on its own thread, so the change is made again until an operation is found.
+        private static async Task<Operation> UntilFound(SyncWatcherWorker watcher, Action change)
+        {
             var found = watcher.OperationFound.FirstAsync().ToTask();
             await watcher.Start();
-
-            // The watcher comes up on its own thread, so the file is written again until it is seen.
-            var path = Path.Combine(_folder, "photo.jpg");
             for (var i = 0; i < 50 && !found.IsCompleted; i++)
             {
-                File.WriteAllText(path, "jpg " + i);
+                change();
                 await Task.WhenAny(found, Task.Delay(200));
             }
 
-            Assert.Same(resolver.Operation, await found);
+            var operation = await found;
             await watcher.Stop();
+            return operation;
+        }
+
+        [Fact]
+        public async Task WatcherTurnsACreatedFileIntoAnOperation()
+        {
+            var (watcher, resolver) = Watcher();
+            var path = Path.Combine(_folder, "photo.jpg");
+
+            Assert.Same(resolver.Operation, await UntilFound(watcher, () => File.WriteAllText(path, "jpg")));
             Assert.Equal(path, resolver.Record.LocalPath);
             Assert.Equal(0, resolver.Record.Id);
             Assert.True(resolver.Event.EventSource.HasFlag(EventSource.FileSystemWatcher));
+        }
+
+        [Fact]
+        public async Task WatcherResolvesACloudNodeWithItsRecordAndLastSyncedNode()
+        {
+            var (watcher, resolver) = Watcher();
+            var file = Path.Combine(_folder, "photo.jpg");
+            File.WriteAllText(file, "jpg");
+            Save(file);
+            _db.SaveNode(new Node { NodeId = "node-" + file, Name = "photo.jpg", Kind = "FILE", Status = "AVAILABLE", Version = 1 });
+            _cloudDb.SaveNode(new Node { NodeId = "node-" + file, Name = "photo.jpg", Kind = "FILE", Status = "TRASH", Version = 2 });
+
+            Assert.Same(resolver.Operation, await UntilFound(watcher, () => _reconciliation.ScanNode("node-" + file)));
+            Assert.Equal((file, "TRASH", 1), (resolver.Record.LocalPath, resolver.CloudNode.Status, resolver.LastSyncNode.Version));
+            Assert.Equal((EventSource.CloudDriveScanner, ChangeType.Delete), (resolver.Event.EventSource, resolver.Event.ChangeType));
         }
 
         private sealed class RecordingResolver : IResolver
@@ -142,13 +170,14 @@ namespace AmazonCloudDrive.Tests.Sync
             public RecordingResolver(Operation operation) => Operation = operation;
 
             public Operation Operation { get; }
+            public Node CloudNode { get; private set; }
+            public Node LastSyncNode { get; private set; }
             public FilesSyncRecord Record { get; private set; }
             public SyncEvent Event { get; private set; }
 
             public Task<Operation> GetOperation(Node cloudNode, Node lastSyncNode, FilesSyncRecord filesSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
             {
-                Record = filesSyncRecord;
-                Event = syncEvent;
+                (CloudNode, LastSyncNode, Record, Event) = (cloudNode, lastSyncNode, filesSyncRecord, syncEvent);
                 return Task.FromResult(Operation);
             }
 
