@@ -13,7 +13,6 @@ using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
@@ -47,7 +46,7 @@ namespace AmazonCloudDrive.Tests.Sync
                 Fake<ITransferEventService>.Of(), Fake<IEventService>.Of(), Path.Combine(_dbFolder, "sync.db"));
             _cloudDb = new CloudDriveDatabase(Fake<ICustomerInfo>.Of(), Fake<IAppInfo>.Of(), Path.Combine(_dbFolder, "cloud.db"));
             _reconciliation = new SyncReconciliationWorker(_appSettings, new TickTockTimer(), _logger, _db, _cloudDb, _fileSystem,
-                new CloudDriveGetChangesWorker(_appSettings, Fake<ICloudDriveService>.Of(), _cloudDb, _logger, new TickTockTimer(), Fake<IEventService>.Of()), _customerSettings);
+                Fake<ICloudDriveChangesService>.Of(), _customerSettings);
         }
 
         public void Dispose()

@@ -11,7 +11,6 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Workers;
@@ -32,20 +31,20 @@ namespace Amazon.CloudDrive.Services.FilesSync
         private readonly IFilesSyncDatabase _filesSyncDatabase;
         private readonly ICloudDriveDatabase _cloudDriveDatabase;
         private readonly IFileSystem _fileSystem;
-        private readonly CloudDriveGetChangesWorker _getChangesWorker;
+        private readonly ICloudDriveChangesService _changesService;
         private readonly ICustomerSettings _customerSettings;
         private readonly Subject<PathChange> _changed = new Subject<PathChange>();
         private readonly Subject<List<Node>> _nodesChanged = new Subject<List<Node>>();
         private readonly List<ISyncReconciliationRequest> _requests = new List<ISyncReconciliationRequest>();
         private readonly AutoResetEvent _event = new AutoResetEvent(false);
 
-        public SyncReconciliationWorker(IAppSettings appSettings, TickTockTimer timer, ILogger logger, IFilesSyncDatabase filesSyncDatabase, ICloudDriveDatabase cloudDriveDatabase, IFileSystem fileSystem, CloudDriveGetChangesWorker getChangesWorker, ICustomerSettings customerSettings)
+        public SyncReconciliationWorker(IAppSettings appSettings, TickTockTimer timer, ILogger logger, IFilesSyncDatabase filesSyncDatabase, ICloudDriveDatabase cloudDriveDatabase, IFileSystem fileSystem, ICloudDriveChangesService changesService, ICustomerSettings customerSettings)
             : base(appSettings, timer, logger)
         {
             _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
             _cloudDriveDatabase = cloudDriveDatabase ?? throw new ArgumentNullException(nameof(cloudDriveDatabase));
             _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
-            _getChangesWorker = getChangesWorker ?? throw new ArgumentNullException(nameof(getChangesWorker));
+            _changesService = changesService ?? throw new ArgumentNullException(nameof(changesService));
             _customerSettings = customerSettings ?? throw new ArgumentNullException(nameof(customerSettings));
         }
 
@@ -249,7 +248,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
         {
             if (request.ForceGetChanges)
             {
-                await _getChangesWorker.GetChanges().ConfigureAwait(false);
+                await _changesService.GetLatestChanges().ConfigureAwait(false);
             }
 
             var nodes = _filesSyncDatabase.GetModifiedNodesAndPopulateNewDownloads(_cloudDriveDatabase, request.CheckForNewFolders);
