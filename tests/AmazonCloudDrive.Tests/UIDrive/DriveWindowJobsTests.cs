@@ -7,6 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.ManualDownload;
@@ -91,6 +93,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
                 b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
                 b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
+                b.RegisterType<BackupConfigurationWindowService>().As<IAsyncWindowService<BackupConfigurationParams>>().SingleInstance();
+                b.RegisterType<WindowQueue<BackupConfigurationParams>>().As<IWindowQueue<BackupConfigurationParams>>().SingleInstance();
                 b.RegisterType<DriveWindowService>().As<IDriveWindowService>().As<IDriveWindowController>().As<ICloudNodeProvider>().SingleInstance();
             });
         }
@@ -152,17 +156,30 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void BackupTabAddAsksForANewScheduledBackup()
+        public void BackupTabAddOpensTheSettingsSheetOnTheChosenFolderAndSavesIt()
         {
             var asked = Published<ShowBackupConfigurationWindowIntent>();
+            var saved = Published<ConfigureBackupActionIntent>();
+            var handler = new ShowBackupConfigurationWindowIntentHandler(_scope.Resolve<IDriveWindowService>(), _scope.Resolve<IExternalDriveService>(),
+                _ui.CustomerSettings, _scope.Resolve<IAllowedScheduleFolderStrategy>(), _scope.Resolve<IWindowQueue<BackupConfigurationParams>>());
+            handler.Subscribe(_ui.Bus);
+            _subscriptions.Add(handler);
+            // The settings view model is a singleton of the app's container: its path mapper suggests where the folder goes.
+            Fake<IBackupPathMapper>.Of(_ui.Container.Resolve<IBackupPathMapper>()).Values["GetSuggestedCloudPathSegmentsForLocalPath"] = new[] { "Backup", "Pictures" };
             var view = Open(Screen.Backup);
 
             Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
 
-            WaitUntil(() => asked.Count == 1);
-            var param = asked[0].BackupConfigurationParams;
-            Assert.Equal(BackupConfigurationMode.Create, param.BackupConfigurationMode);
-            Assert.True(param.CanChangeSource && param.CanChangeDestination);
+            var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is DriveMainViewController);
+            WaitUntil(() => window.AttachedSheet != null);
+            var sheet = window.AttachedSheet.ContentView;
+            Assert.Equal(BackupConfigurationMode.Create, asked.Single().BackupConfigurationParams.BackupConfigurationMode);
+            Assert.Equal(_ui.PicturesPath, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
+            Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null);
+
+            WaitUntil(() => saved.Count == 1);
+            Assert.Equal(CloseAction.ApplyAndClose, saved[0].CloseActionType);
+            Assert.Equal(_ui.PicturesPath, saved[0].BackupConfigurationViewModel.BackupItem.Path);
         }
 
         [Fact]
