@@ -136,7 +136,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
         private List<T> Published<T>()
         {
             var seen = new List<T>();
-            _subscriptions.Add(_ui.Bus.OfType<T>().Subscribe(e => { lock (seen) { seen.Add(e); } }));
+            // Views publish on App.EventService, which keeps the bus of the first container that asked.
+            foreach (var bus in new[] { _ui.Bus, App.EventService }.Distinct())
+            {
+                _subscriptions.Add(bus.OfType<T>().Subscribe(e => { lock (seen) { seen.Add(e); } }));
+            }
             return seen;
         }
 
