@@ -214,11 +214,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void OneTimeBackupItemMenuClearsAndRetriesWhatItCounts()
+        public void OneTimeBackupItemMenuOffersCancelForQueuedItemsAndClearsAndRetries()
         {
             Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
             {
-                new BackupTransferStatsValue { ScheduleId = "ManualUpload", ContentType = ContentType.Image, CompletedCount = 2, FailedCount = 1 }
+                new BackupTransferStatsValue { ScheduleId = "ManualUpload", ContentType = ContentType.Image, CompletedCount = 2, FailedCount = 1, QueuedCount = 3 }
             };
             _scope.Resolve<IGlobalBackupTransferState>().Refresh();
             var clear = Published<ClearCompletedUploadsIntent>();
@@ -228,7 +228,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Descendants(view).OfType<OneTimeBackupItemView>().Any());
             var menu = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items;
             var retryItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_retryfailedbuttontitle);
-            WaitUntil(() => retryItem.Enabled);
+            var cancelItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_canceluploadbuttontitle);
+            WaitUntil(() => retryItem.Enabled && cancelItem.Enabled);
             menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle).PerformAction();
             retryItem.PerformAction();
 
@@ -318,16 +319,21 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void MigrationBannerShowsForSyncUsersAndStartsTheMigration()
+        public void SyncUsersGetTheSyncTabAndTheMigrationBannerThatStartsTheMigration()
         {
             _ui.CustomerSettings.AppMode = AppMode.Sync;
+            Fake<IAppStatus>.Of(_ui.Container.Resolve<IAppStatus>()).Values["IsSyncEnabled"] = true;
             var started = Published<SyncToBackupMigrationIntent>();
             var view = Open(Screen.Backup);
+            var tabs = Find<NSTabView>(view, "MainView");
 
             WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any());
             Find<NSButton>(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA").PerformClick(null);
-
             WaitUntil(() => started.Count == 1);
+
+            Find<NSButton>(view, "SyncItem").PerformClick(null);
+            // tabs: restore, sync, backup
+            WaitUntil(() => tabs.Selected == tabs.Items[1]);
         }
     }
 }
