@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -187,7 +188,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void ScheduledBackupItemMenuPublishesItsIntents()
+        public void ScheduledBackupItemMenuAndDetailsPublishTheirIntents()
         {
             var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *" };
             var schedules = Fake<ISchedulesManager>.Of(_schedules);
@@ -211,6 +212,15 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => pause.Count == 1 && retry.Count == 1 && remove.Count == 1);
             Assert.Equal("s1", pause[0].Item.ScheduleId);
             Assert.Equal("s1", retry[0].ScheduleId);
+
+            // View details shows the schedule's details; edit opens its settings (interval and all) on that item.
+            var edit = Published<ShowBackupConfigurationWindowIntent>();
+            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction();
+            WaitUntil(() => Descendants(view).OfType<ScheduledBackupDetailsView>().Any());
+            menu.Single(i => i.Identifier == "BackupView_EditUploadSettings_MenuItem").PerformAction();
+            WaitUntil(() => edit.Count == 1);
+            Assert.Equal(BackupConfigurationMode.Edit, edit[0].BackupConfigurationParams.BackupConfigurationMode);
+            Assert.Same(pause[0].Item, edit[0].BackupConfigurationParams.BackupItem);
         }
 
         [Fact]
