@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView;
@@ -82,6 +83,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterType<BackupItemsViewModel>().SingleInstance();
                 b.RegisterInstance(_schedules);
                 b.RegisterInstance(_uploads);
+                b.RegisterInstance(Fake<IEnvironment>.Create(f => f.Values["OSVersion"] = new Version(14, 0)));
                 b.RegisterInstance(_downloads).As<IManualDownloadService>();
                 // The cloud holds one folder, and the user picks the Pictures folder in any folder dialog.
                 var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
@@ -311,6 +313,33 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 Calls.Enqueue(method.Name);
                 return base.Invoke(method, args);
             }
+        }
+
+        [Fact]
+        public void AlbumSearchShowsTheMatchingAlbumsAndSaysWhenNoneMatch()
+        {
+            Fake<INodeService>.Of(_ui.Container.Resolve<INodeService>()).Values["GetAllAlbumMetadata"] = Task.FromResult<IEnumerable<AlbumMetadata>>(new[]
+            {
+                new AlbumMetadata("a1", "Beach", 3, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now),
+                new AlbumMetadata("a2", "Mountains", 5, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now)
+            });
+            var view = Open(Screen.Restore);
+            Find<NSButton>(view, "DownloadView_EmptyStateAlbums_Button").PerformClick(null);
+            var albums = Descendants(view).OfType<AlbumCollectionView>().Single();
+            nint Shown() => albums.Hidden ? 0 : ((NSCollectionViewDataSource)albums.DataSource).GetNumberofItems(albums, 0);
+            WaitUntil(() => Shown() == 2);
+            var text = Find<NSTextField>(view, "SearchBar_TextField");
+            var search = Find<NSButton>(view, "SearchConfirm_Button");
+
+            text.StringValue = "bea";
+            search.PerformClick(null);
+            WaitUntil(() => Shown() == 1);
+
+            search.PerformClick(null); // clear
+            text.StringValue = "zzz";
+            search.PerformClick(null);
+            WaitUntil(() => Shown() == 0);
+            Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue == string.Format(Strings.clouddrive_desktop_restore_noalbumsfromsearch, "zzz"));
         }
 
         /// <summary>Records the downloads started.</summary>
