@@ -189,23 +189,50 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.Equal(_ui.PicturesPath, saved[0].BackupConfigurationViewModel.BackupItem.Path);
         }
 
-        [Fact]
-        public void ScheduledBackupItemMenuAndDetailsPublishTheirIntents()
+        /// <summary>One scheduled backup of the Pictures folder, as the schedules and the upload database hold it.</summary>
+        private void AddSchedule(bool paused)
         {
-            var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *" };
+            var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *", IsPaused = paused };
             var schedules = Fake<ISchedulesManager>.Of(_schedules);
             schedules.Values["ListSchedules"] = new IScheduleRecord[] { record };
             schedules.Values["GetScheduleRecordById"] = record;
             Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = Array.Empty<BackupTransferStatsValue>();
             _scope.Resolve<IGlobalBackupTransferState>().Refresh();
+        }
+
+        private static ScheduledBackupItemView ScheduledItem(NSView view)
+        {
+            var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
+            WaitUntil(() => table.RowCount == 1);
+            return (ScheduledBackupItemView)table.GetView(0, 0, true);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ARunningScheduleOffersPauseAndAPausedOneResume(bool paused)
+        {
+            AddSchedule(paused);
+            var menu = ScheduledItem(Open(Screen.Backup)).Menu.Items;
+            var pause = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
+            var resume = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
+
+            WaitUntil(() => pause.Hidden == paused && resume.Hidden == !paused);
+        }
+
+        [Fact]
+        public void ScheduledBackupItemMenuAndDetailsPublishTheirIntents()
+        {
+            AddSchedule(paused: false);
             var pause = Published<PauseBackupItemIntent>();
             var remove = Published<RemoveBackupItemIntent>();
             var retry = Published<RetryErroredUploadsIntent>();
+            var interval = Published<ChangeBackupIntervalOptionIntent>();
             var view = Open(Screen.Backup);
 
-            var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
-            WaitUntil(() => table.RowCount == 1);
-            var item = (ScheduledBackupItemView)table.GetView(0, 0, true);
+            var item = ScheduledItem(view);
+            // Loading the list starts each schedule at once (the legacy list has no interval control).
+            WaitUntil(() => interval.Any(i => i.Item.ScheduleId == "s1" && i.IntervalOption == IntervalOption.Immediate));
             var menu = item.Menu.Items;
             menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction();
             menu.Single(i => i.Title == Strings.clouddrive_desktop_login_ui_retry_button).PerformAction();

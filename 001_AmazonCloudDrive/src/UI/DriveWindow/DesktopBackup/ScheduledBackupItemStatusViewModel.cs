@@ -125,6 +125,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
         {
             // Paused if either all workers are paused or this schedule alone is paused.
             bool isPaused = this.WorkersStateMachine.GlobalState.HasFlag(AggregatedWorkerState.Paused) || scheduledBackupTransferState.Paused;
+            // The item offers pause while it runs and resume while it is paused.
+            this.TogglePauseButton(!isPaused);
             // An unset cold-boot status makes both comparisons null, so a missing status never
             // counts as an initial scan.
             bool initialScan = this.ColdBootStatus?.ColdBootState == ColdBootState.Unknown || this.ColdBootStatus?.ColdBootState == ColdBootState.InProgress;
