@@ -302,6 +302,19 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.Equal("folder1", queued[1]);
         }
 
+        [Theory]
+        [InlineData(Screen.Restore, true)]
+        [InlineData(Screen.Backup, false)]
+        public void DropsAreOfferedOnlyOnTheBackupTabAndOnlyForFiles(Screen screen, bool files)
+        {
+            var view = Open(screen);
+            var pasteboard = new NSPasteboard();
+            pasteboard.DeclareTypes(files ? new[] { (string)NSPasteboard.NSFilenamesType } : new[] { "public.utf8-plain-text" }, null);
+
+            Assert.Equal(NSDragOperation.None, view.DraggingEntered(new NSDraggingInfo(pasteboard)));
+            Assert.Empty(Descendants(view).OfType<StaticDragDropOptionView>());
+        }
+
         /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
         private static void PickCloudFolder(NSView view)
         {
