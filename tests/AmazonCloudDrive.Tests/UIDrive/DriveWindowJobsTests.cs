@@ -315,6 +315,37 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.Empty(Descendants(view).OfType<StaticDragDropOptionView>());
         }
 
+        [Theory]
+        [InlineData(0L, "calculating")]
+        [InlineData(90L, "minutes 2")]
+        [InlineData(5400L, "hours 2")]
+        [InlineData(4 * 86400L, "days 3")]
+        public void TheUploadsRowCountsWhatIsLeftAndRoundsTheTimeUp(long seconds, string time)
+        {
+            AddSchedule(paused: false);
+            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
+            {
+                new BackupTransferStatsValue { ScheduleId = "s1", ContentType = ContentType.Image, QueuedCount = 3, QueuedBytes = 300 }
+            };
+            var state = _scope.Resolve<IGlobalBackupTransferState>();
+            state.Refresh();
+            using var uploads = _scope.Resolve<UploadsViewModel>();
+
+            state.TotalUploadSecondsLeft = seconds;
+
+            var parts = time.Split(' ');
+            var expected = parts[0] switch
+            {
+                "calculating" => Strings.clouddrive_desktop_calculating_time_remaining_message,
+                "minutes" => string.Format(Strings.clouddrive_desktop_minutes_remaining_message, parts[1]),
+                "hours" => string.Format(Strings.clouddrive_desktop_hours_remaining_message, parts[1]),
+                _ => string.Format(Strings.clouddrive_desktop_days_remaining_message, parts[1]),
+            };
+            WaitUntil(() => uploads.TimeRemainingText == expected);
+            Assert.False(uploads.IsHidden);
+            Assert.Equal(string.Format(Strings.clouddrive_desktop_uploading_item_plural_message, 3), uploads.UploadingText);
+        }
+
         /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
         private static void PickCloudFolder(NSView view)
         {
