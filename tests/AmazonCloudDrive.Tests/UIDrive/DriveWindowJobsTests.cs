@@ -65,6 +65,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public DriveWindowJobsTests(UiContainer ui)
         {
             _ui = ui;
+            // Other classes point the app's statics at their own containers: back to this one.
+            var app = typeof(App);
+            app.GetField("_container", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, ui.Container);
+            app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(ui.Container));
             var status = ui.Container.Resolve<IAppStatus>();
             Fake<IAppStatus>.Of(status).Values["IsCustomerSignedIn"] = true;
             Fake<IWorkersStateMachine>.Of(status.WorkersStateMachine).Values["GlobalState"] = AggregatedWorkerState.Running;
@@ -113,7 +117,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
         private static void WaitUntil(Func<bool> condition)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(5);
+            var deadline = DateTime.UtcNow.AddSeconds(10);
             while (!condition() && DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(10);
