@@ -6,26 +6,23 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
-
-using Amazon.CloudDrive.Services;
-using Amazon.Auth.Map.Services.Panda;
-using AmazonCloudDrive.Tests.Diagnostics;
+using Amazon.CloudDrive.StartupTasks;
+using Xunit;
 
 namespace AmazonCloudDrive.Tests.Cloud
 {
     /// <summary>
     /// The app's own container, built once as the program builds it (App.BootstrapDependencyInjection:
-    /// every Config module), with HOME moved to a temp folder so the app's folders land there, its log files, and
-    /// signed in against the local server as the start does (stored tokens, the customer's
-    /// registration, the service check).
+    /// every Config module, then the folders and the logger) with HOME moved to a temp folder, and
+    /// signed in against the local server as the start does (stored tokens, the service check,
+    /// then the customer's registration).
     /// </summary>
     public static class AppContainer
     {
+        public const string Collection = "AppContainer";
+
         private static readonly object Lock = new object();
         private static Task _signedIn;
-
-        /// <summary>The health metrics recorded while the module registering the real ones is not built.</summary>
-        public static IHealthMetricService HealthMetrics { get; private set; }
 
         // Kept: other tests may point App's statics at a container of their own.
         private static AutofacDependencyResolver _resolver;
@@ -38,14 +35,11 @@ namespace AmazonCloudDrive.Tests.Cloud
             {
                 if (_signedIn == null)
                 {
-                    Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N")));
+                    var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
+                    Environment.SetEnvironmentVariable("HOME", home);
+                    AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };
                     App.BootstrapDependencyInjection();
                     _resolver = App.DependencyLocator;
-                    if (typeof(App).Assembly.GetType("Amazon.CloudDrive.Config.ServicesModule") == null)
-                    {
-                        HealthMetrics = Fake<IHealthMetricService>.Of();
-                        _resolver.Register(() => HealthMetrics, typeof(IHealthMetricService));
-                    }
                     App.BootstrapDirectories();
                     App.BootstrapLogger();
 
@@ -65,12 +59,17 @@ namespace AmazonCloudDrive.Tests.Cloud
             var accessToken = new AmazonAccessToken(json.RootElement.GetProperty("access_token").GetString(), DateTimeOffset.Now.AddHours(1));
             Resolve<ITokenProvider>().StoreTokens(accessToken, new AmazonRefreshToken(json.RootElement.GetProperty("refresh_token").GetString()));
 
-            // What CustomerAutofacRegistrationTask does, before anything resolves a Mutable of the
-            // customer's settings: the container answers a service asked before its run-time
-            // registration as absent for good.
-            var profile = await Resolve<PandaService>().GetUserProfileAsync(accessToken);
-            profile.RegisterCustomerAndCustomerSettingsWithAutoFac();
-            await Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability();
+            await Resolve<IServiceDetector>().CheckAvailability();
+            await Resolve<CustomerAutofacRegistrationTask>().Run(StartupContext.Parse(new string[0]));
         }
+    }
+
+    /// <summary>
+    /// The tests on the app's own container point App's statics at it, as other tests do at
+    /// theirs: they run alone, after the tests that run side by side, on a local server of their own.
+    /// </summary>
+    [CollectionDefinition(AppContainer.Collection, DisableParallelization = true)]
+    public sealed class AppContainerCollection : ICollectionFixture<LocalServerFixture>
+    {
     }
 }
