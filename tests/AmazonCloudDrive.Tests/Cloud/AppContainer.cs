@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
@@ -38,6 +40,12 @@ namespace AmazonCloudDrive.Tests.Cloud
                     var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
                     Environment.SetEnvironmentVariable("HOME", home);
                     AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };
+                    // App keeps what it resolved from the last container (other tests give it theirs).
+                    foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
+                    {
+                        field.SetValue(null, null);
+                    }
+
                     App.BootstrapDependencyInjection();
                     _resolver = App.DependencyLocator;
                     App.BootstrapDirectories();
