@@ -113,6 +113,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
             _subscriptions.ForEach(s => s.Dispose());
             _scope.Resolve<IDriveWindowService>().Close();
             _scope.Dispose();
+            // Each test's settings watch their file, an inotify instance each (128 a user): the
+            // watchers nothing holds any more are let go now rather than at some later collection.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         private static void WaitUntil(Func<bool> condition)
@@ -393,13 +397,17 @@ namespace AmazonCloudDrive.Tests.UIDrive
         [Fact]
         public void AlbumSearchShowsTheMatchingAlbumsAndSaysWhenNoneMatch()
         {
-            Fake<INodeService>.Of(_ui.Container.Resolve<INodeService>()).Values["GetAllAlbumMetadata"] = Task.FromResult<IEnumerable<AlbumMetadata>>(new[]
+            // The cloud answers once the picker is shown: on the Mac its update waits for the main
+            // thread, which is showing it; here a quicker answer would find it not yet in the window.
+            var answer = new TaskCompletionSource<IEnumerable<AlbumMetadata>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Fake<INodeService>.Of(_ui.Container.Resolve<INodeService>()).Values["GetAllAlbumMetadata"] = answer.Task;
+            var view = Open(Screen.Restore);
+            Find<NSButton>(view, "DownloadView_EmptyStateAlbums_Button").PerformClick(null);
+            answer.SetResult(new[]
             {
                 new AlbumMetadata("a1", "Beach", 3, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now),
                 new AlbumMetadata("a2", "Mountains", 5, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now)
             });
-            var view = Open(Screen.Restore);
-            Find<NSButton>(view, "DownloadView_EmptyStateAlbums_Button").PerformClick(null);
             var albums = Descendants(view).OfType<AlbumCollectionView>().Single();
             nint Shown() => albums.Hidden ? 0 : ((NSCollectionViewDataSource)albums.DataSource).GetNumberofItems(albums, 0);
             WaitUntil(() => Shown() == 2);
