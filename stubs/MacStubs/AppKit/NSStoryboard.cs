@@ -1,5 +1,6 @@
-// Stands in for Xamarin.Mac AppKit.NSStoryboard, AppKit (macOS UI framework): the app builds its UI in code: no storyboard file is loaded.
+// Stands in for Xamarin.Mac AppKit.NSStoryboard, AppKit (macOS UI framework): no storyboard file is loaded; a scene is the project's controller class registered under its identifier, its view with the outlets connected.
 using System;
+using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -9,7 +10,27 @@ namespace AppKit
         NSStoryboard(string name) { Name = name; }
         public static NSStoryboard FromName(string name, NSBundle storyboardBundleOrNil) => new NSStoryboard(name);
         internal string Name { get; }
-        public virtual NSObject InstantiateInitialController() => null;
-        public virtual NSObject InstantiateControllerWithIdentifier(string identifier) => null;
+        /// <summary>The initial scene: a window controller with a new window, its content the one view controller registered under a name starting with the storyboard's name, else a plain view.</summary>
+        public virtual NSObject InstantiateInitialController()
+        {
+            var contents = Registered(n => n.StartsWith(Name, StringComparison.OrdinalIgnoreCase)).ToList();
+            return new NSWindowController(new NSWindow()) { Storyboard = this, ContentViewController = contents.Count == 1 ? Make(contents[0]) : new NSViewController() };
+        }
+        /// <summary>The scene of that identifier: the view controller registered under the identifier, or under the storyboard's name, the identifier and "ViewController" (letter case aside).</summary>
+        public virtual NSObject InstantiateControllerWithIdentifier(string identifier)
+        {
+            var type = Registered(n => string.Equals(n, identifier, StringComparison.OrdinalIgnoreCase) || string.Equals(n, Name + identifier + "ViewController", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            return type == null ? null : Make(type);
+        }
+        /// <summary>Made as from the storyboard (initWithCoder), so loading its view connects the outlets.</summary>
+        NSViewController Make(Type type)
+        {
+            var controller = (NSViewController)Activator.CreateInstance(type, new NSCoder());
+            controller.Storyboard = this;
+            return controller;
+        }
+        static System.Collections.Generic.IEnumerable<Type> Registered(Func<string, bool> name) =>
+            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .Where(t => typeof(NSViewController).IsAssignableFrom(t) && (t.GetCustomAttributes(typeof(RegisterAttribute), false).FirstOrDefault() as RegisterAttribute)?.Name is string n && name(n));
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSViewController, AppKit (macOS UI framework): keeps its view (LoadView, ViewDidLoad on first access), title and children; a nib name gives a view with the outlets connected.
+// Stands in for Xamarin.Mac AppKit.NSViewController, AppKit (macOS UI framework): keeps its view (LoadView, ViewDidLoad on first access), title and children; a nib name (or a storyboard scene) gives a view with the outlets connected.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +27,7 @@ namespace AppKit
         /// <summary>What loading the nib does here: a plain view holding one new control for each view outlet the controller declares.</summary>
         public virtual void LoadView()
         {
-            if (NibName == null) return;
+            if (NibName == null && Storyboard == null) return;
             var view = new NSView();
             foreach (var outlet in GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                          .Where(p => p.CanWrite && p.IsDefined(typeof(OutletAttribute), true) && typeof(NSView).IsAssignableFrom(p.PropertyType) && p.PropertyType.GetConstructor(Type.EmptyTypes) != null))

@@ -8,13 +8,16 @@ using Serilog;
 using Serilog.Context;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.UI.Intents;
+using Amazon.CloudDrive.Services.LiteModalWindow;
+using Amazon.CloudDrive.UI.DriveWindow;
 
 namespace Amazon.CloudDrive.UI.IntentHandlers;
 
 public class SyncToBackupMigrationIntentHandler : AsyncIntentEventHandler<SyncToBackupMigrationIntent>
 {
-    public SyncToBackupMigrationIntentHandler(IAppStatus appStatus, ISyncToBackupMigrationHelper syncToBackupMigrationHelper, IDialogService dialogService, IHealthMetricService healthMetricService, IBusinessMetricService businessMetricService, IAppModeHandler appModeHandler)
+    public SyncToBackupMigrationIntentHandler(IAppStatus appStatus, ISyncToBackupMigrationHelper syncToBackupMigrationHelper, IDialogService dialogService, IHealthMetricService healthMetricService, IBusinessMetricService businessMetricService, IAppModeHandler appModeHandler, IDriveWindowService driveWindowService)
     {
+        _driveWindowService = driveWindowService;
         _appStatus = appStatus;
         _syncToBackupMigrationHelper = syncToBackupMigrationHelper;
         _dialogService = dialogService;
@@ -66,7 +69,9 @@ public class SyncToBackupMigrationIntentHandler : AsyncIntentEventHandler<SyncTo
         if (userClicked == DialogResult.PositiveActionClicked)
         {
             _healthMetricService.AddHealthMetric(HealthMetrics.SyncToBackupMigrationBanner.MigrationDialogPositiveButtonClicked);
-            _syncToBackupMigrationHelper.SyncToBackupMigration();
+            // A failed migration is told in the drive window, with a link to send feedback.
+            if (!_syncToBackupMigrationHelper.SyncToBackupMigration())
+                _driveWindowService.ShowLiteModalWindow(new SyncToBackupMigrationLiteModalViewModel());
         }
         else if (userClicked == DialogResult.NegativeActionClicked)
         {
@@ -88,6 +93,7 @@ public class SyncToBackupMigrationIntentHandler : AsyncIntentEventHandler<SyncTo
     private readonly ISyncToBackupMigrationHelper _syncToBackupMigrationHelper;
     private readonly IHealthMetricService _healthMetricService;
     private readonly IBusinessMetricService _businessMetricService;
+    private readonly IDriveWindowService _driveWindowService;
 
     private const string BusinessMetricPageName = "SyncToBackupMigrationBanner";
 }
