@@ -22,10 +22,10 @@ namespace AppKit
             var type = Registered(n => string.Equals(n, identifier, StringComparison.OrdinalIgnoreCase) || string.Equals(n, Name + identifier + "ViewController", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             return type == null ? null : Make(type);
         }
-        /// <summary>Made as from the storyboard (initWithCoder), so loading its view connects the outlets.</summary>
+        /// <summary>Made as from the storyboard (initWithCoder, else from its native handle), so loading its view connects the outlets.</summary>
         NSViewController Make(Type type)
         {
-            var controller = (NSViewController)Activator.CreateInstance(type, new NSCoder());
+            var controller = (NSViewController)Activator.CreateInstance(type, type.GetConstructor(new[] { typeof(NSCoder) }) != null ? new NSCoder() : (object)IntPtr.Zero);
             controller.Storyboard = this;
             return controller;
         }
