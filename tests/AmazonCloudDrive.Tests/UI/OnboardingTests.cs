@@ -61,6 +61,7 @@ namespace AmazonCloudDrive.Tests.UI
             var service = scope.Resolve<IOnboardingWindowService>();
             service.Show();
             viewModel.SyncPage.IsSyncEnabled = true;
+            // The folder the user picks in the folder dialog ("Other..."), as ChooseSyncFolder takes it.
             viewModel.SyncPage.ChosenFolderPath = _ui.Folder;
             var shown = viewModel.Show(OnboardingState.SetupSync);
 
