@@ -14,7 +14,9 @@ namespace Foundation
         public NSNumber(float value) : this(value, TypeCode.Single) { }
         public NSNumber(nfloat value) : this((double)value, TypeCode.Double) { }
         internal NSNumber(double value, TypeCode kind) { _value = value; _kind = kind; }
-        public static NSNumber FromBoolean(bool value) => new NSNumber(value);
+        // Like Cocoa's shared @YES and @NO, so a boolean read back is the same object.
+        static readonly NSNumber True = new NSNumber(true), False = new NSNumber(false);
+        public static NSNumber FromBoolean(bool value) => value ? True : False;
         public static NSNumber FromInt64(long value) => new NSNumber(value);
         public static NSNumber FromUInt64(ulong value) => new NSNumber(value, TypeCode.UInt64);
         public static NSNumber FromDouble(double value) => new NSNumber(value);

@@ -3141,7 +3141,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                                          set status = ?, status_changed = ?, error_code = ?, retry_reason = ?,
                                              node_id = ?, version = ?, node_parents = ?, content_version = ?, cloud_name = ?
                                          where schedule_id = ? and ? = (case when (relative_path = '' or relative_path is null) then schedule_path else schedule_path || ? || relative_path end)",
-                record.Status, record.StatusChanged, record.ErrorCode, record.RetryReason, node.NodeId, node.Version, JsonConvert.SerializeObject(node.Parents), node.ContentProperties.Version, node.Name,
+                record.Status, record.StatusChanged, record.ErrorCode, record.RetryReason, node.NodeId, node.Version, JsonConvert.SerializeObject(node.Parents), node.ContentProperties?.Version, node.Name,
                 record.ScheduleId, path, PathEx.DirectorySeparatorString);
             if (recordsUpdated > 0) {
                 RaiseUpdateChangeEventsForRecordByPath(conn, record, path);

@@ -225,6 +225,8 @@ namespace Amazon.CloudDrive.Services.ManualUpload
                 _db.LastRemainingFilesReported = currentTime;
             });
 
+            // The stream gives later changes only, so the state the machine is in now is taken first.
+            this._globalState = appStatus.WorkersStateMachine.GlobalState;
             appStatus.WorkersStateMachine.ObservableForPropertyValue(wsm => wsm.GlobalState)
                 .Subscribe(state =>
                 {

@@ -280,7 +280,7 @@ namespace Amazon.CloudDrive.Services.Schedules {
                 watcher.Changed
                     .Subscribe(
                         onNext: fileEvent => { HandleFileSystemChange(fileEvent, path); },
-                        onError: UnhandledException,
+                        onError: e => UnhandledException?.Invoke(e),
                         onCompleted: () => { AddFileSystemWatcherForPath(path); })
                     .WithScope(subscriptions);
 

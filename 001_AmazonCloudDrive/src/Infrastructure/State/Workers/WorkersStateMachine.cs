@@ -182,13 +182,14 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                     }
                 }
 
-                // A BackupUploaderWorker started while none of the three sync workers is tracked
-                // is stopped again at once, and AddAndStart still returns true.
+                // A BackupUploaderWorker started while one of the three sync workers is tracked
+                // is stopped again at once (the sync workers upload then), and AddAndStart still
+                // returns true.
                 if (typeof(TWorker) == typeof(BackupUploaderWorker))
                 {
                     lock (_statesLock)
                     {
-                        if (WorkerStates.Any(x => x.Worker.GetType() == typeof(SyncWorker) ||
+                        if (!WorkerStates.Any(x => x.Worker.GetType() == typeof(SyncWorker) ||
                                                   x.Worker.GetType() == typeof(SyncWatcherWorker) ||
                                                   x.Worker.GetType() == typeof(SyncReconciliationWorker))) return true;
                     }
@@ -915,7 +916,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 .Subscribe(async _ =>
                 {
                     // True when the uploader is already tracked. Otherwise AddAndStart runs, and
-                    // it keeps the uploader only if a sync worker is tracked.
+                    // it keeps the uploader only if no sync worker is tracked.
                     var shouldStartBackupUploaderWorker = false;
                     lock (_statesLock)
                     {

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Intervals;
+using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.StartupTasks;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.Data
+{
+    // Scheduled folder backup as the program joins it: the start's database task, the scanner,
+    // watcher and uploader workers under the workers' state machine, the local server as the cloud.
+    [Collection(DataJobsCollection.Name)]
+    public class BackupJobTests
+    {
+        private readonly LocalServerFixture _server;
+
+        public BackupJobTests(LocalServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public async Task TheStartCreatesTheCustomersDatabasesOnceMigrated()
+        {
+            using var app = new DataContainer();
+
+            await app.Resolve<InitializeDatabasesTask>().Run(StartupContext.Parse(new string[0]));
+
+            var files = Directory.GetFiles(Path.Combine(app.Folder, "Databases")).Select(Path.GetFileName).OrderBy(f => f);
+            Assert.Equal(new[] { "A1-cloud.db", "A1-download.db", "A1-sync.db", "A1-uploads.db" }, files);
+            // Opened again at the latest version: no migration step runs twice.
+            new Amazon.CloudDrive.Database.CloudDrive.CloudDriveDatabase(app.Resolve<ICustomerInfo>(), app.Resolve<IAppInfo>());
+        }
+
+        [Fact]
+        public async Task ABackedUpFolderSendsItsPhotosThenItsNewAndChangedOnesToTheCloud()
+        {
+            using var app = new DataContainer(_server);
+            var pictures = Directory.CreateDirectory(Path.Combine(app.Folder, "Pictures")).FullName;
+            File.WriteAllText(Path.Combine(pictures, "a.jpg"), "first photo");
+            File.WriteAllText(Path.Combine(pictures, "notes.txt"), "not a photo");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+
+            await app.Resolve<IBackupScannerService>().CreateAndScanBackup(pictures);
+            Assert.True(await wsm.AddAndStart<BackupWatcherWorker>());
+            Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
+            var schedule = Assert.Single(app.Resolve<ISchedulesManager>().ListSchedules());
+            UploadRecord Record(string name) => uploads.GetAll().SingleOrDefault(r => r.Path == Path.Combine(pictures, name));
+            await DataContainer.WaitUntil(() => Record("a.jpg")?.Status == TransferStatus.Completed);
+
+            File.WriteAllText(Path.Combine(pictures, "a.jpg"), "first photo, edited");
+            var edited = DateTimeOffset.Now;
+            File.WriteAllText(Path.Combine(pictures, "b.jpg"), "second photo");
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false });
+            // The edited photo is queued again; the new one is sent.
+            await DataContainer.WaitUntil(() => Record("b.jpg")?.Status == TransferStatus.Completed && Record("a.jpg").StatusChanged > edited);
+
+            Assert.Equal("second photo", await Download(Record("b.jpg").NodeId));
+            Assert.Null(Record("notes.txt"));
+        }
+
+        private async Task<string> Download(string nodeId)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Get, _server.BaseUrl + "/content.drive.example/v2/download/signed/" + nodeId);
+            request.Headers.Add("x-amz-access-token", await _server.GetTokenAsync());
+            using var response = await client.SendAsync(request, CancellationToken.None);
+            return await response.Content.ReadAsStringAsync();
+        }
+    }
+}
