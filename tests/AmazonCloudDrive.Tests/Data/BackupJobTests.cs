@@ -12,6 +12,7 @@ using Amazon.CloudDrive.Intervals;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Data
@@ -69,6 +70,41 @@ namespace AmazonCloudDrive.Tests.Data
 
             Assert.Equal("second photo", await Download(Record("b.jpg").NodeId));
             Assert.Null(Record("notes.txt"));
+        }
+
+        [Fact]
+        public async Task AScheduleIsPausedResumedGivenAnIntervalScannedNowAndRemoved()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Documents")).FullName;
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var schedules = app.Resolve<ISchedulesManager>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            // As the backup window saves a folder it was given, to a cloud folder of its own.
+            var destination = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Documents " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+            var record = Assert.Single(schedules.ListSchedules());
+
+            schedules.UpdateSchedulePauseState(record, true);
+            Assert.Equal(record.ScheduleId, Assert.Single(schedules.ListSchedules(isPaused: true)).ScheduleId);
+            schedules.UpdateSchedulePauseState(record, false);
+            Assert.Empty(schedules.ListSchedules(isPaused: true));
+
+            // As the interval menu does it.
+            var changed = (IMutableScheduleRecord)schedules.GetScheduleRecordById(record.ScheduleId);
+            changed.Interval = new BackupItemInterval(changed) { Option = IntervalOption.SixHours }.ConvertToIntervalExpression()?.ToString();
+            Assert.True(schedules.SaveScheduleRecord(changed));
+            Assert.Equal(IntervalOption.SixHours, new BackupItemInterval(schedules.GetScheduleRecordById(record.ScheduleId)).Option);
+
+            File.WriteAllText(Path.Combine(folder, "c.jpg"), "scanned now");
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(changed, BackupScanType.QuickScan) { DeferUploads = false });
+            await DataContainer.WaitUntil(() => uploads.CountAll(record.ScheduleId, Amazon.CloudDrive.Services.TargetType.File) == 1);
+
+            Assert.True(schedules.DeleteScheduleRecord(changed));
+            uploads.CleanupBackupAndUploadsTable();
+            Assert.Empty(schedules.ListSchedules());
+            Assert.Equal(0, uploads.CountAll(record.ScheduleId));
         }
 
         private async Task<string> Download(string nodeId)
