@@ -87,11 +87,11 @@ namespace Amazon.CloudDrive.Services.ManualUpload
                 return null;
             }
 
-            // Same branching as the cloud path, applied to the parent path, with false passed
-            // instead of true to the plain relative-path helper.
+            // Same branching as the cloud path, applied to the parent path: the upload root's own
+            // folder is part of it, as it is of the cloud path.
             var cloudPath = _record.UploadType == UploadType.PhotosImport && !string.IsNullOrWhiteSpace(_record.PhotoLibraryPath)
                 ? App.PathUtility.MakeRelativePathForPhotoLibrary(UploadRootPath!, _record.PhotoLibraryPath!, ParentPath)
-                : App.PathUtility.MakeRelativePath(UploadRootPath!, ParentPath, false);
+                : App.PathUtility.MakeRelativePath(UploadRootPath!, ParentPath, true);
 
             return cloudPath;
         }

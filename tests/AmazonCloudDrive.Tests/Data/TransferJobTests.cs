@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services.Enumeration;
+using Amazon.CloudDrive.Services.ManualDownload;
+using Amazon.CloudDrive.Services.ManualUpload;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.Data
+{
+    // One-time upload and restore as the program joins them, the local server as the cloud.
+    [Collection(DataJobsCollection.Name)]
+    public class TransferJobTests
+    {
+        private readonly LocalServerFixture _server;
+
+        public TransferJobTests(LocalServerFixture server)
+        {
+            _server = server;
+        }
+
+        private static async Task<DataContainer> Started(LocalServerFixture server)
+        {
+            var app = new DataContainer(server);
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<ManualDownloaderWorker>());
+            return app;
+        }
+
+        /// <summary>A folder sent once (the --upload=PATH start flag, drag and drop), as its records show it done.</summary>
+        private static async Task<UploadRecord> UploadOnce(DataContainer app, string folder)
+        {
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            app.Resolve<IEnumerationService>().EnumerateOneTimeBackupUploadPaths(new[] { folder });
+            await DataContainer.WaitUntil(() => uploads.GetAll().Where(r => r.Path.StartsWith(folder)) is var sent && sent.Any(r => r.Path != folder) && sent.All(r => r.Status == TransferStatus.Completed));
+            return uploads.GetAll().Single(r => r.Path == folder);
+        }
+
+        [Fact]
+        public async Task AFolderUploadedOnceSendsItsPhotosAndVideos()
+        {
+            using var app = await Started(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Trip " + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(folder, "map.pdf"), "a map");
+            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "a beach");
+
+            var sent = await UploadOnce(app, folder);
+
+            Assert.NotNull(sent.NodeId);
+            var records = app.Resolve<IManualUploadDatabase>().GetAll().Where(r => r.Path.StartsWith(folder)).ToList();
+            Assert.Equal(new[] { folder, Path.Combine(folder, "beach.jpg") }, records.Select(r => r.Path).OrderBy(p => p));
+            Assert.All(records, r => Assert.Equal("ManualUpload", r.ScheduleId));
+        }
+
+        [Fact]
+        public async Task ACloudFolderIsRestoredIntoAChosenFolder()
+        {
+            using var app = await Started(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Album " + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(folder, "one.jpg"), "photo one");
+            File.WriteAllText(Path.Combine(folder, "two.mov"), "video two");
+            var cloudFolder = await UploadOnce(app, folder);
+            var restoreTo = Directory.CreateDirectory(Path.Combine(app.Folder, "Restored")).FullName;
+
+            await app.Resolve<IManualDownloadService>().DownloadNodes(new[] { cloudFolder.NodeId }, restoreTo);
+
+            // Under the download folder the worker names inside the chosen one.
+            var restored = Path.Combine(app.Resolve<ManualDownloaderWorker>().GetLocalPath(restoreTo), Path.GetFileName(folder));
+            await DataContainer.WaitUntil(() => File.Exists(Path.Combine(restored, "one.jpg")) && File.Exists(Path.Combine(restored, "two.mov")));
+            Assert.Equal("photo one", File.ReadAllText(Path.Combine(restored, "one.jpg")));
+            Assert.Equal("video two", File.ReadAllText(Path.Combine(restored, "two.mov")));
+        }
+    }
+}
