@@ -58,6 +58,29 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
+        public async Task PausingAllTransfersPausesTheQueuesAndTheBackupsAndResumingUndoesIt()
+        {
+            using var app = await Started(_server);
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            // The event bus's handlers, as the start runs them (the pause-all-backups intent).
+            Assert.True(await wsm.AddAndStart<Amazon.CloudDrive.Services.Events.EventHandlerWorker>());
+            var schedules = app.Resolve<ISchedulesManager>();
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = app.Folder, DestinationNodeId = "somewhere" }));
+
+            Assert.True(await wsm.PauseAll(PauseSource.UserPaused));
+            await DataContainer.WaitUntil(() => schedules.ListSchedules(isPaused: true).Any());
+
+            Assert.Equal(AggregatedWorkerState.Paused, wsm.GlobalState);
+            Assert.All(wsm.WorkerStates.OfType<IPausableWorkerState>(), s => Assert.Equal(PauseSource.UserPaused, s.PauseSource));
+
+            Assert.True(await wsm.ResumeAll(PauseSource.UserPaused));
+            await DataContainer.WaitUntil(() => !schedules.ListSchedules(isPaused: true).Any());
+
+            Assert.Equal(AggregatedWorkerState.Running, wsm.GlobalState);
+            Assert.All(wsm.WorkerStates, s => Assert.Equal(AggregatedWorkerState.Running, s.State));
+        }
+
+        [Fact]
         public async Task ACloudFolderIsRestoredIntoAChosenFolder()
         {
             using var app = await Started(_server);

@@ -145,7 +145,9 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 {
                     // Reuses the tracked state when the worker is already present, so a second
                     // AddAndStart refreshes it instead of adding a duplicate.
-                    workerState = WorkerStates.SingleOrDefault(x => x.Worker == worker) ?? new WorkerState(worker);
+                    // A pausable worker gets the pausable state, which PauseAll and ResumeAll act on.
+                    workerState = WorkerStates.SingleOrDefault(x => x.Worker == worker)
+                        ?? (worker is IPausableWorker pausable ? new PausableWorkerState(pausable) : new WorkerState(worker));
                 }
 
                 workerState.Refresh(newState: AggregatedWorkerState.Transitioning);
