@@ -23,9 +23,9 @@ namespace AmazonCloudDrive.Tests.Data
             _server = server;
         }
 
-        private static async Task<DataContainer> Started(LocalServerFixture server)
+        private static async Task<DataContainer> Started(LocalServerFixture server, string appSettingsJson = null)
         {
-            var app = new DataContainer(server);
+            var app = appSettingsJson == null ? new DataContainer(server) : new DataContainer(server, appSettingsJson);
             Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
             Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
             Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<ManualDownloaderWorker>());
@@ -58,6 +58,22 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
+        public async Task ALargeVideoIsSentInPartsAndCompleted()
+        {
+            // Files over 4 KB go in parts (the remote setting); the progress check completes them.
+            using var app = await Started(_server, "{\"ManualUploadPollIntervalInSeconds\":1,\"MultipartUploadMinSizeInBytes\":4096,\"CheckProgressPollTimeInSeconds\":1}");
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<Amazon.CloudDrive.Services.MultipartUpload.CheckProgressWorker>());
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Film " + Guid.NewGuid().ToString("N"))).FullName;
+            var video = Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(Path.Combine(folder, "long.mov"), video);
+
+            await UploadOnce(app, folder);
+
+            var sent = app.Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path.EndsWith("long.mov"));
+            Assert.Equal(video, await Download(sent.NodeId));
+        }
+
+        [Fact]
         public async Task PausingAllTransfersPausesTheQueuesAndTheBackupsAndResumingUndoesIt()
         {
             using var app = await Started(_server);
@@ -81,7 +97,7 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
-        public async Task ACloudFolderIsRestoredIntoAChosenFolder()
+        public async Task ACloudFolderIsRestoredIntoAChosenFolderRetriedAfterAFailureAndCleared()
         {
             using var app = await Started(_server);
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Album " + Guid.NewGuid().ToString("N"))).FullName;
@@ -89,14 +105,34 @@ namespace AmazonCloudDrive.Tests.Data
             File.WriteAllText(Path.Combine(folder, "two.mov"), "video two");
             var cloudFolder = await UploadOnce(app, folder);
             var restoreTo = Directory.CreateDirectory(Path.Combine(app.Folder, "Restored")).FullName;
+            // Under the download folder the worker names inside the chosen one; a file in the way
+            // of the album's folder makes the first try fail.
+            var restored = Path.Combine(app.Resolve<ManualDownloaderWorker>().GetLocalPath(restoreTo), Path.GetFileName(folder));
+            Directory.CreateDirectory(Path.GetDirectoryName(restored));
+            File.WriteAllText(restored, "in the way");
+            var downloads = app.Resolve<Amazon.CloudDrive.Database.ManualDownload.IManualDownloadDatabase>();
 
             await app.Resolve<IManualDownloadService>().DownloadNodes(new[] { cloudFolder.NodeId }, restoreTo);
+            await DataContainer.WaitUntil(() => downloads.CountAll(TransferStatus.Errored) > 0 && downloads.GetRemainingFilesAndFoldersCount() == 0);
+            File.Delete(restored);
+            app.Resolve<IManualDownloadService>().RetryErrored();
 
-            // Under the download folder the worker names inside the chosen one.
-            var restored = Path.Combine(app.Resolve<ManualDownloaderWorker>().GetLocalPath(restoreTo), Path.GetFileName(folder));
             await DataContainer.WaitUntil(() => File.Exists(Path.Combine(restored, "one.jpg")) && File.Exists(Path.Combine(restored, "two.mov")));
             Assert.Equal("photo one", File.ReadAllText(Path.Combine(restored, "one.jpg")));
             Assert.Equal("video two", File.ReadAllText(Path.Combine(restored, "two.mov")));
+            await DataContainer.WaitUntil(() => downloads.GetRemainingFilesAndFoldersCount() == 0);
+            // Clear, once the window's confirmation is given.
+            downloads.ClearProcessed();
+            Assert.Equal(0, downloads.CountAll());
+        }
+
+        private async Task<byte[]> Download(string nodeId)
+        {
+            using var client = new System.Net.Http.HttpClient();
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, _server.BaseUrl + "/content.drive.example/v2/download/signed/" + nodeId);
+            request.Headers.Add("x-amz-access-token", await _server.GetTokenAsync());
+            using var response = await client.SendAsync(request);
+            return await response.Content.ReadAsByteArrayAsync();
         }
     }
 }
