@@ -107,6 +107,30 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal(0, uploads.CountAll(record.ScheduleId));
         }
 
+        [Fact]
+        public async Task AFolderOnADriveThatIsGoneIsFlaggedAndNotScanned()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Camera")).FullName;
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var drives = app.Resolve<Amazon.CloudDrive.Services.IExternalDriveService>();
+            var schedules = app.Resolve<ISchedulesManager>();
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = "somewhere" }));
+            var record = (IMutableScheduleRecord)Assert.Single(schedules.ListSchedules());
+            // The folder's drive (diskutil's stand-in) is the machine's: no external drive id.
+            Assert.False(drives.GetDetails(folder).IsExternal);
+            Assert.Null(record.DriveIdentifier);
+
+            // As if the folder had been on a memory card, since taken out.
+            record.DriveIdentifier = "UUID-OF-A-CARD-TAKEN-OUT";
+            Assert.True(schedules.SaveScheduleRecord(record));
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+
+            Assert.Equal(ScheduleError.ExternalDriveMissing, schedules.GetScheduleRecordById(record.ScheduleId).ErrorCode);
+            Assert.Equal(0, app.Resolve<IManualUploadDatabase>().CountAll(record.ScheduleId));
+        }
+
         private async Task<string> Download(string nodeId)
         {
             using var client = new HttpClient();
