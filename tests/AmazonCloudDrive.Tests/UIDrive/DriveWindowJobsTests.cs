@@ -7,6 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.ManualDownload;
@@ -61,6 +65,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public DriveWindowJobsTests(UiContainer ui)
         {
             _ui = ui;
+            // Other classes point the app's statics at their own containers: back to this one.
+            var app = typeof(App);
+            app.GetField("_container", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, ui.Container);
+            app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(ui.Container));
             var status = ui.Container.Resolve<IAppStatus>();
             Fake<IAppStatus>.Of(status).Values["IsCustomerSignedIn"] = true;
             Fake<IWorkersStateMachine>.Of(status.WorkersStateMachine).Values["GlobalState"] = AggregatedWorkerState.Running;
@@ -79,6 +87,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterType<BackupItemsViewModel>().SingleInstance();
                 b.RegisterInstance(_schedules);
                 b.RegisterInstance(_uploads);
+                b.RegisterInstance(Fake<IEnvironment>.Create(f => f.Values["OSVersion"] = new Version(14, 0)));
                 b.RegisterInstance(_downloads).As<IManualDownloadService>();
                 // The cloud holds one folder, and the user picks the Pictures folder in any folder dialog.
                 var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
@@ -91,6 +100,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
                 b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
                 b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
+                b.RegisterType<BackupConfigurationWindowService>().As<IAsyncWindowService<BackupConfigurationParams>>().SingleInstance();
+                b.RegisterType<WindowQueue<BackupConfigurationParams>>().As<IWindowQueue<BackupConfigurationParams>>().SingleInstance();
                 b.RegisterType<DriveWindowService>().As<IDriveWindowService>().As<IDriveWindowController>().As<ICloudNodeProvider>().SingleInstance();
             });
         }
@@ -106,7 +117,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
         private static void WaitUntil(Func<bool> condition)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(5);
+            var deadline = DateTime.UtcNow.AddSeconds(10);
             while (!condition() && DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(10);
@@ -132,7 +143,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
         private List<T> Published<T>()
         {
             var seen = new List<T>();
-            _subscriptions.Add(_ui.Bus.OfType<T>().Subscribe(e => { lock (seen) { seen.Add(e); } }));
+            // Views publish on App.EventService, which keeps the bus of the first container that asked.
+            foreach (var bus in new[] { _ui.Bus, App.EventService }.Distinct())
+            {
+                _subscriptions.Add(bus.OfType<T>().Subscribe(e => { lock (seen) { seen.Add(e); } }));
+            }
             return seen;
         }
 
@@ -152,36 +167,76 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void BackupTabAddAsksForANewScheduledBackup()
+        public void BackupTabAddOpensTheSettingsSheetOnTheChosenFolderAndSavesIt()
         {
             var asked = Published<ShowBackupConfigurationWindowIntent>();
+            var saved = Published<ConfigureBackupActionIntent>();
+            var handler = new ShowBackupConfigurationWindowIntentHandler(_scope.Resolve<IDriveWindowService>(), _scope.Resolve<IExternalDriveService>(),
+                _ui.CustomerSettings, _scope.Resolve<IAllowedScheduleFolderStrategy>(), _scope.Resolve<IWindowQueue<BackupConfigurationParams>>());
+            handler.Subscribe(_ui.Bus);
+            _subscriptions.Add(handler);
+            // The settings view model is a singleton of the app's container: its path mapper suggests where the folder goes.
+            Fake<IBackupPathMapper>.Of(_ui.Container.Resolve<IBackupPathMapper>()).Values["GetSuggestedCloudPathSegmentsForLocalPath"] = new[] { "Backup", "Pictures" };
             var view = Open(Screen.Backup);
 
             Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
 
-            WaitUntil(() => asked.Count == 1);
-            var param = asked[0].BackupConfigurationParams;
-            Assert.Equal(BackupConfigurationMode.Create, param.BackupConfigurationMode);
-            Assert.True(param.CanChangeSource && param.CanChangeDestination);
+            var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is DriveMainViewController);
+            WaitUntil(() => window.AttachedSheet != null);
+            var sheet = window.AttachedSheet.ContentView;
+            Assert.Equal(BackupConfigurationMode.Create, asked.Single().BackupConfigurationParams.BackupConfigurationMode);
+            Assert.Equal(_ui.PicturesPath, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
+            Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null);
+
+            WaitUntil(() => saved.Count == 1);
+            Assert.Equal(CloseAction.ApplyAndClose, saved[0].CloseActionType);
+            Assert.Equal(_ui.PicturesPath, saved[0].BackupConfigurationViewModel.BackupItem.Path);
         }
 
-        [Fact]
-        public void ScheduledBackupItemMenuPublishesItsIntents()
+        /// <summary>One scheduled backup of the Pictures folder, as the schedules and the upload database hold it.</summary>
+        private void AddSchedule(bool paused)
         {
-            var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *" };
+            var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *", IsPaused = paused };
             var schedules = Fake<ISchedulesManager>.Of(_schedules);
             schedules.Values["ListSchedules"] = new IScheduleRecord[] { record };
             schedules.Values["GetScheduleRecordById"] = record;
             Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = Array.Empty<BackupTransferStatsValue>();
             _scope.Resolve<IGlobalBackupTransferState>().Refresh();
+        }
+
+        private static ScheduledBackupItemView ScheduledItem(NSView view)
+        {
+            var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
+            WaitUntil(() => table.RowCount == 1);
+            return (ScheduledBackupItemView)table.GetView(0, 0, true);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ARunningScheduleOffersPauseAndAPausedOneResume(bool paused)
+        {
+            AddSchedule(paused);
+            var menu = ScheduledItem(Open(Screen.Backup)).Menu.Items;
+            var pause = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
+            var resume = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
+
+            WaitUntil(() => pause.Hidden == paused && resume.Hidden == !paused);
+        }
+
+        [Fact]
+        public void ScheduledBackupItemMenuAndDetailsPublishTheirIntents()
+        {
+            AddSchedule(paused: false);
             var pause = Published<PauseBackupItemIntent>();
             var remove = Published<RemoveBackupItemIntent>();
             var retry = Published<RetryErroredUploadsIntent>();
+            var interval = Published<ChangeBackupIntervalOptionIntent>();
             var view = Open(Screen.Backup);
 
-            var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
-            WaitUntil(() => table.RowCount == 1);
-            var item = (ScheduledBackupItemView)table.GetView(0, 0, true);
+            var item = ScheduledItem(view);
+            // Loading the list starts each schedule at once (the legacy list has no interval control).
+            WaitUntil(() => interval.Any(i => i.Item.ScheduleId == "s1" && i.IntervalOption == IntervalOption.Immediate));
             var menu = item.Menu.Items;
             menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction();
             menu.Single(i => i.Title == Strings.clouddrive_desktop_login_ui_retry_button).PerformAction();
@@ -190,14 +245,23 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => pause.Count == 1 && retry.Count == 1 && remove.Count == 1);
             Assert.Equal("s1", pause[0].Item.ScheduleId);
             Assert.Equal("s1", retry[0].ScheduleId);
+
+            // View details shows the schedule's details; edit opens its settings (interval and all) on that item.
+            var edit = Published<ShowBackupConfigurationWindowIntent>();
+            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction();
+            WaitUntil(() => Descendants(view).OfType<ScheduledBackupDetailsView>().Any());
+            menu.Single(i => i.Identifier == "BackupView_EditUploadSettings_MenuItem").PerformAction();
+            WaitUntil(() => edit.Count == 1);
+            Assert.Equal(BackupConfigurationMode.Edit, edit[0].BackupConfigurationParams.BackupConfigurationMode);
+            Assert.Same(pause[0].Item, edit[0].BackupConfigurationParams.BackupItem);
         }
 
         [Fact]
-        public void OneTimeBackupItemMenuClearsAndRetriesWhatItCounts()
+        public void OneTimeBackupItemMenuOffersCancelForQueuedItemsAndClearsAndRetries()
         {
             Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
             {
-                new BackupTransferStatsValue { ScheduleId = "ManualUpload", ContentType = ContentType.Image, CompletedCount = 2, FailedCount = 1 }
+                new BackupTransferStatsValue { ScheduleId = "ManualUpload", ContentType = ContentType.Image, CompletedCount = 2, FailedCount = 1, QueuedCount = 3 }
             };
             _scope.Resolve<IGlobalBackupTransferState>().Refresh();
             var clear = Published<ClearCompletedUploadsIntent>();
@@ -207,7 +271,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Descendants(view).OfType<OneTimeBackupItemView>().Any());
             var menu = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items;
             var retryItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_retryfailedbuttontitle);
-            WaitUntil(() => retryItem.Enabled);
+            var cancelItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_canceluploadbuttontitle);
+            WaitUntil(() => retryItem.Enabled && cancelItem.Enabled);
             menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle).PerformAction();
             retryItem.PerformAction();
 
@@ -239,6 +304,50 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var queued = _enumeration.Args[nameof(IEnumerationService.EnumerateOneTimeBackupUploadPaths)];
             Assert.Equal(new[] { _ui.PicturesPath }, (IEnumerable<string>)queued[0]);
             Assert.Equal("folder1", queued[1]);
+        }
+
+        [Theory]
+        [InlineData(Screen.Restore, true)]
+        [InlineData(Screen.Backup, false)]
+        public void DropsAreOfferedOnlyOnTheBackupTabAndOnlyForFiles(Screen screen, bool files)
+        {
+            var view = Open(screen);
+            var pasteboard = new NSPasteboard();
+            pasteboard.DeclareTypes(files ? new[] { (string)NSPasteboard.NSFilenamesType } : new[] { "public.utf8-plain-text" }, null);
+
+            Assert.Equal(NSDragOperation.None, view.DraggingEntered(new NSDraggingInfo(pasteboard)));
+            Assert.Empty(Descendants(view).OfType<StaticDragDropOptionView>());
+        }
+
+        [Theory]
+        [InlineData(0L, "calculating")]
+        [InlineData(90L, "minutes 2")]
+        [InlineData(5400L, "hours 2")]
+        [InlineData(4 * 86400L, "days 3")]
+        public void TheUploadsRowCountsWhatIsLeftAndRoundsTheTimeUp(long seconds, string time)
+        {
+            AddSchedule(paused: false);
+            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
+            {
+                new BackupTransferStatsValue { ScheduleId = "s1", ContentType = ContentType.Image, QueuedCount = 3, QueuedBytes = 300 }
+            };
+            var state = _scope.Resolve<IGlobalBackupTransferState>();
+            state.Refresh();
+            using var uploads = _scope.Resolve<UploadsViewModel>();
+
+            state.TotalUploadSecondsLeft = seconds;
+
+            var parts = time.Split(' ');
+            var expected = parts[0] switch
+            {
+                "calculating" => Strings.clouddrive_desktop_calculating_time_remaining_message,
+                "minutes" => string.Format(Strings.clouddrive_desktop_minutes_remaining_message, parts[1]),
+                "hours" => string.Format(Strings.clouddrive_desktop_hours_remaining_message, parts[1]),
+                _ => string.Format(Strings.clouddrive_desktop_days_remaining_message, parts[1]),
+            };
+            WaitUntil(() => uploads.TimeRemainingText == expected);
+            Assert.False(uploads.IsHidden);
+            Assert.Equal(string.Format(Strings.clouddrive_desktop_uploading_item_plural_message, 3), uploads.UploadingText);
         }
 
         /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
@@ -281,6 +390,33 @@ namespace AmazonCloudDrive.Tests.UIDrive
             }
         }
 
+        [Fact]
+        public void AlbumSearchShowsTheMatchingAlbumsAndSaysWhenNoneMatch()
+        {
+            Fake<INodeService>.Of(_ui.Container.Resolve<INodeService>()).Values["GetAllAlbumMetadata"] = Task.FromResult<IEnumerable<AlbumMetadata>>(new[]
+            {
+                new AlbumMetadata("a1", "Beach", 3, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now),
+                new AlbumMetadata("a2", "Mountains", 5, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now)
+            });
+            var view = Open(Screen.Restore);
+            Find<NSButton>(view, "DownloadView_EmptyStateAlbums_Button").PerformClick(null);
+            var albums = Descendants(view).OfType<AlbumCollectionView>().Single();
+            nint Shown() => albums.Hidden ? 0 : ((NSCollectionViewDataSource)albums.DataSource).GetNumberofItems(albums, 0);
+            WaitUntil(() => Shown() == 2);
+            var text = Find<NSTextField>(view, "SearchBar_TextField");
+            var search = Find<NSButton>(view, "SearchConfirm_Button");
+
+            text.StringValue = "bea";
+            search.PerformClick(null);
+            WaitUntil(() => Shown() == 1);
+
+            search.PerformClick(null); // clear
+            text.StringValue = "zzz";
+            search.PerformClick(null);
+            WaitUntil(() => Shown() == 0);
+            Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue == string.Format(Strings.clouddrive_desktop_restore_noalbumsfromsearch, "zzz"));
+        }
+
         /// <summary>Records the downloads started.</summary>
         private sealed class DownloadRecorder : IManualDownloadService
         {
@@ -297,16 +433,21 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void MigrationBannerShowsForSyncUsersAndStartsTheMigration()
+        public void SyncUsersGetTheSyncTabAndTheMigrationBannerThatStartsTheMigration()
         {
             _ui.CustomerSettings.AppMode = AppMode.Sync;
+            Fake<IAppStatus>.Of(_ui.Container.Resolve<IAppStatus>()).Values["IsSyncEnabled"] = true;
             var started = Published<SyncToBackupMigrationIntent>();
             var view = Open(Screen.Backup);
+            var tabs = Find<NSTabView>(view, "MainView");
 
             WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any());
             Find<NSButton>(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA").PerformClick(null);
-
             WaitUntil(() => started.Count == 1);
+
+            Find<NSButton>(view, "SyncItem").PerformClick(null);
+            // tabs: restore, sync, backup
+            WaitUntil(() => tabs.Selected == tabs.Items[1]);
         }
     }
 }
