@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Intervals;
+using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.Data
+{
+    // Scheduled folder backup as the program joins it: the start's database task, the scanner,
+    // watcher and uploader workers under the workers' state machine, the local server as the cloud.
+    [Collection(DataJobsCollection.Name)]
+    public class BackupJobTests
+    {
+        private readonly LocalServerFixture _server;
+
+        public BackupJobTests(LocalServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public async Task TheStartCreatesTheCustomersDatabasesOnceMigrated()
+        {
+            using var app = new DataContainer();
+
+            await app.Resolve<InitializeDatabasesTask>().Run(StartupContext.Parse(new string[0]));
+
+            var files = Directory.GetFiles(Path.Combine(app.Folder, "Databases")).Select(Path.GetFileName).OrderBy(f => f);
+            Assert.Equal(new[] { "A1-cloud.db", "A1-download.db", "A1-sync.db", "A1-uploads.db" }, files);
+            // Opened again at the latest version: no migration step runs twice.
+            new Amazon.CloudDrive.Database.CloudDrive.CloudDriveDatabase(app.Resolve<ICustomerInfo>(), app.Resolve<IAppInfo>());
+        }
+
+        [Fact]
+        public async Task ABackedUpFolderSendsItsPhotosThenItsNewAndChangedOnesToTheCloud()
+        {
+            using var app = new DataContainer(_server);
+            var pictures = Directory.CreateDirectory(Path.Combine(app.Folder, "Pictures")).FullName;
+            File.WriteAllText(Path.Combine(pictures, "a.jpg"), "first photo");
+            File.WriteAllText(Path.Combine(pictures, "notes.txt"), "not a photo");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+
+            await app.Resolve<IBackupScannerService>().CreateAndScanBackup(pictures);
+            Assert.True(await wsm.AddAndStart<BackupWatcherWorker>());
+            Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
+            var schedule = Assert.Single(app.Resolve<ISchedulesManager>().ListSchedules());
+            UploadRecord Record(string name) => uploads.GetAll().SingleOrDefault(r => r.Path == Path.Combine(pictures, name));
+            await DataContainer.WaitUntil(() => Record("a.jpg")?.Status == TransferStatus.Completed);
+
+            File.WriteAllText(Path.Combine(pictures, "a.jpg"), "first photo, edited");
+            var edited = DateTimeOffset.Now;
+            File.WriteAllText(Path.Combine(pictures, "b.jpg"), "second photo");
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false });
+            // The edited photo is queued again; the new one is sent.
+            await DataContainer.WaitUntil(() => Record("b.jpg")?.Status == TransferStatus.Completed && Record("a.jpg").StatusChanged > edited);
+
+            Assert.Equal("second photo", await Download(Record("b.jpg").NodeId));
+            Assert.Null(Record("notes.txt"));
+        }
+
+        [Fact]
+        public async Task AScheduleIsPausedResumedGivenAnIntervalScannedNowAndRemoved()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Documents")).FullName;
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var schedules = app.Resolve<ISchedulesManager>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            // As the backup window saves a folder it was given, to a cloud folder of its own.
+            var destination = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Documents " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+            var record = Assert.Single(schedules.ListSchedules());
+
+            schedules.UpdateSchedulePauseState(record, true);
+            Assert.Equal(record.ScheduleId, Assert.Single(schedules.ListSchedules(isPaused: true)).ScheduleId);
+            schedules.UpdateSchedulePauseState(record, false);
+            Assert.Empty(schedules.ListSchedules(isPaused: true));
+
+            // As the interval menu does it.
+            var changed = (IMutableScheduleRecord)schedules.GetScheduleRecordById(record.ScheduleId);
+            changed.Interval = new BackupItemInterval(changed) { Option = IntervalOption.SixHours }.ConvertToIntervalExpression()?.ToString();
+            Assert.True(schedules.SaveScheduleRecord(changed));
+            Assert.Equal(IntervalOption.SixHours, new BackupItemInterval(schedules.GetScheduleRecordById(record.ScheduleId)).Option);
+
+            File.WriteAllText(Path.Combine(folder, "c.jpg"), "scanned now");
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(changed, BackupScanType.QuickScan) { DeferUploads = false });
+            await DataContainer.WaitUntil(() => uploads.CountAll(record.ScheduleId, Amazon.CloudDrive.Services.TargetType.File) == 1);
+
+            Assert.True(schedules.DeleteScheduleRecord(changed));
+            uploads.CleanupBackupAndUploadsTable();
+            Assert.Empty(schedules.ListSchedules());
+            Assert.Equal(0, uploads.CountAll(record.ScheduleId));
+        }
+
+        [Fact]
+        public async Task AFolderOnADriveThatIsGoneIsFlaggedAndNotScanned()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Camera")).FullName;
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var drives = app.Resolve<Amazon.CloudDrive.Services.IExternalDriveService>();
+            var schedules = app.Resolve<ISchedulesManager>();
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = "somewhere" }));
+            var record = (IMutableScheduleRecord)Assert.Single(schedules.ListSchedules());
+            // The folder's drive (diskutil's stand-in) is the machine's: no external drive id.
+            Assert.False(drives.GetDetails(folder).IsExternal);
+            Assert.Null(record.DriveIdentifier);
+
+            // As if the folder had been on a memory card, since taken out.
+            record.DriveIdentifier = "UUID-OF-A-CARD-TAKEN-OUT";
+            Assert.True(schedules.SaveScheduleRecord(record));
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(record, BackupScanType.QuickScan));
+
+            Assert.Equal(ScheduleError.ExternalDriveMissing, schedules.GetScheduleRecordById(record.ScheduleId).ErrorCode);
+            Assert.Equal(0, app.Resolve<IManualUploadDatabase>().CountAll(record.ScheduleId));
+        }
+
+        private async Task<string> Download(string nodeId)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Get, _server.BaseUrl + "/content.drive.example/v2/download/signed/" + nodeId);
+            request.Headers.Add("x-amz-access-token", await _server.GetTokenAsync());
+            using var response = await client.SendAsync(request, CancellationToken.None);
+            return await response.Content.ReadAsStringAsync();
+        }
+    }
+}
