@@ -28,7 +28,7 @@ namespace AmazonCloudDrive.Tests.UI
     /// The onboarding window as its service opens it (the storyboard's scenes), and the
     /// sync-to-backup migration's failure dialog.
     /// </summary>
-    [Collection("DriveWindowJobsTests")]
+    [Collection(UiContainer.Collection)]
     public class OnboardingTests : IClassFixture<UiContainer>
     {
         private readonly UiContainer _ui;
