@@ -461,8 +461,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow
         public IObservable<string> PickNode()
         {
             // Completes with no value if the window is closed or has no picker, so subscribers
-            // always get a terminal signal in those cases.
-            var pickObservable = new Subject<string>();
+            // always get a terminal signal in those cases. It keeps the pick (or the completion)
+            // for the caller, who subscribes only once this returns, after the main thread ran.
+            var pickObservable = new AsyncSubject<string>();
 
             InvokeOnMainThread(() =>
             {
