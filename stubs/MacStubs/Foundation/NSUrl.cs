@@ -58,7 +58,7 @@ namespace Foundation
             if (k == FileSizeKey) return info is FileInfo file ? NSNumber.FromInt64(file.Length) : null;
             if (k == ContentModificationDateKey) return (NSDate)info.LastWriteTimeUtc;
             if (k == CreationDateKey) return (NSDate)info.CreationTimeUtc;
-            if (k == TypeIdentifierKey) return new NSString(info is DirectoryInfo ? "public.folder" : MobileCoreServices.UTType.CreatePreferredIdentifier(MobileCoreServices.UTType.TagClassFilenameExtension, info.Extension.TrimStart('.'), null));
+            if (k == TypeIdentifierKey) return new NSString(info is DirectoryInfo ? (info.Extension == ".photoslibrary" ? "com.apple.photos.library" : "public.folder") : MobileCoreServices.UTType.CreatePreferredIdentifier(MobileCoreServices.UTType.TagClassFilenameExtension, info.Extension.TrimStart('.'), null));
             if (k == VolumeURLKey) return FromFilename("/");
             return null;
         }
