@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
         {
             var attributeValue = new byte[1024];
 
-            var responseLength = getxattr(filePath, attributeName, attributeValue, 1024, 0, 0);
+            var responseLength = getxattr(filePath, Named(attributeName), attributeValue, 1024, 0, 0);
 
             if (responseLength < 0)
             {
@@ -47,13 +47,16 @@ namespace Amazon.CloudDrive.Services.FileSystem
 
             // Zero for both position and options means the whole value is written, following
             // symlinks.
-            var status = setxattr(filePath, attributeName, val, size, 0, 0);
+            var status = setxattr(filePath, Named(attributeName), val, size, 0, 0);
             return status == 0;
         }
 
         public bool RemoveAttribute([NotNull] string filePath, [NotNull] string attributeName)
         {
-            return removexattr(filePath, attributeName) == 0;
+            return removexattr(filePath, Named(attributeName)) == 0;
         }
+
+        // Linux keeps a program's own attributes in the "user." namespace; macOS takes any name.
+        private static string Named(string attributeName) => OperatingSystem.IsLinux() ? "user." + attributeName : attributeName;
     }
 }

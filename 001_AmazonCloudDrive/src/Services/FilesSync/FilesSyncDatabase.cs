@@ -660,14 +660,16 @@ where
                         conn.Execute(statement);
                     }
 
-                    // The prefix applies only to rows still at cloud_status None, meaning rows the
-                    // script just added. Rows already processed are left alone, so they are never
-                    // prefixed twice.
+                    // The prefix applies only to the rows the script just added (cloud_status None
+                    // and no local path yet), so local rows and rows already processed are never
+                    // prefixed; their local path is the prefixed parent path and the name.
                     var normalizedSyncPath = PathEx.NormalizePathWithoutTrailingSlash(_customerSettings.SyncPath);
                     conn.Execute(
-                        "update files set cloud_status = ?, local_parent_path = ? || local_parent_path where cloud_status = ?",
+                        "update files set cloud_status = ?, local_parent_path = ? || local_parent_path, local_path = ? || local_parent_path || ? || local_name where cloud_status = ? and local_path is null",
                         CloudStatus.ColdBoot,
                         normalizedSyncPath,
+                        normalizedSyncPath,
+                        PathEx.DirectorySeparatorString,
                         CloudStatus.None);
 
                     return true;
@@ -2491,8 +2493,7 @@ set reported_status = ifnull(
                 
                 if (includeRetriableErrors)
                 {
-                    // The enum values are written into the SQL as names, not numbers.
-                    whereClause += $" or (status = {SyncStatus.Errored} and error_code not in ({TransferError.AuthenticationError}, {TransferError.BadRequest}, {TransferError.PreUploadCheckFailed}))";
+                    whereClause += $" or ({tableAlias}.status = {(int)SyncStatus.Errored} and {tableAlias}.error_code not in ({(int)TransferError.AuthenticationError}, {(int)TransferError.BadRequest}, {(int)TransferError.PreUploadCheckFailed}))";
                 }
 
                 whereClause += ")";
