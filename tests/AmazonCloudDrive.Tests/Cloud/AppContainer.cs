@@ -8,6 +8,8 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.StartupTasks;
 using Xunit;
 
@@ -58,6 +60,25 @@ namespace AmazonCloudDrive.Tests.Cloud
             }
         }
 
+        /// <summary>
+        /// Stops the started app when its collection ends, as AppShutdown.Quit does (its workers),
+        /// and its timer: the collections after it run containers of their own, and a leftover
+        /// tick or worker would reach App's statics once they are gone.
+        /// </summary>
+        public static void Stop()
+        {
+            lock (Lock)
+            {
+                if (_signedIn == null)
+                {
+                    return;
+                }
+
+                Resolve<IWorkersStateMachine>().StopAll().Wait();
+                Resolve<TickTockTimer>().Dispose();
+            }
+        }
+
         private static async Task SignInCoreAsync(LocalServerFixture server)
         {
             using var client = new HttpClient();
@@ -77,7 +98,12 @@ namespace AmazonCloudDrive.Tests.Cloud
     /// theirs: they run alone, after the tests that run side by side, on a local server of their own.
     /// </summary>
     [CollectionDefinition(AppContainer.Collection, DisableParallelization = true)]
-    public sealed class AppContainerCollection : ICollectionFixture<LocalServerFixture>
+    public sealed class AppContainerCollection : ICollectionFixture<LocalServerFixture>, ICollectionFixture<AppContainerCollection.Stopper>
     {
+        /// <summary>Stops the app's container once the collection's tests are done.</summary>
+        public sealed class Stopper : IDisposable
+        {
+            public void Dispose() => AppContainer.Stop();
+        }
     }
 }

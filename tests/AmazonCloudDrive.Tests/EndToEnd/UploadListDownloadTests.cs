@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.StartupTasks;
@@ -16,7 +18,7 @@ namespace AmazonCloudDrive.Tests.EndToEnd
     // discovers its endpoints, uploads the file given with --upload=, the file is listed and
     // downloaded back, and the start runs all its tasks once the first-run window is closed. The app's statics and HOME are the process's: it runs alone, after the rest.
     [Collection(Collection)]
-    public class UploadListDownloadTests : IClassFixture<LocalServerFixture>
+    public class UploadListDownloadTests : IClassFixture<LocalServerFixture>, IDisposable
     {
         public const string Collection = "EndToEnd";
 
@@ -82,6 +84,14 @@ namespace AmazonCloudDrive.Tests.EndToEnd
 
             Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30))));
             Assert.True(StartupTaskManager.HasRun);
+        }
+
+        // The started app is stopped as AppShutdown.Quit does (its workers), with its timer: the
+        // collections after this one run containers of their own.
+        public void Dispose()
+        {
+            Locator.Current.GetService<IWorkersStateMachine>()?.StopAll().Wait();
+            Locator.Current.GetService<TickTockTimer>()?.Dispose();
         }
     }
 
