@@ -10,7 +10,7 @@ namespace Amazon.CloudDrive.Infrastructure
     /// settings, outage settings, ...): watches the file, reloads it when it changes on disk, and
     /// calls WatcherChangedAction when its content really differs.
     /// </summary>
-    public abstract class ReloadSettingsOnChange
+    public abstract class ReloadSettingsOnChange : IDisposable
     {
         private readonly object _reloadLock = new object();
         private FileSystemWatcher _watcher;
@@ -36,6 +36,12 @@ namespace Amazon.CloudDrive.Infrastructure
             _watcher.Renamed += (sender, args) => Reload();
             _watcher.EnableRaisingEvents = true;
         }
+
+        /// <summary>
+        /// Stops watching (the container that made the settings disposes them): each watcher holds
+        /// an inotify instance, of which a user has few.
+        /// </summary>
+        public void Dispose() => _watcher?.Dispose();
 
         /// <summary>
         /// Called after the file was reloaded with a new content.
