@@ -42,8 +42,10 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (record == null) throw new ArgumentNullException(nameof(record));
             if (stream == null) throw new ArgumentNullException(nameof(stream));
 
+            // The MD5 of the bytes sent, read from the stream first as the backup uploads do.
+            stream.ComputeHash(cancellationToken);
             return _storageService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
-                GetParentNodeId(record), null, conflictResolution, cancellationToken: cancellationToken,
+                GetParentNodeId(record), stream.Md5Hash.ToHexString(), conflictResolution, cancellationToken: cancellationToken,
                 allowResume: true, localId: record.LocalId, retryTimerStart: record.RetryTimerStart, throwOnIgnored: throwOnIgnored);
         }
 
@@ -55,8 +57,9 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (originalNode == null) throw new ArgumentNullException(nameof(originalNode));
 
             // A new version of the same node: overwrite it in place.
+            stream.ComputeHash(cancellationToken);
             return _storageService.UploadFile(new FileInfo(record.LocalPath).CreateFileSystemObject(), stream,
-                GetParentNodeId(record), null, cancellationToken: cancellationToken, allowOverwrite: true,
+                GetParentNodeId(record), stream.Md5Hash.ToHexString(), cancellationToken: cancellationToken, allowOverwrite: true,
                 localId: record.LocalId, retryTimerStart: record.RetryTimerStart, throwOnIgnored: throwOnIgnored,
                 nodeId: originalNode.NodeId);
         }
