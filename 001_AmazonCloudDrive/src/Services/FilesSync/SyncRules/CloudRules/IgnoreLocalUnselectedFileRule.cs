@@ -1,11 +1,6 @@
-using System;
-using System.Threading;
-using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FileSystem;
-using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
@@ -13,43 +8,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
   /// A local rule: a file on disk in a place taken out of the sync folder that was not synced there
   /// is kept on disk and ignored, not uploaded.
   /// </summary>
-  public class IgnoreLocalUnselectedFileRule : LocalRule
+  public class IgnoreLocalUnselectedFileRule : IgnoreLocalUnselectedRuleBase
   {
-    private readonly ISelectiveSyncService _selectiveSyncService;
-    private readonly IFileSystem _fileSystem;
-
-    public IgnoreLocalUnselectedFileRule(LateBound<IgnoredRecordOperation> op, ISelectiveSyncService selectiveSyncService, IFileSystem fileSystem) : base(op)
+    public IgnoreLocalUnselectedFileRule(LateBound<IgnoredRecordOperation> op, ISelectiveSyncService selectiveSyncService, IFileSystem fileSystem) : base(op, selectiveSyncService, fileSystem, TargetType.File)
     {
-      if (op == null) throw new ArgumentNullException(nameof(op));
-      if (selectiveSyncService == null) throw new ArgumentNullException(nameof(selectiveSyncService));
-      if (fileSystem == null) throw new ArgumentNullException(nameof(fileSystem));
-      this._selectiveSyncService = selectiveSyncService;
-      this._fileSystem = fileSystem;
-    }
-
-    public override async Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
-    {
-      if (fileSyncRecord?.LocalPath == null || fileSyncRecord.TargetType != TargetType.File)
-      {
-        return false;
-      }
-
-      // Already ignored records are left to IgnoredRecordRule.
-      if (fileSyncRecord.Status == SyncStatus.Ignored)
-      {
-        return false;
-      }
-
-      if (!this._fileSystem.Exists(fileSyncRecord.LocalPath))
-      {
-        return false;
-      }
-
-      // Left out either by its local path or by its cloud folder.
-      var selected = this._selectiveSyncService.IsRecordSelected(fileSyncRecord)
-                     && (cloudNode == null || await this._selectiveSyncService.IsNodeSelected(cloudNode).ConfigureAwait(false));
-
-      return !selected;
     }
   }
 }

@@ -1,11 +1,6 @@
-using System;
-using System.Threading;
-using System.Threading.Tasks;
-using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FileSystem;
-using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
@@ -13,43 +8,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
   /// A local rule: a folder on disk in a place taken out of the sync folder that the delete rule
   /// left there is kept on disk and ignored, not uploaded.
   /// </summary>
-  public class IgnoreLocalUnselectedFolderRule : LocalRule
+  public class IgnoreLocalUnselectedFolderRule : IgnoreLocalUnselectedRuleBase
   {
-    private readonly ISelectiveSyncService _selectiveSyncService;
-    private readonly IFileSystem _fileSystem;
-
-    public IgnoreLocalUnselectedFolderRule(LateBound<IgnoredRecordOperation> op, ISelectiveSyncService selectiveSyncService, IFileSystem fileSystem) : base(op)
+    public IgnoreLocalUnselectedFolderRule(LateBound<IgnoredRecordOperation> op, ISelectiveSyncService selectiveSyncService, IFileSystem fileSystem) : base(op, selectiveSyncService, fileSystem, TargetType.Folder)
     {
-      if (op == null) throw new ArgumentNullException(nameof(op));
-      if (selectiveSyncService == null) throw new ArgumentNullException(nameof(selectiveSyncService));
-      if (fileSystem == null) throw new ArgumentNullException(nameof(fileSystem));
-      this._selectiveSyncService = selectiveSyncService;
-      this._fileSystem = fileSystem;
-    }
-
-    public override async Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
-    {
-      if (fileSyncRecord?.LocalPath == null || fileSyncRecord.TargetType != TargetType.Folder)
-      {
-        return false;
-      }
-
-      // Already ignored records are left to IgnoredRecordRule.
-      if (fileSyncRecord.Status == SyncStatus.Ignored)
-      {
-        return false;
-      }
-
-      if (!this._fileSystem.Exists(fileSyncRecord.LocalPath))
-      {
-        return false;
-      }
-
-      // Left out either by its local path or by its cloud folder.
-      var selected = this._selectiveSyncService.IsRecordSelected(fileSyncRecord)
-                     && (cloudNode == null || await this._selectiveSyncService.IsNodeSelected(cloudNode).ConfigureAwait(false));
-
-      return !selected;
     }
   }
 }
