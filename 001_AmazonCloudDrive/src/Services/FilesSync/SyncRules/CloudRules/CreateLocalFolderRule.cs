@@ -1,11 +1,6 @@
-using System;
-using System.Threading;
-using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem;
-using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
@@ -14,39 +9,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
   /// path: it is created on disk. A folder synced before and gone locally is a local delete, left to the
   /// local rules.
   /// </summary>
-  public class CreateLocalFolderRule : CloudRule
+  public class CreateLocalFolderRule : NewCloudNodeRuleBase
   {
-    private readonly ISelectiveSyncService _selectiveSyncService;
-    private readonly ISyncPathMapper _pathMapper;
-    private readonly IFileSystem _fileSystem;
-
-    public CreateLocalFolderRule(LateBound<CreateLocalFolderOperation> op, ISelectiveSyncService selectiveSyncService, ISyncPathMapper pathMapper, IFileSystem fileSystem) : base(op)
+    public CreateLocalFolderRule(LateBound<CreateLocalFolderOperation> op, ISelectiveSyncService selectiveSyncService, ISyncPathMapper pathMapper, IFileSystem fileSystem) : base(op, selectiveSyncService, pathMapper, fileSystem, NodeKind.Folder)
     {
-      if (op == null) throw new ArgumentNullException(nameof(op));
-      _selectiveSyncService = selectiveSyncService ?? throw new ArgumentNullException(nameof(selectiveSyncService));
-      _pathMapper = pathMapper ?? throw new ArgumentNullException(nameof(pathMapper));
-      _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
-    }
-
-    public override async Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
-    {
-      if (cloudNode?.Kind != NodeKind.Folder || cloudNode.Status != NodeStatus.Available)
-      {
-        return false;
-      }
-
-      if (lastSyncNode != null || fileSyncRecord?.LastSynced != null)
-      {
-        return false;
-      }
-
-      var localPath = fileSyncRecord?.LocalPath ?? await _pathMapper.GetLocalPath(cloudNode).ConfigureAwait(false);
-      if (_fileSystem.Exists(localPath))
-      {
-        return false;
-      }
-
-      return await _selectiveSyncService.IsNodeSelected(cloudNode).ConfigureAwait(false);
     }
   }
 }
