@@ -1,6 +1,8 @@
 // Stands in for Xamarin.Mac Foundation.NSTask, Foundation (macOS base framework): a System.Diagnostics.Process (the macOS tools it names may be absent here: then Launch throws, as NSTask does for a missing launch path).
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Foundation
 {
@@ -18,16 +20,21 @@ namespace Foundation
         public void Launch()
         {
             // A macOS tool this machine lacks runs from the stand-ins' macos-tools folder when one stands in for it (osascript).
-            var standIn = Path.Combine(AppContext.BaseDirectory, "macos-tools", Path.GetFileName(LaunchPath ?? ""));
+            var standIn = StandIn(Path.GetFileName(LaunchPath ?? ""));
             if (!File.Exists(LaunchPath) && File.Exists(standIn)) LaunchPath = standIn;
+            // The same for a tool a shell script names by its macOS path (/bin/sh -c "/usr/bin/osascript ...").
+            var arguments = (Arguments ?? new string[0]).ToArray();
+            if (Path.GetFileName(LaunchPath) == "sh" && arguments.Length > 1 && arguments[0] == "-c")
+                arguments[1] = Regex.Replace(arguments[1], @"(?<=^|\s)/(usr/)?s?bin/([\w.-]+)", m => !File.Exists(m.Value) && File.Exists(StandIn(m.Groups[2].Value)) ? "'" + StandIn(m.Groups[2].Value).Replace("'", "'\\''") + "'" : m.Value);
             if (!File.Exists(LaunchPath)) throw new NSErrorException(new NSError(NSError.NSCocoaErrorDomain, (nint)(long)NSCocoaError.FileNoSuchFile, new NSDictionary("NSLocalizedDescription", "launch path not accessible: " + LaunchPath)));
             var info = new System.Diagnostics.ProcessStartInfo(LaunchPath) { UseShellExecute = false, RedirectStandardOutput = StandardOutput is NSPipe, RedirectStandardError = StandardError is NSPipe, WorkingDirectory = CurrentDirectoryPath ?? "" };
-            foreach (var a in Arguments ?? new string[0]) info.ArgumentList.Add(a);
+            foreach (var a in arguments) info.ArgumentList.Add(a);
             if (Environment != null) { info.Environment.Clear(); foreach (var kv in Environment) info.Environment[kv.Key.ToString()] = kv.Value?.ToString(); }
             _process = System.Diagnostics.Process.Start(info);
             if (StandardOutput is NSPipe output) output.Attach(_process.StandardOutput.BaseStream);
             if (StandardError is NSPipe error) error.Attach(_process.StandardError.BaseStream);
         }
+        static string StandIn(string tool) => Path.Combine(AppContext.BaseDirectory, "macos-tools", tool);
         public void WaitUntilExit() => _process?.WaitForExit();
         public void Terminate() { try { _process?.Kill(); } catch (InvalidOperationException) { } }
         public bool IsRunning => _process != null && !_process.HasExited;
