@@ -156,8 +156,8 @@ namespace Amazon.CloudDrive.Services.Enumeration
 
 			if (!string.IsNullOrEmpty(photoLibraryPath))
 			{
-				// path is already included in photo library path so no need to also include default photos and videos
-				filter &= ~ContentFilter.PhotosAndVideo;
+				// path is already included in photo library path: its photos and videos go, whatever the filter
+				filter |= ContentFilter.PhotosAndVideo;
 			}
 
 			switch (targetType)
