@@ -6,6 +6,8 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services.FileSystem;
+using Amazon.CloudDrive.Services.FileSystem.Model;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
@@ -56,6 +58,25 @@ namespace AmazonCloudDrive.Tests.Data
             tree.Rebuild(app.Resolve<IAutoSaveDatabase>().GetRecordsForScheduleId(schedule.ScheduleId).Select(r => new AutoSaveItem(r)), CancellationToken.None);
             Assert.True(tree.TryGetFolderNode(library, out var node));
             Assert.IsType<AutoSavePhotoLibraryNode>(node);
+        }
+
+        [Fact]
+        public async Task AnotherLibraryIsReadFromItsMastersFolderOnly()
+        {
+            // Not the library the Photos framework reports: the fallback walks its contents folders.
+            using var app = new DataContainer();
+            var library = Path.Combine(app.Folder, "Old iPhoto Library.photoslibrary");
+            var master = Path.Combine(library, "Masters", "2019", "DSC_1.jpg");
+            foreach (var file in new[] { master, Path.Combine(library, "Thumbnails", "2019", "DSC_1.jpg") })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, "photo");
+            }
+
+            var walked = await app.Resolve<IFileSystemWalker>().Walk(library);
+
+            var photo = Assert.IsType<PhotoLibraryFileSystemObject>(Assert.Single(walked, w => w.FileSystemObject?.TargetType == Amazon.CloudDrive.Services.TargetType.File).FileSystemObject);
+            Assert.Equal((master, library), (photo.Path, photo.PhotoLibraryPath));
         }
     }
 }

@@ -50,5 +50,18 @@ namespace AmazonCloudDrive.Tests.Data
             await DataContainer.WaitUntil(() => uploads.GetAll().SingleOrDefault(r => r.Path == Path.Combine(folder, "sea.jpg"))?.Status == TransferStatus.Completed);
             Assert.Equal(folder, Assert.Single(app.Resolve<ISchedulesManager>().ListSchedules()).LocalPath);
         }
+
+        [Fact]
+        public async Task AFolderInsideABackedUpOneIsNotAddedAgain()
+        {
+            using var app = new DataContainer();
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Holiday", "Day 1")).FullName;
+            var schedules = app.Resolve<ISchedulesManager>();
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = Path.GetDirectoryName(folder), DestinationNodeId = "somewhere" }));
+
+            await app.Resolve<ContextMenuHelper>().AddBackup(folder);
+
+            Assert.Single(schedules.ListSchedules());
+        }
     }
 }
