@@ -28,7 +28,7 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
-        public async Task APicturesFolderBackedUpSendsThePhotosLibrarysOriginalsOnly()
+        public async Task ABackedUpPicturesFolderSendsThePhotosLibrarysOriginalsButHoldsBackLikelyCopies()
         {
             using var app = new DataContainer(_server);
             // The Pictures folder, and in it the system library where Photos keeps it: originals,
@@ -37,6 +37,10 @@ namespace AmazonCloudDrive.Tests.Data
             var library = Path.Combine(pictures, "Photos Library.photoslibrary");
             var original = Path.Combine(library, "originals", "A", "IMG_0001.jpg");
             var thumbnail = Path.Combine(library, "resources", "derivatives", "A", "IMG_0001_thumb.jpg");
+            // A HEIC that holds JPEG data: likely a copy the phone app sent already.
+            var copy = Path.Combine(library, "originals", "B", "IMG_0002.heic");
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.WriteAllBytes(copy, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0 });
             foreach (var file in new[] { original, thumbnail, Path.Combine(library, "database", "Photos.sqlite") })
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -49,6 +53,8 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
             Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
             await DataContainer.WaitUntil(() => uploads.GetAll().SingleOrDefault(r => r.Path == original)?.Status == TransferStatus.Completed);
+            // Held back until the customer answers the duplicates prompt.
+            await DataContainer.WaitUntil(() => uploads.GetAll().SingleOrDefault(r => r.Path == copy)?.Status == TransferStatus.IgnoredDueToPotentialConflictWithiOSUploads);
 
             Assert.Equal(library, uploads.GetAll().Single(r => r.Path == original).PhotoLibraryPath);
             Assert.DoesNotContain(uploads.GetAll(), r => r.Path.StartsWith(Path.Combine(library, "resources")) || r.Path.Contains("database"));
