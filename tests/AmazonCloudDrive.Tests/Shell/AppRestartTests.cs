@@ -11,6 +11,8 @@ namespace AmazonCloudDrive.Tests.Shell
     /// The restart, in the app's own process: started with a refresh token the sign-in server does
     /// not know, the app restarts signed out (AppRestartInvalidRefreshTokenHandler -> AppRestart),
     /// whose Resources/quit_and_restart_app.scpt (osascript, its stand-in) quits it and opens it again.
+    /// (The start goes on after the restart is asked for and may crash and ask again: each script
+    /// then opens an app, and the apps settle to one as they restart.)
     /// </summary>
     [Collection(LocalServerFixture.Collection)]
     public class AppRestartTests
@@ -46,14 +48,20 @@ namespace AmazonCloudDrive.Tests.Shell
 
                 // The first app is gone, and the one opened again runs with the restart flag.
                 Assert.True(app.HasExited);
-                Assert.Contains(Started(home), p => File.ReadAllText($"/proc/{p.Id}/cmdline").Split('\0').Contains("--source-restart"));
+                Assert.Contains(Started(home), p => ProcFile(p, "cmdline").Contains("--source-restart"));
             }
             finally
             {
-                // What the test started: the app, the script and the app it opened (they carry its HOME).
-                foreach (var process in Started(home).Append(app))
+                // What the test started: the app, the script and the app it opened (they carry its
+                // HOME; one the script was opening as they were killed shows up in the next round).
+                for (var round = 0; round < 5 && Started(home).Append(app).Any(p => !p.HasExited); round++)
                 {
-                    try { process.Kill(true); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+                    foreach (var process in Started(home).Append(app))
+                    {
+                        try { process.Kill(true); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+                    }
+
+                    await Task.Delay(500);
                 }
 
                 Directory.Delete(home, true);
@@ -70,12 +78,15 @@ namespace AmazonCloudDrive.Tests.Shell
 
         private static Process[] Started(string home)
         {
-            return Process.GetProcesses().Where(p =>
-            {
-                try { return File.ReadAllText($"/proc/{p.Id}/environ").Split('\0').Contains("HOME=" + home); }
-                catch (IOException) { return false; }
-                catch (UnauthorizedAccessException) { return false; }
-            }).ToArray();
+            return Process.GetProcesses().Where(p => ProcFile(p, "environ").Contains("HOME=" + home)).ToArray();
+        }
+
+        // The strings of /proc/PID/cmdline or environ; none once the process is gone or not ours.
+        private static string[] ProcFile(Process process, string name)
+        {
+            try { return File.ReadAllText($"/proc/{process.Id}/{name}").Split('\0'); }
+            catch (IOException) { return Array.Empty<string>(); }
+            catch (UnauthorizedAccessException) { return Array.Empty<string>(); }
         }
     }
 }
