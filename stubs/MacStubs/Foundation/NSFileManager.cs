@@ -40,6 +40,9 @@ namespace Foundation
                 CreationDate = (NSDate)info.CreationTimeUtc,
                 Type = info is DirectoryInfo ? NSFileType.Directory : info.LinkTarget != null ? NSFileType.SymbolicLink : NSFileType.Regular,
                 PosixPermissions = (nuint)(int)info.UnixFileMode,
+                // The file's device and inode, as macOS gives them.
+                SystemNumber = (ulong)new Mono.Unix.UnixFileInfo(path).Device,
+                SystemFileNumber = (ulong)new Mono.Unix.UnixFileInfo(path).Inode,
             };
         }
         public NSUrl GetContainerUrl(string securityApplicationGroupIdentifier) { var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Group Containers", securityApplicationGroupIdentifier); Directory.CreateDirectory(path); return NSUrl.FromFilename(path); }
