@@ -28,7 +28,8 @@ namespace CoreServices
             {
                 if (!Directory.Exists(path)) continue;
                 var w = new FileSystemWatcher(path) { IncludeSubdirectories = true, NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.Size | NotifyFilters.Attributes | NotifyFilters.CreationTime };
-                w.Created += (s, e) => Add(e.FullPath, FSEventStreamEventFlags.ItemCreated);
+                // A new folder is watched a moment after it appears: what was written in it by then is told too.
+                w.Created += (s, e) => { Add(e.FullPath, FSEventStreamEventFlags.ItemCreated); if (Directory.Exists(e.FullPath)) try { foreach (var p in Directory.EnumerateFileSystemEntries(e.FullPath, "*", SearchOption.AllDirectories)) Add(p, FSEventStreamEventFlags.ItemCreated); } catch (IOException) { } };
                 w.Deleted += (s, e) => Add(e.FullPath, FSEventStreamEventFlags.ItemRemoved, Kind(e.FullPath, true));
                 w.Changed += (s, e) => Add(e.FullPath, FSEventStreamEventFlags.ItemModified);
                 w.Renamed += (s, e) => { Add(e.OldFullPath, FSEventStreamEventFlags.ItemRenamed, Kind(e.FullPath, false)); Add(e.FullPath, FSEventStreamEventFlags.ItemRenamed); };
