@@ -118,7 +118,11 @@ namespace Amazon.CloudDrive.Infrastructure
             }
             finally
             {
-                SharedFileList.CFRelease(list);
+                // CFRelease must not be given NULL: the list is released only when it was created.
+                if (list != IntPtr.Zero)
+                {
+                    SharedFileList.CFRelease(list);
+                }
                 // The item is only created on the insert branch, so it is released only when
                 // non-zero.
                 if (item != IntPtr.Zero)

@@ -126,15 +126,20 @@ namespace AmazonCloudDrive.Tests.Sync
         {
             var found = watcher.OperationFound.FirstAsync().ToTask();
             await watcher.Start();
-            for (var i = 0; i < 50 && !found.IsCompleted; i++)
+            try
             {
-                change();
-                await Task.WhenAny(found, Task.Delay(200));
-            }
+                for (var i = 0; i < 50 && !found.IsCompleted; i++)
+                {
+                    change();
+                    await Task.WhenAny(found, Task.Delay(200));
+                }
 
-            var operation = await found;
-            await watcher.Stop();
-            return operation;
+                return await found.WaitAsync(TimeSpan.FromSeconds(1));
+            }
+            finally
+            {
+                await watcher.Stop();
+            }
         }
 
         [Fact]
@@ -143,7 +148,12 @@ namespace AmazonCloudDrive.Tests.Sync
             var (watcher, resolver) = Watcher();
             var path = Path.Combine(_folder, "photo.jpg");
 
-            Assert.Same(resolver.Operation, await UntilFound(watcher, () => File.WriteAllText(path, "jpg")));
+            Assert.Same(resolver.Operation, await UntilFound(watcher, () =>
+            {
+                // The watcher tells of names only: the file is made anew each time.
+                File.Delete(path);
+                File.WriteAllText(path, "jpg");
+            }));
             Assert.Equal(path, resolver.Record.LocalPath);
             Assert.Equal(0, resolver.Record.Id);
             Assert.True(resolver.Event.EventSource.HasFlag(EventSource.FileSystemWatcher));

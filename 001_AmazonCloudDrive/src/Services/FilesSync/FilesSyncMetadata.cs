@@ -39,6 +39,13 @@ namespace Amazon.CloudDrive.Services.FilesSync
         {
             if (localPath == null) throw new ArgumentNullException(nameof(localPath));
 
+            // A record whose item is not on disk yet (a cloud file still to come down) has nothing
+            // to mark: the mark is written when it is saved again after the download.
+            if (!System.IO.File.Exists(localPath) && !System.IO.Directory.Exists(localPath))
+            {
+                return true;
+            }
+
             var metadata = new FilesSyncRecordMetadata
             {
                 NodeId = nodeId,

@@ -59,7 +59,10 @@ namespace Amazon.CloudDrive.Services.FilesSync
         protected override async Task RunLoop(CancellationToken cancellationToken)
         {
             var syncPath = _customerSettings.SyncPath;
-            using var watcher = new FileSystemWatcher(syncPath) { IncludeSubdirectories = true };
+            // Names only: on Linux a change filter also tells of attribute changes, and the sync
+            // metadata the app writes on each file would come back as a change of it (the
+            // scanners find changed contents).
+            using var watcher = new FileSystemWatcher(syncPath) { IncludeSubdirectories = true, NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName };
             var watched = Observable.Create<FileSystemEvent>(observer =>
             {
                 FileSystemEventHandler onChange = (_, e) => observer.OnNext(WatcherEvent(e.FullPath, e.ChangeType == WatcherChangeTypes.Created ? ChangeType.Create

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using AppMode = Amazon.CloudDrive.Infrastructure.AppMode;
+using System.Reactive.Linq;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using AmazonCloudDrive.Tests.EndToEnd;
+using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.OnboardingWindow;
+using AppKit;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.Sync
+{
+    // The legacy sync folder through the running app against the local server: with sync turned
+    // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
+    // cloud is downloaded into it, both with their records synced.
+    [Collection(UploadListDownloadTests.Collection)]
+    public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
+    {
+        private static readonly byte[] Photo = Convert.FromBase64String("/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=");
+
+        // Another photo (one more byte): the same bytes would be taken for the same file.
+        private static readonly byte[] CloudPhoto = Photo.Append((byte)0).ToArray();
+
+        private readonly LocalServerFixture _server;
+
+        public SyncFolderEndToEndTests(LocalServerFixture server) => _server = server;
+
+        private static async Task<T> Until<T>(Func<Task<T>> get, DateTime deadline) where T : class
+        {
+            var value = await get();
+            while (value == null && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(200);
+                value = await get();
+            }
+
+            Assert.NotNull(value);
+            return value;
+        }
+
+        [Fact]
+        public async Task WithSyncEnabledALocalPhotoIsUploadedAndACloudFileIsDownloaded()
+        {
+            var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
+            Environment.SetEnvironmentVariable("HOME", home);
+            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
+            File.WriteAllText(Path.Combine(storage, "app-settings.json"),
+                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 1, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
+            foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
+            {
+                field.SetValue(null, null);
+            }
+
+            // A first start (one before it in this process would make it a restart that skips the sign-in).
+            FirstStart();
+
+            // What the app's start does through NSApplication when it is the entry assembly: libSystem is this machine's libc.
+            try
+            {
+                NativeLibrary.SetDllImportResolver(typeof(App).Assembly, (name, _, _) => name.EndsWith("libSystem.dylib") ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+
+            var args = StartupContext.Parse(new string[0]);
+            App.BootstrapStartup(args);
+            App.BootstrapDependencyInjection();
+            App.BootstrapDirectories();
+            App.BootstrapLogger();
+            // The customer picked an existing folder holding a photo, and a photo is already in the cloud.
+            var folder = Directory.CreateDirectory(Path.Combine(home, "Amazon Drive")).FullName;
+            var local = Path.Combine(folder, "local.jpg");
+            File.WriteAllBytes(local, Photo);
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await _server.GetTokenAsync());
+                var content = new ByteArrayContent(CloudPhoto);
+                content.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
+                (await client.PostAsync(_server.BaseUrl + "/content.drive.example/cdproxy/v2/upload?name=cloud.jpg", content)).EnsureSuccessStatusCode();
+            }
+
+            // Sync is turned on as the onboarding does it: the folder and the Sync mode in the
+            // customer's settings and on the onboarding's sync page (the first-run onboarding
+            // saves its mode), as soon as they are there; the app sets the folder up itself.
+            using var onboarding = App.EventService.OfType<CustomerSettingsAvailableEvent>().Take(1).Subscribe(_ =>
+            {
+                var settings = Locator.Current.GetService<ICustomerSettings>();
+                settings.SyncPath = folder;
+                settings.AppMode |= AppMode.Sync;
+                Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
+            });
+            var start = StartupTaskManager.Run(args);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerInfo>()), deadline);
+
+            var cloud = Locator.Current.GetService<ICloudDriveService>();
+            var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
+            var uploaded = await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "local.jpg" && n.Status == "AVAILABLE"), deadline);
+            var downloaded = Path.Combine(folder, "cloud.jpg");
+            await Until(() => Task.FromResult(File.Exists(downloaded) && File.ReadAllBytes(downloaded).SequenceEqual(CloudPhoto) ? downloaded : null), deadline);
+
+            var db = Locator.Current.GetService<IFilesSyncDatabase>();
+            await Until(() => Task.FromResult(db.GetFileByLocalPath(local) is { Status: SyncStatus.Synced } r && r.NodeId == uploaded.NodeId ? r : null), deadline);
+            await Until(() => Task.FromResult(db.GetFileByLocalPath(downloaded) is { Status: SyncStatus.Synced } r ? r : null), deadline);
+
+            // The first-run window waits for the customer; once it is closed the start runs to its end.
+            foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))
+            {
+                window.PerformClose(null);
+            }
+
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30))));
+        }
+
+        private static void FirstStart() => typeof(StartupTaskManager).GetProperty(nameof(StartupTaskManager.HasRun)).SetValue(null, false);
+
+        // The started app is stopped as AppShutdown.Quit does (its workers), with its timer.
+        public void Dispose()
+        {
+            Locator.Current.GetService<IWorkersStateMachine>()?.StopAll().Wait();
+            Locator.Current.GetService<TickTockTimer>()?.Dispose();
+            FirstStart();
+        }
+    }
+}
