@@ -25,7 +25,7 @@ namespace AmazonCloudDrive.Tests.Sync
 {
     // The legacy sync folder through the running app against the local server: with sync turned
     // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
-    // cloud is downloaded into it, both with their records synced.
+    // cloud is downloaded into it, both with their records synced; a photo put in it later goes up.
     [Collection(UploadListDownloadTests.Collection)]
     public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
     {
@@ -116,6 +116,10 @@ namespace AmazonCloudDrive.Tests.Sync
             var db = Locator.Current.GetService<IFilesSyncDatabase>();
             await Until(() => Task.FromResult(db.GetFileByLocalPath(local) is { Status: SyncStatus.Synced } r && r.NodeId == uploaded.NodeId ? r : null), deadline);
             await Until(() => Task.FromResult(db.GetFileByLocalPath(downloaded) is { Status: SyncStatus.Synced } r ? r : null), deadline);
+
+            // A photo put in the folder while the app runs goes up too (a third photo, one more byte).
+            File.WriteAllBytes(Path.Combine(folder, "later.jpg"), CloudPhoto.Append((byte)0).ToArray());
+            await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "later.jpg" && n.Status == "AVAILABLE"), deadline);
 
             // The first-run window waits for the customer; once it is closed the start runs to its end.
             foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))
