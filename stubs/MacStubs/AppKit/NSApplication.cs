@@ -29,6 +29,16 @@ namespace AppKit
             if (!MainThreadQueue.HasMainThread) MainThreadQueue.SetMainThread();
             _stop = false;
             var launched = NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", this);
+            // A SIGTERM (a quitting script, logout) is the quit Apple event while the loop runs.
+            using var quit = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, c =>
+            {
+                c.Cancel = true;
+                MainThreadQueue.Post(() =>
+                {
+                    NSAppleEventManager.SharedAppleEventManager.CurrentAppleEvent = new NSAppleEventDescriptor { EventID = AEEventID.QuitApplication };
+                    try { Terminate(this); } finally { NSAppleEventManager.SharedAppleEventManager.CurrentAppleEvent = null; }
+                });
+            });
             // As in Cocoa, launching finishes before the loop runs what was posted earlier.
             MainThreadQueue.Run(() => _stop, () =>
             {
