@@ -16,6 +16,7 @@ namespace CoreServices
         readonly TimeSpan _latency;
         Timer _flush;
         ulong _lastId;
+        bool _invalid;
         public FSEventStream(string[] pathsToWatch, TimeSpan latency, FSEventStreamCreateFlags flags) { PathsBeingWatched = pathsToWatch; _latency = latency; Flags = flags; }
         public string[] PathsBeingWatched { get; }
         public FSEventStreamCreateFlags Flags { get; }
@@ -43,6 +44,7 @@ namespace CoreServices
         {
             lock (_pending)
             {
+                if (_invalid) return;
                 _pending.Add(new FSEvent(++_lastId, path, flag | (kind ?? Kind(path, false))));
                 _flush ??= new Timer(_ => Flush(), null, _latency, Timeout.InfiniteTimeSpan);
             }
@@ -57,7 +59,8 @@ namespace CoreServices
             if (events.Length > 0) Events?.Invoke(this, new FSEventStreamEventsArgs(events));
         }
         public void Stop() { foreach (var w in _watchers) w.EnableRaisingEvents = false; }
-        public void Invalidate() { Stop(); foreach (var w in _watchers) w.Dispose(); _watchers.Clear(); }
+        /// <summary>Ends the stream: what gathered is dropped and no batch is raised after.</summary>
+        public void Invalidate() { Stop(); foreach (var w in _watchers) w.Dispose(); _watchers.Clear(); lock (_pending) { _invalid = true; _pending.Clear(); _flush?.Dispose(); _flush = null; } }
         public void Dispose() => Invalidate();
     }
 }
