@@ -58,9 +58,9 @@ namespace CoreServices
             lock (_pending) { events = _pending.ToArray(); _pending.Clear(); _flush?.Dispose(); _flush = null; }
             if (events.Length > 0) Events?.Invoke(this, new FSEventStreamEventsArgs(events));
         }
-        public void Stop() { foreach (var w in _watchers) w.EnableRaisingEvents = false; }
-        /// <summary>Ends the stream: what gathered is dropped and no batch is raised after.</summary>
-        public void Invalidate() { Stop(); foreach (var w in _watchers) w.Dispose(); _watchers.Clear(); lock (_pending) { _invalid = true; _pending.Clear(); _flush?.Dispose(); _flush = null; } }
+        /// <summary>No batch is raised once stopped: what gathered is dropped.</summary>
+        public void Stop() { foreach (var w in _watchers) w.EnableRaisingEvents = false; lock (_pending) { _pending.Clear(); _flush?.Dispose(); _flush = null; } }
+        public void Invalidate() { lock (_pending) _invalid = true; Stop(); foreach (var w in _watchers) w.Dispose(); _watchers.Clear(); }
         public void Dispose() => Invalidate();
     }
 }
