@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSStackView, AppKit (macOS UI framework): keeps its arranged views in order; spacing and gravity are stored.
+// Stands in for Xamarin.Mac AppKit.NSStackView, AppKit (macOS UI framework): keeps its arranged views in order; spacing and gravity are stored; a view set to the NotVisible priority (0) is detached from its subviews until its priority rises.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +33,7 @@ namespace AppKit
         public virtual nfloat Spacing { get; set; } = 8;
         public virtual NSEdgeInsets EdgeInsets { get; set; }
         public virtual void SetCustomSpacing(nfloat spacing, NSView view) => _customSpacing[view] = spacing;
-        public virtual void SetVisibilityPriority(float priority, NSView view) { }
+        public virtual void SetVisibilityPriority(float priority, NSView view) { if (priority <= 0 && view.Superview == this) view.RemoveFromSuperview(); else if (priority > 0 && _arranged.Contains(view) && view.Superview != this) base.AddSubview(view); }
         public virtual INSStackViewDelegate Delegate { get; set; }
     }
 }

@@ -106,7 +106,7 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
                         // This runs in finally, so the page loads even when fetching cookies
                         // fails. The load is sent to the main thread because this task runs off
                         // it.
-                        this.InvokeOnMainThread(() => MainFrame.LoadRequest(new NSUrlRequest(new NSUrl(_viewModel.CampaignUri.AbsolutePath))));
+                        this.InvokeOnMainThread(() => MainFrame.LoadRequest(new NSUrlRequest(new NSUrl(_viewModel.CampaignUri.AbsoluteUri))));
                     }
                 },
                 cancellationTokenSource.Token);
