@@ -11,6 +11,7 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.UI.ActivityWindow;
 using Amazon.CloudDrive.UI.BackupErrorWindow;
 using Amazon.CloudDrive.UI.CampaignWindow;
@@ -110,6 +111,22 @@ namespace AmazonCloudDrive.Tests.UI
             // The list reloads once the retry is done.
             WaitUntil(() => table.GetView(0, 0, true) == null);
             Assert.Equal(TransferStatus.Waiting, app.Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path.EndsWith("x.jpg")).Status);
+        }
+
+        [Fact]
+        public void AppMenuCloseWindowClosesTheBackupErrorWindows()
+        {
+            using var app = new DataContainer();
+            var service = app.Resolve<IBackupErrorWindowService>();
+            service.Show(OneTimeBackupItemsViewModel.OneTimeScheduleId);
+            WaitUntil(() => service.IsOpen);
+            var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is ErrorViewController);
+            app.Resolve<MenuBarController>().Initialize();
+
+            NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_menu_closewindow).PerformAction();
+
+            WaitUntil(() => !service.IsOpen);
+            Assert.False(window.IsVisible);
         }
 
         [Fact]

@@ -106,6 +106,6 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
         /// </summary>
         public override bool IsOpen => _errorWindows != null && _errorWindows.Keys.Any();
 
-        protected override void InternalClose() => WindowController?.Close();
+        protected override void InternalClose() => _errorWindows.Values.ToList().ForEach(c => c.Close());
     }
 }
