@@ -31,9 +31,12 @@ namespace AmazonCloudDrive.Tests.UI
     /// The activity, backup error and campaign windows, opened as the app opens them from its
     /// whole container (the uploads in its real upload database, the local server as the web).
     /// </summary>
-    [Collection(DataJobsCollection.Name)]
+    [Collection(Name)]
     public class AppWindowJobsTests
     {
+        /// <summary>They point App's statics at their containers: they run alone, with a local server of their own.</summary>
+        public const string Name = "AppWindowJobs";
+
         private readonly LocalServerFixture _server;
 
         public AppWindowJobsTests(LocalServerFixture server) => _server = server;
@@ -152,5 +155,10 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.False(service.IsOpen);
         }
+    }
+
+    [CollectionDefinition(AppWindowJobsTests.Name, DisableParallelization = true)]
+    public sealed class AppWindowJobsCollection : ICollectionFixture<LocalServerFixture>
+    {
     }
 }

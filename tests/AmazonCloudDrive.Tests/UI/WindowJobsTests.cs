@@ -210,7 +210,8 @@ namespace AmazonCloudDrive.Tests.UI
             WaitUntil(() => service.IsOpen);
             var page = OpenedView<ReleaseNotesView>().MainFrameUrl;
             Assert.Contains("release_notes_en.html?currentAppVersion=" + _ui.Container.Resolve<IAppInfo>().AssemblyVersion, page);
-            Assert.Equal(CustomerSettings.CurrentReleaseNotesVersion, _ui.CustomerSettings.ReleaseNotesVersion);
+            // Marked seen on the bus thread just after the window is up.
+            WaitUntil(() => _ui.CustomerSettings.ReleaseNotesVersion == CustomerSettings.CurrentReleaseNotesVersion);
             service.Close();
         }
     
