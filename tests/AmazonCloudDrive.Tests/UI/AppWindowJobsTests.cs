@@ -88,6 +88,10 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.DoesNotContain(processingTable, stack.Subviews);
             NSFont Font(ActivityToggleButtonView header) => Descendants(header).OfType<NSTextField>().Single(f => f.Identifier == "_headerTextView").Font;
             Assert.Equal((NSFont.BoldSystemFontOfSize(12).FontName, NSFont.SystemFontOfSize(12).FontName), (Font(waiting).FontName, Font(processing).FontName));
+
+            // An upload queued while the window is open is counted with its size.
+            Queue(app, "d.jpg", TransferStatus.Waiting);
+            WaitUntil(() => waiting.InfoText == string.Format(Strings.clouddrive_desktop_activitywindow_remaining_items_format, 3, new FileSize(3000).ToString()));
         }
 
         [Fact]

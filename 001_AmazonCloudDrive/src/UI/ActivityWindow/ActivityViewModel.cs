@@ -166,14 +166,14 @@ public class ActivityViewModel : ReactiveLiteObject
                     {
                         if (TryRemoveItem(id, WaitingItems, out var bytesChanged))
                         {
-                            WaitingItemsRemainingCount = WaitingItemsRemainingCount - 1;
                             WaitingItemsRemainingSizeInBytes -= bytesChanged;
+                            WaitingItemsRemainingCount = WaitingItemsRemainingCount - 1;
                         }
 
                         if (TryRemoveItem(id, ProcessingItems, out bytesChanged))
                         {
-                            ProcessingItemsRemainingCount = ProcessingItemsRemainingCount - 1;
                             ProcessingItemsRemainingSizeInBytes -= bytesChanged;
+                            ProcessingItemsRemainingCount = ProcessingItemsRemainingCount - 1;
                         }
                     }
 
@@ -209,14 +209,14 @@ public class ActivityViewModel : ReactiveLiteObject
                     // then miss the old item.
                     if (TryRemoveItem(item.Id, ProcessingItems, out var processingSizeBytes))
                     {
-                        ProcessingItemsRemainingCount = ProcessingItemsRemainingCount - 1;
                         ProcessingItemsRemainingSizeInBytes -= processingSizeBytes;
+                        ProcessingItemsRemainingCount = ProcessingItemsRemainingCount - 1;
                     }
 
                     if (TryAddItem(item, WaitingItems, out var waitingSizeBytes))
                     {
-                        WaitingItemsRemainingCount = WaitingItemsRemainingCount + 1;
                         WaitingItemsRemainingSizeInBytes += waitingSizeBytes;
+                        WaitingItemsRemainingCount = WaitingItemsRemainingCount + 1;
                     }
                 }
 
@@ -227,14 +227,14 @@ public class ActivityViewModel : ReactiveLiteObject
                 {
                     if (TryRemoveItem(item.Id, WaitingItems, out var waitingSizeBytes))
                     {
-                        WaitingItemsRemainingCount = WaitingItemsRemainingCount - 1;
                         WaitingItemsRemainingSizeInBytes -= waitingSizeBytes;
+                        WaitingItemsRemainingCount = WaitingItemsRemainingCount - 1;
                     }
 
                     if (TryAddItem(item, ProcessingItems, out var processingSizeBytes))
                     {
-                        ProcessingItemsRemainingCount = ProcessingItemsRemainingCount + 1;
                         ProcessingItemsRemainingSizeInBytes += processingSizeBytes;
+                        ProcessingItemsRemainingCount = ProcessingItemsRemainingCount + 1;
                     }
                 }
 
@@ -248,14 +248,14 @@ public class ActivityViewModel : ReactiveLiteObject
                 {
                     if (TryRemoveItem(item.Id, WaitingItems, out var waitingSizeBytes))
                     {
-                        WaitingItemsRemainingCount = WaitingItemsRemainingCount - 1;
                         WaitingItemsRemainingSizeInBytes -= waitingSizeBytes;
+                        WaitingItemsRemainingCount = WaitingItemsRemainingCount - 1;
                     }
 
                     if (TryRemoveItem(item.Id, ProcessingItems, out var processingSizeBytes))
                     {
-                        ProcessingItemsRemainingCount = ProcessingItemsRemainingCount - 1;
                         ProcessingItemsRemainingSizeInBytes -= processingSizeBytes;
+                        ProcessingItemsRemainingCount = ProcessingItemsRemainingCount - 1;
                     }
                 }
 
