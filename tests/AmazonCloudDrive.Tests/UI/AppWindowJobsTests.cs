@@ -110,8 +110,9 @@ namespace AmazonCloudDrive.Tests.UI
             var title = string.Format(Strings.clouddrive_desktop_errorwindow_titleformat, Strings.clouddrive_desktop_backup_onetimebackupitem_title);
             Assert.Contains(window.TitlebarAccessoryViewControllers.SelectMany(c => Descendants(c.View)).OfType<NSTextField>(), f => f.StringValue == title);
             var table = Descendants(window.ContentView).OfType<NSTableView>().Single();
-            WaitUntil(() => table.RowCount == 1);
-            Assert.Equal("x.jpg", ((ErrorWindowIconLabelTableCell)table.GetView(0, 0, true)).TextValue);
+            ErrorWindowIconLabelTableCell row = null;
+            WaitUntil(() => (row = table.GetView(0, 0, true) as ErrorWindowIconLabelTableCell) != null);
+            Assert.Equal("x.jpg", row.TextValue);
 
             Descendants(window.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_retryall).PerformClick(null);
 
@@ -150,10 +151,10 @@ namespace AmazonCloudDrive.Tests.UI
 
             WaitUntil(() => service.IsOpen);
             var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentView).OfType<CampaignView>().Last();
-            WaitUntil(() => view.MainFrameTitle == "Spring");
-            Assert.Equal("https://campaign.example/spring.html", view.MainFrameUrl);
+            NSObject client = null;
+            WaitUntil(() => (client = view.WindowScriptObject.ValueForKey(new NSString("PhotosClient"))) != null);
+            Assert.Equal(("https://campaign.example/spring.html", "Spring"), (view.MainFrameUrl, view.MainFrameTitle));
             // The page calls window.PhotosClient.close().
-            var client = view.WindowScriptObject.ValueForKey(new NSString("PhotosClient"));
             client.GetType().GetMethods().Single(m => m.GetCustomAttribute<ExportAttribute>()?.Selector == "close").Invoke(client, null);
 
             Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
