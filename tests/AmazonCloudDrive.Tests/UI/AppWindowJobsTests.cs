@@ -160,6 +160,21 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.False(service.IsOpen);
         }
+
+        [Fact]
+        public async Task ACampaignPageThatDoesNotLoadEndsTheCampaignAfterTheTimeout()
+        {
+            using var app = new DataContainer(_server, "{\"CampaignWindowTimeoutInSeconds\":1}");
+            Assert.True(await app.Resolve<IServiceDetector>().CheckAvailability());
+            var service = app.Resolve<ICampaignWindowService>();
+
+            var done = service.ShowAsync("https://campaign.example/missing.html");
+
+            Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
+            // Ended on the page's thread, which goes on to tear the window down once let go.
+            await Task.Yield();
+            WaitUntil(() => !service.IsOpen);
+        }
     }
 
     [CollectionDefinition(AppWindowJobsTests.Name, DisableParallelization = true)]
