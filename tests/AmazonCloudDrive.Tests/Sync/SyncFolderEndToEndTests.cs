@@ -118,7 +118,9 @@ namespace AmazonCloudDrive.Tests.Sync
             await Until(() => Task.FromResult(db.GetFileByLocalPath(downloaded) is { Status: SyncStatus.Synced } r ? r : null), deadline);
 
             // A photo put in the folder while the app runs goes up too (a third photo, one more byte).
-            File.WriteAllBytes(Path.Combine(folder, "later.jpg"), CloudPhoto.Append((byte)0).ToArray());
+            // Moved in whole, as a finished file comes (one written in place can be seen empty at its creation).
+            File.WriteAllBytes(Path.Combine(home, "later.jpg"), CloudPhoto.Append((byte)0).ToArray());
+            File.Move(Path.Combine(home, "later.jpg"), Path.Combine(folder, "later.jpg"));
             await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "later.jpg" && n.Status == "AVAILABLE"), deadline);
 
             // The first-run window waits for the customer; once it is closed the start runs to its end.
