@@ -16,6 +16,7 @@ namespace CoreServices
         readonly TimeSpan _latency;
         Timer _flush;
         ulong _lastId;
+        bool _invalid;
         public FSEventStream(string[] pathsToWatch, TimeSpan latency, FSEventStreamCreateFlags flags) { PathsBeingWatched = pathsToWatch; _latency = latency; Flags = flags; }
         public string[] PathsBeingWatched { get; }
         public FSEventStreamCreateFlags Flags { get; }
@@ -43,6 +44,7 @@ namespace CoreServices
         {
             lock (_pending)
             {
+                if (_invalid) return;
                 _pending.Add(new FSEvent(++_lastId, path, flag | (kind ?? Kind(path, false))));
                 _flush ??= new Timer(_ => Flush(), null, _latency, Timeout.InfiniteTimeSpan);
             }
@@ -56,8 +58,9 @@ namespace CoreServices
             lock (_pending) { events = _pending.ToArray(); _pending.Clear(); _flush?.Dispose(); _flush = null; }
             if (events.Length > 0) Events?.Invoke(this, new FSEventStreamEventsArgs(events));
         }
-        public void Stop() { foreach (var w in _watchers) w.EnableRaisingEvents = false; }
-        public void Invalidate() { Stop(); foreach (var w in _watchers) w.Dispose(); _watchers.Clear(); }
+        /// <summary>No batch is raised once stopped: what gathered is dropped.</summary>
+        public void Stop() { foreach (var w in _watchers) w.EnableRaisingEvents = false; lock (_pending) { _pending.Clear(); _flush?.Dispose(); _flush = null; } }
+        public void Invalidate() { lock (_pending) _invalid = true; Stop(); foreach (var w in _watchers) w.Dispose(); _watchers.Clear(); }
         public void Dispose() => Invalidate();
     }
 }
