@@ -1,67 +1,25 @@
-using System;
-using System.Threading;
-using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
 using Amazon.CloudDrive.Services.FileSystem;
-using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
   /// The shared match of the file and folder rules of this name: TargetType and node kind pick the side.
   /// </summary>
-  public abstract class RenameCloudNodeRuleBase : LocalRule
+  public abstract class RenameCloudNodeRuleBase : SyncedLocalNodeRuleBase
   {
-    private readonly IFileSystem _fileSystem;
-    private readonly IFilesSyncDatabase _filesSyncDatabase;
-
-    private readonly TargetType _targetType;
-    private readonly string _kind;
-
-    protected RenameCloudNodeRuleBase(LateBound<Operation> op, IFileSystem fileSystem, IFilesSyncDatabase filesSyncDatabase, TargetType targetType, string kind) : base(op)
+    protected RenameCloudNodeRuleBase(LateBound<Operation> op, IFileSystem fileSystem, IFilesSyncDatabase filesSyncDatabase, TargetType targetType, string kind) : base(op, fileSystem, filesSyncDatabase, targetType, kind)
     {
-      this._targetType = targetType;
-      this._kind = kind;
-      if (op == null) throw new ArgumentNullException(nameof(op));
-      if (fileSystem == null) throw new ArgumentNullException(nameof(fileSystem));
-      if (filesSyncDatabase == null) throw new ArgumentNullException(nameof(filesSyncDatabase));
-      this._fileSystem = fileSystem;
-      this._filesSyncDatabase = filesSyncDatabase;
     }
 
-    public override Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
+    protected override bool Changed(string parentNodeId, Node lastSyncNode, FilesSyncRecord fileSyncRecord)
     {
-      if (fileSyncRecord?.LocalPath == null || fileSyncRecord.TargetType != this._targetType)
-      {
-        return Task.FromResult(false);
-      }
-
-      // Only an item synced before can have moved away from where it was synced. A node trashed
-      // in the cloud meanwhile still matches: the conflict rules then pick the cloud side.
-      if (cloudNode == null || lastSyncNode == null || cloudNode.Kind != this._kind)
-      {
-        return Task.FromResult(false);
-      }
-
-      if (!this._fileSystem.Exists(fileSyncRecord.LocalPath))
-      {
-        return Task.FromResult(false);
-      }
-
-      // The cloud folder of the local parent; an unsynced parent has none yet, and the item waits
-      // for it.
-      var parentNodeId = this._filesSyncDatabase.GetNodeIdByLocalPath(fileSyncRecord.LocalParentPath);
-      if (parentNodeId == null)
-      {
-        return Task.FromResult(false);
-      }
-
       var sameParent = lastSyncNode.Parents?.Contains(parentNodeId) == true;
 
-      return Task.FromResult(sameParent && fileSyncRecord.LocalName.GetCloudName() != lastSyncNode.Name);
+      return sameParent && fileSyncRecord.LocalName.GetCloudName() != lastSyncNode.Name;
     }
   }
 }
