@@ -1,12 +1,7 @@
-using System;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Services.FilesSync.Operations;
-using JetBrains.Annotations;
 
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
@@ -14,34 +9,10 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
   /// Matches a synced folder renamed in the same folder in the cloud since the last sync, whose local copy is
   /// still at its old path and whose new local path is free: the local copy follows.
   /// </summary>
-  public class RenameLocalFolderRule : CloudRule
+  public class RenameLocalFolderRule : LocalCopyFollowsCloudRuleBase
   {
-    private readonly ISyncPathMapper _pathMapper;
-    private readonly IFileSystem _fileSystem;
-
-    public RenameLocalFolderRule(LateBound<RenameLocalFolderOperation> op, ISyncPathMapper pathMapper, IFileSystem fileSystem) : base(op)
+    public RenameLocalFolderRule(LateBound<RenameLocalFolderOperation> op, ISyncPathMapper pathMapper, IFileSystem fileSystem) : base(op, pathMapper, fileSystem, NodeKind.Folder, true)
     {
-      if (op == null) throw new ArgumentNullException(nameof(op));
-      _pathMapper = pathMapper ?? throw new ArgumentNullException(nameof(pathMapper));
-      _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
-    }
-
-    public override async Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
-    {
-      if (cloudNode?.Kind != NodeKind.Folder || cloudNode.Status != NodeStatus.Available || lastSyncNode == null || fileSyncRecord?.LocalPath == null)
-      {
-        return false;
-      }
-
-      var sameParents = (cloudNode.Parents ?? Enumerable.Empty<string>()).OrderBy(p => p).SequenceEqual((lastSyncNode.Parents ?? Enumerable.Empty<string>()).OrderBy(p => p));
-      var renamed = sameParents && cloudNode.Name != lastSyncNode.Name;
-      if (!renamed || !_fileSystem.Exists(fileSyncRecord.LocalPath))
-      {
-        return false;
-      }
-
-      var localPath = await _pathMapper.GetLocalPath(cloudNode).ConfigureAwait(false);
-      return localPath != fileSyncRecord.LocalPath && !_fileSystem.Exists(localPath);
     }
   }
 }
