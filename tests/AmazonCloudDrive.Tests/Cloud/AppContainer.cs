@@ -40,6 +40,8 @@ namespace AmazonCloudDrive.Tests.Cloud
                 if (_signedIn == null)
                 {
                     var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
+                    // Made first: a home that does not exist is no home to .NET (its special folders answer "").
+                    Directory.CreateDirectory(home);
                     Environment.SetEnvironmentVariable("HOME", home);
                     AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };
                     // App keeps what it resolved from the last container (other tests give it theirs).

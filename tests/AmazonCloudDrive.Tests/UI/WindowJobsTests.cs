@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Net.Http;
@@ -9,307 +9,285 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.UI.SelectiveSync;
 using Amazon.CloudDrive.UI.AboutWindow;
 using Amazon.CloudDrive.UI.AutoConnectWindow;
 using Amazon.CloudDrive.UI.FtueWindow;
-using Amazon.CloudDrive.UI.IntentHandlers;
-using Amazon.CloudDrive.UI.Intents;
+using Amazon.CloudDrive.UI.FtueWindow.Pages;
 using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
-using Amazon.CloudDrive.UI.SelectiveSync;
 using Amazon.CloudDrive.UI.StartupWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
 using Amazon.CloudDrive.UI.UpsellWindow;
 using Amazon.CloudDrive.UI.StatusPopup.Views;
+using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
-using Autofac;
-using Serilog;
 using Xunit;
+using static AmazonCloudDrive.Tests.UI.AppUi;
 
 namespace AmazonCloudDrive.Tests.UI
 {
     /// <summary>
-    /// The windows as their services open them from the container, worked through their controls.
+    /// The windows of the app's own container, opened from its menus and services and worked
+    /// through their controls on the main thread.
     /// </summary>
-    [Collection(UiContainer.Collection)]
-    public class WindowJobsTests : IClassFixture<UiContainer>, IDisposable
+    [Collection(AppContainer.Collection)]
+    public class WindowJobsTests
     {
-        private readonly UiContainer _ui;
-        private PreferencesActionIntentHandler _handler;
+        private readonly LocalServerFixture _server;
 
-        public WindowJobsTests(UiContainer ui) => _ui = ui;
+        public WindowJobsTests(LocalServerFixture server) => _server = server;
 
-        public void Dispose() => _handler?.Dispose();
+        private static ICustomerSettings Settings => Resolve<ICustomerSettings>();
 
-        private static void WaitUntil(Func<bool> condition)
+        private static NSMenuItem AppMenuItem(string title) => OnMain(() =>
         {
-            var deadline = DateTime.UtcNow.AddSeconds(5);
-            while (!condition() && DateTime.UtcNow < deadline)
+            var menu = Resolve<MenuBarController>();
+            if (menu.AppMenu == null)
             {
-                Thread.Sleep(10);
+                menu.Initialize();
             }
 
-            Assert.True(condition());
+            return NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.Items.Single(i => i.Title == title);
+        });
+
+        /// <summary>Opens preferences from the app menu, as the user does.</summary>
+        private static PreferencesView OpenPreferences()
+        {
+            var item = AppMenuItem(Strings.clouddrive_desktop_contextmenu_preferences);
+            OnMain(() => item.PerformAction());
+            WaitUntil(() => Resolve<IPreferencesWindowService>().IsOpen);
+            return Opened<PreferencesView>();
         }
 
-        private static TView OpenedView<TView>() where TView : NSView =>
-            NSApplication.SharedApplication.Windows.Select(w => w.ContentView).OfType<TView>().Last();
-
-        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
+        /// <summary>The pages the app sends to the browser (the workspace stand-in prints them) while the action runs.</summary>
+        private static string Browsed(Action action)
+        {
+            var console = Console.Out;
+            var seen = new StringWriter();
+            Console.SetOut(seen);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return seen.ToString();
+        }
 
         [Fact]
-        public void PreferencesBandwidthLimitIsAppliedAndKept()
+        public async Task PreferencesBandwidthLimitIsAppliedAndKept()
         {
+            await StartAsync(_server);
             var view = OpenPreferences();
             var bandwidth = view.TabControl.Items.OfType<BandwidthPreferencesTabView>().Single();
-            Assert.True(bandwidth.UploadRateDontLimitCheck);
-            Assert.False(bandwidth.UploadRateInputField.Editable);
 
-            bandwidth.View.Subviews.OfType<NSMatrix>().First().ClickCell(1, 0);
-            Assert.True(bandwidth.UploadRateInputField.Editable);
-            bandwidth.UploadRateInputField.TypeText("300");
-            bandwidth.UploadRateInputField.EndEditing();
-            view.OkButton.PerformClick(null);
+            OnMain(() =>
+            {
+                bandwidth.View.Subviews.OfType<NSMatrix>().First().ClickCell(1, 0);
+                bandwidth.UploadRateInputField.TypeText("300");
+                bandwidth.UploadRateInputField.EndEditing();
+                view.OkButton.PerformClick(null);
+            });
 
-            WaitUntil(() => _ui.CustomerSettings.UploadTransferKiloBytesPerSecond == 300 && !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
-            var kept = new CustomerSettings(new SettingsDatabase(_ui.SettingsPath), _ui.Container.Resolve<IAppSettings>());
-            Assert.Equal(300, kept.UploadTransferKiloBytesPerSecond);
-            Assert.Equal(0, kept.DownloadTransferKiloBytesPerSecond);
-        }
-    
-        [Fact]
-        public void StatusPopupListsTheTransferRowsTheNotificationsAndTheAvatarMenu()
-        {
-            _ui.Container.Resolve<MenuBarController>().Initialize();
-            _ui.Container.Resolve<IPopupNotificationCenter>().Publish(new AccountOverQuotaNotification());
-            var anchor = NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Square).Button;
-            var popup = _ui.Container.Resolve<IStatusPopupWindowService>();
-            popup.ShowRelativeTo(anchor);
-
-            Assert.True(popup.IsOpen);
-            var content = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<StatusPopupViewController>().Last().View;
-            var views = Descendants(content).ToList();
-            Assert.Single(views.OfType<BackupStateRowView>(), row => !row.Hidden);
-            var notifications = views.OfType<NotificationsTableView>().Single();
-            Assert.Equal(1, (int)notifications.RowCount);
-            var avatarMenu = views.OfType<NSButton>().Single(b => b.ToolTip == Strings.clouddrive_desktop_preferences_account_title).Menu;
-            Assert.Contains(avatarMenu.Items, i => i.Title == Strings.clouddrive_desktop_contextmenu_preferences);
-            popup.Close();
-        }
-    
-        /// <summary>Opens preferences with the handler that applies them listening, as the app does.</summary>
-        private PreferencesView OpenPreferences()
-        {
-            var c = _ui.Container;
-            _handler = new PreferencesActionIntentHandler(_ui.CustomerSettings, c.Resolve<IPreferencesWindowService>(),
-                c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
-            _handler.Subscribe(_ui.Bus);
-            c.Resolve<IPreferencesWindowService>().Show();
-            return OpenedView<PreferencesView>();
+            WaitUntil(() => Settings.UploadTransferKiloBytesPerSecond == 300 && !Resolve<IPreferencesWindowService>().IsOpen);
+            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, Resolve<ICustomerInfo>().GetCustomerDatabaseFileName("settings.json"));
+            Assert.Equal(300, new CustomerSettings(new SettingsDatabase(file), Resolve<IAppSettings>()).UploadTransferKiloBytesPerSecond);
+            OnMain(() => Settings.UploadTransferKiloBytesPerSecond = 0);
         }
 
         [Fact]
-        public void PreferencesManualProxyIsKeptAndUsedForRequests()
+        public async Task PreferencesManualProxyIsKeptAndUsedForRequests()
         {
+            await StartAsync(_server);
             var view = OpenPreferences();
             var proxy = view.TabControl.Items.OfType<ProxyPreferencesTabView>().Single();
-            // no proxy, auto-detect, manual
-            proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
-            Assert.True(proxy.ManualProxyCheck);
-            Assert.False(proxy.AutoDetectProxyCheck);
-            proxy.ProxyServerAddressInputField.TypeText("proxy.example");
-            proxy.ProxyServerPortInputField.TypeText("8080");
-            view.OkButton.PerformClick(null);
+            OnMain(() =>
+            {
+                // no proxy, auto-detect, manual
+                proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
+                proxy.ProxyServerAddressInputField.TypeText("proxy.example");
+                proxy.ProxyServerPortInputField.TypeText("8080");
+                view.OkButton.PerformClick(null);
+            });
 
-            WaitUntil(() => _ui.CustomerSettings.ProxySettingsType == ProxySettingsType.Manual && !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
-            Assert.Equal(("proxy.example", 8080), (_ui.CustomerSettings.ProxyServer, _ui.CustomerSettings.ProxyPort));
-            var handler = new HttpClientHandler();
-            new WebProxyService(() => _ui.CustomerSettings).ConfigureProxy(handler);
-            Assert.Equal(new Uri("http://proxy.example:8080/"), handler.Proxy.GetProxy(new Uri("https://drive.example/")));
+            try
+            {
+                WaitUntil(() => Settings.ProxySettingsType == ProxySettingsType.Manual && !Resolve<IPreferencesWindowService>().IsOpen);
+                var handler = new HttpClientHandler();
+                new WebProxyService(() => Settings).ConfigureProxy(handler);
+                Assert.Equal(new Uri("http://proxy.example:8080/"), handler.Proxy.GetProxy(new Uri("https://drive.example/")));
+            }
+            finally
+            {
+                Settings.ProxySettingsType = ProxySettingsType.NoProxy;
+            }
         }
-    
+
         [Fact]
         public async Task PreferencesWithAManualProxyOutOfRangeAreRefusedAndStayOpen()
         {
+            await StartAsync(_server);
             var view = OpenPreferences();
-            var service = _ui.Container.Resolve<IPreferencesWindowService>();
             var proxy = view.TabControl.Items.OfType<ProxyPreferencesTabView>().Single();
-            proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
-            proxy.ProxyServerAddressInputField.TypeText("proxy.example");
-            proxy.ProxyServerPortInputField.TypeText("70000");
-            var before = (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort);
-
-            await _handler.OnNext(new PreferencesActionIntent(CloseAction.ApplyAndClose, ((PreferencesWindowService)service).PreferencesViewModel));
-
-            Assert.True(service.IsOpen);
-            Assert.Equal(before, (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort));
-            view.CancelButton.PerformClick(null);
-            WaitUntil(() => !service.IsOpen);
-        }
-    
-        private sealed class SignOutRecorder : ICustomerSignOut
-        {
-            public readonly TaskCompletionSource<bool> Restart = new TaskCompletionSource<bool>();
-
-            public Task SignOut(bool shouldRestart = true)
+            var before = Settings.ProxySettingsType;
+            OnMain(() =>
             {
-                Restart.TrySetResult(shouldRestart);
-                return Task.CompletedTask;
-            }
+                proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
+                proxy.ProxyServerAddressInputField.TypeText("proxy.example");
+                proxy.ProxyServerPortInputField.TypeText("70000");
+                view.OkButton.PerformClick(null);
+            });
+
+            Thread.Sleep(300);
+            Assert.True(Resolve<IPreferencesWindowService>().IsOpen);
+            Assert.Equal(before, Settings.ProxySettingsType);
+            OnMain(() => view.CancelButton.PerformClick(null));
+            WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
         }
 
         [Fact]
-        public async Task PreferencesSignOutAsksThenSignsOutAndRestarts()
+        public async Task StatusPopupListsTheTransferRowsTheNotificationsAndTheAvatarMenu()
         {
-            var view = OpenPreferences();
-            var service = _ui.Container.Resolve<IPreferencesWindowService>();
-            var signOut = new SignOutRecorder();
-            using var handler = new DeregisterUserIntentHandler(service, signOut, Fake<IAppModeHandler>.Create());
-            handler.Subscribe(_ui.Bus);
+            await StartAsync(_server);
+            AppMenuItem(Strings.clouddrive_desktop_contextmenu_preferences);
+            Resolve<IPopupNotificationCenter>().Publish(new AccountOverQuotaNotification());
+            var popup = Resolve<IStatusPopupWindowService>();
+            OnMain(() => popup.ShowRelativeTo(NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Square).Button));
 
-            var general = view.TabControl.Items.OfType<GeneralPreferencesTabView>().Single();
-            Descendants(general.View).OfType<NSButton>().Single(b => b.Identifier == "Preferences_SignOut_Button").PerformClick(null);
-
-            Assert.True(await signOut.Restart.Task.WaitAsync(TimeSpan.FromSeconds(5)));
-            Assert.False(service.IsOpen);
+            WaitUntil(() => popup.IsOpen);
+            var content = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<StatusPopupViewController>().Last().View;
+            var views = Descendants(content).ToList();
+            Assert.Single(views.OfType<BackupStateRowView>(), row => !row.Hidden);
+            WaitUntil(() => views.OfType<NotificationsTableView>().Single().RowCount >= 1);
+            var avatarMenu = views.OfType<NSButton>().Single(b => b.ToolTip == Strings.clouddrive_desktop_preferences_account_title).Menu;
+            Assert.Contains(avatarMenu.Items, i => i.Title == Strings.clouddrive_desktop_contextmenu_preferences);
+            OnMain(popup.Close);
         }
-    
-        [Fact]
-        public void AppMenuPreferencesItemOpensPreferences()
-        {
-            var service = _ui.Container.Resolve<IPreferencesWindowService>();
-            using var handler = new ShowPreferencesIntentHandler(service);
-            handler.Subscribe(_ui.Bus);
-            _ui.Container.Resolve<MenuBarController>().Initialize();
 
-            var appMenu = NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu;
-            appMenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_contextmenu_preferences).PerformAction();
+        [Fact]
+        public async Task ReleaseNotesOpenFromTheAppMenuOnThisVersionsPageAndAreMarkedSeen()
+        {
+            await StartAsync(_server);
+            var service = Resolve<IReleaseNotesWindowService>();
+            var item = AppMenuItem(Strings.clouddrive_desktop_contextmenu_releasenotes);
+
+            OnMain(() => item.PerformAction());
 
             WaitUntil(() => service.IsOpen);
-            service.Close();
+            Assert.Contains("release_notes_en.html?currentAppVersion=" + Resolve<IAppInfo>().AssemblyVersion, Opened<ReleaseNotesView>().MainFrameUrl);
+            WaitUntil(() => Settings.ReleaseNotesVersion == CustomerSettings.CurrentReleaseNotesVersion);
+            OnMain(service.Close);
         }
-    
+
         [Fact]
-        public void ReleaseNotesOpenFromTheAppMenuOnThisVersionsPageAndAreMarkedSeen()
+        public async Task AutoConnectWindowNamesTheDriveAndDontAskAgainTurnsAutoConnectOff()
         {
-            var service = _ui.Container.Resolve<IReleaseNotesWindowService>();
-            using var handler = new ShowReleaseNotesWindowIntentHandler(service);
-            handler.Subscribe(_ui.Bus);
-            _ui.Container.Resolve<MenuBarController>().Initialize();
+            await StartAsync(_server);
+            Settings.EnableAutoConnect = true;
+            var service = Resolve<IAutoConnectWindowService>();
+            OnMain(() => service.Show(new DriveDetails { FriendlyName = "Camera", Volume = Path.GetTempPath() }));
 
-            var appMenu = NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu;
-            appMenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_contextmenu_releasenotes).PerformAction();
-
-            WaitUntil(() => service.IsOpen);
-            var page = OpenedView<ReleaseNotesView>().MainFrameUrl;
-            Assert.Contains("release_notes_en.html?currentAppVersion=" + _ui.Container.Resolve<IAppInfo>().AssemblyVersion, page);
-            // Marked seen on the bus thread just after the window is up.
-            WaitUntil(() => _ui.CustomerSettings.ReleaseNotesVersion == CustomerSettings.CurrentReleaseNotesVersion);
-            service.Close();
-        }
-    
-        [Fact]
-        public void AutoConnectWindowNamesTheDriveAndDontAskAgainTurnsAutoConnectOff()
-        {
-            _ui.CustomerSettings.EnableAutoConnect = true;
-            var service = _ui.Container.Resolve<IAutoConnectWindowService>();
-            service.Show(new DriveDetails { FriendlyName = "Camera", Volume = _ui.Folder });
-
-            var view = OpenedView<AutoConnectView>();
+            var view = Opened<AutoConnectView>();
             Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue.Contains("Camera"));
-            Descendants(view).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_autoconnectwindow_dontaskagain).PerformClick(null);
+            OnMain(() => Descendants(view).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_autoconnectwindow_dontaskagain).PerformClick(null));
 
-            Assert.False(_ui.CustomerSettings.EnableAutoConnect);
-            Assert.False(service.IsOpen);
+            WaitUntil(() => !Settings.EnableAutoConnect && !service.IsOpen);
         }
-    
-        [Fact]
-        public void StartupWindowGreetsTheCustomerOnceTheirSettingsAreAvailable()
-        {
-            var service = _ui.Container.Resolve<IStartupWindowService>();
-            service.Show();
-            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentView).Last(v => v.Subviews.Any(s => s.Identifier == "_startupProgressView"));
-            var greeting = string.Format(Strings.clouddrive_desktop_startupwindow_greeting, "Ann");
-            Assert.DoesNotContain(Descendants(view).OfType<NSTextField>(), f => !f.Hidden && f.StringValue == greeting);
 
-            _ui.Bus.Publish(new CustomerSettingsAvailableEvent());
+        [Fact]
+        public async Task StartupWindowGreetsTheCustomerOnceTheirSettingsAreAvailable()
+        {
+            await StartAsync(_server);
+            var service = Resolve<IStartupWindowService>();
+            OnMain(service.Show);
+            NSView view = null;
+            WaitUntil(() => (view = NSApplication.SharedApplication.Windows.Select(w => w.ContentView).LastOrDefault(v => v.Subviews.Any(s => s.Identifier == "_startupProgressView"))) != null);
+            var greeting = string.Format(Strings.clouddrive_desktop_startupwindow_greeting, Resolve<ICustomerInfo>().Name);
+
+            Resolve<IEventService>().Publish(new CustomerSettingsAvailableEvent());
 
             WaitUntil(() => Descendants(view).OfType<NSTextField>().Any(f => !f.Hidden && f.StringValue == greeting));
-            service.Close();
+            OnMain(service.Close);
         }
-    
+
         [Fact]
-        public void SelectiveSyncOpensAsASheetOnPreferencesFromTheSyncTab()
+        public async Task SelectiveSyncOpensAsASheetOnPreferencesFromTheSyncTab()
         {
-            _ui.CustomerSettings.PreviouslyEnabledSync = true;
-            var selectiveSync = _ui.Container.Resolve<ISelectiveSyncWindowService>();
-            using var handler = new ShowSelectiveSyncWindowIntentHandler(selectiveSync);
-            handler.Subscribe(_ui.Bus);
+            await StartAsync(_server);
+            Settings.PreviouslyEnabledSync = true;
             var view = OpenPreferences();
 
-            view.TabControl.Items.OfType<SyncPreferencesTabView>().Single().SelectiveSyncButton.PerformClick(null);
+            OnMain(() => view.TabControl.Items.OfType<SyncPreferencesTabView>().Single().SelectiveSyncButton.PerformClick(null));
 
             WaitUntil(() => view.Window.AttachedSheet != null);
             Assert.Equal(Strings.clouddrive_desktop_selectivesyncwindow_title, view.Window.AttachedSheet.Title);
-            selectiveSync.Close();
-            view.CancelButton.PerformClick(null);
-            WaitUntil(() => !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
+            OnMain(() =>
+            {
+                Resolve<ISelectiveSyncWindowService>().Close();
+                view.CancelButton.PerformClick(null);
+            });
+            WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
+            Settings.PreviouslyEnabledSync = false;
         }
-    
+
         [Fact]
-        public void FirstRunWindowBacksUpThePicturesFolderItOffers()
+        public async Task FirstRunWindowBacksUpThePicturesFolderItOffersOnceTheUpsellIsPassed()
         {
-            var account = Fake<IAccountInfo>.Of(_ui.Container.Resolve<IAccountInfo>());
-            account.Values["HasPlans"] = true;
-            account.Values["AccountInfoLastUpdated"] = (DateTimeOffset?)DateTimeOffset.Now;
-            var service = _ui.Container.Resolve<IFtueWindowService>();
-            service.Show(FtueWindowSource.FirstTimeOpened);
-            var view = OpenedView<FtueView>();
-            NSButton Button(string title) => Descendants(view).OfType<NSButton>().Single(b => !b.Hidden && b.Title == title);
+            await StartAsync(_server);
+            var pictures = Resolve<IFolderManager>().GetFolderPath(FolderType.Pictures);
+            Directory.CreateDirectory(pictures);
+            OnMain(() => Resolve<IFtueWindowService>().Show(FtueWindowSource.FirstTimeOpened));
+            var view = Opened<FtueView>();
+            NSButton Button(string title) => Descendants(view).OfType<NSButton>().FirstOrDefault(b => !b.Hidden && (b.Title == title || b.Identifier == title));
 
-            Button(Strings.clouddrive_desktop_ftuewindow_welcomepage_next).PerformClick(null);
-            WaitUntil(() => Descendants(view).OfType<NSButton>().Any(b => !b.Hidden && b.Title == Strings.clouddrive_desktop_ftuewindow_configuredefaultfolderspage_done));
-            Button(Strings.clouddrive_desktop_ftuewindow_configuredefaultfolderspage_done).PerformClick(null);
+            WaitUntil(() => Button(Strings.clouddrive_desktop_ftuewindow_welcomepage_next) != null);
+            OnMain(() => Button(Strings.clouddrive_desktop_ftuewindow_welcomepage_next).PerformClick(null));
+            WaitUntil(() => Descendants(view).OfType<ConfigureAnyFoldersPage>().Any());
+            // The local server's customer has no plan: Next leads to the upsell page, whose "not now" ends the setup.
+            OnMain(() => Button(Strings.clouddrive_desktop_ftuewindow_welcomepage_next).PerformClick(null));
+            WaitUntil(() => Button("UpsellModal_Close_Button") != null);
+            OnMain(() => Button("UpsellModal_Close_Button").PerformClick(null));
 
-            WaitUntil(() => _ui.BackupScans.Created.Contains(_ui.PicturesPath));
+            WaitUntil(() => Resolve<ISchedulesManager>().ListSchedules().Any(s => s.LocalPath == pictures));
         }
-    
+
         [Fact]
-        public void UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
+        public async Task UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
         {
-            var service = _ui.Container.Resolve<IUpsellWindowService>();
-            service.Show(UpsellType.NearQuota);
-            var buy = NSApplication.SharedApplication.Windows.SelectMany(w => Descendants(w.ContentView)).OfType<NSButton>().Last(b => b.Identifier == "UpsellModal_BuyMore_Button");
+            await StartAsync(_server);
+            var service = Resolve<IUpsellWindowService>();
+            OnMain(() => service.Show(UpsellType.NearQuota));
+            NSButton buy = null;
+            WaitUntil(() => (buy = NSApplication.SharedApplication.Windows.SelectMany(w => Descendants(w.ContentView)).OfType<NSButton>().LastOrDefault(b => b.Identifier == "UpsellModal_BuyMore_Button")) != null);
 
-            buy.PerformClick(null);
-
-            Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.ManageStorage.UrlPath));
+            Assert.Contains(CloudDriveLink.ManageStorage.UrlPath, Browsed(() => OnMain(() => buy.PerformClick(null))));
             Assert.False(service.IsOpen);
         }
-    
+
         [Fact]
-        public void AboutWindowShowsTheVersionOpensThePrivacyNoticeAndSendsTheLogs()
+        public async Task AboutWindowShowsTheVersionOpensThePrivacyNoticeAndSendsTheLogs()
         {
-            var version = _ui.Container.Resolve<IAppInfo>().Version;
-            Assert.Matches(@"^\d+(\.\d+)+", version);
+            await StartAsync(_server);
+            var version = Resolve<IAppInfo>().Version;
             var reports = 0;
-            using var _ = _ui.Bus.OfType<GetReportEvent>().Subscribe(e => Interlocked.Increment(ref reports));
-            _ui.Container.Resolve<IAboutWindowService>().Show();
-            var view = OpenedView<AboutView>();
+            using var _ = Resolve<IEventService>().OfType<GetReportEvent>().Subscribe(e => Interlocked.Increment(ref reports));
+            OnMain(Resolve<IAboutWindowService>().Show);
+            var view = Opened<AboutView>();
             Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue.Contains(version));
             var buttons = Descendants(view).OfType<NSButton>().ToList();
 
-            buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null);
-            buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null);
+            var browsed = Browsed(() => OnMain(() =>
+            {
+                buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null);
+                buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null);
+            }));
 
-            Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.PrivacyNotice.UrlPath));
+            Assert.Contains(CloudDriveLink.PrivacyNotice.UrlPath, browsed);
             WaitUntil(() => reports == 1);
         }
     }

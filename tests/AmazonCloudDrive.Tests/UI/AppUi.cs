@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services.Events;
+using AmazonCloudDrive.Tests.Cloud;
+using AppKit;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.UI
+{
+    /// <summary>
+    /// The app's own container (AppContainer, signed in against the local server) with its event
+    /// handlers started as the start does, and the macOS stand-in's main thread running its loop
+    /// (NSApplication.Run), on which the tests work the windows' controls as a user does.
+    /// </summary>
+    public static class AppUi
+    {
+        private static readonly Lazy<bool> MainLoop = new Lazy<bool>(() =>
+        {
+            using var started = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                NSApplication.Init();
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(started.Set);
+                NSApplication.SharedApplication.Run();
+            }) { IsBackground = true, Name = "main" };
+            thread.Start();
+            return started.Wait(TimeSpan.FromSeconds(10));
+        });
+
+        private static Task<bool> _handlers;
+
+        public static async Task StartAsync(LocalServerFixture server)
+        {
+            await AppContainer.SignInAsync(server);
+            Assert.True(MainLoop.Value);
+            lock (MainLoop)
+            {
+                _handlers ??= Resolve<IWorkersStateMachine>().AddAndStart<EventHandlerWorker>();
+            }
+
+            Assert.True(await _handlers);
+        }
+
+        public static T Resolve<T>() => AppContainer.Resolve<T>();
+
+        /// <summary>Runs the action on the main thread, as the user's click runs there, and waits for it.</summary>
+        public static void OnMain(Action action) => OnMain(() => { action(); return true; });
+
+        public static T OnMain<T>(Func<T> func)
+        {
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+            {
+                try { done.SetResult(func()); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(10)).GetAwaiter().GetResult();
+        }
+
+        public static void WaitUntil(Func<bool> condition, int seconds = 10)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(10);
+            }
+
+            Assert.True(condition());
+        }
+
+        public static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
+
+        /// <summary>The content view of the last window open that shows one of the type, once one is.</summary>
+        public static TView Opened<TView>() where TView : NSView
+        {
+            TView Last() => NSApplication.SharedApplication.Windows.Select(w => w.ContentView).OfType<TView>().LastOrDefault();
+            WaitUntil(() => Last() != null);
+            return Last();
+        }
+    }
+}
