@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services.Events;
 using AmazonCloudDrive.Tests.Cloud;
@@ -20,6 +22,15 @@ namespace AmazonCloudDrive.Tests.UI
     {
         private static readonly Lazy<bool> MainLoop = new Lazy<bool>(() =>
         {
+            // What NSApplication.Init does for the app when it is the entry assembly: libSystem is this machine's libc.
+            try
+            {
+                NativeLibrary.SetDllImportResolver(typeof(App).Assembly, (name, _, _) => name.EndsWith("libSystem.dylib") ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+
             using var started = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
