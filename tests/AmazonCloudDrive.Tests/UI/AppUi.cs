@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.Events;
 using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
@@ -42,18 +43,28 @@ namespace AmazonCloudDrive.Tests.UI
             return started.Wait(TimeSpan.FromSeconds(10));
         });
 
-        private static Task<bool> _handlers;
+        private static readonly Dictionary<Type, Task<bool>> Workers = new Dictionary<Type, Task<bool>>();
 
         public static async Task StartAsync(LocalServerFixture server)
         {
             await AppContainer.SignInAsync(server);
             Assert.True(MainLoop.Value);
-            lock (MainLoop)
+            await StartWorkerAsync<EventHandlerWorker>();
+        }
+
+        /// <summary>Starts one of the app's workers once, as the start does.</summary>
+        public static async Task StartWorkerAsync<TWorker>() where TWorker : class, IWorker
+        {
+            Task<bool> started;
+            lock (Workers)
             {
-                _handlers ??= Resolve<IWorkersStateMachine>().AddAndStart<EventHandlerWorker>();
+                if (!Workers.TryGetValue(typeof(TWorker), out started))
+                {
+                    Workers[typeof(TWorker)] = started = Resolve<IWorkersStateMachine>().AddAndStart<TWorker>();
+                }
             }
 
-            Assert.True(await _handlers);
+            Assert.True(await started);
         }
 
         public static T Resolve<T>() => AppContainer.Resolve<T>();

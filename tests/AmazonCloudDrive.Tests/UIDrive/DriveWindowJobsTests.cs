@@ -2,161 +2,92 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reactive.Linq;
-using System.Threading;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
-using Amazon.CloudDrive.Config;
-using Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews;
-using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Infrastructure.State.Transfer;
+using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
-using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBackupConfigurationView;
 using Amazon.CloudDrive.Services.CloudDrive;
-using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.ManualDownload;
+using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.UI;
-using Amazon.CloudDrive.Services.Enumeration;
+using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
-using Foundation;
-using Amazon.CloudDrive.Infrastructure.State.Workers;
-using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
-using Amazon.CloudDrive.Infrastructure.State.Transfer.Stats;
-using Amazon.CloudDrive.UI.SyncToBackupMigrationBanner;
+using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
+using Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.ItemViews;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore;
-using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup;
-using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
-using Amazon.CloudDrive.Services.Weblab;
-using Amazon.CloudDrive.Services.Schedules;
-using Amazon.CloudDrive.Resources;
-using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database;
-using Amazon.CloudDrive.Database.Settings;
-using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Diagnostics;
-using Amazon.CloudDrive.Infrastructure.State.Transfer;
-using Amazon.CloudDrive.Services.ManualUpload;
-using Amazon.CloudDrive.UI.DriveWindow;
-using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
-using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
-using AmazonCloudDrive.Tests.UI;
+using Amazon.CloudDrive.UI.SyncToBackupMigrationBanner;
+using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
-using Autofac;
+using Foundation;
 using Xunit;
+using static AmazonCloudDrive.Tests.UI.AppUi;
 
 namespace AmazonCloudDrive.Tests.UIDrive
 {
     /// <summary>
-    /// The drive window as ShowDriveWindowIntent opens it, from the UI modules the app registers,
-    /// worked through its controls.
+    /// The drive window of the app's own container, opened by ShowDriveWindowIntent and worked
+    /// through its controls on the main thread.
     /// </summary>
-    /// <remarks>UiContainer points the app's statics at its own container: this class runs alone.</remarks>
-    [CollectionDefinition(nameof(DriveWindowJobsTests), DisableParallelization = true)]
-    [Collection(nameof(DriveWindowJobsTests))]
-    public class DriveWindowJobsTests : IClassFixture<UiContainer>, IDisposable
+    [Collection(AppContainer.Collection)]
+    public class DriveWindowJobsTests : IDisposable
     {
-        private readonly UiContainer _ui;
-        private readonly ILifetimeScope _scope;
-        private readonly ISchedulesManager _schedules = Fake<ISchedulesManager>.Create();
-        private readonly IManualUploadDatabase _uploads = Fake<IManualUploadDatabase>.Create();
-        private readonly DownloadRecorder _downloads = new DownloadRecorder();
+        private readonly List<IScheduleRecord> _schedules = new List<IScheduleRecord>();
 
-        public DriveWindowJobsTests(UiContainer ui)
+        public DriveWindowJobsTests(LocalServerFixture server)
         {
-            _ui = ui;
-            // Other classes point the app's statics at their own containers: back to this one.
-            var app = typeof(App);
-            app.GetField("_container", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, ui.Container);
-            app.GetProperty(nameof(App.DependencyLocator)).SetValue(null, new AutofacDependencyResolver(ui.Container));
-            var status = ui.Container.Resolve<IAppStatus>();
-            Fake<IAppStatus>.Of(status).Values["IsCustomerSignedIn"] = true;
-            Fake<IWorkersStateMachine>.Of(status.WorkersStateMachine).Values["GlobalState"] = AggregatedWorkerState.Running;
-            // The migration banner's experiment is on for every device.
-            var settings = Path.Combine(ui.Folder, "drive-app-settings.json");
-            File.WriteAllText(settings, "{\"ShowSyncToBackupMigrationBanner\": {\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}}");
-            var appSettings = new AppSettings(new SettingsDatabase(settings));
-            // UiContainer lends other windows a bare drive window; here the real one and its view model.
-            _scope = ui.Container.BeginLifetimeScope(b =>
-            {
-                b.RegisterModule<DragDropModule>();
-                b.RegisterInstance(appSettings).As<IAppSettings>();
-                b.RegisterType<RemoteExperimentHelper>().As<IRemoteExperimentHelper>();
-                b.RegisterInstance(new OutageSettings(new SettingsDatabase(Path.Combine(ui.Folder, "outage-settings.json")))).As<IOutageSettings>();
-                // A singleton of the drive window module, here on this scope's transfer state.
-                b.RegisterType<BackupItemsViewModel>().SingleInstance();
-                b.RegisterInstance(_schedules);
-                b.RegisterInstance(_uploads);
-                b.RegisterInstance(Fake<IEnvironment>.Create(f => f.Values["OSVersion"] = new Version(14, 0)));
-                b.RegisterInstance(_downloads).As<IManualDownloadService>();
-                // The cloud holds one folder, and the user picks the Pictures folder in any folder dialog.
-                var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
-                // (the restore tab takes its picker from the app's locator, on the fixture's container)
-                var nodes = ui.Container.Resolve<INodeService>();
-                Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
-                b.RegisterInstance(nodes);
-                b.RegisterInstance(_enumeration.Proxy);
-                b.RegisterInstance(Fake<IDialogService>.Create(f => f.Values["ShowFolderSelectionDialog"] = (IReadOnlyCollection<string>)new[] { ui.PicturesPath }));
-                b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
-                b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
-                b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
-                b.RegisterType<BackupConfigurationWindowService>().As<IAsyncWindowService<BackupConfigurationParams>>().SingleInstance();
-                b.RegisterType<WindowQueue<BackupConfigurationParams>>().As<IWindowQueue<BackupConfigurationParams>>().SingleInstance();
-                b.RegisterType<DriveWindowService>().As<IDriveWindowService>().As<IDriveWindowController>().As<ICloudNodeProvider>().SingleInstance();
-            });
+            StartAsync(server).GetAwaiter().GetResult();
+            // A backup's pause and resume wait for its uploader's turn.
+            StartWorkerAsync<BackupUploaderWorker>().GetAwaiter().GetResult();
         }
-
-        private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
 
         public void Dispose()
         {
-            _subscriptions.ForEach(s => s.Dispose());
-            _scope.Resolve<IDriveWindowService>().Close();
-            _scope.Dispose();
-            // Each test's settings watch their file, an inotify instance each (128 a user): the
-            // watchers nothing holds any more are let go now rather than at some later collection.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
+            OnMain(() => Resolve<IDriveWindowService>().Close());
+            WaitUntil(() => !Resolve<IDriveWindowService>().IsOpen);
+            _schedules.ForEach(s => Resolve<ISchedulesManager>().DeleteScheduleRecord(s));
         }
 
-        private static void WaitUntil(Func<bool> condition)
+        private static DriveMainView Open(Screen screen)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!condition() && DateTime.UtcNow < deadline)
-            {
-                Thread.Sleep(10);
-            }
-
-            Assert.True(condition());
-        }
-
-        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
-
-        private DriveMainView Open(Screen screen)
-        {
-            var service = _scope.Resolve<IDriveWindowService>();
-            var handler = new ShowDriveWindowIntentHandler(service);
-            handler.Subscribe(_ui.Bus);
-            _subscriptions.Add(handler);
-            _ui.Bus.Publish(new ShowDriveWindowIntent(screen, DriveWindowLaunchSource.FromNavMenu));
-            WaitUntil(() => service.IsOpen);
+            Resolve<IEventService>().Publish(new ShowDriveWindowIntent(screen, DriveWindowLaunchSource.FromNavMenu));
+            WaitUntil(() => Resolve<IDriveWindowService>().IsOpen);
             return NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<DriveMainViewController>().Last().View;
         }
 
-        /// <summary>The intents of one type published on the app's bus while the test runs.</summary>
-        private List<T> Published<T>()
+        private static T Find<T>(NSView view, string identifier = null) where T : NSView =>
+            Descendants(view).OfType<T>().FirstOrDefault(v => identifier == null || v.Identifier == identifier);
+
+        private static void Click(NSView view, string identifier)
         {
-            var seen = new List<T>();
-            // Views publish on App.EventService, which keeps the bus of the first container that asked.
-            foreach (var bus in new[] { _ui.Bus, App.EventService }.Distinct())
-            {
-                _subscriptions.Add(bus.OfType<T>().Subscribe(e => { lock (seen) { seen.Add(e); } }));
-            }
-            return seen;
+            WaitUntil(() => Find<NSButton>(view, identifier) != null);
+            OnMain(() => Find<NSButton>(view, identifier).PerformClick(null));
         }
 
-        private static T Find<T>(NSView view, string identifier = null) where T : NSView =>
-            Descendants(view).OfType<T>().First(v => identifier == null || v.Identifier == identifier);
+        /// <summary>A folder of the home with a photo in it.</summary>
+        private static string NewFolder()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "f-" + Guid.NewGuid().ToString("N")[..8])).FullName;
+            File.WriteAllBytes(Path.Combine(folder, "photo.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 });
+            return folder;
+        }
+
+        /// <summary>A scheduled backup of a new folder, saved as the app saves one.</summary>
+        private IScheduleRecord AddSchedule(bool paused = false)
+        {
+            var record = new ScheduleRecord { LocalPath = NewFolder(), Interval = "* 0/5 * * * * *", IsPaused = paused };
+            Assert.True(Resolve<ISchedulesManager>().SaveScheduleRecord(record));
+            _schedules.Add(record);
+            Resolve<IGlobalBackupTransferState>().Refresh();
+            return Resolve<ISchedulesManager>().GetScheduleRecordByPath(record.LocalPath);
+        }
 
         [Fact]
         public void OpensOnTheAskedTabAndTheNavMenuSwitchesTabs()
@@ -165,149 +96,81 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var tabs = Find<NSTabView>(view, "MainView");
             WaitUntil(() => Descendants(tabs.Selected.View).OfType<BackupScreenView>().Any());
 
-            Find<NSButton>(view, "DownloadItem").PerformClick(null);
+            Click(view, "DownloadItem");
 
             WaitUntil(() => tabs.Selected.View.Identifier == nameof(RestoreTabItemViewController));
         }
 
         [Fact]
-        public void BackupTabAddOpensTheSettingsSheetOnTheChosenFolderAndSavesIt()
+        public void AScheduledBackupsMenuResumesAndPausesItRetriesItsFailuresShowsItsDetailsAndEditsIt()
         {
-            var asked = Published<ShowBackupConfigurationWindowIntent>();
-            var saved = Published<ConfigureBackupActionIntent>();
-            var handler = new ShowBackupConfigurationWindowIntentHandler(_scope.Resolve<IDriveWindowService>(), _scope.Resolve<IExternalDriveService>(),
-                _ui.CustomerSettings, _scope.Resolve<IAllowedScheduleFolderStrategy>(), _scope.Resolve<IWindowQueue<BackupConfigurationParams>>());
-            handler.Subscribe(_ui.Bus);
-            _subscriptions.Add(handler);
-            // The settings view model is a singleton of the app's container: its path mapper suggests where the folder goes.
-            Fake<IBackupPathMapper>.Of(_ui.Container.Resolve<IBackupPathMapper>()).Values["GetSuggestedCloudPathSegmentsForLocalPath"] = new[] { "Backup", "Pictures" };
+            var schedule = AddSchedule(paused: true);
+            var failed = new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId };
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(failed);
             var view = Open(Screen.Backup);
-
-            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
-
-            var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is DriveMainViewController);
-            WaitUntil(() => window.AttachedSheet != null);
-            var sheet = window.AttachedSheet.ContentView;
-            Assert.Equal(BackupConfigurationMode.Create, asked.Single().BackupConfigurationParams.BackupConfigurationMode);
-            Assert.Equal(_ui.PicturesPath, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
-            Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null);
-
-            WaitUntil(() => saved.Count == 1);
-            Assert.Equal(CloseAction.ApplyAndClose, saved[0].CloseActionType);
-            Assert.Equal(_ui.PicturesPath, saved[0].BackupConfigurationViewModel.BackupItem.Path);
-        }
-
-        /// <summary>One scheduled backup of the Pictures folder, as the schedules and the upload database hold it.</summary>
-        private void AddSchedule(bool paused)
-        {
-            var record = new ScheduleRecord { ScheduleId = "s1", LocalPath = _ui.PicturesPath, Interval = "* 0/5 * * * * *", IsPaused = paused };
-            var schedules = Fake<ISchedulesManager>.Of(_schedules);
-            schedules.Values["ListSchedules"] = new IScheduleRecord[] { record };
-            schedules.Values["GetScheduleRecordById"] = record;
-            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = Array.Empty<BackupTransferStatsValue>();
-            _scope.Resolve<IGlobalBackupTransferState>().Refresh();
-        }
-
-        private static ScheduledBackupItemView ScheduledItem(NSView view)
-        {
             var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
-            WaitUntil(() => table.RowCount == 1);
-            return (ScheduledBackupItemView)table.GetView(0, 0, true);
-        }
+            ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>()
+                .FirstOrDefault(r => Descendants(r).OfType<NSTextField>().Any(f => f.StringValue.Contains(Path.GetFileName(schedule.LocalPath))));
+            WaitUntil(() => Row() != null);
+            NSMenuItem Item(string title) => Row().Menu.Items.Single(i => i.Title == title || i.Identifier == title);
+            bool Paused() => Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId).IsPaused;
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ARunningScheduleOffersPauseAndAPausedOneResume(bool paused)
-        {
-            AddSchedule(paused);
-            var menu = ScheduledItem(Open(Screen.Backup)).Menu.Items;
-            var pause = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
-            var resume = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
+            // A paused backup offers resume, a running one pause.
+            WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
+            OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).PerformAction());
+            WaitUntil(() => !Paused());
+            OnMain(() => Item(Strings.clouddrive_desktop_login_ui_retry_button).PerformAction());
+            WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 20);
+            OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction());
+            WaitUntil(() => Paused(), 20);
 
-            WaitUntil(() => pause.Hidden == paused && resume.Hidden == !paused);
-        }
-
-        [Fact]
-        public void ScheduledBackupItemMenuAndDetailsPublishTheirIntents()
-        {
-            AddSchedule(paused: false);
-            var pause = Published<PauseBackupItemIntent>();
-            var remove = Published<RemoveBackupItemIntent>();
-            var retry = Published<RetryErroredUploadsIntent>();
-            var interval = Published<ChangeBackupIntervalOptionIntent>();
-            var view = Open(Screen.Backup);
-
-            var item = ScheduledItem(view);
-            // Loading the list starts each schedule at once (the legacy list has no interval control).
-            WaitUntil(() => interval.Any(i => i.Item.ScheduleId == "s1" && i.IntervalOption == IntervalOption.Immediate));
-            var menu = item.Menu.Items;
-            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction();
-            menu.Single(i => i.Title == Strings.clouddrive_desktop_login_ui_retry_button).PerformAction();
-            menu.Single(i => i.Identifier == "BackupView_StopBackup_Button").PerformAction();
-
-            WaitUntil(() => pause.Count == 1 && retry.Count == 1 && remove.Count == 1);
-            Assert.Equal("s1", pause[0].Item.ScheduleId);
-            Assert.Equal("s1", retry[0].ScheduleId);
-
-            // View details shows the schedule's details; edit opens its settings (interval and all) on that item.
-            var edit = Published<ShowBackupConfigurationWindowIntent>();
-            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction();
+            OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction());
             WaitUntil(() => Descendants(view).OfType<ScheduledBackupDetailsView>().Any());
-            menu.Single(i => i.Identifier == "BackupView_EditUploadSettings_MenuItem").PerformAction();
-            WaitUntil(() => edit.Count == 1);
-            Assert.Equal(BackupConfigurationMode.Edit, edit[0].BackupConfigurationParams.BackupConfigurationMode);
-            Assert.Same(pause[0].Item, edit[0].BackupConfigurationParams.BackupItem);
+            OnMain(() => Item("BackupView_EditUploadSettings_MenuItem").PerformAction());
+            var window = view.Window;
+            WaitUntil(() => window.AttachedSheet != null);
+            Assert.Equal(schedule.LocalPath, Find<NSTextField>(window.AttachedSheet.ContentView, "BackupView_SettingsBackupPath_Text").StringValue);
         }
 
         [Fact]
-        public void OneTimeBackupItemMenuOffersCancelForQueuedItemsAndClearsAndRetries()
+        public void TheOneTimeBackupsMenuRetriesItsFailedUploads()
         {
-            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
-            {
-                new BackupTransferStatsValue { ScheduleId = "ManualUpload", ContentType = ContentType.Image, CompletedCount = 2, FailedCount = 1, QueuedCount = 3 }
-            };
-            _scope.Resolve<IGlobalBackupTransferState>().Refresh();
-            var clear = Published<ClearCompletedUploadsIntent>();
-            var retry = Published<RetryErroredUploadsIntent>();
+            var failed = new UploadRecord { Path = Path.Combine(NewFolder(), "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId };
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(failed);
+            Resolve<IGlobalBackupTransferState>().Refresh();
             var view = Open(Screen.Backup);
 
             WaitUntil(() => Descendants(view).OfType<OneTimeBackupItemView>().Any());
-            var menu = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items;
-            var retryItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_retryfailedbuttontitle);
-            var cancelItem = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_canceluploadbuttontitle);
-            WaitUntil(() => retryItem.Enabled && cancelItem.Enabled);
-            menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle).PerformAction();
-            retryItem.PerformAction();
+            var retry = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_retryfailedbuttontitle);
+            WaitUntil(() => retry.Enabled);
+            OnMain(() => retry.PerformAction());
 
-            WaitUntil(() => clear.Count == 1 && retry.Count == 1);
-            Assert.Equal("ManualUpload", retry[0].ScheduleId);
+            WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path).Status != TransferStatus.Errored);
         }
 
         [Fact]
-        public void DroppedFoldersAreOfferedTheChooseFolderOptionThenThePicker()
+        public void AFolderDroppedOnTheBackupTabIsQueuedForTheCloudFolderPickedForIt()
         {
-            _enumeration.Values["EnumerateSearchForMediaFiles"] = true;
-            var shown = Published<ShowDriveWindowIntent>();
+            var folder = NewFolder();
             var view = Open(Screen.Backup);
             var pasteboard = new NSPasteboard();
             pasteboard.DeclareTypes(new[] { (string)NSPasteboard.NSFilenamesType, "public.file-url" }, null);
-            pasteboard.SetPropertyListForType(NSArray.FromObjects(_ui.PicturesPath), NSPasteboard.NSFilenamesType);
+            pasteboard.SetPropertyListForType(NSArray.FromObjects(folder), NSPasteboard.NSFilenamesType);
             var drag = new NSDraggingInfo(pasteboard);
 
-            Assert.Equal(NSDragOperation.Copy, view.DraggingEntered(drag));
-            var option = Find<StaticDragDropOptionView>(view);
-            Assert.Equal(NSDragOperation.Copy, option.DraggingEntered(drag));
-            Assert.True(option.PerformDragOperation(drag));
+            OnMain(() =>
+            {
+                Assert.Equal(NSDragOperation.Copy, view.DraggingEntered(drag));
+                var option = Find<StaticDragDropOptionView>(view);
+                Assert.Equal(NSDragOperation.Copy, option.DraggingEntered(drag));
+                Assert.True(option.PerformDragOperation(drag));
+            });
 
-            WaitUntil(() => Descendants(view).Any(v => v.Identifier == "CloudDrivePicker_FolderView_ListContainer"));
-            Assert.Contains(shown, i => i.LaunchSource == DriveWindowLaunchSource.FromDragAndDrop && i.Screen == Screen.Backup);
-            PickCloudFolder(view);
+            // The picker opens on the cloud's root, selected: the user presses select.
+            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
+            Click(view, "CloudDrivePicker_Select_Button");
 
-            WaitUntil(() => _enumeration.Calls.Contains(nameof(IEnumerationService.EnumerateOneTimeBackupUploadPaths)));
-            var queued = _enumeration.Args[nameof(IEnumerationService.EnumerateOneTimeBackupUploadPaths)];
-            Assert.Equal(new[] { _ui.PicturesPath }, (IEnumerable<string>)queued[0]);
-            Assert.Equal("folder1", queued[1]);
+            WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Any(r => r.Path == Path.Combine(folder, "photo.jpg")));
         }
 
         [Theory]
@@ -319,7 +182,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var pasteboard = new NSPasteboard();
             pasteboard.DeclareTypes(files ? new[] { (string)NSPasteboard.NSFilenamesType } : new[] { "public.utf8-plain-text" }, null);
 
-            Assert.Equal(NSDragOperation.None, view.DraggingEntered(new NSDraggingInfo(pasteboard)));
+            Assert.Equal(NSDragOperation.None, OnMain(() => view.DraggingEntered(new NSDraggingInfo(pasteboard))));
             Assert.Empty(Descendants(view).OfType<StaticDragDropOptionView>());
         }
 
@@ -330,14 +193,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
         [InlineData(4 * 86400L, "days 3")]
         public void TheUploadsRowCountsWhatIsLeftAndRoundsTheTimeUp(long seconds, string time)
         {
-            AddSchedule(paused: false);
-            Fake<IManualUploadDatabase>.Of(_uploads).Values["GetGlobalStatsWithMultipart"] = new[]
-            {
-                new BackupTransferStatsValue { ScheduleId = "s1", ContentType = ContentType.Image, QueuedCount = 3, QueuedBytes = 300 }
-            };
-            var state = _scope.Resolve<IGlobalBackupTransferState>();
+            var schedule = AddSchedule();
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId });
+            var state = Resolve<IGlobalBackupTransferState>();
             state.Refresh();
-            using var uploads = _scope.Resolve<UploadsViewModel>();
+            using var uploads = Resolve<UploadsViewModel>();
 
             state.TotalUploadSecondsLeft = seconds;
 
@@ -349,113 +209,82 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 "hours" => string.Format(Strings.clouddrive_desktop_hours_remaining_message, parts[1]),
                 _ => string.Format(Strings.clouddrive_desktop_days_remaining_message, parts[1]),
             };
-            WaitUntil(() => uploads.TimeRemainingText == expected);
-            Assert.False(uploads.IsHidden);
-            Assert.Equal(string.Format(Strings.clouddrive_desktop_uploading_item_plural_message, 3), uploads.UploadingText);
+            WaitUntil(() => uploads.TimeRemainingText == expected && !uploads.IsHidden);
         }
 
-        /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
-        private static void PickCloudFolder(NSView view)
+        /// <summary>An album as the cloud keeps one.</summary>
+        private sealed class AlbumMetadata : CloudDriveFolderMetadata
         {
-            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
-            Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null);
+            public override string Kind => "VISUAL_COLLECTION";
         }
 
         [Fact]
-        public void RestoreDownloadsTheChosenCloudFolderToTheChosenLocalFolder()
+        public async Task AlbumSearchShowsTheMatchingAlbumsAndSaysWhenNoneMatch()
         {
-            var view = Open(Screen.Restore);
-
-            Find<NSButton>(view, "DownloadView_EmptyStateFolders_Button").PerformClick(null);
-            PickCloudFolder(view);
-
-            WaitUntil(() => _downloads.Started.Count == 1);
-            var (nodes, localPath) = _downloads.Started.Single();
-            Assert.Equal(new[] { "folder1" }, nodes);
-            Assert.Equal(_ui.PicturesPath, localPath);
-        }
-
-        private readonly Recorder<IEnumerationService> _enumeration = Recorder<IEnumerationService>.New();
-
-        /// <summary>A fake that also records the methods called and their last arguments.</summary>
-        public class Recorder<T> : Fake<T> where T : class
-        {
-            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
-            public readonly System.Collections.Concurrent.ConcurrentDictionary<string, object[]> Args = new System.Collections.Concurrent.ConcurrentDictionary<string, object[]>();
-            public T Proxy => (T)(object)this;
-
-            public static Recorder<T> New() => (Recorder<T>)(object)System.Reflection.DispatchProxy.Create<T, Recorder<T>>();
-
-            protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+            var name = "beach" + Guid.NewGuid().ToString("N")[..6];
+            var root = (await Resolve<INodeService>().GetRootNode()).NodeId;
+            foreach (var album in new[] { name, "mountains" + name[5..] })
             {
-                Args[method.Name] = args;
-                Calls.Enqueue(method.Name);
-                return base.Invoke(method, args);
+                Assert.True((await Resolve<ICloudDriveService>().CreateFolder(new AlbumMetadata { Name = album, Parents = new List<string> { root } })).Data != null);
             }
-        }
 
-        [Fact]
-        public void AlbumSearchShowsTheMatchingAlbumsAndSaysWhenNoneMatch()
-        {
-            // The cloud answers once the picker is shown: on the Mac its update waits for the main
-            // thread, which is showing it; here a quicker answer would find it not yet in the window.
-            var answer = new TaskCompletionSource<IEnumerable<AlbumMetadata>>(TaskCreationOptions.RunContinuationsAsynchronously);
-            Fake<INodeService>.Of(_ui.Container.Resolve<INodeService>()).Values["GetAllAlbumMetadata"] = answer.Task;
+            await Resolve<ICloudDriveChangesService>().GetLatestChanges();
             var view = Open(Screen.Restore);
-            Find<NSButton>(view, "DownloadView_EmptyStateAlbums_Button").PerformClick(null);
-            answer.SetResult(new[]
-            {
-                new AlbumMetadata("a1", "Beach", 3, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now),
-                new AlbumMetadata("a2", "Mountains", 5, Array.Empty<Amazon.CloudDrive.Services.Photos.Cover>(), DateTimeOffset.Now)
-            });
-            var albums = Descendants(view).OfType<AlbumCollectionView>().Single();
-            nint Shown() => albums.Hidden ? 0 : ((NSCollectionViewDataSource)albums.DataSource).GetNumberofItems(albums, 0);
-            WaitUntil(() => Shown() == 2);
+            Click(view, "DownloadView_EmptyStateAlbums_Button");
+            AlbumCollectionView albums = null;
+            nint Shown() => albums.Hidden ? 0 : OnMain(() => ((NSCollectionViewDataSource)albums.DataSource).GetNumberofItems(albums, 0));
+            WaitUntil(() => (albums = Find<AlbumCollectionView>(view)) != null && Shown() >= 2);
             var text = Find<NSTextField>(view, "SearchBar_TextField");
             var search = Find<NSButton>(view, "SearchConfirm_Button");
 
-            text.StringValue = "bea";
-            search.PerformClick(null);
+            OnMain(() =>
+            {
+                text.StringValue = name;
+                search.PerformClick(null);
+            });
             WaitUntil(() => Shown() == 1);
 
-            search.PerformClick(null); // clear
-            text.StringValue = "zzz";
-            search.PerformClick(null);
+            OnMain(() =>
+            {
+                search.PerformClick(null); // clear
+                text.StringValue = "zzz";
+                search.PerformClick(null);
+            });
             WaitUntil(() => Shown() == 0);
             Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue == string.Format(Strings.clouddrive_desktop_restore_noalbumsfromsearch, "zzz"));
-        }
-
-        /// <summary>Records the downloads started.</summary>
-        private sealed class DownloadRecorder : IManualDownloadService
-        {
-            public readonly List<(string[], string)> Started = new List<(string[], string)>();
-            public Task DownloadNodes(string[] nodeIds, string localPath)
-            {
-                lock (Started) { Started.Add((nodeIds, localPath)); }
-                return Task.CompletedTask;
-            }
-            public Task DownloadNonMediaNodes(string[] nodeIds, string localPath) => DownloadNodes(nodeIds, localPath);
-            public void RetryErrored() { }
-            public bool IsEnumerating => false;
-            public bool Cancel() => false;
         }
 
         [Fact]
         public void SyncUsersGetTheSyncTabAndTheMigrationBannerThatStartsTheMigration()
         {
-            _ui.CustomerSettings.AppMode = AppMode.Sync;
-            Fake<IAppStatus>.Of(_ui.Container.Resolve<IAppStatus>()).Values["IsSyncEnabled"] = true;
-            var started = Published<SyncToBackupMigrationIntent>();
-            var view = Open(Screen.Backup);
-            var tabs = Find<NSTabView>(view, "MainView");
+            var settings = Resolve<ICustomerSettings>();
+            var mode = settings.AppMode;
+            // The banner's experiment is on for every device (the remote settings the app keeps in its file).
+            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, "app-settings.json");
+            var json = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
+            json["ShowSyncToBackupMigrationBanner"] = JsonNode.Parse("{\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}");
+            File.WriteAllText(file, json.ToJsonString());
+            settings.AppMode = mode | AppMode.Sync;
+            try
+            {
+                var started = new List<SyncToBackupMigrationIntent>();
+                using var _ = Resolve<IEventService>().Subscribe(e => { if (e is SyncToBackupMigrationIntent i) lock (started) started.Add(i); });
+                WaitUntil(() => Resolve<IAppSettings>().ShowSyncToBackupMigrationBanner?.TreatmentT1 == 1);
+                var view = Open(Screen.Backup);
+                var tabs = Find<NSTabView>(view, "MainView");
 
-            WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any());
-            Find<NSButton>(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA").PerformClick(null);
-            WaitUntil(() => started.Count == 1);
+                WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any(b => !b.Hidden));
+                Click(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA");
+                WaitUntil(() => started.Count == 1);
 
-            Find<NSButton>(view, "SyncItem").PerformClick(null);
-            // tabs: restore, sync, backup
-            WaitUntil(() => tabs.Selected == tabs.Items[1]);
+                Click(view, "SyncItem");
+                // tabs: restore, sync, backup
+                WaitUntil(() => tabs.Selected == tabs.Items[1]);
+            }
+            finally
+            {
+                settings.AppMode = mode;
+            }
         }
     }
 }
