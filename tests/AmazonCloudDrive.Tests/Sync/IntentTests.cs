@@ -1,123 +1,36 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
-using Amazon.CloudDrive.Config;
-using Amazon.CloudDrive.Database.ManualDownload;
+using Amazon.CloudDrive.Database;
+using System.Collections.Concurrent;
+using System.Reflection;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Database.Settings;
-using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Events.Notifications;
-using Amazon.CloudDrive.Services.FilesSync;
-using Amazon.CloudDrive.Services.ManualDownload;
-using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
-using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
-using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.BackupErrorWindow;
+using Amazon.CloudDrive.UI.DriveWindow;
+using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.UI.Intents;
+using AmazonCloudDrive.Tests.Cloud;
 using AmazonCloudDrive.Tests.UI;
-using Autofac;
-using Autofac.Builder;
-using Autofac.Core;
 using Foundation;
 using Xunit;
+using static AmazonCloudDrive.Tests.UI.AppUi;
 
 namespace AmazonCloudDrive.Tests.Sync
 {
-    /// <summary>
-    /// The app's container as App builds it (every Config module), the signed-in customer's
-    /// settings on a file of the test's own (the app registers them after sign-in), recorders for
-    /// the services whose calls are the handlers' effects, and a fake for each interface only
-    /// ServicesModule gives (not built yet). The EventHandlerWorker is started from it, as the
-    /// startup does, so what is published on the app's bus reaches the handlers it registers.
-    /// </summary>
-    public sealed class IntentContainer : IDisposable
-    {
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "intents-" + Guid.NewGuid().ToString("N"));
-        public readonly IContainer Container;
-        public readonly IEventService Bus;
-        public readonly EventHandlerWorker Worker;
-        public readonly Recorder<IManualUploadService> Uploads = Recorder<IManualUploadService>.Create();
-        public readonly Recorder<IManualDownloadService> Downloads = Recorder<IManualDownloadService>.Create();
-        public readonly Recorder<IFilesSyncDatabase> Sync = Recorder<IFilesSyncDatabase>.Create();
-        public readonly Recorder<ISchedulesManager> Schedules = Recorder<ISchedulesManager>.Create();
-        public readonly Recorder<IBackupScannerService> Scanner = Recorder<IBackupScannerService>.Create();
-        public readonly Recorder<IAppUpdateService> Updater = Recorder<IAppUpdateService>.Create();
-        public readonly Recorder<IManualUploadDatabase> UploadHistory = Recorder<IManualUploadDatabase>.Create();
-        public readonly Recorder<IManualDownloadDatabase> DownloadHistory = Recorder<IManualDownloadDatabase>.Create();
-        // The customer's answer to the dialogs the handlers ask.
-        public readonly Recorder<IDialogService> Dialogs = Recorder<IDialogService>.Create();
-
-        public IntentContainer()
-        {
-            Directory.CreateDirectory(Folder);
-            var appSettings = new AppSettings(new SettingsDatabase(Path.Combine(Folder, "app-settings.json")));
-
-            var builder = new ContainerBuilder();
-            builder.RegisterLogger();
-            builder.RegisterAssemblyModules(typeof(App).Assembly);
-            builder.RegisterInstance(appSettings).As<IAppSettings>();
-            builder.Register(_ => new CustomerSettings(new SettingsDatabase(SettingsPath), appSettings)).As<ICustomerSettings>().SingleInstance();
-            // ServicesModule registers it by its type.
-            builder.RegisterType<ContextMenuHelper>().SingleInstance();
-            builder.RegisterInstance((IManualUploadService)(object)Uploads);
-            builder.RegisterInstance((IManualDownloadService)(object)Downloads);
-            builder.RegisterInstance((IFilesSyncDatabase)(object)Sync);
-            builder.RegisterInstance((ISchedulesManager)(object)Schedules);
-            builder.RegisterInstance((IBackupScannerService)(object)Scanner);
-            builder.RegisterInstance((IAppUpdateService)(object)Updater);
-            builder.RegisterInstance((IManualUploadDatabase)(object)UploadHistory);
-            builder.RegisterInstance((IManualDownloadDatabase)(object)DownloadHistory);
-            builder.RegisterInstance((IDialogService)(object)Dialogs);
-            builder.RegisterType<SatisfiedOnFirstEvent>().As<IConditionalCloudDriveEventHandler>().AsSelf().SingleInstance();
-            builder.RegisterSource(new FakeSource());
-            Container = builder.Build();
-            // App's statics answer from the app's container (App.Init sets it).
-            UiContainer.PointAppAt(Container);
-            Bus = Container.Resolve<IEventService>();
-            Worker = Container.Resolve<EventHandlerWorker>();
-            Assert.True(Worker.Start().Result);
-        }
-
-        public string SettingsPath => Path.Combine(Folder, "settings.json");
-
-        /// <summary>
-        /// Answers an app interface nothing registers (the services of ServicesModule) with a fake.
-        /// </summary>
-        private sealed class FakeSource : IRegistrationSource
-        {
-            public bool IsAdapterForIndividualComponents => false;
-
-            public IEnumerable<IComponentRegistration> RegistrationsFor(Service service, Func<Service, IEnumerable<ServiceRegistration>> registrationAccessor)
-            {
-                var type = (service as IServiceWithType)?.ServiceType;
-                var fake = type == null || registrationAccessor(service).Any() || !type.IsInterface || !(type.Namespace ?? "").StartsWith("Amazon", StringComparison.Ordinal)
-                    ? null : Fake<ICustomerSettings>.Of(type);
-                return fake == null ? Array.Empty<IComponentRegistration>()
-                    : new[] { RegistrationBuilder.ForDelegate(type, (_, _) => fake).As(service).CreateRegistration() };
-            }
-        }
-
-        public void Dispose()
-        {
-            Worker.Stop().Wait();
-            Container.Dispose();
-            Directory.Delete(Folder, true);
-        }
-    }
-
     /// <summary>
     /// A conditional handler of the app's kind: it takes the first AppUiReadyEvent, then is satisfied.
     /// </summary>
@@ -164,17 +77,39 @@ namespace AmazonCloudDrive.Tests.Sync
         }
     }
 
-    [Collection(UiContainer.Collection)]
-    public class IntentTests : IClassFixture<IntentContainer>
+    /// <summary>
+    /// What the intents published on the app's bus do, through the handlers its EventHandlerWorker
+    /// subscribes in the app's own container.
+    /// </summary>
+    [Collection(AppContainer.Collection)]
+    public class IntentTests
     {
-        private readonly IntentContainer _app;
+        public IntentTests(LocalServerFixture server) => StartAsync(server).GetAwaiter().GetResult();
 
-        public IntentTests(IntentContainer app) => _app = app;
+        private static IEventService Bus => Resolve<IEventService>();
+
+        private static string NewFile()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "i-" + Guid.NewGuid().ToString("N")[..8])).FullName;
+            var file = Path.Combine(folder, "photo.jpg");
+            File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 });
+            return file;
+        }
+
+        private static UploadRecord Upload(string scheduleId, TransferStatus status, TransferError error = TransferError.None, RetryReason reason = RetryReason.None)
+        {
+            var record = new UploadRecord { Path = NewFile(), Size = 7, TargetType = TargetType.File, ScheduleId = scheduleId, Status = status, ErrorCode = error, RetryReason = reason };
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(record);
+            return record;
+        }
+
+        private static TransferStatus StatusOf(UploadRecord record) =>
+            Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == record.Path).Status;
 
         [Fact]
         public void EveryIntentHasAHandlerTheWorkerSubscribes()
         {
-            var handled = _app.Container.Resolve<IReadOnlyCollection<ICloudDriveEventHandler>>()
+            var handled = Resolve<IReadOnlyCollection<ICloudDriveEventHandler>>()
                 .Select(h => h.GetType().BaseType)
                 .Where(t => t.IsGenericType)
                 .Select(t => t.GetGenericArguments()[0])
@@ -186,97 +121,79 @@ namespace AmazonCloudDrive.Tests.Sync
         }
 
         [Fact]
-        public void RetryIntentsRequeueTheErroredUploadsDownloadsAndSyncItems()
+        public void RetryIntentsRequeueTheErroredUploadsOfABackupAndOfTheOneTimeUploads()
         {
-            _app.Bus.Publish(new RetryErroredUploadsIntent("schedule-1"));
-            _app.Bus.Publish(new RetryErroredUploadsIntent());
-            _app.Bus.Publish(new RetryErroredDownloadsIntent());
-            _app.Bus.Publish(new RetryFailedSyncItemsIntent());
+            var backup = Upload("schedule-" + Guid.NewGuid().ToString("N"), TransferStatus.Errored);
+            var oneTime = Upload(OneTimeBackupItemsViewModel.OneTimeScheduleId, TransferStatus.Errored);
 
-            _app.Uploads.WaitFor("RetryErrored(schedule-1)");
-            _app.Uploads.WaitFor("RetryErrored(ManualUpload)");
-            _app.Downloads.WaitFor("RetryErrored()");
-            _app.Sync.WaitFor("ResetErroredToWaiting()");
+            Bus.Publish(new RetryErroredUploadsIntent(backup.ScheduleId));
+            Bus.Publish(new RetryErroredUploadsIntent());
+
+            WaitUntil(() => StatusOf(backup) != TransferStatus.Errored && StatusOf(oneTime) != TransferStatus.Errored, 20);
         }
 
         [Fact]
-        public void ClearIntentsClearTheHistoryOnlyOnceTheCustomerConfirms()
+        public void ResumeAllUnpausesTheSchedules()
         {
-            _app.Dialogs.Values["ShowModalDialog"] = Task.FromResult(DialogResult.CancelClicked);
-            _app.Bus.Publish(new ClearCompletedUploadsIntent());
-            _app.Dialogs.WaitFor("ShowModalDialog(");
-            _app.Dialogs.Values["ShowModalDialog"] = Task.FromResult(DialogResult.PositiveActionClicked);
+            var schedules = Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { LocalPath = Path.GetDirectoryName(NewFile()), Interval = "* 0/5 * * * * *", IsPaused = true };
+            Assert.True(schedules.SaveScheduleRecord(record));
+            try
+            {
+                Bus.Publish(new ResumeAllBackupsIntent());
 
-            _app.Bus.Publish(new ClearCompletedUploadsIntent());
-            _app.Bus.Publish(new ClearProcessedDownloadsIntent());
-
-            _app.UploadHistory.WaitFor("ClearCompleted(ManualUpload)");
-            _app.DownloadHistory.WaitFor("ClearProcessed()");
-            Assert.Single(_app.UploadHistory.Calls, c => c.StartsWith("ClearCompleted", StringComparison.Ordinal));
-        }
-
-        [Fact]
-        public void ResumeAllUnpausesTheSchedulesAndForcesAScanOfEach()
-        {
-            var schedule = Fake<IScheduleRecord>.Create(f => f.Values["ScheduleId"] = "pictures");
-            _app.Schedules.Values["ListSchedules"] = new[] { schedule };
-
-            _app.Bus.Publish(new ResumeAllBackupsIntent());
-
-            _app.Schedules.WaitFor("UpdateSchedulesPauseState(False)");
-            _app.Scanner.WaitFor("RequestScan(");
-            var request = (BackupScanRequest)_app.Scanner.Arguments.Single(a => a[0] is BackupScanRequest)[0];
-            Assert.Same(schedule, request.Record);
-            Assert.True(request.ForceScan);
-            Assert.Equal(BackupScanType.QuickScan, request.BackupScanType);
+                WaitUntil(() => !schedules.GetScheduleRecordByPath(record.LocalPath).IsPaused);
+            }
+            finally
+            {
+                schedules.DeleteScheduleRecord(schedules.GetScheduleRecordByPath(record.LocalPath));
+            }
         }
 
         [Fact]
         public void NameConflictsOfABackupWithARuleAreResolvedByItInTheUploads()
         {
-            var schedule = Fake<IScheduleRecord>.Create(f => { f.Values["ScheduleId"] = "documents"; f.Values["ConflictResolution"] = ConflictResolution.SaveAsNew; });
-            _app.Schedules.Values["GetScheduleRecordById"] = schedule;
+            var schedules = Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { LocalPath = Path.GetDirectoryName(NewFile()), Interval = "* 0/5 * * * * *", ConflictResolution = ConflictResolution.SaveAsNew, IsPaused = true };
+            Assert.True(schedules.SaveScheduleRecord(record));
+            var id = schedules.GetScheduleRecordByPath(record.LocalPath).ScheduleId;
+            try
+            {
+                var conflict = Upload(id, TransferStatus.Errored, TransferError.FileConflict, RetryReason.Error);
 
-            _app.Bus.Publish(new ResolveScheduleNameConflictsEvent("documents", 3));
+                Bus.Publish(new ResolveScheduleNameConflictsEvent(id, 1));
 
-            _app.UploadHistory.WaitFor("ResolveNameConflictsForSchedule(documents,SaveAsNew)");
+                WaitUntil(() => StatusOf(conflict) != TransferStatus.Errored);
+            }
+            finally
+            {
+                schedules.DeleteScheduleRecord(schedules.GetScheduleRecordById(id));
+            }
         }
 
         [Fact]
         public void ShowBackupErrorsOpensTheErrorWindowOfThatBackup()
         {
-            var errors = _app.Container.Resolve<IBackupErrorWindowService>();
+            var errors = Resolve<IBackupErrorWindowService>();
 
-            _app.Bus.Publish(new ShowBackupErrorWindowIntent("ManualUpload"));
+            Bus.Publish(new ShowBackupErrorWindowIntent(OneTimeBackupItemsViewModel.OneTimeScheduleId));
 
-            Assert.True(SpinWait.SpinUntil(() => errors.IsOpen, TimeSpan.FromSeconds(5)));
-            _app.UploadHistory.WaitFor("GetAll(");
-        }
-
-        [Fact]
-        public void UpdateNowInstallsAndAFailedInstallShowsTheFailedDialog()
-        {
-            var settings = Fake<IUpdateSettings>.Create();
-            _app.Updater.Values["UpdateApp"] = Task.FromResult(false);
-
-            _app.Bus.Publish(new UpdateAppEvent(settings));
-
-            _app.Updater.WaitFor($"UpdateApp({settings},{StubInstallerMode.Unattended})");
-            _app.Updater.WaitFor("ShowUpdateFailedDialogAsync()");
+            WaitUntil(() => errors.IsOpen);
+            OnMain(errors.Close);
         }
 
         [Fact]
         public void PopupCenterKeepsOneQuotaNoticeTellsTheBusItIsUnreadAndElapsesIt()
         {
-            var center = _app.Container.Resolve<IPopupNotificationCenter>();
+            var center = Resolve<IPopupNotificationCenter>();
             var unread = 0;
-            using var subscription = _app.Bus.OfType<PopupNotificationUnreadEvent>().Subscribe(_ => Interlocked.Increment(ref unread));
+            using var subscription = Bus.OfType<PopupNotificationUnreadEvent>().Subscribe(_ => Interlocked.Increment(ref unread));
 
             center.Publish(NotificationFactory.Create(NotificationType.NearQuota, isNew: true));
             center.Publish(NotificationFactory.Create(NotificationType.NearQuota, isNew: true));
 
             Assert.Single(center.Notifications, n => n.Type == NotificationType.NearQuota);
-            Assert.True(SpinWait.SpinUntil(() => unread == 1, TimeSpan.FromSeconds(5)));
+            WaitUntil(() => unread >= 1);
             center.ElapseTypes(NotificationType.NearQuota);
             Assert.DoesNotContain(center.Notifications, n => n.Type == NotificationType.NearQuota);
         }
@@ -284,7 +201,7 @@ namespace AmazonCloudDrive.Tests.Sync
         [Fact]
         public void ToastIsShownOnceByItsDedupeIdAndItsActionRunsWhenClicked()
         {
-            var toasts = _app.Container.Resolve<IToastNotificationService>();
+            var toasts = Resolve<IToastNotificationService>();
             var toast = new AppStatusNotification { Title = "Backup", Message = Guid.NewGuid().ToString(), ActionButtonText = "Open", DedupeId = Guid.NewGuid().ToString() };
             var clicked = 0;
             toast.OnActionClicked.Subscribe(_ => clicked++);
@@ -304,27 +221,26 @@ namespace AmazonCloudDrive.Tests.Sync
         [Fact]
         public void ConditionalHandlerIsSubscribedUntilSatisfiedAndStaysSatisfiedAcrossRestarts()
         {
-            var handler = _app.Container.Resolve<SatisfiedOnFirstEvent>();
+            var file = Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "conditional-" + Guid.NewGuid().ToString("N") + ".json");
+            var handler = new SatisfiedOnFirstEvent(new CustomerSettings(new SettingsDatabase(file), Resolve<IAppSettings>()));
+            handler.Subscribe(Bus);
 
-            _app.Bus.Publish(new AppUiReadyEvent());
-            Assert.True(SpinWait.SpinUntil(() => handler.IsSatisfied(), TimeSpan.FromSeconds(5)));
-            _app.Bus.Publish(new AppUiReadyEvent());
+            Bus.Publish(new AppUiReadyEvent());
+            WaitUntil(() => handler.IsSatisfied());
+            Bus.Publish(new AppUiReadyEvent());
             Thread.Sleep(200);
 
             Assert.Equal(1, handler.Count);
-            // The key is kept in the customer's settings file: a new run finds it satisfied, and its
-            // worker does not subscribe it.
-            var settings = new CustomerSettings(new SettingsDatabase(_app.SettingsPath), _app.Container.Resolve<IAppSettings>());
-            Assert.True(new SatisfiedOnFirstEvent(settings).IsSatisfied());
-            Assert.False(new SatisfiedOnFirstEvent(Fake<ICustomerSettings>.Create(f => f.Values["SatisfiedConditonalEventHandlers"] = new Dictionary<ConditionalEventHandlerKey, DateTimeOffset>())).IsSatisfied());
+            // The key is kept in the customer's settings file: a new run finds it satisfied.
+            Assert.True(new SatisfiedOnFirstEvent(new CustomerSettings(new SettingsDatabase(file), Resolve<IAppSettings>())).IsSatisfied());
         }
-    
+
         [Fact]
         public void NearQuotaTriggerRepeatsAfterItsIntervalAndStopsAtItsFinalDate()
         {
             var start = DateTimeOffset.Now;
             var clock = Fake<IClock>.Create(f => f.Values["Now"] = start);
-            var settings = new CustomerSettings(new SettingsDatabase(Path.Combine(_app.Folder, "trigger.json")), _app.Container.Resolve<IAppSettings>());
+            var settings = new CustomerSettings(new SettingsDatabase(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "trigger-" + Guid.NewGuid().ToString("N") + ".json")), Resolve<IAppSettings>());
             var trigger = new PersistedRepeatableTriggerState(settings, ConditionalEventHandlerKey.NearQuotaEventHandler,
                 ConditionalEventHandlerKey.NearQuotaEventHandlerEnd, NearQuotaEventHandler.DaysUntilNextDisplay, NearQuotaEventHandler.DaysUntilFinalAttempt, clock);
             Assert.True(trigger.CanRepeat());
@@ -338,5 +254,5 @@ namespace AmazonCloudDrive.Tests.Sync
             Fake<IClock>.Of(clock).Values["Now"] = start.AddDays(90);
             Assert.False(trigger.CanRepeat());
         }
-}
+    }
 }

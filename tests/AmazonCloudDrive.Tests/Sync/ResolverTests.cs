@@ -28,7 +28,7 @@ using Xunit;
 namespace AmazonCloudDrive.Tests.Sync
 {
     // The resolver and its rules as the app's container builds them.
-    [Collection(UiContainer.Collection)]
+    [Collection(AppStateCollection.Name)]
     public class ResolverTests
     {
         // Services the rules are built with that no class of the app implements yet stand in with

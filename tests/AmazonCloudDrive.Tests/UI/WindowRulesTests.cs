@@ -15,7 +15,7 @@ using Xunit;
 
 namespace AmazonCloudDrive.Tests.UI
 {
-    [Collection(UiContainer.Collection)]
+    [Collection(AppStateCollection.Name)]
     public class WindowRulesTests
     {
         /// <summary>
@@ -124,5 +124,18 @@ namespace AmazonCloudDrive.Tests.UI
             model.ErroredItemsString = null;
             Assert.False(model.ShowErroredItemsString);
         }
+    }
+}
+
+namespace AmazonCloudDrive.Tests.UI
+{
+    /// <summary>
+    /// The classes that point App's statics (container, locator) at containers of their own, set
+    /// HOME or open windows: they run alone, after the parallel ones.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public sealed class AppStateCollection
+    {
+        public const string Name = "AppState";
     }
 }
