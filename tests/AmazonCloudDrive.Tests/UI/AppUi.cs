@@ -37,7 +37,19 @@ namespace AmazonCloudDrive.Tests.UI
             {
                 NSApplication.Init();
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(started.Set);
-                NSApplication.SharedApplication.Run();
+                // The loop outlives the app's container: work that later test classes post from
+                // containers of their own, disposed under it, fails here without ending the run.
+                while (true)
+                {
+                    try
+                    {
+                        NSApplication.SharedApplication.Run();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("main thread: " + e);
+                    }
+                }
             }) { IsBackground = true, Name = "main" };
             thread.Start();
             return started.Wait(TimeSpan.FromSeconds(10));

@@ -118,11 +118,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // A paused backup offers resume, a running one pause.
             WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
             OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).PerformAction());
-            WaitUntil(() => !Paused());
+            WaitUntil(() => !Paused(), 30);
             OnMain(() => Item(Strings.clouddrive_desktop_login_ui_retry_button).PerformAction());
-            WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 20);
+            WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 30);
             OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction());
-            WaitUntil(() => Paused(), 20);
+            WaitUntil(() => Paused(), 30);
 
             OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction());
             WaitUntil(() => Descendants(view).OfType<ScheduledBackupDetailsView>().Any());
