@@ -20,7 +20,7 @@ namespace Amazon.CloudDrive.Services
     /// </summary>
     public class DialogService : NSObject, IDialogService
     {
-        private const int AlertDefaultResponse = 0;
+        private const int AlertDefaultResponse = 1000;
         private const int AlertFirstButtonReturn = 1000;
         private const int AlertSecondButtonReturn = 1001;
         private const string CloudDriveSupportUrl = "https://issues.example/secure/CreateIssue.jspa?pid=13400&issuetype=1&customfield_12311=12702";
@@ -125,7 +125,7 @@ namespace Amazon.CloudDrive.Services
         }
 
         /// <summary>
-        /// Resolves to true only when RunModal returns 0.
+        /// Resolves to true when the alert's only (OK) button answers it: the first button's 1000.
         /// </summary>
         public Task<bool> ShowWarning(string message, string information)
         {

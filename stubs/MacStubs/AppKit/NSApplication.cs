@@ -64,21 +64,44 @@ namespace AppKit
         internal void RemoveWindow(NSWindow window) { lock (_windows) _windows.Remove(window); }
         public virtual NSWindow KeyWindow => Windows.LastOrDefault(w => w.IsKeyWindow);
         public virtual NSWindow MainWindow => KeyWindow;
-        public virtual NSWindow ModalWindow { get; private set; }
-        int _modalResponse;
-        bool _modalStop;
-        /// <summary>Runs the posted work until StopModal or AbortModal (at once when no loop runs).</summary>
+        sealed class ModalSession { public NSWindow Window; public nint? Response; }
+        readonly List<ModalSession> _modals = new List<ModalSession>();
+        /// <summary>The window of the innermost modal session.</summary>
+        public virtual NSWindow ModalWindow { get { lock (_modals) return _modals.LastOrDefault(m => m.Response == null)?.Window; } }
+        /// <summary>
+        /// Makes the window the modal window and runs the posted work until StopModal, AbortModal or
+        /// the window's own answer (an alert's or a panel's button) ends the session. With no main
+        /// thread set up (a library use, a test) every thread is the main thread: the caller waits
+        /// for the answer, which another thread gives.
+        /// </summary>
         public virtual nint RunModalForWindow(NSWindow theWindow)
         {
-            ModalWindow = theWindow;
-            theWindow?.MakeKeyAndOrderFront(this);
-            _modalStop = false;
-            if (MainThreadQueue.IsRunning) MainThreadQueue.Run(() => _modalStop || _stop);
-            ModalWindow = null;
-            return _modalResponse;
+            if (!MainThreadQueue.IsMainThread) { nint answer = 0; MainThreadQueue.Invoke(() => answer = RunModalForWindow(theWindow)); return answer; }
+            var session = new ModalSession { Window = theWindow };
+            var loop = MainThreadQueue.IsRunning;
+            lock (_modals) _modals.Add(session);
+            try
+            {
+                theWindow?.MakeKeyAndOrderFront(this);
+                MainThreadQueue.Run(() => session.Response != null || loop && _stop);
+            }
+            finally { lock (_modals) _modals.Remove(session); }
+            return session.Response ?? -1001;
         }
-        public virtual void StopModal() { _modalResponse = -1000; _modalStop = true; }
-        public virtual void AbortModal() { _modalResponse = -1001; _modalStop = true; }
+        public virtual void StopModal() => EndModal(null, -1000);
+        public virtual void AbortModal() => EndModal(null, -1001);
+        /// <summary>Ends the modal session of the window (the innermost one when null) with the response.</summary>
+        internal bool EndModal(NSWindow window, nint response)
+        {
+            lock (_modals)
+            {
+                var session = _modals.LastOrDefault(m => window == null || m.Window == window);
+                if (session == null || session.Response != null) return false;
+                session.Response = response;
+            }
+            MainThreadQueue.Wake();
+            return true;
+        }
         public virtual void ActivateIgnoringOtherApps(bool flag) => Active = true;
         public virtual bool Active { get; private set; }
         public virtual void Hide(NSObject sender) => Active = false;

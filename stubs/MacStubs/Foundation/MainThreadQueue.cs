@@ -16,7 +16,7 @@ namespace Foundation
         static int _depth;
 
         public static bool HasMainThread => _mainThread != null;
-        public static bool IsRunning => _depth > 0;
+        public static bool IsRunning => Volatile.Read(ref _depth) > 0;
         public static bool IsMainThread => _mainThread == null || Thread.CurrentThread == _mainThread;
 
         public static void SetMainThread() { _mainThread = Thread.CurrentThread; NSThread.SetMain(); }
@@ -27,6 +27,9 @@ namespace Foundation
             if (_mainThread == null) { action(); return; }
             Queue.Add(action);
         }
+
+        /// <summary>Wakes a running loop so that it checks its stop condition now.</summary>
+        public static void Wake() { if (IsRunning) Queue.Add(() => { }); }
 
         public static void Invoke(Action action)
         {
@@ -44,7 +47,7 @@ namespace Foundation
         /// <summary>Runs posted work on this thread until stop answers true (checked after each item).</summary>
         public static void Run(Func<bool> stop, Action first = null)
         {
-            _depth++;
+            Interlocked.Increment(ref _depth);
             try
             {
                 first?.Invoke();
@@ -56,7 +59,7 @@ namespace Foundation
                     }
                 }
             }
-            finally { _depth--; }
+            finally { Interlocked.Decrement(ref _depth); }
         }
     }
 }

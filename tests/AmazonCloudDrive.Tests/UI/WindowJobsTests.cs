@@ -146,7 +146,11 @@ namespace AmazonCloudDrive.Tests.UI
             proxy.ProxyServerPortInputField.TypeText("70000");
             var before = (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort);
 
-            await _handler.OnNext(new PreferencesActionIntent(CloseAction.ApplyAndClose, ((PreferencesWindowService)service).PreferencesViewModel));
+            var applied = Task.Run(() => _handler.OnNext(new PreferencesActionIntent(CloseAction.ApplyAndClose, ((PreferencesWindowService)service).PreferencesViewModel)));
+            var warning = User.Answer(1000);
+            await applied;
+
+            Assert.Contains(Descendants(warning.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_preferences_proxy_warning_title);
 
             Assert.True(service.IsOpen);
             Assert.Equal(before, (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort));
@@ -176,6 +180,7 @@ namespace AmazonCloudDrive.Tests.UI
 
             var general = view.TabControl.Items.OfType<GeneralPreferencesTabView>().Single();
             Descendants(general.View).OfType<NSButton>().Single(b => b.Identifier == "Preferences_SignOut_Button").PerformClick(null);
+            User.Answer(Strings.clouddrive_desktop_preferences_okButton);
 
             Assert.True(await signOut.Restart.Task.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.False(service.IsOpen);
@@ -285,11 +290,13 @@ namespace AmazonCloudDrive.Tests.UI
         public void UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
         {
             var service = _ui.Container.Resolve<IUpsellWindowService>();
-            service.Show(UpsellType.NearQuota);
-            var buy = NSApplication.SharedApplication.Windows.SelectMany(w => Descendants(w.ContentView)).OfType<NSButton>().Last(b => b.Identifier == "UpsellModal_BuyMore_Button");
+            // The upsell window is the app's modal window until it closes.
+            var shown = Task.Run(() => service.Show(UpsellType.NearQuota));
+            var buy = Descendants(User.Dialog().ContentView).OfType<NSButton>().Single(b => b.Identifier == "UpsellModal_BuyMore_Button");
 
             buy.PerformClick(null);
 
+            Assert.True(shown.Wait(TimeSpan.FromSeconds(5)));
             Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.ManageStorage.UrlPath));
             Assert.False(service.IsOpen);
         }
@@ -308,6 +315,7 @@ namespace AmazonCloudDrive.Tests.UI
 
             buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null);
             buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null);
+            User.Answer(1000);
 
             Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.PrivacyNotice.UrlPath));
             WaitUntil(() => reports == 1);
