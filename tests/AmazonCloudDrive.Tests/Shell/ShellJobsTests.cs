@@ -176,7 +176,10 @@ namespace AmazonCloudDrive.Tests.Shell
             _app.Serve($"updates.example/update/{version}.update", @"{ ""arguments"": ""--update"", ""stubInstallerUrl"": ""https://downloads.example/mac/Installer.zip"" }");
             _app.Serve("downloads.example/mac/Installer.zip", "installer bytes");
             var installer = Path.Combine(Path.GetTempPath(), "AmazonCloudDrive", "AmazonPhotosInstallerApp.zip");
-            File.Delete(installer);
+            if (File.Exists(installer))
+            {
+                File.Delete(installer);
+            }
 
             await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
 
