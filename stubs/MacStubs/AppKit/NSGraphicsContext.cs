@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSGraphicsContext, AppKit (macOS UI framework): there is no drawing context here: CurrentContext is null unless a caller sets one.
+// Stands in for Xamarin.Mac AppKit.NSGraphicsContext, AppKit (macOS UI framework): no pixels are drawn: CurrentContext is the thread's context, null unless a caller or an image's LockFocus sets one.
 using System;
 using Foundation;
 using CoreGraphics;
@@ -7,7 +7,8 @@ namespace AppKit
 {
     public class NSGraphicsContext : NSObject
     {
-        public static NSGraphicsContext CurrentContext { get; set; }
+        [ThreadStatic] static NSGraphicsContext _current;
+        public static NSGraphicsContext CurrentContext { get => _current; set => _current = value; }
         public virtual CGContext CGContext { get; } = new CGContext();
         public virtual NSCompositingOperation CompositingOperation { get; set; }
         public virtual void SaveGraphicsState() { }

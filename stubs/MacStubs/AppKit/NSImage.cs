@@ -33,8 +33,10 @@ namespace AppKit
         public virtual bool IsValid => true;
         public virtual NSImageRep[] Representations() => new NSImageRep[0];
         public virtual void AddRepresentation(NSImageRep imageRep) { }
-        public virtual void LockFocus() { }
-        public virtual void UnlockFocus() { }
+        NSGraphicsContext _previousContext;
+        /// <summary>Drawing goes into the image until UnlockFocus: the current context is the image's.</summary>
+        public virtual void LockFocus() { _previousContext = NSGraphicsContext.CurrentContext; NSGraphicsContext.CurrentContext = new NSGraphicsContext(); }
+        public virtual void UnlockFocus() { NSGraphicsContext.CurrentContext = _previousContext; _previousContext = null; }
         public virtual void Draw(CGRect rect) { }
         public virtual void Draw(CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha) { }
         public virtual void Draw(CGRect dstSpacePortionRect, CGRect srcSpacePortionRect, NSCompositingOperation op, nfloat requestedAlpha, bool respectContextIsFlipped, NSDictionary hints) { }
@@ -43,6 +45,6 @@ namespace AppKit
         public virtual NSData AsTiff() => new NSData();
         public virtual NSObject Copy() => new NSImage(Size) { Name = Name, Template = Template };
         public virtual NSImageRep BestRepresentation(CGRect rect, NSGraphicsContext context, NSDictionary hints) => new NSImageRep { Size = Size };
-        public virtual void LockFocusFlipped(bool flipped) { }
+        public virtual void LockFocusFlipped(bool flipped) => LockFocus();
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSMenu, AppKit (macOS UI framework): keeps its items.
+// Stands in for Xamarin.Mac AppKit.NSMenu, AppKit (macOS UI framework): keeps its items; opened (PopUpMenu, its status item clicked) it tells its delegate menuWillOpen:, and menuDidClose: once an item is chosen or tracking is cancelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,7 +31,24 @@ namespace AppKit
         public virtual INSMenuDelegate Delegate { get; set; }
         public virtual CGSize Size => CGSize.Empty;
         public virtual void Update() { }
-        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => true;
+        internal bool IsOpen { get; private set; }
+        /// <summary>Opens the menu: its delegate hears menuWillOpen:; the menu stays open until an item is chosen or CancelTracking.</summary>
+        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
+        {
+            if (IsOpen) return true;
+            IsOpen = true;
+            Update();
+            new Selector("menuWillOpen:").TryInvoke(Delegate, this);
+            return true;
+        }
+        /// <summary>Closes the open menu; the delegate hears menuDidClose:.</summary>
+        public virtual void CancelTracking()
+        {
+            if (!IsOpen) return;
+            IsOpen = false;
+            new Selector("menuDidClose:").TryInvoke(Delegate, this);
+        }
+
         public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
         public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();

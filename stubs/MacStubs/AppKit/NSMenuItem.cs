@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSMenuItem, AppKit (macOS UI framework): keeps its state; PerformAction raises Activated and the target/action.
+// Stands in for Xamarin.Mac AppKit.NSMenuItem, AppKit (macOS UI framework): keeps its state; PerformAction closes its open menu, then raises Activated and the target/action.
 using System;
 using Foundation;
 using ObjCRuntime;
@@ -39,6 +39,8 @@ namespace AppKit
         public virtual void PerformAction()
         {
             if (!Enabled) return;
+            // As in AppKit, the open menu closes before the chosen item's action runs.
+            Menu?.CancelTracking();
             Activated?.Invoke(this, EventArgs.Empty);
             Action?.TryInvoke(Target, this);
         }

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSPopover, AppKit (macOS UI framework): keeps content and whether it is shown; shown content sits in a window of its own.
+// Stands in for Xamarin.Mac AppKit.NSPopover, AppKit (macOS UI framework): keeps content and whether it is shown; shown content sits in a window of its own, and closing that window closes the popover (popoverDidClose: to its delegate).
 using System;
 using Foundation;
 using ObjCRuntime;
@@ -27,7 +27,11 @@ namespace AppKit
             WillShow?.Invoke(this, new NSNotificationEventArgs(n));
             // As in AppKit, the content is shown in a window of its own, a child of the anchor's.
             if (ContentViewController != null && ContentViewController.View.Window == null)
+            {
                 _window = new NSWindow { ContentViewController = ContentViewController, ParentWindow = positioningView?.Window };
+                // The user closing that window closes the popover, which tells its delegate.
+                _window.WillClose += (s, e) => { if (s == _window) { _window = null; Close(); } };
+            }
             ContentViewController?.ViewWillAppear();
             Shown = true;
             ContentViewController?.ViewDidAppear();
@@ -42,8 +46,9 @@ namespace AppKit
             ContentViewController?.ViewDidDisappear();
             var n = NSNotification.FromName("NSPopoverDidCloseNotification", this);
             DidClose?.Invoke(this, new NSNotificationEventArgs(n));
-            _window?.Close();
+            var window = _window;
             _window = null;
+            window?.Close();
             if (Delegate is NSObject d) new Selector("popoverDidClose:").TryInvoke(d, n);
         }
         public virtual void PerformClose(NSObject sender) => Close();

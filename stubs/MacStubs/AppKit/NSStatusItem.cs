@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSStatusItem, AppKit (macOS UI framework).
+// Stands in for Xamarin.Mac AppKit.NSStatusItem, AppKit (macOS UI framework): its button in a status bar window; clicked, it opens the item's menu when it has one, else sends its action.
 using System;
 using Foundation;
 
@@ -7,7 +7,7 @@ namespace AppKit
     public class NSStatusItem : NSObject
     {
         /// <summary>As in AppKit, the item's button sits in a status bar window.</summary>
-        internal NSStatusItem() { new NSWindow { ContentView = Button }; }
+        internal NSStatusItem() { Button.Item = this; new NSWindow { ContentView = Button }; }
         public virtual nfloat Length { get; set; }
         public virtual NSStatusBarButton Button { get; } = new NSStatusBarButton();
         public virtual NSMenu Menu { get; set; }

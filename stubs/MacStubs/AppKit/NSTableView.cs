@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSTableView, AppKit (macOS UI framework): keeps columns and selection; rows come from the data source when asked (ReloadData, GetView).
+// Stands in for Xamarin.Mac AppKit.NSTableView, AppKit (macOS UI framework): keeps columns and selection; rows come from the data source when asked (ReloadData, GetView); a data source or delegate answers through its class's methods or its [Export]-ed selectors, as AppKit asks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +25,9 @@ namespace AppKit
         public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSTableViewDelegate; }
         NSTableViewDataSource Source => DataSource as NSTableViewDataSource;
         NSTableViewDelegate Del => Delegate as NSTableViewDelegate;
-        public virtual nint RowCount => Source?.GetRowCount(this) ?? 0;
+        public virtual nint RowCount => Source != null ? Source.GetRowCount(this) : Ask(DataSource, "numberOfRowsInTableView:", (nint)0, this);
+        /// <summary>What an object that is no data source or delegate class answers through the [Export]-ed selector (fallback when it has none).</summary>
+        static T Ask<T>(object target, string selector, T fallback, params object[] args) => new Selector(selector).TryInvoke(target, out var result, args) && result is T answer ? answer : fallback;
         public virtual void ReloadData() { _views.Clear(); var rows = RowCount; if (SelectedRow >= rows) DeselectAll(null); }
         public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => ReloadData();
         /// <summary>The view of a cell as the delegate makes it (kept until the next ReloadData).</summary>
@@ -34,7 +36,7 @@ namespace AppKit
             var col = column >= 0 && column < _columns.Count ? _columns[(int)column] : null;
             if (_views.TryGetValue((row, col), out var v)) return v;
             if (!makeIfNecessary || row < 0 || row >= RowCount) return null;
-            v = Del?.GetViewForItem(this, col, row);
+            v = Del != null ? Del.GetViewForItem(this, col, row) : Ask<NSView>(Delegate, "tableView:viewForTableColumn:row:", null, this, col, row);
             if (v != null) _views[(row, col)] = v;
             return v;
         }
@@ -48,8 +50,9 @@ namespace AppKit
         public virtual void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
         {
             if (!byExtendingSelection) _selected.Clear();
-            foreach (var i in indexes) if (Del?.ShouldSelectRow(this, (nint)i) ?? true) _selected.Add((nint)i);
-            Del?.SelectionDidChange(NSNotification.FromName("NSTableViewSelectionDidChangeNotification", this));
+            foreach (var i in indexes) if (Del != null ? Del.ShouldSelectRow(this, (nint)i) : Ask(Delegate, "tableView:shouldSelectRow:", true, this, (nint)i)) _selected.Add((nint)i);
+            var changed = NSNotification.FromName("NSTableViewSelectionDidChangeNotification", this);
+            if (Del != null) Del.SelectionDidChange(changed); else new Selector("tableViewSelectionDidChange:").TryInvoke(Delegate, changed);
             SelectionDidChange?.Invoke(this, EventArgs.Empty);
         }
         public virtual void SelectRow(nint row, bool byExtendingSelection) => SelectRows(new NSIndexSet(row), byExtendingSelection);

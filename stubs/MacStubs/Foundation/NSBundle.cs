@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac Foundation.NSBundle, Foundation (macOS base framework): the app's folder; resources and Localizable.strings come from the Resources folder beside the app's assembly.
+// Stands in for Xamarin.Mac Foundation.NSBundle, Foundation (macOS base framework): the app's folder, reached as NAME.app (its CFBundleName); resources and Localizable.strings come from the Resources folder beside the app's assembly.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,21 @@ namespace Foundation
     {
         readonly Dictionary<string, NSDictionary> _tables = new Dictionary<string, NSDictionary>();
         NSBundle(string path) { BundlePath = path; }
-        public static NSBundle MainBundle { get; } = new NSBundle(AppContext.BaseDirectory.TrimEnd('/'));
+        public static NSBundle MainBundle { get; } = new NSBundle(AppBundle(AppContext.BaseDirectory.TrimEnd('/')));
+        /// <summary>
+        /// As a .app is named after the app: the app's folder through a link beside it named after
+        /// CFBundleName of Resources/Info.plist (the folder itself when it has no such name or no link can be made).
+        /// </summary>
+        static string AppBundle(string folder)
+        {
+            var name = NSDictionary.FromFile(System.IO.Path.Combine(folder, "Resources", "Info.plist"))?["CFBundleName"]?.ToString();
+            if (string.IsNullOrEmpty(name) || folder.EndsWith(".app", StringComparison.Ordinal)) return folder;
+            var bundle = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(folder), name + ".app");
+            try { if (!Directory.Exists(bundle)) Directory.CreateSymbolicLink(bundle, System.IO.Path.GetFileName(folder)); }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
+            var target = new DirectoryInfo(bundle).ResolveLinkTarget(true)?.FullName.TrimEnd('/');
+            return target == folder ? bundle : folder;
+        }
         public string BundlePath { get; }
         public string ResourcePath => System.IO.Path.Combine(BundlePath, "Resources");
         public string BuiltinPluginsPath => System.IO.Path.Combine(BundlePath, "PlugIns");

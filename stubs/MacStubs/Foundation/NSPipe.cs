@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac Foundation.NSPipe, Foundation (macOS base framework): the output stream of the process it is given to.
+// Stands in for Xamarin.Mac Foundation.NSPipe, Foundation (macOS base framework): the output streams of the process it is given to (standard output, standard error or both).
 using System;
 using System.IO;
 
@@ -10,6 +10,6 @@ namespace Foundation
         public NSPipe() { }
         public static NSPipe Create() => new NSPipe();
         public NSFileHandle ReadHandle => _read;
-        internal void Attach(Stream stream) => _read.Stream = stream;
+        internal void Attach(Stream stream) => _read.Attach(stream);
     }
 }

@@ -12,8 +12,11 @@ namespace ObjCRuntime
         public override bool Equals(object obj) => obj is Selector other && other.Name == Name;
         public override int GetHashCode() => Name?.GetHashCode() ?? 0;
         /// <summary>Calls the method of target exported under this selector (or named like it); false when there is none.</summary>
-        internal bool TryInvoke(object target, params object[] args)
+        internal bool TryInvoke(object target, params object[] args) => TryInvoke(target, out _, args);
+        /// <summary>The same, with what the method returns.</summary>
+        internal bool TryInvoke(object target, out object result, params object[] args)
         {
+            result = null;
             if (target == null || Name == null) return false;
             var plain = Name.TrimEnd(':');
             foreach (var method in target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
@@ -24,7 +27,7 @@ namespace ObjCRuntime
                     var parameters = method.GetParameters();
                     var values = new object[parameters.Length];
                     for (var i = 0; i < parameters.Length && i < args.Length; i++) values[i] = args[i];
-                    method.Invoke(target, values);
+                    result = method.Invoke(target, values);
                     return true;
                 }
             }
