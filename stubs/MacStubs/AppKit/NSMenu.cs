@@ -28,7 +28,8 @@ namespace AppKit
         public virtual nint IndexOf(NSMenuItem item) => _items.IndexOf(item);
         public virtual bool AutoEnablesItems { get; set; } = true;
         public virtual NSFont Font { get; set; }
-        public virtual INSMenuDelegate Delegate { get; set; }
+        NSObject _delegate;
+        public virtual INSMenuDelegate Delegate { get => _delegate as INSMenuDelegate; set => _delegate = value as NSObject; }
         public virtual CGSize Size => CGSize.Empty;
         public virtual void Update() { }
         internal bool IsOpen { get; private set; }
@@ -38,7 +39,7 @@ namespace AppKit
             if (IsOpen) return true;
             IsOpen = true;
             Update();
-            new Selector("menuWillOpen:").TryInvoke(Delegate, this);
+            new Selector("menuWillOpen:").TryInvoke(_delegate, this);
             return true;
         }
         /// <summary>Closes the open menu; the delegate hears menuDidClose:.</summary>
@@ -46,12 +47,12 @@ namespace AppKit
         {
             if (!IsOpen) return;
             IsOpen = false;
-            new Selector("menuDidClose:").TryInvoke(Delegate, this);
+            new Selector("menuDidClose:").TryInvoke(_delegate, this);
         }
 
         public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
         public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
-        public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSMenuDelegate; }
+        public virtual NSObject WeakDelegate { get => _delegate; set => _delegate = value; }
     }
 }
