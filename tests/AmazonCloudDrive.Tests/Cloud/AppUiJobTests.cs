@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -10,21 +11,27 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
+using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.UI.IntentHandlers;
+using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
+using Foundation;
+using Serilog;
 using AmazonCloudDrive.Tests.UI;
 using AppKit;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Cloud
 {
-    // The menu-bar icon as the start shows it (AppIconTask: the icon, then the full menu), through the app's own container.
+    // The app's windows and menu-bar icon worked through their controls, on the app's own container.
     [Collection(AppContainer.Collection)]
-    public class MenuBarJobTests
+    public class AppUiJobTests
     {
         private static NSStatusBarButton _icon;
         private readonly LocalServerFixture _server;
 
-        public MenuBarJobTests(LocalServerFixture server) => _server = server;
+        public AppUiJobTests(LocalServerFixture server) => _server = server;
 
         private async Task<NSStatusBarButton> MenuBarIcon()
         {
@@ -84,6 +91,30 @@ namespace AmazonCloudDrive.Tests.Cloud
 
             // The badge is drawn into an image of its own, unlike the named status icons.
             WaitUntil(() => icon.Image != null && icon.Image.Name == null);
+        }
+    
+        [Fact]
+        public async Task StartAtLoginCheckedAndAppliedStaysOnAndListsTheAppByItsBundleName()
+        {
+            await AppContainer.SignInAsync(_server);
+            var startup = AppContainer.Resolve<IAppStartup>();
+            var service = AppContainer.Resolve<IPreferencesWindowService>();
+            using var handler = new PreferencesActionIntentHandler(AppContainer.Resolve<ICustomerSettings>(), service, startup,
+                AppContainer.Resolve<IManualUploadService>(), AppContainer.Resolve<ILogger>());
+            handler.Subscribe(AppContainer.Resolve<IEventService>());
+            service.Show();
+            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentView).OfType<PreferencesView>().Last();
+            var check = User.Views(view).OfType<NSButton>().Single(b => b.Identifier == "Preferences_StartOnStartup_CheckBox");
+            Assert.Equal(NSCellStateValue.Off, check.State);
+
+            check.PerformClick(null);
+            view.OkButton.PerformClick(null);
+
+            WaitUntil(() => !service.IsOpen);
+            Assert.True(startup.GetApplicationStartupStatus());
+            var loginItems = File.ReadAllLines(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "Library", "Preferences", "login-items.txt"));
+            Assert.Equal(new[] { NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName").ToString() }, loginItems);
+            Assert.False(startup.SetApplicationStartupStatus(false));
         }
     }
 }
