@@ -84,6 +84,12 @@ namespace AmazonCloudDrive.Tests.UI
         /// <summary>Runs the action on the main thread, as the user's click runs there, and waits for it.</summary>
         public static void OnMain(Action action) => OnMain(() => { action(); return true; });
 
+        /// <summary>
+        /// Posts the action to the main thread without waiting for it: a click that opens an alert
+        /// or a panel returns only once the user has answered it (User.Answer).
+        /// </summary>
+        public static void Later(Action action) => NSApplication.SharedApplication.BeginInvokeOnMainThread(action);
+
         public static T OnMain<T>(Func<T> func)
         {
             var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);

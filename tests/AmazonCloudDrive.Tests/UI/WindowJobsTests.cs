@@ -140,12 +140,31 @@ namespace AmazonCloudDrive.Tests.UI
                 proxy.View.Subviews.OfType<NSButton>().ElementAt(2).PerformClick(null);
                 proxy.ProxyServerAddressInputField.TypeText("proxy.example");
                 proxy.ProxyServerPortInputField.TypeText("70000");
-                view.OkButton.PerformClick(null);
             });
+            OnMain(() => view.OkButton.PerformClick(null));
 
-            Thread.Sleep(300);
+            var warning = User.Answer(1000);
+            Assert.Contains(Descendants(warning.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_preferences_proxy_warning_title);
             Assert.True(Resolve<IPreferencesWindowService>().IsOpen);
             Assert.Equal(before, Settings.ProxySettingsType);
+            OnMain(() => view.CancelButton.PerformClick(null));
+            WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
+        }
+
+        [Fact]
+        public async Task PreferencesSignOutAsksFirstAndCancelKeepsTheCustomerSignedIn()
+        {
+            await StartAsync(_server);
+            var view = OpenPreferences();
+            var general = view.TabControl.Items.OfType<GeneralPreferencesTabView>().Single();
+
+            OnMain(() => Descendants(general.View).OfType<NSButton>().Single(b => b.Identifier == "Preferences_SignOut_Button").PerformClick(null));
+            var asked = User.Answer(Strings.clouddrive_desktop_cancel);
+
+            Assert.Contains(Descendants(asked.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_signout_message);
+            Thread.Sleep(200);
+            Assert.True(Resolve<IPreferencesWindowService>().IsOpen);
+            Assert.NotNull(Resolve<Amazon.Auth.Map.ITokenProvider>().GetRefreshToken());
             OnMain(() => view.CancelButton.PerformClick(null));
             WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
         }
@@ -261,9 +280,9 @@ namespace AmazonCloudDrive.Tests.UI
         {
             await StartAsync(_server);
             var service = Resolve<IUpsellWindowService>();
-            OnMain(() => service.Show(UpsellType.NearQuota));
-            NSButton buy = null;
-            WaitUntil(() => (buy = NSApplication.SharedApplication.Windows.SelectMany(w => Descendants(w.ContentView)).OfType<NSButton>().LastOrDefault(b => b.Identifier == "UpsellModal_BuyMore_Button")) != null);
+            // The upsell window is the app's modal window until it closes.
+            Later(() => service.Show(UpsellType.NearQuota));
+            var buy = Descendants(User.Dialog().ContentView).OfType<NSButton>().Single(b => b.Identifier == "UpsellModal_BuyMore_Button");
 
             Assert.Contains(CloudDriveLink.ManageStorage.UrlPath, Browsed(() => OnMain(() => buy.PerformClick(null))));
             Assert.False(service.IsOpen);
@@ -281,11 +300,9 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue.Contains(version));
             var buttons = Descendants(view).OfType<NSButton>().ToList();
 
-            var browsed = Browsed(() => OnMain(() =>
-            {
-                buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null);
-                buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null);
-            }));
+            var browsed = Browsed(() => OnMain(() => buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null)));
+            Later(() => buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null));
+            User.Answer(1000);
 
             Assert.Contains(CloudDriveLink.PrivacyNotice.UrlPath, browsed);
             WaitUntil(() => reports == 1);

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
@@ -25,6 +26,7 @@ using Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.SyncToBackupMigrationBanner;
 using AmazonCloudDrive.Tests.Cloud;
+using AmazonCloudDrive.Tests.UI;
 using AppKit;
 using Foundation;
 using Xunit;
@@ -130,10 +132,52 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var window = view.Window;
             WaitUntil(() => window.AttachedSheet != null);
             Assert.Equal(schedule.LocalPath, Find<NSTextField>(window.AttachedSheet.ContentView, "BackupView_SettingsBackupPath_Text").StringValue);
+            OnMain(() => Find<NSButton>(window.AttachedSheet.ContentView, "BackupView_SettingsCancel_Button").PerformClick(null));
+            WaitUntil(() => window.AttachedSheet == null);
+
+            // Stop backing up asks first.
+            Later(() => Item("BackupView_StopBackup_Button").PerformAction());
+            User.Answer(Strings.clouddrive_desktop_yes);
+            WaitUntil(() => Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId) == null, 30);
         }
 
         [Fact]
-        public void TheOneTimeBackupsMenuRetriesItsFailedUploads()
+        public void BackupTabAddAsksForTheFolderAndItsSettingsSheetSavesTheBackup()
+        {
+            var folder = NewFolder();
+            var view = Open(Screen.Backup);
+            WaitUntil(() => Find<NSButton>(view, "BackupView_AddBackup_Button") != null);
+
+            Later(() => Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null));
+            User.Answer(1, folder);
+
+            var window = view.Window;
+            WaitUntil(() => window.AttachedSheet != null);
+            var sheet = window.AttachedSheet.ContentView;
+            Assert.Equal(folder, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
+            OnMain(() => Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null));
+            WaitUntil(() => Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder) != null, 20);
+            _schedules.Add(Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder));
+        }
+
+        [Fact]
+        public void RestoreDownloadsThePickedCloudFolderToTheFolderChosenInThePanel()
+        {
+            var target = Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "restore-" + Guid.NewGuid().ToString("N")[..8])).FullName;
+            var before = Resolve<IManualDownloadDatabase>().GetAll().Count;
+            var view = Open(Screen.Restore);
+
+            Click(view, "DownloadView_EmptyStateFolders_Button");
+            // The picker opens on the cloud's root, selected: the user presses select, then picks where to save.
+            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
+            Later(() => Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null));
+            User.Answer(1, target);
+
+            WaitUntil(() => Resolve<IManualDownloadDatabase>().GetAll().Count > before, 20);
+        }
+
+        [Fact]
+        public void TheOneTimeBackupsMenuRetriesItsFailedUploadsAndClearsItsHistoryOnceConfirmed()
         {
             var failed = new UploadRecord { Path = Path.Combine(NewFolder(), "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId };
             Resolve<IManualUploadDatabase>().SaveUploadRecord(failed);
@@ -146,6 +190,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
             OnMain(() => retry.PerformAction());
 
             WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path).Status != TransferStatus.Errored);
+
+            // Clearing the history asks first.
+            var done = new UploadRecord { Path = Path.Combine(NewFolder(), "photo.jpg"), Size = 7, Status = TransferStatus.Completed, TargetType = TargetType.File, ScheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId };
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(done);
+            var clear = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle);
+            Later(() => clear.PerformAction());
+            User.Answer(1000);
+            WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().All(r => r.Path != done.Path));
         }
 
         [Fact]

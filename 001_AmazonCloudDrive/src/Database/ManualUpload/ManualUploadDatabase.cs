@@ -2703,7 +2703,8 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 }
 
                 if (transferStatus != null) {
-                    var transferStatusEnumerable = transferStatus as TransferStatus[] ?? transferStatus.ToArray();
+                    // A list: an array's Contains binds to a span method that the query cannot turn into SQL.
+                    var transferStatusEnumerable = transferStatus.ToList();
                     query = query.Where(record => transferStatusEnumerable.Contains(record.Status));
                 }
 

@@ -55,11 +55,11 @@ namespace Amazon.CloudDrive.UI.SyncDeprecationBanner
 
         /// <summary>
         /// The subscription is released only when the object is finalised; nothing disposes it
-        /// sooner.
+        /// sooner (nor when the constructor threw before it was made).
         /// </summary>
         ~SyncDeprecationBannerViewModel()
         {
-            _subscription.Dispose();
+            _subscription?.Dispose();
         }
 
         void SetSyncBannerProperties(RemoteExperiment showSyncDeprecationBannerDialupValue)

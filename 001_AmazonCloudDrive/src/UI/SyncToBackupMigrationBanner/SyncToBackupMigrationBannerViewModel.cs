@@ -55,7 +55,7 @@ public class SyncToBackupMigrationBannerViewModel : ReactiveLiteObject
 
     ~SyncToBackupMigrationBannerViewModel()
     {
-        _subscription.Dispose();
+        _subscription?.Dispose();
     }
 
     public bool ShouldShowSyncToBackupMigrationBanner
