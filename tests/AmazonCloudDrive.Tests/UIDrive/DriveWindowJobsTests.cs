@@ -14,6 +14,7 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
@@ -71,6 +72,16 @@ namespace AmazonCloudDrive.Tests.UIDrive
         {
             WaitUntil(() => Find<NSButton>(view, identifier) != null);
             OnMain(() => Find<NSButton>(view, identifier).PerformClick(null));
+        }
+
+        /// <summary>A user's click on a row: AppKit asks the delegate (tableView:shouldSelectRow:), then selects it.</summary>
+        private static void ClickRow(NSTableView table, int row)
+        {
+            var ask = table.Delegate.GetType().GetMethods().Single(m => (m.GetCustomAttributes(typeof(ExportAttribute), true).FirstOrDefault() as ExportAttribute)?.Selector == "tableView:shouldSelectRow:");
+            if ((bool)ask.Invoke(table.Delegate, new object[] { table, (nint)row }))
+            {
+                table.SelectRow(row, false);
+            }
         }
 
         /// <summary>A folder of the home with a photo in it.</summary>
@@ -164,16 +175,24 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public void RestoreDownloadsThePickedCloudFolderToTheFolderChosenInThePanel()
         {
             var target = Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "restore-" + Guid.NewGuid().ToString("N")[..8])).FullName;
+            var name = "restore-" + Guid.NewGuid().ToString("N")[..8];
+            var root = Resolve<INodeService>().GetRootNode().Result.NodeId;
+            Assert.NotNull(Resolve<ICloudDriveStorageService>().CreateFolder(name, root).Result);
+            StartWorkerAsync<ManualDownloaderWorker>().GetAwaiter().GetResult();
             var before = Resolve<IManualDownloadDatabase>().GetAll().Count;
             var view = Open(Screen.Restore);
 
             Click(view, "DownloadView_EmptyStateFolders_Button");
-            // The picker opens on the cloud's root, selected: the user presses select, then picks where to save.
-            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
+            // The picker lists the cloud's root: the user clicks the folder, presses select, then picks where to save.
+            NSTableView folders = null;
+            int Row() => Enumerable.Range(0, (int)folders.RowCount).FirstOrDefault(i => Descendants(folders.GetView(0, i, true)).OfType<NSTextField>().Any(f => f.StringValue == name), -1);
+            WaitUntil(() => (folders = Descendants(view).OfType<NSTableView>().FirstOrDefault(t => t.Identifier == "_foldersTableView" && t.RowCount > 0)) != null && Row() >= 0, 20);
+            OnMain(() => ClickRow(folders, Row()));
+            WaitUntil(() => folders.SelectedRow >= 0 && Descendants(folders.GetView(0, folders.SelectedRow, true)).OfType<NSTextField>().Any(f => f.StringValue == name));
             Later(() => Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null));
             User.Answer(1, target);
 
-            WaitUntil(() => Resolve<IManualDownloadDatabase>().GetAll().Count > before, 20);
+            WaitUntil(() => Resolve<IManualDownloadDatabase>().GetAll().Count > before || Directory.EnumerateFileSystemEntries(target).Any(), 20);
         }
 
         [Fact]
@@ -194,7 +213,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // Clearing the history asks first.
             var done = new UploadRecord { Path = Path.Combine(NewFolder(), "photo.jpg"), Size = 7, Status = TransferStatus.Completed, TargetType = TargetType.File, ScheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId };
             Resolve<IManualUploadDatabase>().SaveUploadRecord(done);
+            Resolve<IGlobalBackupTransferState>().Refresh();
             var clear = Descendants(view).OfType<OneTimeBackupItemView>().Single().Menu.Items.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle);
+            WaitUntil(() => clear.Enabled);
             Later(() => clear.PerformAction());
             User.Answer(1000);
             WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().All(r => r.Path != done.Path));
