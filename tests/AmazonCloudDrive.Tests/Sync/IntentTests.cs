@@ -7,6 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualDownload;
+using Amazon.CloudDrive.Resources;
 using System.Collections.Concurrent;
 using System.Reflection;
 using Amazon.CloudDrive.Database.ManualUpload;
@@ -130,6 +132,27 @@ namespace AmazonCloudDrive.Tests.Sync
             Bus.Publish(new RetryErroredUploadsIntent());
 
             WaitUntil(() => StatusOf(backup) != TransferStatus.Errored && StatusOf(oneTime) != TransferStatus.Errored, 20);
+        }
+
+        [Fact]
+        public void ClearIntentsClearTheHistoryOnlyOnceTheCustomerConfirms()
+        {
+            var done = Upload(OneTimeBackupItemsViewModel.OneTimeScheduleId, TransferStatus.Completed);
+            var downloaded = new DownloadRecord { NodeId = Guid.NewGuid().ToString("N"), Path = NewFile(), Size = 7, Status = TransferStatus.Completed };
+            Assert.True(Resolve<IManualDownloadDatabase>().AddDownloadRecord(downloaded));
+            bool Uploaded() => Resolve<IManualUploadDatabase>().GetAll().Any(r => r.Path == done.Path);
+
+            Bus.Publish(new ClearCompletedUploadsIntent());
+            User.Answer(Strings.clouddrive_desktop_cancel);
+            Thread.Sleep(200);
+            Assert.True(Uploaded());
+
+            Bus.Publish(new ClearCompletedUploadsIntent());
+            User.Answer(Strings.clouddrive_desktop_statuswindow_clearcompletedbuttontitle);
+            WaitUntil(() => !Uploaded());
+            Bus.Publish(new ClearProcessedDownloadsIntent());
+            User.Answer(1000);
+            WaitUntil(() => Resolve<IManualDownloadDatabase>().GetAll().All(r => r.Path != downloaded.Path));
         }
 
         [Fact]

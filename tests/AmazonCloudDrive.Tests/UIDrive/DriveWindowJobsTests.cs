@@ -328,7 +328,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void SyncUsersGetTheSyncTabAndTheMigrationBannerThatStartsTheMigration()
+        public void SyncUsersGetTheSyncTabAndTheMigrationBannerThatAsksToMigrate()
         {
             var settings = Resolve<ICustomerSettings>();
             var mode = settings.AppMode;
@@ -349,6 +349,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any(b => !b.Hidden));
                 Click(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA");
                 WaitUntil(() => started.Count == 1);
+                // The migration asks first; the user says no.
+                var asked = User.Answer(Strings.clouddrive_desktop_no);
+                Assert.Contains(Descendants(asked.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_synctobackupmigrationconfirmation);
 
                 Click(view, "SyncItem");
                 // tabs: restore, sync, backup
