@@ -46,11 +46,18 @@ namespace AppKit
         public virtual nint SelectedColumn => -1;
         public virtual nint ClickedRow { get; set; } = -1;
         public virtual nint ClickedColumn { get; set; } = -1;
-        /// <summary>Selects the rows (the delegate may refuse a row), then tells the delegate the selection changed.</summary>
+        /// <summary>What a click on a row does: the delegate may refuse it; else it becomes the selection, then the action is sent.</summary>
+        public virtual void PerformClickOnRow(nint row)
+        {
+            ClickedRow = row;
+            if (row >= 0 && row < RowCount && (Del != null ? Del.ShouldSelectRow(this, row) : Ask(Delegate, "tableView:shouldSelectRow:", true, this, row))) SelectRow(row, false);
+            SendAction(Action, Target);
+        }
+        /// <summary>Selects the rows as code does (the delegate is not asked), then tells the delegate the selection changed.</summary>
         public virtual void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
         {
             if (!byExtendingSelection) _selected.Clear();
-            foreach (var i in indexes) if (Del != null ? Del.ShouldSelectRow(this, (nint)i) : Ask(Delegate, "tableView:shouldSelectRow:", true, this, (nint)i)) _selected.Add((nint)i);
+            foreach (var i in indexes) _selected.Add((nint)i);
             var changed = NSNotification.FromName("NSTableViewSelectionDidChangeNotification", this);
             if (Del != null) Del.SelectionDidChange(changed); else new Selector("tableViewSelectionDidChange:").TryInvoke(Delegate, changed);
             SelectionDidChange?.Invoke(this, EventArgs.Empty);

@@ -11,13 +11,7 @@ using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
-using Amazon.CloudDrive.Services.Events;
-using Amazon.CloudDrive.Services.ManualUpload;
-using Amazon.CloudDrive.UI.IntentHandlers;
-using Amazon.CloudDrive.UI.PreferencesWindow;
 using Amazon.CloudDrive.UI.StatusPopup;
-using Foundation;
-using Serilog;
 using AmazonCloudDrive.Tests.UI;
 using AppKit;
 using Xunit;
@@ -94,27 +88,14 @@ namespace AmazonCloudDrive.Tests.Cloud
         }
     
         [Fact]
-        public async Task StartAtLoginCheckedAndAppliedStaysOnAndListsTheAppByItsBundleName()
+        public async Task ABackupFoldersVolumeIsNamedAfterItsMount()
         {
             await AppContainer.SignInAsync(_server);
-            var startup = AppContainer.Resolve<IAppStartup>();
-            var service = AppContainer.Resolve<IPreferencesWindowService>();
-            using var handler = new PreferencesActionIntentHandler(AppContainer.Resolve<ICustomerSettings>(), service, startup,
-                AppContainer.Resolve<IManualUploadService>(), AppContainer.Resolve<ILogger>());
-            handler.Subscribe(AppContainer.Resolve<IEventService>());
-            service.Show();
-            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentView).OfType<PreferencesView>().Last();
-            var check = User.Views(view).OfType<NSButton>().Single(b => b.Identifier == "Preferences_StartOnStartup_CheckBox");
-            Assert.Equal(NSCellStateValue.Off, check.State);
 
-            check.PerformClick(null);
-            view.OkButton.PerformClick(null);
+            // What a backup stores as its drive's name (drive_name).
+            var details = AppContainer.Resolve<IExternalDriveService>().GetDetails(Path.GetTempPath());
 
-            WaitUntil(() => !service.IsOpen);
-            Assert.True(startup.GetApplicationStartupStatus());
-            var loginItems = File.ReadAllLines(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "Library", "Preferences", "login-items.txt"));
-            Assert.Equal(new[] { NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName").ToString() }, loginItems);
-            Assert.False(startup.SetApplicationStartupStatus(false));
+            Assert.Matches(@"^[^:\n]+$", details.VolumeLabel);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace AmazonCloudDrive.Tests.UI
 {
     /// <summary>
     /// Answers the app's alert or folder panel as a user does: waits for the modal window (or a
-    /// sheet), types paths into a panel's path field, and performs the button on the main thread.
+    /// panel run as a sheet), types paths into a panel's path field, and performs the button on the main thread.
     /// Buttons by title (Strings.X) or by AppKit's code: an alert's first button 1000, second 1001;
     /// a panel's OK 1, Cancel 0.
     /// </summary>
@@ -27,7 +27,7 @@ namespace AmazonCloudDrive.Tests.UI
             for (var deadline = DateTime.UtcNow.AddSeconds(10); window == null && DateTime.UtcNow < deadline; Thread.Sleep(10))
             {
                 window = NSApplication.SharedApplication.ModalWindow
-                    ?? NSApplication.SharedApplication.Windows.LastOrDefault(w => w.IsVisible && (w.SheetParent != null && w is NSPanel || w is NSSavePanel));
+                    ?? NSApplication.SharedApplication.Windows.LastOrDefault(w => w.IsVisible && w is NSSavePanel);
             }
 
             Assert.NotNull(window);

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Foundation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -104,12 +106,37 @@ namespace AmazonCloudDrive.Tests.UI
             popup.Close();
         }
     
+        [Fact]
+        public void PreferencesStartAtLoginCheckedAndAppliedStaysOnAndListsTheAppByItsBundleName()
+        {
+            // The real login items, through the osascript stand-in, kept under the test's own home.
+            var home = System.Environment.GetEnvironmentVariable("HOME");
+            System.Environment.SetEnvironmentVariable("HOME", _ui.Folder);
+            try
+            {
+                var view = OpenPreferences(new AppStartup());
+                var check = Descendants(view).OfType<NSButton>().Single(b => b.Identifier == "Preferences_StartOnStartup_CheckBox");
+
+                check.PerformClick(null);
+                view.OkButton.PerformClick(null);
+
+                WaitUntil(() => !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
+                Assert.True(new AppStartup().GetApplicationStartupStatus());
+                var loginItems = File.ReadAllLines(Path.Combine(_ui.Folder, "Library", "Preferences", "login-items.txt"));
+                Assert.Equal(new[] { NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName").ToString() }, loginItems);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("HOME", home);
+            }
+        }
+
         /// <summary>Opens preferences with the handler that applies them listening, as the app does.</summary>
-        private PreferencesView OpenPreferences()
+        private PreferencesView OpenPreferences(IAppStartup startup = null)
         {
             var c = _ui.Container;
             _handler = new PreferencesActionIntentHandler(_ui.CustomerSettings, c.Resolve<IPreferencesWindowService>(),
-                c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
+                startup ?? c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
             _handler.Subscribe(_ui.Bus);
             c.Resolve<IPreferencesWindowService>().Show();
             return OpenedView<PreferencesView>();

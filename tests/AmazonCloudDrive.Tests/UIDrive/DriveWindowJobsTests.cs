@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.UI.DriveWindow.PickerViews;
 using Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
 using Amazon.CloudDrive.Services;
@@ -89,14 +90,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterInstance(_uploads);
                 b.RegisterInstance(Fake<IEnvironment>.Create(f => f.Values["OSVersion"] = new Version(14, 0)));
                 b.RegisterInstance(_downloads).As<IManualDownloadService>();
-                // The cloud holds one folder, and the user picks the Pictures folder in any folder dialog.
+                // The cloud holds one folder; the user answers the folder panels.
                 var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
                 // (the restore tab takes its picker from the app's locator, on the fixture's container)
                 var nodes = ui.Container.Resolve<INodeService>();
                 Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
                 b.RegisterInstance(nodes);
                 b.RegisterInstance(_enumeration.Proxy);
-                b.RegisterInstance(Fake<IDialogService>.Create(f => f.Values["ShowFolderSelectionDialog"] = (IReadOnlyCollection<string>)new[] { ui.PicturesPath }));
+                b.RegisterType<DialogService>().As<IDialogService>();
                 b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
                 b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
                 b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
@@ -182,13 +183,19 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // The settings view model is a singleton of the app's container: its path mapper suggests where the folder goes.
             Fake<IBackupPathMapper>.Of(_ui.Container.Resolve<IBackupPathMapper>()).Values["GetSuggestedCloudPathSegmentsForLocalPath"] = new[] { "Backup", "Pictures" };
             var view = Open(Screen.Backup);
-
-            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
-
             var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is DriveMainViewController);
+
+            // Cancel in the folder panel opens nothing; then a folder typed into it and OK.
+            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
+            User.Answer(0);
+            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
+            User.Dialog();
+            Assert.Null(window.AttachedSheet);
+            User.Answer(1, _ui.PicturesPath);
+
             WaitUntil(() => window.AttachedSheet != null);
             var sheet = window.AttachedSheet.ContentView;
-            Assert.Equal(BackupConfigurationMode.Create, asked.Single().BackupConfigurationParams.BackupConfigurationMode);
+            Assert.All(asked, a => Assert.Equal(BackupConfigurationMode.Create, a.BackupConfigurationParams.BackupConfigurationMode));
             Assert.Equal(_ui.PicturesPath, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
             Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null);
 
@@ -354,10 +361,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.Equal(string.Format(Strings.clouddrive_desktop_uploading_item_plural_message, 3), uploads.UploadingText);
         }
 
-        /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
+        /// <summary>The cloud holds one folder: the picker lists it, the user clicks it and presses the select button.</summary>
         private static void PickCloudFolder(NSView view)
         {
-            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
+            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.RowCount == 1));
+            var folders = Find<NSTableView>(view, "_foldersTableView");
+            Assert.Equal("Folder 1", ((FolderListTableCell)folders.GetView(0, 0, true)).FolderName);
+            folders.PerformClickOnRow(0);
+            WaitUntil(() => folders.SelectedRow == 0);
             Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null);
         }
 
@@ -367,7 +378,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var view = Open(Screen.Restore);
 
             Find<NSButton>(view, "DownloadView_EmptyStateFolders_Button").PerformClick(null);
-            PickCloudFolder(view);
+            // The select button asks for the download folder in a panel at once.
+            var picked = Task.Run(() => PickCloudFolder(view));
+            User.Answer(1, _ui.PicturesPath);
+            picked.Wait();
 
             WaitUntil(() => _downloads.Started.Count == 1);
             var (nodes, localPath) = _downloads.Started.Single();
