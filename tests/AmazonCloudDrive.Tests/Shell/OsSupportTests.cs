@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using AmazonCloudDrive.Tests.UI;
@@ -10,7 +11,7 @@ using Xunit;
 namespace AmazonCloudDrive.Tests.Shell
 {
     // KillAppIfOsUnsupportedTask: the start checks the macOS version (the macOS stand-in plays 11.0)
-    // against the Mac minimum of the app settings; below it, a confirmed warning quits the app.
+    // against the Mac minimum of the app settings; below it, the warning answered OK quits the app.
     public class OsSupportTests
     {
         [Theory]
@@ -19,11 +20,17 @@ namespace AmazonCloudDrive.Tests.Shell
         public async Task AMacOlderThanTheMinimumIsWarnedAndQuits(string minimum, bool quits)
         {
             var settings = Fake<IAppSettings>.Create(f => { f.Values["MinimumSupportedMacVersion"] = minimum; f.Values["MinimumSupportedWindowsVersion"] = "99.0"; });
-            var dialogs = Fake<IDialogService>.Create(f => f.Values["ShowWarning"] = Task.FromResult(true));
             var shutdown = new Shutdown();
             var environment = new Amazon.CloudDrive.Infrastructure.Environment(Fake<ILocalization>.Create(), Fake<IDomainProvider>.Create());
 
-            await new KillAppIfOsUnsupportedTask(shutdown, dialogs, settings, environment).Run(StartupContext.Parse(new string[0]));
+            var run = Task.Run(() => new KillAppIfOsUnsupportedTask(shutdown, new DialogService(), settings, environment).Run(StartupContext.Parse(new string[0])));
+            if (quits)
+            {
+                // The warning's only button, OK: AppKit's first button answer.
+                User.Answer(1000);
+            }
+
+            await run;
 
             Assert.Equal(new Version(11, 0, 0), environment.OSVersion);
             Assert.Equal(quits, shutdown.Quitted);

@@ -44,7 +44,6 @@ namespace AmazonCloudDrive.Tests.Shell
         private readonly object _oldContainer = ContainerField.GetValue(null);
         public readonly LocalServerFixture Server = new LocalServerFixture();
         public readonly IContainer Container;
-        public readonly Recorder<IDialogService> Dialogs = Recorder<IDialogService>.Create();
         public readonly Recorder<IAppShutdown> Shutdown = Recorder<IAppShutdown>.Create();
         public readonly Recorder<IAppRestart> Restart = Recorder<IAppRestart>.Create();
         public readonly Recorder<IBrowserLauncher> Browser = Recorder<IBrowserLauncher>.Create();
@@ -64,7 +63,7 @@ namespace AmazonCloudDrive.Tests.Shell
             // ServicesModule registers them so.
             builder.RegisterType<AppUpdateService>().As<IAppUpdateService>().SingleInstance();
             builder.RegisterType<CompatibilityChecker>().As<ICompatibilityChecker>().SingleInstance();
-            builder.RegisterInstance((IDialogService)(object)Dialogs);
+            builder.RegisterType<DialogService>().As<IDialogService>();
             builder.RegisterInstance((IAppShutdown)(object)Shutdown);
             builder.RegisterInstance((IAppRestart)(object)Restart);
             builder.RegisterInstance((IBrowserLauncher)(object)Browser);
@@ -153,18 +152,20 @@ namespace AmazonCloudDrive.Tests.Shell
             await worker.CheckKillAll();
             Assert.Empty(_app.Shutdown.Calls);
 
-            _app.Dialogs.Values["ShowWarning"] = Task.FromResult(true);
             _app.Serve("killswitch.example/kill/all.kill", @"{ ""message"": ""Closed"", ""link"": ""https://status.example/"" }");
             try
             {
-                await worker.CheckKillAll();
+                var check = Task.Run(() => worker.CheckKillAll());
+                // The warning answered OK (its only button, AppKit's first: 1000).
+                var warning = User.Answer(1000);
+                await check;
+                Assert.Contains(User.Views(warning.ContentView).OfType<NSTextField>(), f => f.StringValue == "Closed");
             }
             finally
             {
                 _app.Withdraw("killswitch.example/kill/all.kill");
             }
 
-            _app.Dialogs.WaitFor("ShowWarning(Closed,");
             Assert.Contains("LaunchUrl(https://status.example/)", _app.Browser.Calls);
             Assert.Contains("Quit()", _app.Shutdown.Calls);
         }
@@ -181,11 +182,12 @@ namespace AmazonCloudDrive.Tests.Shell
                 File.Delete(installer);
             }
 
-            await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
+            var check = Task.Run(() => _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate());
 
             // What was downloaded is no installer: it is not opened, and the customer is told.
+            User.Answer(1000);
+            await check;
             Assert.Equal("installer bytes", File.ReadAllText(installer));
-            _app.Dialogs.WaitFor("ShowModalDialog(");
         }
 
         [Fact]
@@ -198,7 +200,6 @@ namespace AmazonCloudDrive.Tests.Shell
             _app.Serve(forThisMac, @"{ ""arguments"": ""--update"" }");
             var offered = new TaskCompletionSource<IncompatibleUpdateAvailableEvent>();
             using var _ = _app.Container.Resolve<IEventService>().Subscribe(e => { if (e is IncompatibleUpdateAvailableEvent update) offered.TrySetResult(update); });
-            _app.Dialogs.Calls.Clear();
             try
             {
                 await _app.Container.Resolve<AppUpdaterWorker>().CheckForUpdate();
@@ -210,7 +211,7 @@ namespace AmazonCloudDrive.Tests.Shell
             }
 
             Assert.Equal(IncompatibilityReason.OS, (await offered.Task.WaitAsync(TimeSpan.FromSeconds(5))).Reason);
-            Assert.Empty(_app.Dialogs.Calls);
+            Assert.Null(NSApplication.SharedApplication.ModalWindow);
         }
 
         [Fact]

@@ -58,7 +58,6 @@ namespace AmazonCloudDrive.Tests.Sync
         public readonly Recorder<IManualUploadDatabase> UploadHistory = Recorder<IManualUploadDatabase>.Create();
         public readonly Recorder<IManualDownloadDatabase> DownloadHistory = Recorder<IManualDownloadDatabase>.Create();
         // The customer's answer to the dialogs the handlers ask.
-        public readonly Recorder<IDialogService> Dialogs = Recorder<IDialogService>.Create();
 
         public IntentContainer()
         {
@@ -80,7 +79,7 @@ namespace AmazonCloudDrive.Tests.Sync
             builder.RegisterInstance((IAppUpdateService)(object)Updater);
             builder.RegisterInstance((IManualUploadDatabase)(object)UploadHistory);
             builder.RegisterInstance((IManualDownloadDatabase)(object)DownloadHistory);
-            builder.RegisterInstance((IDialogService)(object)Dialogs);
+            builder.RegisterType<DialogService>().As<IDialogService>();
             builder.RegisterType<SatisfiedOnFirstEvent>().As<IConditionalCloudDriveEventHandler>().AsSelf().SingleInstance();
             builder.RegisterSource(new FakeSource());
             Container = builder.Build();
@@ -202,13 +201,14 @@ namespace AmazonCloudDrive.Tests.Sync
         [Fact]
         public void ClearIntentsClearTheHistoryOnlyOnceTheCustomerConfirms()
         {
-            _app.Dialogs.Values["ShowModalDialog"] = Task.FromResult(DialogResult.CancelClicked);
+            // The confirm's second button (Cancel, 1001), then the first (1000) for each.
             _app.Bus.Publish(new ClearCompletedUploadsIntent());
-            _app.Dialogs.WaitFor("ShowModalDialog(");
-            _app.Dialogs.Values["ShowModalDialog"] = Task.FromResult(DialogResult.PositiveActionClicked);
+            User.Answer(1001);
 
             _app.Bus.Publish(new ClearCompletedUploadsIntent());
             _app.Bus.Publish(new ClearProcessedDownloadsIntent());
+            User.Answer(1000);
+            User.Answer(1000);
 
             _app.UploadHistory.WaitFor("ClearCompleted(ManualUpload)");
             _app.DownloadHistory.WaitFor("ClearProcessed()");

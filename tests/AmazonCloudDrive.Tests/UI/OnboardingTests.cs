@@ -85,13 +85,16 @@ namespace AmazonCloudDrive.Tests.UI
             using var handler = new SyncToBackupMigrationIntentHandler(
                 Fake<IAppStatus>.Create(),
                 Fake<ISyncToBackupMigrationHelper>.Create(f => f.Values["SyncToBackupMigration"] = false),
-                Fake<IDialogService>.Create(f => f.Values["ShowModalDialog"] = Task.FromResult(DialogResult.PositiveActionClicked)),
+                new DialogService(),
                 Fake<IHealthMetricService>.Create(),
                 Fake<IBusinessMetricService>.Create(),
                 Fake<IAppModeHandler>.Create(f => f.Values["IsSyncModeOn"] = true),
                 driveWindow);
 
-            await handler.OnNext(new SyncToBackupMigrationIntent());
+            var migration = Task.Run(() => handler.OnNext(new SyncToBackupMigrationIntent()));
+            // The customer confirms the migration in its alert (the first button).
+            User.Answer(1000);
+            await migration;
 
             Assert.IsType<SyncToBackupMigrationLiteModalViewModel>(((Recorder)(object)driveWindow).Calls.Single(c => c.Name == nameof(IDriveWindowService.ShowLiteModalWindow)).Args[0]);
         }

@@ -29,6 +29,7 @@ using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.Services.MultipartUpload;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Database;
@@ -94,7 +95,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
                 // (the restore tab takes its picker from the app's locator, on the fixture's container)
                 var nodes = ui.Container.Resolve<INodeService>();
-                Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
+                // (a click on it loads its branch)
+                Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Fake<INodeService>.Of(nodes).Values["GetNodeBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
                 b.RegisterInstance(nodes);
                 b.RegisterInstance(_enumeration.Proxy);
                 b.RegisterType<DialogService>().As<IDialogService>();
@@ -236,6 +238,30 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
+        public void RemovingABackupAnsweredNoKeepsItAndYesRemovesIt()
+        {
+            AddSchedule(paused: false);
+            Fake<ISchedulesManager>.Of(_schedules).Values["DeleteScheduleRecord"] = true;
+            var remove = _scope.Resolve<IDriveWindowService>();
+            foreach (var bus in new[] { _ui.Bus, App.EventService }.Distinct())
+            {
+                var handler = new RemoveBackupItemIntentHandler(_schedules, _uploads, remove, Fake<IBackupWatcherService>.Create(), _enumeration.Proxy,
+                    Fake<IWorkersStateMachine>.Create(), Fake<IHealthMetricService>.Create(), Fake<IAbortMultipartUploadService>.Create());
+                handler.Subscribe(bus);
+                _subscriptions.Add(handler);
+            }
+
+            var stop = ScheduledItem(Open(Screen.Backup)).Menu.Items.Single(i => i.Identifier == "BackupView_StopBackup_Button");
+            stop.PerformAction();
+            User.Answer(Strings.clouddrive_desktop_no);
+            stop.PerformAction();
+            User.Answer(Strings.clouddrive_desktop_yes);
+
+            WaitUntil(() => _enumeration.Calls.Contains(nameof(IEnumerationService.CancelScheduleEnumeration)));
+            Assert.Single(_enumeration.Calls, c => c == nameof(IEnumerationService.CancelScheduleEnumeration));
+        }
+
+        [Fact]
         public void ScheduledBackupItemMenuAndDetailsPublishTheirIntents()
         {
             AddSchedule(paused: false);
@@ -361,14 +387,18 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.Equal(string.Format(Strings.clouddrive_desktop_uploading_item_plural_message, 3), uploads.UploadingText);
         }
 
-        /// <summary>The cloud holds one folder: the picker lists it, the user clicks it and presses the select button.</summary>
-        private static void PickCloudFolder(NSView view)
+        /// <summary>The cloud holds one folder: the picker lists and selects it (the user may click it) and its select button is pressed.</summary>
+        private static void PickCloudFolder(NSView view, bool click = false)
         {
-            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.RowCount == 1));
+            WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
             var folders = Find<NSTableView>(view, "_foldersTableView");
             Assert.Equal("Folder 1", ((FolderListTableCell)folders.GetView(0, 0, true)).FolderName);
-            folders.PerformClickOnRow(0);
-            WaitUntil(() => folders.SelectedRow == 0);
+            if (click)
+            {
+                folders.PerformClickOnRow(0);
+                WaitUntil(() => folders.SelectedRow == 0);
+            }
+
             Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null);
         }
 
@@ -379,7 +409,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
             Find<NSButton>(view, "DownloadView_EmptyStateFolders_Button").PerformClick(null);
             // The select button asks for the download folder in a panel at once.
-            var picked = Task.Run(() => PickCloudFolder(view));
+            var picked = Task.Run(() => PickCloudFolder(view, click: true));
             User.Answer(1, _ui.PicturesPath);
             picked.Wait();
 
