@@ -40,6 +40,8 @@ namespace AmazonCloudDrive.Tests.Cloud
                 if (_signedIn == null)
                 {
                     var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
+                    // Made first: the app's folders are under the user's profile, which .NET names only once it exists.
+                    Directory.CreateDirectory(home);
                     Environment.SetEnvironmentVariable("HOME", home);
                     AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };
                     // App keeps what it resolved from the last container (other tests give it theirs).
