@@ -16,7 +16,7 @@ namespace Amazon.CloudDrive.Helpers
 
         /// <summary>
         /// Returns a Relative path from the provided absolute path and a library root.
-        /// This method goes through Amazon.Runtime.Internal.Util.UriEncode to encode the final output.
+        /// Its segments are the cloud folders' names, not encoded (a space stays a space).
         /// </summary>
         /// <param name="rootPath"> </param>
         /// <param name="libraryPath">Either PhotoLibaryPath or VideoLibraryPath.</param>

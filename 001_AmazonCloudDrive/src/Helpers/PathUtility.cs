@@ -38,14 +38,14 @@ namespace Amazon.CloudDrive.Helpers
         }
 
         /// <summary>
-        /// A path in a Photos library, relative to rootPath, each segment URI-encoded.
+        /// A path in a Photos library, relative to rootPath. Its segments are the cloud folders'
+        /// names, so they keep their spaces as every other backed-up folder's do.
         /// </summary>
         public string MakeRelativePathForPhotoLibrary(string rootPath, string libraryPath, string path)
         {
             if (libraryPath == null) throw new ArgumentNullException(nameof(libraryPath));
 
-            var relative = MakeRelativePath(rootPath, path, true);
-            return string.Join("/", relative.Split('/').Select(Uri.EscapeDataString));
+            return MakeRelativePath(rootPath, path, true);
         }
     }
 }

@@ -287,11 +287,12 @@ where node_id in ('" + idsList + "')";
 
             var cmdQuery = @"select n.* from nodes n
                             inner join node_parents np on n.id = np.node_id
-                            where n.name = ?
+                            where n.name = ? COLLATE NOCASE
                             AND n.kind = ?
                             AND np.node_parent_id = ?
                             AND n.status = ?";
 
+            // The store's names are not case-sensitive: "A.jpg" and "a.jpg" are one name there.
             var queryParams = new List<object> { name, nodeKind, parentNodeId, "AVAILABLE" };
 
             var result =

@@ -453,15 +453,16 @@ namespace Amazon.CloudDrive.Services.Schedules
             // We run this as a different Task because we're ok with it (potentially) running in parallel with itself
             // and doing this on the main thread is bad. We can also detach because the calls internally wait for
             // the various worker states to be correct. We potentially need to interrupt the file upload worker and
-            // this allows us to do that after having already set the schedules to paused, allowing a different thread
-            // correctly pause the schedules if we've finished pausing the uploader, without making the main thread wait.
+            // this allows us to do that after having already marked the drive missing, suspending the schedules' uploads
+            // once the uploader is paused, without making the main thread wait. The schedules' own pause (the user's)
+            // is left as it is, so that HandleDeviceArrival resumes them when the drive comes back.
             Task.Run(() => _wsm.Interrupt<BackupUploaderWorker>(
                 PauseSource.SystemPaused,
                 () =>
                 {
                     foreach (var backup in backupsOnExternalDrive)
                     {
-                        _schedulesManager.UpdateSchedulePauseState(backup, true);
+                        _manualUploadDatabase.SuspendUploadsForSchedule(backup.ScheduleId);
                     }
                 })).ObserveFaults();
         }

@@ -125,11 +125,11 @@ namespace Amazon.CloudDrive.UI.AutoConnectWindow
 
             _checkboxOneTimeBackupSetting.Activated += (sender, e) =>
             {
-                // This copies the checkbox's Enabled property, not its checked state.
-                IsOneTimeBackup = _checkboxOneTimeBackupSetting.Enabled;
+                // Copies the checkbox's checked state.
+                IsOneTimeBackup = _checkboxOneTimeBackupSetting.State == NSCellStateValue.On;
             };
 
-            // The checkbox is created but is not one of the views placed in the stack.
+            // The checkbox stands below the two descriptions.
             _viewContainer.SetViews(
                 new NSView[]
                 {
@@ -137,6 +137,7 @@ namespace Amazon.CloudDrive.UI.AutoConnectWindow
                     _labelAutoConnectHeader,
                     _labelAutoConnectBodyBackup,
                     _labelAutoConnectBodyKeepPhotosSafe,
+                    _checkboxOneTimeBackupSetting,
                 },
                 NSStackViewGravity.Top
             );
