@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -6,6 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
+using AppKit;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Intervals;
@@ -130,6 +136,55 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal(ScheduleError.ExternalDriveMissing, schedules.GetScheduleRecordById(record.ScheduleId).ErrorCode);
             Assert.Equal(0, app.Resolve<IManualUploadDatabase>().CountAll(record.ScheduleId));
         }
+
+        [Fact]
+        public async Task ANameTakenInTheCloudIsIgnoredOnceAndReplacedWhenItDiffersOnlyInCase()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Scans")).FullName;
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var destination = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Backup " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+            var scans = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Scans" }, destination.NodeId);
+            // The backup's cloud folder holds a.jpg and b.jpg already, other photos than the local ones.
+            var cloud = app.Resolve<ICloudDriveService>();
+            foreach (var name in new[] { "a.jpg", "b.jpg" })
+            {
+                var bytes = System.Text.Encoding.UTF8.GetBytes("cloud " + name);
+                var request = new UploadRequest { Name = name, FileSize = bytes.Length, Kind = "FILE", ParentNodeId = scans.NodeId, Method = HttpMethod.Post };
+                var response = await cloud.UploadFile<UploadResponseNode>(request, new MemoryStream(bytes), Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes)));
+                Assert.True(app.Resolve<ICloudDriveDatabase>().SaveNode(response.Data));
+            }
+            File.WriteAllText(Path.Combine(folder, "a.jpg"), "local a");
+            var schedules = app.Resolve<ISchedulesManager>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+            var schedule = Assert.Single(schedules.ListSchedules());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
+            UploadRecord Record(string name) => uploads.GetAll(scheduleId: schedule.ScheduleId, filterScheduleId: true).SingleOrDefault(r => r.Path == Path.Combine(folder, name));
+            // As "Scan now" asks for it.
+            void ScanNow() => app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedules.GetScheduleRecordById(schedule.ScheduleId), BackupScanType.QuickScan) { DeferUploads = false, ForceScan = true });
+            // The conflict prompt's button for the conflicts of the schedule, as the drive window shows it.
+            void Answer(string button) => new FileNameConflictViewController(app.Resolve<Func<IScheduleRecord, int, FileNameConflictViewModel>>()(schedule, 1))
+                .View.Subviews.SelectMany(Descendants).OfType<NSButton>().Single(b => b.Identifier == button).PerformClick(null);
+
+            ScanNow();
+            await DataContainer.WaitUntil(() => uploads.CountFileNameConflicts(schedule.ScheduleId) == 1);
+            Answer("FileNameConflictView_Ignore_Button");
+            // B.jpg differs from the cloud's b.jpg only in case: the same name to the store.
+            File.WriteAllText(Path.Combine(folder, "B.jpg"), "local b");
+            ScanNow();
+            await DataContainer.WaitUntil(() => uploads.CountFileNameConflicts(schedule.ScheduleId) == 1);
+            Assert.Equal(TransferStatus.Errored, Record("B.jpg").Status);
+            Answer("FileNameConflictView_Replace_Button");
+
+            await DataContainer.WaitUntil(() => Record("B.jpg").Status == TransferStatus.Completed);
+            Assert.Equal(TransferStatus.Skipped, Record("a.jpg").Status);
+            Assert.Equal(0, uploads.CountFileNameConflicts(schedule.ScheduleId));
+            Assert.Equal("local b", await Download(Record("B.jpg").NodeId));
+        }
+
+        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(Descendants).Prepend(view);
 
         private async Task<string> Download(string nodeId)
         {

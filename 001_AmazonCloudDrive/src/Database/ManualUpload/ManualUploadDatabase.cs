@@ -2703,7 +2703,9 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 }
 
                 if (transferStatus != null) {
-                    var transferStatusEnumerable = transferStatus as TransferStatus[] ?? transferStatus.ToArray();
+                    // Typed as a sequence: on an array, C# 14 binds Contains to the span overload,
+                    // which the query cannot turn into SQL (it names op_Implicit as a function).
+                    IEnumerable<TransferStatus> transferStatusEnumerable = transferStatus as TransferStatus[] ?? transferStatus.ToArray();
                     query = query.Where(record => transferStatusEnumerable.Contains(record.Status));
                 }
 
