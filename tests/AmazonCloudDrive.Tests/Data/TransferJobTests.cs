@@ -5,6 +5,9 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Enumeration;
 using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.ManualUpload;
@@ -124,6 +127,25 @@ namespace AmazonCloudDrive.Tests.Data
             // Clear, once the window's confirmation is given.
             downloads.ClearProcessed();
             Assert.Equal(0, downloads.CountAll());
+        }
+
+        [Fact]
+        public async Task TheCloudsRootIsRestoredIntoTheDownloadFolderItself()
+        {
+            using var app = await Started(_server);
+            var name = "root-" + Guid.NewGuid().ToString("N") + ".txt";
+            var bytes = System.Text.Encoding.UTF8.GetBytes("at the root");
+            var request = new UploadRequest { Name = name, FileSize = bytes.Length, Kind = "FILE", Method = System.Net.Http.HttpMethod.Post };
+            Assert.True((await app.Resolve<ICloudDriveService>().UploadFile<UploadResponseNode>(request, new MemoryStream(bytes), Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes)))).IsSuccessStatusCode);
+            var root = await app.Resolve<INodeService>().GetRootNode();
+            var restoreTo = Directory.CreateDirectory(Path.Combine(app.Folder, "Restored")).FullName;
+
+            // As the restore tab starts it with the root chosen in its folder list.
+            await app.Resolve<IManualDownloadService>().DownloadNodes(new[] { root.NodeId }, restoreTo);
+
+            var restored = Path.Combine(app.Resolve<ManualDownloaderWorker>().GetLocalPath(restoreTo), name);
+            await DataContainer.WaitUntil(() => File.Exists(restored));
+            Assert.Equal("at the root", File.ReadAllText(restored));
         }
 
         private async Task<byte[]> Download(string nodeId)
