@@ -58,6 +58,10 @@ namespace AmazonCloudDrive.Tests.Data
 
             Assert.Equal(library, uploads.GetAll().Single(r => r.Path == original).PhotoLibraryPath);
             Assert.DoesNotContain(uploads.GetAll(), r => r.Path.StartsWith(Path.Combine(library, "resources")) || r.Path.Contains("database"));
+            // The library's cloud folder keeps its name, space and all (Pictures/Photos Library.photoslibrary/originals/A).
+            var cloud = app.Resolve<ICloudDriveDatabase>();
+            var folder = cloud.GetParentFolder(cloud.GetParentFolder(cloud.GetParentFolder(uploads.GetAll().Single(r => r.Path == original).NodeId).NodeId).NodeId);
+            Assert.Equal(Path.GetFileName(library), folder.Name);
             // The backup's view shows the library as a photo library, as it builds its items' tree.
             var tree = new AutoSaveNodeManager(new BindingOperations());
             var schedule = Assert.Single(app.Resolve<ISchedulesManager>().ListSchedules());
