@@ -10,6 +10,9 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FileSystem;
+using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.UI.AutoConnectWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
 using AppKit;
 using Amazon.CloudDrive.Database.ManualUpload;
@@ -135,6 +138,39 @@ namespace AmazonCloudDrive.Tests.Data
 
             Assert.Equal(ScheduleError.ExternalDriveMissing, schedules.GetScheduleRecordById(record.ScheduleId).ErrorCode);
             Assert.Equal(0, app.Resolve<IManualUploadDatabase>().CountAll(record.ScheduleId));
+        }
+
+        [Fact]
+        public async Task ACardWithNoBackupIsOfferedAndImportedOnceWhenImportNowIsTicked()
+        {
+            using var app = new DataContainer(_server);
+            var card = Directory.CreateDirectory(Path.Combine(app.Folder, "Volumes", "CARD")).FullName;
+            var photo = Path.Combine(card, "DSC_0001.jpg");
+            File.WriteAllText(photo, "on the card");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            app.Resolve<Amazon.CloudDrive.ICustomerSettings>().EnableAutoConnect = true;
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            Assert.True(await wsm.AddAndStart<Amazon.CloudDrive.Services.Events.EventHandlerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
+
+            // The card mounted, as the scanner's hardware watcher reports a new volume (diskutil's
+            // stand-in lists no removable disk).
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var watcher = typeof(BackupScannerWorker).GetField("_hardwareChangeWatcher", flags).GetValue(app.Resolve<BackupScannerWorker>());
+            var arrival = (System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs>)typeof(ObservableHardwareChangeWatcher).GetField("_arrival", flags).GetValue(watcher);
+            arrival.OnNext(new ObservableHardwareChangeWatcherArgs { Path = card, NewDetails = new DriveDetails { ExternalDriveIdentifier = "UUID-OF-A-CARD", Volume = card, FriendlyName = "CARD", IsExternal = true, IsRemovable = true } });
+            await DataContainer.WaitUntil(() => NSApplication.SharedApplication.Windows.Any(w => w.ContentViewController is AutoConnectViewController));
+            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<AutoConnectViewController>().Last().View;
+            NSButton Button(string title) => Descendants(view).OfType<NSButton>().Single(b => b.Title == title);
+            Button(Strings.clouddrive_desktop_autoconnectwindow_onetimebackup).PerformClick(null);
+            Button(Strings.clouddrive_desktop_start).PerformClick(null);
+
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            await DataContainer.WaitUntil(() => uploads.GetAll().SingleOrDefault(r => r.Path == photo)?.Status == TransferStatus.Completed);
+            Assert.Equal("on the card", await Download(uploads.GetAll().Single(r => r.Path == photo).NodeId));
+            // Once: no backup of the card is kept.
+            Assert.Empty(app.Resolve<ISchedulesManager>().ListSchedules());
         }
 
         [Fact]
