@@ -156,10 +156,7 @@ namespace AmazonCloudDrive.Tests.Data
 
             // The card mounted, as the scanner's hardware watcher reports a new volume (diskutil's
             // stand-in lists no removable disk).
-            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-            var watcher = typeof(BackupScannerWorker).GetField("_hardwareChangeWatcher", flags).GetValue(app.Resolve<BackupScannerWorker>());
-            var arrival = (System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs>)typeof(ObservableHardwareChangeWatcher).GetField("_arrival", flags).GetValue(watcher);
-            arrival.OnNext(new ObservableHardwareChangeWatcherArgs { Path = card, NewDetails = new DriveDetails { ExternalDriveIdentifier = "UUID-OF-A-CARD", Volume = card, FriendlyName = "CARD", IsExternal = true, IsRemovable = true } });
+            Reported(app, "_arrival").OnNext(new ObservableHardwareChangeWatcherArgs { Path = card, NewDetails = new DriveDetails { ExternalDriveIdentifier = "UUID-OF-A-CARD", Volume = card, FriendlyName = "CARD", IsExternal = true, IsRemovable = true } });
             await DataContainer.WaitUntil(() => NSApplication.SharedApplication.Windows.Any(w => w.ContentViewController is AutoConnectViewController));
             var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<AutoConnectViewController>().Last().View;
             NSButton Button(string title) => Descendants(view).OfType<NSButton>().Single(b => b.Title == title);
@@ -171,6 +168,38 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("on the card", await Download(uploads.GetAll().Single(r => r.Path == photo).NodeId));
             // Once: no backup of the card is kept.
             Assert.Empty(app.Resolve<ISchedulesManager>().ListSchedules());
+        }
+
+        [Fact]
+        public async Task ACardTakenOutLeavesItsBackupsUnpausedSoTheyResumeWhenItComesBack()
+        {
+            using var app = new DataContainer(_server);
+            var card = Directory.CreateDirectory(Path.Combine(app.Folder, "Volumes", "CARD")).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(card, "DCIM")).FullName;
+            File.WriteAllText(Path.Combine(folder, "DSC_0002.jpg"), "waiting to go up");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var schedules = app.Resolve<ISchedulesManager>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            var destination = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "DCIM " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+            var schedule = Assert.Single(schedules.ListSchedules());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false });
+            await DataContainer.WaitUntil(() => uploads.CountAll(schedule.ScheduleId, Amazon.CloudDrive.Services.TargetType.File) == 1);
+
+            // The folder is on the card (diskutil's stand-in reports the machine's drive only).
+            var onCard = (IMutableScheduleRecord)schedules.GetScheduleRecordById(schedule.ScheduleId);
+            onCard.DriveIdentifier = "UUID-OF-A-CARD";
+            Assert.True(schedules.SaveScheduleRecord(onCard));
+
+            // The card taken out, as the scanner's hardware watcher reports a volume gone.
+            Reported(app, "_removal").OnNext(new ObservableHardwareChangeWatcherArgs { Path = card });
+
+            // Its uploads wait for the card; the backup keeps the user's own pause state (not paused),
+            // which the card's return reads to scan and resume it.
+            await DataContainer.WaitUntil(() => uploads.GetAll(scheduleId: schedule.ScheduleId, filterScheduleId: true, suspendedReason: UploadSuspendedReason.SchedulePaused).Count > 0);
+            var after = schedules.GetScheduleRecordById(schedule.ScheduleId);
+            Assert.Equal((ScheduleError.ExternalDriveMissing, false), (after.ErrorCode, after.IsPaused));
         }
 
         [Fact]
@@ -218,6 +247,14 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal(TransferStatus.Skipped, Record("a.jpg").Status);
             Assert.Equal(0, uploads.CountFileNameConflicts(schedule.ScheduleId));
             Assert.Equal("local b", await Download(Record("B.jpg").NodeId));
+        }
+
+        /// <summary>What the scanner's hardware watcher reports as volumes come ("_arrival") and go ("_removal").</summary>
+        private static System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs> Reported(DataContainer app, string subject)
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var watcher = typeof(BackupScannerWorker).GetField("_hardwareChangeWatcher", flags).GetValue(app.Resolve<BackupScannerWorker>());
+            return (System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs>)typeof(ObservableHardwareChangeWatcher).GetField(subject, flags).GetValue(watcher);
         }
 
         private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(Descendants).Prepend(view);
