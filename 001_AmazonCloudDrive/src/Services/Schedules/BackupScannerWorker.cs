@@ -440,9 +440,9 @@ namespace Amazon.CloudDrive.Services.Schedules
 
             foreach (var backup in backupsOnExternalDrive)
             {
-                // The missing-drive error is saved and the watcher removed before pausing, so the
-                // scanner treats these backups as unavailable even before the uploader has been
-                // interrupted.
+                // The missing-drive error is saved and the watcher removed before the uploads are
+                // suspended, so the scanner treats these backups as unavailable even before the
+                // uploader has been interrupted.
                 _schedulesManager.SaveScheduleRecord(backup, ScheduleError.ExternalDriveMissing);
 
                 _backupWatcherService.RemoveFileSystemWatcherForPath(backup.LocalPath);
