@@ -171,6 +171,56 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
+        public async Task ADiskMountedUnderMediaWhileTheAppRunsIsOfferedByItsName()
+        {
+            // A real volume: a labelled ext4 image mounted where Linux mounts media. Only a machine
+            // that lets this test mount (root, loop devices) can show it; elsewhere there is nothing to see.
+            var name = "CARD" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var image = Path.Combine(Path.GetTempPath(), name + ".img");
+            var mount = Path.Combine("/media", name);
+            static bool Run(string tool, params string[] args)
+            {
+                try
+                {
+                    using var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tool, args) { RedirectStandardError = true, RedirectStandardOutput = true });
+                    p.WaitForExit();
+                    return p.ExitCode == 0;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    return false;
+                }
+            }
+
+            using var app = new DataContainer(_server);
+            app.Resolve<Amazon.CloudDrive.ICustomerSettings>().EnableAutoConnect = true;
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            Assert.True(await wsm.AddAndStart<Amazon.CloudDrive.Services.Events.EventHandlerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+            try
+            {
+                File.WriteAllBytes(image, new byte[4 << 20]);
+                Directory.CreateDirectory(mount);
+                if (!Run("mkfs.ext4", "-q", "-L", name, image) || !Run("mount", "-o", "loop", image, mount))
+                {
+                    return;
+                }
+
+                AutoConnectViewController Offer() => NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<AutoConnectViewController>()
+                    .LastOrDefault(c => Descendants(c.View).OfType<NSTextField>().Any(f => f.StringValue.Contains(name)));
+                await DataContainer.WaitUntil(() => Offer() != null);
+                Descendants(Offer().View).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_autoconnectwindow_dontaskagain).PerformClick(null);
+                await DataContainer.WaitUntil(() => Offer() == null);
+            }
+            finally
+            {
+                Run("umount", mount);
+                try { Directory.Delete(mount); } catch (IOException) { }
+                File.Delete(image);
+            }
+        }
+
+        [Fact]
         public async Task ACardTakenOutLeavesItsBackupsUnpausedSoTheyResumeWhenItComesBack()
         {
             using var app = new DataContainer(_server);
