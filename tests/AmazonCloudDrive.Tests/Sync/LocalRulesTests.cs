@@ -96,6 +96,10 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.False(await moveRule.IsMatch(synced, synced, renamed, FromDisk, CancellationToken.None));
             Assert.True(await moveRule.IsMatch(synced, synced, moved, FromDisk, CancellationToken.None));
             Assert.False(await renameRule.IsMatch(synced, synced, moved, FromDisk, CancellationToken.None));
+            // Moved into a folder not in the cloud yet: still a move (it waits for the folder).
+            var intoNew = NewFile("New", "cat.jpg");
+            intoNew.LastSynced = DateTimeOffset.Now;
+            Assert.True(await moveRule.IsMatch(synced, synced, intoNew, FromDisk, CancellationToken.None));
 
             // The cloud gets the name back from its on-disk form (':' stands for '/').
             var rename = (RenameProbe)renameRule.GetOperation(synced, synced, renamed);

@@ -25,7 +25,8 @@ namespace AmazonCloudDrive.Tests.Sync
 {
     // The legacy sync folder through the running app against the local server: with sync turned
     // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
-    // cloud is downloaded into it, both with their records synced; a photo put in it later goes up.
+    // cloud is downloaded into it, both with their records synced; a photo put in it later goes up;
+    // a local rename and a move into a new folder follow in the cloud.
     [Collection(UploadListDownloadTests.Collection)]
     public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
     {
@@ -121,7 +122,20 @@ namespace AmazonCloudDrive.Tests.Sync
             // Moved in whole, as a finished file comes (one written in place can be seen empty at its creation).
             File.WriteAllBytes(Path.Combine(home, "later.jpg"), CloudPhoto.Append((byte)0).ToArray());
             File.Move(Path.Combine(home, "later.jpg"), Path.Combine(folder, "later.jpg"));
-            await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "later.jpg" && n.Status == "AVAILABLE"), deadline);
+            var later = await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "later.jpg" && n.Status == "AVAILABLE"), deadline);
+
+            // A local rename renames the cloud node. A photo moved into a new local folder, with a
+            // new photo beside it, ends in a new cloud folder of that name.
+            File.Move(local, Path.Combine(folder, "renamed.jpg"));
+            await Until(async () => (await cloud.GetNode(uploaded.NodeId)).Data is { Name: "renamed.jpg", Status: "AVAILABLE" } n ? n : null, deadline);
+            var album = Directory.CreateDirectory(Path.Combine(folder, "Album")).FullName;
+            File.Move(Path.Combine(folder, "later.jpg"), Path.Combine(album, "later.jpg"));
+            File.WriteAllBytes(Path.Combine(home, "new.jpg"), CloudPhoto.Append((byte)1).ToArray());
+            File.Move(Path.Combine(home, "new.jpg"), Path.Combine(album, "new.jpg"));
+            var albumNode = await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "Album" && n.Status == "AVAILABLE"), deadline);
+            await Until(async () => (await cloud.GetNode(later.NodeId)).Data is { Name: "later.jpg" } n && n.Parents.SequenceEqual(new[] { albumNode.NodeId }) ? n : null, deadline);
+            await Until(() => Task.FromResult(new[] { album, Path.Combine(album, "later.jpg"), Path.Combine(album, "new.jpg") }
+                .All(p => db.GetFileByLocalPath(p) is { Status: SyncStatus.Synced }) && db.GetFileByLocalPath(album).NodeId == albumNode.NodeId ? album : null), deadline);
 
             // The first-run window waits for the customer; once it is closed the start runs to its end.
             foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))

@@ -118,7 +118,7 @@ namespace AmazonCloudDrive.Tests.Sync
             var fileScanner = new FileScannerService(_appSettings, new TickTockTimer(), _logger, _db,
                 Fake<IFilesSyncMetadata>.Of(), Fake<ISelectiveSyncService>.Of(), _fileSystem);
             return (new SyncWatcherWorker(_appSettings, new TickTockTimer(), _logger, _reconciliation, fileScanner, _reconciliation,
-                _db, _cloudDb, _fileSystem, resolver, _customerSettings) { UnhandledException = _ => { } }, resolver);
+                _db, _cloudDb, _fileSystem, resolver, _customerSettings, Fake<IFilesSyncMetadata>.Of()) { UnhandledException = _ => { } }, resolver);
         }
 
         // The watcher comes up on its own thread, so the change is made again until an operation is found.

@@ -74,7 +74,8 @@ namespace Amazon.CloudDrive.Services.FilesSync
 
         /// <summary>
         /// After an operation ran, the item is resolved when the resolver, asked again with the
-        /// node it left as the last synced one, has nothing more to do.
+        /// node it left as the last synced one, has nothing more to do. A folder whose children are
+        /// still to sync has done its part: it only waits for them, as a synced folder does.
         /// </summary>
         public async Task<bool> IsResolved(Operation operation, CancellationToken cancellationToken)
         {
@@ -84,7 +85,8 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 new SyncEvent { EventSource = EventSource.OperationFinished, Timestamp = DateTimeOffset.Now },
                 cancellationToken).ConfigureAwait(false);
 
-            return next == null || _resolver.IsResolved(next);
+            return next == null || _resolver.IsResolved(next)
+                   || (next.GetType() == typeof(SetStatusToWaitingOperation) && operation.FileRecord?.TargetType == TargetType.Folder);
         }
 
         public bool IsInConflictWithRunningOperation(Operation operation, bool cancelAndRescanOnConflict = false)

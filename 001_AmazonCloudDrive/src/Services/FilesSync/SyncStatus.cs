@@ -14,10 +14,11 @@ namespace Amazon.CloudDrive.Services.FilesSync
         Processing = 0x2,
         Completing = 0x10,
         Synced = 0x20,
-        // Ok is how a completed, resolved operation leaves its record; Conflict and Suspended take
-        // bits TransferStatus leaves free, as the two enums convert by value.
+        // Ok is how a completed, resolved operation leaves its record; Conflict how one leaves it
+        // when more is left to do: waiting for the next pass to resolve it again. Suspended takes a
+        // bit TransferStatus leaves free, as the two enums convert by value.
         Ok = Synced,
-        Conflict = 0x40,
+        Conflict = Waiting,
         Suspended = 0x80,
         Errored = 0x200,
         Ignored = 0x400

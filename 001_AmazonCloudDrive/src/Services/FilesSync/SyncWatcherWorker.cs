@@ -33,9 +33,10 @@ namespace Amazon.CloudDrive.Services.FilesSync
         private readonly IFileSystem _fileSystem;
         private readonly IResolver _resolver;
         private readonly ICustomerSettings _customerSettings;
+        private readonly IFilesSyncMetadata _metadata;
         private readonly Subject<Operation> _operationFound = new Subject<Operation>();
 
-        public SyncWatcherWorker(IAppSettings appSettings, TickTockTimer timer, ILogger logger, IFolderScannerService folderScanner, IFileScannerService fileScanner, ICloudDriveScannerService cloudScanner, IFilesSyncDatabase filesSyncDatabase, ICloudDriveDatabase cloudDriveDatabase, IFileSystem fileSystem, IResolver resolver, ICustomerSettings customerSettings)
+        public SyncWatcherWorker(IAppSettings appSettings, TickTockTimer timer, ILogger logger, IFolderScannerService folderScanner, IFileScannerService fileScanner, ICloudDriveScannerService cloudScanner, IFilesSyncDatabase filesSyncDatabase, ICloudDriveDatabase cloudDriveDatabase, IFileSystem fileSystem, IResolver resolver, ICustomerSettings customerSettings, IFilesSyncMetadata metadata)
             : base(appSettings, timer, logger)
         {
             _folderScanner = folderScanner;
@@ -46,6 +47,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             _fileSystem = fileSystem;
             _resolver = resolver;
             _customerSettings = customerSettings;
+            _metadata = metadata;
         }
 
         public override HealthMetrics.WorkerCrash WorkerCrashMetric => HealthMetrics.WorkerCrash.SyncWatcher;
@@ -119,8 +121,9 @@ namespace Amazon.CloudDrive.Services.FilesSync
         }
 
         /// <summary>
-        /// A path the database does not know gets a new record from what is on disk; a path
-        /// neither on disk nor in the database leads to nothing.
+        /// A path the database does not know gets the record of the item renamed or moved to it, or
+        /// a new record from what is on disk; a path neither on disk nor in the database leads to
+        /// nothing.
         /// </summary>
         private async Task<Operation> ResolveLocal(string path, SyncEvent syncEvent, CancellationToken cancellationToken)
         {
@@ -135,7 +138,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                         return null;
                     }
 
-                    record = new FilesSyncRecord(localFile);
+                    record = GetMovedRecord(path) ?? new FilesSyncRecord(localFile);
                 }
 
                 var cloudNode = record.NodeId == null ? null : _cloudDriveDatabase.GetNodeByNodeId(record.NodeId);
@@ -147,6 +150,29 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 Logger.Warning(e, "Could not resolve {event} for {path}", syncEvent, path);
                 return null;
             }
+        }
+
+        /// <summary>
+        /// An item renamed or moved on disk carries its sync metadata along (the same system file
+        /// id tells it from a copy): its record, whose old path is gone, follows it to the new path.
+        /// </summary>
+        private FilesSyncRecord GetMovedRecord(string path)
+        {
+            var metadata = _metadata.Get(path);
+            if (!_metadata.ValidateFileId(metadata, path))
+            {
+                return null;
+            }
+
+            var record = (metadata.NodeId == null ? null : _filesSyncDatabase.GetFileByNodeId(metadata.NodeId))
+                         ?? (metadata.Uuid == null ? null : _filesSyncDatabase.GetFileByUuid(metadata.Uuid));
+            if (record?.LocalPath == null || record.IsRoot || _fileSystem.Exists(record.LocalPath))
+            {
+                return null;
+            }
+
+            record.LocalPath = path;
+            return record;
         }
 
         private async Task<Operation> ResolveCloud(Node cloudNode, CancellationToken cancellationToken)

@@ -184,11 +184,11 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                             });    
 						}
 					}
-					catch (Exception)
+					catch (Exception e)
 					{
 						operationStatus = OperationStatus.FailedForUnknownReason;
 						
-                        Log.Fatal("failed to finalize {op} resolving with {status}", this, operationStatus);
+                        Log.Fatal(e, "failed to finalize {op} resolving with {status}", this, operationStatus);
                         
 						App.AddHealthMetricWithDimensions(HealthMetrics.CrashOperation.Run, 1, new Dictionary<Enum, object>
 						{

@@ -11,8 +11,8 @@ using JetBrains.Annotations;
 namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
-  /// The shared match of the move and rename rules, file and folder: a synced item still on disk whose
-  /// local parent has a cloud folder; TargetType and node kind pick the side, Changed the change.
+  /// The shared match of the move and rename rules, file and folder: a synced item still on disk (its
+  /// local parent's cloud folder, null while not synced, tells where it is); TargetType and node kind pick the side, Changed the change.
   /// </summary>
   public abstract class SyncedLocalNodeRuleBase : LocalRule
   {
@@ -52,13 +52,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return Task.FromResult(false);
       }
 
-      // The cloud folder of the local parent; an unsynced parent has none yet, and the item waits
-      // for it.
+      // The cloud folder of the local parent; a parent not synced yet has none: an item moved
+      // under it has moved all the same, and its operation waits for the folder (CanRun).
       var parentNodeId = this._filesSyncDatabase.GetNodeIdByLocalPath(fileSyncRecord.LocalParentPath);
-      if (parentNodeId == null)
-      {
-        return Task.FromResult(false);
-      }
 
       return Task.FromResult(Changed(parentNodeId, lastSyncNode, fileSyncRecord));
     }
