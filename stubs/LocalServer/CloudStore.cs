@@ -112,12 +112,19 @@ namespace LocalServer
             node.Id ??= NewId();
             node.CreatedDate = node.ModifiedDate = DateTimeOffset.UtcNow;
             _state.Nodes.Add(node);
-            Touch(node);
+            Save(node);
             return node;
         }
 
-        /// <summary>Marks a node changed: new modified date and checkpoint, then saves.</summary>
+        /// <summary>Marks a node changed: as the cloud store does on every change of a node (name,
+        /// parents, status, content), a new version; then a new modified date and checkpoint, and saves.</summary>
         public void Touch(CloudNode node)
+        {
+            node.Version++;
+            Save(node);
+        }
+
+        private void Save(CloudNode node)
         {
             node.ModifiedDate = DateTimeOffset.UtcNow;
             node.Seq = ++_state.Checkpoint;
@@ -146,10 +153,6 @@ namespace LocalServer
                 Version = (old?.Md5 != null ? old.Version : 0) + 1,
                 ContentDate = contentDate ?? old?.ContentDate ?? DateTimeOffset.UtcNow
             };
-            if(old?.Md5 != null)
-            {
-                node.Version++;
-            }
         }
 
         public static string Md5Of(string file)

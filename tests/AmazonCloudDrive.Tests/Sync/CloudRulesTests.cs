@@ -143,7 +143,8 @@ namespace AmazonCloudDrive.Tests.Sync
             var path = Path.Combine(_folder, "a.jpg");
             var trashed = File("n1", "a.jpg", "md5-1");
             trashed.Status = NodeStatus.Trash;
-            var record = new FilesSyncRecord { LocalPath = path, NodeId = "n1", Status = SyncStatus.Synced };
+            // Waiting, as an operation found for it leaves it: the status does not tell a synced copy.
+            var record = new FilesSyncRecord { LocalPath = path, NodeId = "n1", Status = SyncStatus.Waiting, LastSynced = DateTimeOffset.Now, Size = 1 };
             var nodes = Fake<INodeService>.Create(f => f.Values["IsNodeDeleted"] = Task.FromResult(true));
             var neverSeen = new DoNothingWithUnavailableNodeNeverBeforeSeenRule(() => new DoNothingOperation(_db, _logger));
             var deleteRecord = new DeleteTrashedInCloudRecordRule(() => new DeleteRecordOperation(_db, _logger), nodes, _fileSystem);

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using AppMode = Amazon.CloudDrive.Infrastructure.AppMode;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Services.Events.Models;
@@ -26,7 +27,7 @@ namespace AmazonCloudDrive.Tests.Sync
     // The legacy sync folder through the running app against the local server: with sync turned
     // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
     // cloud is downloaded into it, both with their records synced; a photo put in it later goes up;
-    // a local rename and a move into a new folder follow in the cloud.
+    // a local rename and a move into a new folder follow in the cloud, a cloud rename and trash in it.
     [Collection(UploadListDownloadTests.Collection)]
     public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
     {
@@ -59,7 +60,7 @@ namespace AmazonCloudDrive.Tests.Sync
             Environment.SetEnvironmentVariable("HOME", home);
             var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
             File.WriteAllText(Path.Combine(storage, "app-settings.json"),
-                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 1, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
+                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
             foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
             {
                 field.SetValue(null, null);
@@ -105,7 +106,7 @@ namespace AmazonCloudDrive.Tests.Sync
                 Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
             });
             var start = StartupTaskManager.Run(args);
-            var deadline = DateTime.UtcNow.AddSeconds(60);
+            var deadline = DateTime.UtcNow.AddSeconds(90);
             await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerInfo>()), deadline);
 
             var cloud = Locator.Current.GetService<ICloudDriveService>();
@@ -136,6 +137,11 @@ namespace AmazonCloudDrive.Tests.Sync
             await Until(async () => (await cloud.GetNode(later.NodeId)).Data is { Name: "later.jpg" } n && n.Parents.SequenceEqual(new[] { albumNode.NodeId }) ? n : null, deadline);
             await Until(() => Task.FromResult(new[] { album, Path.Combine(album, "later.jpg"), Path.Combine(album, "new.jpg") }
                 .All(p => db.GetFileByLocalPath(p) is { Status: SyncStatus.Synced }) && db.GetFileByLocalPath(album).NodeId == albumNode.NodeId ? album : null), deadline);
+
+            // A cloud rename and a cloud trash (made on the server) reach the folder.
+            Assert.True((await cloud.PatchNode(db.GetFileByLocalPath(downloaded).NodeId, new RenameNodeChanges { name = "cloud2.jpg" })).IsSuccessStatusCode);
+            Assert.True((await cloud.TrashNode(uploaded.NodeId)).IsSuccessStatusCode);
+            await Until(() => Task.FromResult(File.Exists(Path.Combine(folder, "cloud2.jpg")) && !File.Exists(downloaded) && !File.Exists(Path.Combine(folder, "renamed.jpg")) ? folder : null), deadline);
 
             // The first-run window waits for the customer; once it is closed the start runs to its end.
             foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))

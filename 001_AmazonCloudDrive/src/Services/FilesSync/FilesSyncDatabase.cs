@@ -585,7 +585,8 @@ namespace Amazon.CloudDrive.Services.FilesSync
         }
 
         /// <summary>
-        /// Returns cloud nodes whose version or content_version differs from the local copy. It
+        /// Returns cloud nodes whose version or content_version is past the last synced node's (a
+        /// cloud copy not yet updated past a change the app made itself is no cloud change). It
         /// also adds rows for new downloads, and with checkForNewFolders it first updates the
         /// root-level exclusions.
         /// </summary>
@@ -618,8 +619,8 @@ from {syncAlias}.files f
     inner join {cloudAlias}.nodes cloudNode on f.node_id = cloudNode.id
     inner join {syncAlias}.nodes localNode on cloudNode.id = localNode.id
 where
-    cloudNode.version != localNode.version
-    or cloudNode.content_version != localNode.content_version;";
+    cloudNode.version > localNode.version
+    or cloudNode.content_version > localNode.content_version;";
 
                         // The changed nodes are read before new downloads are populated, so the
                         // list covers only records that existed before this call.

@@ -8,11 +8,13 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
     /// <summary>
     /// A row of the sync database's files table: one local file or folder of the sync folder and
     /// the cloud node it is linked to. Setting LocalPath also sets LocalName and LocalParentPath;
-    /// rows read from the database set the three columns one by one.
+    /// rows read from the database set the three columns one by one. Two copies of a row are equal
+    /// while they agree on the item, its node and its sync state (IsLatestFileRecord tells a stale
+    /// copy so); the times the sync keeps for itself do not count.
     /// </summary>
     [Table("files")]
     [TableMapper(typeof(FileRecordMapper))]
-    public class FilesSyncRecord : ISyncRecord
+    public class FilesSyncRecord : ISyncRecord, IEquatable<FilesSyncRecord>
     {
         private string _localPath;
         private string _localName;
@@ -179,5 +181,17 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         public void SetLocalParentPathFromDatabase(string value) => _localParentPath = value;
 
         public override string ToString() => $"{TargetType} \"{LocalPath}\" ({Status}, node {NodeId})";
+
+        public bool Equals(FilesSyncRecord other) =>
+            other is not null && Id == other.Id && LocalPath == other.LocalPath && NodeId == other.NodeId && Uuid == other.Uuid &&
+            TargetType == other.TargetType && Status == other.Status && CloudStatus == other.CloudStatus && Size == other.Size && Md5 == other.Md5;
+
+        public override bool Equals(object obj) => Equals(obj as FilesSyncRecord);
+
+        public override int GetHashCode() => Id.GetHashCode();
+
+        public static bool operator ==(FilesSyncRecord left, FilesSyncRecord right) => left?.Equals(right) ?? right is null;
+
+        public static bool operator !=(FilesSyncRecord left, FilesSyncRecord right) => !(left == right);
     }
 }

@@ -36,8 +36,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 return false;
             }
 
-            // The records are compared by reference, so two loaded copies of the same file are not
-            // equal.
+            // The records are compared by value, so two loaded copies of the same row are equal.
             if (op1.FileRecord != op2.FileRecord)
             {
                 return false;

@@ -29,18 +29,34 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
     {
       if (cloudNode == null) throw new ArgumentNullException(nameof(cloudNode));
 
-      // Only a record that was synced before and still has its local item is deleted locally.
-      if (fileSyncRecord?.LocalPath == null || lastSyncNode == null || fileSyncRecord.Status != SyncStatus.Synced)
+      // Only a record that was synced before and still has its local item, unchanged since, is
+      // deleted locally.
+      if (fileSyncRecord?.LocalPath == null || lastSyncNode == null)
       {
         return false;
       }
 
-      if (!_fileSystem.Exists(fileSyncRecord.LocalPath))
+      if (!_fileSystem.Exists(fileSyncRecord.LocalPath) || HoldsUnsyncedChanges(fileSyncRecord, _fileSystem))
       {
         return false;
       }
 
       return await _nodeService.IsNodeDeleted(cloudNode, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Whether the local copy holds what the cloud lacks: never synced, or a file whose size changed
+    /// since its record was written. The record's status tells nothing here: an operation waiting for
+    /// its turn, one following the cloud too, leaves it Waiting.
+    /// </summary>
+    internal static bool HoldsUnsyncedChanges(FilesSyncRecord fileSyncRecord, IFileSystem fileSystem)
+    {
+      if (!fileSyncRecord.LastSynced.HasValue)
+      {
+        return true;
+      }
+
+      return fileSyncRecord.TargetType == TargetType.File && fileSystem.GetPath(fileSyncRecord.LocalPath)?.Size != fileSyncRecord.Size;
     }
   }
 }

@@ -34,9 +34,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return false;
       }
 
-      // A synced record holds nothing the cloud lacks; the delete rules handle it.
-      var unsynced = fileSyncRecord.Status != SyncStatus.Synced || !fileSyncRecord.LastSynced.HasValue;
-      if (!unsynced)
+      // A synced, unchanged copy holds nothing the cloud lacks; the delete rules handle it.
+      if (!DeleteLocalSyncedRuleBase.HoldsUnsyncedChanges(fileSyncRecord, _fileSystem))
       {
         return false;
       }
