@@ -76,6 +76,7 @@ namespace Amazon.CloudDrive.StartupTasks
             typeof(IsColdBootTask),
             typeof(ColdBootFoldersTask),
             typeof(EnsureRootNodeIsInCloudAndSyncDatabasesTask),
+            typeof(InitializeIconOverlayTask),
             typeof(ExcludeCloudFoldersInRootTask),
             typeof(StartAppStateMachineTask),
             typeof (WorkerTask<EventHandlerWorker>),

@@ -10,7 +10,11 @@ namespace CoreData
     {
         readonly Dictionary<string, NSObject> _values = new Dictionary<string, NSObject>();
         public NSManagedObject() { }
-        protected internal NSManagedObject(NativeHandle handle) : base(handle) { }
+        // A peer made from a handle (as for a fetched object) is that object: its values, entity and context.
+        protected internal NSManagedObject(NativeHandle handle) : base(handle)
+        {
+            if (Lookup(handle) is NSManagedObject obj) { _values = obj._values; Entity = obj.Entity; ManagedObjectContext = obj.ManagedObjectContext; }
+        }
         public NSManagedObject(NSEntityDescription entity, NSManagedObjectContext context) { Entity = entity; ManagedObjectContext = context; context?.Insert(this); }
         public virtual NSEntityDescription Entity { get; }
         public virtual NSManagedObjectContext ManagedObjectContext { get; internal set; }

@@ -14,6 +14,7 @@ using AppMode = Amazon.CloudDrive.Infrastructure.AppMode;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Services.IconOverlays;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using AmazonCloudDrive.Tests.EndToEnd;
@@ -137,6 +138,10 @@ namespace AmazonCloudDrive.Tests.Sync
             await Until(async () => (await cloud.GetNode(later.NodeId)).Data is { Name: "later.jpg" } n && n.Parents.SequenceEqual(new[] { albumNode.NodeId }) ? n : null, deadline);
             await Until(() => Task.FromResult(new[] { album, Path.Combine(album, "later.jpg"), Path.Combine(album, "new.jpg") }
                 .All(p => db.GetFileByLocalPath(p) is { Status: SyncStatus.Synced }) && db.GetFileByLocalPath(album).NodeId == albumNode.NodeId ? album : null), deadline);
+
+            // The badges, set up at the start, follow the records.
+            var badges = Locator.Current.GetService<IIconOverlayService>();
+            await Until(() => Task.FromResult(badges.GetStatus(Path.Combine(album, "new.jpg")) == SyncStatus.Synced ? album : null), deadline);
 
             // A cloud rename and a cloud trash (made on the server) reach the folder.
             Assert.True((await cloud.PatchNode(db.GetFileByLocalPath(downloaded).NodeId, new RenameNodeChanges { name = "cloud2.jpg" })).IsSuccessStatusCode);

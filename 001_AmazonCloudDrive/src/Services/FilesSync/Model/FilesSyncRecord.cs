@@ -19,6 +19,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         private string _localPath;
         private string _localName;
         private string _localParentPath;
+        private SyncStatus _reportedStatus;
 
         public FilesSyncRecord()
         {
@@ -80,8 +81,16 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         [Column("status")]
         public SyncStatus Status { get; set; }
 
+        /// <summary>
+        /// The status its badge shows: a folder's is rolled up from what it holds (the folder status
+        /// queries write it), a file reports its own.
+        /// </summary>
         [Column("reported_status")]
-        public SyncStatus ReportedStatus { get; set; }
+        public SyncStatus ReportedStatus
+        {
+            get => TargetType == TargetType.Folder ? _reportedStatus : Status;
+            set => _reportedStatus = value;
+        }
 
         [Column("cloud_status")]
         public CloudStatus CloudStatus { get; set; }
