@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSMenu, AppKit (macOS UI framework): keeps its items.
+// Stands in for Xamarin.Mac AppKit.NSMenu, AppKit (macOS UI framework): keeps its items; opened (PopUpMenu, its status item clicked) it tells its delegate menuWillOpen:, and menuDidClose: once an item is chosen or tracking is cancelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,13 +28,31 @@ namespace AppKit
         public virtual nint IndexOf(NSMenuItem item) => _items.IndexOf(item);
         public virtual bool AutoEnablesItems { get; set; } = true;
         public virtual NSFont Font { get; set; }
-        public virtual INSMenuDelegate Delegate { get; set; }
+        NSObject _delegate;
+        public virtual INSMenuDelegate Delegate { get => _delegate as INSMenuDelegate; set => _delegate = value as NSObject; }
         public virtual CGSize Size => CGSize.Empty;
         public virtual void Update() { }
-        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view) => true;
+        internal bool IsOpen { get; private set; }
+        /// <summary>Opens the menu: its delegate hears menuWillOpen:; the menu stays open until an item is chosen or CancelTracking.</summary>
+        public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
+        {
+            if (IsOpen) return true;
+            IsOpen = true;
+            Update();
+            new Selector("menuWillOpen:").TryInvoke(_delegate, this);
+            return true;
+        }
+        /// <summary>Closes the open menu; the delegate hears menuDidClose:.</summary>
+        public virtual void CancelTracking()
+        {
+            if (!IsOpen) return;
+            IsOpen = false;
+            new Selector("menuDidClose:").TryInvoke(_delegate, this);
+        }
+
         public virtual void PerformActionForItem(nint index) => ItemAt(index)?.PerformAction();
         public IEnumerator<NSMenuItem> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
-        public virtual NSObject WeakDelegate { get => Delegate as NSObject; set => Delegate = value as INSMenuDelegate; }
+        public virtual NSObject WeakDelegate { get => _delegate; set => _delegate = value; }
     }
 }
