@@ -66,6 +66,8 @@ namespace AmazonCloudDrive.Tests.Sync
             {
                 field.SetValue(null, null);
             }
+            // The start's tasks read the mode from this start's customer settings, not an earlier container's.
+            typeof(StartupExtensions).GetField("_customerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
             // A first start (one before it in this process would make it a restart that skips the sign-in).
             FirstStart();
