@@ -12,7 +12,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
 {
   /// <summary>
   /// The shared match of the move and rename rules, file and folder: a synced item still on disk (its
-  /// local parent's cloud folder, null while not synced, tells where it is); TargetType and node kind pick the side, Changed the change.
+  /// local parent's cloud folder, null while not synced, tells where it is); TargetType and node
+  /// kind pick the side, Changed the change.
   /// </summary>
   public abstract class SyncedLocalNodeRuleBase : LocalRule
   {
