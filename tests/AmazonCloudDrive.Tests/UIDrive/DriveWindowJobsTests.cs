@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
@@ -74,16 +75,6 @@ namespace AmazonCloudDrive.Tests.UIDrive
             OnMain(() => Find<NSButton>(view, identifier).PerformClick(null));
         }
 
-        /// <summary>A user's click on a row: AppKit asks the delegate (tableView:shouldSelectRow:), then selects it.</summary>
-        private static void ClickRow(NSTableView table, int row)
-        {
-            var ask = table.Delegate.GetType().GetMethods().Single(m => (m.GetCustomAttributes(typeof(ExportAttribute), true).FirstOrDefault() as ExportAttribute)?.Selector == "tableView:shouldSelectRow:");
-            if ((bool)ask.Invoke(table.Delegate, new object[] { table, (nint)row }))
-            {
-                table.SelectRow(row, false);
-            }
-        }
-
         /// <summary>A folder of the home with a photo in it.</summary>
         private static string NewFolder()
         {
@@ -146,7 +137,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
             OnMain(() => Find<NSButton>(window.AttachedSheet.ContentView, "BackupView_SettingsCancel_Button").PerformClick(null));
             WaitUntil(() => window.AttachedSheet == null);
 
-            // Stop backing up asks first.
+            // Stop backing up asks first: no keeps the backup, yes removes it.
+            Later(() => Item("BackupView_StopBackup_Button").PerformAction());
+            User.Answer(Strings.clouddrive_desktop_no);
+            Thread.Sleep(200);
+            Assert.NotNull(Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId));
             Later(() => Item("BackupView_StopBackup_Button").PerformAction());
             User.Answer(Strings.clouddrive_desktop_yes);
             WaitUntil(() => Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId) == null, 30);
@@ -159,10 +154,15 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var view = Open(Screen.Backup);
             WaitUntil(() => Find<NSButton>(view, "BackupView_AddBackup_Button") != null);
 
+            var window = view.Window;
+            // Cancel in the folder panel opens nothing; then the folder typed into it and OK.
+            Later(() => Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null));
+            User.Answer(0);
+            Thread.Sleep(200);
+            Assert.Null(window.AttachedSheet);
             Later(() => Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null));
             User.Answer(1, folder);
 
-            var window = view.Window;
             WaitUntil(() => window.AttachedSheet != null);
             var sheet = window.AttachedSheet.ContentView;
             Assert.Equal(folder, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
@@ -187,7 +187,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             NSTableView folders = null;
             int Row() => Enumerable.Range(0, (int)folders.RowCount).FirstOrDefault(i => Descendants(folders.GetView(0, i, true)).OfType<NSTextField>().Any(f => f.StringValue == name), -1);
             WaitUntil(() => (folders = Descendants(view).OfType<NSTableView>().FirstOrDefault(t => t.Identifier == "_foldersTableView" && t.RowCount > 0)) != null && Row() >= 0, 20);
-            OnMain(() => ClickRow(folders, Row()));
+            OnMain(() => folders.PerformClickOnRow(Row()));
             WaitUntil(() => folders.SelectedRow >= 0 && Descendants(folders.GetView(0, folders.SelectedRow, true)).OfType<NSTextField>().Any(f => f.StringValue == name));
             Later(() => Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null));
             User.Answer(1, target);
