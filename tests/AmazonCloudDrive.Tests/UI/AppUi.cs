@@ -55,7 +55,6 @@ namespace AmazonCloudDrive.Tests.UI
             return started.Wait(TimeSpan.FromSeconds(10));
         });
 
-        private static readonly Dictionary<Type, Task<bool>> Workers = new Dictionary<Type, Task<bool>>();
 
         public static async Task StartAsync(LocalServerFixture server)
         {
@@ -64,19 +63,14 @@ namespace AmazonCloudDrive.Tests.UI
             await StartWorkerAsync<EventHandlerWorker>();
         }
 
-        /// <summary>Starts one of the app's workers once, as the start does.</summary>
+        /// <summary>Starts one of the app's workers, as the start does, unless it runs (a test before may have signed out, which stops them).</summary>
         public static async Task StartWorkerAsync<TWorker>() where TWorker : class, IWorker
         {
-            Task<bool> started;
-            lock (Workers)
+            var workers = Resolve<IWorkersStateMachine>();
+            if (!workers.WorkerStates.ToList().Any(s => s.Worker is TWorker && s.State.HasFlag(AggregatedWorkerState.Running)))
             {
-                if (!Workers.TryGetValue(typeof(TWorker), out started))
-                {
-                    Workers[typeof(TWorker)] = started = Resolve<IWorkersStateMachine>().AddAndStart<TWorker>();
-                }
+                Assert.True(await workers.AddAndStart<TWorker>());
             }
-
-            Assert.True(await started);
         }
 
         public static T Resolve<T>() => AppContainer.Resolve<T>();

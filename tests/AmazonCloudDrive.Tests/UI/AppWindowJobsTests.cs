@@ -158,7 +158,8 @@ namespace AmazonCloudDrive.Tests.UI
             client.GetType().GetMethods().Single(m => m.GetCustomAttribute<ExportAttribute>()?.Selector == "close").Invoke(client, null);
 
             Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
-            Assert.False(service.IsOpen);
+            // Closed on the main thread.
+            WaitUntil(() => !service.IsOpen);
         }
 
         [Fact]

@@ -306,6 +306,8 @@ namespace AmazonCloudDrive.Tests.UI
 
             Assert.Contains(CloudDriveLink.PrivacyNotice.UrlPath, browsed);
             WaitUntil(() => reports == 1);
+            OnMain(() => buttons.Single(b => b.Identifier == "AboutView_Close_Button").PerformClick(null));
+            WaitUntil(() => !Resolve<IAboutWindowService>().IsOpen);
         }
     }
 }

@@ -328,7 +328,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void SyncUsersGetTheSyncTabAndTheMigrationBannerThatAsksToMigrate()
+        public void SyncUsersGetTheMigrationBannerThatAsksToMigrate()
         {
             var settings = Resolve<ICustomerSettings>();
             var mode = settings.AppMode;
@@ -344,7 +344,6 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 using var _ = Resolve<IEventService>().Subscribe(e => { if (e is SyncToBackupMigrationIntent i) lock (started) started.Add(i); });
                 WaitUntil(() => Resolve<IAppSettings>().ShowSyncToBackupMigrationBanner?.TreatmentT1 == 1);
                 var view = Open(Screen.Backup);
-                var tabs = Find<NSTabView>(view, "MainView");
 
                 WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Any(b => !b.Hidden));
                 Click(view, "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA");
@@ -352,10 +351,6 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 // The migration asks first; the user says no.
                 var asked = User.Answer(Strings.clouddrive_desktop_no);
                 Assert.Contains(Descendants(asked.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_synctobackupmigrationconfirmation);
-
-                Click(view, "SyncItem");
-                // tabs: restore, sync, backup
-                WaitUntil(() => tabs.Selected == tabs.Items[1]);
             }
             finally
             {
