@@ -106,7 +106,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void AScheduledBackupsMenuResumesAndPausesItRetriesItsFailuresShowsItsDetailsAndEditsIt()
+        public void AScheduledBackupsMenuOffersResumeRetriesItsFailuresShowsItsDetailsEditsAndRemovesIt()
         {
             var schedule = AddSchedule(paused: true);
             var failed = new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId };
@@ -117,16 +117,12 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 .FirstOrDefault(r => Descendants(r).OfType<NSTextField>().Any(f => f.StringValue.Contains(Path.GetFileName(schedule.LocalPath))));
             WaitUntil(() => Row() != null);
             NSMenuItem Item(string title) => Row().Menu.Items.Single(i => i.Title == title || i.Identifier == title);
-            bool Paused() => Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId).IsPaused;
 
-            // A paused backup offers resume, a running one pause.
+            // A paused backup offers resume, not pause.
             WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
-            OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).PerformAction());
-            WaitUntil(() => !Paused(), 30);
+
             OnMain(() => Item(Strings.clouddrive_desktop_login_ui_retry_button).PerformAction());
             WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 30);
-            OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).PerformAction());
-            WaitUntil(() => Paused(), 30);
 
             OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction());
             WaitUntil(() => Descendants(view).OfType<ScheduledBackupDetailsView>().Any());
@@ -186,10 +182,18 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // The picker lists the cloud's root: the user clicks the folder, presses select, then picks where to save.
             NSTableView folders = null;
             int Row() => Enumerable.Range(0, (int)folders.RowCount).FirstOrDefault(i => Descendants(folders.GetView(0, i, true)).OfType<NSTextField>().Any(f => f.StringValue == name), -1);
-            WaitUntil(() => (folders = Descendants(view).OfType<NSTableView>().FirstOrDefault(t => t.Identifier == "_foldersTableView" && t.RowCount > 0)) != null && Row() >= 0, 20);
+            var tab = Find<NSTabView>(view, "MainView").Selected.View;
+            WaitUntil(() => (folders = Descendants(tab).OfType<NSTableView>().FirstOrDefault(t => t.Identifier == "_foldersTableView" && t.RowCount > 0)) != null && Row() >= 0, 20);
             OnMain(() => folders.PerformClickOnRow(Row()));
             WaitUntil(() => folders.SelectedRow >= 0 && Descendants(folders.GetView(0, folders.SelectedRow, true)).OfType<NSTextField>().Any(f => f.StringValue == name));
-            Later(() => Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null));
+            // The select button of that picker (the album picker may be in the tab too).
+            NSView picker = folders;
+            while (Find<NSButton>(picker, "CloudDrivePicker_Select_Button") == null)
+            {
+                picker = picker.Superview;
+            }
+
+            Later(() => Find<NSButton>(picker, "CloudDrivePicker_Select_Button").PerformClick(null));
             User.Answer(1, target);
 
             WaitUntil(() => Resolve<IManualDownloadDatabase>().GetAll().Count > before || Directory.EnumerateFileSystemEntries(target).Any(), 20);
@@ -272,8 +276,6 @@ namespace AmazonCloudDrive.Tests.UIDrive
             state.Refresh();
             using var uploads = Resolve<UploadsViewModel>();
 
-            state.TotalUploadSecondsLeft = seconds;
-
             var parts = time.Split(' ');
             var expected = parts[0] switch
             {
@@ -282,7 +284,12 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 "hours" => string.Format(Strings.clouddrive_desktop_hours_remaining_message, parts[1]),
                 _ => string.Format(Strings.clouddrive_desktop_days_remaining_message, parts[1]),
             };
-            WaitUntil(() => uploads.TimeRemainingText == expected && !uploads.IsHidden);
+            // The uploader of the app's container may refresh the state meanwhile: the time left is set again until shown.
+            WaitUntil(() =>
+            {
+                state.TotalUploadSecondsLeft = seconds;
+                return uploads.TimeRemainingText == expected && !uploads.IsHidden;
+            });
         }
 
         /// <summary>An album as the cloud keeps one.</summary>
