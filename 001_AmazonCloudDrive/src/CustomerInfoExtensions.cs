@@ -3,6 +3,8 @@ using Amazon.CloudDrive.Database.Settings;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.SecureStorage;
 using Amazon.CloudDrive.Mac.Infrastructure.SecureStorage;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Feedback;
 using Amazon.CloudDrive.Services.Weblab;
@@ -28,6 +30,7 @@ public static class CustomerInfoExtensions
         }
 
         var customerInfo = CustomerInfo.CreateFromPandaProfileResponse(profile);
+        ReadEndpointsInto(customerInfo);
         var customerSettings = GetCustomerSettings(customerInfo);
         var campaignInteractionsSettings = GetCampaignInteractions(customerInfo);
 
@@ -52,6 +55,35 @@ public static class CustomerInfoExtensions
 
         // This is published last, so subscribers find every registration above already in place.
         App.EventService.Publish(new CustomerSettingsAvailableEvent());
+    }
+
+    /// <summary>
+    /// The customer's region, service region and retail site come from the account's endpoints:
+    /// read from the endpoints provider now (once it has them) and again whenever they change.
+    /// </summary>
+    private static void ReadEndpointsInto(ICustomerInfo customerInfo)
+    {
+        var endpointsProvider = Locator.Current.GetService<EndpointsProvider>();
+        if (endpointsProvider == null)
+        {
+            return;
+        }
+
+        void Parse(GetEndpointsResponse endpoints)
+        {
+            // ParseEndpoints logs a retail address it cannot read; the regions are kept.
+            try { customerInfo.ParseEndpoints(endpoints); } catch (Exception) { }
+        }
+
+        endpointsProvider.EndpointsChanging.Subscribe(Parse);
+        try
+        {
+            Parse(endpointsProvider.GetCachedEndpoints().GetAwaiter().GetResult()?.Data);
+        }
+        catch (Exception e)
+        {
+            App.Logger.Warning(e, "The customer's endpoints are not known yet.");
+        }
     }
 
     private static ICustomerSettings GetCustomerSettings(this ICustomerInfo customerInfo)

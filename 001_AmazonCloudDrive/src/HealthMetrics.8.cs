@@ -93,7 +93,9 @@ public static partial class HealthMetrics
         [MinervaMetric("jovxw5qu", "kofo/2/02330460", MetricType.Long)]
         Quota,
         [MinervaMetric("jovxw5qu", "kofo/2/02330460", MetricType.Long)]
-        WeblabNativeClient
+        WeblabNativeClient,
+        [MinervaMetric("jovxw5qu", "kofo/2/02330460", MetricType.Long)]
+        Notifications
     }
 
     /// <summary>
@@ -164,7 +166,9 @@ public static partial class HealthMetrics
         [MinervaMetric("4mjk7abv", "d4le/2/02330460", MetricType.Long)]
         Quota,
         [MinervaMetric("4mjk7abv", "d4le/2/02330460", MetricType.Long)]
-        WeblabNativeClient
+        WeblabNativeClient,
+        [MinervaMetric("4mjk7abv", "d4le/2/02330460", MetricType.Long)]
+        Notifications
     }
 
     // ReSharper restore UnusedType.Global

@@ -51,9 +51,10 @@ namespace Amazon.CloudDrive.Resources
             {
                 // The path is built as <ResourcePath>/<code>.lproj/Localizable.strings. For
                 // example, an override of "de" reads de.lproj/Localizable.strings from the app
-                // bundle's resources. The code must therefore name a .lproj folder exactly as
-                // bundled.
-                _stringsDictionary = NSDictionary.FromFile(Path.Combine(NSBundle.MainBundle.ResourcePath, App.LanguageOverride + ".lproj", "Localizable.strings"));
+                // bundle's resources. A supported code whose table is not shipped reads the
+                // English table.
+                _stringsDictionary = NSDictionary.FromFile(Path.Combine(NSBundle.MainBundle.ResourcePath, App.LanguageOverride + ".lproj", "Localizable.strings"))
+                    ?? NSDictionary.FromFile(Path.Combine(NSBundle.MainBundle.ResourcePath, "en.lproj", "Localizable.strings"));
             }
 
             // The key is wrapped in NSString for the NSDictionary lookup. An absent key gives

@@ -96,6 +96,7 @@ namespace Amazon.CloudDrive.StartupTasks
             typeof(WorkerTask<CheckProgressWorker>),
             typeof(WorkerTask<WeblabCacheWorker>),
             typeof(WorkerTask<QuotaManager>),
+            typeof(WorkerTask<Services.PopupNotificationCenter.NotificationsWorker>),
             typeof(ReupdateBackupsTask),
             typeof(BackfillNodeCoversTask),
             typeof(BackfillHiddenNodesTask),

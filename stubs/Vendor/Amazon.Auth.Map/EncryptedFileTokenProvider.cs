@@ -44,7 +44,8 @@ namespace Amazon.Auth.Map
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(_accessTokenPath));
                 Write(_accessTokenPath, accessToken.Value + "\n" + accessToken.Expiration.ToString("o", CultureInfo.InvariantCulture));
-                if (refreshToken != null && refreshToken.HasValue)
+                // The refresh token's file changes only when the token does (the app watches it).
+                if (refreshToken != null && refreshToken.HasValue && (!File.Exists(_refreshTokenPath) || File.ReadAllText(_refreshTokenPath) != refreshToken.Value))
                     Write(_refreshTokenPath, refreshToken.Value);
             }
         }

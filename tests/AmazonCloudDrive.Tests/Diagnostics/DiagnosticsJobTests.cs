@@ -73,12 +73,19 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             var native = Path.Combine(Constants.NativeCrashLogsPath, Constants.InstallerNativeCrashFilePrefix + "-" + Guid.NewGuid().ToString("N") + ".crash");
             Directory.CreateDirectory(Constants.NativeCrashLogsPath);
             File.WriteAllText(native, "Process: installer\nException Type:        EXC_BAD_ACCESS (SIGSEGV)\nThread 3 Crashed\n");
+            // This app's crash files carry its display name; another program's stay unsent.
+            var own = Path.Combine(Constants.NativeCrashLogsPath, Foundation.NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName") + "-" + Guid.NewGuid().ToString("N") + ".crash");
+            var foreign = Path.Combine(Constants.NativeCrashLogsPath, "OtherProgram-" + Guid.NewGuid().ToString("N") + ".crash");
+            File.WriteAllText(own, "Process: app\nException Type:        EXC_CRASH (SIGABRT)\n");
+            File.WriteAllText(foreign, "Process: other\nException Type:        EXC_CRASH (SIGABRT)\n");
             var managed = "managed-" + Guid.NewGuid().ToString("N");
             App.WriteCrashLog(HealthMetrics.Crash.Background, new InvalidOperationException(managed), crashSetting: CrashSetting.RestartApp);
 
             await AppContainer.Resolve<CrashUploaderTask>().Run(StartupContext.Parse(new string[0]));
 
-            Assert.False(File.Exists(native));
+            Assert.False(File.Exists(native) || File.Exists(own));
+            Assert.True(File.Exists(foreign));
+            File.Delete(foreign);
             Assert.Contains(Received(LogHost), body => body.Contains("LogType: CrashReport") && body.Contains("CrashType: Installer") && body.Contains("EXC_BAD_ACCESS"));
             Assert.Contains(Received(LogHost), body => body.Contains("Managed_Background") && body.Contains(managed));
         }
@@ -89,6 +96,7 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             await AppContainer.SignInAsync(_server);
             var tag = "tag-" + Guid.NewGuid().ToString("N");
             App.AddBusinessMetric(BusinessMetrics.SessionStart, eventTag: tag);
+            AppContainer.Resolve<IBusinessMetricService>().AddBusinessMetric(BusinessMetrics.SessionStart, eventTag: tag + "-service");
             var copy = Path.GetTempFileName();
             using (var log = new FileStream(Path.Combine(App.Info.LogsPath, "AmazonCloudDrive.business.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var output = File.Create(copy))
@@ -99,7 +107,11 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             var (success, _, _) = await AppContainer.Resolve<BusinessMetricUploader>().Upload(copy);
 
             Assert.True(success);
-            Assert.Contains(Received("unagi-na.telemetry.example"), body => body.Contains(tag) && body.Contains("SessionStart"));
+            // Both metrics, through App and through the business metric service, name the signed-in customer.
+            var customer = AppContainer.Resolve<ICustomerInfo>().CustomerId;
+            var events = Received("unagi-na.telemetry.example").SelectMany(body => System.Text.Json.JsonDocument.Parse(body).RootElement.GetProperty("events").EnumerateArray())
+                .Select(e => e.GetProperty("data")).Where(d => d.TryGetProperty("EVENT_TAG", out var t) && t.GetString().StartsWith(tag)).ToList();
+            Assert.Equal(new[] { customer, customer }, events.Select(d => d.GetProperty("CUSTOMER_ID").GetString()));
         }
 
         [Fact]
