@@ -1,16 +1,22 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using AmazonCloudDrive.Tests.UI;
+using AppKit;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Shell
 {
     // KillAppIfOsUnsupportedTask: the start checks the macOS version (the macOS stand-in plays 11.0)
     // against the Mac minimum of the app settings; below it, a confirmed warning quits the app.
+    // Runs with the shell jobs: the alert is the app's one modal window.
+    [Collection(ShellCollection.Name)]
     public class OsSupportTests
     {
         [Theory]
@@ -19,11 +25,17 @@ namespace AmazonCloudDrive.Tests.Shell
         public async Task AMacOlderThanTheMinimumIsWarnedAndQuits(string minimum, bool quits)
         {
             var settings = Fake<IAppSettings>.Create(f => { f.Values["MinimumSupportedMacVersion"] = minimum; f.Values["MinimumSupportedWindowsVersion"] = "99.0"; });
-            var dialogs = Fake<IDialogService>.Create(f => f.Values["ShowWarning"] = Task.FromResult(true));
             var shutdown = new Shutdown();
             var environment = new Amazon.CloudDrive.Infrastructure.Environment(Fake<ILocalization>.Create(), Fake<IDomainProvider>.Create());
 
-            await new KillAppIfOsUnsupportedTask(shutdown, dialogs, settings, environment).Run(StartupContext.Parse(new string[0]));
+            // The app's own warning, answered OK by the user.
+            var run = Task.Run(() => new KillAppIfOsUnsupportedTask(shutdown, new DialogService(), settings, environment).Run(StartupContext.Parse(new string[0])));
+            if (quits)
+            {
+                var warning = User.Answer(1000);
+                Assert.Contains(User.Views(warning.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_unsupported_osversion_title);
+            }
+            await run;
 
             Assert.Equal(new Version(11, 0, 0), environment.OSVersion);
             Assert.Equal(quits, shutdown.Quitted);

@@ -148,23 +148,25 @@ namespace AmazonCloudDrive.Tests.Shell
         [Fact]
         public async Task AKillDocumentShowsItsMessageOpensItsLinkAndQuits()
         {
-            var worker = _app.Container.Resolve<AppKillSwitchWorker>();
+            // The app's own alert, answered OK by the user.
+            var worker = _app.Container.Resolve<AppKillSwitchWorker>(TypedParameter.From<IDialogService>(new DialogService()));
             _app.Shutdown.Calls.Clear();
             await worker.CheckKillAll();
             Assert.Empty(_app.Shutdown.Calls);
 
-            _app.Dialogs.Values["ShowWarning"] = Task.FromResult(true);
             _app.Serve("killswitch.example/kill/all.kill", @"{ ""message"": ""Closed"", ""link"": ""https://status.example/"" }");
             try
             {
-                await worker.CheckKillAll();
+                var check = Task.Run(worker.CheckKillAll);
+                var alert = User.Answer(1000);
+                await check;
+                Assert.Contains(User.Views(alert.ContentView).OfType<NSTextField>(), f => f.StringValue == "Closed");
             }
             finally
             {
                 _app.Withdraw("killswitch.example/kill/all.kill");
             }
 
-            _app.Dialogs.WaitFor("ShowWarning(Closed,");
             Assert.Contains("LaunchUrl(https://status.example/)", _app.Browser.Calls);
             Assert.Contains("Quit()", _app.Shutdown.Calls);
         }
