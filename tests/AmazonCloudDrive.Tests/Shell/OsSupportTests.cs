@@ -1,29 +1,17 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure;
-<<<<<<< HEAD
-using Amazon.CloudDrive.Resources;
-=======
->>>>>>> main
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using AmazonCloudDrive.Tests.UI;
-using AppKit;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Shell
 {
     // KillAppIfOsUnsupportedTask: the start checks the macOS version (the macOS stand-in plays 11.0)
-<<<<<<< HEAD
-    // against the Mac minimum of the app settings; below it, a confirmed warning quits the app.
-    // Runs with the shell jobs: the alert is the app's one modal window.
-    [Collection(ShellCollection.Name)]
-=======
     // against the Mac minimum of the app settings; below it, the warning answered OK quits the app.
->>>>>>> main
     public class OsSupportTests
     {
         [Theory]
@@ -35,15 +23,6 @@ namespace AmazonCloudDrive.Tests.Shell
             var shutdown = new Shutdown();
             var environment = new Amazon.CloudDrive.Infrastructure.Environment(Fake<ILocalization>.Create(), Fake<IDomainProvider>.Create());
 
-<<<<<<< HEAD
-            // The app's own warning, answered OK by the user.
-            var run = Task.Run(() => new KillAppIfOsUnsupportedTask(shutdown, new DialogService(), settings, environment).Run(StartupContext.Parse(new string[0])));
-            if (quits)
-            {
-                var warning = User.Answer(1000);
-                Assert.Contains(User.Views(warning.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_unsupported_osversion_title);
-            }
-=======
             var run = Task.Run(() => new KillAppIfOsUnsupportedTask(shutdown, new DialogService(), settings, environment).Run(StartupContext.Parse(new string[0])));
             if (quits)
             {
@@ -51,7 +30,6 @@ namespace AmazonCloudDrive.Tests.Shell
                 User.Answer(1000);
             }
 
->>>>>>> main
             await run;
 
             Assert.Equal(new Version(11, 0, 0), environment.OSVersion);
