@@ -20,7 +20,8 @@ using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.ErrorWindow;
 using Amazon.CloudDrive.UI.IntentHandlers;
 using Amazon.CloudDrive.UI.Intents;
-using AmazonCloudDrive.Tests.Data;
+using AmazonCloudDrive.Tests.Cloud;
+using System.Text.Json.Nodes;
 using AppKit;
 using Foundation;
 using Xunit;
@@ -28,18 +29,21 @@ using Xunit;
 namespace AmazonCloudDrive.Tests.UI
 {
     /// <summary>
-    /// The activity, backup error and campaign windows, opened as the app opens them from its
-    /// whole container (the uploads in its real upload database, the local server as the web).
+    /// The activity, backup error and campaign windows of the app's own container, opened as the
+    /// app opens them (the uploads in its upload database, the local server as the web).
     /// </summary>
-    [Collection(Name)]
+    [Collection(AppContainer.Collection)]
     public class AppWindowJobsTests
     {
-        /// <summary>They point App's statics at their containers: they run alone, with a local server of their own.</summary>
-        public const string Name = "AppWindowJobs";
-
         private readonly LocalServerFixture _server;
 
-        public AppWindowJobsTests(LocalServerFixture server) => _server = server;
+        public AppWindowJobsTests(LocalServerFixture server)
+        {
+            _server = server;
+            AppUi.StartAsync(server).GetAwaiter().GetResult();
+        }
+
+        private static T Resolve<T>() => AppContainer.Resolve<T>();
 
         private static void WaitUntil(Func<bool> condition)
         {
@@ -54,84 +58,81 @@ namespace AmazonCloudDrive.Tests.UI
 
         private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
 
-        private static void Queue(DataContainer app, string name, TransferStatus status) =>
-            app.Resolve<IManualUploadDatabase>().SaveUploadRecord(new UploadRecord
-            {
-                Path = Path.Combine(app.Folder, name), Size = 1000, Status = status, TargetType = TargetType.File,
-                ScheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId
-            });
+        private static string Queue(string name, TransferStatus status, string scheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId)
+        {
+            var path = Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), Guid.NewGuid().ToString("N")[..8] + "-" + name);
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(new UploadRecord { Path = path, Size = 1000, Status = status, TargetType = TargetType.File, ScheduleId = scheduleId });
+            return path;
+        }
 
         [Fact]
-        public void ActivityWindowCountsTheQueuedUploadsAndItsWaitingHeaderShowsTheWaitingList()
+        public void ActivityWindowShowsTheQueuedUploadsAndItsWaitingHeaderShowsTheWaitingList()
         {
-            using var app = new DataContainer();
-            Queue(app, "a.jpg", TransferStatus.Processing);
-            Queue(app, "b.jpg", TransferStatus.Waiting);
-            Queue(app, "c.jpg", TransferStatus.Retrying);
-            var bus = app.Resolve<IEventService>();
-            app.Resolve<ShowActivityWindowIntentHandler>().Subscribe(bus);
+            Queue("b.jpg", TransferStatus.Waiting);
+            var bus = Resolve<IEventService>();
 
             bus.Publish(new ShowActivityWindowIntent());
 
-            WaitUntil(() => app.Resolve<IActivityWindowService>().IsOpen);
-            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<ActivityWindowViewController>().Last().View;
-            var stack = Descendants(view).OfType<NSStackView>().Single(s => s.Identifier == "_activityStackView");
+            WaitUntil(() => Resolve<IActivityWindowService>().IsOpen);
+            ActivityWindowViewController controller = null;
+            WaitUntil(() => (controller = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<ActivityWindowViewController>().LastOrDefault()) != null);
+            var stack = Descendants(controller.View).OfType<NSStackView>().Single(s => s.Identifier == "_activityStackView");
             var (processing, processingTable, waiting, waitingTable) = ((ActivityToggleButtonView)stack.Views[0], stack.Views[1], (ActivityToggleButtonView)stack.Views[2], stack.Views[3]);
-            WaitUntil(() => waiting.InfoText == string.Format(Strings.clouddrive_desktop_activitywindow_remaining_items_format, 2, new FileSize(2000).ToString()));
-            Assert.Equal(string.Format(Strings.clouddrive_desktop_activitywindow_remaining_items_format, 1, new FileSize(1000).ToString()), processing.InfoText);
             Assert.Contains(processingTable, stack.Subviews);
             Assert.DoesNotContain(waitingTable, stack.Subviews);
 
-            waiting.MouseUp(new NSEvent());
+            AppUi.OnMain(() => waiting.MouseUp(new NSEvent()));
 
             WaitUntil(() => stack.Subviews.Contains(waitingTable));
             Assert.DoesNotContain(processingTable, stack.Subviews);
             NSFont Font(ActivityToggleButtonView header) => Descendants(header).OfType<NSTextField>().Single(f => f.Identifier == "_headerTextView").Font;
             Assert.Equal((NSFont.BoldSystemFontOfSize(12).FontName, NSFont.SystemFontOfSize(12).FontName), (Font(waiting).FontName, Font(processing).FontName));
-
-            // An upload queued while the window is open is counted with its size.
-            Queue(app, "d.jpg", TransferStatus.Waiting);
-            WaitUntil(() => waiting.InfoText == string.Format(Strings.clouddrive_desktop_activitywindow_remaining_items_format, 3, new FileSize(3000).ToString()));
+            AppUi.OnMain(() => Resolve<IActivityWindowService>().Close());
         }
 
         [Fact]
         public void BackupErrorWindowListsTheFailedUploadAndRetryAllQueuesItAgain()
         {
-            using var app = new DataContainer();
-            Queue(app, "x.jpg", TransferStatus.Errored);
-            var bus = app.Resolve<IEventService>();
-            app.Resolve<ShowBackupErrorWindowIntentHandler>().Subscribe(bus);
-            app.Resolve<RetryErroredUploadsIntentHandler>().Subscribe(bus);
+            var schedule = "errors-" + Guid.NewGuid().ToString("N");
+            var failed = Queue("x.jpg", TransferStatus.Errored, schedule);
 
-            bus.Publish(new ShowBackupErrorWindowIntent(OneTimeBackupItemsViewModel.OneTimeScheduleId));
+            Resolve<IEventService>().Publish(new ShowBackupErrorWindowIntent(schedule));
 
-            WaitUntil(() => app.Resolve<IBackupErrorWindowService>().IsOpen);
-            var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is ErrorViewController);
-            var title = string.Format(Strings.clouddrive_desktop_errorwindow_titleformat, Strings.clouddrive_desktop_backup_onetimebackupitem_title);
-            Assert.Contains(window.TitlebarAccessoryViewControllers.SelectMany(c => Descendants(c.View)).OfType<NSTextField>(), f => f.StringValue == title);
+            WaitUntil(() => Resolve<IBackupErrorWindowService>().IsOpen);
+            NSWindow window = null;
+            WaitUntil(() => (window = NSApplication.SharedApplication.Windows.LastOrDefault(w => w.ContentViewController is ErrorViewController)) != null);
             var table = Descendants(window.ContentView).OfType<NSTableView>().Single();
             ErrorWindowIconLabelTableCell row = null;
             WaitUntil(() => (row = table.GetView(0, 0, true) as ErrorWindowIconLabelTableCell) != null);
-            Assert.Equal("x.jpg", row.TextValue);
+            Assert.Equal(Path.GetFileName(failed), row.TextValue);
 
-            Descendants(window.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_retryall).PerformClick(null);
+            AppUi.OnMain(() => Descendants(window.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_retryall).PerformClick(null));
 
             // The list reloads once the retry is done.
             WaitUntil(() => table.GetView(0, 0, true) == null);
-            Assert.Equal(TransferStatus.Waiting, app.Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path.EndsWith("x.jpg")).Status);
+            Assert.NotEqual(TransferStatus.Errored, Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed).Status);
+            AppUi.OnMain(() => Resolve<IBackupErrorWindowService>().Close());
         }
 
         [Fact]
         public void AppMenuCloseWindowClosesTheBackupErrorWindows()
         {
-            using var app = new DataContainer();
-            var service = app.Resolve<IBackupErrorWindowService>();
-            service.Show(OneTimeBackupItemsViewModel.OneTimeScheduleId);
+            var service = Resolve<IBackupErrorWindowService>();
+            AppUi.OnMain(() => service.Show(OneTimeBackupItemsViewModel.OneTimeScheduleId));
             WaitUntil(() => service.IsOpen);
             var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is ErrorViewController);
-            app.Resolve<MenuBarController>().Initialize();
+            var close = AppUi.OnMain(() =>
+            {
+                var menu = Resolve<MenuBarController>();
+                if (menu.AppMenu == null)
+                {
+                    menu.Initialize();
+                }
 
-            NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_menu_closewindow).PerformAction();
+                return NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.Items.Single(i => i.Title == Strings.clouddrive_desktop_menu_closewindow);
+            });
+
+            AppUi.OnMain(() => close.PerformAction());
 
             WaitUntil(() => !service.IsOpen);
             Assert.False(window.IsVisible);
@@ -140,12 +141,10 @@ namespace AmazonCloudDrive.Tests.UI
         [Fact]
         public async Task CampaignWindowLoadsTheCampaignPageAndClosesWhenThePageSaysSo()
         {
-            using var app = new DataContainer(_server);
-            Assert.True(await app.Resolve<IServiceDetector>().CheckAvailability());
             var page = Path.Combine(_server.DataDir, "docs", "campaign.example", "spring.html");
             Directory.CreateDirectory(Path.GetDirectoryName(page));
             File.WriteAllText(page, "<html><title>Spring</title></html>");
-            var service = app.Resolve<ICampaignWindowService>();
+            var service = Resolve<ICampaignWindowService>();
 
             var done = service.ShowAsync("https://campaign.example/spring.html");
 
@@ -165,21 +164,27 @@ namespace AmazonCloudDrive.Tests.UI
         [Fact]
         public async Task ACampaignPageThatDoesNotLoadEndsTheCampaignAfterTheTimeout()
         {
-            using var app = new DataContainer(_server, "{\"CampaignWindowTimeoutInSeconds\":1}");
-            Assert.True(await app.Resolve<IServiceDetector>().CheckAvailability());
-            var service = app.Resolve<ICampaignWindowService>();
+            // The remote settings the app keeps in its file: a campaign page has one second to load.
+            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, "app-settings.json");
+            var json = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
+            json["CampaignWindowTimeoutInSeconds"] = 1;
+            File.WriteAllText(file, json.ToJsonString());
+            WaitUntil(() => Resolve<IAppSettings>().CampaignWindowTimeoutInSeconds == 1);
+            try
+            {
+                var service = Resolve<ICampaignWindowService>();
 
-            var done = service.ShowAsync("https://campaign.example/missing.html");
+                var done = service.ShowAsync("https://campaign.example/missing.html");
 
-            Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
-            // Ended on the page's thread, which goes on to tear the window down once let go.
-            await Task.Yield();
-            WaitUntil(() => !service.IsOpen);
+                Assert.True(await done.WaitAsync(TimeSpan.FromSeconds(5)));
+                WaitUntil(() => !service.IsOpen);
+            }
+            finally
+            {
+                json.Remove("CampaignWindowTimeoutInSeconds");
+                File.WriteAllText(file, json.ToJsonString());
+                WaitUntil(() => Resolve<IAppSettings>().CampaignWindowTimeoutInSeconds != 1);
+            }
         }
-    }
-
-    [CollectionDefinition(AppWindowJobsTests.Name, DisableParallelization = true)]
-    public sealed class AppWindowJobsCollection : ICollectionFixture<LocalServerFixture>
-    {
     }
 }

@@ -193,6 +193,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 picker = picker.Superview;
             }
 
+            // (pressable once the clicked folder's branch has loaded)
+            WaitUntil(() => Find<NSButton>(picker, "CloudDrivePicker_Select_Button").Enabled);
             Later(() => Find<NSButton>(picker, "CloudDrivePicker_Select_Button").PerformClick(null));
             User.Answer(1, target);
 
