@@ -101,6 +101,26 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         [Fact]
+        public async Task PreferencesStartAtLoginCheckedAndAppliedStaysOnAndListsTheAppByItsBundleName()
+        {
+            await StartAsync(_server);
+            var view = OpenPreferences();
+            var check = User.Views(view).OfType<NSButton>().Single(b => b.Identifier == "Preferences_StartOnStartup_CheckBox");
+            OnMain(() =>
+            {
+                check.PerformClick(null);
+                view.OkButton.PerformClick(null);
+            });
+
+            var startup = Resolve<IAppStartup>();
+            WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
+            Assert.True(startup.GetApplicationStartupStatus());
+            var loginItems = File.ReadAllLines(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "Library", "Preferences", "login-items.txt"));
+            Assert.Equal(new[] { Foundation.NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName").ToString() }, loginItems);
+            Assert.False(startup.SetApplicationStartupStatus(false));
+        }
+
+        [Fact]
         public async Task PreferencesManualProxyIsKeptAndUsedForRequests()
         {
             await StartAsync(_server);
