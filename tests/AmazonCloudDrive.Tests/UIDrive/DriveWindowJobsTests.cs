@@ -8,14 +8,15 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
-using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.ManualDownload;
+using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
@@ -147,6 +148,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public void BackupTabAddAsksForTheFolderAndItsSettingsSheetSavesTheBackup()
         {
             var folder = NewFolder();
+            // The saved backup's scan is the scanner's, as the start runs it.
+            StartWorkerAsync<BackupScannerWorker>().GetAwaiter().GetResult();
             var view = Open(Screen.Backup);
             WaitUntil(() => Find<NSButton>(view, "BackupView_AddBackup_Button") != null);
 
@@ -165,6 +168,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
             OnMain(() => Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null));
             WaitUntil(() => Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder) != null, 20);
             _schedules.Add(Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder));
+
+            // The backup's photo goes up: its node is in the cloud.
+            UploadRecord Photo() => Resolve<IManualUploadDatabase>().GetAll().SingleOrDefault(r => r.Path == Path.Combine(folder, "photo.jpg"));
+            WaitUntil(() => Photo()?.Status == TransferStatus.Completed, 30);
+            Assert.Equal("photo.jpg", Resolve<INodeService>().GetNode(Photo().NodeId, NodeSource.Network).Result.Name);
         }
 
         [Fact]
@@ -173,9 +181,12 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var target = Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "restore-" + Guid.NewGuid().ToString("N")[..8])).FullName;
             var name = "restore-" + Guid.NewGuid().ToString("N")[..8];
             var root = Resolve<INodeService>().GetRootNode().Result.NodeId;
-            Assert.NotNull(Resolve<ICloudDriveStorageService>().CreateFolder(name, root).Result);
+            var cloudFolder = Resolve<ICloudDriveStorageService>().CreateFolder(name, root).Result;
+            // The cloud folder holds a file.
+            var bytes = Guid.NewGuid().ToByteArray();
+            var upload = new UploadRequest { Name = "notes.txt", FileSize = bytes.Length, Kind = "FILE", ParentNodeId = cloudFolder.NodeId, Method = System.Net.Http.HttpMethod.Post };
+            Assert.True(Resolve<ICloudDriveService>().UploadFile<UploadResponseNode>(upload, new MemoryStream(bytes), Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes))).Result.IsSuccessStatusCode);
             StartWorkerAsync<ManualDownloaderWorker>().GetAwaiter().GetResult();
-            var before = Resolve<IManualDownloadDatabase>().GetAll().Count;
             var view = Open(Screen.Restore);
 
             Click(view, "DownloadView_EmptyStateFolders_Button");
@@ -198,7 +209,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Later(() => Find<NSButton>(picker, "CloudDrivePicker_Select_Button").PerformClick(null));
             User.Answer(1, target);
 
-            WaitUntil(() => Resolve<IManualDownloadDatabase>().GetAll().Count > before || Directory.EnumerateFileSystemEntries(target).Any(), 20);
+            // The folder's file arrives in the chosen folder as it is in the cloud.
+            string Arrived() => Directory.EnumerateFiles(target, "notes.txt", SearchOption.AllDirectories).SingleOrDefault();
+            WaitUntil(() => Arrived() != null && File.ReadAllBytes(Arrived()).SequenceEqual(bytes), 30);
         }
 
         [Fact]
