@@ -10,6 +10,7 @@ using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
@@ -173,6 +174,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
             UploadRecord Photo() => Resolve<IManualUploadDatabase>().GetAll().SingleOrDefault(r => r.Path == Path.Combine(folder, "photo.jpg"));
             WaitUntil(() => Photo()?.Status == TransferStatus.Completed, 30);
             Assert.Equal("photo.jpg", Resolve<INodeService>().GetNode(Photo().NodeId, NodeSource.Network).Result.Name);
+            // The other tests' backups are not scanned.
+            Assert.True(Resolve<IWorkersStateMachine>().Stop<BackupScannerWorker>().Result);
         }
 
         [Fact]
@@ -204,9 +207,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 picker = picker.Superview;
             }
 
-            // (pressable once the clicked folder's branch has loaded)
-            WaitUntil(() => Find<NSButton>(picker, "CloudDrivePicker_Select_Button").Enabled);
-            Later(() => Find<NSButton>(picker, "CloudDrivePicker_Select_Button").PerformClick(null));
+            // Pressed on the main thread once it is enabled (the clicked folder's branch loads on a pool thread, disabling it meanwhile).
+            var select = Find<NSButton>(picker, "CloudDrivePicker_Select_Button");
+            using var pressed = new ManualResetEventSlim();
+            WaitUntil(() =>
+            {
+                Later(() => { if (!pressed.IsSet && select.Enabled) { pressed.Set(); select.PerformClick(null); } });
+                return pressed.Wait(100);
+            });
             User.Answer(1, target);
 
             // The folder's file arrives in the chosen folder as it is in the cloud.
