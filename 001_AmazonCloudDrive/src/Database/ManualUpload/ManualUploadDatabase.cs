@@ -2703,7 +2703,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 }
 
                 if (transferStatus != null) {
-                    var transferStatusEnumerable = transferStatus as TransferStatus[] ?? transferStatus.ToArray();
+                    var transferStatusEnumerable = transferStatus.ToList();
                     query = query.Where(record => transferStatusEnumerable.Contains(record.Status));
                 }
 

@@ -629,7 +629,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 {
                     // RefreshAll leaves GlobalState and worker states as they are; failures show
                     // only in the result and the metric.
-                    workerStates = WorkerStates.Where(x => x.Worker is IRefreshableWorker);
+                    workerStates = WorkerStates.Where(x => x.Worker is IRefreshableWorker).ToList();
                 }
 
                 foreach (var workerState in workerStates)
