@@ -27,6 +27,8 @@ namespace Amazon.CloudDrive.Database
 
         private readonly object _writeLock = new object();
         private SQLiteConnection _connection;
+        private IAppInfo _appInfo;
+        private SQLiteOpenFlags _openFlags;
 
         // The [TableMapper] types (Node, UploadRecord, FilesSyncRecord, ...) are mapped by their mappers on every connection.
         static BaseDatabase() => TableMappers.Register(typeof(BaseDatabase).Assembly);
@@ -42,6 +44,8 @@ namespace Amazon.CloudDrive.Database
         protected void Init(string databasePath, IAppInfo appInfo, SQLiteOpenFlags openFlags)
         {
             DatabasePath = databasePath;
+            _appInfo = appInfo;
+            _openFlags = openFlags;
             _connection = new SQLiteConnection(databasePath, openFlags | SQLiteOpenFlags.FullMutex);
             _connection.BusyTimeout = TimeSpan.FromSeconds(5);
 
@@ -206,7 +210,8 @@ namespace Amazon.CloudDrive.Database
         }
 
         /// <summary>
-        /// Closes the database and deletes its file with the journal files beside it.
+        /// Closes the database, deletes its file with the journal files beside it, and opens it
+        /// again empty at the latest version: the instance stays in use by whoever holds it.
         /// </summary>
         public static void DeleteDatabase(BaseDatabase db)
         {
@@ -214,10 +219,13 @@ namespace Amazon.CloudDrive.Database
             {
                 db._connection?.Close();
                 db._connection = null;
-                if (db.DatabasePath == InMemoryDatabase)
-                    return;
-                foreach (var suffix in new[] { "", "-journal", "-wal", "-shm" })
-                    File.Delete(db.DatabasePath + suffix);
+                if (db.DatabasePath != InMemoryDatabase)
+                {
+                    foreach (var suffix in new[] { "", "-journal", "-wal", "-shm" })
+                        File.Delete(db.DatabasePath + suffix);
+                }
+
+                db.Init(db.DatabasePath, db._appInfo, db._openFlags);
             }
         }
 

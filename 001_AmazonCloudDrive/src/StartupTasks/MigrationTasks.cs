@@ -13,7 +13,8 @@ namespace Amazon.CloudDrive.StartupTasks
     {
         /// <summary>
         /// After a move from sync to backup, the sync database is no longer used: it is deleted
-        /// before the databases are opened, so a later return to sync starts with a new one.
+        /// and opened again empty, so the parts that still read it find no rows and a later
+        /// return to sync starts with a new one.
         /// </summary>
         public class DeleteSyncDatabaseTask : StartupTask
         {
