@@ -40,6 +40,8 @@ namespace AmazonCloudDrive.Tests.Cloud
                 if (_signedIn == null)
                 {
                     var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
+                    // The home must exist: a missing one reads as no home, and the app's folders would land in the working folder.
+                    Directory.CreateDirectory(home);
                     Environment.SetEnvironmentVariable("HOME", home);
                     AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };
                     // App keeps what it resolved from the last container (other tests give it theirs).

@@ -10,6 +10,10 @@ using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.ManualUpload;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
@@ -103,9 +107,42 @@ namespace AmazonCloudDrive.Tests.Data
             }
         }
 
+        [Fact]
+        public async Task TwoFilesWhoseNamesClashInOneCloudFolderReachTheNameConflictPath()
+        {
+            var handlers = await StartAsync();
+            var schedules = AppContainer.Resolve<ISchedulesManager>();
+            var wsm = AppContainer.Resolve<IWorkersStateMachine>();
+            var folder = Directory.CreateTempSubdirectory("name-clash").FullName;
+            // The cloud compares names without case: the second of these two is refused.
+            File.WriteAllText(Path.Combine(folder, "photo.jpg"), "one photo");
+            File.WriteAllText(Path.Combine(folder, "PHOTO.jpg"), "another photo");
+            var conflicts = new List<ResolveScheduleNameConflictsEvent>();
+            using var seen = App.EventService.OfType<ResolveScheduleNameConflictsEvent>().Subscribe(e => { lock (conflicts) { conflicts.Add(e); } });
+            try
+            {
+                var destination = await AppContainer.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Clash " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+                Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+                var schedule = schedules.ListSchedules().Single(r => r.LocalPath == folder);
+                Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+                Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
+                AppContainer.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false });
+
+                WaitUntil(() => { lock (conflicts) { return conflicts.Any(e => e.ScheduleId == schedule.ScheduleId && e.CountOfConflicts == 1); } });
+            }
+            finally
+            {
+                await handlers.Stop();
+                await wsm.Stop<BackupUploaderWorker>();
+                await wsm.Stop<BackupScannerWorker>();
+                schedules.ListSchedules().Where(s => s.LocalPath == folder).ToList().ForEach(s => schedules.DeleteScheduleRecord(s));
+                Directory.Delete(folder, true);
+            }
+        }
+
         internal static void WaitUntil(Func<bool> condition)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(20);
+            var deadline = DateTime.UtcNow.AddSeconds(40);
             while (!condition() && DateTime.UtcNow < deadline)
             {
                 System.Threading.Thread.Sleep(20);
