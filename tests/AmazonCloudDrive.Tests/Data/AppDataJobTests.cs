@@ -2,9 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Amazon.Auth.Map;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.DriveWindow.SyncTab;
+using AmazonCloudDrive.Tests.Sync;
+using Autofac;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Resources;
@@ -14,6 +25,7 @@ using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
@@ -138,6 +150,66 @@ namespace AmazonCloudDrive.Tests.Data
                 schedules.ListSchedules().Where(s => s.LocalPath == folder).ToList().ForEach(s => schedules.DeleteScheduleRecord(s));
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public async Task WithSyncOffTheSyncDatabaseIsDeletedAtStartAndTheListReupdateAndSignOutGoOn()
+        {
+            await AppContainer.SignInAsync(_server);
+            var syncDb = AppContainer.Resolve<IFilesSyncDatabase>();
+            var uploads = AppContainer.Resolve<IManualUploadDatabase>();
+            Assert.False(AppContainer.Resolve<ICustomerSettings>().AppMode.HasFlag(AppMode.Sync));
+            syncDb.LastRemainingFilesReported = DateTimeOffset.Now;
+
+            await AppContainer.Resolve<MigrationTasks.DeleteSyncDatabaseTask>().Run(StartupContext.Parse(new string[0]));
+            Assert.Null(syncDb.LastRemainingFilesReported);
+
+            // The drive window's sync list reads it once cold boot is over.
+            AppContainer.Resolve<IColdBootStatus>().StartObservingColdBoot();
+            var list = AppContainer.Resolve<SyncItemsViewModel>();
+            var loads = 0;
+            list.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(list.TransferItemsLoading) && !list.TransferItemsLoading) Interlocked.Increment(ref loads); };
+            WaitUntil(() => AppContainer.Resolve<IColdBootStatus>().ColdBootState == ColdBootState.Complete);
+            list.SelectedFilter = TransferItemFilter.Failed;
+            WaitUntil(() => loads > 0);
+            Assert.Empty(list.TransferItems);
+
+            // A backed-up file the cloud lists for reupdate is queued again (the sync database is asked too).
+            var node = await CloudJobTests.UploadAsync(AppContainer.Resolve<ICloudDriveService>(), "reupdate-" + Guid.NewGuid().ToString("N") + ".jpg", new byte[] { 1, 2, 3 });
+            var record = new UploadRecord { Path = Path.Combine(Path.GetTempPath(), node.Name), Size = 3, Status = TransferStatus.Completed, TargetType = TargetType.File, ScheduleId = "reupdated", NodeId = node.NodeId };
+            uploads.SaveUploadRecord(record);
+            File.WriteAllText(Path.Combine(_server.DataDir, "cloud", "reupdateList.json"), "{\"data\":[{\"id\":\"" + node.NodeId + "\",\"type\":\"FILE\"}],\"count\":1}");
+            await AppContainer.Resolve<ReupdateBackupsTask>().Run(StartupContext.Parse(new string[0]));
+            WaitUntil(() => uploads.GetAll(filterScheduleId: true, scheduleId: "reupdated").Single().Status == TransferStatus.Waiting);
+
+            // Sign out wipes the tokens, the databases, the settings and the thumbnails, then restarts signed out.
+            var restart = Recorder<IAppRestart>.Create();
+            Directory.CreateDirectory(Constants.ThumbnailPath);
+            var settings = Path.Combine(Constants.LocalStoragePath, AppContainer.Resolve<ICustomerInfo>().GetCustomerDatabaseFileName("settings.json"));
+            Assert.True(File.Exists(settings));
+            using (var scope = AppContainer.Resolve<ILifetimeScope>().BeginLifetimeScope(b => b.RegisterInstance((IAppRestart)(object)restart)))
+            {
+                await scope.Resolve<ICustomerSignOut>().SignOut();
+            }
+
+            var tokens = AppContainer.Resolve<ITokenProvider>();
+            Assert.False(tokens.GetRefreshToken().HasValue);
+            Assert.Empty(uploads.GetAll(filterScheduleId: true, scheduleId: "reupdated"));
+            Assert.False(File.Exists(settings));
+            Assert.False(Directory.Exists(Constants.ThumbnailPath));
+            Assert.Equal(new[] { "--signout" }, (string[])Assert.Single(restart.Arguments)[0]);
+            await SignInAgainAsync(tokens);
+        }
+
+        /// <summary>The other tests of the app's container go on signed in.</summary>
+        private async Task SignInAgainAsync(ITokenProvider tokens)
+        {
+            using var client = new HttpClient();
+            using var response = await client.PostAsync(_server.BaseUrl + "/auth/token",
+                new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "customer@example.com" }));
+            using var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
+            tokens.StoreTokens(new AmazonAccessToken(json.RootElement.GetProperty("access_token").GetString(), DateTimeOffset.Now.AddHours(1)),
+                new AmazonRefreshToken(json.RootElement.GetProperty("refresh_token").GetString()));
         }
 
         internal static void WaitUntil(Func<bool> condition)
