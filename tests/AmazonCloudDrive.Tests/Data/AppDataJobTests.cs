@@ -22,6 +22,7 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
@@ -199,6 +200,32 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.False(Directory.Exists(Constants.ThumbnailPath));
             Assert.Equal(new[] { "--signout" }, (string[])Assert.Single(restart.Arguments)[0]);
             await SignInAgainAsync(tokens);
+        }
+
+        [Fact]
+        public async Task RefreshAllRunsWhileWorkersAreAddedAsAtStart()
+        {
+            await AppContainer.SignInAsync(_server);
+            var wsm = AppContainer.Resolve<IWorkersStateMachine>();
+            Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
+            var adding = Task.Run(async () =>
+            {
+                for (var i = 0; i < 50; i++)
+                {
+                    await wsm.AddAndStart<ManualDownloaderWorker>();
+                    await wsm.Stop<ManualDownloaderWorker>();
+                }
+            });
+
+            var refreshed = new List<bool>();
+            while (!adding.IsCompleted)
+            {
+                refreshed.Add(await wsm.RefreshAll());
+            }
+
+            await adding;
+            await wsm.Stop<BackupUploaderWorker>();
+            Assert.All(refreshed, Assert.True);
         }
 
         /// <summary>The other tests of the app's container go on signed in.</summary>
