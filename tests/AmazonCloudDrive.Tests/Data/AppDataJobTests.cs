@@ -160,10 +160,12 @@ namespace AmazonCloudDrive.Tests.Data
             var syncDb = AppContainer.Resolve<IFilesSyncDatabase>();
             var uploads = AppContainer.Resolve<IManualUploadDatabase>();
             Assert.False(AppContainer.Resolve<ICustomerSettings>().AppMode.HasFlag(AppMode.Sync));
-            syncDb.LastRemainingFilesReported = DateTimeOffset.Now;
-
             await AppContainer.Resolve<MigrationTasks.DeleteSyncDatabaseTask>().Run(StartupContext.Parse(new string[0]));
+            // Left open, empty: it is written and read again.
             Assert.Null(syncDb.LastRemainingFilesReported);
+            var reported = DateTimeOffset.Now;
+            syncDb.LastRemainingFilesReported = reported;
+            Assert.Equal(reported, syncDb.LastRemainingFilesReported);
 
             // The drive window's sync list reads it once cold boot is over.
             AppContainer.Resolve<IColdBootStatus>().StartObservingColdBoot();
