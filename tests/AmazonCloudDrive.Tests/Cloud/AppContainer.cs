@@ -40,7 +40,7 @@ namespace AmazonCloudDrive.Tests.Cloud
                 if (_signedIn == null)
                 {
                     var home = Path.Combine(Path.GetTempPath(), "clouddrive-home-" + Guid.NewGuid().ToString("N"));
-                    // The home must exist: a missing one reads as no home, and the app's folders would land in the working folder.
+                    // Made first: the app's folders are under the user's profile, which .NET names only once it exists.
                     Directory.CreateDirectory(home);
                     Environment.SetEnvironmentVariable("HOME", home);
                     AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(home, true); } catch (IOException) { } };

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -6,6 +7,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.FileSystem;
+using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.UI.AutoConnectWindow;
+using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
+using AppKit;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Intervals;
@@ -130,6 +139,175 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal(ScheduleError.ExternalDriveMissing, schedules.GetScheduleRecordById(record.ScheduleId).ErrorCode);
             Assert.Equal(0, app.Resolve<IManualUploadDatabase>().CountAll(record.ScheduleId));
         }
+
+        [Fact]
+        public async Task ACardWithNoBackupIsOfferedAndImportedOnceWhenImportNowIsTicked()
+        {
+            using var app = new DataContainer(_server);
+            var card = Directory.CreateDirectory(Path.Combine(app.Folder, "Volumes", "CARD")).FullName;
+            var photo = Path.Combine(card, "DSC_0001.jpg");
+            File.WriteAllText(photo, "on the card");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            app.Resolve<Amazon.CloudDrive.ICustomerSettings>().EnableAutoConnect = true;
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            Assert.True(await wsm.AddAndStart<Amazon.CloudDrive.Services.Events.EventHandlerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
+
+            // The card mounted, as the scanner's hardware watcher reports a new volume (diskutil's
+            // stand-in lists no removable disk).
+            Reported(app, "_arrival").OnNext(new ObservableHardwareChangeWatcherArgs { Path = card, NewDetails = new DriveDetails { ExternalDriveIdentifier = "UUID-OF-A-CARD", Volume = card, FriendlyName = "CARD", IsExternal = true, IsRemovable = true } });
+            await DataContainer.WaitUntil(() => NSApplication.SharedApplication.Windows.Any(w => w.ContentViewController is AutoConnectViewController));
+            var view = NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<AutoConnectViewController>().Last().View;
+            NSButton Button(string title) => Descendants(view).OfType<NSButton>().Single(b => b.Title == title);
+            Button(Strings.clouddrive_desktop_autoconnectwindow_onetimebackup).PerformClick(null);
+            Button(Strings.clouddrive_desktop_start).PerformClick(null);
+
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            await DataContainer.WaitUntil(() => uploads.GetAll().SingleOrDefault(r => r.Path == photo)?.Status == TransferStatus.Completed);
+            Assert.Equal("on the card", await Download(uploads.GetAll().Single(r => r.Path == photo).NodeId));
+            // Once: no backup of the card is kept.
+            Assert.Empty(app.Resolve<ISchedulesManager>().ListSchedules());
+        }
+
+        [Fact]
+        public async Task ADiskMountedUnderMediaWhileTheAppRunsIsOfferedByItsName()
+        {
+            // A real volume: a labelled ext4 image mounted where Linux mounts media. Only a machine
+            // that lets this test mount (root, loop devices) can show it; elsewhere there is nothing to see.
+            var name = "CARD" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var image = Path.Combine(Path.GetTempPath(), name + ".img");
+            var mount = Path.Combine("/media", name);
+            static bool Run(string tool, params string[] args)
+            {
+                try
+                {
+                    using var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tool, args) { RedirectStandardError = true, RedirectStandardOutput = true });
+                    p.WaitForExit();
+                    return p.ExitCode == 0;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    return false;
+                }
+            }
+
+            using var app = new DataContainer(_server);
+            app.Resolve<Amazon.CloudDrive.ICustomerSettings>().EnableAutoConnect = true;
+            var wsm = app.Resolve<IWorkersStateMachine>();
+            Assert.True(await wsm.AddAndStart<Amazon.CloudDrive.Services.Events.EventHandlerWorker>());
+            Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
+            try
+            {
+                File.WriteAllBytes(image, new byte[4 << 20]);
+                Directory.CreateDirectory(mount);
+                if (!Run("mkfs.ext4", "-q", "-L", name, image) || !Run("mount", "-o", "loop", image, mount))
+                {
+                    return;
+                }
+
+                AutoConnectViewController Offer() => NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<AutoConnectViewController>()
+                    .LastOrDefault(c => Descendants(c.View).OfType<NSTextField>().Any(f => f.StringValue.Contains(name)));
+                await DataContainer.WaitUntil(() => Offer() != null);
+                Descendants(Offer().View).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_autoconnectwindow_dontaskagain).PerformClick(null);
+                await DataContainer.WaitUntil(() => Offer() == null);
+            }
+            finally
+            {
+                Run("umount", mount);
+                try { Directory.Delete(mount); } catch (IOException) { }
+                File.Delete(image);
+            }
+        }
+
+        [Fact]
+        public async Task ACardTakenOutLeavesItsBackupsUnpausedSoTheyResumeWhenItComesBack()
+        {
+            using var app = new DataContainer(_server);
+            var card = Directory.CreateDirectory(Path.Combine(app.Folder, "Volumes", "CARD")).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(card, "DCIM")).FullName;
+            File.WriteAllText(Path.Combine(folder, "DSC_0002.jpg"), "waiting to go up");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var schedules = app.Resolve<ISchedulesManager>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            var destination = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "DCIM " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+            var schedule = Assert.Single(schedules.ListSchedules());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false });
+            await DataContainer.WaitUntil(() => uploads.CountAll(schedule.ScheduleId, Amazon.CloudDrive.Services.TargetType.File) == 1);
+
+            // The folder is on the card (diskutil's stand-in reports the machine's drive only).
+            var onCard = (IMutableScheduleRecord)schedules.GetScheduleRecordById(schedule.ScheduleId);
+            onCard.DriveIdentifier = "UUID-OF-A-CARD";
+            Assert.True(schedules.SaveScheduleRecord(onCard));
+
+            // The card taken out, as the scanner's hardware watcher reports a volume gone.
+            Reported(app, "_removal").OnNext(new ObservableHardwareChangeWatcherArgs { Path = card });
+
+            // Its uploads wait for the card; the backup keeps the user's own pause state (not paused),
+            // which the card's return reads to scan and resume it.
+            await DataContainer.WaitUntil(() => uploads.GetAll(scheduleId: schedule.ScheduleId, filterScheduleId: true, suspendedReason: UploadSuspendedReason.SchedulePaused).Count > 0);
+            var after = schedules.GetScheduleRecordById(schedule.ScheduleId);
+            Assert.Equal((ScheduleError.ExternalDriveMissing, false), (after.ErrorCode, after.IsPaused));
+        }
+
+        [Fact]
+        public async Task ANameTakenInTheCloudIsIgnoredOnceAndReplacedWhenItDiffersOnlyInCase()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Scans")).FullName;
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var destination = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Backup " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
+            var scans = await app.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Scans" }, destination.NodeId);
+            // The backup's cloud folder holds a.jpg and b.jpg already, other photos than the local ones.
+            var cloud = app.Resolve<ICloudDriveService>();
+            foreach (var name in new[] { "a.jpg", "b.jpg" })
+            {
+                var bytes = System.Text.Encoding.UTF8.GetBytes("cloud " + name);
+                var request = new UploadRequest { Name = name, FileSize = bytes.Length, Kind = "FILE", ParentNodeId = scans.NodeId, Method = HttpMethod.Post };
+                var response = await cloud.UploadFile<UploadResponseNode>(request, new MemoryStream(bytes), Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes)));
+                Assert.True(app.Resolve<ICloudDriveDatabase>().SaveNode(response.Data));
+            }
+            File.WriteAllText(Path.Combine(folder, "a.jpg"), "local a");
+            var schedules = app.Resolve<ISchedulesManager>();
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
+            var schedule = Assert.Single(schedules.ListSchedules());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
+            UploadRecord Record(string name) => uploads.GetAll(scheduleId: schedule.ScheduleId, filterScheduleId: true).SingleOrDefault(r => r.Path == Path.Combine(folder, name));
+            // As "Scan now" asks for it.
+            void ScanNow() => app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedules.GetScheduleRecordById(schedule.ScheduleId), BackupScanType.QuickScan) { DeferUploads = false, ForceScan = true });
+            // The conflict prompt's button for the conflicts of the schedule, as the drive window shows it.
+            void Answer(string button) => new FileNameConflictViewController(app.Resolve<Func<IScheduleRecord, int, FileNameConflictViewModel>>()(schedule, 1))
+                .View.Subviews.SelectMany(Descendants).OfType<NSButton>().Single(b => b.Identifier == button).PerformClick(null);
+
+            ScanNow();
+            await DataContainer.WaitUntil(() => uploads.CountFileNameConflicts(schedule.ScheduleId) == 1);
+            Answer("FileNameConflictView_Ignore_Button");
+            // B.jpg differs from the cloud's b.jpg only in case: the same name to the store.
+            File.WriteAllText(Path.Combine(folder, "B.jpg"), "local b");
+            ScanNow();
+            await DataContainer.WaitUntil(() => uploads.CountFileNameConflicts(schedule.ScheduleId) == 1);
+            Assert.Equal(TransferStatus.Errored, Record("B.jpg").Status);
+            Answer("FileNameConflictView_Replace_Button");
+
+            await DataContainer.WaitUntil(() => Record("B.jpg").Status == TransferStatus.Completed);
+            Assert.Equal(TransferStatus.Skipped, Record("a.jpg").Status);
+            Assert.Equal(0, uploads.CountFileNameConflicts(schedule.ScheduleId));
+            Assert.Equal("local b", await Download(Record("B.jpg").NodeId));
+        }
+
+        /// <summary>What the scanner's hardware watcher reports as volumes come ("_arrival") and go ("_removal").</summary>
+        private static System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs> Reported(DataContainer app, string subject)
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var watcher = typeof(BackupScannerWorker).GetField("_hardwareChangeWatcher", flags).GetValue(app.Resolve<BackupScannerWorker>());
+            return (System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs>)typeof(ObservableHardwareChangeWatcher).GetField(subject, flags).GetValue(watcher);
+        }
+
+        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(Descendants).Prepend(view);
 
         private async Task<string> Download(string nodeId)
         {

@@ -9,10 +9,12 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using AppMode = Amazon.CloudDrive.Infrastructure.AppMode;
 using System.Reactive.Linq;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Services.IconOverlays;
 using Amazon.CloudDrive.Diagnostics;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using AmazonCloudDrive.Tests.EndToEnd;
@@ -25,7 +27,8 @@ namespace AmazonCloudDrive.Tests.Sync
 {
     // The legacy sync folder through the running app against the local server: with sync turned
     // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
-    // cloud is downloaded into it, both with their records synced; a photo put in it later goes up.
+    // cloud is downloaded into it, both with their records synced; a photo put in it later goes up;
+    // a local rename and a move into a new folder follow in the cloud, a cloud rename and trash in it.
     [Collection(UploadListDownloadTests.Collection)]
     public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
     {
@@ -58,11 +61,13 @@ namespace AmazonCloudDrive.Tests.Sync
             Environment.SetEnvironmentVariable("HOME", home);
             var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
             File.WriteAllText(Path.Combine(storage, "app-settings.json"),
-                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 1, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
+                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
             foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
             {
                 field.SetValue(null, null);
             }
+            // The start's tasks read the mode from this start's customer settings, not an earlier container's.
+            typeof(StartupExtensions).GetField("_customerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
             // A first start (one before it in this process would make it a restart that skips the sign-in).
             FirstStart();
@@ -104,7 +109,7 @@ namespace AmazonCloudDrive.Tests.Sync
                 Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
             });
             var start = StartupTaskManager.Run(args);
-            var deadline = DateTime.UtcNow.AddSeconds(60);
+            var deadline = DateTime.UtcNow.AddSeconds(90);
             await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerInfo>()), deadline);
 
             var cloud = Locator.Current.GetService<ICloudDriveService>();
@@ -121,7 +126,29 @@ namespace AmazonCloudDrive.Tests.Sync
             // Moved in whole, as a finished file comes (one written in place can be seen empty at its creation).
             File.WriteAllBytes(Path.Combine(home, "later.jpg"), CloudPhoto.Append((byte)0).ToArray());
             File.Move(Path.Combine(home, "later.jpg"), Path.Combine(folder, "later.jpg"));
-            await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "later.jpg" && n.Status == "AVAILABLE"), deadline);
+            var later = await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "later.jpg" && n.Status == "AVAILABLE"), deadline);
+
+            // A local rename renames the cloud node. A photo moved into a new local folder, with a
+            // new photo beside it, ends in a new cloud folder of that name.
+            File.Move(local, Path.Combine(folder, "renamed.jpg"));
+            await Until(async () => (await cloud.GetNode(uploaded.NodeId)).Data is { Name: "renamed.jpg", Status: "AVAILABLE" } n ? n : null, deadline);
+            var album = Directory.CreateDirectory(Path.Combine(folder, "Album")).FullName;
+            File.Move(Path.Combine(folder, "later.jpg"), Path.Combine(album, "later.jpg"));
+            File.WriteAllBytes(Path.Combine(home, "new.jpg"), CloudPhoto.Append((byte)1).ToArray());
+            File.Move(Path.Combine(home, "new.jpg"), Path.Combine(album, "new.jpg"));
+            var albumNode = await Until(async () => (await cloud.ListChildren(root.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "Album" && n.Status == "AVAILABLE"), deadline);
+            await Until(async () => (await cloud.GetNode(later.NodeId)).Data is { Name: "later.jpg" } n && n.Parents.SequenceEqual(new[] { albumNode.NodeId }) ? n : null, deadline);
+            await Until(() => Task.FromResult(new[] { album, Path.Combine(album, "later.jpg"), Path.Combine(album, "new.jpg") }
+                .All(p => db.GetFileByLocalPath(p) is { Status: SyncStatus.Synced }) && db.GetFileByLocalPath(album).NodeId == albumNode.NodeId ? album : null), deadline);
+
+            // The badges, set up at the start, follow the records.
+            var badges = Locator.Current.GetService<IIconOverlayService>();
+            await Until(() => Task.FromResult(badges.GetStatus(Path.Combine(album, "new.jpg")) == SyncStatus.Synced ? album : null), deadline);
+
+            // A cloud rename and a cloud trash (made on the server) reach the folder.
+            Assert.True((await cloud.PatchNode(db.GetFileByLocalPath(downloaded).NodeId, new RenameNodeChanges { name = "cloud2.jpg" })).IsSuccessStatusCode);
+            Assert.True((await cloud.TrashNode(uploaded.NodeId)).IsSuccessStatusCode);
+            await Until(() => Task.FromResult(File.Exists(Path.Combine(folder, "cloud2.jpg")) && !File.Exists(downloaded) && !File.Exists(Path.Combine(folder, "renamed.jpg")) ? folder : null), deadline);
 
             // The first-run window waits for the customer; once it is closed the start runs to its end.
             foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))

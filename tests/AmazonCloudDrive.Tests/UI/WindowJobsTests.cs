@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Foundation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -104,12 +106,37 @@ namespace AmazonCloudDrive.Tests.UI
             popup.Close();
         }
     
+        [Fact]
+        public void PreferencesStartAtLoginCheckedAndAppliedStaysOnAndListsTheAppByItsBundleName()
+        {
+            // The real login items, through the osascript stand-in, kept under the test's own home.
+            var home = System.Environment.GetEnvironmentVariable("HOME");
+            System.Environment.SetEnvironmentVariable("HOME", _ui.Folder);
+            try
+            {
+                var view = OpenPreferences(new AppStartup());
+                var check = Descendants(view).OfType<NSButton>().Single(b => b.Identifier == "Preferences_StartOnStartup_CheckBox");
+
+                check.PerformClick(null);
+                view.OkButton.PerformClick(null);
+
+                WaitUntil(() => !_ui.Container.Resolve<IPreferencesWindowService>().IsOpen);
+                Assert.True(new AppStartup().GetApplicationStartupStatus());
+                var loginItems = File.ReadAllLines(Path.Combine(_ui.Folder, "Library", "Preferences", "login-items.txt"));
+                Assert.Equal(new[] { NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName").ToString() }, loginItems);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("HOME", home);
+            }
+        }
+
         /// <summary>Opens preferences with the handler that applies them listening, as the app does.</summary>
-        private PreferencesView OpenPreferences()
+        private PreferencesView OpenPreferences(IAppStartup startup = null)
         {
             var c = _ui.Container;
             _handler = new PreferencesActionIntentHandler(_ui.CustomerSettings, c.Resolve<IPreferencesWindowService>(),
-                c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
+                startup ?? c.Resolve<IAppStartup>(), c.Resolve<IManualUploadService>(), c.Resolve<ILogger>());
             _handler.Subscribe(_ui.Bus);
             c.Resolve<IPreferencesWindowService>().Show();
             return OpenedView<PreferencesView>();
@@ -146,7 +173,11 @@ namespace AmazonCloudDrive.Tests.UI
             proxy.ProxyServerPortInputField.TypeText("70000");
             var before = (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort);
 
-            await _handler.OnNext(new PreferencesActionIntent(CloseAction.ApplyAndClose, ((PreferencesWindowService)service).PreferencesViewModel));
+            var applied = Task.Run(() => _handler.OnNext(new PreferencesActionIntent(CloseAction.ApplyAndClose, ((PreferencesWindowService)service).PreferencesViewModel)));
+            var warning = User.Answer(1000);
+            await applied;
+
+            Assert.Contains(Descendants(warning.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_preferences_proxy_warning_title);
 
             Assert.True(service.IsOpen);
             Assert.Equal(before, (_ui.CustomerSettings.ProxySettingsType, _ui.CustomerSettings.ProxyPort));
@@ -176,6 +207,7 @@ namespace AmazonCloudDrive.Tests.UI
 
             var general = view.TabControl.Items.OfType<GeneralPreferencesTabView>().Single();
             Descendants(general.View).OfType<NSButton>().Single(b => b.Identifier == "Preferences_SignOut_Button").PerformClick(null);
+            User.Answer(Strings.clouddrive_desktop_preferences_okButton);
 
             Assert.True(await signOut.Restart.Task.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.False(service.IsOpen);
@@ -285,11 +317,13 @@ namespace AmazonCloudDrive.Tests.UI
         public void UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
         {
             var service = _ui.Container.Resolve<IUpsellWindowService>();
-            service.Show(UpsellType.NearQuota);
-            var buy = NSApplication.SharedApplication.Windows.SelectMany(w => Descendants(w.ContentView)).OfType<NSButton>().Last(b => b.Identifier == "UpsellModal_BuyMore_Button");
+            // The upsell window is the app's modal window until it closes.
+            var shown = Task.Run(() => service.Show(UpsellType.NearQuota));
+            var buy = Descendants(User.Dialog().ContentView).OfType<NSButton>().Single(b => b.Identifier == "UpsellModal_BuyMore_Button");
 
             buy.PerformClick(null);
 
+            Assert.True(shown.Wait(TimeSpan.FromSeconds(5)));
             Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.ManageStorage.UrlPath));
             Assert.False(service.IsOpen);
         }
@@ -308,6 +342,7 @@ namespace AmazonCloudDrive.Tests.UI
 
             buttons.Single(b => b.Identifier == "AboutView_PrivacyNotice_Button").PerformClick(null);
             buttons.Single(b => b.Identifier == "AboutView_SendLogs_Button").PerformClick(null);
+            User.Answer(1000);
 
             Assert.Contains(_ui.Browser.Launched, url => url.Contains(CloudDriveLink.PrivacyNotice.UrlPath));
             WaitUntil(() => reports == 1);
