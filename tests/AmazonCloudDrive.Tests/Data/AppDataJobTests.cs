@@ -15,6 +15,7 @@ using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.DriveWindow.SyncTab;
 using AmazonCloudDrive.Tests.Sync;
+using AmazonCloudDrive.Tests.UI;
 using Autofac;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
@@ -82,8 +83,8 @@ namespace AmazonCloudDrive.Tests.Data
                 ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>().FirstOrDefault(r => Shows(r, folder));
                 WaitUntil(() => (row = Row()) != null);
 
-                // The confirm is answered Yes.
                 row.Menu.Items.Single(i => i.Identifier == "BackupView_StopBackup_Button").PerformAction();
+                User.Answer(Strings.clouddrive_desktop_yes);
 
                 WaitUntil(() => schedules.ListSchedules().All(s => s.LocalPath != folder));
                 WaitUntil(() => Row() == null);
