@@ -3,44 +3,44 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reactive.Linq;
 using System.Text.Json;
 using System.Threading;
-using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.CloudDrive;
-using Amazon.CloudDrive.Infrastructure;
-using Amazon.CloudDrive.Services.CloudDrive;
-using Amazon.CloudDrive.Services.FilesSync;
-using Amazon.CloudDrive.StartupTasks;
-using Amazon.CloudDrive.UI.DriveWindow.SyncTab;
-using AmazonCloudDrive.Tests.Sync;
-using AmazonCloudDrive.Tests.UI;
-using Autofac;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.Schedules;
-using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
+using Amazon.CloudDrive.UI.DriveWindow.SyncTab;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.ItemViews;
 using Amazon.CloudDrive.UI.Intents;
 using AmazonCloudDrive.Tests.Cloud;
+using AmazonCloudDrive.Tests.Sync;
+using AmazonCloudDrive.Tests.UI;
 using AppKit;
+using Autofac;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Data
 {
-    // The upload database's jobs from the drive window, through the app's own container signed in
+    // The data jobs from the drive window and the start, through the app's own container signed in
     // against the local server, its event handlers started as the start starts them.
     [Collection(AppContainer.Collection)]
     public class AppDataJobTests
@@ -180,11 +180,11 @@ namespace AmazonCloudDrive.Tests.Data
 
             // A backed-up file the cloud lists for reupdate is queued again (the sync database is asked too).
             var node = await CloudJobTests.UploadAsync(AppContainer.Resolve<ICloudDriveService>(), "reupdate-" + Guid.NewGuid().ToString("N") + ".jpg", new byte[] { 1, 2, 3 });
-            var record = new UploadRecord { Path = Path.Combine(Path.GetTempPath(), node.Name), Size = 3, Status = TransferStatus.Completed, TargetType = TargetType.File, ScheduleId = "reupdated", NodeId = node.NodeId };
+            var record = new UploadRecord { Path = Path.Combine(Path.GetTempPath(), node.Name), Size = 3, Status = TransferStatus.Completed, TargetType = TargetType.File, ScheduleId = "ManualUpload", NodeId = node.NodeId };
             uploads.SaveUploadRecord(record);
             File.WriteAllText(Path.Combine(_server.DataDir, "cloud", "reupdateList.json"), "{\"data\":[{\"id\":\"" + node.NodeId + "\",\"type\":\"FILE\"}],\"count\":1}");
             await AppContainer.Resolve<ReupdateBackupsTask>().Run(StartupContext.Parse(new string[0]));
-            WaitUntil(() => uploads.GetAll(filterScheduleId: true, scheduleId: "reupdated").Single().Status == TransferStatus.Waiting);
+            WaitUntil(() => uploads.GetAll().Single(r => r.Path == record.Path).Status == TransferStatus.Waiting);
 
             // Sign out wipes the tokens, the databases, the settings and the thumbnails, then restarts signed out.
             var restart = Recorder<IAppRestart>.Create();
@@ -198,7 +198,7 @@ namespace AmazonCloudDrive.Tests.Data
 
             var tokens = AppContainer.Resolve<ITokenProvider>();
             Assert.False(tokens.GetRefreshToken().HasValue);
-            Assert.Empty(uploads.GetAll(filterScheduleId: true, scheduleId: "reupdated"));
+            Assert.Empty(uploads.GetAll());
             Assert.False(File.Exists(settings));
             Assert.False(Directory.Exists(Constants.ThumbnailPath));
             Assert.Equal(new[] { "--signout" }, (string[])Assert.Single(restart.Arguments)[0]);
