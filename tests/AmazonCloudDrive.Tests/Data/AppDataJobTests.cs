@@ -60,11 +60,15 @@ namespace AmazonCloudDrive.Tests.Data
             return handlers;
         }
 
+        /// <summary>Opens the drive window afresh, so it lists what the test saved.</summary>
         private static DriveMainView OpenDriveWindow()
         {
+            var service = AppContainer.Resolve<IDriveWindowService>();
+            service.Close();
+            var before = NSApplication.SharedApplication.Windows.ToList();
             App.EventService.Publish(new ShowDriveWindowIntent(Screen.Backup, DriveWindowLaunchSource.FromNavMenu));
             DriveMainView view = null;
-            WaitUntil(() => (view = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().LastOrDefault()?.View) != null);
+            WaitUntil(() => service.IsOpen && (view = NSApplication.SharedApplication.Windows.Except(before).Select(w => w.ContentViewController).OfType<DriveMainViewController>().LastOrDefault()?.View) != null);
             return view;
         }
 
@@ -91,6 +95,7 @@ namespace AmazonCloudDrive.Tests.Data
             }
             finally
             {
+                AppContainer.Resolve<IDriveWindowService>().Close();
                 await handlers.Stop();
                 schedules.ListSchedules().Where(s => s.LocalPath == folder).ToList().ForEach(s => schedules.DeleteScheduleRecord(s));
                 Directory.Delete(folder, true);
@@ -116,6 +121,7 @@ namespace AmazonCloudDrive.Tests.Data
             }
             finally
             {
+                AppContainer.Resolve<IDriveWindowService>().Close();
                 await handlers.Stop();
                 uploads.DeleteUploadRecord(record);
             }
@@ -146,6 +152,7 @@ namespace AmazonCloudDrive.Tests.Data
             }
             finally
             {
+                AppContainer.Resolve<IDriveWindowService>().Close();
                 await handlers.Stop();
                 await wsm.Stop<BackupUploaderWorker>();
                 await wsm.Stop<BackupScannerWorker>();
