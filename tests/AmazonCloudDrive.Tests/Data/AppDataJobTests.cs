@@ -191,7 +191,8 @@ namespace AmazonCloudDrive.Tests.Data
             uploads.SaveUploadRecord(record);
             File.WriteAllText(Path.Combine(_server.DataDir, "cloud", "reupdateList.json"), "{\"data\":[{\"id\":\"" + node.NodeId + "\",\"type\":\"FILE\"}],\"count\":1}");
             await AppContainer.Resolve<ReupdateBackupsTask>().Run(StartupContext.Parse(new string[0]));
-            WaitUntil(() => uploads.GetAll().Single(r => r.Path == record.Path).Status == TransferStatus.Waiting);
+            // Queued again (an uploader running meanwhile may take it on at once).
+            WaitUntil(() => uploads.GetAll().Single(r => r.Path == record.Path).Status != TransferStatus.Completed);
 
             // Sign out wipes the tokens, the databases, the settings and the thumbnails, then restarts signed out.
             var restart = Recorder<IAppRestart>.Create();
