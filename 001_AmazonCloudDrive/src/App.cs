@@ -471,6 +471,9 @@ namespace Amazon.CloudDrive
             BootstrapStartup(startup);
             BootstrapServicePointManager();
             BootstrapUnhandledExceptions();
+            // ReactiveUI's main-thread scheduler is the main run loop, as its Cocoa platform sets
+            // it; left alone it would be the thread pool, and views updated on it race.
+            RxApp.MainThreadScheduler = Services.Scheduler.MainThreadScheduler;
             BootstrapDependencyInjection();
             BootstrapDirectories();
             BootstrapLogger();

@@ -1,5 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
+using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Amazon.Auth.Map;
@@ -7,7 +10,10 @@ using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
+using Amazon.CloudDrive.UI.Helpers;
 
 namespace Amazon.CloudDrive
 {
@@ -15,8 +21,10 @@ namespace Amazon.CloudDrive
     /// The app's state as the menu bar shows it, read from its sources when asked: network and
     /// service availability, the signed-in customer and quota, cold boot, the transfers and
     /// the notifications. Changed gives the status at once to a new subscriber (the menu bar
-    /// reads it before any change), then when the network or the service comes or goes, and
-    /// whenever UpdateStatus is called.
+    /// reads it before any change), then when the network or the service comes or goes, when the
+    /// customer signs in, the account's quota or the cold boot changes, and, once signed in, when
+    /// the workers' global state, a transfer state or the notifications change (at most every
+    /// quarter second), and whenever UpdateStatus is called.
     /// </summary>
     public class AppStatus : IAppStatus, IDisposable
     {
@@ -30,12 +38,15 @@ namespace Amazon.CloudDrive
         private readonly Lazy<IWorkersStateMachine> _workersStateMachine;
         private readonly Lazy<IPopupNotificationCenter> _notificationCenter;
         private readonly BehaviorSubject<IAppStatus> _changed;
-        private readonly IDisposable _subscriptions;
+        private readonly CompositeDisposable _subscriptions;
+        private int _watchingCustomerSources;
 
         public AppStatus(INetworkDetector networkDetector, IServiceDetector serviceDetector, Mutable<ICustomerInfo> customerInfo,
             Mutable<ICustomerSettings> customerSettings, IAccountInfo accountInfo, IFolderColdBootInfo coldBootInfo,
-            Lazy<IAppState> appState, Lazy<IWorkersStateMachine> workersStateMachine, Lazy<IPopupNotificationCenter> notificationCenter)
+            Lazy<IAppState> appState, Lazy<IWorkersStateMachine> workersStateMachine, Lazy<IPopupNotificationCenter> notificationCenter,
+            IObservable<ICloudDriveEvent> events)
         {
+            if (events == null) throw new ArgumentNullException(nameof(events));
             _networkDetector = networkDetector ?? throw new ArgumentNullException(nameof(networkDetector));
             _serviceDetector = serviceDetector ?? throw new ArgumentNullException(nameof(serviceDetector));
             _customerInfo = customerInfo ?? throw new ArgumentNullException(nameof(customerInfo));
@@ -47,10 +58,41 @@ namespace Amazon.CloudDrive
             _notificationCenter = notificationCenter ?? throw new ArgumentNullException(nameof(notificationCenter));
             _changed = new BehaviorSubject<IAppStatus>(this);
 
-            _subscriptions = Observable.Merge(
-                    _networkDetector.Select(_ => true),
-                    _serviceDetector.Select(_ => true))
-                .Subscribe(_ => UpdateStatus());
+            _subscriptions = new CompositeDisposable(
+                Observable.Merge(
+                        _networkDetector.Select(_ => true),
+                        _serviceDetector.Select(_ => true))
+                    .Subscribe(_ => UpdateStatus()),
+                events.Where(e => e is CustomerSettingsAvailableEvent || e is AccountStateEvent || e is NearQuotaEvent || e is Services.FilesSync.Events.FileColdBootCompletedEvent)
+                    .Subscribe(_ =>
+                    {
+                        WatchCustomerSources();
+                        UpdateStatus();
+                    }));
+            WatchCustomerSources();
+        }
+
+        /// <summary>
+        /// The workers, transfers and notifications are the signed-in customer's: they are watched
+        /// once a customer is signed in.
+        /// </summary>
+        private void WatchCustomerSources()
+        {
+            if (!IsCustomerSignedIn || System.Threading.Interlocked.Exchange(ref _watchingCustomerSources, 1) == 1)
+            {
+                return;
+            }
+
+            var notifications = _notificationCenter.Value;
+            IObservable<Unit> Changes(INotifyPropertyChanged source) => source == null ? Observable.Empty<Unit>() : source.ObservableForAnyProperty().Select(_ => Unit.Default);
+            _subscriptions.Add(Observable.Merge(
+                    Changes(_workersStateMachine.Value),
+                    Changes(_appState.Value.BackupTransferState),
+                    Changes(_appState.Value.DownloadTransferState),
+                    Changes(_appState.Value.SyncTransferState),
+                    notifications.NotificationPublished.Merge(notifications.NotificationElapsed).Select(_ => Unit.Default))
+                .Sample(TimeSpan.FromMilliseconds(250))
+                .Subscribe(_ => UpdateStatus()));
         }
 
         public IObservable<IAppStatus> Changed => _changed;

@@ -332,6 +332,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 return;
             }
             App.AddBusinessMetric(BusinessMetrics.LaunchDriveWindow, 1, param.LaunchSource.ToString(), _customerSettings.TryInvoke()?.BackupItemsDisplayMode.ToString());
+            // No screen asked for (the start, unless the first-run window chose one): the window
+            // shows the Backup tab, and its selection says so (drops are taken on Backup only).
+            var screen = param.InitialScreen == Screen.None ? Screen.Backup : param.InitialScreen;
 
             if (!IsOpen)
             {
@@ -357,7 +360,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                     //VERY IMPORTANT! Set the ViewModel.SelectedScreen before setting the HomeViewController and masterDetailView.Window because the
                     //view model values will tell the DriveMasterDetailView what navigation/content VCs to load, if we wait for the HomeViewController
                     // to be set before setting the SelectedScreen, the masterDetailView will not be loaded and the windows screen will be blank.
-                    ViewModel.SetSelectedScreen(param.InitialScreen);
+                    ViewModel.SetSelectedScreen(screen);
                 }
             }
             else
@@ -366,7 +369,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 // sources move to the requested screen.
                 if (param.LaunchSource != DriveWindowLaunchSource.FromDockIcon)
                 {
-                    ViewModel.SetSelectedScreen(param.InitialScreen);
+                    ViewModel.SetSelectedScreen(screen);
                 }
             }
 

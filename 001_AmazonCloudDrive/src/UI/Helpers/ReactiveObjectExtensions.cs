@@ -18,8 +18,8 @@ namespace Amazon.CloudDrive.UI.Helpers
             {
                 throw new ArgumentNullException(nameof(property));
             }
-            // Uses ObservableForProperty with both flags false, so the current value is not
-            // emitted on subscribe; only later changes produce values.
+            // Both flags false (after the change, skipInitial false): the current value is emitted
+            // at once on subscribe, then each later change.
             return source.ObservableForProperty(property, false, false).Select(c => c.Value);
         }
 

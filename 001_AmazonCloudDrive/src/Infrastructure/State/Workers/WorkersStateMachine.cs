@@ -837,13 +837,12 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             // its faults are observed.
             timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.WorkerManagerCleanupTimeInSeconds),
                 _ => Task.Run(() => HealthCheck(networkDetector, serviceDetector).ObserveFaults()));
-            // Checked once at construction; the hourly migration intent is scheduled only for
-            // treatment T1.
-            if (_remoteExperiment.GetTreatment(_appSettings.EnableForceSyncToBackupMigration) == "T1")
-            {
-                timer.TickEvery(() => TimeSpan.FromHours(1),
-                    _ => Task.Run(() => ForceDisableSyncTask().ObserveFaults()));
-            }
+            // Hourly, once the event handlers run (the intent's handler migrates; the machine is
+            // built before sign-in and the remote settings), the treatment is read again: only T1
+            // gets the migration intent.
+            timer.TickWhen((tick, lastRan) => tick > lastRan + TimeSpan.FromHours(1)
+                    && AnyState(ws => ws.Worker is EventHandlerWorker && ws.State.HasFlag(AggregatedWorkerState.Running)),
+                _ => Task.Run(() => ForceDisableSyncTask().ObserveFaults()));
             // Only changes in availability reach the handler, and it runs on the task pool, not on
             // the detector's thread.
             networkDetector
@@ -937,6 +936,11 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
 
         private async Task ForceDisableSyncTask()
         {
+            if (_remoteExperiment.GetTreatment(_appSettings.EnableForceSyncToBackupMigration) != "T1")
+            {
+                return;
+            }
+
             _eventService.Publish(new ForceSyncToBackupMigrationIntent());
         }
 

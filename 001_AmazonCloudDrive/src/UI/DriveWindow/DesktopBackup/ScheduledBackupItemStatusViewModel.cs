@@ -57,6 +57,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             // The "last updated" label is set again after each enumeration of the folder.
             this._otherStateChangedSubscriptions = state.ObservableForPropertyValue(x => x.LastEnumerationTime)
                 .Subscribe(_ => this.InitializeLastUpdatedField());
+            // A pause or resume of this schedule (its record's paused flag, refreshed into the
+            // state) or of all workers changes the row's text, pause button and menu at once.
+            state.ObservableForPropertyValue(x => x.Paused).ToUnit()
+                .Merge(this.WorkersStateMachine.ObservableForPropertyValue(x => x.GlobalState).ToUnit())
+                .Skip(2)
+                .Subscribe(_ => this.OnStateChanged(state))
+                .WithScope(this._scope);
             this.InitializeLastUpdatedField();
             this.OnStateChanged(state);
         }
@@ -127,6 +134,9 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
             bool isPaused = this.WorkersStateMachine.GlobalState.HasFlag(AggregatedWorkerState.Paused) || scheduledBackupTransferState.Paused;
             // The item offers pause while it runs and resume while it is paused.
             this.TogglePauseButton(!isPaused);
+            // "Scan now" is offered on a running schedule that is not scanning or uploading.
+            this.EnableMenuItem(!isPaused && !scheduledBackupTransferState.State.HasFlag(AggregatedTransferState.InProgress)
+                                && scheduledBackupTransferState.State != AggregatedTransferState.Preparing);
             // An unset cold-boot status makes both comparisons null, so a missing status never
             // counts as an initial scan.
             bool initialScan = this.ColdBootStatus?.ColdBootState == ColdBootState.Unknown || this.ColdBootStatus?.ColdBootState == ColdBootState.InProgress;
