@@ -42,8 +42,10 @@ namespace Amazon.CloudDrive.Helpers
 
             try
             {
-                _contextMenuHelper.AddBackup(settings.SyncPath).Wait();
+                // Sync ends first: a folder is refused as a backup while it is the sync folder.
+                var syncPath = settings.SyncPath;
                 _appModeHandler.DisableSync();
+                _contextMenuHelper.AddBackup(syncPath).Wait();
                 settings.HasSyncBeenMigratedToBackup = true;
                 _healthMetricService.AddHealthMetric(HealthMetrics.SyncToBackupMigration.Success);
                 return true;

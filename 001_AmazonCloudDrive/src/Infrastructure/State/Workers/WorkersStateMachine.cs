@@ -837,12 +837,17 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             // its faults are observed.
             timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.WorkerManagerCleanupTimeInSeconds),
                 _ => Task.Run(() => HealthCheck(networkDetector, serviceDetector).ObserveFaults()));
-            // Hourly, once the event handlers run (the intent's handler migrates; the machine is
-            // built before sign-in and the remote settings), the treatment is read again: only T1
-            // gets the migration intent.
-            timer.TickWhen((tick, lastRan) => tick > lastRan + TimeSpan.FromHours(1)
-                    && AnyState(ws => ws.Worker is EventHandlerWorker && ws.State.HasFlag(AggregatedWorkerState.Running)),
+            // Hourly and as the remote settings change, once the event handlers run (the intent's
+            // handler migrates; the machine is built before sign-in and the remote settings), the
+            // treatment is read again: only T1 gets the migration intent.
+            bool HandlersRun() => AnyState(ws => ws.Worker is EventHandlerWorker && ws.State.HasFlag(AggregatedWorkerState.Running));
+            timer.TickWhen((tick, lastRan) => tick > lastRan + TimeSpan.FromHours(1) && HandlersRun(),
                 _ => Task.Run(() => ForceDisableSyncTask().ObserveFaults()));
+            _appSettings.Changed
+                .ObserveOn(schedulers.TaskpoolScheduler)
+                .Where(_ => HandlersRun())
+                .Subscribe(_ => ForceDisableSyncTask().ObserveFaults())
+                .WithScope(scope);
             // Only changes in availability reach the handler, and it runs on the task pool, not on
             // the detector's thread.
             networkDetector

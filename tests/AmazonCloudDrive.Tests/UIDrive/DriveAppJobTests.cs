@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualUpload;
+using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Infrastructure.State.Transfer;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
+using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.MenuBar;
+using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.StartupTasks;
+using Amazon.CloudDrive.UI.DriveWindow;
+using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
+using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.ItemViews;
+using Amazon.CloudDrive.UI.SyncToBackupMigrationBanner;
+using AmazonCloudDrive.Tests.Cloud;
+using AppKit;
+using Foundation;
+using Xunit;
+
+namespace AmazonCloudDrive.Tests.UIDrive
+{
+    /// <summary>
+    /// The drive window and the menu bar as the app opens them, from its own container signed in
+    /// against the local server, worked through the stand-in's controls.
+    /// </summary>
+    [Collection(AppContainer.Collection)]
+    public class DriveAppJobTests : IDisposable
+    {
+        private readonly LocalServerFixture _server;
+        private readonly List<Action> _undo = new List<Action>();
+
+        public DriveAppJobTests(LocalServerFixture server) => _server = server;
+
+        public void Dispose()
+        {
+            AppContainer.Resolve<IDriveWindowService>().Close();
+            _undo.ForEach(undo => undo());
+        }
+
+        private static void WaitUntil(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!condition() && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(20);
+            }
+
+            Assert.True(condition());
+        }
+
+        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
+
+        private static DriveMainView OpenedWindow()
+        {
+            WaitUntil(() => AppContainer.Resolve<IDriveWindowService>().IsOpen);
+            return NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().Last().View;
+        }
+
+        /// <summary>The remote app settings, as the settings worker saves them, for this test.</summary>
+        private void AppSettings(string json)
+        {
+            var file = Path.Combine(AppContainer.Resolve<IAppInfo>().LocalStoragePath, Amazon.CloudDrive.Infrastructure.AppSettings.SettingsFile);
+            File.WriteAllText(file, json);
+            var settings = (AppSettings)AppContainer.Resolve<IAppSettings>();
+            settings.Reload();
+            _undo.Add(() => { File.WriteAllText(file, "{}"); settings.Reload(); });
+        }
+
+        /// <summary>The customer syncs a folder holding one photo.</summary>
+        private string SyncOn()
+        {
+            var settings = AppContainer.Resolve<ICustomerSettings>();
+            var folder = Directory.CreateTempSubdirectory("sync").FullName;
+            File.WriteAllBytes(Path.Combine(folder, "a.jpg"), new byte[] { 1 });
+            var mode = settings.AppMode;
+            settings.SyncPath = folder;
+            settings.AppMode = mode | AppMode.Sync;
+            _undo.Add(() =>
+            {
+                (settings.AppMode, settings.HasSyncBeenMigratedToBackup) = (mode, false);
+                var schedules = AppContainer.Resolve<ISchedulesManager>();
+                var record = schedules.GetScheduleRecordByPath(folder);
+                if (record != null)
+                {
+                    schedules.DeleteScheduleRecord(record);
+                }
+            });
+            return folder;
+        }
+
+        /// <summary>The start runs the event handlers (the intents' handlers) through the workers' machine.</summary>
+        private async Task HandlersRun()
+        {
+            var workers = AppContainer.Resolve<IWorkersStateMachine>();
+            Assert.True(await workers.AddAndStart<EventHandlerWorker>());
+            _undo.Insert(0, () => workers.Stop<EventHandlerWorker>().Wait());
+        }
+
+        [Fact]
+        public async Task TheWindowOpenedAtTheStartTakesDropsOnItsBackupTab()
+        {
+            await AppContainer.SignInAsync(_server);
+
+            await AppContainer.Resolve<ShowDriveWindowStartupTask>().Run(StartupContext.Parse(new string[0]));
+
+            var view = OpenedWindow();
+            var pasteboard = new NSPasteboard();
+            pasteboard.DeclareTypes(new[] { (string)NSPasteboard.NSFilenamesType }, null);
+            pasteboard.SetPropertyListForType(NSArray.FromObjects(Path.GetTempPath()), NSPasteboard.NSFilenamesType);
+            WaitUntil(() => view.DraggingEntered(new NSDraggingInfo(pasteboard)) == NSDragOperation.Copy);
+            Assert.Contains(Descendants(view), v => v.GetType().Name == "DragDropOverlayView");
+        }
+
+        [Fact]
+        public async Task ASyncUserSeesTheSyncItemOnceAndTheMigrationBannerAsTheWindowOpens()
+        {
+            await AppContainer.SignInAsync(_server);
+            AppSettings("{\"ShowSyncToBackupMigrationBanner\": {\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}}");
+            SyncOn();
+
+            AppContainer.Resolve<IDriveWindowService>().Show(new DriveWindowParams { InitialScreen = Screen.Backup, LaunchSource = DriveWindowLaunchSource.FromStatusPopup });
+
+            var view = OpenedWindow();
+            WaitUntil(() => Descendants(view).OfType<SyncToBackupMigrationBannerView>().Count() == 1);
+            Assert.Single(Descendants(view).OfType<NSButton>(), b => b.Identifier == "SyncItem");
+        }
+
+        [Fact]
+        public async Task AForcedMigrationTurnsTheSyncFolderIntoABackup()
+        {
+            await AppContainer.SignInAsync(_server);
+            var folder = SyncOn();
+            var settings = AppContainer.Resolve<ICustomerSettings>();
+            await HandlersRun();
+
+            // The remote settings turn the migration on while the app runs.
+            AppSettings("{\"EnableForceSyncToBackupMigration\": {\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}}");
+
+            WaitUntil(() => settings.HasSyncBeenMigratedToBackup);
+            Assert.False(settings.AppMode.HasFlag(AppMode.Sync));
+            WaitUntil(() => AppContainer.Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder) != null);
+        }
+
+        [Fact]
+        public async Task AnIdleRowOffersScanNowAndItsTextAndMenuFollowPauseAndResume()
+        {
+            await AppContainer.SignInAsync(_server);
+            var schedules = AppContainer.Resolve<ISchedulesManager>();
+            var root = await AppContainer.Resolve<Amazon.CloudDrive.Services.ICloudDriveStorageService>().GetRootFolder();
+            var record = new ScheduleRecord { ScheduleId = Guid.NewGuid().ToString("N"), LocalPath = Directory.CreateTempSubdirectory("backup").FullName, Interval = "* 0/5 * * * * *", DestinationNodeId = root.NodeId };
+            schedules.SaveScheduleRecord(record);
+            _undo.Add(() => schedules.DeleteScheduleRecord(record));
+            var backups = AppContainer.Resolve<IGlobalBackupTransferState>();
+            backups.Refresh();
+            await HandlersRun();
+            AppContainer.Resolve<IDriveWindowService>().Show(new DriveWindowParams { InitialScreen = Screen.Backup, LaunchSource = DriveWindowLaunchSource.FromNavMenu });
+
+            var table = Descendants(OpenedWindow()).OfType<NSTableView>().Single(t => t.Identifier == "BackupView_ScheduledBackupsList_Table");
+            // The list reloads as the schedules change: the row and its menu are looked up each time.
+            ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>().LastOrDefault();
+            NSMenuItem Item(string title) => Row()?.Menu?.Items.SingleOrDefault(i => i.Title == title);
+            var (pause, resume, scan) = (Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule, Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule,
+                Strings.clouddrive_desktop_statuswindow_scheduletab_scannowbutton);
+            bool Shows(bool paused) => Item(pause)?.Hidden == paused && Item(resume)?.Hidden == !paused && Item(scan)?.Enabled == !paused
+                && Descendants(Row()).OfType<NSTextField>().Any(f => f.StringValue == Strings.clouddrive_desktop_statuswindow_scheduletab_paused.ToUpperInvariant()) == paused;
+            WaitUntil(() => Shows(paused: false));
+
+            // The scanner takes the requests (resuming asks for a scan too).
+            var workers = AppContainer.Resolve<IWorkersStateMachine>();
+            Assert.True(await workers.AddAndStart<BackupScannerWorker>());
+            _undo.Insert(0, () => workers.Stop<BackupScannerWorker>().Wait());
+            Item(pause).PerformAction();
+            WaitUntil(() => Shows(paused: true));
+            Assert.True(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
+
+            Item(resume).PerformAction();
+            WaitUntil(() => Shows(paused: false));
+
+            // Scan now queues a scan of the schedule that uploads at once.
+            var queued = new List<BackupScanRequest>();
+            using var _ = AppContainer.Resolve<Amazon.CloudDrive.Services.IEventService>().OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (queued) { queued.Add(e.ScanRequest); } });
+            Item(scan).PerformAction();
+            WaitUntil(() => { lock (queued) { return queued.Any(r => r.Record.ScheduleId == record.ScheduleId && r.ForceScan && !r.DeferUploads); } });
+        }
+    }
+}
