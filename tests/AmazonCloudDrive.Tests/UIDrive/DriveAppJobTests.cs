@@ -191,5 +191,26 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Item(scan).PerformAction();
             WaitUntil(() => { lock (queued) { return queued.Any(r => r.Record.ScheduleId == record.ScheduleId && r.ForceScan && !r.DeferUploads); } });
         }
+
+        [Fact]
+        public async Task TheMenuBarIconAndTooltipFollowAPauseOfTheTransfers()
+        {
+            await AppContainer.SignInAsync(_server);
+            await HandlersRun();
+            var menuBar = new MenuBarStatusItemViewController(AppContainer.Resolve<IAppStatus>(), AppContainer.Resolve<PreloadedMenuBarController>(),
+                AppContainer.Resolve<MenuBarController>(), AppContainer.Resolve<Mutable<Amazon.CloudDrive.Services.PopupNotificationCenter.IPopupNotificationCenter>>(), AppContainer.Resolve<Amazon.CloudDrive.IEnvironment>());
+            _undo.Add(menuBar.Dispose);
+            var button = (NSButton)menuBar.StatusItemView;
+            var (done, paused) = (NSImage.ImageNamed("complete_mac_blk"), NSImage.ImageNamed("pause_mac_blk"));
+            bool Shows(string message, NSImage icon) => button.ToolTip == string.Format(Strings.clouddrive_desktop_contextmenu_hover_status_message, message) && button.Image?.Name == icon.Name;
+            WaitUntil(() => Shows(Strings.clouddrive_desktop_contextmenu_message_transfercomplete, done));
+            var workers = AppContainer.Resolve<IWorkersStateMachine>();
+
+            await workers.PauseAll(PauseSource.UserPaused);
+            WaitUntil(() => Shows(Strings.clouddrive_desktop_syncwindow_syncpaused, paused));
+
+            await workers.ResumeAll();
+            WaitUntil(() => Shows(Strings.clouddrive_desktop_contextmenu_message_transfercomplete, done));
+        }
     }
 }
