@@ -201,16 +201,27 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 AppContainer.Resolve<MenuBarController>(), AppContainer.Resolve<Mutable<Amazon.CloudDrive.Services.PopupNotificationCenter.IPopupNotificationCenter>>(), AppContainer.Resolve<Amazon.CloudDrive.IEnvironment>());
             _undo.Add(menuBar.Dispose);
             var button = (NSButton)menuBar.StatusItemView;
-            var (done, paused) = (NSImage.ImageNamed("complete_mac_blk"), NSImage.ImageNamed("pause_mac_blk"));
-            bool Shows(string message, NSImage icon) => button.ToolTip == string.Format(Strings.clouddrive_desktop_contextmenu_hover_status_message, message) && button.Image?.Name == icon.Name;
-            WaitUntil(() => Shows(Strings.clouddrive_desktop_contextmenu_message_transfercomplete, done));
+            // Notices left by other jobs would outrank the pause.
+            AppContainer.Resolve<Amazon.CloudDrive.Services.PopupNotificationCenter.IPopupNotificationCenter>().ElapsePredicate(_ => true);
+            bool Shows(string message, string icon) => button.ToolTip == string.Format(Strings.clouddrive_desktop_contextmenu_hover_status_message, message) && button.Image?.Name == icon;
+            WaitUntil(() => !Shows(Strings.clouddrive_desktop_syncwindow_syncpaused, "pause_mac_blk"));
             var workers = AppContainer.Resolve<IWorkersStateMachine>();
+            // The app menu's first item pauses, and offers resume when the menu opens again.
+            var appMenu = AppContainer.Resolve<MenuBarController>();
+            appMenu.Initialize();
+            var menu = appMenu.AppMenu;
+            menu.PopUpMenu(null, default, null);
+            WaitUntil(() => menu.ItemAt(0).Title == Strings.clouddrive_desktop_pause);
 
-            await workers.PauseAll(PauseSource.UserPaused);
-            WaitUntil(() => Shows(Strings.clouddrive_desktop_syncwindow_syncpaused, paused));
+            menu.ItemAt(0).PerformAction();
+            menu.CancelTracking();
+            WaitUntil(() => Shows(Strings.clouddrive_desktop_syncwindow_syncpaused, "pause_mac_blk"));
+            menu.PopUpMenu(null, default, null);
+            WaitUntil(() => menu.ItemAt(0).Title == Strings.clouddrive_desktop_resume);
+            menu.CancelTracking();
 
             await workers.ResumeAll();
-            WaitUntil(() => Shows(Strings.clouddrive_desktop_contextmenu_message_transfercomplete, done));
+            WaitUntil(() => !Shows(Strings.clouddrive_desktop_syncwindow_syncpaused, "pause_mac_blk"));
         }
     }
 }
