@@ -69,7 +69,8 @@ namespace Amazon.CloudDrive
                         WatchCustomerSources();
                         UpdateStatus();
                     }));
-            WatchCustomerSources();
+            // Off the constructor: the sources are resolved once this status exists (they take it).
+            System.Threading.Tasks.Task.Run(WatchCustomerSources);
         }
 
         /// <summary>
@@ -78,21 +79,29 @@ namespace Amazon.CloudDrive
         /// </summary>
         private void WatchCustomerSources()
         {
-            if (!IsCustomerSignedIn || System.Threading.Interlocked.Exchange(ref _watchingCustomerSources, 1) == 1)
-            {
-                return;
-            }
-
-            var notifications = _notificationCenter.Value;
             IObservable<Unit> Changes(INotifyPropertyChanged source) => source == null ? Observable.Empty<Unit>() : source.ObservableForAnyProperty().Select(_ => Unit.Default);
-            _subscriptions.Add(Observable.Merge(
-                    Changes(_workersStateMachine.Value),
-                    Changes(_appState.Value.BackupTransferState),
-                    Changes(_appState.Value.DownloadTransferState),
-                    Changes(_appState.Value.SyncTransferState),
-                    notifications.NotificationPublished.Merge(notifications.NotificationElapsed).Select(_ => Unit.Default))
-                .Sample(TimeSpan.FromMilliseconds(250))
-                .Subscribe(_ => UpdateStatus()));
+            try
+            {
+                if (!IsCustomerSignedIn || System.Threading.Interlocked.Exchange(ref _watchingCustomerSources, 1) == 1)
+                {
+                    return;
+                }
+
+                var notifications = _notificationCenter.Value;
+                _subscriptions.Add(Observable.Merge(
+                        Changes(_workersStateMachine.Value),
+                        Changes(_appState.Value.BackupTransferState),
+                        Changes(_appState.Value.DownloadTransferState),
+                        Changes(_appState.Value.SyncTransferState),
+                        notifications.NotificationPublished.Merge(notifications.NotificationElapsed).Select(_ => Unit.Default))
+                    .Sample(TimeSpan.FromMilliseconds(250))
+                    .Subscribe(_ => UpdateStatus()));
+            }
+            catch (Exception)
+            {
+                // Not resolvable (yet, or the container is gone): the next sign-in event tries again.
+                System.Threading.Interlocked.Exchange(ref _watchingCustomerSources, 0);
+            }
         }
 
         public IObservable<IAppStatus> Changed => _changed;
