@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Config;
+using Amazon.CloudDrive.UI.DriveWindow.PickerViews;
 using Amazon.CloudDrive.UI.DriveWindow.PickerViews.AlbumCollectionViews;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.DetailsView;
 using Amazon.CloudDrive.Services;
@@ -28,6 +29,7 @@ using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackupLegacyViews;
 using Amazon.CloudDrive.Services.Weblab;
 using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.Services.MultipartUpload;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Database;
@@ -89,14 +91,15 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 b.RegisterInstance(_uploads);
                 b.RegisterInstance(Fake<IEnvironment>.Create(f => f.Values["OSVersion"] = new Version(14, 0)));
                 b.RegisterInstance(_downloads).As<IManualDownloadService>();
-                // The cloud holds one folder, and the user picks the Pictures folder in any folder dialog.
+                // The cloud holds one folder; the user answers the folder panels.
                 var root = new PathNode(new Node { NodeId = "folder1", Name = "Folder 1", Kind = "FOLDER" }, 0);
                 // (the restore tab takes its picker from the app's locator, on the fixture's container)
                 var nodes = ui.Container.Resolve<INodeService>();
-                Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
+                // (a click on it loads its branch)
+                Fake<INodeService>.Of(nodes).Values["GetRootBranch"] = Fake<INodeService>.Of(nodes).Values["GetNodeBranch"] = Task.FromResult(new NodeBranch { Current = root, Children = new List<PathNode>() });
                 b.RegisterInstance(nodes);
                 b.RegisterInstance(_enumeration.Proxy);
-                b.RegisterInstance(Fake<IDialogService>.Create(f => f.Values["ShowFolderSelectionDialog"] = (IReadOnlyCollection<string>)new[] { ui.PicturesPath }));
+                b.RegisterType<DialogService>().As<IDialogService>();
                 b.RegisterType<TickTockTimer>().AsSelf().SingleInstance();
                 b.RegisterType<GlobalBackupTransferState>().As<IGlobalBackupTransferState>().SingleInstance();
                 b.RegisterType<DriveWindowViewModel>().ExternallyOwned();
@@ -182,13 +185,19 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // The settings view model is a singleton of the app's container: its path mapper suggests where the folder goes.
             Fake<IBackupPathMapper>.Of(_ui.Container.Resolve<IBackupPathMapper>()).Values["GetSuggestedCloudPathSegmentsForLocalPath"] = new[] { "Backup", "Pictures" };
             var view = Open(Screen.Backup);
-
-            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
-
             var window = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is DriveMainViewController);
+
+            // Cancel in the folder panel opens nothing; then a folder typed into it and OK.
+            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
+            User.Answer(0);
+            Find<NSButton>(view, "BackupView_AddBackup_Button").PerformClick(null);
+            User.Dialog();
+            Assert.Null(window.AttachedSheet);
+            User.Answer(1, _ui.PicturesPath);
+
             WaitUntil(() => window.AttachedSheet != null);
             var sheet = window.AttachedSheet.ContentView;
-            Assert.Equal(BackupConfigurationMode.Create, asked.Single().BackupConfigurationParams.BackupConfigurationMode);
+            Assert.All(asked, a => Assert.Equal(BackupConfigurationMode.Create, a.BackupConfigurationParams.BackupConfigurationMode));
             Assert.Equal(_ui.PicturesPath, Find<NSTextField>(sheet, "BackupView_SettingsBackupPath_Text").StringValue);
             Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null);
 
@@ -226,6 +235,30 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var resume = menu.Single(i => i.Title == Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
 
             WaitUntil(() => pause.Hidden == paused && resume.Hidden == !paused);
+        }
+
+        [Fact]
+        public void RemovingABackupAnsweredNoKeepsItAndYesRemovesIt()
+        {
+            AddSchedule(paused: false);
+            Fake<ISchedulesManager>.Of(_schedules).Values["DeleteScheduleRecord"] = true;
+            var remove = _scope.Resolve<IDriveWindowService>();
+            foreach (var bus in new[] { _ui.Bus, App.EventService }.Distinct())
+            {
+                var handler = new RemoveBackupItemIntentHandler(_schedules, _uploads, remove, Fake<IBackupWatcherService>.Create(), _enumeration.Proxy,
+                    Fake<IWorkersStateMachine>.Create(), Fake<IHealthMetricService>.Create(), Fake<IAbortMultipartUploadService>.Create());
+                handler.Subscribe(bus);
+                _subscriptions.Add(handler);
+            }
+
+            var stop = ScheduledItem(Open(Screen.Backup)).Menu.Items.Single(i => i.Identifier == "BackupView_StopBackup_Button");
+            stop.PerformAction();
+            User.Answer(Strings.clouddrive_desktop_no);
+            stop.PerformAction();
+            User.Answer(Strings.clouddrive_desktop_yes);
+
+            WaitUntil(() => _enumeration.Calls.Contains(nameof(IEnumerationService.CancelScheduleEnumeration)));
+            Assert.Single(_enumeration.Calls, c => c == nameof(IEnumerationService.CancelScheduleEnumeration));
         }
 
         [Fact]
@@ -354,10 +387,18 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.Equal(string.Format(Strings.clouddrive_desktop_uploading_item_plural_message, 3), uploads.UploadingText);
         }
 
-        /// <summary>The cloud holds one folder: the picker selects it and its select button is pressed.</summary>
-        private static void PickCloudFolder(NSView view)
+        /// <summary>The cloud holds one folder: the picker lists and selects it (the user may click it) and its select button is pressed.</summary>
+        private static void PickCloudFolder(NSView view, bool click = false)
         {
             WaitUntil(() => Descendants(view).OfType<NSTableView>().Any(t => t.Identifier == "_foldersTableView" && t.SelectedRow == 0));
+            var folders = Find<NSTableView>(view, "_foldersTableView");
+            Assert.Equal("Folder 1", ((FolderListTableCell)folders.GetView(0, 0, true)).FolderName);
+            if (click)
+            {
+                folders.PerformClickOnRow(0);
+                WaitUntil(() => folders.SelectedRow == 0);
+            }
+
             Find<NSButton>(view, "CloudDrivePicker_Select_Button").PerformClick(null);
         }
 
@@ -367,7 +408,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var view = Open(Screen.Restore);
 
             Find<NSButton>(view, "DownloadView_EmptyStateFolders_Button").PerformClick(null);
-            PickCloudFolder(view);
+            // The select button asks for the download folder in a panel at once.
+            var picked = Task.Run(() => PickCloudFolder(view, click: true));
+            User.Answer(1, _ui.PicturesPath);
+            picked.Wait();
 
             WaitUntil(() => _downloads.Started.Count == 1);
             var (nodes, localPath) = _downloads.Started.Single();
