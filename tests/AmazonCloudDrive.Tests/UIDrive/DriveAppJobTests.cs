@@ -103,6 +103,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var workers = AppContainer.Resolve<IWorkersStateMachine>();
             Assert.True(await workers.AddAndStart<EventHandlerWorker>());
             _undo.Insert(0, () => workers.Stop<EventHandlerWorker>().Wait());
+            // Other jobs may have left the transfers paused.
+            await workers.ResumeAll();
+            WaitUntil(() => workers.GlobalState == AggregatedWorkerState.Running);
         }
 
         [Fact]
