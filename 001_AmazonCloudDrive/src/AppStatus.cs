@@ -69,8 +69,6 @@ namespace Amazon.CloudDrive
                         WatchCustomerSources();
                         UpdateStatus();
                     }));
-            // Off the constructor: the sources are resolved once this status exists (they take it).
-            System.Threading.Tasks.Task.Run(WatchCustomerSources);
         }
 
         /// <summary>
@@ -95,7 +93,17 @@ namespace Amazon.CloudDrive
                         Changes(_appState.Value.SyncTransferState),
                         notifications.NotificationPublished.Merge(notifications.NotificationElapsed).Select(_ => Unit.Default))
                     .Sample(TimeSpan.FromMilliseconds(250))
-                    .Subscribe(_ => UpdateStatus()));
+                    .Subscribe(_ =>
+                    {
+                        try
+                        {
+                            UpdateStatus();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            // The container (and a subscriber's sources) went away at shutdown.
+                        }
+                    }));
             }
             catch (Exception)
             {
@@ -104,7 +112,15 @@ namespace Amazon.CloudDrive
             }
         }
 
-        public IObservable<IAppStatus> Changed => _changed;
+        /// <summary>
+        /// A subscriber signed in also has the customer's sources watched (off its thread: they
+        /// may be what is being built, and they take this status).
+        /// </summary>
+        public IObservable<IAppStatus> Changed => Observable.Defer(() =>
+        {
+            System.Threading.Tasks.Task.Run(WatchCustomerSources);
+            return _changed;
+        });
 
         public void UpdateStatus()
         {

@@ -169,7 +169,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
             var table = Descendants(OpenedWindow()).OfType<NSTableView>().Single(t => t.Identifier == "BackupView_ScheduledBackupsList_Table");
             // The list reloads as the schedules change: the row and its menu are looked up each time.
-            ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>().LastOrDefault();
+            ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>()
+                .LastOrDefault(r => Descendants(r).OfType<NSTextField>().Any(f => f.StringValue == Path.GetFileName(record.LocalPath)));
             NSMenuItem Item(string title) => Row()?.Menu?.Items.SingleOrDefault(i => i.Title == title);
             var (pause, resume, scan) = (Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule, Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule,
                 Strings.clouddrive_desktop_statuswindow_scheduletab_scannowbutton);
