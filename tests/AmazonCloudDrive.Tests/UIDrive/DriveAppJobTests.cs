@@ -174,9 +174,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
             NSMenuItem Item(string title) => Row()?.Menu?.Items.SingleOrDefault(i => i.Title == title);
             var (pause, resume, scan) = (Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule, Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule,
                 Strings.clouddrive_desktop_statuswindow_scheduletab_scannowbutton);
-            bool Shows(bool paused) => Item(pause)?.Hidden == paused && Item(resume)?.Hidden == !paused && Item(scan)?.Enabled == !paused
+            bool Shows(bool paused) => Item(pause)?.Hidden == paused && Item(resume)?.Hidden == !paused && (paused ? Item(scan)?.Enabled == false : true)
                 && Descendants(Row()).OfType<NSTextField>().Any(f => f.StringValue == Strings.clouddrive_desktop_statuswindow_scheduletab_paused.ToUpperInvariant()) == paused;
-            WaitUntil(() => Shows(paused: false));
+            WaitUntil(() => Shows(paused: false) && Item(scan)?.Enabled == true);
 
             // The scanner takes the requests (resuming asks for a scan too).
             var workers = AppContainer.Resolve<IWorkersStateMachine>();
@@ -186,12 +186,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Shows(paused: true));
             Assert.True(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
 
+            // Resuming asks for a scan: Scan now comes back once the row is idle again.
             Item(resume).PerformAction();
             WaitUntil(() => Shows(paused: false));
 
             // Scan now queues a scan of the schedule that uploads at once.
             var queued = new List<BackupScanRequest>();
             using var _ = AppContainer.Resolve<Amazon.CloudDrive.Services.IEventService>().OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (queued) { queued.Add(e.ScanRequest); } });
+            WaitUntil(() => Item(scan)?.Enabled == true);
             Item(scan).PerformAction();
             WaitUntil(() => { lock (queued) { return queued.Any(r => r.Record.ScheduleId == record.ScheduleId && r.ForceScan && !r.DeferUploads); } });
         }
