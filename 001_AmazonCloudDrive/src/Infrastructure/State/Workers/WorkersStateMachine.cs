@@ -837,13 +837,17 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             // its faults are observed.
             timer.TickEvery(() => TimeSpan.FromSeconds(_appSettings.WorkerManagerCleanupTimeInSeconds),
                 _ => Task.Run(() => HealthCheck(networkDetector, serviceDetector).ObserveFaults()));
-            // Checked once at construction; the hourly migration intent is scheduled only for
-            // treatment T1.
-            if (_remoteExperiment.GetTreatment(_appSettings.EnableForceSyncToBackupMigration) == "T1")
-            {
-                timer.TickEvery(() => TimeSpan.FromHours(1),
-                    _ => Task.Run(() => ForceDisableSyncTask().ObserveFaults()));
-            }
+            // Hourly and as the remote settings change, once the event handlers run (the intent's
+            // handler migrates; the machine is built before sign-in and the remote settings), the
+            // treatment is read again: only T1 gets the migration intent.
+            bool HandlersRun() => AnyState(ws => ws.Worker is EventHandlerWorker && ws.State.HasFlag(AggregatedWorkerState.Running));
+            timer.TickWhen((tick, lastRan) => tick > lastRan + TimeSpan.FromHours(1) && HandlersRun(),
+                _ => Task.Run(() => ForceDisableSyncTask().ObserveFaults()));
+            _appSettings.Changed
+                .ObserveOn(schedulers.TaskpoolScheduler)
+                .Where(_ => HandlersRun())
+                .Subscribe(_ => ForceDisableSyncTask().ObserveFaults())
+                .WithScope(scope);
             // Only changes in availability reach the handler, and it runs on the task pool, not on
             // the detector's thread.
             networkDetector
@@ -937,6 +941,11 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
 
         private async Task ForceDisableSyncTask()
         {
+            if (_remoteExperiment.GetTreatment(_appSettings.EnableForceSyncToBackupMigration) != "T1")
+            {
+                return;
+            }
+
             _eventService.Publish(new ForceSyncToBackupMigrationIntent());
         }
 
