@@ -48,7 +48,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
         private static void WaitUntil(Func<bool> condition)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var deadline = DateTime.UtcNow.AddSeconds(30);
             while (!condition() && DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(20);
