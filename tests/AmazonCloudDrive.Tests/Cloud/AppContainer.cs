@@ -31,6 +31,9 @@ namespace AmazonCloudDrive.Tests.Cloud
         // Kept: other tests may point App's statics at a container of their own.
         private static AutofacDependencyResolver _resolver;
 
+        // The tests block pool threads while they wait on the app: enough threads that the app's own work isn't starved.
+        static AppContainer() => System.Threading.ThreadPool.SetMinThreads(64, 64);
+
         public static T Resolve<T>() => (T)_resolver.GetService(typeof(T));
 
         public static Task SignInAsync(LocalServerFixture server)

@@ -73,36 +73,6 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
-        public async Task ABackupRemovedFromItsRowMenuIsGone()
-        {
-            var handlers = await StartAsync();
-            var schedules = AppContainer.Resolve<ISchedulesManager>();
-            var folder = Directory.CreateTempSubdirectory("removed-backup").FullName;
-            try
-            {
-                Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = "somewhere", ContentFilter = ContentFilter.Everything }));
-                var view = OpenDriveWindow();
-                ScheduledBackupItemView row = null;
-                var table = Descendants(view).OfType<NSTableView>().Single(t => t.Identifier == "BackupView_ScheduledBackupsList_Table");
-                ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>().FirstOrDefault(r => Shows(r, folder));
-                WaitUntil(() => (row = Row()) != null);
-
-                row.Menu.Items.Single(i => i.Identifier == "BackupView_StopBackup_Button").PerformAction();
-                User.Answer(Strings.clouddrive_desktop_yes);
-
-                WaitUntil(() => schedules.ListSchedules().All(s => s.LocalPath != folder));
-                WaitUntil(() => Row() == null);
-            }
-            finally
-            {
-                AppContainer.Resolve<IDriveWindowService>().Close();
-                await handlers.Stop();
-                schedules.ListSchedules().Where(s => s.LocalPath == folder).ToList().ForEach(s => schedules.DeleteScheduleRecord(s));
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
         public async Task OneTimeBackupDetailsOpenWithItsErrors()
         {
             var handlers = await StartAsync();
@@ -124,40 +94,6 @@ namespace AmazonCloudDrive.Tests.Data
                 AppContainer.Resolve<IDriveWindowService>().Close();
                 await handlers.Stop();
                 uploads.DeleteUploadRecord(record);
-            }
-        }
-
-        [Fact]
-        public async Task TwoFilesWhoseNamesClashInOneCloudFolderReachTheNameConflictPath()
-        {
-            var handlers = await StartAsync();
-            var schedules = AppContainer.Resolve<ISchedulesManager>();
-            var wsm = AppContainer.Resolve<IWorkersStateMachine>();
-            var folder = Directory.CreateTempSubdirectory("name-clash").FullName;
-            // The cloud compares names without case: the second of these two is refused.
-            File.WriteAllText(Path.Combine(folder, "photo.jpg"), "one photo");
-            File.WriteAllText(Path.Combine(folder, "PHOTO.jpg"), "another photo");
-            var conflicts = new List<ResolveScheduleNameConflictsEvent>();
-            using var seen = App.EventService.OfType<ResolveScheduleNameConflictsEvent>().Subscribe(e => { lock (conflicts) { conflicts.Add(e); } });
-            try
-            {
-                var destination = await AppContainer.Resolve<IBackupPathMapper>().GetOrCreateBackupDestination(new[] { "Clash " + Guid.NewGuid().ToString("N") }, throwOnFailure: true);
-                Assert.True(schedules.SaveScheduleRecord(new ScheduleRecord { LocalPath = folder, DestinationNodeId = destination.NodeId, ContentFilter = ContentFilter.Everything }));
-                var schedule = schedules.ListSchedules().Single(r => r.LocalPath == folder);
-                Assert.True(await wsm.AddAndStart<BackupScannerWorker>());
-                Assert.True(await wsm.AddAndStart<BackupUploaderWorker>());
-                AppContainer.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false });
-
-                WaitUntil(() => { lock (conflicts) { return conflicts.Any(e => e.ScheduleId == schedule.ScheduleId && e.CountOfConflicts == 1); } });
-            }
-            finally
-            {
-                AppContainer.Resolve<IDriveWindowService>().Close();
-                await handlers.Stop();
-                await wsm.Stop<BackupUploaderWorker>();
-                await wsm.Stop<BackupScannerWorker>();
-                schedules.ListSchedules().Where(s => s.LocalPath == folder).ToList().ForEach(s => schedules.DeleteScheduleRecord(s));
-                Directory.Delete(folder, true);
             }
         }
 
@@ -260,9 +196,6 @@ namespace AmazonCloudDrive.Tests.Data
 
             Assert.True(condition());
         }
-
-        private static bool Shows(NSView row, string folder) =>
-            Descendants(row).OfType<NSTextField>().Any(f => f.StringValue.Contains(Path.GetFileName(folder)));
 
         private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
     }

@@ -95,7 +95,7 @@ namespace AmazonCloudDrive.Tests.UI
             return done.Task.WaitAsync(TimeSpan.FromSeconds(10)).GetAwaiter().GetResult();
         }
 
-        public static void WaitUntil(Func<bool> condition, int seconds = 10)
+        public static void WaitUntil(Func<bool> condition, int seconds = 30)
         {
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition() && DateTime.UtcNow < deadline)

@@ -231,8 +231,10 @@ namespace AmazonCloudDrive.Tests.UI
             var service = Resolve<IAutoConnectWindowService>();
             OnMain(() => service.Show(new DriveDetails { FriendlyName = "Camera", Volume = Path.GetTempPath() }));
 
-            var view = Opened<AutoConnectView>();
-            Assert.Contains(Descendants(view).OfType<NSTextField>(), f => f.StringValue.Contains("Camera"));
+            // The window naming this drive (another job may have left one of its own).
+            AutoConnectView view = null;
+            WaitUntil(() => (view = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentView).OfType<AutoConnectView>()
+                .LastOrDefault(v => Descendants(v).OfType<NSTextField>().Any(f => f.StringValue.Contains("Camera")))) != null);
             OnMain(() => Descendants(view).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_autoconnectwindow_dontaskagain).PerformClick(null));
 
             WaitUntil(() => !Settings.EnableAutoConnect && !service.IsOpen);

@@ -64,8 +64,11 @@ namespace AmazonCloudDrive.Tests.UIDrive
         private static DriveMainView Open(Screen screen)
         {
             Resolve<IEventService>().Publish(new ShowDriveWindowIntent(screen, DriveWindowLaunchSource.FromNavMenu));
-            WaitUntil(() => Resolve<IDriveWindowService>().IsOpen);
-            return NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<DriveMainViewController>().Last().View;
+            // The window shown now (one closed by an earlier job may still be listed).
+            DriveMainView view = null;
+            WaitUntil(() => Resolve<IDriveWindowService>().IsOpen
+                && (view = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().LastOrDefault()?.View) != null);
+            return view;
         }
 
         private static T Find<T>(NSView view, string identifier = null) where T : NSView =>
