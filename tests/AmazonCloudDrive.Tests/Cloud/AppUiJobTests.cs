@@ -10,8 +10,12 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
+using Amazon.CloudDrive.Services.PopupNotificationCenter.Update;
+using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.UI.StatusPopup.Views;
 using AmazonCloudDrive.Tests.UI;
 using AppKit;
 using Xunit;
@@ -29,7 +33,8 @@ namespace AmazonCloudDrive.Tests.Cloud
 
         private async Task<NSStatusBarButton> MenuBarIcon()
         {
-            await AppContainer.SignInAsync(_server);
+            // The popup's window is made on the main thread: its loop runs.
+            await AppUi.StartAsync(_server);
             if (_icon == null)
             {
                 var icons = AppContainer.Resolve<IAppIconService>();
@@ -86,7 +91,42 @@ namespace AmazonCloudDrive.Tests.Cloud
             // The badge is drawn into an image of its own, unlike the named status icons.
             WaitUntil(() => icon.Image != null && icon.Image.Name == null);
         }
-    
+
+        [Fact]
+        public async Task UpdateNowInThePopupInstallsTheOfferedUpdateAndAFailedInstallShowsTheFailedDialog()
+        {
+            var icon = await MenuBarIcon();
+            // The server offers an update whose installer is no zip: it unpacks to nothing, so the install fails.
+            var docs = Path.Combine(_server.DataDir, "docs");
+            var offer = Path.Combine(docs, "updates.example", "update", AppContainer.Resolve<IAppInfo>().Version + ".update");
+            Directory.CreateDirectory(Path.GetDirectoryName(offer));
+            File.WriteAllText(offer, @"{ ""arguments"": ""--update"", ""stubInstallerUrl"": ""https://downloads.example/mac/Installer.zip"" }");
+            Directory.CreateDirectory(Path.Combine(docs, "downloads.example", "mac"));
+            File.WriteAllText(Path.Combine(docs, "downloads.example", "mac", "Installer.zip"), "installer bytes");
+            var settings = await AppContainer.Resolve<AppUpdaterWorker>().GetS3UpdateSettings(IncompatibilityReason.None);
+            File.Delete(offer);
+            var center = AppContainer.Resolve<IPopupNotificationCenter>();
+            center.Publish(new UpdateAvailableNotification(settings));
+            try
+            {
+                AppUi.OnMain(() => icon.PerformClick(null));
+                var popup = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is StatusPopupViewController);
+                var table = User.Views(popup.ContentView).OfType<NotificationsTableView>().Single();
+                var updateNow = Enumerable.Range(0, (int)table.RowCount).SelectMany(r => User.Views(table.GetView(0, r, true)))
+                    .OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_statuspopup_notification_updatenow);
+
+                AppUi.OnMain(() => updateNow.PerformClick(null));
+
+                var failed = User.Answer(Strings.clouddrive_desktop_cancel);
+                Assert.Contains(User.Views(failed.ContentView).OfType<NSTextField>(), f => f.StringValue == Strings.clouddrive_desktop_stubupdater_notfound_title);
+            }
+            finally
+            {
+                center.ElapseTypes(NotificationType.UpdateAvailable);
+                AppUi.OnMain(AppContainer.Resolve<IStatusPopupWindowService>().Close);
+            }
+        }
+
         [Fact]
         public async Task ABackupFoldersVolumeIsNamedAfterItsMount()
         {

@@ -20,6 +20,7 @@ using Amazon.CloudDrive.Services.Events.EventHandlers;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Events.Notifications;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
+using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.BackupErrorWindow;
 using Amazon.CloudDrive.UI.DriveWindow;
@@ -156,16 +157,19 @@ namespace AmazonCloudDrive.Tests.Sync
         }
 
         [Fact]
-        public void ResumeAllUnpausesTheSchedules()
+        public void ResumeAllUnpausesTheSchedulesAndForcesAQuickScanOfEach()
         {
             var schedules = Resolve<ISchedulesManager>();
             var record = new ScheduleRecord { LocalPath = Path.GetDirectoryName(NewFile()), Interval = "* 0/5 * * * * *", IsPaused = true };
             Assert.True(schedules.SaveScheduleRecord(record));
+            var queued = new ConcurrentQueue<BackupScanRequest>();
+            using var _ = Bus.OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => queued.Enqueue(e.ScanRequest));
             try
             {
                 Bus.Publish(new ResumeAllBackupsIntent());
 
                 WaitUntil(() => !schedules.GetScheduleRecordByPath(record.LocalPath).IsPaused);
+                WaitUntil(() => queued.Any(r => r.Record.LocalPath == record.LocalPath && r.ForceScan && r.BackupScanType == BackupScanType.QuickScan));
             }
             finally
             {
