@@ -61,6 +61,8 @@ public static class CustomerInfoExtensions
     /// The customer's region, service region and retail site come from the account's endpoints:
     /// read from the endpoints provider now (once it has them) and again whenever they change.
     /// </summary>
+    private static IDisposable _endpointsSubscription;
+
     private static void ReadEndpointsInto(ICustomerInfo customerInfo)
     {
         var endpointsProvider = Locator.Current.GetService<EndpointsProvider>();
@@ -75,7 +77,9 @@ public static class CustomerInfoExtensions
             try { customerInfo.ParseEndpoints(endpoints); } catch (Exception) { }
         }
 
-        endpointsProvider.EndpointsChanging.Subscribe(Parse);
+        // Only the customer signed in now follows the changes.
+        _endpointsSubscription?.Dispose();
+        _endpointsSubscription = endpointsProvider.EndpointsChanging.Subscribe(Parse);
         try
         {
             Parse(endpointsProvider.GetCachedEndpoints().GetAwaiter().GetResult()?.Data);
