@@ -86,10 +86,13 @@ namespace AmazonCloudDrive.Tests.Cloud
             var icon = await MenuBarIcon();
             Assert.True(AppContainer.Resolve<ICustomerSettings>().EnableNotificationBadging);
 
-            AppContainer.Resolve<IPopupNotificationCenter>().Publish(new AccountNearQuotaNotification());
+            var center = AppContainer.Resolve<IPopupNotificationCenter>();
+            center.Publish(new AccountNearQuotaNotification());
 
             // The badge is drawn into an image of its own, unlike the named status icons.
             WaitUntil(() => icon.Image != null && icon.Image.Name == null);
+            // A notice of its type left behind would hold back the next one published.
+            center.ElapseTypes(NotificationType.NearQuota);
         }
 
         [Fact]

@@ -48,8 +48,8 @@ namespace Amazon.CloudDrive.Services.Events
         public void Subscribe(IObservable<TEvent> provider)
         {
             _ = provider ?? throw new ArgumentNullException(nameof(provider));
-            // A second call replaces the stored subscription without disposing the first, and only
-            // the latest one can be ended by Unsubscribe.
+            // A second call ends the stored subscription first, so the handler keeps one.
+            _subscription?.Dispose();
             _subscription = GetSubscription(provider);
         }
 

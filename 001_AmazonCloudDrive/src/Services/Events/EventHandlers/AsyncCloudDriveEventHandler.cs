@@ -19,6 +19,8 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
         {
             if (provider != null)
             {
+                // Subscribed again (a second start), the handler keeps one subscription, not two.
+                _unsubscriber?.Dispose();
                 _unsubscriber = provider.OfType<T>().Subscribe(value => OnNext(value).ObserveFaults());
             }
         }

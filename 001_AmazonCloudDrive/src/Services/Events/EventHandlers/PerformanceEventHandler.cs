@@ -40,6 +40,8 @@ namespace Amazon.CloudDrive.Services.Events.EventHandlers
             // A null provider leaves the handler unsubscribed, and Unsubscribe then does nothing.
             if (provider != null)
             {
+                // Subscribed again (a second start), the handler keeps one subscription, not two.
+                _unsubscriber?.Dispose();
                 _unsubscriber = provider.Subscribe(this);
             }
         }
