@@ -15,6 +15,9 @@ using Amazon.CloudDrive.Services.PopupNotificationCenter;
 using Amazon.CloudDrive.Services.PopupNotificationCenter.Quota;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.FileSystem;
+using Amazon.CloudDrive.Services.FilesSync;
+using Amazon.CloudDrive.Services.FilesSync.Model;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.UI.SelectiveSync;
@@ -206,6 +209,43 @@ namespace AmazonCloudDrive.Tests.UI
             var avatarMenu = views.OfType<NSButton>().Single(b => b.ToolTip == Strings.clouddrive_desktop_preferences_account_title).Menu;
             Assert.Contains(avatarMenu.Items, i => i.Title == Strings.clouddrive_desktop_contextmenu_preferences);
             OnMain(popup.Close);
+        }
+
+        [Fact]
+        public async Task StatusPopupRetriesTheFailedSyncItemsFromTheSyncRow()
+        {
+            await StartAsync(_server);
+            var mode = Settings.AppMode;
+            var folder = Directory.CreateTempSubdirectory("sync").FullName;
+            File.WriteAllBytes(Path.Combine(folder, "a.jpg"), new byte[] { 1 });
+            (Settings.SyncPath, Settings.AppMode) = (folder, mode | AppMode.Sync);
+            // The sync engine records the photo's upload as failed.
+            var db = Resolve<IFilesSyncDatabase>();
+            var record = new FilesSyncRecord(Resolve<IFileSystem>().GetPath(Path.Combine(folder, "a.jpg"))) { Status = SyncStatus.Waiting, TransferType = SyncTransferType.NonBlocking };
+            db.SaveFile(record);
+            db.UpdateStatus(record, SyncStatus.Errored, DateTimeOffset.Now, TransferError.Unknown, RetryReason.Error);
+            var popup = Resolve<IStatusPopupWindowService>();
+            try
+            {
+                OnMain(() => popup.ShowRelativeTo(NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Square).Button));
+                WaitUntil(() => popup.IsOpen);
+                var row = Descendants(NSApplication.SharedApplication.Windows.Select(w => w.ContentViewController).OfType<StatusPopupViewController>().Last().View).OfType<SyncStateRowView>().Single();
+                NSButton Retry() => OnMain(() => row.Hidden ? null : Descendants(row).OfType<NSButton>().SingleOrDefault(b => b.Title == Strings.clouddrive_desktop_login_ui_retry_button));
+                WaitUntil(() => Retry() != null);
+                Assert.Contains(Descendants(row).OfType<NSTextField>(), f => f.StringValue == string.Format(Strings.clouddrive_desktop_statuspopup_stats_error, 1));
+
+                var retry = Retry();
+                OnMain(() => retry.PerformClick(null));
+
+                WaitUntil(() => db.GetFileByLocalPath(record.LocalPath).Status != SyncStatus.Errored);
+                WaitUntil(() => Retry() == null);
+            }
+            finally
+            {
+                OnMain(popup.Close);
+                db.DeleteFile(record);
+                Settings.AppMode = mode;
+            }
         }
 
         [Fact]

@@ -198,8 +198,8 @@ public abstract class TransferStateRowViewModel<TGlobalState> : ReactiveLiteObje
     #region Events
 
     /// <summary>
-    /// Any change to a stats counter or to the cold-boot state recomputes the icon and text.
-    /// ActionType is set only in the constructor and is not recomputed here.
+    /// Any change to a stats counter or to the cold-boot state recomputes the action type, the icon
+    /// and the text.
     /// </summary>
     private void WireObservables()
     {
@@ -212,7 +212,7 @@ public abstract class TransferStateRowViewModel<TGlobalState> : ReactiveLiteObje
                 GlobalState.Stats.ObservableForPropertyValue(s => s.CompletedCount).ToUnit(),
                 ColdBootStatus.ObservableForPropertyValue(s => s.ColdBootState).ToUnit()
             )
-            .Subscribe(_ => UpdateStatusIconAndText())
+            .Subscribe(_ => { RefreshAction(); UpdateStatusIconAndText(); })
             .WithScope(_scope);
     }
 
