@@ -1,6 +1,8 @@
 using System;
 using Amazon.CloudDrive.Infrastructure;
+using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.UI;
 using Serilog;
 
 namespace Amazon.CloudDrive.Helpers
@@ -14,21 +16,25 @@ namespace Amazon.CloudDrive.Helpers
         private readonly IAppModeHandler _appModeHandler;
         private readonly Mutable<ICustomerSettings> _customerSettings;
         private readonly ContextMenuHelper _contextMenuHelper;
+        private readonly IAllowedScheduleFolderStrategy _allowedScheduleFolderStrategy;
         private readonly IHealthMetricService _healthMetricService;
         private readonly ILogger _logger;
 
         public SyncToBackupMigrationHelper(IAppModeHandler appModeHandler, Mutable<ICustomerSettings> customerSettings,
-            ContextMenuHelper contextMenuHelper, IHealthMetricService healthMetricService, ILogger logger)
+            ContextMenuHelper contextMenuHelper, IAllowedScheduleFolderStrategy allowedScheduleFolderStrategy, IHealthMetricService healthMetricService, ILogger logger)
         {
             _appModeHandler = appModeHandler ?? throw new ArgumentNullException(nameof(appModeHandler));
             _customerSettings = customerSettings ?? throw new ArgumentNullException(nameof(customerSettings));
             _contextMenuHelper = contextMenuHelper ?? throw new ArgumentNullException(nameof(contextMenuHelper));
+            _allowedScheduleFolderStrategy = allowedScheduleFolderStrategy ?? throw new ArgumentNullException(nameof(allowedScheduleFolderStrategy));
             _healthMetricService = healthMetricService ?? throw new ArgumentNullException(nameof(healthMetricService));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
 
         /// <summary>
-        /// False when sync is not on (nothing to move) or the backup could not be added.
+        /// False when sync is not on (nothing to move) or the backup could not be added; a sync folder
+        /// refused as a backup for another reason than being the sync folder (it overlaps a backup) fails
+        /// and stays synced.
         /// </summary>
         public bool SyncToBackupMigration()
         {
@@ -44,6 +50,12 @@ namespace Amazon.CloudDrive.Helpers
             {
                 // Sync ends first: a folder is refused as a backup while it is the sync folder.
                 var syncPath = settings.SyncPath;
+                var warning = _allowedScheduleFolderStrategy.GetScheduleFolderWarning(syncPath);
+                if (!string.IsNullOrEmpty(warning) && warning != Strings.clouddrive_desktop_schedules_syncfolder_warningmessage)
+                {
+                    throw new InvalidOperationException(warning);
+                }
+
                 _appModeHandler.DisableSync();
                 _contextMenuHelper.AddBackup(syncPath).Wait();
                 settings.HasSyncBeenMigratedToBackup = true;

@@ -22,6 +22,7 @@ using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.ItemViews;
 using Amazon.CloudDrive.UI.SyncToBackupMigrationBanner;
 using AmazonCloudDrive.Tests.Cloud;
+using AmazonCloudDrive.Tests.UI;
 using AppKit;
 using Foundation;
 using Xunit;
@@ -43,6 +44,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public void Dispose()
         {
             AppContainer.Resolve<IDriveWindowService>().Close();
+            // Closed before the next job: it may work on the main thread, which the close keeps busy.
+            WaitUntil(() => !AppContainer.Resolve<IDriveWindowService>().IsOpen);
             _undo.ForEach(undo => undo());
         }
 
@@ -61,8 +64,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
         private static DriveMainView OpenedWindow()
         {
-            WaitUntil(() => AppContainer.Resolve<IDriveWindowService>().IsOpen);
-            return NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().Last().View;
+            // Shown once listed among the visible windows (the service counts it open a moment before).
+            DriveMainViewController Shown() => NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().LastOrDefault();
+            WaitUntil(() => AppContainer.Resolve<IDriveWindowService>().IsOpen && Shown() != null);
+            return Shown().View;
         }
 
         /// <summary>The remote app settings, as the settings worker saves them, for this test.</summary>
@@ -138,6 +143,24 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
+        public async Task AUserWhoTurnsSyncOnWithTheWindowOpenGetsTheSyncTabFromTheNavMenu()
+        {
+            await AppUi.StartAsync(_server);
+            AppContainer.Resolve<IDriveWindowService>().Show(new DriveWindowParams { InitialScreen = Screen.Backup, LaunchSource = DriveWindowLaunchSource.FromNavMenu });
+            var view = OpenedWindow();
+            NSButton Sync() => Descendants(view).OfType<NSButton>().SingleOrDefault(b => b.Identifier == "SyncItem");
+            Assert.Null(Sync());
+
+            SyncOn();
+
+            WaitUntil(() => Sync() != null);
+            AppUi.OnMain(() => Sync().PerformClick(null));
+            // The tabs: restore, sync, backup.
+            var tabs = Descendants(view).OfType<NSTabView>().Single(t => t.Identifier == "MainView");
+            WaitUntil(() => tabs.Selected == tabs.Items[1]);
+        }
+
+        [Fact]
         public async Task AForcedMigrationTurnsTheSyncFolderIntoABackup()
         {
             await AppContainer.SignInAsync(_server);
@@ -151,6 +174,31 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => settings.HasSyncBeenMigratedToBackup);
             Assert.False(settings.AppMode.HasFlag(AppMode.Sync));
             WaitUntil(() => AppContainer.Resolve<ISchedulesManager>().GetScheduleRecordByPath(folder) != null);
+        }
+
+        [Fact]
+        public async Task AMigrationConfirmedForASyncFolderThatCannotBecomeABackupSaysItFailedInTheWindow()
+        {
+            await AppUi.StartAsync(_server);
+            AppSettings("{\"ShowSyncToBackupMigrationBanner\": {\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}}");
+            var folder = SyncOn();
+            // A folder inside the sync folder is backed up already: the sync folder would overlap it.
+            var schedules = AppContainer.Resolve<ISchedulesManager>();
+            var record = new ScheduleRecord { ScheduleId = Guid.NewGuid().ToString("N"), LocalPath = Directory.CreateDirectory(Path.Combine(folder, "photos")).FullName, Interval = "* 0/5 * * * * *", IsPaused = true };
+            schedules.SaveScheduleRecord(record);
+            _undo.Add(() => schedules.DeleteScheduleRecord(record));
+            AppContainer.Resolve<IDriveWindowService>().Show(new DriveWindowParams { InitialScreen = Screen.Backup, LaunchSource = DriveWindowLaunchSource.FromNavMenu });
+            var view = OpenedWindow();
+            NSButton Migrate() => Descendants(view).OfType<NSButton>().SingleOrDefault(b => b.Identifier == "MainViewSyncToBackupMigrationBanner_OpenDialog_CTA");
+            // While a sync runs the app asks to wait instead.
+            WaitUntil(() => Migrate() != null && !AppContainer.Resolve<IAppStatus>().IsSyncing);
+
+            AppUi.OnMain(() => Migrate().PerformClick(null));
+            User.Answer(Strings.clouddrive_desktop_yes);
+
+            NSView Text(string identifier) => view.Window.AttachedSheet == null ? null : Descendants(view.Window.AttachedSheet.ContentView).SingleOrDefault(v => v.Identifier == identifier);
+            WaitUntil(() => (Text("LiteModalView_Title_Text") as NSTextField)?.StringValue == Strings.clouddrive_desktop_synctobackupmigration_fail_title);
+            AppUi.OnMain(() => ((NSButton)Text("LiteModalView_Primary_Button")).PerformClick(null));
         }
 
         [Fact]
@@ -203,8 +251,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
         {
             await AppContainer.SignInAsync(_server);
             await HandlersRun();
-            var menuBar = new MenuBarStatusItemViewController(AppContainer.Resolve<IAppStatus>(), AppContainer.Resolve<PreloadedMenuBarController>(),
-                AppContainer.Resolve<MenuBarController>(), AppContainer.Resolve<Mutable<Amazon.CloudDrive.Services.PopupNotificationCenter.IPopupNotificationCenter>>(), AppContainer.Resolve<Amazon.CloudDrive.IEnvironment>());
+            // Built on the main thread, as the app builds it: it reads the status on the main thread while subscribing.
+            var menuBar = AppUi.OnMain(() => new MenuBarStatusItemViewController(AppContainer.Resolve<IAppStatus>(), AppContainer.Resolve<PreloadedMenuBarController>(),
+                AppContainer.Resolve<MenuBarController>(), AppContainer.Resolve<Mutable<Amazon.CloudDrive.Services.PopupNotificationCenter.IPopupNotificationCenter>>(), AppContainer.Resolve<Amazon.CloudDrive.IEnvironment>()));
             _undo.Add(menuBar.Dispose);
             var button = (NSButton)menuBar.StatusItemView;
             // Notices left by other jobs would outrank the pause.

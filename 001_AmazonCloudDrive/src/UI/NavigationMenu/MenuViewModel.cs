@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.UI.Commands;
@@ -39,8 +40,10 @@ namespace Amazon.CloudDrive.UI.NavigationMenu
 
             Collapsed = customerSettings.ShouldCollapseNavigationMenu ?? appSettings.DefaultShouldCollapseNavigationMenu;
             UpdateSyncItem(appStatus.IsSyncEnabled);
+            // The customer's settings tell when sync is turned on or off; the status may not change then.
             _subscription = appStatus.Changed
                 .Select(status => status.IsSyncEnabled)
+                .Merge(customerSettings.Changed.Select(settings => settings.AppMode.HasFlag(AppMode.Sync)))
                 .DistinctUntilChanged()
                 .Subscribe(UpdateSyncItem);
         }
