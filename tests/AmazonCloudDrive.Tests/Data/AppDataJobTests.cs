@@ -55,8 +55,9 @@ namespace AmazonCloudDrive.Tests.Data
         private async Task<EventHandlerWorker> StartAsync()
         {
             await AppContainer.SignInAsync(_server);
+            // Through the workers' machine, as the start runs them: it knows whether they run.
             var handlers = AppContainer.Resolve<EventHandlerWorker>();
-            await handlers.Start();
+            Assert.True(await AppContainer.Resolve<IWorkersStateMachine>().AddAndStart<EventHandlerWorker>());
             return handlers;
         }
 
@@ -92,7 +93,7 @@ namespace AmazonCloudDrive.Tests.Data
             finally
             {
                 AppContainer.Resolve<IDriveWindowService>().Close();
-                await handlers.Stop();
+                await AppContainer.Resolve<IWorkersStateMachine>().Stop<EventHandlerWorker>();
                 uploads.DeleteUploadRecord(record);
             }
         }

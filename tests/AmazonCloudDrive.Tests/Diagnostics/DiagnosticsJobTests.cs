@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Diagnostics;
+using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Settings;
@@ -47,8 +48,9 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             var marker = "send-logs-" + Guid.NewGuid().ToString("N");
             Log.Information("a line for {Marker}", marker);
 
-            var handlers = AppContainer.Resolve<EventHandlerWorker>();
-            await handlers.Start();
+            // Through the workers' machine, as the start runs them: it knows whether they run.
+            var handlers = AppContainer.Resolve<IWorkersStateMachine>();
+            Assert.True(await handlers.AddAndStart<EventHandlerWorker>());
             try
             {
                 await AppContainer.Resolve<SendLogsCommand>().ExecuteAsync();
@@ -59,7 +61,7 @@ namespace AmazonCloudDrive.Tests.Diagnostics
             }
             finally
             {
-                await handlers.Stop();
+                await handlers.Stop<EventHandlerWorker>();
             }
 
             Assert.Contains(Received(LogHost), body => body.StartsWith("MFBS/1.0") && body.Contains(marker));
