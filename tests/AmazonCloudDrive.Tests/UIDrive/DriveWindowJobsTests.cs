@@ -88,10 +88,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
             return folder;
         }
 
-        /// <summary>A scheduled backup of a new folder, saved as the app saves one.</summary>
+        /// <summary>
+        /// A scheduled backup of a new folder, saved as the app saves one. A paused one uploads at
+        /// once, as the drive window's load sets every backup of its legacy layout (resuming one set otherwise).
+        /// </summary>
         private IScheduleRecord AddSchedule(bool paused = false)
         {
-            var record = new ScheduleRecord { LocalPath = NewFolder(), Interval = "* 0/5 * * * * *", IsPaused = paused };
+            var interval = paused ? IntervalOptionEnumExtensions.ImmediateIntervalExpression.ToString() : "* 0/5 * * * * *";
+            var record = new ScheduleRecord { LocalPath = NewFolder(), Interval = interval, IsPaused = paused };
             Assert.True(Resolve<ISchedulesManager>().SaveScheduleRecord(record));
             _schedules.Add(record);
             Resolve<IGlobalBackupTransferState>().Refresh();
@@ -111,7 +115,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void AScheduledBackupsMenuOffersResumeRetriesItsFailuresShowsItsDetailsEditsAndRemovesIt()
+        public void AScheduledBackupsMenuResumesAndPausesItRetriesItsFailuresShowsItsDetailsEditsAndRemovesIt()
         {
             var schedule = AddSchedule(paused: true);
             var failed = new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId };
@@ -123,10 +127,18 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Row() != null);
             NSMenuItem Item(string title) => Row().Menu.Items.Single(i => i.Title == title || i.Identifier == title);
 
-            // A paused backup offers resume, not pause.
-            WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
+            // A menu item is chosen once it is enabled (pause and resume are disabled while the uploader changes state).
+            void Choose(string title) => WaitUntil(() => OnMain(() => { var enabled = Item(title).Enabled; Item(title).PerformAction(); return enabled; }));
+            bool Paused() => Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId).IsPaused;
 
-            OnMain(() => Item(Strings.clouddrive_desktop_login_ui_retry_button).PerformAction());
+            // A paused backup offers resume, a running one pause.
+            WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
+            Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
+            WaitUntil(() => !Paused() && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden);
+            Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
+            WaitUntil(() => Paused());
+
+            Choose(Strings.clouddrive_desktop_login_ui_retry_button);
             WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 30);
 
             OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction());
