@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
@@ -235,6 +236,32 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // The folder's file arrives in the chosen folder as it is in the cloud.
             string Arrived() => Directory.EnumerateFiles(target, "notes.txt", SearchOption.AllDirectories).SingleOrDefault();
             WaitUntil(() => Arrived() != null && File.ReadAllBytes(Arrived()).SequenceEqual(bytes), 30);
+        }
+
+        [Fact]
+        public void TheRestoreTabsRetryRequeuesAFailedDownloadThatThenArrives()
+        {
+            // A cloud file whose download failed.
+            var bytes = Guid.NewGuid().ToByteArray();
+            var md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes));
+            var upload = new UploadRequest { Name = "retry-" + Guid.NewGuid().ToString("N")[..8], FileSize = bytes.Length, Kind = "FILE", ParentNodeId = Resolve<INodeService>().GetRootNode().Result.NodeId, Method = System.Net.Http.HttpMethod.Post };
+            var node = Resolve<ICloudDriveService>().UploadFile<UploadResponseNode>(upload, new MemoryStream(bytes), md5).Result.Data;
+            var path = Path.Combine(Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), upload.Name)).FullName, "notes.txt");
+            Assert.True(Resolve<IManualDownloadDatabase>().AddDownloadRecord(new DownloadRecord { NodeId = node.NodeId, NodeKind = "FILE", Path = path, Size = bytes.Length, Md5 = md5, Status = TransferStatus.Errored, IsVisible = true }));
+            StartWorkerAsync<ManualDownloaderWorker>().GetAwaiter().GetResult();
+            var view = Open(Screen.Restore);
+
+            // Clicked on the main thread once the failure is counted (the button is enabled).
+            WaitUntil(() => OnMain(() =>
+            {
+                var retry = Find<NSButton>(view, "DownloadView_RetryFailed_Button");
+                var enabled = retry?.Enabled == true;
+                retry?.PerformClick(null);
+                return enabled;
+            }));
+
+            // Requeued, the downloader takes it on its next poll (15 s).
+            WaitUntil(() => File.Exists(path) && File.ReadAllBytes(path).SequenceEqual(bytes), 45);
         }
 
         [Fact]
