@@ -91,7 +91,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
 
         /// <summary>
         /// A scheduled backup of a new folder, saved as the app saves one. A paused one uploads at
-        /// once, as the drive window's load sets every backup of its legacy layout (resuming one set otherwise).
+        /// once: the drive window's load sets every backup of its legacy layout so, resuming a paused one set otherwise.
         /// </summary>
         private IScheduleRecord AddSchedule(bool paused = false)
         {
