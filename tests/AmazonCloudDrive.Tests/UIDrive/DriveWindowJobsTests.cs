@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Infrastructure.State.Transfer;
@@ -88,10 +89,14 @@ namespace AmazonCloudDrive.Tests.UIDrive
             return folder;
         }
 
-        /// <summary>A scheduled backup of a new folder, saved as the app saves one.</summary>
+        /// <summary>
+        /// A scheduled backup of a new folder, saved as the app saves one. A paused one uploads at
+        /// once: the drive window's load sets every backup of its legacy layout so, resuming a paused one set otherwise.
+        /// </summary>
         private IScheduleRecord AddSchedule(bool paused = false)
         {
-            var record = new ScheduleRecord { LocalPath = NewFolder(), Interval = "* 0/5 * * * * *", IsPaused = paused };
+            var interval = paused ? IntervalOptionEnumExtensions.ImmediateIntervalExpression.ToString() : "* 0/5 * * * * *";
+            var record = new ScheduleRecord { LocalPath = NewFolder(), Interval = interval, IsPaused = paused };
             Assert.True(Resolve<ISchedulesManager>().SaveScheduleRecord(record));
             _schedules.Add(record);
             Resolve<IGlobalBackupTransferState>().Refresh();
@@ -111,7 +116,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
-        public void AScheduledBackupsMenuOffersResumeRetriesItsFailuresShowsItsDetailsEditsAndRemovesIt()
+        public void AScheduledBackupsMenuResumesAndPausesItRetriesItsFailuresShowsItsDetailsEditsAndRemovesIt()
         {
             var schedule = AddSchedule(paused: true);
             var failed = new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId };
@@ -123,10 +128,18 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Row() != null);
             NSMenuItem Item(string title) => Row().Menu.Items.Single(i => i.Title == title || i.Identifier == title);
 
-            // A paused backup offers resume, not pause.
-            WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
+            // A menu item is chosen once it is enabled (pause and resume are disabled while the uploader changes state).
+            void Choose(string title) => WaitUntil(() => OnMain(() => { var enabled = Item(title).Enabled; Item(title).PerformAction(); return enabled; }));
+            bool Paused() => Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId).IsPaused;
 
-            OnMain(() => Item(Strings.clouddrive_desktop_login_ui_retry_button).PerformAction());
+            // A paused backup offers resume, a running one pause.
+            WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
+            Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
+            WaitUntil(() => !Paused() && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden);
+            Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
+            WaitUntil(() => Paused());
+
+            Choose(Strings.clouddrive_desktop_login_ui_retry_button);
             WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 30);
 
             OnMain(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_viewdetails_button).PerformAction());
@@ -223,6 +236,32 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // The folder's file arrives in the chosen folder as it is in the cloud.
             string Arrived() => Directory.EnumerateFiles(target, "notes.txt", SearchOption.AllDirectories).SingleOrDefault();
             WaitUntil(() => Arrived() != null && File.ReadAllBytes(Arrived()).SequenceEqual(bytes), 30);
+        }
+
+        [Fact]
+        public void TheRestoreTabsRetryRequeuesAFailedDownloadThatThenArrives()
+        {
+            // A cloud file whose download failed.
+            var bytes = Guid.NewGuid().ToByteArray();
+            var md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes));
+            var upload = new UploadRequest { Name = "retry-" + Guid.NewGuid().ToString("N")[..8], FileSize = bytes.Length, Kind = "FILE", ParentNodeId = Resolve<INodeService>().GetRootNode().Result.NodeId, Method = System.Net.Http.HttpMethod.Post };
+            var node = Resolve<ICloudDriveService>().UploadFile<UploadResponseNode>(upload, new MemoryStream(bytes), md5).Result.Data;
+            var path = Path.Combine(Directory.CreateDirectory(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), upload.Name)).FullName, "notes.txt");
+            Assert.True(Resolve<IManualDownloadDatabase>().AddDownloadRecord(new DownloadRecord { NodeId = node.NodeId, NodeKind = "FILE", Path = path, Size = bytes.Length, Md5 = md5, Status = TransferStatus.Errored, IsVisible = true }));
+            StartWorkerAsync<ManualDownloaderWorker>().GetAwaiter().GetResult();
+            var view = Open(Screen.Restore);
+
+            // Clicked on the main thread once the failure is counted (the button is enabled).
+            WaitUntil(() => OnMain(() =>
+            {
+                var retry = Find<NSButton>(view, "DownloadView_RetryFailed_Button");
+                var enabled = retry?.Enabled == true;
+                retry?.PerformClick(null);
+                return enabled;
+            }));
+
+            // Requeued, the downloader takes it on its next poll (15 s).
+            WaitUntil(() => File.Exists(path) && File.ReadAllBytes(path).SequenceEqual(bytes), 45);
         }
 
         [Fact]
