@@ -149,7 +149,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
             AppContainer.Resolve<IDriveWindowService>().Show(new DriveWindowParams { InitialScreen = Screen.Backup, LaunchSource = DriveWindowLaunchSource.FromNavMenu });
             var view = OpenedWindow();
             NSButton Sync() => Descendants(view).OfType<NSButton>().SingleOrDefault(b => b.Identifier == "SyncItem");
-            Assert.Null(Sync());
+            // Off while the window is open (another job may have left it on): the item goes.
+            AppContainer.Resolve<ICustomerSettings>().AppMode &= ~AppMode.Sync;
+            WaitUntil(() => Sync() == null);
 
             SyncOn();
 
@@ -207,7 +209,9 @@ namespace AmazonCloudDrive.Tests.UIDrive
             await AppContainer.SignInAsync(_server);
             var schedules = AppContainer.Resolve<ISchedulesManager>();
             var root = await AppContainer.Resolve<Amazon.CloudDrive.Services.ICloudDriveStorageService>().GetRootFolder();
-            var record = new ScheduleRecord { ScheduleId = Guid.NewGuid().ToString("N"), LocalPath = Directory.CreateTempSubdirectory("backup").FullName, Interval = "* 0/5 * * * * *", DestinationNodeId = root.NodeId };
+            var record = new ScheduleRecord { ScheduleId = Guid.NewGuid().ToString("N"), LocalPath = Directory.CreateTempSubdirectory("backup").FullName,
+                // As the window's load sets every backup (a later change of interval would resume it).
+                Interval = IntervalOptionEnumExtensions.ImmediateIntervalExpression.ToString(), DestinationNodeId = root.NodeId };
             schedules.SaveScheduleRecord(record);
             _undo.Add(() => schedules.DeleteScheduleRecord(record));
             var backups = AppContainer.Resolve<IGlobalBackupTransferState>();
@@ -226,24 +230,24 @@ namespace AmazonCloudDrive.Tests.UIDrive
                 && Descendants(Row()).OfType<NSTextField>().Any(f => f.StringValue == Strings.clouddrive_desktop_statuswindow_scheduletab_paused.ToUpperInvariant()) == paused;
             WaitUntil(() => Shows(paused: false) && Item(scan)?.Enabled == true);
 
+            // Scan now queues a scan of the schedule that uploads at once (while the row is idle: the
+            // scanner shared with other jobs may hold its next scans queued a while).
+            var queued = new List<BackupScanRequest>();
+            using var _ = AppContainer.Resolve<Amazon.CloudDrive.Services.IEventService>().OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (queued) { queued.Add(e.ScanRequest); } });
+            Item(scan).PerformAction();
+            WaitUntil(() => { lock (queued) { return queued.Any(r => r.Record.ScheduleId == record.ScheduleId && r.ForceScan && !r.DeferUploads); } });
+
             // The scanner takes the requests (resuming asks for a scan too).
             var workers = AppContainer.Resolve<IWorkersStateMachine>();
             Assert.True(await workers.AddAndStart<BackupScannerWorker>());
             _undo.Insert(0, () => workers.Stop<BackupScannerWorker>().Wait());
+            WaitUntil(() => Item(pause)?.Enabled == true);
             Item(pause).PerformAction();
             WaitUntil(() => Shows(paused: true));
             Assert.True(schedules.GetScheduleRecordById(record.ScheduleId).IsPaused);
 
-            // Resuming asks for a scan: Scan now comes back once the row is idle again.
             Item(resume).PerformAction();
             WaitUntil(() => Shows(paused: false));
-
-            // Scan now queues a scan of the schedule that uploads at once.
-            var queued = new List<BackupScanRequest>();
-            using var _ = AppContainer.Resolve<Amazon.CloudDrive.Services.IEventService>().OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (queued) { queued.Add(e.ScanRequest); } });
-            WaitUntil(() => Item(scan)?.Enabled == true);
-            Item(scan).PerformAction();
-            WaitUntil(() => { lock (queued) { return queued.Any(r => r.Record.ScheduleId == record.ScheduleId && r.ForceScan && !r.DeferUploads); } });
         }
 
         [Fact]
