@@ -34,16 +34,18 @@ namespace Amazon.CloudDrive
         private readonly Mutable<ICustomerSettings> _customerSettings;
         private readonly IAccountInfo _accountInfo;
         private readonly IFolderColdBootInfo _coldBootInfo;
-        private readonly Lazy<IAppState> _appState;
-        private readonly Lazy<IWorkersStateMachine> _workersStateMachine;
-        private readonly Lazy<IPopupNotificationCenter> _notificationCenter;
+        // Resolved when read, not through a Lazy: a Lazy's lock held while the container builds the
+        // value deadlocks with a worker whose constructor reads this status while being built.
+        private readonly Func<IAppState> _appState;
+        private readonly Func<IWorkersStateMachine> _workersStateMachine;
+        private readonly Func<IPopupNotificationCenter> _notificationCenter;
         private readonly BehaviorSubject<IAppStatus> _changed;
         private readonly CompositeDisposable _subscriptions;
         private int _watchingCustomerSources;
 
         public AppStatus(INetworkDetector networkDetector, IServiceDetector serviceDetector, Mutable<ICustomerInfo> customerInfo,
             Mutable<ICustomerSettings> customerSettings, IAccountInfo accountInfo, IFolderColdBootInfo coldBootInfo,
-            Lazy<IAppState> appState, Lazy<IWorkersStateMachine> workersStateMachine, Lazy<IPopupNotificationCenter> notificationCenter,
+            Func<IAppState> appState, Func<IWorkersStateMachine> workersStateMachine, Func<IPopupNotificationCenter> notificationCenter,
             IObservable<ICloudDriveEvent> events)
         {
             if (events == null) throw new ArgumentNullException(nameof(events));
@@ -85,12 +87,12 @@ namespace Amazon.CloudDrive
                     return;
                 }
 
-                var notifications = _notificationCenter.Value;
+                var notifications = _notificationCenter();
                 _subscriptions.Add(Observable.Merge(
-                        Changes(_workersStateMachine.Value),
-                        Changes(_appState.Value.BackupTransferState),
-                        Changes(_appState.Value.DownloadTransferState),
-                        Changes(_appState.Value.SyncTransferState),
+                        Changes(_workersStateMachine()),
+                        Changes(_appState().BackupTransferState),
+                        Changes(_appState().DownloadTransferState),
+                        Changes(_appState().SyncTransferState),
                         notifications.NotificationPublished.Merge(notifications.NotificationElapsed).Select(_ => Unit.Default))
                     .Sample(TimeSpan.FromMilliseconds(250))
                     .Subscribe(_ =>
@@ -139,15 +141,15 @@ namespace Amazon.CloudDrive
 
         public bool IsColdBooting => _coldBootInfo.IsColdBooting;
 
-        public bool IsSyncing => IsInProgress(_appState.Value.SyncTransferState);
+        public bool IsSyncing => IsInProgress(_appState().SyncTransferState);
 
         public bool IsTransferring => TransferStates.Any(IsInProgress);
 
         public bool IsSyncEnabled => _customerSettings()?.AppMode.HasFlag(AppMode.Sync) ?? false;
 
-        public bool HasUnreadNotifications => _notificationCenter.Value.Notifications.Any();
+        public bool HasUnreadNotifications => _notificationCenter().Notifications.Any();
 
-        public IWorkersStateMachine WorkersStateMachine => _workersStateMachine.Value;
+        public IWorkersStateMachine WorkersStateMachine => _workersStateMachine();
 
         public void Dispose()
         {
@@ -157,7 +159,7 @@ namespace Amazon.CloudDrive
 
         private IGlobalTransferState[] TransferStates => new IGlobalTransferState[]
         {
-            _appState.Value.BackupTransferState, _appState.Value.DownloadTransferState, _appState.Value.SyncTransferState
+            _appState().BackupTransferState, _appState().DownloadTransferState, _appState().SyncTransferState
         };
 
         private static bool IsInProgress(ITransferState state)
