@@ -270,6 +270,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
             var failed = new UploadRecord { Path = Path.Combine(NewFolder(), "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = OneTimeBackupItemsViewModel.OneTimeScheduleId };
             Resolve<IManualUploadDatabase>().SaveUploadRecord(failed);
             Resolve<IGlobalBackupTransferState>().Refresh();
+            // The failure counted before the user opens the window.
+            WaitUntil(() => Resolve<IGlobalBackupTransferState>().OneTimeBackupTransferState?.Stats.FailedCount > 0);
             var view = Open(Screen.Backup);
 
             WaitUntil(() => Descendants(view).OfType<OneTimeBackupItemView>().Any());
