@@ -49,9 +49,9 @@ namespace AmazonCloudDrive.Tests.EndToEnd
             App.BootstrapLogger();
             var start = StartupTaskManager.Run(args);
 
-            // Signed in once the customer is registered (CustomerAutofacRegistrationTask).
+            // Signed in once the customer and their settings are registered (CustomerAutofacRegistrationTask).
             var deadline = DateTime.UtcNow.AddSeconds(60);
-            while (Locator.Current.GetService<ICustomerInfo>() == null && DateTime.UtcNow < deadline)
+            while (Locator.Current.GetService<ICustomerSettings>() == null && DateTime.UtcNow < deadline)
             {
                 await Task.Delay(100);
             }

@@ -110,7 +110,8 @@ namespace AmazonCloudDrive.Tests.Sync
             });
             var start = StartupTaskManager.Run(args);
             var deadline = DateTime.UtcNow.AddSeconds(90);
-            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerInfo>()), deadline);
+            // Signed in once the customer's settings are registered (after the customer).
+            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerSettings>()), deadline);
 
             var cloud = Locator.Current.GetService<ICloudDriveService>();
             var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
@@ -143,7 +144,9 @@ namespace AmazonCloudDrive.Tests.Sync
 
             // The badges, set up at the start, follow the records.
             var badges = Locator.Current.GetService<IIconOverlayService>();
-            await Until(() => Task.FromResult(badges.GetStatus(Path.Combine(album, "new.jpg")) == SyncStatus.Synced ? album : null), deadline);
+            // Asked before their start task has run, the badges throw.
+            SyncStatus? Badge(string path) { try { return badges.GetStatus(path); } catch (NullReferenceException) { return null; } }
+            await Until(() => Task.FromResult(Badge(Path.Combine(album, "new.jpg")) == SyncStatus.Synced ? album : null), deadline);
 
             // A cloud rename and a cloud trash (made on the server) reach the folder.
             Assert.True((await cloud.PatchNode(db.GetFileByLocalPath(downloaded).NodeId, new RenameNodeChanges { name = "cloud2.jpg" })).IsSuccessStatusCode);
