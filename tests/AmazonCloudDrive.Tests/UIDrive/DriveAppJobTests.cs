@@ -26,6 +26,7 @@ using AmazonCloudDrive.Tests.UI;
 using AppKit;
 using Foundation;
 using Xunit;
+using static AmazonCloudDrive.Tests.UI.AppUi;
 
 namespace AmazonCloudDrive.Tests.UIDrive
 {
@@ -48,19 +49,6 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => !AppContainer.Resolve<IDriveWindowService>().IsOpen);
             _undo.ForEach(undo => undo());
         }
-
-        private static void WaitUntil(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(30);
-            while (!condition() && DateTime.UtcNow < deadline)
-            {
-                Thread.Sleep(20);
-            }
-
-            Assert.True(condition());
-        }
-
-        private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));
 
         private static DriveMainView OpenedWindow()
         {
