@@ -300,6 +300,75 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("local b", await Download(Record("B.jpg").NodeId));
         }
 
+        [Fact]
+        public async Task AReupdateListedPhotoSendsItsEditedContentToItsOwnNode()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Edits")).FullName;
+            var photo = Path.Combine(folder, "edited.jpg");
+            File.WriteAllText(photo, "as taken");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            await app.Resolve<IBackupScannerService>().CreateAndScanBackup(folder);
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
+            UploadRecord Record() => uploads.GetAll().SingleOrDefault(r => r.Path == photo);
+            await DataContainer.WaitUntil(() => Record()?.Status == TransferStatus.Completed);
+            var sent = Record();
+            // No scan finds the edit first.
+            await app.Resolve<IWorkersStateMachine>().Stop<BackupScannerWorker>();
+
+            // Edited locally, then named by the cloud's reupdate list, read at the task's first tick.
+            File.WriteAllText(photo, "as edited");
+            File.WriteAllText(Path.Combine(_server.DataDir, "cloud", "reupdateList.json"), "{\"data\":[{\"id\":\"" + sent.NodeId + "\",\"type\":\"FILE\"}],\"count\":1}");
+            try
+            {
+                await app.Resolve<ReupdateBackupsTask>().Run(StartupContext.Parse(new string[0]));
+                await DataContainer.WaitUntil(() => Record().StatusChanged > sent.StatusChanged && Record().Status.IsFinalizedState());
+            }
+            finally
+            {
+                File.Delete(Path.Combine(_server.DataDir, "cloud", "reupdateList.json"));
+            }
+
+            Assert.Equal((TransferStatus.Completed, sent.NodeId), (Record().Status, Record().NodeId));
+            Assert.Equal("as edited", await Download(sent.NodeId));
+        }
+
+        [Fact]
+        public async Task ASkippedCaseOnlyClashStaysSkippedOverLaterScans()
+        {
+            using var app = new DataContainer(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Case")).FullName;
+            File.WriteAllText(Path.Combine(folder, "c.jpg"), "small c");
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            await app.Resolve<IBackupScannerService>().CreateAndScanBackup(folder);
+            var schedule = Assert.Single(app.Resolve<ISchedulesManager>().ListSchedules());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
+            UploadRecord Record(string name) => uploads.GetAll().SingleOrDefault(r => r.Path == Path.Combine(folder, name));
+            await DataContainer.WaitUntil(() => Record("c.jpg")?.Status == TransferStatus.Completed);
+            // C.jpg: the same name to the store, skipped at the conflict prompt.
+            File.WriteAllText(Path.Combine(folder, "C.jpg"), "capital C");
+            void ScanNow() => app.Resolve<IBackupScannerService>().RequestScan(new BackupScanRequest(schedule, BackupScanType.QuickScan) { DeferUploads = false, ForceScan = true });
+            ScanNow();
+            await DataContainer.WaitUntil(() => uploads.CountFileNameConflicts(schedule.ScheduleId) == 1);
+            new FileNameConflictViewController(app.Resolve<Func<IScheduleRecord, int, FileNameConflictViewModel>>()(schedule, 1))
+                .View.Subviews.SelectMany(Descendants).OfType<NSButton>().Single(b => b.Identifier == "FileNameConflictView_Ignore_Button").PerformClick(null);
+            Assert.Equal(TransferStatus.Skipped, Record("C.jpg").Status);
+
+            // Later scans: their "modified in cloud" step leaves it skipped.
+            for (var i = 0; i < 2; i++)
+            {
+                ScanNow();
+                await Task.Delay(1500);
+            }
+
+            Assert.Equal((TransferStatus.Skipped, 0), (Record("C.jpg").Status, uploads.CountFileNameConflicts(schedule.ScheduleId)));
+            Assert.Equal("small c", await Download(Record("c.jpg").NodeId));
+        }
+
         /// <summary>What the scanner's hardware watcher reports as volumes come ("_arrival") and go ("_removal").</summary>
         private static System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs> Reported(DataContainer app, string subject)
         {

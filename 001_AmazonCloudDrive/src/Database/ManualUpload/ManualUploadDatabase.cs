@@ -1800,10 +1800,10 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 return null;
             }
 
-            // The backup row's path is passed as the LIKE pattern, so it matches exactly unless it
-            // contains % or _.
+            // The backup row's path is passed as the LIKE pattern, which ignores case (and % or _):
+            // the row of the same path is taken, not that of a name differing only in case.
             var uploadRecords = GetUploadsByPartialPath(autoSaveRecord.Path, autoSaveRecord.ScheduleId);
-            return uploadRecords.FirstOrDefault();
+            return uploadRecords.FirstOrDefault(r => r.Path == autoSaveRecord.Path);
         }
 
 

@@ -471,7 +471,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             // Name conflicts are checked against the local database only, by file name under the
             // parent.
             var destinationNode = _cloudDriveDatabase.GetNodeByNameAndParentIfExists(PathEx.GetFileName(uploadRecord.Path), parentNodeId, "FILE");
-            nameConflictResolution = await _nameConflictStrategy.GetConflictResolution(uploadRecord, destinationNode?.NodeId).ConfigureAwait(false);
+            // A re-update or re-upload replaces the file's own node: no name clash.
+            nameConflictResolution = destinationNode != null && destinationNode.NodeId == uploadRecord.NodeId && (uploadRecord.UploadType == UploadType.Reupload || uploadRecord.RetryReason == RetryReason.Reupdate)
+                ? ConflictResolution.Replace : await _nameConflictStrategy.GetConflictResolution(uploadRecord, destinationNode?.NodeId).ConfigureAwait(false);
             switch (nameConflictResolution)
             {
                 // SaveAsNew asks the service to rename. Replace overwrites the conflicting node by
