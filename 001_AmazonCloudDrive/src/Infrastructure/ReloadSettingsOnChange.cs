@@ -8,7 +8,8 @@ namespace Amazon.CloudDrive.Infrastructure
     /// <summary>
     /// Base of the settings kept in a JSON file (app settings from the settings server, customer
     /// settings, outage settings, ...): watches the file, reloads it when it changes on disk, and
-    /// calls WatcherChangedAction when its content really differs.
+    /// calls WatcherChangedAction when its content really differs, or when its owner reloads it after
+    /// saving it (the settings workers' timers wait for that first change, even when saved as it was).
     /// </summary>
     public abstract class ReloadSettingsOnChange : IDisposable
     {
@@ -31,9 +32,11 @@ namespace Amazon.CloudDrive.Infrastructure
             {
                 NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.CreationTime
             };
-            _watcher.Changed += (sender, args) => Reload();
-            _watcher.Created += (sender, args) => Reload();
-            _watcher.Renamed += (sender, args) => Reload();
+            // The events come while the writer (FileShare.None) still writes; on macOS they come
+            // after the write: the file is read once the write has ended, a moment later.
+            _watcher.Changed += (sender, args) => ReloadAfterWrite();
+            _watcher.Created += (sender, args) => ReloadAfterWrite();
+            _watcher.Renamed += (sender, args) => ReloadAfterWrite();
             _watcher.EnableRaisingEvents = true;
         }
 
@@ -51,9 +54,11 @@ namespace Amazon.CloudDrive.Infrastructure
             App.Logger.Information("Settings reloaded from {SettingsPath}", _db?.SettingsPath);
         }
 
-        protected void Reload() => Reload(3);
+        protected void Reload() => Reload(3, true);
 
-        private void Reload(int retries)
+        private void ReloadAfterWrite() => Task.Delay(200).ContinueWith(_ => Reload(3, false));
+
+        private void Reload(int retries, bool saved)
         {
             try
             {
@@ -62,18 +67,18 @@ namespace Amazon.CloudDrive.Infrastructure
                 {
                     if (!_db.Load(out changed))
                     {
-                        // The writer may still hold the file (the watcher fires while it writes):
+                        // The writer may still hold the file (a write longer than the wait):
                         // look again shortly, so the last write is not missed.
                         if (retries > 0)
                         {
-                            Task.Delay(200).ContinueWith(_ => Reload(retries - 1));
+                            Task.Delay(200).ContinueWith(_ => Reload(retries - 1, saved));
                         }
 
                         return;
                     }
                 }
 
-                if (changed)
+                if (changed || saved)
                 {
                     WatcherChangedAction();
                 }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.Auth.Map;
@@ -20,6 +21,7 @@ using Amazon.CloudDrive.UI.LseBanner;
 using Amazon.CloudDrive.UI.StatusPopup;
 using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace AmazonCloudDrive.Tests.Shell
@@ -133,6 +135,34 @@ namespace AmazonCloudDrive.Tests.Shell
                 await worker.Stop();
                 File.Delete(document);
                 AppContainer.Resolve<IPopupNotificationCenter>().ElapseTypes(NotificationType.ThisDay);
+            }
+        }
+
+        [Fact]
+        public async Task ASettingChangedOnTheServerIsPickedUpWhenTheStartDownloadedTheSavedOnes()
+        {
+            await AppContainer.SignInAsync(_server);
+            var settings = AppContainer.Resolve<IAppSettings>();
+            var file = Path.Combine(App.Info.LocalStoragePath, "app-settings.json");
+            var before = File.Exists(file) ? File.ReadAllText(file) : "{}";
+            const string served = @"{ ""SettingsRefreshTimeInSeconds"": 1, ""MaxAttemptsPerRetry"": 4 }";
+            var document = Serve("settings.example/config/all.config", served);
+            // Saved by a former run as the worker saves them: this start downloads them unchanged.
+            File.WriteAllText(file, JObject.Parse(served).ToString(), Encoding.UTF8);
+            WaitUntil(() => settings.MaxAttemptsPerRetry == 4);
+            var worker = AppContainer.Resolve<AppSettingsWorker>();
+            try
+            {
+                await worker.Start();
+                Serve("settings.example/config/all.config", served.Replace("4", "5"));
+                WaitUntil(() => settings.MaxAttemptsPerRetry == 5);
+            }
+            finally
+            {
+                await worker.Stop();
+                File.Delete(document);
+                File.WriteAllText(file, before);
+                WaitUntil(() => settings.MaxAttemptsPerRetry != 5);
             }
         }
     }
