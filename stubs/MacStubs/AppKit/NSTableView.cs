@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSTableView, AppKit (macOS UI framework): keeps columns and selection; rows come from the data source when asked (ReloadData, GetView); a data source or delegate answers through its class's methods or its [Export]-ed selectors, as AppKit asks.
+// Stands in for Xamarin.Mac AppKit.NSTableView, AppKit (macOS UI framework): keeps columns and selection; rows come from the data source when asked (ReloadData, GetView), their views kept inside the table; a data source or delegate answers through its class's methods or its [Export]-ed selectors, as AppKit asks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,16 +28,16 @@ namespace AppKit
         public virtual nint RowCount => Source != null ? Source.GetRowCount(this) : Ask(DataSource, "numberOfRowsInTableView:", (nint)0, this);
         /// <summary>What an object that is no data source or delegate class answers through the [Export]-ed selector (fallback when it has none).</summary>
         static T Ask<T>(object target, string selector, T fallback, params object[] args) => new Selector(selector).TryInvoke(target, out var result, args) && result is T answer ? answer : fallback;
-        public virtual void ReloadData() { _views.Clear(); var rows = RowCount; if (SelectedRow >= rows) DeselectAll(null); }
+        public virtual void ReloadData() { foreach (var old in _views.Values) old.RemoveFromSuperview(); _views.Clear(); var rows = RowCount; if (SelectedRow >= rows) DeselectAll(null); }
         public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => ReloadData();
-        /// <summary>The view of a cell as the delegate makes it (kept until the next ReloadData).</summary>
+        /// <summary>The view of a cell as the delegate makes it, inside the table as AppKit shows it (kept until the next ReloadData).</summary>
         public virtual NSView GetView(nint column, nint row, bool makeIfNecessary)
         {
             var col = column >= 0 && column < _columns.Count ? _columns[(int)column] : null;
             if (_views.TryGetValue((row, col), out var v)) return v;
             if (!makeIfNecessary || row < 0 || row >= RowCount) return null;
             v = Del != null ? Del.GetViewForItem(this, col, row) : Ask<NSView>(Delegate, "tableView:viewForTableColumn:row:", null, this, col, row);
-            if (v != null) _views[(row, col)] = v;
+            if (v != null) { _views[(row, col)] = v; AddSubview(v); }
             return v;
         }
         public virtual NSView MakeView(string identifier, NSObject owner) => _registered.TryGetValue(identifier ?? "", out var t) ? (NSView)Activator.CreateInstance(t) : null;

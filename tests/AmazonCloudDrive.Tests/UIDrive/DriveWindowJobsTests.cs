@@ -20,6 +20,7 @@ using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.Schedules;
 using Amazon.CloudDrive.UI;
+using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DragDrop;
 using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
@@ -429,6 +430,56 @@ namespace AmazonCloudDrive.Tests.UIDrive
             finally
             {
                 settings.AppMode = mode;
+            }
+        }
+
+        [Fact]
+        public void InTheSimplifiedLayoutARowsOverflowMenuOpensTheEditSheetWhoseAutoUploadCheckboxTicksAndSavesTheInterval()
+        {
+            // The simplified layout's experiment is on for every device (the remote settings the app keeps in its file).
+            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, "app-settings.json");
+            var json = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
+            json["EnableCXUploadSimplification"] = JsonNode.Parse("{\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}");
+            File.WriteAllText(file, json.ToJsonString());
+            WaitUntil(() => Resolve<IAppSettings>().EnableCXUploadSimplification?.TreatmentT1 == 1);
+            try
+            {
+                // A backup that uploads at once.
+                var schedule = AddSchedule(paused: true);
+                var view = Open(Screen.Backup);
+                var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
+                ScheduledBackupItemView Row() => OnMain(() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>()
+                    .FirstOrDefault(r => Descendants(r).OfType<NSTextField>().Any(f => f.StringValue.Contains(Path.GetFileName(schedule.LocalPath)))));
+                WaitUntil(() => Row() != null);
+
+                // The row's overflow button opens its menu in a window of its own; the user picks edit.
+                Click(Row(), "BackupView_OverflowMenu_Button");
+                CustomPopupMenuItem edit = null;
+                WaitUntil(() => (edit = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).SelectMany(w => Descendants(w.ContentView)).OfType<CustomPopupMenuItem>()
+                    .FirstOrDefault(i => i.Identifier == "BackupView_EditUploadSettings_MenuItem")) != null);
+                OnMain(() =>
+                {
+                    edit.MouseEntered(new NSEvent());
+                    edit.MouseUp(new NSEvent());
+                });
+                var window = view.Window;
+                WaitUntil(() => window.AttachedSheet != null);
+
+                // Automatic upload is ticked; a click unticks it and save keeps the backup's new interval.
+                var sheet = window.AttachedSheet.ContentView;
+                var autoUpload = Find<NSButton>(sheet, "BackupView_SettingsAutoUpload_Checkbox");
+                Assert.Equal(NSCellStateValue.On, autoUpload.State);
+                OnMain(() => autoUpload.PerformClick(null));
+                Assert.Equal(NSCellStateValue.Off, autoUpload.State);
+                Later(() => Find<NSButton>(sheet, "BackupView_SettingsSave_Button").PerformClick(null));
+                User.Answer(Strings.clouddrive_desktop_backupconfiguration_backupintervalchanged_dialogbutton_uploadlater);
+                Assert.NotEqual(IntervalOptionEnumExtensions.ImmediateIntervalExpression.ToString(), Resolve<ISchedulesManager>().GetScheduleRecordById(schedule.ScheduleId).Interval);
+            }
+            finally
+            {
+                json.Remove("EnableCXUploadSimplification");
+                File.WriteAllText(file, json.ToJsonString());
+                WaitUntil(() => Resolve<IAppSettings>().EnableCXUploadSimplification?.TreatmentT1 != 1);
             }
         }
     }

@@ -619,8 +619,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 BezelStyle = NSBezelStyle.Rounded,
                 State = _backupConfigurationViewModel.BackupItem.Interval.Option == IntervalOption.Immediate ? NSCellStateValue.On : NSCellStateValue.Off
             };
-            _autoUploadCheckboxControl.SetButtonType(NSButtonType.Switch);
             _autoUploadCheckboxControl.Cell = new CustomCheckboxButtonCell();
+            _autoUploadCheckboxControl.SetButtonType(NSButtonType.Switch);
 
             _autoUploadTitle = new NSTextField
             {
@@ -691,8 +691,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 BezelStyle = NSBezelStyle.Rounded,
                 State = _backupConfigurationViewModel.BackupItem.AvoidDuplicates ? NSCellStateValue.On : NSCellStateValue.Off
             };
-            _dedupePhotosVideosCheckboxControl.SetButtonType(NSButtonType.Switch);
             _dedupePhotosVideosCheckboxControl.Cell = new CustomCheckboxButtonCell();
+            _dedupePhotosVideosCheckboxControl.SetButtonType(NSButtonType.Switch);
 
             // Create checkbox title
             _dedupePhotosVideosTitle = new NSTextField
