@@ -7,5 +7,5 @@ on run argv
 	repeat while application id appId is running
 		delay 0.5
 	end repeat
-	do shell script "/usr/bin/open -n " & quoted form of appPath & " --args " & appArgs
+	do shell script "/usr/bin/open " & quoted form of appPath & " --args " & appArgs
 end run

@@ -95,7 +95,7 @@ namespace Amazon.CloudDrive.Infrastructure
                 }
             }
 
-            return AppInLoginItems();
+            return !AppInLoginItems();
         }
 
         private static bool AppInLoginItems()

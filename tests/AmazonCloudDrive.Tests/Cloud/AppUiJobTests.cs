@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
@@ -139,6 +140,26 @@ namespace AmazonCloudDrive.Tests.Cloud
             var details = AppContainer.Resolve<IExternalDriveService>().GetDetails(Path.GetTempPath());
 
             Assert.Matches(@"^[^:\n]+$", details.VolumeLabel);
+        }
+
+        [Fact]
+        public async Task ThePopupsStorageLineShowsTheUsedAndTheTotalStorage()
+        {
+            var icon = await MenuBarIcon();
+            var account = AppContainer.Resolve<IAccountInfo>();
+            AppUi.OnMain(() => icon.PerformClick(null));
+            try
+            {
+                var popup = NSApplication.SharedApplication.Windows.Last(w => w.ContentViewController is StatusPopupViewController);
+                var line = User.Views(popup.ContentView).OfType<NSTextField>().Single(f => f.Identifier == "MainView_StorageUsedGB_Text");
+
+                string Text() => AppUi.OnMain(() => line.StringValue);
+                WaitUntil(() => Text().Contains(FileSize.ToString(account.UsedQuota)) && Text().Contains(FileSize.ToString(account.Quota)));
+            }
+            finally
+            {
+                AppUi.OnMain(AppContainer.Resolve<IStatusPopupWindowService>().Close);
+            }
         }
     }
 }

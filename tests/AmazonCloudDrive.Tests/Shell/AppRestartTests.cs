@@ -12,7 +12,7 @@ namespace AmazonCloudDrive.Tests.Shell
     /// not know, the app restarts signed out (AppRestartInvalidRefreshTokenHandler -> AppRestart),
     /// whose Resources/quit_and_restart_app.scpt (osascript, its stand-in) quits it and opens it again.
     /// (The start goes on after the restart is asked for and may crash and ask again: each script
-    /// then opens an app, and the apps settle to one as they restart.)
+    /// then quits it and opens it, as Launch Services does, so one app runs.)
     /// </summary>
     [Collection(LocalServerFixture.Collection)]
     public class AppRestartTests
@@ -46,9 +46,10 @@ namespace AmazonCloudDrive.Tests.Shell
                     await Task.Delay(200);
                 }
 
-                // The first app is gone, and the one opened again runs with the restart flag.
+                // The first app is gone, and the one opened again, alone, runs with the restart flag.
                 Assert.True(app.HasExited);
-                Assert.Contains(Started(home), p => ProcFile(p, "cmdline").Contains("--source-restart"));
+                var opened = Assert.Single(Started(home), p => ProcFile(p, "cmdline").ElementAtOrDefault(1)?.EndsWith("AmazonCloudDrive.dll") == true);
+                Assert.Contains("--source-restart", ProcFile(opened, "cmdline"));
             }
             finally
             {

@@ -120,7 +120,7 @@ namespace AmazonCloudDrive.Tests.UI
             Assert.True(startup.GetApplicationStartupStatus());
             var loginItems = File.ReadAllLines(Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "Library", "Preferences", "login-items.txt"));
             Assert.Equal(new[] { Foundation.NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName").ToString() }, loginItems);
-            Assert.False(startup.SetApplicationStartupStatus(false));
+            Assert.True(startup.SetApplicationStartupStatus(false));
         }
 
         [Fact]
@@ -370,6 +370,26 @@ namespace AmazonCloudDrive.Tests.UI
             WaitUntil(() => reports == 1);
             OnMain(() => buttons.Single(b => b.Identifier == "AboutView_Close_Button").PerformClick(null));
             WaitUntil(() => !Resolve<IAboutWindowService>().IsOpen);
+        }
+
+        [Fact]
+        public async Task PreferencesStartAtLoginUncheckedAndAppliedRemovesTheLoginItemWithoutAnAlert()
+        {
+            await StartAsync(_server);
+            var startup = Resolve<IAppStartup>();
+            Assert.True(startup.SetApplicationStartupStatus(true));
+            var view = OpenPreferences();
+            var check = User.Views(view).OfType<NSButton>().Single(b => b.Identifier == "Preferences_StartOnStartup_CheckBox");
+
+            OnMain(() =>
+            {
+                check.PerformClick(null);
+                view.OkButton.PerformClick(null);
+            });
+
+            // A failure would hold the window open behind its "option isn't available" alert.
+            WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
+            Assert.False(startup.GetApplicationStartupStatus());
         }
     }
 }
