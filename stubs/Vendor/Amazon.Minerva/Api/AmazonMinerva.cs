@@ -41,6 +41,8 @@ namespace Amazon.Minerva.Api
             bool full;
             lock (_lock)
             {
+                // The folder goes with the customer's data at sign-out: made again for the next event.
+                Directory.CreateDirectory(Path.GetDirectoryName(_pendingFile));
                 File.AppendAllText(_pendingFile, JsonConvert.SerializeObject(metricEvent) + "\n");
                 full = ++_pendingCount >= UploadBatchSize;
             }
