@@ -90,6 +90,9 @@ namespace Amazon.CloudDrive.StartupTasks
                 var existing = _syncDatabase.GetExcludedFolderByNodeId(node.NodeId);
                 if (selected)
                 {
+                    // The selection changes now: a folder made before it is no new cloud folder, so the
+                    // passes that leave new cloud folders out (ExcludeNewCloudFolders) don't take it out again.
+                    _syncDatabase.ExcludedFoldersLastModified = DateTimeOffset.UtcNow;
                     return existing == null || _syncDatabase.DeleteRecord(existing);
                 }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
@@ -19,6 +20,8 @@ using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Model;
 using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
+using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.UI.SelectiveSync;
 using Amazon.CloudDrive.UI.AboutWindow;
@@ -314,6 +317,50 @@ namespace AmazonCloudDrive.Tests.UI
             });
             WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
             Settings.PreviouslyEnabledSync = false;
+        }
+
+        [Fact]
+        public async Task AFolderLeftOutOfSyncIsChosenAgainWithSelectAllAndItsPhotoIsQueuedToComeDown()
+        {
+            await StartAsync(_server);
+            var mode = Settings.AppMode;
+            (Settings.SyncPath, Settings.AppMode) = (Directory.CreateTempSubdirectory("sync").FullName, mode | AppMode.Sync);
+            // A new cloud folder with a photo, left out as new by the sync engine's pass over the cloud.
+            var storage = Resolve<ICloudDriveStorageService>();
+            var folder = await storage.CreateFolder("chosen-" + Guid.NewGuid().ToString("N"), (await storage.GetRootFolder()).NodeId);
+            var bytes = new byte[] { 1, 2, 3 };
+            var photo = (await Resolve<ICloudDriveService>().UploadFile<UploadResponseNode>(new UploadRequest { Name = "p.jpg", FileSize = 3, Kind = "FILE", ParentNodeId = folder.NodeId, Method = HttpMethod.Post },
+                new MemoryStream(bytes), Convert.ToHexStringLower(MD5.HashData(bytes)))).Data;
+            await Resolve<ICloudDriveChangesService>().GetLatestChanges();
+            var db = Resolve<IFilesSyncDatabase>();
+            void Pass() => db.GetModifiedNodesAndPopulateNewDownloads(Resolve<ICloudDriveDatabase>(), checkForNewFolders: true);
+            Pass();
+            Assert.NotNull(db.GetExcludedFolderByNodeId(folder.NodeId));
+            try
+            {
+                // Choose Folders to Sync, Select All, Sync; the preferences' OK applies the choice.
+                var view = OpenPreferences();
+                OnMain(() => view.TabControl.Items.OfType<SyncPreferencesTabView>().Single().SelectiveSyncButton.PerformClick(null));
+                WaitUntil(() => view.Window.AttachedSheet != null);
+                var buttons = Descendants(view.Window.AttachedSheet.ContentView).OfType<NSButton>().ToList();
+                var sync = buttons.Single(b => b.Title == Strings.clouddrive_desktop_selectivesyncwindow_sync);
+                WaitUntil(() => sync.Enabled);
+                OnMain(() => buttons.Single(b => b.Title == Strings.clouddrive_desktop_selectivesyncwindow_selectall).PerformClick(null));
+                WaitUntil(() => Resolve<ISelectiveSyncWindowService>().SelectiveSyncWindowViewModel.SyncFolders.All(f => f.IsChecked == true));
+                OnMain(() => sync.PerformClick(null));
+                OnMain(() => view.OkButton.PerformClick(null));
+                WaitUntil(() => db.GetExcludedFolderByNodeId(folder.NodeId) == null);
+
+                // The next pass keeps it in and queues its photo for the sync folder.
+                Pass();
+                Assert.Null(db.GetExcludedFolderByNodeId(folder.NodeId));
+                Assert.Equal(SyncStatus.Waiting, db.GetFileByNodeId(photo.NodeId)?.Status);
+            }
+            finally
+            {
+                Settings.AppMode = mode;
+                BaseDatabase.DeleteDatabase((BaseDatabase)db);
+            }
         }
 
         [Fact]
