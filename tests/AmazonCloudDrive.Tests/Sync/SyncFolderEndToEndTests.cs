@@ -28,7 +28,8 @@ namespace AmazonCloudDrive.Tests.Sync
     // The legacy sync folder through the running app against the local server: with sync turned
     // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
     // cloud is downloaded into it, both with their records synced; a photo put in it later goes up;
-    // a local rename and a move into a new folder follow in the cloud, a cloud rename and trash in it.
+    // a local rename and a move into a new folder follow in the cloud, a cloud rename and trash in it;
+    // a local delete trashes the node, and nothing comes back.
     [Collection(UploadListDownloadTests.Collection)]
     public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
     {
@@ -58,34 +59,6 @@ namespace AmazonCloudDrive.Tests.Sync
         public async Task WithSyncEnabledALocalPhotoIsUploadedAndACloudFileIsDownloaded()
         {
             var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
-            Environment.SetEnvironmentVariable("HOME", home);
-            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
-            File.WriteAllText(Path.Combine(storage, "app-settings.json"),
-                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
-            foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
-            {
-                field.SetValue(null, null);
-            }
-            // The start's tasks read the mode from this start's customer settings, not an earlier container's.
-            typeof(StartupExtensions).GetField("_customerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-
-            // A first start (one before it in this process would make it a restart that skips the sign-in).
-            FirstStart();
-
-            // What the app's start does through NSApplication when it is the entry assembly: libSystem is this machine's libc.
-            try
-            {
-                NativeLibrary.SetDllImportResolver(typeof(App).Assembly, (name, _, _) => name.EndsWith("libSystem.dylib") ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
-            }
-            catch (InvalidOperationException)
-            {
-            }
-
-            var args = StartupContext.Parse(new string[0]);
-            App.BootstrapStartup(args);
-            App.BootstrapDependencyInjection();
-            App.BootstrapDirectories();
-            App.BootstrapLogger();
             // The customer picked an existing folder holding a photo, and a photo is already in the cloud.
             var folder = Directory.CreateDirectory(Path.Combine(home, "Amazon Drive")).FullName;
             var local = Path.Combine(folder, "local.jpg");
@@ -98,20 +71,8 @@ namespace AmazonCloudDrive.Tests.Sync
                 (await client.PostAsync(_server.BaseUrl + "/content.drive.example/cdproxy/v2/upload?name=cloud.jpg", content)).EnsureSuccessStatusCode();
             }
 
-            // Sync is turned on as the onboarding does it: the folder and the Sync mode in the
-            // customer's settings and on the onboarding's sync page (the first-run onboarding
-            // saves its mode), as soon as they are there; the app sets the folder up itself.
-            using var onboarding = App.EventService.OfType<CustomerSettingsAvailableEvent>().Take(1).Subscribe(_ =>
-            {
-                var settings = Locator.Current.GetService<ICustomerSettings>();
-                settings.SyncPath = folder;
-                settings.AppMode |= AppMode.Sync;
-                Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
-            });
-            var start = StartupTaskManager.Run(args);
+            var start = await StartWithSync(home, folder);
             var deadline = DateTime.UtcNow.AddSeconds(90);
-            // Signed in once the customer's settings are registered (after the customer).
-            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerSettings>()), deadline);
 
             var cloud = Locator.Current.GetService<ICloudDriveService>();
             var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
@@ -153,7 +114,98 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.True((await cloud.TrashNode(uploaded.NodeId)).IsSuccessStatusCode);
             await Until(() => Task.FromResult(File.Exists(Path.Combine(folder, "cloud2.jpg")) && !File.Exists(downloaded) && !File.Exists(Path.Combine(folder, "renamed.jpg")) ? folder : null), deadline);
 
-            // The first-run window waits for the customer; once it is closed the start runs to its end.
+            await Finish(start);
+        }
+
+        [Fact]
+        public async Task ALocalDeleteTrashesTheNodeAndTheRecordStaysGone()
+        {
+            // Four synced photos deleted one after another: each node goes to the trash, and none
+            // comes back (no record, no download, no new node).
+            var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(home, "Amazon Drive")).FullName;
+            var paths = Enumerable.Range(0, 4).Select(i => Path.Combine(folder, $"delete{i}.jpg")).ToArray();
+            for (var i = 0; i < paths.Length; i++)
+            {
+                File.WriteAllBytes(paths[i], Photo.Append((byte)(10 + i)).ToArray());
+            }
+
+            var start = await StartWithSync(home, folder);
+            var deadline = DateTime.UtcNow.AddSeconds(90);
+            var db = Locator.Current.GetService<IFilesSyncDatabase>();
+            var cloud = Locator.Current.GetService<ICloudDriveService>();
+            // A download of a trashed node would bring its file back, if only for a while.
+            var back = 0;
+            using var watcher = new FileSystemWatcher(folder) { EnableRaisingEvents = true };
+            watcher.Created += (_, e) => back += e.Name.StartsWith("delete") ? 1 : 0;
+            watcher.Renamed += (_, e) => back += e.Name.StartsWith("delete") ? 1 : 0;
+            foreach (var path in paths)
+            {
+                var nodeId = (await Until(() => Task.FromResult(db.GetFileByLocalPath(path) is { Status: SyncStatus.Synced } r ? r : null), deadline)).NodeId;
+                File.Delete(path);
+                await Until(async () => (await cloud.GetNode(nodeId)).Data is { Status: "TRASH" } n ? n : null, deadline);
+            }
+
+            await Task.Delay(TimeSpan.FromSeconds(5));
+            Assert.All(paths, p => Assert.True(!File.Exists(p) && db.GetFileByLocalPath(p) == null));
+            Assert.Equal(0, back);
+            var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
+            Assert.DoesNotContain((await cloud.ListChildren(root.NodeId)).Data.Data, n => n.Name.StartsWith("delete") && n.Status == "AVAILABLE");
+            await Finish(start);
+        }
+
+        // A first start in a new home with sync turned on for the folder: the container, folders
+        // and logger as the app's start sets them up, then the start's tasks, once signed in.
+        private static async Task<Task> StartWithSync(string home, string folder)
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
+            File.WriteAllText(Path.Combine(storage, "app-settings.json"),
+                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
+            foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
+            {
+                field.SetValue(null, null);
+            }
+            // The start's tasks read the mode from this start's customer settings, not an earlier container's.
+            typeof(StartupExtensions).GetField("_customerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+            // A first start (one before it in this process would make it a restart that skips the sign-in).
+            FirstStart();
+
+            // What the app's start does through NSApplication when it is the entry assembly: libSystem is this machine's libc.
+            try
+            {
+                NativeLibrary.SetDllImportResolver(typeof(App).Assembly, (name, _, _) => name.EndsWith("libSystem.dylib") ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+
+            var args = StartupContext.Parse(new string[0]);
+            App.BootstrapStartup(args);
+            App.BootstrapDependencyInjection();
+            App.BootstrapDirectories();
+            App.BootstrapLogger();
+
+            // Sync is turned on as the onboarding does it: the folder and the Sync mode in the
+            // customer's settings and on the onboarding's sync page (the first-run onboarding
+            // saves its mode), as soon as they are there; the app sets the folder up itself.
+            App.EventService.OfType<CustomerSettingsAvailableEvent>().Take(1).Subscribe(_ =>
+            {
+                var settings = Locator.Current.GetService<ICustomerSettings>();
+                settings.SyncPath = folder;
+                settings.AppMode |= AppMode.Sync;
+                Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
+            });
+            var start = StartupTaskManager.Run(args);
+            // Signed in once the customer's settings are registered (after the customer).
+            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerSettings>()), DateTime.UtcNow.AddSeconds(90));
+            return start;
+        }
+
+        // The first-run window waits for the customer; once it is closed the start runs to its end.
+        private static async Task Finish(Task start)
+        {
             foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))
             {
                 window.PerformClose(null);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FileSystem.Model;
@@ -20,12 +21,14 @@ namespace Amazon.CloudDrive.Services.FilesSync
         private readonly ICloudDriveService _cloudDriveService;
         private readonly ICloudDriveStorageService _storageService;
         private readonly IFilesSyncDatabase _filesSyncDatabase;
+        private readonly ICloudDriveDatabase _cloudDriveDatabase;
 
-        public FilesSyncStorageService(ICloudDriveService cloudDriveService, ICloudDriveStorageService storageService, IFilesSyncDatabase filesSyncDatabase)
+        public FilesSyncStorageService(ICloudDriveService cloudDriveService, ICloudDriveStorageService storageService, IFilesSyncDatabase filesSyncDatabase, ICloudDriveDatabase cloudDriveDatabase)
         {
             _cloudDriveService = cloudDriveService ?? throw new ArgumentNullException(nameof(cloudDriveService));
             _storageService = storageService ?? throw new ArgumentNullException(nameof(storageService));
             _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
+            _cloudDriveDatabase = cloudDriveDatabase ?? throw new ArgumentNullException(nameof(cloudDriveDatabase));
         }
 
         public Task<Node> CreateFolder(FilesSyncRecord file)
@@ -83,7 +86,11 @@ namespace Amazon.CloudDrive.Services.FilesSync
             if (node == null) throw new ArgumentNullException(nameof(node));
 
             var response = await _cloudDriveService.TrashNode(node.NodeId).ConfigureAwait(false);
-            return response.ReturnOrThrowExceptionOnFailure().Data;
+            // Kept in the cloud database at once (the changes feed may come much later): a node still
+            // AVAILABLE there, with its record gone, would be taken for a new download.
+            var trashed = response.ReturnOrThrowExceptionOnFailure().Data;
+            _cloudDriveDatabase.SaveNode(trashed);
+            return trashed;
         }
 
         private string GetParentNodeId(FilesSyncRecord record)

@@ -43,4 +43,11 @@ public class DeleteRecordOperation : Operation
     {
         return true;
     }
+
+    // The record is gone once run: nothing is saved back (Operation.Complete would insert it again).
+    public override bool Complete(bool isResolved, out OperationStatus operationStatus)
+    {
+        operationStatus = OperationStatus.Completed;
+        return true;
+    }
 }
