@@ -44,7 +44,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         [Column("root")]
         public bool IsRoot { get; set; }
 
-        [Column("local_path")]
+        // The unique indexes the migrations give an older database (a new one is built from this mapping).
+        [Column("local_path"), Unique(Name = "IX_file_path")]
         public string LocalPath
         {
             get => _localPath;
@@ -72,7 +73,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         [Column("display_path")]
         public string DisplayPath { get; set; }
 
-        [Column("node_id")]
+        [Column("node_id"), Unique(Name = "IX_node_id")]
         public string NodeId { get; set; }
 
         [Column("uuid")]
