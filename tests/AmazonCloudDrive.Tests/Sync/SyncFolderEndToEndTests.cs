@@ -20,6 +20,9 @@ using Amazon.CloudDrive.Infrastructure.State.Workers;
 using AmazonCloudDrive.Tests.EndToEnd;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.OnboardingWindow;
+using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.Resources;
+using Foundation;
 using AppKit;
 using Xunit;
 
@@ -58,34 +61,6 @@ namespace AmazonCloudDrive.Tests.Sync
         public async Task WithSyncEnabledALocalPhotoIsUploadedAndACloudFileIsDownloaded()
         {
             var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
-            Environment.SetEnvironmentVariable("HOME", home);
-            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
-            File.WriteAllText(Path.Combine(storage, "app-settings.json"),
-                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
-            foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
-            {
-                field.SetValue(null, null);
-            }
-            // The start's tasks read the mode from this start's customer settings, not an earlier container's.
-            typeof(StartupExtensions).GetField("_customerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-
-            // A first start (one before it in this process would make it a restart that skips the sign-in).
-            FirstStart();
-
-            // What the app's start does through NSApplication when it is the entry assembly: libSystem is this machine's libc.
-            try
-            {
-                NativeLibrary.SetDllImportResolver(typeof(App).Assembly, (name, _, _) => name.EndsWith("libSystem.dylib") ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
-            }
-            catch (InvalidOperationException)
-            {
-            }
-
-            var args = StartupContext.Parse(new string[0]);
-            App.BootstrapStartup(args);
-            App.BootstrapDependencyInjection();
-            App.BootstrapDirectories();
-            App.BootstrapLogger();
             // The customer picked an existing folder holding a photo, and a photo is already in the cloud.
             var folder = Directory.CreateDirectory(Path.Combine(home, "Amazon Drive")).FullName;
             var local = Path.Combine(folder, "local.jpg");
@@ -98,20 +73,8 @@ namespace AmazonCloudDrive.Tests.Sync
                 (await client.PostAsync(_server.BaseUrl + "/content.drive.example/cdproxy/v2/upload?name=cloud.jpg", content)).EnsureSuccessStatusCode();
             }
 
-            // Sync is turned on as the onboarding does it: the folder and the Sync mode in the
-            // customer's settings and on the onboarding's sync page (the first-run onboarding
-            // saves its mode), as soon as they are there; the app sets the folder up itself.
-            using var onboarding = App.EventService.OfType<CustomerSettingsAvailableEvent>().Take(1).Subscribe(_ =>
-            {
-                var settings = Locator.Current.GetService<ICustomerSettings>();
-                settings.SyncPath = folder;
-                settings.AppMode |= AppMode.Sync;
-                Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
-            });
-            var start = StartupTaskManager.Run(args);
+            var start = await StartWithSync(home, folder);
             var deadline = DateTime.UtcNow.AddSeconds(90);
-            // Signed in once the customer's settings are registered (after the customer).
-            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerSettings>()), deadline);
 
             var cloud = Locator.Current.GetService<ICloudDriveService>();
             var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
@@ -153,7 +116,61 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.True((await cloud.TrashNode(uploaded.NodeId)).IsSuccessStatusCode);
             await Until(() => Task.FromResult(File.Exists(Path.Combine(folder, "cloud2.jpg")) && !File.Exists(downloaded) && !File.Exists(Path.Combine(folder, "renamed.jpg")) ? folder : null), deadline);
 
-            // The first-run window waits for the customer; once it is closed the start runs to its end.
+            await Finish(start);
+        }
+
+        // A first start in a new home with sync turned on for the folder: the container, folders
+        // and logger as the app's start sets them up, then the start's tasks, once signed in.
+        private static async Task<Task> StartWithSync(string home, string folder)
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
+            File.WriteAllText(Path.Combine(storage, "app-settings.json"),
+                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1, \"FolderStatusUpdateIntervalInSeconds\": 2}");
+            foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
+            {
+                field.SetValue(null, null);
+            }
+            // The start's tasks read the mode from this start's customer settings, not an earlier container's.
+            typeof(StartupExtensions).GetField("_customerSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+            // A first start (one before it in this process would make it a restart that skips the sign-in).
+            FirstStart();
+
+            // What the app's start does through NSApplication when it is the entry assembly: libSystem is this machine's libc.
+            try
+            {
+                NativeLibrary.SetDllImportResolver(typeof(App).Assembly, (name, _, _) => name.EndsWith("libSystem.dylib") ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+
+            var args = StartupContext.Parse(new[] { "--log=debug" });
+            App.BootstrapStartup(args);
+            App.BootstrapDependencyInjection();
+            App.BootstrapDirectories();
+            App.BootstrapLogger();
+
+            // Sync is turned on as the onboarding does it: the folder and the Sync mode in the
+            // customer's settings and on the onboarding's sync page (the first-run onboarding
+            // saves its mode), as soon as they are there; the app sets the folder up itself.
+            App.EventService.OfType<CustomerSettingsAvailableEvent>().Take(1).Subscribe(_ =>
+            {
+                var settings = Locator.Current.GetService<ICustomerSettings>();
+                settings.SyncPath = folder;
+                settings.AppMode |= AppMode.Sync;
+                Locator.Current.GetService<OnboardingViewModel>().SyncPage.IsSyncEnabled = true;
+            });
+            var start = StartupTaskManager.Run(args);
+            // Signed in once the customer's settings are registered (after the customer).
+            await Until(() => Task.FromResult(Locator.Current.GetService<ICustomerSettings>()), DateTime.UtcNow.AddSeconds(90));
+            return start;
+        }
+
+        // The first-run window waits for the customer; once it is closed the start runs to its end.
+        private static async Task Finish(Task start)
+        {
             foreach (var window in NSApplication.SharedApplication.Windows.Where(w => w.IsVisible))
             {
                 window.PerformClose(null);
@@ -170,6 +187,31 @@ namespace AmazonCloudDrive.Tests.Sync
             Locator.Current.GetService<IWorkersStateMachine>()?.StopAll().Wait();
             Locator.Current.GetService<TickTockTimer>()?.Dispose();
             FirstStart();
+        }
+
+        [Fact]
+        public async Task OnceAllIsSyncedTheFoldersAndTheRootRollUpToSyncedForTheBadgesAndThePopup()
+        {
+            // A photo in a subfolder: once it is synced, the folder status rollup (every
+            // FolderStatusUpdateIntervalInSeconds) reports the folder and the root Synced, the badge
+            // service posts the folder's change, and the popup's sync row says all is synced.
+            var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
+            var folder = Path.Combine(home, "Amazon Drive");
+            var subfolder = Directory.CreateDirectory(Path.Combine(folder, "Rollup")).FullName;
+            File.WriteAllBytes(Path.Combine(subfolder, "photo.jpg"), Photo.Append((byte)20).ToArray());
+            var posted = false;
+            NSDistributedNotificationCenter.DefaultCenter.AddObserver("BulkFolderStatusChangedNotification", _ => posted = true);
+
+            var start = await StartWithSync(home, folder);
+            var deadline = DateTime.UtcNow.AddSeconds(90);
+            var db = Locator.Current.GetService<IFilesSyncDatabase>();
+            await Until(() => Task.FromResult(db.GetFileByLocalPath(Path.Combine(subfolder, "photo.jpg")) is { Status: SyncStatus.Synced } r ? r : null), deadline);
+            await Until(() => Task.FromResult(db.GetSyncRootFileRecord() is { ReportedStatus: SyncStatus.Synced } &&
+                db.GetFileByLocalPath(subfolder) is { ReportedStatus: SyncStatus.Synced } && posted ? folder : null), deadline);
+            Assert.Equal(SyncStatus.Synced, Locator.Current.GetService<IIconOverlayService>().GetStatus(subfolder));
+            var row = Locator.Current.GetService<SyncStateRowViewModel>();
+            await Until(() => Task.FromResult(row.StatusText == Strings.clouddrive_desktop_statuspopup_synccomplete ? row : null), deadline);
+            await Finish(start);
         }
     }
 }

@@ -134,8 +134,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             var records = _filesSyncDatabase.GetAll(
                 retriableBefore: DateTimeOffset.Now,
                 filter: SyncStatus.Waiting,
-                onlyChildrenOfSynced: true,
-                includeRetriableErrors: true);
+                onlyChildrenOfSynced: true);
 
             foreach (var record in records)
             {

@@ -120,6 +120,9 @@ public class SyncWorker : RunLoopWorker, IPausableWorker, ISyncEngine, IDisposab
         if (success)
         {
             StartMetricTimer();
+            // Folders and the root roll up their children's statuses for the badges and the popup.
+            _folderStatusTimerSubscription?.Dispose();
+            _folderStatusTimerSubscription = Timer.TickEvery(() => TimeSpan.FromSeconds(AppSettings.FolderStatusUpdateIntervalInSeconds), _ => { _db.UpdateFolderStatuses(); _db.UpdateRootFolderStatus(); });
             // Records left mid-transfer go back to waiting. Setting the event makes the first loop
             // iteration run at once instead of after PollInterval.
             _db.ResetNonFinalizedToWaiting();
@@ -140,6 +143,7 @@ public class SyncWorker : RunLoopWorker, IPausableWorker, ISyncEngine, IDisposab
 
         _metricTimerSubscription?.Dispose();
         _metricTimerSubscription = null;
+        _folderStatusTimerSubscription?.Dispose();
 
         // Waits, polling every 200 ms, until RunLoop's finally block has run.
         while (IsSyncing)
@@ -308,6 +312,7 @@ public class SyncWorker : RunLoopWorker, IPausableWorker, ISyncEngine, IDisposab
     }
 
     private IDisposable _metricTimerSubscription;
+    private IDisposable _folderStatusTimerSubscription;
 
     /// <summary>
     /// Each progress event or finished operation restarts the Timeout window. With a 300 second
@@ -500,6 +505,7 @@ public class SyncWorker : RunLoopWorker, IPausableWorker, ISyncEngine, IDisposab
 
             _event?.Dispose();
             _metricTimerSubscription?.Dispose();
+            _folderStatusTimerSubscription?.Dispose();
             _operationFinished?.Dispose();
         }
     }

@@ -96,7 +96,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Model
         public CloudStatus CloudStatus { get; set; }
 
         [Column("transfer_type")]
-        public SyncTransferType TransferType { get; set; }
+        public SyncTransferType TransferType { get; set; } = SyncTransferType.NonBlocking;
 
         [Column("target_type")]
         public TargetType TargetType { get; set; }
