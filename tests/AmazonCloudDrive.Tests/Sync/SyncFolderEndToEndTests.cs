@@ -20,6 +20,9 @@ using Amazon.CloudDrive.Infrastructure.State.Workers;
 using AmazonCloudDrive.Tests.EndToEnd;
 using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.OnboardingWindow;
+using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.CloudDrive.Resources;
+using Foundation;
 using AppKit;
 using Xunit;
 
@@ -161,7 +164,7 @@ namespace AmazonCloudDrive.Tests.Sync
             Environment.SetEnvironmentVariable("HOME", home);
             var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
             File.WriteAllText(Path.Combine(storage, "app-settings.json"),
-                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1}");
+                "{\"CanEnableSync\": true, \"SyncPollIntervalInSeconds\": 1, \"SyncReconciliationPollIntervalInSeconds\": 2, \"CloudDriveGetChangesTimeInSeconds\": 1, \"FileScannerPollIntervalInSeconds\": 1, \"FolderStatusUpdateIntervalInSeconds\": 2}");
             foreach (var field in typeof(App).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.Name.StartsWith("_") && f.FieldType.IsInterface))
             {
                 field.SetValue(null, null);
@@ -222,6 +225,31 @@ namespace AmazonCloudDrive.Tests.Sync
             Locator.Current.GetService<IWorkersStateMachine>()?.StopAll().Wait();
             Locator.Current.GetService<TickTockTimer>()?.Dispose();
             FirstStart();
+        }
+
+        [Fact]
+        public async Task OnceAllIsSyncedTheFoldersAndTheRootRollUpToSyncedForTheBadgesAndThePopup()
+        {
+            // A photo in a subfolder: once it is synced, the folder status rollup (every
+            // FolderStatusUpdateIntervalInSeconds) reports the folder and the root Synced, the badge
+            // service posts the folder's change, and the popup's sync row says all is synced.
+            var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
+            var folder = Path.Combine(home, "Amazon Drive");
+            var subfolder = Directory.CreateDirectory(Path.Combine(folder, "Rollup")).FullName;
+            File.WriteAllBytes(Path.Combine(subfolder, "photo.jpg"), Photo.Append((byte)20).ToArray());
+            var posted = false;
+            NSDistributedNotificationCenter.DefaultCenter.AddObserver("BulkFolderStatusChangedNotification", _ => posted = true);
+
+            var start = await StartWithSync(home, folder);
+            var deadline = DateTime.UtcNow.AddSeconds(90);
+            var db = Locator.Current.GetService<IFilesSyncDatabase>();
+            await Until(() => Task.FromResult(db.GetFileByLocalPath(Path.Combine(subfolder, "photo.jpg")) is { Status: SyncStatus.Synced } r ? r : null), deadline);
+            await Until(() => Task.FromResult(db.GetSyncRootFileRecord() is { ReportedStatus: SyncStatus.Synced } &&
+                db.GetFileByLocalPath(subfolder) is { ReportedStatus: SyncStatus.Synced } && posted ? folder : null), deadline);
+            Assert.Equal(SyncStatus.Synced, Locator.Current.GetService<IIconOverlayService>().GetStatus(subfolder));
+            var row = Locator.Current.GetService<SyncStateRowViewModel>();
+            await Until(() => Task.FromResult(row.StatusText == Strings.clouddrive_desktop_statuspopup_synccomplete ? row : null), deadline);
+            await Finish(start);
         }
     }
 }
