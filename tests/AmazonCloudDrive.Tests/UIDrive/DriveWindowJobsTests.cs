@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,6 +17,7 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.Schedules;
@@ -120,8 +122,12 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public void AScheduledBackupsMenuResumesAndPausesItRetriesItsFailuresShowsItsDetailsEditsAndRemovesIt()
         {
             var schedule = AddSchedule(paused: true);
-            var failed = new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId };
-            Resolve<IManualUploadDatabase>().SaveUploadRecord(failed);
+            // The scanner runs the scan that resume asks for: a forced scan, which also resumes the
+            // schedule and retries its failures.
+            StartWorkerAsync<BackupScannerWorker>().GetAwaiter().GetResult();
+            var (events, scans, scannedAt) = (Resolve<IEventService>(), 0, -1);
+            using var _ = events.OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => scannedAt = e.ScanRequest.Record.ScheduleId == schedule.ScheduleId && e.ScanRequest.ScanRequestState == ScanRequestState.Dequeued ? scans : scannedAt);
+            using var __ = events.OfType<ScheduleStoppedEvent>().Subscribe(e => scans++);
             var view = Open(Screen.Backup);
             var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
             ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>()
@@ -137,8 +143,13 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
             Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
             WaitUntil(() => !Paused() && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden);
+            WaitUntil(() => scannedAt >= 0 && scans > scannedAt);
             Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
             WaitUntil(() => Paused());
+
+            var failed = new UploadRecord { Path = Path.Combine(schedule.LocalPath, "photo.jpg"), Size = 7, Status = TransferStatus.Errored, TargetType = TargetType.File, ScheduleId = schedule.ScheduleId };
+            Resolve<IManualUploadDatabase>().SaveUploadRecord(failed);
+            Resolve<IGlobalBackupTransferState>().Refresh();
 
             Choose(Strings.clouddrive_desktop_login_ui_retry_button);
             WaitUntil(() => Resolve<IManualUploadDatabase>().GetAll().Single(r => r.Path == failed.Path && r.ScheduleId == schedule.ScheduleId).Status != TransferStatus.Errored, 30);
