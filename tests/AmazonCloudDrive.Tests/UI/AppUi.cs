@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,6 +10,8 @@ using Amazon.CloudDrive;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.Events;
+using Amazon.CloudDrive.Services.Events.Models;
+using Amazon.CloudDrive.Services.Schedules;
 using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
 using Xunit;
@@ -104,6 +108,20 @@ namespace AmazonCloudDrive.Tests.UI
             }
 
             Assert.True(condition());
+        }
+
+        /// <summary>
+        /// Watches the backup scanner from now on: the check says whether a forced scan of the
+        /// schedule has been taken from its queue and has ended (a forced scan resumes its schedule).
+        /// </summary>
+        public static IDisposable WatchForcedScan(string scheduleId, out Func<bool> ran)
+        {
+            var events = Resolve<Amazon.CloudDrive.Services.IEventService>();
+            var (gate, scans, takenAt) = (new object(), 0, -1);
+            var taken = events.OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (gate) { if (e.ScanRequest.Record.ScheduleId == scheduleId && e.ScanRequest.ForceScan && e.ScanRequest.ScanRequestState == ScanRequestState.Dequeued) takenAt = scans; } });
+            var ended = events.OfType<ScheduleStoppedEvent>().Subscribe(_ => { lock (gate) { scans++; } });
+            ran = () => { lock (gate) { return takenAt >= 0 && scans > takenAt; } };
+            return new CompositeDisposable(taken, ended);
         }
 
         public static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));

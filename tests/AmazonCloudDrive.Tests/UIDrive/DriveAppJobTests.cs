@@ -221,11 +221,8 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // Scan now queues a scan of the schedule that uploads at once (while the row is idle: the
             // scanner shared with other jobs may hold its next scans queued a while).
             var queued = new List<BackupScanRequest>();
-            var events = AppContainer.Resolve<Amazon.CloudDrive.Services.IEventService>();
-            var (scans, scannedAt) = (0, -1);
-            using var _ = events.OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (queued) { queued.Add(e.ScanRequest);
-                if (e.ScanRequest.Record.ScheduleId == record.ScheduleId && e.ScanRequest.ForceScan && e.ScanRequest.ScanRequestState == ScanRequestState.Dequeued) scannedAt = scans; } });
-            using var __ = events.OfType<ScheduleStoppedEvent>().Subscribe(_ => { lock (queued) { scans++; } });
+            using var _ = AppContainer.Resolve<Amazon.CloudDrive.Services.IEventService>().OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => { lock (queued) { queued.Add(e.ScanRequest); } });
+            using var __ = AppUi.WatchForcedScan(record.ScheduleId, out var scanned);
             Item(scan).PerformAction();
             WaitUntil(() => { lock (queued) { return queued.Any(r => r.Record.ScheduleId == record.ScheduleId && r.ForceScan && !r.DeferUploads); } });
 
@@ -234,7 +231,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             Assert.True(await workers.AddAndStart<BackupScannerWorker>());
             _undo.Insert(0, () => workers.Stop<BackupScannerWorker>().Wait());
             // Paused once Scan now has run (a forced scan resumes its schedule).
-            WaitUntil(() => { lock (queued) { return scannedAt >= 0 && scans > scannedAt; } });
+            WaitUntil(scanned);
             WaitUntil(() => Item(pause)?.Enabled == true);
             Item(pause).PerformAction();
             WaitUntil(() => Shows(paused: true));

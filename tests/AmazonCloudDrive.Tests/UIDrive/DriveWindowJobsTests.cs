@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,7 +16,6 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
-using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.ManualUpload;
 using Amazon.CloudDrive.Services.ManualDownload;
 using Amazon.CloudDrive.Services.Schedules;
@@ -84,6 +82,15 @@ namespace AmazonCloudDrive.Tests.UIDrive
             OnMain(() => Find<NSButton>(view, identifier).PerformClick(null));
         }
 
+        /// <summary>The remote settings the app keeps in its file, with the experiment on (T1) for every device, or without it.</summary>
+        private static void Experiment(string name, bool on)
+        {
+            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, "app-settings.json");
+            var json = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
+            if (on) json[name] = JsonNode.Parse("{\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}"); else json.Remove(name);
+            File.WriteAllText(file, json.ToJsonString());
+        }
+
         /// <summary>A folder of the home with a photo in it.</summary>
         private static string NewFolder()
         {
@@ -125,9 +132,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             // The scanner runs the scan that resume asks for: a forced scan, which also resumes the
             // schedule and retries its failures.
             StartWorkerAsync<BackupScannerWorker>().GetAwaiter().GetResult();
-            var (events, scans, scannedAt) = (Resolve<IEventService>(), 0, -1);
-            using var _ = events.OfType<ScheduleBackupRequestQueueEvent>().Subscribe(e => scannedAt = e.ScanRequest.Record.ScheduleId == schedule.ScheduleId && e.ScanRequest.ScanRequestState == ScanRequestState.Dequeued ? scans : scannedAt);
-            using var __ = events.OfType<ScheduleStoppedEvent>().Subscribe(e => scans++);
+            using var _ = WatchForcedScan(schedule.ScheduleId, out var scanned);
             var view = Open(Screen.Backup);
             var table = Find<NSTableView>(view, "BackupView_ScheduledBackupsList_Table");
             ScheduledBackupItemView Row() => Enumerable.Range(0, (int)table.RowCount).Select(i => table.GetView(0, i, true)).OfType<ScheduledBackupItemView>()
@@ -143,7 +148,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             WaitUntil(() => Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule).Hidden);
             Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_resumeschedule);
             WaitUntil(() => !Paused() && !Item(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule).Hidden);
-            WaitUntil(() => scannedAt >= 0 && scans > scannedAt);
+            WaitUntil(scanned);
             Choose(Strings.clouddrive_desktop_statuswindow_scheduletab_pauseschedule);
             WaitUntil(() => Paused());
 
@@ -418,11 +423,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         {
             var settings = Resolve<ICustomerSettings>();
             var mode = settings.AppMode;
-            // The banner's experiment is on for every device (the remote settings the app keeps in its file).
-            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, "app-settings.json");
-            var json = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
-            json["ShowSyncToBackupMigrationBanner"] = JsonNode.Parse("{\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}");
-            File.WriteAllText(file, json.ToJsonString());
+            Experiment("ShowSyncToBackupMigrationBanner", true);
             settings.AppMode = mode | AppMode.Sync;
             try
             {
@@ -447,11 +448,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         [Fact]
         public void InTheSimplifiedLayoutARowsOverflowMenuOpensTheEditSheetWhoseAutoUploadCheckboxTicksAndSavesTheInterval()
         {
-            // The simplified layout's experiment is on for every device (the remote settings the app keeps in its file).
-            var file = Path.Combine(Resolve<IAppInfo>().LocalStoragePath, "app-settings.json");
-            var json = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
-            json["EnableCXUploadSimplification"] = JsonNode.Parse("{\"treatmentControl\": 0, \"treatmentT1\": 1, \"treatmentT2\": 0}");
-            File.WriteAllText(file, json.ToJsonString());
+            Experiment("EnableCXUploadSimplification", true);
             WaitUntil(() => Resolve<IAppSettings>().EnableCXUploadSimplification?.TreatmentT1 == 1);
             try
             {
@@ -488,8 +485,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             }
             finally
             {
-                json.Remove("EnableCXUploadSimplification");
-                File.WriteAllText(file, json.ToJsonString());
+                Experiment("EnableCXUploadSimplification", false);
                 WaitUntil(() => Resolve<IAppSettings>().EnableCXUploadSimplification?.TreatmentT1 != 1);
             }
         }
