@@ -21,6 +21,7 @@ namespace Amazon.Minerva.Api
         private readonly AmazonMinervaBuilder _settings;
         private readonly string _pendingFile;
         private readonly object _lock = new object();
+        private readonly SemaphoreSlim _uploading = new SemaphoreSlim(1, 1);
         private int _pendingCount;
 
         public AmazonMinerva(AmazonMinervaBuilder settings)
@@ -53,7 +54,15 @@ namespace Amazon.Minerva.Api
 
         public void ShutdownWithUpload(CancellationToken cancellationToken) => Upload(cancellationToken).GetAwaiter().GetResult();
 
+        // One upload at a time: a shutdown's upload waits for one under way, which may hold the last events.
         private async Task Upload(CancellationToken cancellationToken)
+        {
+            await _uploading.WaitAsync(cancellationToken).ConfigureAwait(false);
+            try { await SendPending(cancellationToken).ConfigureAwait(false); }
+            finally { _uploading.Release(); }
+        }
+
+        private async Task SendPending(CancellationToken cancellationToken)
         {
             var server = Environment.GetEnvironmentVariable("CLOUDDRIVE_LOCAL_SERVER");
             if (string.IsNullOrEmpty(server))
