@@ -101,13 +101,16 @@ namespace AmazonCloudDrive.Tests.UI
 
         public static void WaitUntil(Func<bool> condition, int seconds = 30)
         {
+            // Asked once a round and not again at the end: a condition may act (a click once enabled).
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < deadline)
+            var met = condition();
+            while (!met && DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(10);
+                met = condition();
             }
 
-            Assert.True(condition());
+            Assert.True(met);
         }
 
         /// <summary>
