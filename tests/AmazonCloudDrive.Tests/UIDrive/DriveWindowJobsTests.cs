@@ -66,10 +66,10 @@ namespace AmazonCloudDrive.Tests.UIDrive
         private static DriveMainView Open(Screen screen)
         {
             Resolve<IEventService>().Publish(new ShowDriveWindowIntent(screen, DriveWindowLaunchSource.FromNavMenu));
-            // The window shown now (one closed by an earlier job may still be listed).
+            // The service's own window (windows of other jobs' containers may still be listed).
+            var controller = typeof(WindowServiceCore<DriveWindowViewModel>).GetField("WindowController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             DriveMainView view = null;
-            WaitUntil(() => Resolve<IDriveWindowService>().IsOpen
-                && (view = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().LastOrDefault()?.View) != null);
+            WaitUntil(() => (view = ((controller.GetValue(Resolve<IDriveWindowService>()) as NSWindowController)?.Window?.ContentViewController as DriveMainViewController)?.View) != null);
             return view;
         }
 
