@@ -12,6 +12,9 @@ using Amazon.CloudDrive.Workers;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.Events.Models;
 using Amazon.CloudDrive.Services.Schedules;
+using Amazon.CloudDrive.UI;
+using Amazon.CloudDrive.UI.DriveWindow;
+using Amazon.CloudDrive.UI.DriveWindow.DriveMainView;
 using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
 using Xunit;
@@ -125,6 +128,15 @@ namespace AmazonCloudDrive.Tests.UI
             var ended = events.OfType<ScheduleStoppedEvent>().Subscribe(_ => { lock (gate) { scans++; } });
             ran = () => { lock (gate) { return takenAt >= 0 && scans > takenAt; } };
             return new CompositeDisposable(taken, ended);
+        }
+
+        /// <summary>The view of the drive window service's own window, once shown (windows of other jobs' containers may still be listed).</summary>
+        public static DriveMainView DriveWindow()
+        {
+            var controller = typeof(WindowServiceCore<DriveWindowViewModel>).GetField("WindowController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            DriveMainView view = null;
+            WaitUntil(() => (view = ((controller.GetValue(Resolve<IDriveWindowService>()) as NSWindowController)?.Window?.ContentViewController as DriveMainViewController)?.View) != null);
+            return view;
         }
 
         public static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(v => Descendants(v).Prepend(v));

@@ -50,13 +50,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
             _undo.ForEach(undo => undo());
         }
 
-        private static DriveMainView OpenedWindow()
-        {
-            // Shown once listed among the visible windows (the service counts it open a moment before).
-            DriveMainViewController Shown() => NSApplication.SharedApplication.Windows.Where(w => w.IsVisible).Select(w => w.ContentViewController).OfType<DriveMainViewController>().LastOrDefault();
-            WaitUntil(() => AppContainer.Resolve<IDriveWindowService>().IsOpen && Shown() != null);
-            return Shown().View;
-        }
+        private static DriveMainView OpenedWindow() => AppUi.DriveWindow();
 
         /// <summary>The remote app settings, as the settings worker saves them, for this test.</summary>
         private void AppSettings(string json)

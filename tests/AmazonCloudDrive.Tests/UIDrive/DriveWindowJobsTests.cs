@@ -66,11 +66,7 @@ namespace AmazonCloudDrive.Tests.UIDrive
         private static DriveMainView Open(Screen screen)
         {
             Resolve<IEventService>().Publish(new ShowDriveWindowIntent(screen, DriveWindowLaunchSource.FromNavMenu));
-            // The service's own window (windows of other jobs' containers may still be listed).
-            var controller = typeof(WindowServiceCore<DriveWindowViewModel>).GetField("WindowController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            DriveMainView view = null;
-            WaitUntil(() => (view = ((controller.GetValue(Resolve<IDriveWindowService>()) as NSWindowController)?.Window?.ContentViewController as DriveMainViewController)?.View) != null);
-            return view;
+            return DriveWindow();
         }
 
         private static T Find<T>(NSView view, string identifier = null) where T : NSView =>
