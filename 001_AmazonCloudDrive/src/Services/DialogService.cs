@@ -131,7 +131,10 @@ namespace Amazon.CloudDrive.Services
         {
             var tcs = new TaskCompletionSource<bool>();
 
-            InvokeOnMainThread(() =>
+            // Posted from another thread, so a caller may stop waiting for the answer (the kill
+            // dialog's time limit); run at once on the main thread, whose callers block on the task.
+            Action<Action> onMainThread = NSThread.IsMain ? InvokeOnMainThread : BeginInvokeOnMainThread;
+            onMainThread(() =>
             {
                 using (var d = new NSAlert())
                 {

@@ -8,11 +8,12 @@ using Xunit;
 namespace AmazonCloudDrive.Tests.Shell
 {
     /// <summary>
-    /// The restart, in the app's own process: started with a refresh token the sign-in server does
+    /// The app's own process quitting. The restart: started with a refresh token the sign-in server does
     /// not know, the app restarts signed out (AppRestartInvalidRefreshTokenHandler -> AppRestart),
     /// whose Resources/quit_and_restart_app.scpt (osascript, its stand-in) quits it and opens it again.
     /// (The start goes on after the restart is asked for and may crash and ask again: each script
-    /// then quits it and opens it, as Launch Services does, so one app runs.)
+    /// then quits it and opens it, as Launch Services does, so one app runs.) The kill switch: an
+    /// unanswered kill dialog quits it once its time limit is up.
     /// </summary>
     [Collection(LocalServerFixture.Collection)]
     public class AppRestartTests
@@ -31,13 +32,7 @@ namespace AmazonCloudDrive.Tests.Shell
             var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
             File.WriteAllText(Path.Combine(storage, "amzp-rt"), "revoked");
             var log = Path.Combine(home, "Library", "Logs", "CloudDrive", "AmazonCloudDrive.log");
-            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "AmazonCloudDrive.dll"));
-            info.Environment["HOME"] = home;
-            info.Environment["CLOUDDRIVE_LOCAL_SERVER"] = _server.BaseUrl;
-            using var app = Process.Start(info);
-            app.BeginOutputReadLine();
-            app.BeginErrorReadLine();
+            using var app = StartApp(home);
             try
             {
                 var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -53,20 +48,63 @@ namespace AmazonCloudDrive.Tests.Shell
             }
             finally
             {
-                // What the test started: the app, the script and the app it opened (they carry its
-                // HOME; one the script was opening as they were killed shows up in the next round).
-                for (var round = 0; round < 5 && Started(home).Append(app).Any(p => !p.HasExited); round++)
-                {
-                    foreach (var process in Started(home).Append(app))
-                    {
-                        try { process.Kill(true); process.WaitForExit(5000); } catch (InvalidOperationException) { }
-                    }
+                await StopAsync(home, app);
+            }
+        }
 
-                    await Task.Delay(500);
+        [Fact]
+        public async Task AnUnansweredKillDialogQuitsTheAppAfterItsTimeLimit()
+        {
+            var home = Directory.CreateTempSubdirectory("clouddrive-kill").FullName;
+            var storage = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "CloudDrive")).FullName;
+            // The time limit an earlier start kept from the remote settings.
+            File.WriteAllText(Path.Combine(storage, "app-settings.json"), @"{ ""killMessageShowTimeInSeconds"": 2 }");
+            var kill = Path.Combine(_server.DataDir, "docs", "killswitch.example", "kill", "all.kill");
+            Directory.CreateDirectory(Path.GetDirectoryName(kill));
+            File.WriteAllText(kill, @"{ ""message"": ""Closed"" }");
+            var alerts = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using var app = StartApp(home, (_, e) => { if (e.Data?.StartsWith("alert: Closed") == true) alerts.Enqueue(e.Data); });
+            try
+            {
+                // Nobody answers the dialog.
+                Assert.True(app.WaitForExit(30000));
+                Assert.Single(alerts);
+            }
+            finally
+            {
+                File.Delete(kill);
+                await StopAsync(home, app);
+            }
+        }
+
+        private Process StartApp(string home, DataReceivedEventHandler output = null)
+        {
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "AmazonCloudDrive.dll"));
+            info.Environment["HOME"] = home;
+            info.Environment["CLOUDDRIVE_LOCAL_SERVER"] = _server.BaseUrl;
+            var app = Process.Start(info);
+            app.OutputDataReceived += output;
+            app.BeginOutputReadLine();
+            app.BeginErrorReadLine();
+            return app;
+        }
+
+        // What the test started: the app, the script and the app it opened (they carry its
+        // HOME; one the script was opening as they were killed shows up in the next round).
+        private static async Task StopAsync(string home, Process app)
+        {
+            for (var round = 0; round < 5 && Started(home).Append(app).Any(p => !p.HasExited); round++)
+            {
+                foreach (var process in Started(home).Append(app))
+                {
+                    try { process.Kill(true); process.WaitForExit(5000); } catch (InvalidOperationException) { }
                 }
 
-                Directory.Delete(home, true);
+                await Task.Delay(500);
             }
+
+            Directory.Delete(home, true);
         }
 
         // The "commandline [...]" lines the app logs at each start.
