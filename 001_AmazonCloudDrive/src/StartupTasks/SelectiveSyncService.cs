@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.FilesSync;
 using Amazon.CloudDrive.Services.FilesSync.Model;
@@ -22,12 +23,16 @@ namespace Amazon.CloudDrive.StartupTasks
 
         private readonly IFilesSyncDatabase _syncDatabase;
         private readonly ICloudDriveDatabase _cloudDatabase;
+        private readonly ISyncPathMapper _pathMapper;
+        private readonly ICloudDriveScannerService _cloudScanner;
         private readonly ConcurrentDictionary<string, bool> _selectedPaths = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
-        public SelectiveSyncService(IFilesSyncDatabase syncDatabase, ICloudDriveDatabase cloudDatabase)
+        public SelectiveSyncService(IFilesSyncDatabase syncDatabase, ICloudDriveDatabase cloudDatabase, ISyncPathMapper pathMapper, ICloudDriveScannerService cloudScanner)
         {
             _syncDatabase = syncDatabase ?? throw new ArgumentNullException(nameof(syncDatabase));
             _cloudDatabase = cloudDatabase ?? throw new ArgumentNullException(nameof(cloudDatabase));
+            _pathMapper = pathMapper ?? throw new ArgumentNullException(nameof(pathMapper));
+            _cloudScanner = cloudScanner ?? throw new ArgumentNullException(nameof(cloudScanner));
         }
 
         public void ResetCache()
@@ -100,10 +105,18 @@ namespace Amazon.CloudDrive.StartupTasks
                 {
                     NodeId = node.NodeId,
                     Name = node.Name,
+                    // The folder's path in the sync folder, as IsFolderExcluded looks it up.
+                    Path = PathEx.NormalizePathWithTrailingSlash(_pathMapper.GetLocalPath(node).GetAwaiter().GetResult()),
                     Reason = reason ?? default
                 });
             }).ConfigureAwait(false);
             ResetCache();
+            if (!selected && result)
+            {
+                // The sync engine looks at the folder again: a local copy of a folder left out goes.
+                _cloudScanner.ScanNode(node.NodeId);
+            }
+
             return result;
         }
 

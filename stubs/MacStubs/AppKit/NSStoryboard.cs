@@ -13,13 +13,13 @@ namespace AppKit
         /// <summary>The initial scene: a window controller with a new window, its content the one view controller registered under a name starting with the storyboard's name, else a plain view.</summary>
         public virtual NSObject InstantiateInitialController()
         {
-            var contents = Registered(n => n.StartsWith(Name, StringComparison.OrdinalIgnoreCase)).ToList();
+            var contents = Registered(typeof(NSViewController), n => n.StartsWith(Name, StringComparison.OrdinalIgnoreCase)).ToList();
             return new NSWindowController(new NSWindow()) { Storyboard = this, ContentViewController = contents.Count == 1 ? Make(contents[0]) : new NSViewController() };
         }
         /// <summary>The scene of that identifier: the view controller registered under the identifier, or under the storyboard's name, the identifier and "ViewController" (letter case aside).</summary>
         public virtual NSObject InstantiateControllerWithIdentifier(string identifier)
         {
-            var type = Registered(n => string.Equals(n, identifier, StringComparison.OrdinalIgnoreCase) || string.Equals(n, Name + identifier + "ViewController", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            var type = Registered(typeof(NSViewController), n => string.Equals(n, identifier, StringComparison.OrdinalIgnoreCase) || string.Equals(n, Name + identifier + "ViewController", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             return type == null ? null : Make(type);
         }
         /// <summary>Made as from the storyboard (initWithCoder, else from its native handle), so loading its view connects the outlets.</summary>
@@ -29,8 +29,9 @@ namespace AppKit
             controller.Storyboard = this;
             return controller;
         }
-        static System.Collections.Generic.IEnumerable<Type> Registered(Func<string, bool> name) =>
+        /// <summary>The project's classes of that kind registered under a name that answers.</summary>
+        internal static System.Collections.Generic.IEnumerable<Type> Registered(Type kind, Func<string, bool> name) =>
             AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-                .Where(t => typeof(NSViewController).IsAssignableFrom(t) && (t.GetCustomAttributes(typeof(RegisterAttribute), false).FirstOrDefault() as RegisterAttribute)?.Name is string n && name(n));
+                .Where(t => kind.IsAssignableFrom(t) && (t.GetCustomAttributes(typeof(RegisterAttribute), false).FirstOrDefault() as RegisterAttribute)?.Name is string n && name(n));
     }
 }

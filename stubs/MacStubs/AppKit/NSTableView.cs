@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSTableView, AppKit (macOS UI framework): keeps columns and selection; rows come from the data source when asked (ReloadData, GetView), their views kept inside the table; a data source or delegate answers through its class's methods or its [Export]-ed selectors, as AppKit asks.
+// Stands in for Xamarin.Mac AppKit.NSTableView, AppKit (macOS UI framework): keeps columns and selection; rows come from the data source when asked (ReloadData, GetView), their views kept inside the table; MakeView makes the view the nib holds under an identifier (the project's view class registered under it); a data source or delegate answers through its class's methods or its [Export]-ed selectors, as AppKit asks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,6 @@ namespace AppKit
     public class NSTableView : NSControl
     {
         readonly List<NSTableColumn> _columns = new List<NSTableColumn>();
-        readonly Dictionary<string, Type> _registered = new Dictionary<string, Type>();
         readonly Dictionary<(nint, NSTableColumn), NSView> _views = new Dictionary<(nint, NSTableColumn), NSView>();
         public NSTableView() { }
         public NSTableView(CGRect frameRect) : base(frameRect) { }
@@ -27,7 +26,7 @@ namespace AppKit
         NSTableViewDelegate Del => Delegate as NSTableViewDelegate;
         public virtual nint RowCount => Source != null ? Source.GetRowCount(this) : Ask(DataSource, "numberOfRowsInTableView:", (nint)0, this);
         /// <summary>What an object that is no data source or delegate class answers through the [Export]-ed selector (fallback when it has none).</summary>
-        static T Ask<T>(object target, string selector, T fallback, params object[] args) => new Selector(selector).TryInvoke(target, out var result, args) && result is T answer ? answer : fallback;
+        protected static T Ask<T>(object target, string selector, T fallback, params object[] args) => new Selector(selector).TryInvoke(target, out var result, args) && result is T answer ? answer : fallback;
         public virtual void ReloadData() { foreach (var old in _views.Values) old.RemoveFromSuperview(); _views.Clear(); var rows = RowCount; if (SelectedRow >= rows) DeselectAll(null); }
         public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => ReloadData();
         /// <summary>The view of a cell as the delegate makes it, inside the table as AppKit shows it (kept until the next ReloadData).</summary>
@@ -36,11 +35,21 @@ namespace AppKit
             var col = column >= 0 && column < _columns.Count ? _columns[(int)column] : null;
             if (_views.TryGetValue((row, col), out var v)) return v;
             if (!makeIfNecessary || row < 0 || row >= RowCount) return null;
-            v = Del != null ? Del.GetViewForItem(this, col, row) : Ask<NSView>(Delegate, "tableView:viewForTableColumn:row:", null, this, col, row);
+            v = ViewForRow(col, row);
             if (v != null) { _views[(row, col)] = v; AddSubview(v); }
             return v;
         }
-        public virtual NSView MakeView(string identifier, NSObject owner) => _registered.TryGetValue(identifier ?? "", out var t) ? (NSView)Activator.CreateInstance(t) : null;
+        /// <summary>What the delegate answers for the view of a cell.</summary>
+        protected virtual NSView ViewForRow(NSTableColumn column, nint row) => Del != null ? Del.GetViewForItem(this, column, row) : Ask<NSView>(Delegate, "tableView:viewForTableColumn:row:", null, this, column, row);
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Type> NibViews = new System.Collections.Concurrent.ConcurrentDictionary<string, Type>();
+        /// <summary>A new view of that identifier as the table's nib holds it: the project's view class registered under that name (null when there is none).</summary>
+        public virtual NSView MakeView(string identifier, NSObject owner)
+        {
+            var type = identifier == null ? null : NibViews.GetOrAdd(identifier, id => NSStoryboard.Registered(typeof(NSView), n => n == id).FirstOrDefault(x => x.GetConstructor(Type.EmptyTypes) != null));
+            var view = type == null ? null : (NSView)Activator.CreateInstance(type);
+            if (view != null) view.Identifier = identifier;
+            return view;
+        }
         readonly SortedSet<nint> _selected = new SortedSet<nint>();
         public virtual nint SelectedRow => _selected.Count == 0 ? -1 : _selected.Min;
         public virtual nint SelectedColumn => -1;

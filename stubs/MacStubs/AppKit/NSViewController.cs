@@ -24,7 +24,7 @@ namespace AppKit
             set => _view = value;
         }
         public virtual bool IsViewLoaded => _view != null;
-        /// <summary>What loading the nib does here: a plain view holding one new control for each view outlet the controller declares.</summary>
+        /// <summary>What loading the nib does here: a plain view holding one new control for each view outlet the controller declares (a table with its one column).</summary>
         public virtual void LoadView()
         {
             if (NibName == null && Storyboard == null) return;
@@ -33,6 +33,7 @@ namespace AppKit
                          .Where(p => p.CanWrite && p.IsDefined(typeof(OutletAttribute), true) && typeof(NSView).IsAssignableFrom(p.PropertyType) && p.PropertyType.GetConstructor(Type.EmptyTypes) != null))
             {
                 var control = (NSView)Activator.CreateInstance(outlet.PropertyType);
+                (control as NSTableView)?.AddColumn(new NSTableColumn());
                 view.AddSubview(control);
                 outlet.SetValue(this, control);
             }

@@ -49,7 +49,7 @@ namespace AmazonCloudDrive.Tests.Sync
                 ["IsFolderExcluded"] = (Func<object[], object>)(args => _excludedFolders.Contains(PathEx.NormalizePathWithTrailingSlash((string)args[0]))),
             });
             _fileSystem = new FileSystem(settings);
-            _selectiveSync = new SelectiveSyncService(_db, Fake<ICloudDriveDatabase>.Of());
+            _selectiveSync = new SelectiveSyncService(_db, Fake<ICloudDriveDatabase>.Of(), Fake<ISyncPathMapper>.Of(), Fake<ICloudDriveScannerService>.Of());
         }
 
         public void Dispose() => Directory.Delete(_folder, true);

@@ -364,6 +364,49 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         [Fact]
+        public async Task OneSubfolderUntickedInChooseFoldersToSyncIsLeftOutByItsPathInTheSyncFolder()
+        {
+            await StartAsync(_server);
+            var (mode, excludeNew) = (Settings.AppMode, Settings.ExcludeNewCloudFolders);
+            var sync = Directory.CreateTempSubdirectory("sync").FullName;
+            // New cloud folders are synced, not left out as new.
+            (Settings.SyncPath, Settings.AppMode, Settings.ExcludeNewCloudFolders) = (sync, mode | AppMode.Sync, false);
+            var storage = Resolve<ICloudDriveStorageService>();
+            var parent = await storage.CreateFolder("parent-" + Guid.NewGuid().ToString("N"), (await storage.GetRootFolder()).NodeId);
+            await storage.CreateFolder("left-out", parent.NodeId);
+            await storage.CreateFolder("kept", parent.NodeId);
+            await Resolve<ICloudDriveChangesService>().GetLatestChanges();
+            var db = Resolve<IFilesSyncDatabase>();
+            try
+            {
+                // Choose Folders to Sync: each folder is a row with its checkbox; the parent's row
+                // expanded shows its subfolders; one is unticked, Sync, the preferences' OK and the alert's OK.
+                var view = OpenPreferences();
+                OnMain(() => view.TabControl.Items.OfType<SyncPreferencesTabView>().Single().SelectiveSyncButton.PerformClick(null));
+                WaitUntil(() => view.Window.AttachedSheet != null);
+                var outline = Descendants(view.Window.AttachedSheet.ContentView).OfType<NSOutlineView>().Single();
+                FolderCell Row(string name) => OnMain(() => Enumerable.Range(0, (int)outline.RowCount).Select(r => outline.GetView(0, r, true)).OfType<FolderCell>().FirstOrDefault(c => c.Label.StringValue == name));
+                WaitUntil(() => Row(parent.Name)?.CheckBox.State == NSCellStateValue.On);
+                OnMain(() => outline.ExpandItem(Resolve<ISelectiveSyncWindowService>().SelectiveSyncWindowViewModel.SyncFolders.Single(f => f.Name == parent.Name)));
+                var leftOut = Row("left-out");
+                OnMain(() => leftOut.CheckBox.PerformClick(null));
+                WaitUntil(() => Row(parent.Name).CheckBox.State == NSCellStateValue.Mixed);
+                OnMain(() => Descendants(view.Window.AttachedSheet.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_selectivesyncwindow_sync).PerformClick(null));
+                Later(() => view.OkButton.PerformClick(null));
+                User.Answer(Strings.clouddrive_desktop_preferences_okButton);
+
+                WaitUntil(() => db.IsFolderExcluded(Path.Combine(sync, parent.Name, "left-out")));
+                Assert.False(db.IsFolderExcluded(Path.Combine(sync, parent.Name)));
+                Assert.False(db.IsFolderExcluded(Path.Combine(sync, parent.Name, "kept")));
+            }
+            finally
+            {
+                (Settings.AppMode, Settings.ExcludeNewCloudFolders) = (mode, excludeNew);
+                BaseDatabase.DeleteDatabase((BaseDatabase)db);
+            }
+        }
+
+        [Fact]
         public async Task FirstRunWindowBacksUpThePicturesFolderItOffersOnceTheUpsellIsPassed()
         {
             await StartAsync(_server);

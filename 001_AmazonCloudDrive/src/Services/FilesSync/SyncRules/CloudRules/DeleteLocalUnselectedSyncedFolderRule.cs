@@ -36,8 +36,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return false;
       }
 
-      // Only what was synced has its copy in the cloud, so only that may go from the disk.
-      if (fileSyncRecord.Status != SyncStatus.Synced || !fileSyncRecord.LastSynced.HasValue)
+      // Only what was synced has its copy in the cloud, so only that may go from the disk (found
+      // synced, the record waits for the sync pass that deletes it).
+      if (!fileSyncRecord.LastSynced.HasValue)
       {
         return false;
       }
