@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac AppKit.NSButton, AppKit (macOS UI framework): title, image and state; PerformClick moves a switch/radio/toggle state, then raises Activated and the action.
+// Stands in for Xamarin.Mac AppKit.NSButton, AppKit (macOS UI framework): title, image and state; PerformClick moves a switch/toggle to its cell's next state and a radio on, then raises Activated and the action.
 using System;
 using System.Linq;
 using Foundation;
@@ -43,7 +43,7 @@ namespace AppKit
                 case NSButtonType.PushOnPushOff:
                 case NSButtonType.Toggle:
                 case NSButtonType.OnOff:
-                    State = State == NSCellStateValue.On ? NSCellStateValue.Off : NSCellStateValue.On;
+                    State = (NSCellStateValue)(long)Cell.NextState;
                     break;
                 case NSButtonType.Radio:
                     State = NSCellStateValue.On;

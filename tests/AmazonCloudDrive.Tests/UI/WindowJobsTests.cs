@@ -394,6 +394,7 @@ namespace AmazonCloudDrive.Tests.UI
                 OnMain(() => Descendants(view.Window.AttachedSheet.ContentView).OfType<NSButton>().Single(b => b.Title == Strings.clouddrive_desktop_selectivesyncwindow_sync).PerformClick(null));
                 Later(() => view.OkButton.PerformClick(null));
                 User.Answer(Strings.clouddrive_desktop_preferences_okButton);
+                WaitUntil(() => !Resolve<IPreferencesWindowService>().IsOpen);
 
                 WaitUntil(() => db.IsFolderExcluded(Path.Combine(sync, parent.Name, "left-out")));
                 Assert.False(db.IsFolderExcluded(Path.Combine(sync, parent.Name)));
