@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
@@ -10,6 +11,7 @@ using Amazon.Auth.Map;
 using Amazon.CloudDrive;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Resources;
+using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.Events;
 using Amazon.CloudDrive.Services.MenuBar;
 using Amazon.CloudDrive.Services.PopupNotificationCenter;
@@ -19,8 +21,10 @@ using Amazon.CloudDrive.StartupTasks;
 using Amazon.CloudDrive.UI.Intents;
 using Amazon.CloudDrive.UI.LseBanner;
 using Amazon.CloudDrive.UI.StatusPopup;
+using Amazon.Minerva.Api;
 using AmazonCloudDrive.Tests.Cloud;
 using AppKit;
+using Autofac;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -98,6 +102,25 @@ namespace AmazonCloudDrive.Tests.Shell
             }
 
             Assert.Equal(written, File.GetLastWriteTimeUtc(file));
+        }
+
+        [Fact]
+        public async Task AStartWhoseAccessTokenRanOutSignsInAsFastAsOneWithAFreshToken()
+        {
+            await AppContainer.SignInAsync(_server);
+            var tokens = AppContainer.Resolve<ITokenProvider>();
+            tokens.StoreTokens(new AmazonAccessToken("ran-out", DateTimeOffset.Now.AddHours(-1)), tokens.GetRefreshToken());
+            // A metric left by the last run, for the metrics client to send.
+            AppContainer.Resolve<IHealthMetricService>().AddHealthMetric(HealthMetrics.Session.Ping, 1, new Dictionary<Enum, object>());
+
+            // The next start's own services, in its order: the metrics client (App.BootstrapLogger), the first startup tasks, the service check, the login's renewal.
+            var start = AppContainer.Resolve<ILifetimeScope>().BeginLifetimeScope(b => b.RegisterAssemblyModules(typeof(App).Assembly));
+            start.Resolve<IAmazonMinerva>();
+            await Task.Delay(TimeSpan.FromSeconds(1));
+            await start.Resolve<IServiceDetector>().CheckAvailability();
+            var renewal = start.Resolve<IAuthService>().RenewAccessTokenAsync();
+
+            Assert.True(renewal.Wait(TimeSpan.FromSeconds(10)) && !renewal.Result.IsExpired);
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for the maker's metrics client Amazon.Minerva (not to be had): keeps recorded events in a file of its log folder and uploads them as JSON
-// to $CLOUDDRIVE_LOCAL_SERVER/minerva/upload (every 100 events, at start when asked, and at shutdown). Without the server they stay on disk.
+// to $CLOUDDRIVE_LOCAL_SERVER/minerva/upload (every 100 events, a minute after start when asked, and at shutdown). Without the server they stay on disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,9 @@ namespace Amazon.Minerva.Api
     internal class AmazonMinerva : IAmazonMinerva
     {
         private const int UploadBatchSize = 100;
+        // The initial upload runs off the app's start: the app builds the client in App.Init, before its service check, and
+        // a token renewed for an upload then would wait out the sign-in's longest back-off, holding the start's own renewal.
+        private static readonly TimeSpan InitialUploadDelay = TimeSpan.FromMinutes(1);
         private static readonly HttpClient Client = new HttpClient();
         private readonly AmazonMinervaBuilder _settings;
         private readonly string _pendingFile;
@@ -31,7 +34,7 @@ namespace Amazon.Minerva.Api
             Directory.CreateDirectory(folder);
             _pendingFile = Path.Combine(folder, "pending-events.jsonl");
             if (settings.RunInitialUpload)
-                Task.Run(() => Upload(CancellationToken.None));
+                Task.Delay(InitialUploadDelay).ContinueWith(_ => Upload(CancellationToken.None));
         }
 
         public void Record(MetricEvent metricEvent)
