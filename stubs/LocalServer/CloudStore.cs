@@ -37,6 +37,8 @@ namespace LocalServer
         public string Description { get; set; }
         public List<string> Labels { get; set; } = new();
         public JsonNode Settings { get; set; }
+        /// <summary>Owner-scoped key-values, e.g. {"CloudDriveDesktop":{"reupload":"true"}}.</summary>
+        public JsonNode Properties { get; set; }
         public DateTimeOffset CreatedDate { get; set; }
         public DateTimeOffset ModifiedDate { get; set; }
         public ContentProps ContentProperties { get; set; }

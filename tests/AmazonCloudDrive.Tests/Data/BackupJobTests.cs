@@ -304,22 +304,13 @@ namespace AmazonCloudDrive.Tests.Data
         public async Task AReupdateListedPhotoSendsItsEditedContentToItsOwnNode()
         {
             using var app = new DataContainer(_server);
-            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Edits")).FullName;
-            var photo = Path.Combine(folder, "edited.jpg");
-            File.WriteAllText(photo, "as taken");
-            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
-            var uploads = app.Resolve<IManualUploadDatabase>();
-            await app.Resolve<IBackupScannerService>().CreateAndScanBackup(folder);
-            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
-            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
-            UploadRecord Record() => uploads.GetAll().SingleOrDefault(r => r.Path == photo);
-            await DataContainer.WaitUntil(() => Record()?.Status == TransferStatus.Completed);
+            var Record = await BackedUpPhotoAsync(app, "Edits", "edited.jpg", "as taken");
             var sent = Record();
             // No scan finds the edit first.
             await app.Resolve<IWorkersStateMachine>().Stop<BackupScannerWorker>();
 
             // Edited locally, then named by the cloud's reupdate list, read at the task's first tick.
-            File.WriteAllText(photo, "as edited");
+            File.WriteAllText(sent.Path, "as edited");
             File.WriteAllText(Path.Combine(_server.DataDir, "cloud", "reupdateList.json"), "{\"data\":[{\"id\":\"" + sent.NodeId + "\",\"type\":\"FILE\"}],\"count\":1}");
             try
             {
@@ -333,6 +324,27 @@ namespace AmazonCloudDrive.Tests.Data
 
             Assert.Equal((TransferStatus.Completed, sent.NodeId), (Record().Status, Record().NodeId));
             Assert.Equal("as edited", await Download(sent.NodeId));
+        }
+
+        [Fact]
+        public async Task APhotoWhoseNodeTheCloudFlagsForReuploadIsSentAgainToThatNode()
+        {
+            using var app = new DataContainer(_server);
+            var Record = await BackedUpPhotoAsync(app, "Lost", "lost.jpg", "lost by the cloud");
+            var sent = Record();
+            await app.Resolve<ReuploadNodeHandlerStartupTask>().Run(StartupContext.Parse(new string[0]));
+            var changes = app.Resolve<Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveGetChangesWorker>();
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<Amazon.CloudDrive.Services.CloudDrive.Workers.CloudDriveGetChangesWorker>());
+            Assert.True(await changes.GetLatestChanges());
+
+            // The cloud's copy goes bad, then the cloud flags the node for the app, as its API sets a node's properties.
+            await Send(HttpMethod.Put, "content.drive.example/cdproxy/nodes/" + sent.NodeId + "/content", "damaged");
+            await Send(HttpMethod.Patch, "drive.example/drive/v1/nodes/" + sent.NodeId, "{\"properties\":{\"CloudDriveDesktop\":{\"reupload\":\"true\"}}}");
+            Assert.True(await changes.GetLatestChanges());
+
+            await DataContainer.WaitUntil(() => Record().UploadType == UploadType.Reupload && Record().StatusChanged > sent.StatusChanged && Record().Status.IsFinalizedState());
+            Assert.Equal((TransferStatus.Completed, sent.NodeId), (Record().Status, Record().NodeId));
+            Assert.Equal("lost by the cloud", await Download(sent.NodeId));
         }
 
         [Fact]
@@ -369,6 +381,22 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("small c", await Download(Record("c.jpg").NodeId));
         }
 
+        /// <summary>A photo of a folder the app backs up, once sent: its upload record, read again at each call.</summary>
+        private static async Task<Func<UploadRecord>> BackedUpPhotoAsync(DataContainer app, string folderName, string name, string content)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, folderName)).FullName;
+            var photo = Path.Combine(folder, name);
+            File.WriteAllText(photo, content);
+            Assert.True(await app.Resolve<Amazon.CloudDrive.IServiceDetector>().CheckAvailability());
+            var uploads = app.Resolve<IManualUploadDatabase>();
+            await app.Resolve<IBackupScannerService>().CreateAndScanBackup(folder);
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupScannerWorker>());
+            Assert.True(await app.Resolve<IWorkersStateMachine>().AddAndStart<BackupUploaderWorker>());
+            UploadRecord Record() => uploads.GetAll().SingleOrDefault(r => r.Path == photo);
+            await DataContainer.WaitUntil(() => Record()?.Status == TransferStatus.Completed);
+            return Record;
+        }
+
         /// <summary>What the scanner's hardware watcher reports as volumes come ("_arrival") and go ("_removal").</summary>
         private static System.Reactive.Subjects.Subject<ObservableHardwareChangeWatcherArgs> Reported(DataContainer app, string subject)
         {
@@ -378,6 +406,14 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         private static IEnumerable<NSView> Descendants(NSView view) => view.Subviews.SelectMany(Descendants).Prepend(view);
+
+        private async Task Send(HttpMethod method, string path, string body)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(method, _server.BaseUrl + "/" + path) { Content = new StringContent(body) };
+            request.Headers.Add("x-amz-access-token", await _server.GetTokenAsync());
+            (await client.SendAsync(request)).EnsureSuccessStatusCode();
+        }
 
         private async Task<string> Download(string nodeId)
         {
