@@ -36,14 +36,7 @@ namespace AmazonCloudDrive.Tests.Cloud
             var notices = AppContainer.Resolve<IPopupNotificationCenter>();
             await CloudJobTests.UploadAsync(AppContainer.Resolve<ICloudDriveService>(), "quota-" + Guid.NewGuid().ToString("N") + ".bin", new byte[100]);
             var settings = Path.Combine(_server.DataDir, "settings.json");
-            // A manual update is refused while the worker's own refresh is in flight.
-            async Task Refresh()
-            {
-                for (var i = 0; i < 50 && !await worker.UpdateAccountInfo(); i++)
-                {
-                    await Task.Delay(100);
-                }
-            }
+            Task Refresh() => RefreshAsync(worker);
 
             try
             {
@@ -66,6 +59,37 @@ namespace AmazonCloudDrive.Tests.Cloud
             finally
             {
                 File.Delete(settings);
+            }
+        }
+
+        [Fact]
+        public async Task OverQuotaTheAccountShowsItsRealUsage()
+        {
+            await AppContainer.SignInAsync(_server);
+            var worker = AppContainer.Resolve<CloudDriveAccountRefreshWorker>();
+            var account = AppContainer.Resolve<IAccountInfo>();
+            await CloudJobTests.UploadAsync(AppContainer.Resolve<ICloudDriveService>(), "over-" + Guid.NewGuid().ToString("N") + ".bin", new byte[100]);
+            var settings = Path.Combine(_server.DataDir, "settings.json");
+            await RefreshAsync(worker);
+            var used = account.UsedQuota;
+            try
+            {
+                File.WriteAllText(settings, "{\"quota\": " + used / 2 + "}");
+                await RefreshAsync(worker);
+                Assert.Equal((used / 2, used), (account.Quota, account.UsedQuota));
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+        }
+
+        /// <summary>Refreshes the account, again while the worker's own refresh is in flight (a manual update is refused then).</summary>
+        private static async Task RefreshAsync(CloudDriveAccountRefreshWorker worker)
+        {
+            for (var i = 0; i < 50 && !await worker.UpdateAccountInfo(); i++)
+            {
+                await Task.Delay(100);
             }
         }
 
