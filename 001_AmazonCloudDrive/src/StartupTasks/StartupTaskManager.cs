@@ -86,6 +86,7 @@ namespace Amazon.CloudDrive.StartupTasks
             typeof(InitializeIconOverlayTask),
             typeof(WorkerTask<CrashReporterWorker>),
             typeof(WorkerWarmupTask<SyncWorker>),
+            typeof(ReuploadNodeHandlerStartupTask),
             typeof(WorkerTask<CloudDriveGetChangesWorker>),
             typeof(WorkerTask<FileScannerService>),
             typeof(WorkerTask<ManualDownloaderWorker>),
