@@ -5,8 +5,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Amazon.CloudDrive;
+using Amazon.CloudDrive.Database;
 using Amazon.CloudDrive.Services;
 using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
@@ -32,7 +34,7 @@ namespace AmazonCloudDrive.Tests.Sync
     // on for an existing folder, the photo in it is uploaded and a file uploaded straight to the
     // cloud is downloaded into it, both with their records synced; a photo put in it later goes up;
     // a local rename and a move into a new folder follow in the cloud, a cloud rename and trash in it;
-    // a local delete trashes the node, and nothing comes back.
+    // a local delete trashes the node, and nothing comes back; a folder turned off and on again.
     [Collection(UploadListDownloadTests.Collection)]
     public class SyncFolderEndToEndTests : IClassFixture<LocalServerFixture>, IDisposable
     {
@@ -154,6 +156,41 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.Equal(0, back);
             var root = await Locator.Current.GetService<ICloudDriveStorageService>().GetRootFolder();
             Assert.DoesNotContain((await cloud.ListChildren(root.NodeId)).Data.Data, n => n.Name.StartsWith("delete") && n.Status == "AVAILABLE");
+            await Finish(start);
+        }
+
+        [Fact]
+        public async Task AFolderTurnedOffKeepsTheUsersFilesAndTurnedOnAgainSyncsWhatCameMeanwhile()
+        {
+            // A synced folder also holds a note of the user's (never uploaded). Turned off (as the
+            // preferences' OK does), it stays on disk for the note; a photo put in it does not go up
+            // and one added in the cloud does not come down. Turned on again, both cross.
+            var home = Directory.CreateTempSubdirectory("clouddrive-home").FullName;
+            var album = Directory.CreateDirectory(Path.Combine(home, "Amazon Drive", "Turned")).FullName;
+            File.WriteAllText(Path.Combine(album, "note.txt"), "mine");
+            File.WriteAllBytes(Path.Combine(album, "synced.jpg"), Photo.Append((byte)30).ToArray());
+            var start = await StartWithSync(home, Path.GetDirectoryName(album));
+            var deadline = DateTime.UtcNow.AddSeconds(90);
+            var db = Locator.Current.GetService<IFilesSyncDatabase>();
+            var cloud = Locator.Current.GetService<ICloudDriveService>();
+            await Until(() => Task.FromResult(new[] { album, Path.Combine(album, "synced.jpg"), Path.Combine(album, "note.txt") }.All(p => db.GetFileByLocalPath(p) is { Status: SyncStatus.Synced }) ? album : null), deadline);
+            var node = Locator.Current.GetService<ICloudDriveDatabase>().GetNodeByNodeId(db.GetFileByLocalPath(album).NodeId);
+            var selective = Locator.Current.GetService<ISelectiveSyncService>();
+
+            await selective.UpdateNode(node, false);
+            await Until(() => Task.FromResult(db.GetFileByLocalPath(album) is { Status: SyncStatus.Ignored } r ? r : null), deadline);
+            File.WriteAllBytes(Path.Combine(home, "mine.jpg"), Photo.Append((byte)31).ToArray());
+            File.Move(Path.Combine(home, "mine.jpg"), Path.Combine(album, "mine.jpg"));
+            var bytes = CloudPhoto.Append((byte)32).ToArray();
+            await cloud.UploadFile<UploadResponseNode>(new UploadRequest { Name = "cloud.jpg", FileSize = bytes.Length, Kind = "FILE", ParentNodeId = node.NodeId, Method = HttpMethod.Post },
+                new MemoryStream(bytes), Convert.ToHexStringLower(MD5.HashData(bytes)));
+            await Task.Delay(TimeSpan.FromSeconds(5));
+            Assert.True(File.Exists(Path.Combine(album, "note.txt")) && !File.Exists(Path.Combine(album, "cloud.jpg")));
+            Assert.DoesNotContain((await cloud.ListChildren(node.NodeId)).Data.Data, n => n.Name == "mine.jpg");
+
+            await selective.UpdateNode(node, true);
+            await Until(() => Task.FromResult(File.Exists(Path.Combine(album, "cloud.jpg")) ? album : null), deadline);
+            await Until(async () => (await cloud.ListChildren(node.NodeId)).Data?.Data?.FirstOrDefault(n => n.Name == "mine.jpg" && n.Status == "AVAILABLE"), deadline);
             await Finish(start);
         }
 

@@ -17,12 +17,14 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
     {
         private readonly IFileSystem _fileSystem;
         private readonly IFilesSyncDatabase _filesSyncDatabase;
+        private readonly ISelectiveSyncService _selectiveSyncService;
 
-        public TrashCloudNodeRule([NotNull] LateBound<TrashCloudNodeOperation> op, IFileSystem fileSystem, IFilesSyncDatabase filesSyncDatabase) : base(op)
+        public TrashCloudNodeRule([NotNull] LateBound<TrashCloudNodeOperation> op, IFileSystem fileSystem, IFilesSyncDatabase filesSyncDatabase, ISelectiveSyncService selectiveSyncService) : base(op)
         {
             _ = op ?? throw new ArgumentNullException(nameof(op));
             _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
             _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
+            _selectiveSyncService = selectiveSyncService ?? throw new ArgumentNullException(nameof(selectiveSyncService));
         }
 
         public override Task<bool> IsMatch([CanBeNull] Node cloudNode, [CanBeNull] Node lastSyncNode, [CanBeNull] FilesSyncRecord fileSyncRecord, SyncEvent syncEvent, CancellationToken cancellationToken)
@@ -56,7 +58,9 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.LocalRules
             var current = _filesSyncDatabase.GetFileByNodeId(cloudNode.NodeId);
             var movedElsewhere = current?.LocalPath != null && current.LocalPath != fileSyncRecord.LocalPath && _fileSystem.Exists(current.LocalPath);
 
-            return Task.FromResult(!movedElsewhere);
+            // An item left out of the sync folder (by its local path or by its cloud folder) only goes
+            // from the disk, whatever event brings its record here: the cloud keeps it.
+            return movedElsewhere || !_selectiveSyncService.IsRecordSelected(fileSyncRecord) ? TaskConstants.False : _selectiveSyncService.IsNodeSelected(cloudNode);
         }
     }
 }

@@ -12,18 +12,16 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
     /// <summary>
     /// Neither side has anything to do, the local item exists and is linked to an available node,
     /// yet the record is not marked synced (e.g. after a restart mid-transfer): it is marked synced.
-    /// Errored and ignored records keep their status, and a folder with children not yet synced
-    /// is left to wait for them.
+    /// Errored and ignored records keep their status. A folder with children not yet synced is
+    /// marked synced too: its children are only taken up once it is (GetAll onlyChildrenOfSynced).
     /// </summary>
     public class BothRulesNullAndShouldBeSyncedConflictRule : RuleConflictRule
     {
-        private readonly IFilesSyncDatabase _filesSyncDatabase;
         private readonly IFileSystem _fileSystem;
 
-        public BothRulesNullAndShouldBeSyncedConflictRule(LateBound<SetStatusToSyncedOperation> op, IFilesSyncDatabase filesSyncDatabase, IFileSystem fileSystem) : base(op)
+        public BothRulesNullAndShouldBeSyncedConflictRule(LateBound<SetStatusToSyncedOperation> op, IFileSystem fileSystem) : base(op)
         {
             if (op == null) throw new ArgumentNullException(nameof(op));
-            _filesSyncDatabase = filesSyncDatabase ?? throw new ArgumentNullException(nameof(filesSyncDatabase));
             _fileSystem = fileSystem ?? throw new ArgumentNullException(nameof(fileSystem));
         }
 
@@ -44,14 +42,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.RuleConflictRules
                 return Task.FromResult<IRule>(null);
             }
 
-            if (!_fileSystem.Exists(fileSyncRecord.LocalPath))
-            {
-                return Task.FromResult<IRule>(null);
-            }
-
-            var waitsForChildren = fileSyncRecord.TargetType == TargetType.Folder && _filesSyncDatabase.HasUnsyncedChildren(fileSyncRecord.LocalPath);
-
-            return Task.FromResult<IRule>(waitsForChildren ? null : this);
+            return Task.FromResult<IRule>(_fileSystem.Exists(fileSyncRecord.LocalPath) ? this : null);
         }
     }
 }
