@@ -90,6 +90,7 @@ namespace Amazon.CloudDrive.StartupTasks
         {
             if (node == null) throw new ArgumentNullException(nameof(node));
 
+            var leftOutNow = false;
             var result = await Task.Run(() =>
             {
                 var existing = _syncDatabase.GetExcludedFolderByNodeId(node.NodeId);
@@ -101,19 +102,19 @@ namespace Amazon.CloudDrive.StartupTasks
                     return existing == null || _syncDatabase.DeleteRecord(existing);
                 }
 
-                return existing != null || _syncDatabase.SaveRecord(new ExcludedFolderRecord
+                return existing != null || (leftOutNow = _syncDatabase.SaveRecord(new ExcludedFolderRecord
                 {
                     NodeId = node.NodeId,
                     Name = node.Name,
                     // The folder's path in the sync folder, as IsFolderExcluded looks it up.
                     Path = PathEx.NormalizePathWithTrailingSlash(_pathMapper.GetLocalPath(node).GetAwaiter().GetResult()),
                     Reason = reason ?? default
-                });
+                }));
             }).ConfigureAwait(false);
             ResetCache();
-            if (!selected && result)
+            if (leftOutNow && _syncDatabase.GetFileByNodeId(node.NodeId)?.LastSynced != null)
             {
-                // The sync engine looks at the folder again: a local copy of a folder left out goes.
+                // The sync engine looks at the folder again: the local copy of a synced folder left out goes.
                 _cloudScanner.ScanNode(node.NodeId);
             }
 
