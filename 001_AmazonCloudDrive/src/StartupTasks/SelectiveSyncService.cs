@@ -90,6 +90,8 @@ namespace Amazon.CloudDrive.StartupTasks
         {
             if (node == null) throw new ArgumentNullException(nameof(node));
 
+            // The folder's path in the sync folder, as IsFolderExcluded looks it up.
+            var path = selected ? null : PathEx.NormalizePathWithTrailingSlash(await _pathMapper.GetLocalPath(node).ConfigureAwait(false));
             var leftOutNow = false;
             var result = await Task.Run(() =>
             {
@@ -106,8 +108,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 {
                     NodeId = node.NodeId,
                     Name = node.Name,
-                    // The folder's path in the sync folder, as IsFolderExcluded looks it up.
-                    Path = PathEx.NormalizePathWithTrailingSlash(_pathMapper.GetLocalPath(node).GetAwaiter().GetResult()),
+                    Path = path,
                     Reason = reason ?? default
                 }));
             }).ConfigureAwait(false);

@@ -36,8 +36,8 @@ namespace Amazon.CloudDrive.Services.FilesSync.SyncRules.CloudRules
         return false;
       }
 
-      // Only what was synced has its copy in the cloud, so only that may go from the disk (found
-      // synced, the record waits for the sync pass that deletes it).
+      // Only what was synced once has its copy in the cloud, so only that may go from the disk
+      // (the sync pass hands the record over waiting).
       if (!fileSyncRecord.LastSynced.HasValue)
       {
         return false;
