@@ -160,7 +160,7 @@ namespace LocalServer
 
         private static IResult Unauthorized() => Results.Json(new { error = "invalid_token" }, statusCode: 401);
 
-        /// <summary>Writes the request body to DATA/received/HOST/PATH/TIME-N.EXT.</summary>
+        /// <summary>Writes the request body (a request without one: its query, such as a trigger's experiment and treatment) to DATA/received/HOST/PATH/TIME-N.EXT.</summary>
         private static async Task Record(HttpContext ctx, string dataDir, string rest)
         {
             var dir = SafePath(dataDir, "received", (string)ctx.Items["host"], rest) ?? Path.Combine(dataDir, "received");
@@ -169,6 +169,10 @@ namespace LocalServer
             var file = Path.Combine(dir, DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N")[..6] + ext);
             await using var output = File.Create(file);
             await ctx.Request.Body.CopyToAsync(output);
+            if (output.Length == 0)
+            {
+                await output.WriteAsync(Encoding.UTF8.GetBytes(ctx.Request.QueryString.Value ?? ""));
+            }
         }
 
         /// <summary>DATA/area/host/rest, or null when the path would leave that folder.</summary>

@@ -65,9 +65,6 @@ namespace Amazon.CloudDrive.UI.SelectiveSync
                 _cts?.Dispose();
                 _cts = new CancellationTokenSource();
                 ViewModel = selectiveSyncWindowViewModel;
-                // Refresh runs on the thread pool so loading does not block the main thread; the
-                // view observes IsLoading and collection changes to update.
-                Task.Run(() => selectiveSyncWindowViewModel.Refresh(source, _cts.Token));
                 ViewController = new SelectiveSyncViewController(ViewModel);
                 WindowController = new NSWindowController
                 {
@@ -79,6 +76,10 @@ namespace Amazon.CloudDrive.UI.SelectiveSync
                         Title = Resources.Strings.clouddrive_desktop_selectivesyncwindow_title
                     }
                 };
+                // Refresh runs on the thread pool so loading does not block the main thread; the
+                // view observes IsLoading and collection changes to update. It starts once the
+                // view is loaded, so the view's IsLoading subscription sees its end.
+                Task.Run(() => selectiveSyncWindowViewModel.Refresh(source, _cts.Token));
 
                 WindowController.Window.SetFrame(new CoreGraphics.CGRect(0, 0, 600, 300), true);
                 // The token is kept so the close handler can unregister itself and the next open
