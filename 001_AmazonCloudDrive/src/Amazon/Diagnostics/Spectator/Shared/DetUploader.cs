@@ -196,12 +196,12 @@ namespace Amazon.Diagnostics.Spectator.Shared
         }
 
         /// <summary>
-        /// Content-Length is the character count of contentToUpload. The device and app identity go
+        /// Content-Length is the UTF-8 byte count of contentToUpload. The device and app identity go
         /// in X- headers, not in the body.
         /// </summary>
         internal HttpRequestMessage CreateDetUploadRequest(string fileName, string contentToUpload)
         {
-            var contentLength = contentToUpload.Length;
+            var contentLength = Constants.UTF8NoBOM.GetByteCount(contentToUpload);
 
             var content = string.Format(
                 CultureInfo.CurrentCulture,
