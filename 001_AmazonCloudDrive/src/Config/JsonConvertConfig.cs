@@ -13,7 +13,7 @@ public static class JsonConvertConfig
     private static readonly JsonSerializerSettings _settings = new()
     {
         DateFormatHandling = DateFormatHandling.IsoDateFormat,                   // Generally what you want (see below)
-        DateFormatString = "yyyy-MM-ddTHH:mm:ss.fffZ",                           // ISO 8601 compatible date/time string format
+        DateFormatString = "yyyy-MM-ddTHH:mm:ss.fffK",                           // ISO 8601 compatible date/time string format
         DateParseHandling = DateParseHandling.DateTimeOffset,                    // Ensure timezone is included if present
         DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind,               // Keep the existing timezone if possible
         ContractResolver = new CamelCasePropertyNamesContractResolver(),         // javascript -> camelcase
