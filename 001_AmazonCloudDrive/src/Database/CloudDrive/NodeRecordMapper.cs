@@ -160,10 +160,10 @@ public class NodeRecordMapper : ITableMapper
                 getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.ClientProperties?.DateUpdated);
                 break;
             case nameof(NodeRecord.Hidden):
-                // Settings is not created in CreateInstance, so a row is only read here if
-                // Settings is set elsewhere.
+                // Settings is created by the Node constructor; a node without Settings is saved as
+                // not hidden.
                 setFunc = (PropertyInfo prop, object obj, object val) =>SetPropertyValue(obj, val, (Node x, bool v) => x.Settings.Hidden = v);
-                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.Settings.Hidden);
+                getFunc = (PropertyInfo prop, object obj) => GetPropertyValue(obj, (Node x) => x.Settings?.Hidden ?? false);
                 break;
         }
 
