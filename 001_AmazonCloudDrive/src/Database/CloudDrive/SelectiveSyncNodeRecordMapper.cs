@@ -17,8 +17,8 @@ public class SelectiveSyncNodeRecordMapper : NodeRecordMapper
     protected override PropertyInfo[] GetObjectProperties() => ObjProps;
 
     /// <summary>
-    /// AssetProperties is left null here, so a mapped assetType column throws a
-    /// NullReferenceException when a row is loaded.
+    /// AssetProperties is created here so that a mapped assetType column can be
+    /// set when a row is loaded.
     /// </summary>
     public override object CreateInstance(Type t) 
     {
@@ -27,6 +27,7 @@ public class SelectiveSyncNodeRecordMapper : NodeRecordMapper
         {
             ClientProperties = new ClientProperties(),
             ContentProperties = new ContentProperties(),
+            AssetProperties = new AssetProperties(),
         } ?? throw new InvalidOperationException($"[NullGuard] Return value of method '{nameof(Object)} {nameof(CreateInstance)}' is null.");
     }
 
