@@ -155,6 +155,12 @@ namespace Amazon.CloudDrive.Database.ManualUpload
                     if (record.ScheduleId != existingRecord.ScheduleId)
                         return false;
 
+                    if (!ReferenceEquals(record, existingRecord))
+                    {
+                        _scheduleRecordsByPath.Remove(existingRecord.LocalPath);
+                        AddRecord(record);
+                    }
+
                     _eventService.Publish(new ScheduleChangedEvent(record, ScheduleChangeType.Modify));
                 }
                 else
