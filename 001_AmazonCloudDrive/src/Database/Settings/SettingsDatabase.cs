@@ -46,10 +46,11 @@ public class SettingsDatabase : ISettingsDatabase
                 {
                     if (_settings == null)
                     {
-                        // A failed load starts from an empty object rather than retrying.
-                        if (!Load(out _))
+                        // A failed load is retried on the next access; until then an empty object is returned.
+                        // A file that reads but does not parse starts from an empty object in Load.
+                        if (!Load(out _) && _settings == null)
                         {
-                            _settings = new JObject();
+                            return new JObject();
                         }
                     }
                 }
@@ -132,7 +133,15 @@ public class SettingsDatabase : ISettingsDatabase
     public bool Flush(JObject? settings = null)
     {
         // A passed-in object is written to disk but does not replace the in-memory settings.
-        settings ??= SettingsJson;
+        if (settings == null)
+        {
+            settings = SettingsJson;
+            // While the file could not be read, nothing is written, so stored settings are kept.
+            if (!ReferenceEquals(settings, _settings))
+            {
+                return false;
+            }
+        }
         // Cleared even if the write fails, so later Gets re-read from the JSON object.
         _values.Clear();
         try
@@ -191,6 +200,10 @@ public class SettingsDatabase : ISettingsDatabase
         catch (Exception ex)
         {
             App.Logger.Error(ex, "Failed to open settings file.");
+            if (ex is JsonReaderException)
+            {
+                _settings ??= new JObject();
+            }
             return false;
         }
 
