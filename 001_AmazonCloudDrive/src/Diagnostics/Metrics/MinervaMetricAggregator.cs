@@ -57,8 +57,8 @@ namespace Amazon.CloudDrive.Diagnostics.Metrics
 
             var key = new MinervaAggregationKey(metricName, dimensions);
 
-            // Values are pushed into a single subject, so callers from several threads reach the
-            // subject concurrently.
+            // Values are pushed into a single subject from several threads; the pipeline
+            // serializes them with the window timers.
             _subject.OnNext(MakeTuple(key, value));
         }
 
@@ -90,10 +90,12 @@ namespace Amazon.CloudDrive.Diagnostics.Metrics
             // define key accessor
             MinervaAggregationKey KeySelector(MinervaKeyValue mkv) => mkv.Key;
             var subject = new Subject<MinervaKeyValue>();
+            var gate = new object();
 
             subject
+                .Synchronize(gate)
                 .GroupByUntil(KeySelector,
-                    group => Observable.Timer(GetAggregationTime(group.Key), _scheduler),
+                    group => Observable.Timer(GetAggregationTime(group.Key), _scheduler).Synchronize(gate),
                     MinervaAggregationKey.Comparer)
                 .SelectMany(group =>
                 {
