@@ -377,6 +377,7 @@ namespace Amazon.CloudDrive
             MemoryColdBootGetChangesInSeconds,
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
             MemoryWarmBootGetChangesInSeconds,
+            [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
             StartOnStartup,
             [MinervaMetric("ki14tvcq", "mu5l/2/02330460", MetricType.Long)]
             UpdateDesktopShortcut,
