@@ -28,9 +28,16 @@ namespace Amazon.CloudDrive.Helpers
             if (comboBox == null) throw new ArgumentNullException("comboBox");
             if (value == null) throw new ArgumentNullException("value");
 
-            // The lookup ignores case and compares against the raw enum names, not the localized
+            // The lookup ignores case and compares against the raw enum names and the localized
             // display text. It returns -1 if there is no match.
-            return _source.FindIndex(n => n.Equals(value, StringComparison.InvariantCultureIgnoreCase));
+            return _source.FindIndex(n => n.Equals(value, StringComparison.InvariantCultureIgnoreCase)
+                || string.Equals(LocalizedName(n), value, StringComparison.InvariantCultureIgnoreCase));
+        }
+
+        private static string LocalizedName(string name)
+        {
+            TEnum type;
+            return Enum.TryParse(name, out type) ? Strings.Localize(type.GetDescription()) : name;
         }
 
         public override nint ItemCount(NSComboBox comboBox)
