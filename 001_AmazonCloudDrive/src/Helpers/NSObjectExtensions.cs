@@ -15,8 +15,6 @@ public static class NSObjectExtensions
 	public static TRet RaiseAndSetIfChanged<TRet>([AllowNull] this NSObject obj, [AllowNull] ref TRet backingField, [AllowNull] TRet newValue, [CallerMemberName] string? propertyName = null)
 	{
 		if (obj == null) throw new ArgumentNullException(nameof(obj));
-		if (backingField == null) throw new ArgumentNullException(nameof(backingField));
-		if (newValue == null) throw new ArgumentNullException(nameof(newValue));
 		// Equal values return early without notifying observers.
 		if (EqualityComparer<TRet>.Default.Equals(backingField, newValue))
 			return newValue;
