@@ -134,10 +134,11 @@ namespace Amazon.CloudDrive.Helpers
 			if (source == null)
 				throw new ArgumentNullException(nameof(source), "[NullGuard] source is null.");
 
-			var queue = new Queue<TSource>();
-
 			return Observable.Create<List<TSource>>(obs =>
-				source.Subscribe
+			{
+				var queue = new Queue<TSource>();
+
+				return source.Subscribe
 					(t =>
 					{
 						queue.Enqueue(t);
@@ -150,7 +151,8 @@ namespace Amazon.CloudDrive.Helpers
 						obs.OnNext(new List<TSource>(queue.ToArray()));
 					},
 					obs.OnError,
-					obs.OnCompleted));
+					obs.OnCompleted);
+			});
 		}
 
 		[NotNull]
