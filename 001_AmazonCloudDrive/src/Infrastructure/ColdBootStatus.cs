@@ -66,6 +66,7 @@ namespace Amazon.CloudDrive.Infrastructure
                 {
                     // Changes are batched every two seconds, so progress is recomputed at most
                     // once per window rather than per change.
+                    _progressUpdateSubscription?.Dispose();
                     _progressUpdateSubscription = _cloudDriveChangesService.NodesChanged.Where(nodes => nodes.Count > 0).Buffer(TimeSpan.FromSeconds(2)).ObserveOn(_schedulers.TaskpoolScheduler).Subscribe(_ =>
                     {
                         OnChangesReceived();
