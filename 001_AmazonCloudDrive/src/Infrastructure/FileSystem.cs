@@ -247,12 +247,18 @@ namespace Amazon.CloudDrive.Infrastructure
 				{
 					// Called when an error occurs, return true to continue enumeration, false to abort
 					if (error != null)
-						throw new AmazonNSErrorException(error);
+					{
+						// The folder asked for itself is raised, so callers can tell a missing or
+						// unreadable folder from an empty one and ask for access.
+						if (url?.Path == pathUrl.Path)
+							throw new AmazonNSErrorException(error);
 
-					// Returning false stops the enumeration at the first item that cannot be read,
-					// and a non-null error is raised as AmazonNSErrorException. Any caller looping
-					// over NextObject can therefore throw in the middle of a walk.
-					return false;
+						App.Logger.Error("failed to enumerate '{url}' because of {error}", url?.Path, error);
+					}
+
+					// Returning true skips an item below it that cannot be read and carries on with
+					// the walk, after logging the error.
+					return true;
 				});
 			return enumerator;
 		}
@@ -542,7 +548,7 @@ namespace Amazon.CloudDrive.Infrastructure
 			using (var enumerator = GetEnumerator(path, new NSString[] { NSUrl.IsHiddenKey, NSUrl.IsDirectoryKey }, searchOption))
 			{
 				// Create regex if we needed
-				var wildcard = !string.IsNullOrEmpty(searchPattern)
+				var wildcard = !string.IsNullOrEmpty(searchPattern) && !searchPattern.Equals("*", StringComparison.Ordinal)
 					? new Regex(searchPattern, RegexOptions.Compiled | RegexOptions.CultureInvariant)
 					: null;
 
