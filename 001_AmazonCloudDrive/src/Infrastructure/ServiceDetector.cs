@@ -162,7 +162,8 @@ namespace Amazon.CloudDrive.Infrastructure
             }
             catch (OperationCanceledException)
             {
-                //Don't do anything.
+                //Keep the last state; setting it again publishes it, so a waiting check ends.
+                IsAvailable = _isAvailable;
             }
             catch (WebException)
             {

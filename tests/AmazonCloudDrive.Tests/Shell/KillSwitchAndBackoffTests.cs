@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Amazon.CloudDrive;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using AmazonCloudDrive.Tests.Diagnostics;
 
 namespace AmazonCloudDrive.Tests.Shell
 {
@@ -35,6 +40,19 @@ namespace AmazonCloudDrive.Tests.Shell
             // ServiceDetector keeps a device in when its dial-up value is at or above the document's.
             Assert.True("any serial".ToDialupValue() < everyone.DialUpValue);
             Assert.Equal(0u, forty.DialUpValue);
+        }
+
+        [Fact]
+        public async Task AServiceCheckWhoseRequestTimesOutEnds()
+        {
+            var network = Fake<Amazon.Auth.Map.INetworkDetector>.Of(new Dictionary<string, object> { ["CheckAvailabilityAsync"] = Task.FromResult(true) });
+            var detector = new ServiceDetector(Serilog.Core.Logger.None, Fake<IAppInfo>.Of(), Fake<ILocalization>.Of(),
+                new HttpClient { Timeout = TimeSpan.FromTicks(1) }, network);
+
+            var check = detector.CheckAvailability();
+
+            Assert.Same(check, await Task.WhenAny(check, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.False(await check);
         }
 
         [Fact]
