@@ -49,6 +49,9 @@ namespace Amazon.CloudDrive.Infrastructure
         public static extern void CFRelease(nint cf);
 
         [System.Runtime.InteropServices.DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern nint CFRetain(nint cf);
+
+        [System.Runtime.InteropServices.DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
         public static extern nint CFArrayGetCount(nint inArr);
 
         [System.Runtime.InteropServices.DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
@@ -112,7 +115,14 @@ namespace Amazon.CloudDrive.Infrastructure
                 App.Logger.Information(e, e.Message);
             }
 
-            return item != IntPtr.Zero;
+            var exists = item != IntPtr.Zero;
+
+            if (exists)
+            {
+                CFRelease(item);
+            }
+
+            return exists;
         }
 
         /// <summary>
@@ -131,7 +141,17 @@ namespace Amazon.CloudDrive.Infrastructure
                 {
                     // Runs the native removal off the calling thread so that a stalled call cannot
                     // block the caller.
-                    var task = Task.Run(() => LSSharedFileListItemRemove(listRef, item) == 0);
+                    var task = Task.Run(() =>
+                    {
+                        try
+                        {
+                            return LSSharedFileListItemRemove(listRef, item) == 0;
+                        }
+                        finally
+                        {
+                            CFRelease(item);
+                        }
+                    });
 
                     // Waits at most 1000 ms. If the delay finishes first the result is false, and
                     // the removal task is left running.
@@ -152,8 +172,8 @@ namespace Amazon.CloudDrive.Infrastructure
         }
 
         /// <summary>
-        /// Returns the raw item pointer of the first entry whose resolved path equals the url's
-        /// path, or zero when there is no match or an error.
+        /// Returns a retained item pointer, which the caller releases, of the first entry whose
+        /// resolved path equals the url's path, or zero when there is no match or an error.
         /// </summary>
         private static nint GetItemForURL(nint listRef, NSUrl url)
         {
@@ -190,7 +210,7 @@ namespace Amazon.CloudDrive.Infrastructure
                             // of the same folder that differ only in case do not match.
                             if (url.Path.Equals(matchingUrl.Path))
                             {
-                                return item;
+                                return CFRetain(item);
                             }
                         }
                     }
