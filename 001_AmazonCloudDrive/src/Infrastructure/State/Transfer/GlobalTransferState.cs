@@ -114,7 +114,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                     h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged += h,
                     h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged -= h)
                 .ObserveOn(schedulers.TaskpoolScheduler)
-                .Where(_ => WorkerState == null)
+                .Where(changedEvents => WorkerState == null && changedEvents.EventArgs.NewItems != null)
                 .Select(changedEvents =>
                     changedEvents.EventArgs.NewItems.OfType<IPausableWorkerState>()
                         .FirstOrDefault(ws => ws.Worker.GetType() == TransferWorkerType))
