@@ -428,7 +428,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 IEnumerable<IPausableWorkerState> workers;
                 lock (_statesLock)
                 {
-                    workers = WorkerStates.OfType<PausableWorkerState>();
+                    workers = WorkerStates.OfType<PausableWorkerState>().ToList();
                 }
 
                 foreach (var pausableWorkerState in workers)
@@ -751,7 +751,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 {
                     // The tracked instance is preferred so operations reach the worker already
                     // running. The container is asked only when none is tracked.
-                    worker = WorkerStates.SingleOrDefault(x => x.GetType() == workerType)?.Worker as TWorker;
+                    worker = WorkerStates.FirstOrDefault(x => x.Worker.GetType() == workerType)?.Worker as TWorker;
                 }
                 if (worker == null)
                 {
@@ -1065,7 +1065,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
                 // Only workers marked Paused for a source that is now available are taken. On a
                 // successful resume their sources are cleared entirely.
                 badPausableWorkerStates = WorkerStates.OfType<PausableWorkerState>()
-                .Where(pws => pws.State == AggregatedWorkerState.Paused && pws.PauseSource.HasFlag(badPauseSource));
+                .Where(pws => pws.State == AggregatedWorkerState.Paused && pws.PauseSource.HasFlag(badPauseSource)).ToList();
             }
 
             try
@@ -1169,15 +1169,18 @@ namespace Amazon.CloudDrive.Infrastructure.State.Workers
             // After a successful resume, GlobalState is Running only if some worker runs. After a
             // successful pause, it is Paused only if every tracked state is exactly Paused.
             // Otherwise the value from before the call is kept.
-            GlobalState = opSuccess
-                ? (isAvailable
-                    ? (WorkerStates.Any(x => x.State == AggregatedWorkerState.Running)
-                        ? AggregatedWorkerState.Running
-                        : fallbackState)
-                    : (WorkerStates.All(x => x.State == AggregatedWorkerState.Paused)
-                        ? AggregatedWorkerState.Paused
-                        : fallbackState))
-                : fallbackState;
+            lock (_statesLock)
+            {
+                GlobalState = opSuccess
+                    ? (isAvailable
+                        ? (WorkerStates.Any(x => x.State == AggregatedWorkerState.Running)
+                            ? AggregatedWorkerState.Running
+                            : fallbackState)
+                        : (WorkerStates.All(x => x.State == AggregatedWorkerState.Paused)
+                            ? AggregatedWorkerState.Paused
+                            : fallbackState))
+                    : fallbackState;
+            }
         }
 
         [return: AllowNull]
