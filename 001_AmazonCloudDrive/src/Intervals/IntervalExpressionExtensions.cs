@@ -222,11 +222,13 @@ namespace Amazon.CloudDrive.Intervals {
                 if (expressionPartMatch.Groups[IncrementGroup].Success) {
                     if (int.TryParse(expressionPartMatch.Groups[OffsetValueGroup].Value, out var offsetValue) &&
                         int.TryParse(expressionPartMatch.Groups[IncrementValueGroup].Value, out var incrementValue)) {
-                        // Before the offset, jump to the offset; otherwise add one full increment
-                        // from the current value, not aligned to offset + k*increment.
+                        // Before the offset, jump to the offset; otherwise move to the next slot
+                        // aligned to offset + k*increment.
                         next = timeFunction(baseTimeValue < offsetValue
                             ? offsetValue - baseTimeValue
-                            : incrementValue);
+                            : incrementValue > 0
+                                ? incrementValue - (baseTimeValue - offsetValue) % incrementValue
+                                : incrementValue);
                     }
                 } else if (expressionPartMatch.Groups[RangeGroup].Success) {
                     if (int.TryParse(expressionPartMatch.Groups[RangeMinGroup].Value, out var rangeStart) &&
