@@ -103,6 +103,13 @@ namespace Amazon.CloudDrive.Login
                     _loginWindowController = null;
                 });
             }
+            else
+            {
+                DispatchQueue.MainQueue.DispatchAsync(() =>
+                {
+                    _authenticated = false;
+                });
+            }
             return validAccount;
         }
     }
