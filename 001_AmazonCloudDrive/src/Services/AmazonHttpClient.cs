@@ -58,7 +58,7 @@ namespace Amazon.CloudDrive.Services
 
 				return response;
 			}
-			catch (OperationCanceledException) when (cancellationToken == CancellationToken.None)
+			catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested)
 			{
 				return new HttpResponseMessage((HttpStatusCode)708);
 			}

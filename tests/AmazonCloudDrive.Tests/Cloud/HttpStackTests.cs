@@ -50,6 +50,26 @@ namespace AmazonCloudDrive.Tests.Cloud
             Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
         }
 
+        private sealed class SilentHandler : HttpMessageHandler
+        {
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                await Task.Delay(Timeout.Infinite, cancellationToken);
+                return new HttpResponseMessage(HttpStatusCode.OK);
+            }
+        }
+
+        [Fact]
+        public async Task TimeoutUnderTheCallersOwnTokenAnswersWithTheRetriableLocalCode()
+        {
+            using var client = new AmazonHttpClient(new SilentHandler()) { Timeout = TimeSpan.FromMilliseconds(200) };
+            using var caller = new CancellationTokenSource();
+
+            using var response = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "https://drive.example/drive/v1/account/usage"), caller.Token);
+
+            Assert.Equal((HttpStatusCode)708, response.StatusCode);
+        }
+
         [Fact]
         public void LocalServerSettingRewritesOnlyAbsoluteOutsideAddresses()
         {
