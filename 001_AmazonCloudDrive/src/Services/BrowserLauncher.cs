@@ -21,10 +21,11 @@ namespace Amazon.CloudDrive.Services
 
             _logger.Debug("Launching {urlString}", urlString);
 
-            // The whole string is percent-escaped, so a URL whose characters are already escaped
-            // has its percent signs escaped again.
-            var encodedUrl = new NSString(urlString).CreateStringByAddingPercentEscapes(NSStringEncoding.UTF8);
-            NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(encodedUrl));
+            // A string that is already a valid URL is used as it is; otherwise the whole string
+            // is percent-escaped first.
+            var url = NSUrl.FromString(urlString)
+                ?? new NSUrl(new NSString(urlString).CreateStringByAddingPercentEscapes(NSStringEncoding.UTF8));
+            NSWorkspace.SharedWorkspace.OpenUrl(url);
         }
     }
 }
