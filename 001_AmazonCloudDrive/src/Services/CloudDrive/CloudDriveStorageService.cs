@@ -291,6 +291,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
                 var nodeIdResponse = await _service.GetNodeIdForLocalId((localId + md5).ToHashString()).ReturnOrThrowExceptionOnFailure().ConfigureAwait(false);
                 nodeId = nodeIdResponse?.Data?.NodeId;
+                uploadRecord.NodeId = nodeId ?? uploadRecord.NodeId;
             }
 
             // Without a node id the file is matched by name under the parent; with one, by id.
