@@ -26,7 +26,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         /// Same choice as UploadResponseNode: the single id comes first, then the first listed id,
         /// otherwise null.
         /// </summary>
-        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList.FirstOrDefault();
+        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList?.FirstOrDefault();
     }
 
     /// <summary>
