@@ -26,7 +26,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive.Model
         /// Prefers the single conflicting node id and falls back to the first id in the list. It
         /// yields null when no error details came back.
         /// </summary>
-        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList.FirstOrDefault();
+        public string ConflictNodeId => Info?.NodeId ?? Info?.NodeIdList?.FirstOrDefault();
     }
 
     /// <summary>
