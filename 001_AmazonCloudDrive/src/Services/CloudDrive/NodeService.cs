@@ -509,7 +509,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             // A node flagged by GetDirectChildCountFromNetwork (its network count differed from
             // the database count) is read from the network. This holds for every page until a page
             // arrives with no next token.
-            source = ForceLoadFromNetwork || _refreshNodeChildren.Contains(nodeId) ? NodeSource.Network : source;
+            source = ForceLoadFromNetwork || _refreshNodeChildren.Contains(nodeId) || nextToken != null ? NodeSource.Network : source;
             if (source != NodeSource.Network)
             {
                 // for future, when there will be an ensure paginated version, nextToken of returned result also needs to be stored and returned
