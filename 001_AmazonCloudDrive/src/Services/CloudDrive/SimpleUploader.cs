@@ -70,7 +70,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
                 ParentNodeId = parentNodeId,
                 Kind = "FILE",
                 NodeId = isOverwrite ? nodeId : null,
-                Suppress = suppress?.ToString().ToUpper(),
+                Suppress = suppress?.ToString().ToUpperInvariant(),
                 ConflictResolution = conflictResolution.GetServiceValue(),
                 Method = isOverwrite ? HttpMethod.Put : HttpMethod.Post
             };
