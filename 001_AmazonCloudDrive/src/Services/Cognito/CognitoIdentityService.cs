@@ -311,9 +311,9 @@ namespace Amazon.CloudDrive.Services.Cognito.Models
 
             if (!message.IsSuccessStatusCode)
             {
-                var error = JsonConvert.DeserializeObject<CognitoIdentityError>(json);
-                // If the error body is empty or the JSON literal null, error is null and this line
-                // throws.
+                var error = JsonConvert.DeserializeObject<CognitoIdentityError>(json) ?? new CognitoIdentityError();
+                // If the error body is empty or the JSON literal null, an empty error carries the
+                // status code.
                 error.StatusCode = (int)message.StatusCode;
                 return new T { Error = error };
             }
