@@ -9,10 +9,10 @@ namespace Amazon.CloudDrive.Services.Diagnostics
     public abstract class Diagnostic
     {
         /// <summary>
-        /// Counter instances are addressed by this process's id as a string, evaluated once when
+        /// Counter instances are addressed by this process's name, evaluated once when
         /// the type is first used.
         /// </summary>
-        private static readonly string _instanceName = Process.GetCurrentProcess().Id.ToString();
+        private static readonly string _instanceName = Process.GetCurrentProcess().ProcessName;
         private const string ProcessCategoryName = "Process";
 
 
