@@ -16,10 +16,10 @@ namespace Amazon.CloudDrive.Services.Diagnostics
         /// <summary>
         /// Raw byte counts; MB scaling happens in the aggregation.
         /// </summary>
-        public float? PrivateBytes => _process.PrivateMemorySize64;
+        public float? PrivateBytes { get { _process.Refresh(); return _process.PrivateMemorySize64; } }
 
-        public float? VirtualBytes => _process.VirtualMemorySize64;
+        public float? VirtualBytes { get { _process.Refresh(); return _process.VirtualMemorySize64; } }
 
-        public float? WorkingSetBytes => _process.WorkingSet64;
+        public float? WorkingSetBytes { get { _process.Refresh(); return _process.WorkingSet64; } }
     }
 }
