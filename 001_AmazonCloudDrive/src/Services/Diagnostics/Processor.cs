@@ -54,8 +54,8 @@ namespace Amazon.CloudDrive.Services.Diagnostics
             }
         }
 
-        public float? HandleCount => (float)_process.Handle;
+        public float? HandleCount { get { _process.Refresh(); return _process.HandleCount; } }
 
-        public float? ThreadCount => _process.Threads.Count;
+        public float? ThreadCount { get { _process.Refresh(); return _process.Threads.Count; } }
     }
 }
