@@ -168,7 +168,7 @@ namespace Amazon.CloudDrive.Services
                 using (var panel = d.Window)
                 {
                     // A closeable alert gets a close box. Closing it aborts the modal loop, so
-                    // RunModal returns neither button code and the task is never completed.
+                    // RunModal returns neither button code and the result is negative.
                     if (closeable)
                     {
                         panel.StyleMask |= NSWindowStyle.Closable;
@@ -191,7 +191,7 @@ namespace Amazon.CloudDrive.Services
                     d.AddButton(firstButtonTitle);
 
                     // Without the second button, AlertSecondButtonReturn cannot occur, and only
-                    // the positive result can be set.
+                    // the positive result or a close can set the result.
                     if (!onlyShowPositiveButton)
                     {
                         d.AddButton(secondButtonTitle);
@@ -202,7 +202,7 @@ namespace Amazon.CloudDrive.Services
                     {
                         tcs.SetResult(DialogResult.PositiveActionClicked);
                     }
-                    else if (response == AlertSecondButtonReturn)
+                    else
                     {
                         tcs.SetResult(DialogResult.NegativeActionClicked);
                     }
@@ -213,8 +213,8 @@ namespace Amazon.CloudDrive.Services
         }
 
         /// <summary>
-        /// Single-button prompt. If the window is closed instead of the button pressed, no result
-        /// is set and the task stays pending.
+        /// Single-button prompt. If the window is closed instead of the button pressed, the
+        /// result is negative.
         /// </summary>
         public Task<DialogResult> ShowModalPrompt(string message, string information,
             string positiveButtonTitle = null, bool closeable = false, DialogIcon icon = DialogIcon.Information)
@@ -252,6 +252,10 @@ namespace Amazon.CloudDrive.Services
                     if (response == AlertFirstButtonReturn)
                     {
                         tcs.SetResult(DialogResult.PositiveActionClicked);
+                    }
+                    else
+                    {
+                        tcs.SetResult(DialogResult.NegativeActionClicked);
                     }
                 }
             });
@@ -437,8 +441,8 @@ namespace Amazon.CloudDrive.Services
 
         public override bool ValidateUrl(NSSavePanel panel, NSUrl url, out NSError outError)
         {
-            // The parent folder itself is enabled for browsing but rejected as a final choice.
-            if (!Validate(url.Path) || PathEx.IsSamePath(url.Path, _parentPath))
+            // The parent folder and its ancestors are enabled for browsing but rejected as a final choice.
+            if (!Validate(url.Path) || PathEx.IsSamePath(url.Path, _parentPath) || !PathEx.IsPathChildOf(url.Path, _parentPath))
             {
                 outError = new NSError(new NSString(_validationMessage), 1);
                 return false;
