@@ -668,6 +668,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 			_logger.Information($"Running DeepScan on schedule: {record.LocalPath}");
 
 			App.AddHealthMetricWithPivot(HealthMetrics.Schedules.BackupDeepScanStarted, Pivots.ScanSource.Enumeration, 1);
+			var ownsEnumeration = false;
 
 			try
 			{
@@ -683,6 +684,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 					}
 
 					_enumerations.Add(record.ScheduleId);
+					ownsEnumeration = true;
 				}
 
 				await DeepScan(record, record.Token).ConfigureAwait(false);
@@ -703,7 +705,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 				App.AddHealthMetric(HealthMetrics.Schedules.DeepEnumerationTime, deepScanTime.ElapsedMilliseconds);
 				lock (_enumerationLock)
 				{
-					_enumerations.Remove(record.ScheduleId);
+					if (ownsEnumeration) { _enumerations.Remove(record.ScheduleId); }
 				}
 			}
 		}
@@ -1103,6 +1105,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 			var enumerationTime = DateTimeOffset.Now;
 			var nextUploadTime = scheduleRecord.GetNextUploadTime(enumerationTime);
 			int persistedCount = 0;
+			var ownsEnumeration = false;
 			var stopwatch = Stopwatch.StartNew();
 
 			try
@@ -1121,6 +1124,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 					}
 
 					_enumerations.Add(scheduleRecord.ScheduleId);
+					ownsEnumeration = true;
 					mutableRecord.LastEnumerationTime = enumerationTime;
 					_schedulesManager.SaveScheduleRecord(mutableRecord, ScheduleError.None);
 					_eventService.Publish(new ScheduleEnumeratingStartEvent { ScheduleId = scheduleRecord.ScheduleId });
@@ -1168,7 +1172,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 
 				lock (_enumerationLock)
 				{
-					_enumerations.Remove(scheduleRecord.ScheduleId);
+					if (ownsEnumeration) { _enumerations.Remove(scheduleRecord.ScheduleId); }
 				}
 			}
 		}
@@ -1478,7 +1482,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 			// be cancelled before moving on. An empty path list returns false.
 			foreach (var path in paths)
 			{
-				var cts = new CancellationTokenSource();
+				using var cts = new CancellationTokenSource();
 				var walkedFilesystemObjects = _fileSystemWalker.WalkAsync(path,
 					capacity: _appSettings.FileSystemDatabaseMaxInsertSize, cancellationToken: cts.Token);
 				bool hasMedia = walkedFilesystemObjects.GetConsumingEnumerable().Any(WalkedFileIsMedia);
@@ -1486,6 +1490,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 				if (hasMedia)
 				{
 					// early out if we find media, we don't care about going through the rest of the file system
+					cts.Cancel();
 					return true;
 				}
 
