@@ -12,7 +12,7 @@ namespace Amazon.CloudDrive.Services.Events.Models
         public abstract string HealthName { get; }
         public abstract Enum TryGetEnum(string str);
 
-        public Type HealthNameEnum => typeof(HealthMetrics.BackupUploads);
+        public Type HealthNameEnum => TryGetEnum(HealthName).GetType();
 
         public bool Success { get; set; }
         public long TransmittedBytes { get; set; }
