@@ -24,8 +24,8 @@ namespace Amazon.CloudDrive.Services.FileSystem
         /// </summary>
         public Task<DirStats> CalculateFolderSize([NotNull] string path, TimeSpan timeout, CancellationToken cancellationToken, [NotNull] LRUCache<string, DirStats> cache)
         {
-            var internalTokenSource = new CancellationTokenSource();
-            var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, internalTokenSource.Token);
+            using var internalTokenSource = new CancellationTokenSource();
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, internalTokenSource.Token);
             // Created disarmed; the timeout clock only starts at the first non-junk entry, so time
             // spent opening the root does not count.
             var cancelTimer = new Timer(CancelToken, internalTokenSource, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
