@@ -46,7 +46,8 @@ namespace Amazon.CloudDrive.Services.FileSystem
                         h => _eventStream.Events += h,
                         h => _eventStream.Events -= h)
                     .SelectMany(eventStreamArgs => eventStreamArgs.EventArgs.Events)
-                    .GroupBy(fsEvent => fsEvent.Path)
+                    .GroupByUntil(fsEvent => fsEvent.Path,
+                                  pathGroup => pathGroup.Throttle(_processFSEventsLatency))
                     .Select(fsEventGroup =>
                     {
                         // Counts every raw event before throttling, to compare with the count
