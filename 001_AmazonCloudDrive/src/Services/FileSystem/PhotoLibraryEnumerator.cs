@@ -80,6 +80,7 @@ namespace Amazon.CloudDrive.Services.FileSystem
                 return Task.FromResult(Enumerable.Empty<LocalFileSystemObject>());
             }
 
+            TaskCompletionSource<IEnumerable<LocalFileSystemObject>> tcs;
             lock (_libraryLock)
             {
                 // A repeated call for the same path while a load is pending shares the pending
@@ -94,14 +95,15 @@ namespace Amazon.CloudDrive.Services.FileSystem
                     throw new PhotoLibraryEnumerationInProgressException(directoryPath, _currentDirectoryPath);
                 }
 
-                _tcs = new TaskCompletionSource<IEnumerable<LocalFileSystemObject>>();
+                tcs = new TaskCompletionSource<IEnumerable<LocalFileSystemObject>>();
+                _tcs = tcs;
                 _currentDirectoryPath = directoryPath;
             }
 
             // Runs outside the lock; the media framework may finish through observer callbacks,
             // which later complete _tcs.
             LoadPhotoLibrary();
-            return _tcs.Task;
+            return tcs.Task;
         }
 
         /// <summary>
