@@ -71,6 +71,8 @@ namespace Amazon.CloudDrive.Services.IconOverlays
 
         private bool _isIconOverlaysPaused;
 
+        private readonly object _coreDataUpdateLock = new object();
+
         public IconOverlayService([NotNull] IAppSyncFolder appSyncFolder,
                                   [NotNull] IFilesSyncDatabase syncDatabase,
                                   [NotNull] IObservable<ICloudDriveEvent> events,
@@ -172,10 +174,10 @@ namespace Amazon.CloudDrive.Services.IconOverlays
                 // Per-file changes are handled on the task pool, so each fetch and save runs off
                 // the main thread.
                 _syncDatabase.StatusChanged.ObserveOn(_schedulers.TaskpoolScheduler)
-                             .Subscribe(OnSyncStatusChanged)
+                             .Subscribe(change => { lock (_coreDataUpdateLock) { OnSyncStatusChanged(change); } })
                              .WithScope(_scope);
 
-                _folderStatusBulkUpdateEvent.Subscribe(_ => OnFolderStatusBulkUpdate()).WithScope(_scope);
+                _folderStatusBulkUpdateEvent.Subscribe(_ => { lock (_coreDataUpdateLock) { OnFolderStatusBulkUpdate(); } }).WithScope(_scope);
             }));
         }
 
