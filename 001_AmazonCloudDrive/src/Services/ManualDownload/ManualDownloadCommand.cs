@@ -345,7 +345,20 @@ namespace Amazon.CloudDrive.Services.ManualDownload
                     // An empty or null result means the existing file at the destination is
                     // treated as the wanted content, so the download is dropped and the move
                     // counts as success.
-                    var newFile = _conflictResolver.ResolveConflictAtMoveTime(destinationFilePath, record.Md5, cancellationToken);
+                    var isRecordFile = string.Equals(destinationFilePath, new FileInfo(record.Path).FullName, StringComparison.Ordinal);
+                    string contentMd5;
+                    if (isRecordFile)
+                    {
+                        contentMd5 = record.Md5;
+                    }
+                    else
+                    {
+                        using (var tempStream = result.TemporaryInfo.OpenRead())
+                        {
+                            contentMd5 = tempStream.ToHashString(cancellationToken);
+                        }
+                    }
+                    var newFile = _conflictResolver.ResolveConflictAtMoveTime(destinationFilePath, contentMd5, cancellationToken);
                     if (string.IsNullOrEmpty(newFile))
                     {
                         CleanUp(result.TemporaryInfo);
@@ -355,9 +368,12 @@ namespace Amazon.CloudDrive.Services.ManualDownload
                     try
                     {
                         _fileSystem.Move(result.TemporaryInfo.FullName, newFile);
-                        // The record now points at the resolved path, so callers see where the
-                        // file actually landed.
-                        record.Path = newFile;
+                        // For the record's own file, the record now points at the resolved path,
+                        // so callers see where the file actually landed.
+                        if (isRecordFile)
+                        {
+                            record.Path = newFile;
+                        }
                         destinationFilePath = newFile;
                     }
                     catch (Exception ex2)
