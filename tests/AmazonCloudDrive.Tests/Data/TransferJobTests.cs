@@ -130,6 +130,30 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
+        public async Task ARestoredFolderHasItsNestedFilesQueuedWhenTheRestoreCallReturns()
+        {
+            // Sent from another machine, so this one reads the folder's children from the cloud.
+            string folderNodeId;
+            using (var sender = await Started(_server))
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(sender.Folder, "Nested " + Guid.NewGuid().ToString("N"))).FullName;
+                var deep = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "inner")).FullName, "deep.jpg");
+                File.WriteAllText(deep, "deep photo");
+                var uploads = sender.Resolve<IManualUploadDatabase>();
+                sender.Resolve<IEnumerationService>().EnumerateOneTimeBackupUploadPaths(new[] { folder });
+                await DataContainer.WaitUntil(() => uploads.GetAll().Any(r => r.Path == deep && r.Status == TransferStatus.Completed));
+                folderNodeId = uploads.GetAll().Single(r => r.Path == folder).NodeId;
+            }
+            using var app = await Started(_server);
+            var restoreTo = Directory.CreateDirectory(Path.Combine(app.Folder, "Restored")).FullName;
+
+            await app.Resolve<IManualDownloadService>().DownloadNodes(new[] { folderNodeId }, restoreTo);
+
+            Assert.False(app.Resolve<ManualDownloaderWorker>().IsEnumerating);
+            Assert.Contains(app.Resolve<Amazon.CloudDrive.Database.ManualDownload.IManualDownloadDatabase>().GetAll(), r => r.Path.EndsWith(Path.Combine("inner", "deep.jpg")));
+        }
+
+        [Fact]
         public async Task TheCloudsRootIsRestoredIntoTheDownloadFolderItself()
         {
             using var app = await Started(_server);

@@ -298,12 +298,12 @@ namespace Amazon.CloudDrive.Services.ManualDownload
 			// and are ignored.
 			var folderNodes = nodes.ToLookup(n => n.Kind);
 			AddFiles(folderNodes["FILE"], parentPath, nonMediaOnly, cancellationToken);
-			// The folder walks are not awaited, so AddNodes returns once this level's files are
-			// recorded. ObserveFaults keeps a failed walk from going unobserved.
-			AddFolders(folderNodes["FOLDER"], parentPath, level, nonMediaOnly, cancellationToken).ObserveFaults();
-			AddFolders(folderNodes["VISUAL_COLLECTION"], parentPath, level, nonMediaOnly, cancellationToken).ObserveFaults();
-
-			return Task.CompletedTask;
+			// The returned task completes only once both folder walks have finished, so callers
+			// awaiting AddNodes wait for every nested level to be recorded. ObserveFaults logs a
+			// failed walk, so the other walks go on.
+			return Task.WhenAll(
+				AddFolders(folderNodes["FOLDER"], parentPath, level, nonMediaOnly, cancellationToken).ObserveFaults(),
+				AddFolders(folderNodes["VISUAL_COLLECTION"], parentPath, level, nonMediaOnly, cancellationToken).ObserveFaults());
 		}
 
 		private async Task AddFolders(IEnumerable<Amazon.CloudDrive.Services.CloudDrive.Model.Node> nodes, string parentPath, int level,
