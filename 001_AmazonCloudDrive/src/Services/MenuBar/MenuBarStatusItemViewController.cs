@@ -235,8 +235,15 @@ namespace Amazon.CloudDrive.Services.MenuBar
 				// We'd rather not crash the application though if this fails. 
 				App.Logger.Error(e, "Failed to determine system theme. Falling back to dark icon. ");
 				// The fallback sets the same image again without the unread check. If GetImage
-				// itself threw, this call throws again, out of the handler.
-				_statusBarItem.Button.Image = IconMap[icon].GetImage();
+				// fails again, that error is logged and the current image is kept.
+				try
+				{
+					_statusBarItem.Button.Image = IconMap[icon].GetImage();
+				}
+				catch (Exception fallbackError)
+				{
+					App.Logger.Error(fallbackError, "Failed to set menu bar icon.");
+				}
 			}
 		}
 
