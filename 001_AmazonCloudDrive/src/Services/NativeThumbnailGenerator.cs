@@ -20,7 +20,7 @@ namespace Amazon.CloudDrive.Services
     {
         /// <summary>
         /// ImageIO bounds the longest side in pixels, so a 4000x3000 photo gives 32x24. The same
-        /// value sets the NSImage size.
+        /// value bounds video frames.
         /// </summary>
         private const int ThumbnailSize = 32;
         /// <summary>
@@ -98,7 +98,7 @@ namespace Amazon.CloudDrive.Services
                         using var thumbnailImage = imageSource.CreateThumbnail(0, options);
                         if (thumbnailImage is not null)
                         {
-                            thumbnail = new NSImage(thumbnailImage, new CGSize(ThumbnailSize, ThumbnailSize));
+                            thumbnail = new NSImage(thumbnailImage, new CGSize((int)thumbnailImage.Width, (int)thumbnailImage.Height));
                             if (thumbnail.HasContent())
                             {
                                 hasThumbnail = true;
@@ -146,7 +146,7 @@ namespace Amazon.CloudDrive.Services
                     using var cgImage = imageGenerator.CopyCGImageAtTime(time, out _, out _);
                     if (cgImage is not null)
                     {
-                        thumbnail = new NSImage(cgImage, new CGSize(ThumbnailSize, ThumbnailSize));
+                        thumbnail = new NSImage(cgImage, new CGSize((int)cgImage.Width, (int)cgImage.Height));
                         if (thumbnail.HasContent())
                         {
                             hasThumbnail = true;
