@@ -128,7 +128,7 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter
             IEnumerable<INotification> notifications = null;
             lock (_notificationLock)
             {
-                notifications = _notifications.Values.Where(n => n.Type == type);
+                notifications = _notifications.Values.Where(n => n.Type == type).ToList();
             }
 
             if (notifications.Any())
@@ -148,7 +148,7 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter
             IEnumerable<INotification> results = null;
             lock (_notificationLock)
             {
-                results = _notifications.Values.Where(predicate);
+                results = _notifications.Values.Where(predicate).ToList();
             }
 
             if (results.Any())
@@ -201,7 +201,7 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter
         {
             lock (_notificationLock)
             {
-                return _notifications.Values;
+                return _notifications.Values.ToList();
             }
         }
 
