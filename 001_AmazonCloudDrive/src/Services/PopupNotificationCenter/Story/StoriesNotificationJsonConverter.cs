@@ -35,7 +35,7 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter.Story
             if (storyInfos == null || !storyInfos.Any())
                 return null;
 
-            var expiration = obj["expiration"].ToObject<DateTimeOffset>();
+            var expiration = obj["expiration"]?.ToObject<DateTimeOffset?>();
             var id = obj["id"].ToObject<string>();
 
             return new StoriesNotification(storyInfos, expiration, id);
