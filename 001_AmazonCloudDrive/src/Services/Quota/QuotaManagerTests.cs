@@ -335,6 +335,8 @@ namespace Amazon.CloudDrive.Services.Quota
 
         private async Task StartQuotaRefreshWorker()
         {
+            var disposables = _disposables;
+
             // An immediate refresh gives _accountInfo a usage figure before the timer starts.
             await RefreshQuotaUsageAsync();
 
@@ -343,11 +345,18 @@ namespace Amazon.CloudDrive.Services.Quota
             var initialDelay = CalculateInitialDelay();
             await Task.Delay(initialDelay);
 
-            _timerSubscription = _timer.TickEvery(
+            if (disposables.IsDisposed)
+            {
+                return;
+            }
+
+            var subscription = _timer.TickEvery(
                 () => TimeSpan.FromSeconds(_appSettings.QuotaManagerRefreshIntervalInSeconds),
                 dto => { _ = RefreshQuotaUsageAsync(); },
                 null,
                 null);
+            _timerSubscription = subscription;
+            disposables.Add(subscription);
         }
 
         /// <summary>
