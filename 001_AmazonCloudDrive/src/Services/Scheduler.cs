@@ -56,15 +56,15 @@ namespace Amazon.CloudDrive.Services
 
 				var innerDisp = Disposable.Empty;
 				var isCancelled = false;
-				// The timer is scheduled on the current thread's run loop, so the action fires on
-				// that thread, not necessarily the main thread.
-				var timer = NSTimer.CreateScheduledTimer(dueTime, _ =>
+				// The timer is added to the main run loop, so the action fires on the main thread.
+				var timer = NSTimer.CreateTimer(dueTime, _ =>
 				{
 					if (!isCancelled)
 					{
 						innerDisp = action(this, state);
 					}
 				});
+				DispatchQueue.MainQueue.DispatchAsync(() => NSRunLoop.Main.AddTimer(timer, NSRunLoopMode.Default));
 
 				return Disposable.Create(() =>
 				{
