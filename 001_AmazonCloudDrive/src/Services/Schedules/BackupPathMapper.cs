@@ -90,9 +90,24 @@ namespace Amazon.CloudDrive.Services.Schedules
         [CanBeNull]
         public async Task<Node> GetOrCreateBackupDestination([NotNull] IEnumerable<string> cloudPathSegments, string fromNodeId = null, bool throwOnFailure = false)
         {
-            var node = string.IsNullOrEmpty(fromNodeId)
-                ? await _nodeService.GetRootNode().ConfigureAwait(false)
-                : await _nodeService.GetNode(fromNodeId, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
+            Node node;
+            try
+            {
+                node = string.IsNullOrEmpty(fromNodeId)
+                    ? await _nodeService.GetRootNode().ConfigureAwait(false)
+                    : await _nodeService.GetNode(fromNodeId, NodeSource.NetworkIfNotInDatabase).ConfigureAwait(false);
+            }
+            catch (AmazonHttpResponseException ex)
+            {
+                _logger.Error(ex, $"Failed to get the start node '{fromNodeId}'");
+
+                if (throwOnFailure)
+                {
+                    throw;
+                }
+
+                return null;
+            }
 
             foreach (var cloudPathSegment in cloudPathSegments)
             {
