@@ -185,8 +185,8 @@ namespace Amazon.CloudDrive.Services.Schedules {
                 // Iterates over a copy, so disposing a watcher cannot change the collection while
                 // it is being walked.
                 _subscriptionDictionary.Values.ToList().ForEach(i => {
-                    i.Item1.Dispose();
                     i.Item2.Dispose();
+                    i.Item1.Dispose();
                 });
                 _subscriptionDictionary.Clear();
             }
@@ -281,11 +281,11 @@ namespace Amazon.CloudDrive.Services.Schedules {
                     .Subscribe(
                         onNext: fileEvent => { HandleFileSystemChange(fileEvent, path); },
                         onError: e => UnhandledException?.Invoke(e),
-                        onCompleted: () => { AddFileSystemWatcherForPath(path); })
+                        onCompleted: () => { ReplaceFileSystemWatcherForPath(path, watcher); })
                     .WithScope(subscriptions);
 
                 // Subscribe to FileSystemWatcher Error
-                watcher.Errored.Subscribe(_ => { AddFileSystemWatcherForPath(path); })
+                watcher.Errored.Subscribe(_ => { ReplaceFileSystemWatcherForPath(path, watcher); })
                        .WithScope(subscriptions);
 
                 // Every watcher adds its own subscription to the shared subject, so with several
@@ -328,9 +328,18 @@ namespace Amazon.CloudDrive.Services.Schedules {
                 if (_subscriptionDictionary.ContainsKey(path)) {
                     // Disposing the watcher and its subscriptions stops the reconnect handlers and
                     // the debounce pipeline for this path.
-                    _subscriptionDictionary[path].Item1.Dispose();
                     _subscriptionDictionary[path].Item2.Dispose();
+                    _subscriptionDictionary[path].Item1.Dispose();
                     _subscriptionDictionary.Remove(path);
+                }
+            }
+        }
+
+        private void ReplaceFileSystemWatcherForPath(string path, IObservableFileSystemWatcher watcher) {
+            lock (_subscriptionDictionary) {
+                if (_subscriptionDictionary.TryGetValue(path, out var entry) && entry.Item1 == watcher) {
+                    RemoveFileSystemWatcherForPath(path);
+                    AddFileSystemWatcherForPath(path);
                 }
             }
         }
