@@ -94,7 +94,7 @@ namespace Amazon.CloudDrive.Services.Weblab
                 _healthMetricService.AddHealthMetricWithPivot(HealthMetrics.Weblab.CacheWorkerRefresh, Pivots.Attempt.Failed, level: LogEventLevel.Information);
                 // Returning true marks each inner exception handled, so Handle never rethrows
                 // here.
-                aggregateTask.Exception.Handle(ex =>
+                aggregateTask.Exception?.Handle(ex =>
                 {
                     _logger.Error(ex, "Failed to get assignment.");
                     return true;
