@@ -48,9 +48,9 @@ namespace Amazon.CloudDrive.StartupTasks
             if (string.IsNullOrEmpty(args.FolderToBackup))
             {
                 var appPath = System.Environment.ProcessPath;                
-                // The executable path is not quoted, so the command string relies on the shell
-                // resolving it as given.
-                var backupArgs = $"{appPath} {AddBackupArgs}";
+                // The executable path is quoted, so the shell reads a path containing spaces
+                // as a single token.
+                var backupArgs = $"\"{appPath}\" {AddBackupArgs}";
                 var displayName = Strings.clouddrive_desktop_context_menu_upload;
             
                 _appWindowsContext.CreateRegistryKeys(AddBackupFolderKey, displayName, backupArgs, appPath, false, "Single");
