@@ -48,7 +48,7 @@ namespace Amazon.CloudDrive.StartupTasks
                 return;
             }
 
-            // The continuation runs only on fault and logs it, which observes the exception so one
+            // The continuation logs any fault, which observes the exception so one
             // failing node does not fail the whole task.
             await Task.WhenAll(nodeIds.Select(nodeId => _nodeService.GetNode(nodeId, NodeSource.Network)
                                                                     .ContinueWith(t =>
@@ -60,7 +60,7 @@ namespace Amazon.CloudDrive.StartupTasks
                                                                                 $"Failed to query node '{nodeId}' during {nameof(BackfillNodeCoversTask)} startup task.");
                                                                         }
                                                                     },
-                                                                    TaskContinuationOptions.OnlyOnFaulted)))
+                                                                    TaskContinuationOptions.None)))
                       .ConfigureAwait(false);
         }
     }
