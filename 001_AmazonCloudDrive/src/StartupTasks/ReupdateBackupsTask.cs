@@ -98,10 +98,10 @@ namespace Amazon.CloudDrive.StartupTasks
                 }
                 catch (Exception ex)
                 {
-                    // After a crash log, the same token is retried; a steady failure keeps
-                    // retrying without limit.
+                    // After a crash log, the batch is dropped and the next tick starts over.
                     App.WriteCrashLog(HealthMetrics.Crash.Background, ex);
-                    continue;
+                    App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.RetrievalFailure, reupdateNodeList.Count);
+                    return;
                 }
             } while (nextToken != null);
 
@@ -112,36 +112,43 @@ namespace Amazon.CloudDrive.StartupTasks
 
             if (reupdateNodeList.Count == 0) return;
 
-            var nodeIdList = new List<string>(reupdateNodeList.Count);
-            var trashedAndPurgedNodes = 0;
-            foreach (var nodeId in reupdateNodeList.Select(reupdateNode => reupdateNode.NodeId))
+            try
             {
-                var isDeletedNode = await _nodeService.IsNodeDeleted(nodeId, NodeSource.NetworkIfNotInDatabase)
-                    .ConfigureAwait(false);
-
-                if (!isDeletedNode)
+                var nodeIdList = new List<string>(reupdateNodeList.Count);
+                var trashedAndPurgedNodes = 0;
+                foreach (var nodeId in reupdateNodeList.Select(reupdateNode => reupdateNode.NodeId))
                 {
-                    nodeIdList.Add(nodeId);
-                    continue;
+                    var isDeletedNode = await _nodeService.IsNodeDeleted(nodeId, NodeSource.NetworkIfNotInDatabase)
+                        .ConfigureAwait(false);
+
+                    if (!isDeletedNode)
+                    {
+                        nodeIdList.Add(nodeId);
+                        continue;
+                    }
+                    
+                    trashedAndPurgedNodes += 1;
                 }
+
+                var nodesFoundInManualUploadDatabase = _manualUploadDb.SetReupdateNodesToWaiting(nodeIdList);
+                var nodesFoundInSyncDatabase = _syncDb.SetReupdateNodesToWaiting(nodeIdList);
+
+                // Whatever neither database claimed and was not deleted; for example 10 listed, 4 and
+                // 3 found, 2 deleted leaves 1.
+                var nodesNotPresent = reupdateNodeList.Count -
+                                      nodesFoundInManualUploadDatabase -
+                                      nodesFoundInSyncDatabase - 
+                                      trashedAndPurgedNodes;
                 
-                trashedAndPurgedNodes += 1;
+                // Clamped because a node found in both databases is counted twice and can push this
+                // below zero.
+                App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.NodeIdNotPresent, Math.Max(0, nodesNotPresent));
+                App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.NodeTrashedOrPurged, trashedAndPurgedNodes);
             }
-
-            var nodesFoundInManualUploadDatabase = _manualUploadDb.SetReupdateNodesToWaiting(nodeIdList);
-            var nodesFoundInSyncDatabase = _syncDb.SetReupdateNodesToWaiting(nodeIdList);
-
-            // Whatever neither database claimed and was not deleted; for example 10 listed, 4 and
-            // 3 found, 2 deleted leaves 1.
-            var nodesNotPresent = reupdateNodeList.Count -
-                                  nodesFoundInManualUploadDatabase -
-                                  nodesFoundInSyncDatabase - 
-                                  trashedAndPurgedNodes;
-            
-            // Clamped because a node found in both databases is counted twice and can push this
-            // below zero.
-            App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.NodeIdNotPresent, Math.Max(0, nodesNotPresent));
-            App.AddHealthMetric(HealthMetrics.CloudNodeUpdaterRetrieval.NodeTrashedOrPurged, trashedAndPurgedNodes);
+            catch (Exception ex)
+            {
+                App.WriteCrashLog(HealthMetrics.Crash.Background, ex);
+            }
         }
     }
 }
