@@ -34,6 +34,9 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
         /// <summary> Represents the schedulers used to configure UI/Background threads when processing events. </summary>
         private readonly ISchedulers _schedulers;
 
+        /// <summary> Represents the token of the observer for when the activity window closes. </summary>
+        private NSObject _windowCloseObserver;
+
         /// <summary> Creates a new instance of the <see cref="ActivityWindowService"/> class. </summary>
         /// <param name="dialogService"> The required dialog service. </param>
         /// <param name="eventService"> The required event service. </param>
@@ -100,7 +103,11 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
             App.AddHealthMetric(HealthMetrics.WindowOpened.Activity, 1L, null, LogEventLevel.Information);
 
             // Add observer for when the activity window closes
-            NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification,
+            if (_windowCloseObserver != null)
+            {
+                NSNotificationCenter.DefaultCenter.RemoveObserver(_windowCloseObserver);
+            }
+            _windowCloseObserver = NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification,
                                                            OnWindowCloseHandler, WindowController.Window);
 
             // Center the window and bring it to the front.
@@ -123,10 +130,14 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
             // If we don't actually have a window at the point of closing then something went really wrong here
             if (WindowController?.Window is { })
             {
-                // Observers are removed by window, matching the window passed as the sender filter
-                // when the observer was added in InternalShow; without this, a reopened window
-                // would add a second observer and the close handler would run twice.
-                NSNotificationCenter.DefaultCenter.RemoveObserver(WindowController.Window);
+                // The observer is removed by the token returned when it was added in InternalShow;
+                // without this, a reopened window would add a second observer and the close
+                // handler would run twice.
+                if (_windowCloseObserver != null)
+                {
+                    NSNotificationCenter.DefaultCenter.RemoveObserver(_windowCloseObserver);
+                    _windowCloseObserver = null;
+                }
             }
 
             // The base handler runs after the observer is removed, so its teardown happens with no
