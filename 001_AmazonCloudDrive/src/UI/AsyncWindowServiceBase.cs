@@ -80,15 +80,15 @@ namespace Amazon.CloudDrive.UI
                 // second dialog; param is ignored in that case.
                 if (WindowController != null && ViewController != null)
                 {
-                    // Can return null when the window was opened through Show rather than
-                    // ShowDialog, because _tcs is then never set.
-                    return _tcs.Task;
+                    // When the window was opened through Show rather than ShowDialog, a task
+                    // source is created here so the close handler completes it.
+                    return (_tcs ?? (_tcs = new TaskCompletionSource<bool>())).Task;
                 }
 
-                _tcs = new TaskCompletionSource<bool>();
+                _tcs = _tcs ?? new TaskCompletionSource<bool>();
 
                 // Show only queues the work, so both controllers are still null on return; a
-                // second call before the main thread runs starts a new task and orphans the first.
+                // second call before the main thread runs shares the pending task.
                 Show(param);
 
                 return _tcs.Task;

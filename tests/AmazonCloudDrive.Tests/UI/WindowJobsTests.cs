@@ -429,6 +429,21 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         [Fact]
+        public async Task GetStartedWhileTheFirstRunWindowIsOpenWaitsForItToClose()
+        {
+            await StartAsync(_server);
+            var service = Resolve<IFtueWindowService>();
+            OnMain(() => service.Show(FtueWindowSource.FirstTimeOpened));
+            Opened<FtueView>();
+
+            var closed = OnMain(() => service.ShowDialog(FtueWindowSource.GetStarted));
+            Assert.False(closed.IsCompleted);
+            service.Close();
+
+            WaitUntil(() => closed.IsCompleted && !service.IsOpen);
+        }
+
+        [Fact]
         public async Task UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
         {
             await StartAsync(_server);
