@@ -94,7 +94,7 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
                     ViewModel = _campaignViewModel();
 
                     // Throws UriFormatException for a malformed url, which the catch blocks below
-                    // do not handle.
+                    // handle.
                     ViewModel.CampaignUri = new Uri(url);
                     ViewModel.State = CampaignState.None;
 
@@ -132,6 +132,12 @@ namespace Amazon.CloudDrive.UI.CampaignWindow
                 WindowController.Window.MakeKeyAndOrderFront(null);
                 WindowController.Window.OrderFrontRegardless();
                 WindowController.Window.MakeKeyWindow();
+            }
+            catch (UriFormatException uriException)
+            {
+                App.Logger.Error(uriException, "Error occured while trying to load campaign.");
+                ViewModel = null;
+                _campaignCompletion.SetResult(true);
             }
 #region File not exist exception handling
             catch (System.IO.FileNotFoundException noCampaignFileException)
