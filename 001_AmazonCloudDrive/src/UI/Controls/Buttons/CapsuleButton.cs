@@ -25,6 +25,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
         private NFloat _titleHeight = NFloat.MinValue;
         private NSColor _currentBackgroundColor = NSColor.Clear;
         private NSColor _currentTextColor = UIExtensions.ButtonTextColor;
+        private bool _showingMouseColors = false;
 
         protected bool _withBorder;
 
@@ -176,14 +177,15 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
             Layer.CornerRadius = Bounds.Height / 2;
             Layer.MasksToBounds = true;
             // Disabled state takes priority over selection. An unselected, enabled button falls
-            // back to its resting colours here, which resets any hover colour set before this
-            // redraw.
+            // back to its resting colours here unless hover or press colours set before this
+            // redraw are showing.
             if (!Enabled)
             {
                 _currentBackgroundColor = DisabledBackgroundColor;
                 _currentTextColor = DisabledTextColor;
+                _showingMouseColors = false;
             }
-            else if (!Selected)
+            else if (!Selected && !_showingMouseColors)
             {
                 _currentBackgroundColor = BackgroundColor;
                 _currentTextColor = TextColor;
@@ -367,14 +369,17 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
                 case NSEventType.MouseEntered:
                     _currentBackgroundColor = HoverBackgroundColor;
                     _currentTextColor = TextColor;
+                    _showingMouseColors = true;
                     break;
                 case NSEventType.MouseExited:
                     _currentBackgroundColor = BackgroundColor;
                     _currentTextColor = TextColor;
+                    _showingMouseColors = false;
                     break;
                 case NSEventType.LeftMouseDown:
                     _currentBackgroundColor = BackgroundColorPressed;
                     _currentTextColor = TextPressedColor;
+                    _showingMouseColors = true;
                     break;
             }
 
