@@ -50,7 +50,11 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
             _checkmarkColor = Theme.Colors.Background.GetNSColor();
             _borderWidth = 1;
 
+            var title = Title;
+            var state = State;
             Initialize();
+            Title = title;
+            State = state;
         }
 
         public CustomCheckbox(CGRect frame) : base(frame) => Initialize();
