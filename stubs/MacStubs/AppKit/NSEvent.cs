@@ -21,5 +21,6 @@ namespace AppKit
         static readonly List<NSObject> Monitors = new List<NSObject>();
         public static NSObject AddLocalMonitorForEventsMatchingMask(NSEventMask mask, LocalEventHandler handler) { var m = new NSObject(); lock (Monitors) Monitors.Add(m); return m; }
         public static NSObject AddGlobalMonitorForEventsMatchingMask(NSEventMask mask, GlobalEventHandler handler) { var m = new NSObject(); lock (Monitors) Monitors.Add(m); return m; }
+        public static void RemoveMonitor(NSObject eventMonitor) { lock (Monitors) Monitors.Remove(eventMonitor); }
     }
 }

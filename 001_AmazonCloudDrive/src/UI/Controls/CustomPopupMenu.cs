@@ -316,23 +316,32 @@ namespace Amazon.CloudDrive.UI.Controls
         }
 
         /// <summary>
-        /// The views are removed but _items keeps its entries, so Count and GetFittingSize still
+        /// The views are removed and _items is emptied, so Count and GetFittingSize no longer
         /// see them.
         /// </summary>
         public void RemoveAllItems()
         {
             _container?.RemoveAllSubviews();
             _container?.RemoveConstraints(_container.Constraints);
+            _items.Clear();
+            _selectedItem = null;
         }
 
         public void Dispose()
         {
+            var items = _items.ToList();
             RemoveAllItems();
-            foreach (var item in _items)
+            foreach (var item in items)
             {
                 item?.Dispose();
             }
             _items.Clear();
+            if (_monitorClickOutside != null) NSEvent.RemoveMonitor(_monitorClickOutside);
+            if (_monitorClickOutsideWindow != null) NSEvent.RemoveMonitor(_monitorClickOutsideWindow);
+            if (_monitorKeyboard != null) NSEvent.RemoveMonitor(_monitorKeyboard);
+            _monitorClickOutside = null;
+            _monitorClickOutsideWindow = null;
+            _monitorKeyboard = null;
         }
     }
 }
