@@ -341,6 +341,7 @@ namespace Amazon.CloudDrive.UI.Controls
             _tooltipView = null;
             _tooltipBox = null;
             _container = null;
+            base.Dispose(disposing);
         }
     }
 }
