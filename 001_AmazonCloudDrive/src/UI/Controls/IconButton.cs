@@ -160,15 +160,15 @@ namespace Amazon.CloudDrive.UI.Controls
                 var titleX = x;
                 var titleY = y;
 
-                switch (ImagePosition)
+                switch (Image is { } ? ImagePosition : NSCellImagePosition.NoImage)
                 {
                     case NSCellImagePosition.NoImage:
                         titleX = dirtyRect.X + NMath.Ceiling((dirtyRect.Width - titleStringSize.Width) / 2);
                         titleY = dirtyRect.Y + NMath.Ceiling((dirtyRect.Height - titleStringSize.Height) / 2);
                         break;
                     case NSCellImagePosition.ImageLeft:
-                        // Image positions below also read Image.Size, so a title with an image
-                        // position but no Image would throw here.
+                        // Image positions below also read Image.Size; without an Image the title
+                        // is centred as for NoImage.
                         titleX = titleX + Image.Size.Width + ContentPadding;
                         titleY = dirtyRect.Y + (NMath.Ceiling((dirtyRect.Height - titleStringSize.Height) / 2));
                         break;
@@ -178,13 +178,13 @@ namespace Amazon.CloudDrive.UI.Controls
                         break;
                     case NSCellImagePosition.ImageBelow:
                         titleX = titleX - NMath.Ceiling((titleStringSize.Width - Image.Size.Width) / 2);
-                        titleY = titleY - Image.Size.Height - ContentPadding;
+                        titleY = titleY - titleStringSize.Height - ContentPadding;
                         break;
                     case NSCellImagePosition.ImageAbove:
                         // Centres the title under the image: with an image 16 wide and a title 40
                         // wide, titleX = x - 20 + 8 = x - 12.
                         titleX = titleX - NMath.Ceiling(titleStringSize.Width / 2) + NMath.Ceiling(Image.Size.Width / 2);
-                        titleY = titleY + titleStringSize.Height + ContentPadding;
+                        titleY = titleY + Image.Size.Height + ContentPadding;
                         break;
                 }
 
@@ -307,6 +307,7 @@ namespace Amazon.CloudDrive.UI.Controls
                         case NSCellImagePosition.ImageLeft:
                         case NSCellImagePosition.ImageRight:
                             contentSize = contentSize + Image.Size.Width + ContentPadding;
+                            contentHeight = NMath.Max(contentHeight, Image.Size.Height);
                             break;                        
                         case NSCellImagePosition.ImageAbove:
                         case NSCellImagePosition.ImageBelow:
