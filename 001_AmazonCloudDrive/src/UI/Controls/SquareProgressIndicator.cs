@@ -58,17 +58,17 @@ namespace Amazon.CloudDrive.UI.Controls
         {
             // Centers the bar vertically in the rect. For example, a height of 20 and a BarHeight
             // of 8 give a top of 6.
-            double barTopY = ((double)dirtyRect.Height - BarHeight) / 2;
+            double barTopY = ((double)Bounds.Height - BarHeight) / 2;
 
             BackgroundColor.Set();
-            NSBezierPath.FromRoundedRect(new CGRect((double)dirtyRect.Left, barTopY, (double)dirtyRect.Width, BarHeight), 4, 4).Fill();
+            NSBezierPath.FromRoundedRect(new CGRect((double)Bounds.Left, barTopY, (double)Bounds.Width, BarHeight), 4, 4).Fill();
 
             // The filled width is the fraction DoubleValue/MaxValue of the track. For example, 25
             // of 100 on a 200-wide track fills 50.
-            double barWidth = (double)dirtyRect.Width * (DoubleValue / MaxValue);
+            double barWidth = (double)Bounds.Width * (DoubleValue / MaxValue);
             ProgressColor.Set();
             // Drawn after the track with the same radius, so the progress sits on top of it.
-            NSBezierPath.FromRoundedRect(new CGRect((double)dirtyRect.Left, barTopY, barWidth, BarHeight), 4, 4).Fill();
+            NSBezierPath.FromRoundedRect(new CGRect((double)Bounds.Left, barTopY, barWidth, BarHeight), 4, 4).Fill();
         }
     }
 }
