@@ -323,7 +323,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
 
             // A new tracking area sends no MouseEntered if the pointer is already inside it. So
             // button visibility is set here from the live pointer position after every rebuild.
-            _buttonsContainer.Hidden = !IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), Bounds);
+            _buttonsContainer.Hidden = Window == null || !IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), Bounds);
         }
 
         protected override void Dispose(bool disposing)
