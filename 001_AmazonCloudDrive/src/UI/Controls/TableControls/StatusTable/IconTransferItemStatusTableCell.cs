@@ -152,17 +152,19 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
 
         private void OnTransferItemUpdated(IDisplayItem item)
         {
-            // The old subscription is dropped only when the item changes. For the same item,
-            // SubscribeForProgress may replace _progressSubscription without disposing it.
+            // The old subscription is dropped and the stored progress cleared when the item
+            // changes. For the same item, SubscribeForProgress disposes _progressSubscription
+            // before replacing it.
             if (_item != item)
             {
                 _progressSubscription?.Dispose();
+                Interlocked.Exchange(ref _progress, 0);
             }
 
             _item = item;
 
-            // Progress is a 0 to 1 fraction rounded up, so 0.421 becomes 43. Because the stored
-            // value never falls, a reused cell keeps the previous item's higher percentage.
+            // Progress is a 0 to 1 fraction rounded up, so 0.421 becomes 43. The stored value
+            // never falls while the cell shows the same item.
             TryUpdateCurrentProgress((int)Math.Ceiling(_item.Progress * 100));
 
             UpdateView();
@@ -237,6 +239,8 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
                 _progressSubscription?.Dispose();
                 return;
             }
+
+            _progressSubscription?.Dispose();
 
             if (_item.TargetType == TargetType.Folder)
             {
