@@ -82,10 +82,12 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
         {
             base.CreateConstraints();
 
-            // Only vertical centring is added here; horizontal placement is left to the
-            // constraints the base class creates.
+            // The label is vertically centred and spans the container's width; the container's own
+            // placement is left to the constraints the base class creates.
             AddConstraints(new NSLayoutConstraint[]
                 {
+                    NSLayoutConstraint.Create(_labelView, NSLayoutAttribute.Leading,  NSLayoutRelation.Equal, _labelContainer, NSLayoutAttribute.Leading, 1f, 0f),
+                    NSLayoutConstraint.Create(_labelView, NSLayoutAttribute.Trailing,  NSLayoutRelation.Equal, _labelContainer, NSLayoutAttribute.Trailing, 1f, 0f),
                     NSLayoutConstraint.Create(_labelView, NSLayoutAttribute.CenterY,  NSLayoutRelation.Equal, _labelContainer, NSLayoutAttribute.CenterY, 1f, 0f)
                 });
         }
