@@ -155,6 +155,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
             if (_item != item)
             {
                 _progressSubscription?.Dispose();
+                Interlocked.Exchange(ref _progress, 0);
             }
 
             _item = item;
@@ -186,11 +187,9 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
 
             if (_item.CanViewItem)
             {
-                // This case creates a fresh button titled with the error's short text, which is
-                // not subscribed by WireEvents and is not otherwise set up like the original.
+                // This case titles the existing link button with the error's short text.
                 if (_item.Status == CloudDrive.Database.TransferStatus.Errored && _item.ErrorCode == TransferError.NeedsPhotoLibraryPermissions)
                 {
-                    _hyperlinkButton = new SimpleButton();
                     _hyperlinkButton.Title = _item.ErrorCode.GetShortString();
                 }
                 _hyperlinkButton.NeedsDisplay = true;
@@ -226,6 +225,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
 
             // Every property change on the item is routed to UpdateProgress, not only changes to
             // progress.
+            _progressSubscription?.Dispose();
             _progressSubscription = Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
                                                                                                                         h => _item.PropertyChanged += h,
                                                                                                                         h => _item.PropertyChanged -= h)
