@@ -85,11 +85,11 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls
             if (Icon != null)
             {
                 // Left mode measures the title with the same attributes, so the icon sits
-                // IconMargin after the text. Right mode uses Width without cellFrame.X, so it is
-                // relative to the cell's own origin.
+                // IconMargin after the text. Right mode adds cellFrame.X to Width, so it is
+                // relative to the view's origin.
                 var xCoordinate = AdjustIconLeft 
                                       ? cellFrame.X + TextMargin + (nfloat)titleStringSize.Width + IconMargin
-                                      : cellFrame.Width - IconSize - IconMargin;
+                                      : cellFrame.X + cellFrame.Width - IconSize - IconMargin;
                 // Vertically centres an IconSize square in the cell; for example height 24 and
                 // size 16 gives Y + 4.
                 var yCoordinate = cellFrame.Y + (cellFrame.Height - IconSize) / 2f;
