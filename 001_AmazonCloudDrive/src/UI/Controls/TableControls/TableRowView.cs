@@ -116,7 +116,8 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls
             AddTrackingArea(_trackingArea);
             // Rechecks the pointer after bounds change, since no entered or exited event fires
             // when the row moves under a still mouse.
-            IsMouseInside = IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), 
+            IsMouseInside = Window != null
+                            && IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), 
                                           Bounds);
         }
 
