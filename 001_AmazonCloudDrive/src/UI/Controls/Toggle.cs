@@ -99,7 +99,7 @@ namespace Amazon.CloudDrive.UI.Controls
             (_isOn ? OuterColorOn : OuterColorOff).SetFill();
             // Centers a track of Size in the rect. For example, a 60x30 rect with a 40x24 track
             // puts the track at x+10, y+3.
-            var circle = new CGRect(dirtyRect.X + 0.5f * (dirtyRect.Width - Size.Width), dirtyRect.Y + 0.5f * (dirtyRect.Height - Size.Height), Size.Width, Size.Height);
+            var circle = new CGRect(Bounds.X + 0.5f * (Bounds.Width - Size.Width), Bounds.Y + 0.5f * (Bounds.Height - Size.Height), Size.Width, Size.Height);
             // A corner radius of half the height turns the ends into full semicircles.
             var outerPath = NSBezierPath.FromRoundedRect(circle, 0.5f * Size.Height, 0.5f * Size.Height);
             outerPath.Fill();
