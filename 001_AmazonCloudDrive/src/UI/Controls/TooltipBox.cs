@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.UI.Controls
         {
             // Insets by the border width so the stroke, which straddles the path, stays inside the
             // view.
-            CGRect drawingRect = CGRect.Inflate(dirtyRect, -BorderWidth, -BorderWidth);
+            CGRect drawingRect = CGRect.Inflate(Bounds, -BorderWidth, -BorderWidth);
 
             // The body starts PointerHeight to the right of the left edge, leaving that strip for
             // the pointer.
@@ -49,7 +49,7 @@ namespace Amazon.CloudDrive.UI.Controls
             {
                 nfloat startingLeftPoint = drawingRect.X;
                 // With no explicit position, the pointer is centered on the rect's height.
-                nfloat startingVerticalPosition = PointerVerticalPosition > 0 ? PointerVerticalPosition : dirtyRect.Height / 2;
+                nfloat startingVerticalPosition = PointerVerticalPosition > 0 ? PointerVerticalPosition : Bounds.Height / 2;
 
                 // Clamps the pointer so it never cuts into the rounded corners. With a radius of
                 // 10 and a height of 8, the position stays within [18, height - 18].
