@@ -232,7 +232,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DesktopBackup
                     if (change.ScheduleId == "ManualUpload") {
                         // The selection is cleared before the item is disposed so SelectedItem
                         // never points at a disposed item.
-                        UnselectBackupItem(OneTimeBackupItem);
+                        if (OneTimeBackupItem != null)
+                            UnselectBackupItem(OneTimeBackupItem);
                         OneTimeBackupItem?.Dispose();
                         OneTimeBackupItem = null;
                     } else {
