@@ -81,6 +81,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DragDrop
             // The 8-point border stays clear until the tile becomes active, so the highlight never
             // shifts the layout.
             Layer.BorderWidth = 8;
+            Layer.BorderColor = NSColor.Clear.CGColor;
 
             CreateViews();
             WireEvents();
