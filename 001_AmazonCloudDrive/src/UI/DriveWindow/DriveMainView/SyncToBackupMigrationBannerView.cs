@@ -164,14 +164,15 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 
             this.AddSubview(this._bannerContainer);
 
-            // Only the leading edge is pinned. No trailing constraint exists, so the width of the
-            // content comes from the text and the superview, not from this view.
+            // The leading edge is pinned and the trailing edge is bounded, so the text wraps
+            // within the width of this view.
             this.AddConstraints(new[]
             {
                 this._bannerContainer.SameLeadingAs(this).Plus(20),
                 this._bannerContainer.SameTopAs(this).Plus(4).OrGreaterThan(),
                 this._bannerContainer.CenteredVertically(this),
                 this._bannerContainer.SameBottomAs(this).Plus(-4).OrLessThan(),
+                this._bannerContainer.SameTrailingAs(this).Plus(-20).OrLessThan(),
             });
         }
 
