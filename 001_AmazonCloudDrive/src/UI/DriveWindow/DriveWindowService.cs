@@ -503,15 +503,20 @@ namespace Amazon.CloudDrive.UI.DriveWindow
                 throw new ArgumentNullException(nameof(window));
             }
             // Opens the window first when closed, so the sheet has a parent. InternalShow is
-            // queued on the main thread, so it may not have run yet when the sheet is begun.
+            // queued on the main thread, so the sheet is begun there after it; while signed out
+            // no window exists and no sheet is begun.
             if (!IsOpen)
             {
                 InvokeOnMainThread (() =>
+                {
                     InternalShow (new DriveWindowParams() {
                         InitialScreen = Screen.Backup,
                         LaunchSource = launchSource,
                         TransferItemFilter = TransferItemFilter.All
-                    }));
+                    });
+                    WindowController?.Window.BeginSheet(window, (e) => { });
+                });
+                return;
             }
 
             // The completion handler ignores the sheet's result.
