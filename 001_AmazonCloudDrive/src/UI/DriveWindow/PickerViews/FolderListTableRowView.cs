@@ -102,7 +102,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
 
             // No enter/exit event arrives when a row moves under a still pointer, e.g. while
             // scrolling, so hover is re-checked against the current mouse position.
-            SetMouseInside(IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), Bounds));
+            if (Window != null)
+            {
+                SetMouseInside(IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), Bounds));
+            }
         }
 
         private void SetMouseInside(bool isInside)
