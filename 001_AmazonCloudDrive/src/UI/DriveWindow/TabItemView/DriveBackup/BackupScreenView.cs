@@ -175,11 +175,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup
             this._blankView?.Dispose();
             this._blankView = null;
 
-            // With no selection or a one-time backup, the method returns after clearing, so a
-            // previous details controller stays visible.
+            // With no selection or a one-time backup, the second pane is replaced by a blank view
+            // and the method returns.
             if (backupItemsViewModel.SelectedItem == null || !backupItemsViewModel.SelectedItem.IsScheduledBackup)
             {
                 //SimpleScan: show no details in details section
+                ShowBlankView();
                 return;
             }
 
