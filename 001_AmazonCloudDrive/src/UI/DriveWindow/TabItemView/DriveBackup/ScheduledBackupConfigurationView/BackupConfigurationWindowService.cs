@@ -65,8 +65,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                 _allowedFolderStrategy,
                 EventService);
 
-            // The window is built only once; later shows keep the first window and its content
-            // view, while a new view controller is still created each time.
+            // The window is built only once; later shows keep the first window and place the view
+            // of the new view controller, which is created each time, in it.
             if (WindowController == null)
             {
                 WindowController = new NSWindowController
@@ -78,6 +78,10 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.ScheduledBack
                         PreventsApplicationTerminationWhenModal = false
                     }
                 };
+            }
+            else
+            {
+                WindowController.Window.ContentView = ViewController.View;
             }
 
             App.AddHealthMetric(HealthMetrics.WindowOpened.BackupConfig);
