@@ -300,10 +300,10 @@ public class BackupsPanelView : NSView
     {
         const float sizeMinWidth = 200f;
         const float sizeMinHeight = 250f;
-        // The check reads the current Frame, not newSize, so the table constraints are added only
-        // once a previous size already exceeded 200 by 250; the first call at a smaller or zero
+        // The check reads newSize, so the table constraints are added as soon as the requested
+        // size exceeds 200 by 250; a call at a smaller or zero
         // size leaves the table unpinned.
-        if (this.Frame.Width > sizeMinWidth && this.Frame.Height > sizeMinHeight)
+        if (newSize.Width > sizeMinWidth && newSize.Height > sizeMinHeight)
         {
             // Guarded so the four table constraints are created and added only once; later resizes
             // rely on the same constraints instead of stacking duplicates.
@@ -364,5 +364,7 @@ public class BackupsPanelView : NSView
         _scheduledBackupItemsTableView = null;
         _scheduledBackupTableScrollView = null;
         _tableScrollViewConstraints = null;
+
+        base.Dispose(disposing);
     }
 }
