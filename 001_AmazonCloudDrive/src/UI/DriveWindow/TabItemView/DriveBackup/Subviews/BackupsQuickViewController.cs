@@ -315,6 +315,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews
                 {
                     View.RemoveConstraints(_oneTimeBackupItemViewConstraints);
                 }
+                _oneTimeBackupItemView = null;
+                _oneTimeBackupItemViewConstraints = null;
             }
             else
             {
@@ -323,6 +325,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews
                     // The simplified panel has no slot for this row, so nothing is added.
                     return;
                 }
+                if (_oneTimeBackupItemViewConstraints != null)
+                {
+                    View.RemoveConstraints(_oneTimeBackupItemViewConstraints);
+                }
+                _oneTimeBackupItemView?.RemoveFromSuperview();
+                _oneTimeBackupItemView?.Dispose();
                 _oneTimeBackupItemView = new OneTimeBackupItemView();
                 _oneTimeBackupItemView.SetContext(oneTimeBackupItem, () =>
                 {
