@@ -415,6 +415,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Deta
             _stackViews = null;
             _folderImages = null;
             _caretViews = null;
+
+            base.Dispose(disposing);
         }
     }
 }
