@@ -42,14 +42,13 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
                 .Subscribe(failedCount => _retryFailedMenuItem.Enabled = failedCount > 0)
                 .WithScope(Scope);
 
-            // Merges two separate counts and tests only the latest value, which could come from
-            // either one. For example, queued changing to 0 disables Cancel even while
-            // InProgressCount is 3, until in-progress next changes.
+            // Merges two separate counts and re-reads both on any change, so the enabled state
+            // reflects the current queued and in-progress totals.
             backupItem.State.Stats
                 .ObservableForPropertyValue(x => x.QueuedCount)
                 .Merge(backupItem.State.Stats.ObservableForPropertyValue(x => x.InProgressCount))
                 .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(queuedOrInProgressItems => _cancelUploadsMenuItem.Enabled = queuedOrInProgressItems > 0)
+                .Subscribe(_ => _cancelUploadsMenuItem.Enabled = backupItem.State.Stats.QueuedCount > 0 || backupItem.State.Stats.InProgressCount > 0)
                 .WithScope(Scope);
 
             // This one re-reads all three counts on any change, so the enabled state reflects the
