@@ -355,6 +355,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews.Item
             _autoUploadView = null;
             _autoUploadIsOnOffTextField = null;
             _contentConstraints = null;
+            base.Dispose(disposing);
         }
     }
 }
