@@ -244,11 +244,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Restore
                 if (_dataSource.Data.Count == 0)
                 {
                     var textRowView = (TextLabelRowView)rowView;
-                    // The result is not checked, so the view model must still be alive when the
-                    // list is empty.
-                    _weakViewModel.TryGetTarget(out var viewModel);
-                    var filter = viewModel.SelectedFilter;
-                    textRowView.StringValue = filter.EnumToLocalizeEmptyDisplayItemName(ViewModelAssociatedWith.Downloader);
+                    // Without the view model, the row keeps the text it already had.
+                    if (_weakViewModel.TryGetTarget(out var viewModel))
+                    {
+                        var filter = viewModel.SelectedFilter;
+                        textRowView.StringValue = filter.EnumToLocalizeEmptyDisplayItemName(ViewModelAssociatedWith.Downloader);
+                    }
                 }
 
                 return rowView;
