@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using AppKit;
 using Amazon.CloudDrive.Database;
@@ -104,6 +105,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
             /// </summary>
             private WeakReference<SyncItemsViewModel> _weakViewModel;
 
+            /// <summary>
+            /// The item each time cell is currently following, so a redraw or reuse can stop it.
+            /// </summary>
+            private readonly ConditionalWeakTable<TransferItemTimeCell, TransferItem> _timeCellItems =
+                new ConditionalWeakTable<TransferItemTimeCell, TransferItem>();
+
             public SyncTransferItemsTableViewDelegate(
                 DisplayItemsTableViewDataSource<TransferItem> dataSource,
                 SyncItemsViewModel vm) :
@@ -155,6 +162,11 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                                     Identifier = SyncTransferItemsTableView.LastModifiedDateColumnIdentifier
                                 };
                             }
+                            if (this._timeCellItems.TryGetValue(transferItemTimeCell, out TransferItem previousItem))
+                            {
+                                previousItem.PropertyChanged -= transferItemTimeCell.UpdateRemainingTime;
+                                this._timeCellItems.Remove(transferItemTimeCell);
+                            }
                             // Pending items and other states get an empty date.
                             string stringValue = string.Empty;
                             // Finished items show a fixed relative date, so the cell stops
@@ -169,6 +181,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                                 // While processing, the cell follows the item's changes so the
                                 // remaining time keeps updating.
                                 item.PropertyChanged += transferItemTimeCell.UpdateRemainingTime;
+                                this._timeCellItems.Add(transferItemTimeCell, item);
                                 // A remaining time of -1 second means it is not known, so the text
                                 // is left blank.
                                 stringValue = item.RemainingTimeInSeconds.Equals(TimeSpan.FromSeconds(-1)) ? null : item.RemainingTimeInSeconds.ToRemainingShortString();
