@@ -115,6 +115,25 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         [Fact]
+        public void TwoBackupErrorWindowsClosedInTurnLeaveNoneOpen()
+        {
+            var service = Resolve<IBackupErrorWindowService>();
+            foreach (var schedule in new[] { "errors-" + Guid.NewGuid().ToString("N"), "errors-" + Guid.NewGuid().ToString("N") })
+            {
+                AppUi.OnMain(() => service.Show(schedule));
+            }
+
+            NSWindow[] windows = null;
+            WaitUntil(() => (windows = NSApplication.SharedApplication.Windows.Where(w => w.IsVisible && w.ContentViewController is ErrorViewController).ToArray()).Length == 2);
+            foreach (var window in windows)
+            {
+                AppUi.OnMain(() => window.Close());
+            }
+
+            WaitUntil(() => !service.IsOpen);
+        }
+
+        [Fact]
         public void AppMenuCloseWindowClosesTheBackupErrorWindows()
         {
             var service = Resolve<IBackupErrorWindowService>();

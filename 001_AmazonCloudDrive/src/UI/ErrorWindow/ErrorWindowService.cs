@@ -62,10 +62,16 @@ namespace Amazon.CloudDrive.UI.ErrorWindow
 
                 controller.Window.Center();
 
-                // Only the most recent observer token is kept; OnWindowClosed removes whatever
-                // token this field holds at that time.
-                _windowCloseToken = NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification,
-                    o => OnWindowClosed(o, scheduleId), controller.Window);
+                // Each window keeps its own observer token; it is placed in this field just before
+                // OnWindowClosed removes whatever token this field holds at that time.
+                NSObject closeToken = null;
+                closeToken = NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification,
+                    o =>
+                    {
+                        _windowCloseToken = closeToken;
+                        OnWindowClosed(o, scheduleId);
+                    }, controller.Window);
+                _windowCloseToken = closeToken;
 
                 _errorWindows.Add(scheduleId, controller);
 
