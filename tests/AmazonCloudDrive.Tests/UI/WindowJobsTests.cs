@@ -444,6 +444,24 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         [Fact]
+        public async Task FirstRunFolderListRefusesAFolderInsideAChosenDriveRoot()
+        {
+            await StartAsync(_server);
+            var list = Resolve<FtueFolderListViewModel>();
+            // Pictures and Videos, when present, are preselected; the user removes them first.
+            OnMain(() =>
+            {
+                list.ScheduledFolderList.Clear();
+                list.AddSelectedFolder("/");
+            });
+            Later(() => list.AddSelectedFolder(Path.GetTempPath()));
+            // The child folder warning.
+            User.Answer(1000);
+
+            Assert.Equal(new[] { "/" }, list.ScheduledFolderList.Select(f => f.Path));
+        }
+
+        [Fact]
         public async Task UpsellBuyMoreStorageOpensTheStoragePageAndCloses()
         {
             await StartAsync(_server);

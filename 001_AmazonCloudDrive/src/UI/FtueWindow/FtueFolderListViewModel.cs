@@ -132,20 +132,21 @@ public class FtueFolderListViewModel : ReactiveLiteObject
             // loop.
             foreach (var item in ScheduledFolderList.ToList())
             {
+                var itemPath = item.Path.TrimEnd('\\', '/');
                 // An exact duplicate, ignoring case, is dropped silently, with no warning and no
                 // metric.
-                if (item.Path.Equals(text, StringComparison.OrdinalIgnoreCase))
+                if (itemPath.Equals(text, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
                 // The separator is appended so that "C:\Photos" does not count as a parent of
                 // "C:\Photos2". Entries inside the new folder are replaced by it.
-                if (item.Path.StartsWith(text + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                if (itemPath.StartsWith(text + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     ScheduledFolderList.Remove(item);
                     flag = true;
                 }
-                else if (text.StartsWith(item.Path + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                else if (text.StartsWith(itemPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     var warningTitle = Strings.clouddrive_desktop_ftue_child_folder_warning_title;
                     var warningMessage = string.Format(Strings.clouddrive_desktop_ftue_child_folder_warning_message, defaultFolderViewModel.Name, item.Name);
