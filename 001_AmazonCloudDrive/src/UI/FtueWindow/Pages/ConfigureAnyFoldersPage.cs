@@ -41,6 +41,7 @@ namespace Amazon.CloudDrive.UI.FtueWindow.Pages
             // Subscriptions are wired last, after AddMainView has created the views that
             // ToggleEmptyView shows and hides.
             _subscriptions = WireEvents(ftueFolderListViewModel);
+            ToggleEmptyView();
         }
 
         /// <summary>
@@ -70,6 +71,7 @@ namespace Amazon.CloudDrive.UI.FtueWindow.Pages
                     // Adding to the scope ties each inner subscription's lifetime to the page's
                     // disposal.
                     scope.Add(sub);
+                    ToggleEmptyView();
                 });
             scope.Add(subscription);
             return scope;
