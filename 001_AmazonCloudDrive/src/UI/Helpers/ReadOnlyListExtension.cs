@@ -20,8 +20,8 @@ namespace Amazon.CloudDrive.UI.Helpers
             if (searchItem == null) throw new ArgumentNullException(nameof(searchItem));
             if (keySelector == null) throw new ArgumentNullException(nameof(keySelector));
 
-            // An empty list returns 0, which is not the complement form used for "not found".
-            if (items.Count == 0) return 0;
+            // An empty list returns the complement of insert index 0, indicating "not found".
+            if (items.Count == 0) return ~0;
 
             lowerBound = lowerBound < 0 ? 0 : lowerBound;
             lowerBound = lowerBound >= items.Count ? items.Count - 1 : lowerBound;
