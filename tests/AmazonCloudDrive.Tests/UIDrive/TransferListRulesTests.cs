@@ -1,5 +1,7 @@
 using Amazon.CloudDrive.Database;
+using Amazon.CloudDrive.Database.ManualDownload;
 using Amazon.CloudDrive.Helpers;
+using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Xunit;
@@ -20,6 +22,13 @@ namespace AmazonCloudDrive.Tests.UIDrive
         public void EachFilterShowsItsStatuses(TransferItemFilter filter, TransferStatus status, bool shown)
         {
             Assert.Equal(shown, StatusUiToTransferDatabaseMappings.Includes(filter, status));
+        }
+
+        [Fact]
+        public void ARestoreRowBeingCompletedShowsItsStatus()
+        {
+            var row = new DownloadItem(new DownloadRecord { NodeId = "node", Path = "/tmp/photo.jpg", Size = 7, Status = TransferStatus.Completing });
+            Assert.Equal(Strings.clouddrive_desktop_statuswindow_statuscompleting, row.StatusString);
         }
 
         [Fact]

@@ -32,8 +32,7 @@ namespace Amazon.CloudDrive.UI.Helpers
         };
 
         /// <summary>
-        /// Unlike the upload and sync maps, this map has no entry for Completing, so
-        /// GetDownloadString throws KeyNotFoundException for that status. Processing uses the
+        /// Like the upload and sync maps, this map has an entry for Completing. Processing uses the
         /// downloading label.
         /// </summary>
         static readonly Dictionary<TransferStatus, string> DownloadStatusStringMap = new Dictionary<TransferStatus, string>
@@ -42,6 +41,7 @@ namespace Amazon.CloudDrive.UI.Helpers
             { TransferStatus.Waiting,                                            "clouddrive_desktop_statuswindow_statuswaiting"           },
             { TransferStatus.Processing,                                         "clouddrive_desktop_upload_statuswindow_statusdownloading"},
             { TransferStatus.Retrying,                                           "clouddrive_desktop_statuswindow_statusretrying"          },
+            { TransferStatus.Completing,                                         "clouddrive_desktop_statuswindow_statuscompleting"        },
             { TransferStatus.Completed,                                          "clouddrive_desktop_statuswindow_statuscompleted"         },
             { TransferStatus.Ignored,                                            "clouddrive_desktop_download_statuswindow_statusignored"  },
             { TransferStatus.IgnoredDueToPotentialConflictWithiOSUploads,        "clouddrive_desktop_download_statuswindow_statusignored"  },
