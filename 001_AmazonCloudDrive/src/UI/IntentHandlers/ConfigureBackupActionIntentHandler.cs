@@ -106,9 +106,12 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
                             return;
                         }    
 
-                        // The window closes before the slower rescheduling work, so the user does
+                        // For Apply and Close, the window closes before the slower rescheduling work, so the user does
                         // not wait on enumeration cancellation or uploader interruption.
-                        _backupConfigurationWindowService.Close();
+                        if (value.CloseActionType == CloseAction.ApplyAndClose)
+                        {
+                            _backupConfigurationWindowService.Close();
+                        }
                         await SaveSchedule(scheduleRecord, backupItemInfo).ConfigureAwait(false);
 
                         App.AddBusinessMetric(BusinessMetrics.BackupConfig, 1, "Save", backupConfigurationMode);
