@@ -29,7 +29,7 @@ namespace Amazon.CloudDrive.UI.IntentHandlers
         {
             // The volume path is compared case-insensitively. A null current entry or volume
             // counts as no match.
-            if (_autoConnectWindowQueue.Current?.Volume.Equals(value.Path, StringComparison.OrdinalIgnoreCase) ?? false)
+            if (_autoConnectWindowQueue.Current?.Volume?.Equals(value.Path, StringComparison.OrdinalIgnoreCase) ?? false)
             {
                 _autoConnectWindowService.Close();
                 return;
