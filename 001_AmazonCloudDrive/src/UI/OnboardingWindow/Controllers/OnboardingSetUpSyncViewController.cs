@@ -147,9 +147,9 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow.Controllers
 
         protected override void Dispose(bool disposing)
         {
-            // These are disposed without null checks, so this assumes LoadView has already run.
-            _syncFolderLocationItem.Dispose();
-            _otherItem.Dispose();
+            // The menu items exist only once LoadView has run, so they may still be null here.
+            _syncFolderLocationItem?.Dispose();
+            _otherItem?.Dispose();
             _scope.Dispose();
             base.Dispose(disposing);
         }
