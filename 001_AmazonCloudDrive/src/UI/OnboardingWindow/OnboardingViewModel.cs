@@ -109,10 +109,16 @@ public class OnboardingViewModel : ReactiveLiteObject
 
     private void Next([NotNull] object parameter)
     {
-        // t.Result rethrows if the page's OnNext faulted, and that exception stays inside the
-        // continuation, so the show task then never completes.
+        // If the page's OnNext faulted, its exception is logged and the window stays on the
+        // current page, so the user can try again or exit, either of which completes the show task.
         CurrentPage.OnNext().ContinueWith(t =>
         {
+            if (t.IsFaulted)
+            {
+                App.Logger.Error(t.Exception, "Onboarding page failed to move on");
+                return;
+            }
+
             // A false result keeps the window on the current page so the user can correct the
             // input.
             if(t.Result)
