@@ -75,7 +75,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow
 
         protected override void InternalShow()
         {
-            // The window, controller and view model are built only on the first show; later calls
+            // The window, controller and view model are built when no window is open; later calls
             // simply bring the existing window forward.
             if ((WindowController == null) &&
                 (_onboardingController == null) &&
@@ -113,6 +113,7 @@ namespace Amazon.CloudDrive.UI.OnboardingWindow
             notification?.Dispose();
 
             NSNotificationCenter.DefaultCenter.RemoveObserver(_windowCloseToken);
+            _onboardingController = null;
             _viewChangeSubscription?.Dispose();
             _viewChangeSubscription = null;
             _onboardingCompletionSource?.TrySetResult(ViewModel.OnboardingState == OnboardingState.Completed);
