@@ -105,14 +105,14 @@ namespace Amazon.CloudDrive.UI
                 return -1;
 
             var mid = (low + high) / 2;
-            // Only exact returns of 1 and -1 are handled. A comparer that returns other magnitudes
-            // falls into the else branch.
+            // Only the sign of the comparison result is used, so comparers returning any
+            // magnitude are handled.
             int comparisonResult = _comparer.Compare(item, this[mid]);
             if (comparisonResult == 0)
                 return mid;
-            else if (comparisonResult == 1)
+            else if (comparisonResult > 0)
                 return IndexOf(item, mid + 1, high);
-            else // result == -1
+            else // result < 0
                 return IndexOf(item, low, mid - 1);
         }
 
