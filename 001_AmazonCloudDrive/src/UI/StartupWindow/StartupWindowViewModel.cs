@@ -49,7 +49,7 @@ namespace Amazon.CloudDrive.UI.StartupWindow
             // Changes are raised on the task pool, so observers must move to the UI thread
             // themselves.
             StartupTaskManager.ProgressChanged
-                        .ObserveOn(ReactiveUI.RxApp.TaskpoolScheduler)
+                        .ObserveOn(ReactiveUI.RxApp.MainThreadScheduler)
                         .Where(_ => _observeForProgressChanged)
                         .Subscribe(progress =>
                         {
