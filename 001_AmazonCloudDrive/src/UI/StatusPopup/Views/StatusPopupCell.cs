@@ -158,7 +158,8 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
                 return;
             }
 
-            // The detail field is created once and reused; only its text changes on later calls.
+            // The detail field is created once and reused; on later calls only its text and its
+            // anchoring to the current message view change.
             if (_detailView == null)
             {
                 _detailView = new NSTextField
@@ -177,15 +178,21 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
 
                 _detailView.SetContentCompressionResistancePriority(1.0f, NSLayoutConstraintOrientation.Horizontal);
 
-                _detailConstraints = new[]
-                {
-                    _detailView.CenteredVertically(this),
-                    _detailView.ToTheRightOf(_messageView).Plus(5),
-                };
-
                 AddSubview(_detailView);
-                AddConstraints(_detailConstraints);
             }
+
+            if (_detailConstraints != null)
+            {
+                RemoveConstraints(_detailConstraints);
+            }
+
+            _detailConstraints = new[]
+            {
+                _detailView.CenteredVertically(this),
+                _detailView.ToTheRightOf(_messageView).Plus(5),
+            };
+
+            AddConstraints(_detailConstraints);
             // The tooltip carries the full text when the field is truncated.
             _detailView.StringValue = _detailView.ToolTip = details;
         }
