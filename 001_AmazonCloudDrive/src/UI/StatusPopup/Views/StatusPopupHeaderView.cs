@@ -172,6 +172,8 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(_ =>
                 {
+                    if (_avatarMenuAccessButton.Menu == null)
+                        return;
                     // The x offset is the button width minus the menu width, so the menu's right
                     // edge lines up with the button's right edge; y at the button height places it
                     // at that edge of the bounds.
