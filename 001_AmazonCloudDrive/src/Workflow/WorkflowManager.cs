@@ -93,7 +93,7 @@ namespace Amazon.CloudDrive.Workflow
 
                                         return true;
                                     })
-                               .ContinueWith(t => t.Exception == null);
+                               .ContinueWith(t => t.Exception == null && t.Result);
         }
     }
 }
