@@ -316,6 +316,7 @@ namespace Amazon.Weblab.Client
             // The handle keeps the TaskCompletionSource reachable while native code holds only its
             // IntPtr; it is freed exactly once, either in the callback or on a failure path below.
             var tcsHandle = GCHandle.Alloc(tcs);
+            GCHandle callbackHandle = default;
 
             try
             {
@@ -327,15 +328,17 @@ namespace Amazon.Weblab.Client
                     var handle = GCHandle.FromIntPtr(args);
                     var taskCompletionSource = (TaskCompletionSource<bool>)handle.Target!;
                     handle.Free();
+                    callbackHandle.Free();
 
                     // Always successful completion - no error information available
                     taskCompletionSource.SetResult(true);
                 };
+                callbackHandle = GCHandle.Alloc(callback);
 
                 lock (_syncLock)
                 {
-                    // The callback delegate is not stored in a field, so it stays alive only while
-                    // something else references it.
+                    // The callback delegate is not stored in a field; callbackHandle keeps it alive
+                    // until native code calls it.
                     var result = amazon_weblab_c_api_flush(callback, GCHandle.ToIntPtr(tcsHandle));
                     if (result != 0)
                     {
@@ -343,6 +346,7 @@ namespace Amazon.Weblab.Client
                         // is freed here and the exception goes to the caller instead of an
                         // unfinished task.
                         tcsHandle.Free();
+                        callbackHandle.Free();
                         throw new WeblabFlushException("Failed to initiate flush operation.", result);
                     }
                 }
@@ -356,6 +360,10 @@ namespace Amazon.Weblab.Client
                 if (tcsHandle.IsAllocated)
                 {
                     tcsHandle.Free();
+                }
+                if (callbackHandle.IsAllocated)
+                {
+                    callbackHandle.Free();
                 }
                 throw;
             }
@@ -683,8 +691,8 @@ namespace Amazon.Weblab.Client
                         }
                         catch (Exception ex)
                         {
-                            // Any file-system failure is wrapped here and then wrapped again as
-                            // WeblabNetworkException by the outer catch.
+                            // Any file-system failure is wrapped here; the outer catch then
+                            // completes the native request as failed.
                             throw new IOException(
                                 $"Failed to write downloaded content to file '{filePath}'. This may be due to insufficient permissions, disk space, or invalid path.",
                                 ex);
@@ -700,12 +708,12 @@ namespace Amazon.Weblab.Client
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Network request failed - throw exception instead of calling native completion
-                throw new WeblabNetworkException(
-                    $"Network request failed for URL '{url}'",
-                    url, statusCode, ex);
+                // Network request failed - native completion below still runs, with no status
+                // and no bytes
+                statusCode = 0;
+                bytesDownloaded = 0;
             }
 
             // Call native completion function to notify Rust that the request is done
