@@ -1024,7 +1024,7 @@ namespace Amazon.CloudDrive
                 var settings = new JsonSerializerSettings
                 {
                     DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                    DateFormatString = "yyyy-MM-ddTHH:mm:ss.fffZ",
+                    DateFormatString = "yyyy-MM-ddTHH:mm:ss.fffK",
                     DateParseHandling = DateParseHandling.DateTimeOffset,
                     DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind,
                     ContractResolver = new ExceptionContractResolver(),
