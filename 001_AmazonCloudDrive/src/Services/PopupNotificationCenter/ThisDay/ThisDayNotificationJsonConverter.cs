@@ -80,7 +80,7 @@ namespace Amazon.CloudDrive.Services.PopupNotificationCenter.ThisDay
             }
 
             var id = obj["id"].ToObject<string>();
-            var expiration = obj["expiration"].ToObject<DateTimeOffset>();
+            var expiration = obj["expiration"]?.ToObject<DateTimeOffset?>();
             var isNew = obj["isNew"].ToObject<bool>();
 
             ThisDayNotification notification;
