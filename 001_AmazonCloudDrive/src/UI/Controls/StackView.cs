@@ -101,7 +101,7 @@ namespace Amazon.CloudDrive.UI.Controls
             // A rebuilt tracking area sends no entered event for a pointer that is already inside.
             // The hover state and color are therefore recomputed from the current pointer
             // position.
-            IsMouseIn = IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), Bounds);
+            IsMouseIn = Window != null && IsMouseInRect(ConvertPointFromView(Window.MouseLocationOutsideOfEventStream, null), Bounds);
             this.SetBackgroundColor(IsMouseIn ? HoverBackgroundColor : DefaultBackgroundColor);
 
             base.UpdateTrackingAreas();
