@@ -146,10 +146,10 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
 
         public override void DrawRect(CGRect dirtyRect)
         {
-            // The caret is placed from dirtyRect, not Bounds, so it lands correctly only when the
-            // whole view is redrawn, as NeedsDisplay requests.
-            var posX = dirtyRect.X + 20;
-            nfloat posY = dirtyRect.Y + ((float)dirtyRect.Height / 2);
+            // The caret is placed from Bounds, so it lands correctly also when only part of the
+            // view is redrawn.
+            var posX = Bounds.X + 20;
+            nfloat posY = Bounds.Y + ((float)Bounds.Height / 2);
 
             // Graphics state is saved around the caret so its fill colour does not carry over into
             // the base drawing.
