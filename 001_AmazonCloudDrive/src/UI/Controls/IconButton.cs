@@ -97,8 +97,8 @@ namespace Amazon.CloudDrive.UI.Controls
         public virtual bool Selected { get; set; }
 
         /// <summary>
-        /// Positions are computed from dirtyRect, not Bounds, so layout is only right when the
-        /// whole view is redrawn.
+        /// Positions are computed from Bounds, so layout stays right when only part of the view
+        /// is redrawn.
         /// </summary>
         public override void DrawRect(CGRect dirtyRect)
         {
@@ -116,24 +116,24 @@ namespace Amazon.CloudDrive.UI.Controls
                 switch (ImagePosition)
                 {
                     case NSCellImagePosition.ImageOnly:
-                        x = dirtyRect.X + NMath.Ceiling((dirtyRect.Width - Image.Size.Width) / 2);
-                        y = dirtyRect.Y + NMath.Ceiling((dirtyRect.Height - Image.Size.Height) / 2);
+                        x = Bounds.X + NMath.Ceiling((Bounds.Width - Image.Size.Width) / 2);
+                        y = Bounds.Y + NMath.Ceiling((Bounds.Height - Image.Size.Height) / 2);
                         break;
                     case NSCellImagePosition.ImageLeft:
-                        x = dirtyRect.X + OuterPadding;
-                        y = dirtyRect.Y + (NMath.Ceiling((dirtyRect.Height - Image.Size.Height) / 2));
+                        x = Bounds.X + OuterPadding;
+                        y = Bounds.Y + (NMath.Ceiling((Bounds.Height - Image.Size.Height) / 2));
                         break;
                     case NSCellImagePosition.ImageRight:
-                        x = dirtyRect.X + dirtyRect.Width - Image.Size.Width - OuterPadding;
-                        y = dirtyRect.Y + (NMath.Ceiling((dirtyRect.Height - Image.Size.Height) / 2));
+                        x = Bounds.X + Bounds.Width - Image.Size.Width - OuterPadding;
+                        y = Bounds.Y + (NMath.Ceiling((Bounds.Height - Image.Size.Height) / 2));
                         break;
                     case NSCellImagePosition.ImageBelow:
-                        x = dirtyRect.X + NMath.Ceiling((dirtyRect.Width - Image.Size.Width) / 2);
-                        y = dirtyRect.Y + dirtyRect.Height - Image.Size.Height - OuterPadding;
+                        x = Bounds.X + NMath.Ceiling((Bounds.Width - Image.Size.Width) / 2);
+                        y = Bounds.Y + Bounds.Height - Image.Size.Height - OuterPadding;
                         break;
                     case NSCellImagePosition.ImageAbove:
-                        x = dirtyRect.X + NMath.Ceiling((dirtyRect.Width - Image.Size.Width )/ 2);
-                        y = dirtyRect.Y + OuterPadding;
+                        x = Bounds.X + NMath.Ceiling((Bounds.Width - Image.Size.Width )/ 2);
+                        y = Bounds.Y + OuterPadding;
                         break;
                 }
 
@@ -163,18 +163,18 @@ namespace Amazon.CloudDrive.UI.Controls
                 switch (Image is { } ? ImagePosition : NSCellImagePosition.NoImage)
                 {
                     case NSCellImagePosition.NoImage:
-                        titleX = dirtyRect.X + NMath.Ceiling((dirtyRect.Width - titleStringSize.Width) / 2);
-                        titleY = dirtyRect.Y + NMath.Ceiling((dirtyRect.Height - titleStringSize.Height) / 2);
+                        titleX = Bounds.X + NMath.Ceiling((Bounds.Width - titleStringSize.Width) / 2);
+                        titleY = Bounds.Y + NMath.Ceiling((Bounds.Height - titleStringSize.Height) / 2);
                         break;
                     case NSCellImagePosition.ImageLeft:
                         // Image positions below also read Image.Size; without an Image the title
                         // is centred as for NoImage.
                         titleX = titleX + Image.Size.Width + ContentPadding;
-                        titleY = dirtyRect.Y + (NMath.Ceiling((dirtyRect.Height - titleStringSize.Height) / 2));
+                        titleY = Bounds.Y + (NMath.Ceiling((Bounds.Height - titleStringSize.Height) / 2));
                         break;
                     case NSCellImagePosition.ImageRight:
                         titleX = titleX - titleStringSize.Width - ContentPadding;
-                        titleY = dirtyRect.Y + (NMath.Ceiling((dirtyRect.Height - titleStringSize.Height) / 2));
+                        titleY = Bounds.Y + (NMath.Ceiling((Bounds.Height - titleStringSize.Height) / 2));
                         break;
                     case NSCellImagePosition.ImageBelow:
                         titleX = titleX - NMath.Ceiling((titleStringSize.Width - Image.Size.Width) / 2);
