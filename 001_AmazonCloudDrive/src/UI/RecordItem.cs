@@ -90,7 +90,7 @@ namespace Amazon.CloudDrive.UI
         /// <summary>
         /// The event is ignored for records of size zero, which would divide by zero in
         /// ProgressChanged, and for events about a different path. Any earlier subscription is
-        /// overwritten rather than disposed.
+        /// disposed before it is replaced.
         /// </summary>
         public void SubscribeForProgress(FileTransferProgressEvent progress)
         {
@@ -100,6 +100,7 @@ namespace Amazon.CloudDrive.UI
             }
             if (SizeBytes > 0L && FullPath == progress.FilePath)
             {
+                _progressSubscription?.Dispose();
                 _progressSubscription = progress.Changed.Subscribe((FileTransferProgressEvent p) => ProgressChanged(p));
                 // Applies the current position at once, so the row does not wait for the next
                 // change notification.
