@@ -116,8 +116,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
 
         /// <summary>
         /// Items and their controllers are disposed only when disposing is true, but the fields are
-        /// cleared in both cases so nothing is reached after finalization. The base Dispose is not
-        /// called here.
+        /// cleared in both cases so nothing is reached after finalization.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -139,6 +138,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveMainView
             _syncScreen = null;
             _syncScreenController = null;
             _screenView = null;
+
+            base.Dispose(disposing);
         }
     }
 }
