@@ -86,12 +86,10 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
             switch (Style)
             {
                 case CheckboxStyle.Square:
-                    // The shape is built from the dirty rect, not Bounds, so a partial redraw
-                    // draws a smaller shape.
-                    bezier = NSBezierPath.FromRect(dirtyRect);
+                    bezier = NSBezierPath.FromRect(Bounds);
                     break;
                 case CheckboxStyle.Circle:
-                    bezier = NSBezierPath.FromOvalInRect(dirtyRect);
+                    bezier = NSBezierPath.FromOvalInRect(Bounds);
                     break;
             }
 
@@ -106,7 +104,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
                 bezier.Stroke();
             }
 
-            DrawSelectionState(dirtyRect);
+            DrawSelectionState(Bounds);
 
             // Restores the saved state so that colours set here and by the subclass do not leak
             // into other drawing.
