@@ -242,10 +242,12 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                 if (this._dataSource.Data.Count == 0)
                 {
                     SyncItemsViewModel vm;
-                    this._weakViewModel.TryGetTarget(out vm);
-                    TransferItemFilter selectedFilter = vm.SelectedFilter;
-                    ((TextLabelRowView)tableRowView).StringValue = selectedFilter.EnumToLocalizeEmptyDisplayItemName(
-                        ViewModelAssociatedWith.Sync);
+                    if (this._weakViewModel.TryGetTarget(out vm))
+                    {
+                        TransferItemFilter selectedFilter = vm.SelectedFilter;
+                        ((TextLabelRowView)tableRowView).StringValue = selectedFilter.EnumToLocalizeEmptyDisplayItemName(
+                            ViewModelAssociatedWith.Sync);
+                    }
                 }
                 return tableRowView ?? throw new InvalidOperationException("[NullGuard] Return value of method 'AppKit.NSTableRowView Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync.SyncTransferItemsTableView/SyncTransferItemsTableViewDelegate::CoreGetRowView(AppKit.NSTableView,System.IntPtr)' is null.");
             }
