@@ -311,8 +311,8 @@ namespace Amazon.CloudDrive.Services.ManualUpload
         {
             int currentQueues = GetQueues();
             _queues = null;
-            // Fewer queues or the same number take effect through GetQueues alone. More queues
-            // need the run loop reset so that it picks them up.
+            // More queues or the same number take effect through GetQueues alone, as the run loop
+            // reads it again. Fewer queues need the run loop reset.
             return currentQueues <= _customerSettings.UploadQueues || await ResetRunLoop().ConfigureAwait(false);
         }
 
