@@ -295,17 +295,17 @@ namespace System.Net.Http
                 amznRequestId = GetValue(response.Headers, "x-amzn-RequestId");
                 if (response.Content == null)
                 {
-                    var obj0 = new AmazonHttpResponse();
-                    obj0.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
-                    obj0.RequestMethod = response?.RequestMessage?.Method?.ToString();
+                    var noContentResponse = new AmazonHttpResponse();
+                    noContentResponse.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
+                    noContentResponse.RequestMethod = response?.RequestMessage?.Method?.ToString();
                     // A successful status with no content is marked with the custom 701 code,
                     // keeping it apart from 700, which marks exceptions and unparseable bodies.
-                    obj0.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)701 : response.StatusCode;
-                    obj0.Error = "Server returned no content.";
-                    obj0.ErrorType = "unknown";
-                    obj0.ErrorDetails = null;
-                    obj0.AmazonRequestId = amznRequestId;
-                    return obj0 ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<Amazon.CloudDrive.Services.AmazonHttpResponse> System.Net.Http.HttpExtensions::TryReadAsAmazonResponseAsync(System.Net.Http.HttpResponseMessage)' is null.");
+                    noContentResponse.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)701 : response.StatusCode;
+                    noContentResponse.Error = "Server returned no content.";
+                    noContentResponse.ErrorType = "unknown";
+                    noContentResponse.ErrorDetails = null;
+                    noContentResponse.AmazonRequestId = amznRequestId;
+                    return noContentResponse ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<Amazon.CloudDrive.Services.AmazonHttpResponse> System.Net.Http.HttpExtensions::TryReadAsAmazonResponseAsync(System.Net.Http.HttpResponseMessage)' is null.");
                 }
                 try
                 {
@@ -344,15 +344,15 @@ namespace System.Net.Http
                 amznRequestId = GetValue(response.Headers, "x-amzn-RequestId");
                 if (response.Content == null)
                 {
-                    var obj0 = new AmazonHttpResponse<TResult>();
-                    obj0.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
-                    obj0.RequestMethod = response?.RequestMessage?.Method?.ToString();
-                    obj0.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)701 : response.StatusCode;
-                    obj0.Error = "Server returned no content.";
-                    obj0.ErrorType = "unknown";
-                    obj0.ErrorDetails = null;
-                    obj0.AmazonRequestId = amznRequestId;
-                    return obj0 ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<Amazon.CloudDrive.Services.AmazonHttpResponse`1<TResult>> System.Net.Http.HttpExtensions::TryReadAsAmazonResponseAsync(System.Net.Http.HttpResponseMessage)' is null.");
+                    var noContentResponse = new AmazonHttpResponse<TResult>();
+                    noContentResponse.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
+                    noContentResponse.RequestMethod = response?.RequestMessage?.Method?.ToString();
+                    noContentResponse.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)701 : response.StatusCode;
+                    noContentResponse.Error = "Server returned no content.";
+                    noContentResponse.ErrorType = "unknown";
+                    noContentResponse.ErrorDetails = null;
+                    noContentResponse.AmazonRequestId = amznRequestId;
+                    return noContentResponse ?? throw new InvalidOperationException("[NullGuard] Return value of method 'System.Threading.Tasks.Task`1<Amazon.CloudDrive.Services.AmazonHttpResponse`1<TResult>> System.Net.Http.HttpExtensions::TryReadAsAmazonResponseAsync(System.Net.Http.HttpResponseMessage)' is null.");
                 }
                 // The body is read twice, as text and as JSON; this relies on the content being
                 // buffered so the second read sees the same data.
