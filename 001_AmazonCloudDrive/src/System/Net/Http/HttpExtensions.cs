@@ -402,21 +402,21 @@ namespace System.Net.Http
                             // Error and ErrorType unset.
                             if (data is Amazon.CloudDrive.Services.CloudDrive.Model.Node)
                             {
-                                JToken jToken = job["message"];
-                                string text = ((jToken != null) ? jToken.Value<string>() : null);
-                                JToken jToken2 = job["code"];
-                                string text2 = ((jToken2 != null) ? jToken2.Value<string>() : null);
-                                amazonHttpResponse.Error = text;
-                                amazonHttpResponse.ErrorType = text2 ?? ((statusCode >= (HttpStatusCode)500) ? "server-side" : ((statusCode >= HttpStatusCode.BadRequest) ? "client-side" : "unknown"));
+                                JToken messageToken = job["message"];
+                                string message = ((messageToken != null) ? messageToken.Value<string>() : null);
+                                JToken codeToken = job["code"];
+                                string code = ((codeToken != null) ? codeToken.Value<string>() : null);
+                                amazonHttpResponse.Error = message;
+                                amazonHttpResponse.ErrorType = code ?? ((statusCode >= (HttpStatusCode)500) ? "server-side" : ((statusCode >= HttpStatusCode.BadRequest) ? "client-side" : "unknown"));
                             }
                             else if (data is Amazon.CloudDrive.Services.MultipartUpload.Model.MultipartUploadResponse)
                             {
-                                JToken jToken3 = job["message"];
-                                string text3 = ((jToken3 != null) ? jToken3.Value<string>() : null);
-                                JToken jToken4 = job["errorCode"];
-                                string text4 = ((jToken4 != null) ? jToken4.Value<string>() : null);
-                                amazonHttpResponse.Error = text3;
-                                amazonHttpResponse.ErrorType = text4;
+                                JToken messageToken = job["message"];
+                                string message = ((messageToken != null) ? messageToken.Value<string>() : null);
+                                JToken errorCodeToken = job["errorCode"];
+                                string errorCode = ((errorCodeToken != null) ? errorCodeToken.Value<string>() : null);
+                                amazonHttpResponse.Error = message;
+                                amazonHttpResponse.ErrorType = errorCode;
                             }
                         }
                         // The raw body is kept for every failed status, whatever the result type,
