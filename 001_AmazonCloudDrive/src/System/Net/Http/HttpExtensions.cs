@@ -357,8 +357,8 @@ namespace System.Net.Http
                 // The body is read twice, as text and as JSON; this relies on the content being
                 // buffered so the second read sees the same data.
                 string contentString = await response.Content.TryReadAsStringAsync().ConfigureAwait(continueOnCapturedContext: false);
-                var job = await response.Content.TryReadAsJsonObjectAsync().ConfigureAwait(continueOnCapturedContext: false);
-                if (job == null)
+                var json = await response.Content.TryReadAsJsonObjectAsync().ConfigureAwait(continueOnCapturedContext: false);
+                if (json == null)
                 {
                     var obj = new AmazonHttpResponse<TResult>();
                     obj.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
@@ -374,7 +374,7 @@ namespace System.Net.Http
                 }
                 try
                 {
-                    TResult data = job.ToObject<TResult>();
+                    TResult data = json.ToObject<TResult>();
                     HttpStatusCode statusCode = response.StatusCode;
                     var obj = new AmazonHttpResponse<TResult>();
                     obj.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
@@ -402,18 +402,18 @@ namespace System.Net.Http
                             // Error and ErrorType unset.
                             if (data is Amazon.CloudDrive.Services.CloudDrive.Model.Node)
                             {
-                                JToken messageToken = job["message"];
+                                JToken messageToken = json["message"];
                                 string message = ((messageToken != null) ? messageToken.Value<string>() : null);
-                                JToken codeToken = job["code"];
+                                JToken codeToken = json["code"];
                                 string code = ((codeToken != null) ? codeToken.Value<string>() : null);
                                 amazonHttpResponse.Error = message;
                                 amazonHttpResponse.ErrorType = code ?? ((statusCode >= (HttpStatusCode)500) ? "server-side" : ((statusCode >= HttpStatusCode.BadRequest) ? "client-side" : "unknown"));
                             }
                             else if (data is Amazon.CloudDrive.Services.MultipartUpload.Model.MultipartUploadResponse)
                             {
-                                JToken messageToken = job["message"];
+                                JToken messageToken = json["message"];
                                 string message = ((messageToken != null) ? messageToken.Value<string>() : null);
-                                JToken errorCodeToken = job["errorCode"];
+                                JToken errorCodeToken = json["errorCode"];
                                 string errorCode = ((errorCodeToken != null) ? errorCodeToken.Value<string>() : null);
                                 amazonHttpResponse.Error = message;
                                 amazonHttpResponse.ErrorType = errorCode;
