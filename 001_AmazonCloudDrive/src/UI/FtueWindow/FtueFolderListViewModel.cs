@@ -126,8 +126,8 @@ public class FtueFolderListViewModel : ReactiveLiteObject
             var defaultFolderViewModel = new DefaultFolderViewModel(_folderManager, _folderManager.GetFolderType(selectedFolderFullPath), selectedFolderFullPath);
             // Trailing separators are trimmed so that "C:\Photos\" matches a stored "C:\Photos".
             // The view model above is still built from the untrimmed path.
-            var text = selectedFolderFullPath.TrimEnd('\\', '/');
-            var flag = false;
+            var newFolderPath = selectedFolderFullPath.TrimEnd('\\', '/');
+            var replacedChildren = false;
             // Iterates over a copy because matching entries are removed from the list inside the
             // loop.
             foreach (var item in ScheduledFolderList.ToList())
@@ -135,18 +135,18 @@ public class FtueFolderListViewModel : ReactiveLiteObject
                 var itemPath = item.Path.TrimEnd('\\', '/');
                 // An exact duplicate, ignoring case, is dropped silently, with no warning and no
                 // metric.
-                if (itemPath.Equals(text, StringComparison.OrdinalIgnoreCase))
+                if (itemPath.Equals(newFolderPath, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
                 // The separator is appended so that "C:\Photos" does not count as a parent of
                 // "C:\Photos2". Entries inside the new folder are replaced by it.
-                if (itemPath.StartsWith(text + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                if (itemPath.StartsWith(newFolderPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     ScheduledFolderList.Remove(item);
-                    flag = true;
+                    replacedChildren = true;
                 }
-                else if (text.StartsWith(itemPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                else if (newFolderPath.StartsWith(itemPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     var warningTitle = Strings.clouddrive_desktop_ftue_child_folder_warning_title;
                     var warningMessage = string.Format(Strings.clouddrive_desktop_ftue_child_folder_warning_message, defaultFolderViewModel.Name, item.Name);
@@ -156,11 +156,11 @@ public class FtueFolderListViewModel : ReactiveLiteObject
             }
             // One warning covers all the replaced children, and the new parent is added once after
             // the loop.
-            if (flag)
+            if (replacedChildren)
             {
-                var warningTitle2 = Strings.clouddrive_desktop_ftue_parent_folder_warning_title;
-                var warningMessage2 = string.Format(Strings.clouddrive_desktop_ftue_parent_folder_warning_message, defaultFolderViewModel.Name);
-                RenderCustomerWarning(warningTitle2, warningMessage2);
+                var parentWarningTitle = Strings.clouddrive_desktop_ftue_parent_folder_warning_title;
+                var parentWarningMessage = string.Format(Strings.clouddrive_desktop_ftue_parent_folder_warning_message, defaultFolderViewModel.Name);
+                RenderCustomerWarning(parentWarningTitle, parentWarningMessage);
             }
             _healthMetricService.AddHealthMetric(HealthMetrics.Ftue.FolderAdded);
             _businessMetricService.AddBusinessMetric(BusinessMetrics.FolderAdded, 1L, "FtueFolderListView");
@@ -188,14 +188,14 @@ public class FtueFolderListViewModel : ReactiveLiteObject
     private string SelectFromFileExplorer()
     {
         SelectFolderDialogOpen = true;
-        var array = _dialogService.ShowFolderSelectionDialog(Strings.clouddrive_desktop_statuswindow_scheduleconfiguration_select_local_path_dialog_title);
+        var selectedPaths = _dialogService.ShowFolderSelectionDialog(Strings.clouddrive_desktop_statuswindow_scheduleconfiguration_select_local_path_dialog_title);
         SelectFolderDialogOpen = false;
-        if (array == null)
+        if (selectedPaths == null)
         {
             return null;
         }
         // Only the first selected path is used.
-        return array.FirstOrDefault();
+        return selectedPaths.FirstOrDefault();
     }
 
     /// <summary>
