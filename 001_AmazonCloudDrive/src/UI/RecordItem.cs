@@ -241,13 +241,13 @@ namespace Amazon.CloudDrive.UI
         /// </summary>
         public static ExpressionComparer<RecordItem> DefaultComparer { get; } = new ExpressionComparer<RecordItem>((RecordItem x, RecordItem y) =>
         {
-            int categoryFromStatus = GetCategoryFromStatus(x);
-            int categoryFromStatus2 = GetCategoryFromStatus(y);
-            if (categoryFromStatus == categoryFromStatus2)
+            int xCategory = GetCategoryFromStatus(x);
+            int yCategory = GetCategoryFromStatus(y);
+            if (xCategory == yCategory)
             {
                 return x.SortDate.UtcTicks.CompareTo(y.SortDate.UtcTicks);
             }
-            return categoryFromStatus.CompareTo(categoryFromStatus2);
+            return xCategory.CompareTo(yCategory);
         });
 
         internal static int GetCategoryFromStatus(RecordItem transferItem)
