@@ -33,18 +33,16 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
             var text = vm.StatusText;
             var detailsColor = UIExtensions.FadedTextColor;
             string actionText = null;
-            // The `var` pattern always matches, so this is purely the state checks; a null state
-            // is not filtered here.
-            if (vm.GlobalState is var globalTransferState &&
-                globalTransferState.Completed() &&
-                globalTransferState.WithErrors())
+            // A null state is not filtered here.
+            var state = vm.GlobalState;
+            if (state.Completed() &&
+                state.WithErrors())
             {
                 detailsColor = UIExtensions.ErrorTextColor;
                 actionText = Strings.clouddrive_desktop_login_ui_retry_button;
             }
-            else if (vm.GlobalState is var globalTransferState2 &&
-                     globalTransferState2.Suspended() &&
-                     globalTransferState2.WithErrors())
+            else if (state.Suspended() &&
+                     state.WithErrors())
             {
                 detailsColor = UIExtensions.ErrorTextColor;
                 actionText = Strings.clouddrive_desktop_login_ui_retry_button;
