@@ -241,29 +241,29 @@ namespace Amazon.CloudDrive.Services.FileSystem
 
             // Creation date comes from the original file, while modification date, hidden flag and
             // size come from Url, which may be the edited file.
-            if (mLMediaObject.OriginalPathUrl().TryGetResource(NSUrl.CreationDateKey, out var result) && result is NSDate createDate)
+            if (mLMediaObject.OriginalPathUrl().TryGetResource(NSUrl.CreationDateKey, out var createdValue) && createdValue is NSDate createDate)
             {
                 // The NSDate conversion is treated as UTC, hence the zero offset.
                 fso.CreatedDate = new DateTimeOffset((DateTime)createDate, TimeSpan.Zero);
             }
 
-            if (mLMediaObject.Url.TryGetResource(NSUrl.ContentModificationDateKey, out var result1) && result1 is NSDate modifiedDate)
+            if (mLMediaObject.Url.TryGetResource(NSUrl.ContentModificationDateKey, out var modifiedValue) && modifiedValue is NSDate modifiedDate)
             {
                 fso.ModifiedDate = new DateTimeOffset((DateTime)modifiedDate, TimeSpan.Zero);
             }
 
-            if (mLMediaObject.Url.TryGetResource(NSUrl.IsHiddenKey, out var result2))
+            if (mLMediaObject.Url.TryGetResource(NSUrl.IsHiddenKey, out var hiddenValue))
             {
                 // The hidden flag is set only when the resource value is an NSNumber; otherwise it
                 // keeps its default.
                 NSNumber hidden = NSNumber.FromBoolean(true);
-                if (result2 is NSNumber hiddenNumber)
+                if (hiddenValue is NSNumber hiddenNumber)
                 {
                     fso.IsHidden = hiddenNumber == hidden;
                 }
             }
 
-            if (mLMediaObject.Url.TryGetResource(NSUrl.FileSizeKey, out var result3) && result3 is NSNumber sizeNumber)
+            if (mLMediaObject.Url.TryGetResource(NSUrl.FileSizeKey, out var sizeValue) && sizeValue is NSNumber sizeNumber)
             {
                 fso.Size = (sizeNumber).Int64Value;
             }
