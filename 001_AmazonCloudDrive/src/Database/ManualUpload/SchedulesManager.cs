@@ -181,13 +181,13 @@ namespace Amazon.CloudDrive.Database.ManualUpload
 
             // The metric is counted from the error just stored, outside the lock. Other error
             // codes add no metric.
-            var error1 = record.ErrorCode;
+            var scheduleError = record.ErrorCode;
 
-            if (error1 == ScheduleError.ConnectionError || error1 == ScheduleError.ExternalDriveNotIdentified)
+            if (scheduleError == ScheduleError.ConnectionError || scheduleError == ScheduleError.ExternalDriveNotIdentified)
             {
                 App.AddHealthMetric(HealthMetrics.Schedules.NumOfSoftError, 1, level: LogEventLevel.Information);
             }
-            else if(error1 == ScheduleError.ExternalDriveMissing)
+            else if(scheduleError == ScheduleError.ExternalDriveMissing)
             {
                 App.AddHealthMetric(HealthMetrics.Schedules.NumofHardError, 1, level: LogEventLevel.Information);
             }
