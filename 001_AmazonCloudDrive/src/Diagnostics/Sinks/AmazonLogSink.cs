@@ -36,9 +36,9 @@ public class AmazonLogSink : RollingFileSink<LogEvent>, IAmazonLogs
         (IEnumerable<string> failedUploadFilePaths, bool success) = await UploadLogs(potentialMatches).ConfigureAwait(false);
         if (failedUploadFilePaths.Any())
         {
-            (failedUploadFilePaths, bool success2) = await UploadLogs(failedUploadFilePaths).ConfigureAwait(false);
+            (failedUploadFilePaths, bool retrySucceeded) = await UploadLogs(failedUploadFilePaths).ConfigureAwait(false);
             // OR keeps a first-pass success even when the retry pass uploads nothing.
-            success |= success2;
+            success |= retrySucceeded;
         }
 
         return success;
