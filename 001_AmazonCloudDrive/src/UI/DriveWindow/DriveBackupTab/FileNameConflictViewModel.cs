@@ -135,8 +135,8 @@ namespace Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab
             this._healthMetricService.AddHealthMetric(HealthMetrics.NameConflictModal.DoNotAskAgain, this.DoNotAskAgainChecked ? 1L : 0L, null, Serilog.Events.LogEventLevel.Information, null);
             // Returns how many conflicts were resolved; that number is reported with the chosen
             // resolution as the pivot.
-            int num = this._manualUploadDatabase.ResolveNameConflictsForSchedule(this._scheduleRecord.ScheduleId, conflictResolution);
-            this._healthMetricService.AddHealthMetricWithPivot(HealthMetrics.NameConflictError.Resolved, conflictResolution, num, null, Serilog.Events.LogEventLevel.Information, null);
+            int resolvedCount = this._manualUploadDatabase.ResolveNameConflictsForSchedule(this._scheduleRecord.ScheduleId, conflictResolution);
+            this._healthMetricService.AddHealthMetricWithPivot(HealthMetrics.NameConflictError.Resolved, conflictResolution, resolvedCount, null, Serilog.Events.LogEventLevel.Information, null);
             this.ActionSelected = true;
             this.CloseView();
         }
