@@ -28,7 +28,7 @@ namespace Amazon.CloudDrive.Services.MenuBar
 		private void Initialize()
 		{
             // Tooltip
-			var of11 = NSFont.SystemFontOfSize((nfloat)11f);
+			var font = NSFont.SystemFontOfSize((nfloat)11f);
 			_tooltip = new NSTextField
 			{
 				TranslatesAutoresizingMaskIntoConstraints = false,
@@ -37,7 +37,7 @@ namespace Amazon.CloudDrive.Services.MenuBar
 				Bordered = false,
 				Editable = false,
 				Selectable = false,
-				Font = of11,
+				Font = font,
 				TextColor = UIExtensions.PrimaryTextColor
 			};
 
