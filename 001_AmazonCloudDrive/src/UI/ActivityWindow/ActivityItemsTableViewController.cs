@@ -196,36 +196,36 @@ namespace Amazon.CloudDrive.UI.ActivityWindow
                     switch (identifier)
                     {
                         case NameColumnIdentifier:
-                            var text = (IconWithLabelTableCell)cellView ?? new IconWithLabelTableCell(20)
+                            var nameCell = (IconWithLabelTableCell)cellView ?? new IconWithLabelTableCell(20)
                             {
                                 Identifier = NameColumnIdentifier
                             };
 
-                            text.StringValue = item.FriendlyName;
-                            text.Icon = item.GetIconForItem();
-                            text.TextColor = UIExtensions.PrimaryTextColor;
-                            text.ToolTip = item.FullPath;
-                            return text;
+                            nameCell.StringValue = item.FriendlyName;
+                            nameCell.Icon = item.GetIconForItem();
+                            nameCell.TextColor = UIExtensions.PrimaryTextColor;
+                            nameCell.ToolTip = item.FullPath;
+                            return nameCell;
 
                         case SizeColumnIdentifier:
-                            var sizeText = (TextLabelCell)cellView ?? new TextLabelCell(null)
+                            var sizeCell = (TextLabelCell)cellView ?? new TextLabelCell(null)
                             {
                                 Identifier = SizeColumnIdentifier
                             };
 
                             // Folders show an empty size instead of a byte count.
-                            sizeText.StringValue = (item.TargetType == TargetType.Folder) ? null : new FileSize(item.SizeBytes).ToString();
-                            sizeText.TextColor = UIExtensions.LightFontColor;
-                            return sizeText;
+                            sizeCell.StringValue = (item.TargetType == TargetType.Folder) ? null : new FileSize(item.SizeBytes).ToString();
+                            sizeCell.TextColor = UIExtensions.LightFontColor;
+                            return sizeCell;
 
                         case StatusColumnIdentifier:
-                            var statusText = (TransferItemStatusTableCell)cellView ?? new TransferItemStatusTableCell()
+                            var statusCell = (TransferItemStatusTableCell)cellView ?? new TransferItemStatusTableCell()
                             {
                                 Identifier = StatusColumnIdentifier,
                             };
-                            statusText.Item = item;
-                            statusText.TextColor = UIExtensions.LightFontColor;
-                            return statusText;
+                            statusCell.Item = item;
+                            statusCell.TextColor = UIExtensions.LightFontColor;
+                            return statusCell;
 
                         default:
                             // Any column identifier other than the three defined here is an error.
