@@ -2322,7 +2322,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
         /// </summary>
         private int UpdateUploadSuspendReason(UploadSuspendedReason reason, string scheduleId = null) {
             int updatedRecords = Write(conn => {
-                var (query, parameters) = AppendConditionForScheject("update uploads set status_changed = ?, suspended_reason = ? where status < ? and status <> ? and schedule_id <> ?",
+                var (query, parameters) = AppendConditionForScheduleId("update uploads set status_changed = ?, suspended_reason = ? where status < ? and status <> ? and schedule_id <> ?",
                                                                      new List<object> {
                                                                          DateTimeOffset.Now,
                                                                          reason,
@@ -2334,7 +2334,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             });
 
             int updatedStatus = Write(conn => {
-                var (query, parameters) = AppendConditionForScheject("update uploads set status = ?, status_changed = ?, suspended_reason = ? where status = ? and schedule_id <> ?",
+                var (query, parameters) = AppendConditionForScheduleId("update uploads set status = ?, status_changed = ?, suspended_reason = ? where status = ? and schedule_id <> ?",
                                                                      new List<object> {
                                                                          TransferStatus.Waiting,
                                                                          DateTimeOffset.Now,
@@ -2352,7 +2352,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
 
             return updatedStatus + updatedRecords;
 
-            (string, object[]) AppendConditionForScheject(string query, List<object> parameters) {
+            (string, object[]) AppendConditionForScheduleId(string query, List<object> parameters) {
                 if (string.IsNullOrEmpty(scheduleId)) {
                     return (query, parameters.ToArray());
                 }
