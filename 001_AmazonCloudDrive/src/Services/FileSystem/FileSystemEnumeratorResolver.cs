@@ -6,16 +6,16 @@ namespace Amazon.CloudDrive.Services.FileSystem
     {
         private readonly StandardFileSystemEnumerator _standardFolderEnumerator;
         private readonly PhotoLibraryEnumerator _photoLibraryEnumerator;
-        private readonly PhotoLibraryFallbackEnumerator _photoLibraryFallbackupEnumerator;
+        private readonly PhotoLibraryFallbackEnumerator _photoLibraryFallbackEnumerator;
 
         public FileSystemEnumeratorResolver(
             [NotNull] StandardFileSystemEnumerator standardFolderEnumerator,
             [NotNull] PhotoLibraryEnumerator photoLibraryEnumerator,
-            [NotNull] PhotoLibraryFallbackEnumerator photoLibraryFallbackupEnumerator)
+            [NotNull] PhotoLibraryFallbackEnumerator photoLibraryFallbackEnumerator)
         {
             _standardFolderEnumerator = standardFolderEnumerator;
             _photoLibraryEnumerator = photoLibraryEnumerator;
-            _photoLibraryFallbackupEnumerator = photoLibraryFallbackupEnumerator;
+            _photoLibraryFallbackEnumerator = photoLibraryFallbackEnumerator;
         }
 
         public IFileSystemEnumerator GetEnumerator([NotNull] string path)
@@ -27,9 +27,9 @@ namespace Amazon.CloudDrive.Services.FileSystem
                 return _photoLibraryEnumerator;
             }
 
-            if (_photoLibraryFallbackupEnumerator.CanHandlePath(path))
+            if (_photoLibraryFallbackEnumerator.CanHandlePath(path))
             {
-                return _photoLibraryFallbackupEnumerator;
+                return _photoLibraryFallbackEnumerator;
             }
 
             return _standardFolderEnumerator;
