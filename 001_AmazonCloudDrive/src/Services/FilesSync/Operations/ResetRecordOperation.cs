@@ -23,7 +23,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
         /// <summary>
         /// Holds 5 seconds, used as the delay before each follow-up scan starts.
         /// </summary>
-        private static readonly TimeSpan ScanStartDelayInSeconds = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan ScanStartDelay = TimeSpan.FromSeconds(5);
 
         public ResetRecordOperation(
             [NotNull] IFilesSyncDatabase filesSyncDatabase,
@@ -100,7 +100,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                 {
                     case TargetType.File:
                         _fileScannerService.RequestScan(new FileScanRequest(FileRecord.LocalPath)
-                                                    {StartDelay = ScanStartDelayInSeconds });
+                                                    {StartDelay = ScanStartDelay });
                         break;
                     case TargetType.Folder:
                         // The scan runs recursively and looks for changes, so everything under the
@@ -108,7 +108,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
                         _folderScannerService.RequestScan(new FolderScanRequest(FileRecord.LocalPath)
                         {
                             FindChanges = true, ScanSubFolders = true, ScanChildren = true,
-                            StartDelay = ScanStartDelayInSeconds
+                            StartDelay = ScanStartDelay
                         });
                         break;
                 }
@@ -117,7 +117,7 @@ namespace Amazon.CloudDrive.Services.FilesSync.Operations
             {
                 // Cancelling during the delay ends the wait with an exception, and the cloud scan
                 // is not requested.
-                await Task.Delay(ScanStartDelayInSeconds, cancellationToken).ContinueWith(_ =>
+                await Task.Delay(ScanStartDelay, cancellationToken).ContinueWith(_ =>
                 {
                     _cloudScannerService.RequestScan(true, true);
                 }, cancellationToken).ConfigureAwait(false);
