@@ -10,7 +10,6 @@ using Amazon.CloudDrive.UI.Controls;
 using Amazon.CloudDrive.UI.DriveWindow.DesktopBackup;
 using Amazon.CloudDrive.UI.Utilities;
 using CoreGraphics;
-using DriveEnableVM = Amazon.CloudDrive.UI.DriveWindow.DesktopBackup.BackupScreenViewModel;
 
 namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.DriveBackup.Subviews;
 
@@ -251,7 +250,7 @@ public class BackupsPanelView : NSView
         );
     }
 
-    public void ShowAddBackupItemView(DriveEnableVM backupScreenViewModel)
+    public void ShowAddBackupItemView(BackupScreenViewModel backupScreenViewModel)
     {
         // Fails before the current form is removed, so a null argument leaves any shown form in
         // place.
