@@ -5,9 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
+using Amazon.CloudDrive.Services.Weblab;
 using JetBrains.Annotations;
 using Serilog;
-using WeblabHelpers = Amazon.CloudDrive.Services.Weblab.IRemoteExperimentHelper;
 
 namespace Amazon.CloudDrive.Services.CloudDrive
 {
@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         private readonly Lazy<IEndpointsService> _cloudDriveService;
         private readonly Lazy<ICloudDriveAccountService> _cloudDriveAccountService;
         private readonly IAppSettings _appSettings;
-        private readonly WeblabHelpers _remoteExperimentHelper;
+        private readonly IRemoteExperimentHelper _remoteExperimentHelper;
         private readonly ILogger _logger;
         private readonly Subject<GetEndpointsResponse> _endpointsChangingSubject =
             new Subject<GetEndpointsResponse>();
@@ -49,7 +49,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         /// <param name="remoteExperimentHelper">Type IRemoteExperimentHelper. Experiment helper to determine which endpoint source to use.</param>
         /// <param name="logger">Type ILogger. Logs errors.</param>
         public EndpointsProvider(Lazy<IEndpointsService> cloudDriveService, Lazy<ICloudDriveAccountService> cloudDriveAccountService,
-            IAppSettings appSettings, WeblabHelpers remoteExperimentHelper, ILogger logger)
+            IAppSettings appSettings, IRemoteExperimentHelper remoteExperimentHelper, ILogger logger)
         {
             if(cloudDriveService == null)
             {
