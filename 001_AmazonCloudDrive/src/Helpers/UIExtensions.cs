@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Input;
 using AppKit;
+using Amazon.CloudDrive.Helpers.SupportedContentTypes;
 using Amazon.CloudDrive.Services;
 using Autofac.Core;
 using CoreAnimation;
@@ -14,7 +15,6 @@ using Mono.Options;
 using ObjCRuntime;
 using Splat;
 using IDisplayItem = Amazon.CloudDrive.UI.IDisplayItem;
-using MimeType = Amazon.CloudDrive.Helpers.SupportedContentTypes.SupportedMimeMapping;
 using ImageType = Amazon.CloudDrive.UI.ImageType;
 using Images = Amazon.CloudDrive.UI.Images;
 using UI = Amazon.CloudDrive.UI;
@@ -123,7 +123,7 @@ public static class UIExtensions {
     }
     
     public static UI.ImageType GetIconTypeForPath(string path) {
-        var mime = MimeType.GetIconMapping(path);
+        var mime = SupportedMimeMapping.GetIconMapping(path);
         // An unknown mapping name yields FileDarkGray18 rather than an exception.
         IconMap.TryGetValue(mime, out var icon, UI.ImageType.FileDarkGray18);
         return icon;
