@@ -6,7 +6,6 @@ using Amazon.CloudDrive.Helpers;
 using Amazon.CloudDrive.Infrastructure;
 using Amazon.CloudDrive.UI.DriveWindow;
 using Amazon.CloudDrive.UI.ReleaseNotesWindow;
-using MainScreen = Amazon.CloudDrive.UI.DriveWindow.Screen;
 
 namespace Amazon.CloudDrive.StartupTasks
 {
@@ -34,7 +33,7 @@ namespace Amazon.CloudDrive.StartupTasks
         {
             // Skipped offline, on auto-launch, or when the drive window is already set to open a
             // specific screen.
-            if (!_network.IsAvailable || !ArgsFilter.IsUserInitiatedStartup(args) || _driveWindowService.InitialScreen != MainScreen.None)
+            if (!_network.IsAvailable || !ArgsFilter.IsUserInitiatedStartup(args) || _driveWindowService.InitialScreen != Screen.None)
             {
                 return Task.FromResult(false);
             }
