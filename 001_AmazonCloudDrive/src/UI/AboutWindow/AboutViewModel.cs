@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Amazon.CloudDrive.Resources;
 using ReactiveUI;
-using S = Amazon.CloudDrive.Resources.Strings;
 
 namespace Amazon.CloudDrive.UI.AboutWindow
 {
@@ -19,7 +19,7 @@ namespace Amazon.CloudDrive.UI.AboutWindow
         /// The year is taken from the local clock when the view model is created, e.g. 2025 fills
         /// the {0} in the format string.
         /// </summary>
-        private string _copyrightNotice = string.Format(S.clouddrive_desktop_aboutwindow_copyright, DateTime.Now.Year);
+        private string _copyrightNotice = string.Format(Strings.clouddrive_desktop_aboutwindow_copyright, DateTime.Now.Year);
         public string CopyrightNotice 
         { 
             get => _copyrightNotice;
