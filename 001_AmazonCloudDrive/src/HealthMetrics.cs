@@ -29,18 +29,18 @@ namespace Amazon.CloudDrive
         private const double SamplingRateBusinessMetricEmitted = 0.01;
 
         /// <summary>
-        /// Per DRCMS-25, they say, "the backup status events must have a sampling rate less than 1".  
+        /// The requirement reads: "the backup status events must have a sampling rate less than 1".  
         /// This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
         /// </summary>
         private const double BackupStatusSamplingRate = 50e-2;
 
         /// <summary>
-        /// Per DRCMS-25, they say, "the upload status events must have a sampling rate less than 1". This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
+        /// The requirement reads: "the upload status events must have a sampling rate less than 1". This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
         /// </summary>
         private const double UploadStatusSamplingRate = 50e-2;
 
         /// <summary>
-        /// Per DRCMS-25, they say, "the download status events must have a sampling rate less than 1". This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
+        /// The requirement reads: "the download status events must have a sampling rate less than 1". This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
         /// </summary>
         private const double DownloadStatusSamplingRate = 50e-2;
 
