@@ -1182,7 +1182,6 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
 
             /* This is required due to a bug in 1.5.0 where we wrote that migration code. What happens is that
                sqlite writes a new record with id = 0 instead of updating an existing record. We then just overwrite that bad record here.
-               TP-18063
              */
             if (result == 0) {
                 result = conn.Insert(record);
