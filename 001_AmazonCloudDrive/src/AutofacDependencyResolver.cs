@@ -163,8 +163,8 @@ namespace Amazon.CloudDrive
                 var key = service switch
                 {
                     KeyedService keyed when keyed.ServiceKey is string contract => (keyed.ServiceType, contract),
-                    TypedService typed => (typed.ServiceType, (string)null),
-                    _ => ((Type)null, (string)null)
+                    TypedService typed => (typed.ServiceType, null),
+                    _ => (null, null)
                 };
 
                 lock (Registrations)
@@ -172,7 +172,7 @@ namespace Amazon.CloudDrive
                     if (key.Item1 == null || !Registrations.ContainsKey(key)) return Array.Empty<IComponentRegistration>();
                 }
 
-                return new[] { (IComponentRegistration)RegistrationBuilder.ForDelegate(key.Item1, (context, parameters) => LatestFactory(key)())
+                return new[] { RegistrationBuilder.ForDelegate(key.Item1, (context, parameters) => LatestFactory(key)())
                     .As(service).ExternallyOwned().CreateRegistration() };
             }
 
