@@ -1533,7 +1533,7 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                 // unless a new one was started.
                 args.Add(resetRetryTimerStart ? _clock.Now : (resetRetries ? null : record.RetryTimerStart));
 
-                DateTimeOffset? nextRetry = resetRetries ? (DateTimeOffset?) null : GetNextRetry(backoffStrategy, retries);
+                DateTimeOffset? nextRetry = resetRetries ? null : GetNextRetry(backoffStrategy, retries);
 
                 querybuilder.Append(", next_retry = ?");
                 args.Add(nextRetry);
