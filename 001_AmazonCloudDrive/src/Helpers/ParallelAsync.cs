@@ -91,7 +91,7 @@ namespace Amazon.CloudDrive.Helpers
             if (parallelOptions == null) throw new ArgumentNullException("parallelOptions");
             if (body == null) throw new ArgumentNullException("body");
             if (unhandledException == null) throw new ArgumentNullException("unhandledException");
-            unhandledException = unhandledException ?? (Action<Exception>)((e) => { App.Logger.Error(e, "Unhandled exception in ParallelAsync.ForEach"); });
+            unhandledException = unhandledException ?? ((e) => { App.Logger.Error(e, "Unhandled exception in ParallelAsync.ForEach"); });
             parallelOptions.CancellationToken.ThrowIfCancellationRequested();
             using (var enumerator = new ParallelAsyncEnumerator<TSource>(source, parallelOptions))
             {
@@ -111,7 +111,7 @@ namespace Amazon.CloudDrive.Helpers
             if (parallelOptions == null) throw new ArgumentNullException("parallelOptions");
             if (body == null) throw new ArgumentNullException("body");
             if (unhandledException == null) throw new ArgumentNullException("unhandledException");
-            unhandledException = unhandledException ?? (Action<Exception>)((e) => { App.Logger.Error(e, "Unhandled exception in ParallelAsync.ForEach"); });
+            unhandledException = unhandledException ?? ((e) => { App.Logger.Error(e, "Unhandled exception in ParallelAsync.ForEach"); });
             parallelOptions.CancellationToken.ThrowIfCancellationRequested();
             using (var enumerator = new ParallelAsyncEnumerator<TSource>(source, parallelOptions))
             {
