@@ -111,8 +111,8 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
 
             // Attach to the worker state machine
             Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
-                    h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged += h,
-                    h => ((INotifyCollectionChanged)workersStateMachine.WorkerStates).CollectionChanged -= h)
+                    h => workersStateMachine.WorkerStates.CollectionChanged += h,
+                    h => workersStateMachine.WorkerStates.CollectionChanged -= h)
                 .ObserveOn(schedulers.TaskpoolScheduler)
                 .Where(changedEvents => WorkerState == null && changedEvents.EventArgs.NewItems != null)
                 .Select(changedEvents =>
