@@ -155,7 +155,7 @@ namespace Amazon.CloudDrive.Services.CloudDrive
         {
             var schedule = _schedulesManager.GetScheduleRecordById(record.ScheduleId);
             // With no schedule, or a schedule with no filter, the default content filter decides.
-            var scheduleContentFilter = (ContentFilter?)(schedule?.ContentFilter) ?? ContentFilter.Everything;
+            var scheduleContentFilter = schedule?.ContentFilter ?? ContentFilter.Everything;
             if (!scheduleContentFilter.Matches(record))
             {
                 return new UploadResult() { Status = TransferStatus.Errored, Error = TransferError.FileTypeNotSupported };
