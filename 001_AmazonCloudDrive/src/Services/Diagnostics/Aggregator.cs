@@ -88,7 +88,7 @@ namespace Amazon.CloudDrive.Services.Diagnostics
                 var timePercentage = d.Processor.TimePercentage;
                 var processorCount = System.Environment.ProcessorCount;
                 // A missing reading stays null instead of becoming zero.
-                return !timePercentage.HasValue ? (float?)null : timePercentage.GetValueOrDefault() / processorCount;
+                return !timePercentage.HasValue ? null : timePercentage.GetValueOrDefault() / processorCount;
             })
                 .ForEvents(
                     HealthMetrics.Performance.NormalizedCpuTimePercentageAverage,
