@@ -1391,7 +1391,7 @@ namespace Amazon.CloudDrive.Services.Enumeration
 			// Run database operations
 			int persisted = RunDatabaseOperations(batch, path,
 				destinationNodeId, contentFilter, cancellationToken, scheduleRecord, photoLibraryPath, nextUploadTime);
-			stats.Add((long)batch.Count, (long)persisted);
+			stats.Add(batch.Count, persisted);
 
 			if (!_customerSettings.HasCustomerSeenApplePhotosDuplicatesPrompt)
 			{
