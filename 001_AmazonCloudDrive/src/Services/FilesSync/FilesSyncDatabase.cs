@@ -173,7 +173,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
                 // The default DateTimeOffset stands for "never reported". Storing null saves that
                 // default, and reading it back gives null again.
                 var value = GetSetting(default(DateTimeOffset), "LastRemainingFilesReported");
-                return (value == default(DateTimeOffset)) ? (DateTimeOffset?)null : value;
+                return (value == default(DateTimeOffset)) ? null : value;
             }
             set
             {
@@ -502,7 +502,7 @@ namespace Amazon.CloudDrive.Services.FilesSync
             {
                 // The default DateTimeOffset reads as null, meaning the value was never set.
                 var value = GetSetting(default(DateTimeOffset), nameof(ExcludedFoldersLastModified));
-                return (value == default(DateTimeOffset)) ? (DateTimeOffset?)null : value;
+                return (value == default(DateTimeOffset)) ? null : value;
             }
             set
             {
@@ -748,7 +748,7 @@ where
 
             if (folders.Count > 0)
             {
-                DeleteRecord((IEnumerable<ExcludedFolderRecord>) folders);
+                DeleteRecord(folders);
             }
         }
 
