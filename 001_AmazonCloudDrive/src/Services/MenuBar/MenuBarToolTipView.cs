@@ -28,7 +28,7 @@ namespace Amazon.CloudDrive.Services.MenuBar
 		private void Initialize()
 		{
             // Tooltip
-			var font = NSFont.SystemFontOfSize((nfloat)11f);
+			var font = NSFont.SystemFontOfSize(11f);
 			_tooltip = new NSTextField
 			{
 				TranslatesAutoresizingMaskIntoConstraints = false,
