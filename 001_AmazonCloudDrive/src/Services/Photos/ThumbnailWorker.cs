@@ -106,7 +106,7 @@ namespace Amazon.CloudDrive.Services.Photos
                 if (headerBuffer.IsJpegHeader())
                 {
                     var trailerBuffer = new byte[2];
-                    stream.Seek((long)(stream.Length - trailerBuffer.Length), SeekOrigin.Begin);
+                    stream.Seek(stream.Length - trailerBuffer.Length, SeekOrigin.Begin);
                     stream.Read(trailerBuffer, 0, trailerBuffer.Length);
 
                     return trailerBuffer.IsJpegTrailer();
