@@ -303,5 +303,5 @@ public class AppSettingsWorker : BaseSettingsWorker, IWorker
             }
 
             return parsedJson;
-        }, (JObject?)null);
+        }, null);
 }
