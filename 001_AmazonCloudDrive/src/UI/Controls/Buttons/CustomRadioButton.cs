@@ -50,7 +50,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
         {
             SetButtonType(NSButtonType.Radio);
             BezelStyle = NSBezelStyle.Rounded;
-            Font = UIExtensions.GetEmberFontOrDefault((nfloat)14, UIExtensions.FontWeight.Regular);
+            Font = UIExtensions.GetEmberFontOrDefault(14, UIExtensions.FontWeight.Regular);
             // Replacing the cell routes sizing and drawing through CustomRadioButtonCell, which
             // supplies its own 14-point font when drawing the title.
             Cell = new CustomRadioButtonCell();
@@ -138,7 +138,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
                     var attributes = new NSStringAttributes
                     {
                         ForegroundColor = radioButton._borderColor,
-                        Font = UIExtensions.GetEmberFontOrDefault((nfloat)14, UIExtensions.FontWeight.Regular),
+                        Font = UIExtensions.GetEmberFontOrDefault(14, UIExtensions.FontWeight.Regular),
                         ParagraphStyle = new NSMutableParagraphStyle()
                         {
                             LineBreakMode = NSLineBreakMode.TruncatingTail,
