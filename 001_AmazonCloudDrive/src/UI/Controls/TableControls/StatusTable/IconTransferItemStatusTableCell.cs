@@ -313,7 +313,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls.StatusTable
             {
                 // Example: 3 of 7 nodes complete gives 42.86, rounded up to 43. The folder itself
                 // counts as a node, so this reaches 100 only when the folder is also Completed.
-                newProgress = (int)(Math.Ceiling((float)completed / (float)total * 100));
+                newProgress = (int)(Math.Ceiling((float)completed / total * 100));
             }
 
             if (_item.Status == TransferStatus.Processing && CurrentProgress < newProgress)
