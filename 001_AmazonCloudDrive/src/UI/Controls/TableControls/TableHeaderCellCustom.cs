@@ -88,7 +88,7 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls
                 // IconMargin after the text. Right mode adds cellFrame.X to Width, so it is
                 // relative to the view's origin.
                 var xCoordinate = AdjustIconLeft 
-                                      ? cellFrame.X + TextMargin + (nfloat)titleStringSize.Width + IconMargin
+                                      ? cellFrame.X + TextMargin + titleStringSize.Width + IconMargin
                                       : cellFrame.X + cellFrame.Width - IconSize - IconMargin;
                 // Vertically centres an IconSize square in the cell; for example height 24 and
                 // size 16 gives Y + 4.
