@@ -119,8 +119,8 @@ namespace Amazon.CloudDrive.UI.Controls
             var normalizedDeltaX = delta * deltaX / length;
             var normalizedDeltaY = delta * deltaY / length;
 
-            var resultX = (nfloat)((nfloat)from.X + normalizedDeltaX);
-            var resultY = (nfloat)((nfloat)from.Y + normalizedDeltaY);
+            var resultX = from.X + normalizedDeltaX;
+            var resultY = from.Y + normalizedDeltaY;
 
             return new CGPoint(resultX, resultY);
         }
