@@ -97,7 +97,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.PickerViews
             // The scroll view's constraints are only built here; UpdateContentView activates them
             // when albums are first shown.
             _albumCollectionViewController = new AlbumCollectionViewController(ViewModel);
-            _albumCollectionView = (AlbumCollectionView)_albumCollectionViewController.View;
+            _albumCollectionView = _albumCollectionViewController.View;
 
             _albumCollectionContainer = new NSScrollView
             {
