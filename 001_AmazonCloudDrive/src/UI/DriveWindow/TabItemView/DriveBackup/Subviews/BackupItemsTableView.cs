@@ -194,8 +194,8 @@ public class BackupItemsTableView : NSTableView
 
     private class BackupItemsTableViewDelegate : NSTableViewDelegate
     {
-        private readonly NFloat DefaultRowHeight = (NFloat)75.0f;
-        private readonly NFloat _defaultRowHeightUXSimplification = (NFloat)56.0f;
+        private readonly NFloat DefaultRowHeight = 75.0f;
+        private readonly NFloat _defaultRowHeightUXSimplification = 56.0f;
         private readonly BackupItemsTableViewDataSource _backupItemsSource;
         private readonly BackupItemsViewModel _backupItemsViewModel;
         private readonly DriveWindowViewModel _driveWindowViewModel;
