@@ -141,7 +141,7 @@ namespace Amazon.CloudDrive.UI.DriveWindow.TabItemView.Sync
                             IconWithLabelTableCell iconWithLabelTableCell = (IconWithLabelTableCell)cellView;
                             if (iconWithLabelTableCell == null)
                             {
-                                iconWithLabelTableCell = new IconWithLabelTableCell((NFloat)23f)
+                                iconWithLabelTableCell = new IconWithLabelTableCell(23f)
                                 {
                                     Identifier = SyncTransferItemsTableView.NameColumnIdentifier
                                 };
