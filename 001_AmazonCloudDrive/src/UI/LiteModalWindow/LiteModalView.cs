@@ -40,8 +40,8 @@ namespace Amazon.CloudDrive.UI.LiteModalWindow
                 modal.SameLeadingAs(this),
                 modal.SameTrailingAs(this),
                 modal.SameBottomAs(this),
-                this.WithWidth((nfloat)280f),
-                this.WithHeight((nfloat)220f),
+                this.WithWidth(280f),
+                this.WithHeight(220f),
             });
         }
 
@@ -108,15 +108,15 @@ namespace Amazon.CloudDrive.UI.LiteModalWindow
             // The stack is only centred, not pinned to edges, so its content must fit inside 220
             // in height: 80 image plus title, link, 30 button and three 16 gaps.
             modal.AddConstraints(new[] {
-                background.WithWidth((nfloat)80f),
-                background.WithHeight((nfloat)80f),
+                background.WithWidth(80f),
+                background.WithHeight(80f),
 
-                title.WithWidth((nfloat)260f),
+                title.WithWidth(260f),
 
                 stack.CenteredHorizontally(modal),
                 stack.CenteredVertically(modal),
 
-                _primaryButton.WithHeight((nfloat)30f)
+                _primaryButton.WithHeight(30f)
             });
 
             return modal;
