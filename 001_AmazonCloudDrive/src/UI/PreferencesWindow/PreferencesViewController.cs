@@ -170,7 +170,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
             tab.ProxyServerAddressInputField.TextChangedAsObservable()
                 .Subscribe(_ => _viewModel.IpAddress = tab.ProxyServerAddressInputField.StringValue).WithScope(_scope);
             tab.ProxyServerPortInputField.TextChangedAsObservable()
-                .Subscribe(_ => _viewModel.PortNumber = int.TryParse(tab.ProxyServerPortInputField.StringValue, out var port) ? port : (int?)null)
+                .Subscribe(_ => _viewModel.PortNumber = int.TryParse(tab.ProxyServerPortInputField.StringValue, out var port) ? port : null)
                 .WithScope(_scope);
             _viewModel.ObservableForPropertyValue(vm => vm.IpAddress)
                 .StartWith(_viewModel.IpAddress)
