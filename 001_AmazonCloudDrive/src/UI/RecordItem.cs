@@ -112,13 +112,13 @@ namespace Amazon.CloudDrive.UI
         {
             // Example: 250 of 1000 bytes gives 0.25. A position past SizeBytes can push this above
             // 1, which the Progress getter clamps.
-            Progress = (double)progress.PositionBytes / (double)SizeBytes;
+            Progress = (double)progress.PositionBytes / SizeBytes;
             // The estimate is only recomputed when the rate is known and the position has not
             // overrun the size. Otherwise the previous estimate is kept.
             if (progress.Bps > 0L && SizeBytes >= progress.PositionBytes)
             {
                 // Example: 600 bytes left at 200 bytes per second gives 3 seconds.
-                RemainingTimeInSeconds = TimeSpan.FromSeconds((double)(SizeBytes - progress.PositionBytes) / (double)progress.Bps);
+                RemainingTimeInSeconds = TimeSpan.FromSeconds((double)(SizeBytes - progress.PositionBytes) / progress.Bps);
             }
         }
 
@@ -128,7 +128,7 @@ namespace Amazon.CloudDrive.UI
             if (totalPartsCount != 0)
             {
                 // Example: 10 parts with 4 remaining gives 0.6.
-                Progress = (double)(totalPartsCount - remainingPartsCount) / (double)totalPartsCount;
+                Progress = (double)(totalPartsCount - remainingPartsCount) / totalPartsCount;
                 RemainingTimeInSeconds = TimeSpan.FromSeconds(remainingSeconds);
             }
         }
