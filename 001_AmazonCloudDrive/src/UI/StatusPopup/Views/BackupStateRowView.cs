@@ -30,7 +30,7 @@ public class BackupStateRowView : TransferStateRowView<IGlobalBackupTransferStat
         {
             CleanUp();
             StatsView = new StatusPopupCell { Icon = _noBackupsIcon };
-            ((StatusPopupCell)StatsView).RefreshView(Strings.clouddrive_desktop_statuspopup_nobackups, null, null,
+            StatsView.RefreshView(Strings.clouddrive_desktop_statuspopup_nobackups, null, null,
                                                      cta: () => vm.ActionCommand.Execute(null),
                                                      ctaText: Strings.clouddrive_desktop_onboarding_startbackup);
             InvalidateView();
@@ -58,7 +58,7 @@ public class BackupStateRowView : TransferStateRowView<IGlobalBackupTransferStat
         }
 
         StatsView = new StatusPopupCell { Icon = icon, DetailsColor = titleColor };
-        ((StatusPopupCell)StatsView).RefreshView(statusText,
+        StatsView.RefreshView(statusText,
             statusAction: () => vm.OpenTabCommand.Execute(null),
             statusDetailText: vm.GlobalState.ToStatusPopupSummary(),
             ctaText: retryActionText,
