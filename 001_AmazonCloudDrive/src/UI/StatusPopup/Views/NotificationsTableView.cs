@@ -225,7 +225,7 @@ namespace Amazon.CloudDrive.UI.StatusPopup.Views
                         case NotificationType.NearQuota:
                         case NotificationType.UpdateAvailable:
                             // Matches the popup's TextNotificationRowHeight of 50.
-                            return (nfloat)50;
+                            return 50;
 
                         default:
                             throw new ArgumentOutOfRangeException($"RowHeight for Notification type not setup yet: {notification.Type}");
