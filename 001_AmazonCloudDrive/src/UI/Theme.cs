@@ -185,7 +185,7 @@ namespace Amazon.CloudDrive.UI
         /// </summary>
         public static int GetHexVal(char hex)
         {
-            int val = (int)hex;
+            int val = hex;
             return val < 58 ? val - 48 : (val < 97 ? val - 55 : -1);
         }
 
