@@ -137,7 +137,7 @@ namespace Amazon.CloudDrive.Services.Schedules
                 DestinationNodeId = destinationNode?.NodeId,
                 Interval = new BackupItemInterval() {Option = AppSettings.DefaultPostOnboardingIntervalOption}.ConvertToIntervalExpression()?.ToString(),
                 DeduplicateOptions = AppSettings.DefaultOnboardingContentFilter == ContentFilter.Everything
-                    ? (DeduplicateOptions) 0
+                    ? DeduplicateOptions.None
                     : AppSettings.DefaultOnboardingDedupeChecked 
                         ? DeduplicateOptions.PhotosAndVideos
                         : DeduplicateOptions.None
@@ -169,7 +169,7 @@ namespace Amazon.CloudDrive.Services.Schedules
                 DestinationNodeId = destinationNode?.NodeId,
                 Interval = new BackupItemInterval() {Option = AppSettings.DefaultPostOnboardingIntervalOption}.ConvertToIntervalExpression()?.ToString(),
                 DeduplicateOptions = AppSettings.DefaultOnboardingContentFilter == ContentFilter.Everything
-                ? (DeduplicateOptions)0
+                ? DeduplicateOptions.None
                 : AppSettings.DefaultOnboardingDedupeChecked
                     ? DeduplicateOptions.PhotosAndVideos
                     : DeduplicateOptions.None
