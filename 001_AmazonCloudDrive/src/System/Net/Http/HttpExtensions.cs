@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Amazon.CloudDrive.Services;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Amazon.CloudDrive.Services.CloudDrive.Model;
 using Amazon.CloudDrive.Services.MultipartUpload.Model;
 using JetBrains.Annotations;
@@ -300,7 +301,7 @@ namespace System.Net.Http
                     noContentResponse.RequestMethod = response?.RequestMessage?.Method?.ToString();
                     // A successful status with no content is marked with the custom 701 code,
                     // keeping it apart from 700, which marks exceptions and unparseable bodies.
-                    noContentResponse.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)701 : response.StatusCode;
+                    noContentResponse.StatusCode = response.IsSuccessStatusCode ? ErrorCode.InvalidServiceResponse : response.StatusCode;
                     noContentResponse.Error = "Server returned no content.";
                     noContentResponse.ErrorType = "unknown";
                     noContentResponse.ErrorDetails = null;
@@ -347,7 +348,7 @@ namespace System.Net.Http
                     var noContentResponse = new AmazonHttpResponse<TResult>();
                     noContentResponse.RequestUrl = response?.RequestMessage?.RequestUri?.ToString();
                     noContentResponse.RequestMethod = response?.RequestMessage?.Method?.ToString();
-                    noContentResponse.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)701 : response.StatusCode;
+                    noContentResponse.StatusCode = response.IsSuccessStatusCode ? ErrorCode.InvalidServiceResponse : response.StatusCode;
                     noContentResponse.Error = "Server returned no content.";
                     noContentResponse.ErrorType = "unknown";
                     noContentResponse.ErrorDetails = null;
@@ -365,7 +366,7 @@ namespace System.Net.Http
                     obj.RequestMethod = response?.RequestMessage?.Method?.ToString();
                     // A successful status with an empty or non-object JSON body is still reported
                     // as failure, using the custom 700 code so IsSuccessStatusCode is false.
-                    obj.StatusCode = response.IsSuccessStatusCode ? (HttpStatusCode)700 : response.StatusCode;
+                    obj.StatusCode = response.IsSuccessStatusCode ? ErrorCode.InvalidServiceResponseContent : response.StatusCode;
                     obj.Error = "Unknown error occured";
                     obj.ErrorType = "unknown";
                     obj.ErrorDetails = contentString;
@@ -393,7 +394,7 @@ namespace System.Net.Http
                             // With no error code from the body, the type falls back by status: 500
                             // and above is "server-side", 400 to 499 is "client-side", anything
                             // lower is "unknown". For example 409 gives "client-side".
-                            amazonHttpResponse.ErrorType = conflictNode.ErrorCode ?? (statusCode < (HttpStatusCode)500 ? (statusCode >= HttpStatusCode.BadRequest ? "client-side" : "unknown") : "server-side");
+                            amazonHttpResponse.ErrorType = conflictNode.ErrorCode ?? (statusCode < HttpStatusCode.InternalServerError ? (statusCode >= HttpStatusCode.BadRequest ? "client-side" : "unknown") : "server-side");
                         }
                         else
                         {
@@ -407,7 +408,7 @@ namespace System.Net.Http
                                 JToken codeToken = json["code"];
                                 string code = ((codeToken != null) ? codeToken.Value<string>() : null);
                                 amazonHttpResponse.Error = message;
-                                amazonHttpResponse.ErrorType = code ?? ((statusCode >= (HttpStatusCode)500) ? "server-side" : ((statusCode >= HttpStatusCode.BadRequest) ? "client-side" : "unknown"));
+                                amazonHttpResponse.ErrorType = code ?? ((statusCode >= HttpStatusCode.InternalServerError) ? "server-side" : ((statusCode >= HttpStatusCode.BadRequest) ? "client-side" : "unknown"));
                             }
                             else if (data is Amazon.CloudDrive.Services.MultipartUpload.Model.MultipartUploadResponse)
                             {
