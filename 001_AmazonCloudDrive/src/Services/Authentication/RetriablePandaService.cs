@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Amazon.Auth.Map;
 using Amazon.Auth.Map.Services;
 using Amazon.Auth.Map.Services.Panda;
+using Amazon.CloudDrive.Services.CloudDrive;
 using Autofac;
 using JetBrains.Annotations;
 
@@ -123,7 +124,7 @@ public class RetriablePandaService : RetriableService<IPandaHttpResponse>, IPand
         return statusCode == HttpStatusCode.TooManyRequests
                || statusCode == (HttpStatusCode)708
                || statusCode == HttpStatusCode.RequestTimeout
-               || statusCode == (HttpStatusCode)702
+               || statusCode == ErrorCode.NetworkError
                || statusCode == (HttpStatusCode)701
                || (int)statusCode >= ServerSideErrorStatusCode && (int)statusCode <= ServerSideErrorStatusCodeEnd;
     }
