@@ -98,9 +98,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             {
                 // Throttling (429) and the local no-content, no-network and timeout codes are all
                 // treated as temporary.
-                case (HttpStatusCode) BackOffStatusCode:
-                case (HttpStatusCode) LocalNoContentStatusCode:
-                case (HttpStatusCode) LocalNoNetworkStatusCode:
+                case HttpStatusCode.TooManyRequests:
+                case ErrorCode.InvalidServiceResponse:
+                case ErrorCode.NetworkError:
                 case (HttpStatusCode) LocalTimeoutStatusCode:
                     return true;
                 default:
@@ -123,9 +123,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
         private const Int32 ServerSideErrorStatusCode = 500;
         private const Int32 ServerSideErrorStatusCodeEnd = 599;
-        private const Int32 BackOffStatusCode = 429;
         private const Int32 LocalTimeoutStatusCode = 708;
-        private const Int32 LocalNoContentStatusCode = 701;
-        private const Int32 LocalNoNetworkStatusCode = 702;
     }
 }
