@@ -109,9 +109,9 @@ namespace Amazon.CloudDrive.Services.CloudDrive
             switch (response.StatusCode)
             {
                 // 429 means the service is throttling, so the call is backed off and tried again.
-                case (HttpStatusCode) BackOffStatusCode:
-                case (HttpStatusCode) LocalNoContentStatusCode:
-                case (HttpStatusCode) LocalNoNetworkStatusCode:
+                case HttpStatusCode.TooManyRequests:
+                case ErrorCode.InvalidServiceResponse:
+                case ErrorCode.NetworkError:
                 case (HttpStatusCode) LocalTimeoutStatusCode:
                     return true;
                 default:
@@ -136,9 +136,6 @@ namespace Amazon.CloudDrive.Services.CloudDrive
 
         private const Int32 ServerSideErrorStatusCode = 500;
         private const Int32 ServerSideErrorStatusCodeEnd = 599;
-        private const Int32 BackOffStatusCode = 429;
         private const Int32 LocalTimeoutStatusCode = 708;
-        private const Int32 LocalNoContentStatusCode = 701;
-        private const Int32 LocalNoNetworkStatusCode = 702;
     }
 }
