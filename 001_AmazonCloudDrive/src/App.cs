@@ -621,13 +621,12 @@ namespace Amazon.CloudDrive
             var logUploader = _container.Resolve<LogUploader>();
             var tickTockTimer = _container.Resolve<TickTockTimer>();
             var appSettings = _container.Resolve<IAppSettings>();
-            var outputTemplate = "[{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} {Level}] [{SourceContext}] {Message}{NewLine}{Exception}";
 
             loggerConfiguration
                 .MinimumLevel.ControlledBy(LoggingLevel)
-                .WriteTo.AmazonLog(logUploader, Path.Combine(Info.LogsPath, "AmazonCloudDrive.log"), LogEventLevel.Verbose, outputTemplate, null, 10485760L, 10,
-                    sink => Locator.CurrentMutable.RegisterConstant(sink, typeof(IAmazonLogs)))
-                .WriteTo.AmazonLog(logUploader, Path.Combine(Info.LogsPath, "AmazonCloudDrive.error.log"), LogEventLevel.Error, outputTemplate, null, 10485760L, 10, null)
+                .WriteTo.AmazonLog(logUploader, Path.Combine(Info.LogsPath, "AmazonCloudDrive.log"), LogEventLevel.Verbose,
+                    registerSink: sink => Locator.CurrentMutable.RegisterConstant(sink, typeof(IAmazonLogs)))
+                .WriteTo.AmazonLog(logUploader, Path.Combine(Info.LogsPath, "AmazonCloudDrive.error.log"), LogEventLevel.Error)
                 .WriteTo.BusinessMetrics(businessMetricUploader, Path.Combine(Info.LogsPath, "AmazonCloudDrive.business.log"), tickTockTimer, appSettings, 5242880L, 5)
                 .WriteTo.CrashReport(Info.CrashLogsPath + "/");
 
