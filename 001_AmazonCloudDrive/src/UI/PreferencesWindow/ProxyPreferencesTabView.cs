@@ -1,6 +1,5 @@
 using System;
 using System.Reactive;
-using System.Runtime.InteropServices;
 using AppKit;
 using Foundation;
 using JetBrains.Annotations;
@@ -92,9 +91,9 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 		{
 			_noProxyRadioButton = new NSButton();
 			var title = new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_proxy_noproxy);
-			// The attributes cover the whole title, from 0 to Length. NFloat.Parse("13") gives a
+			// The attributes cover the whole title, from 0 to Length. Titles use a
 			// 13 pt system font, and descriptions use 12 pt.
-			title.AddAttributes(new NSStringAttributes { Font = NSFont.SystemFontOfSize(NFloat.Parse("13")), ForegroundColor = UIExtensions.PrimaryTextColor }, new NSRange(0, title.Length));
+			title.AddAttributes(new NSStringAttributes { Font = NSFont.SystemFontOfSize(13), ForegroundColor = UIExtensions.PrimaryTextColor }, new NSRange(0, title.Length));
 			_noProxyRadioButton.AttributedTitle = title;
 			// Turned off so that only the constraints in CreateConstraints position the button;
 			// otherwise its autoresizing frame would conflict with them.
@@ -109,7 +108,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = false,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("12")),
+				Font = NSFont.SystemFontOfSize(12),
 				TextColor = UIExtensions.FadedTextColor,
 				Alignment = NSTextAlignment.Left
 			};
@@ -120,7 +119,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 
 			_autoDetectRadioButton = new NSButton();
 			var title1 = new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_proxy_autodetect);
-			title1.AddAttributes(new NSStringAttributes { Font = NSFont.SystemFontOfSize(NFloat.Parse("13")), ForegroundColor = UIExtensions.PrimaryTextColor }, new NSRange(0, title1.Length));
+			title1.AddAttributes(new NSStringAttributes { Font = NSFont.SystemFontOfSize(13), ForegroundColor = UIExtensions.PrimaryTextColor }, new NSRange(0, title1.Length));
 			_autoDetectRadioButton.AttributedTitle = title1;
 			_autoDetectRadioButton.TranslatesAutoresizingMaskIntoConstraints = false;
 			_autoDetectRadioButton.Action = new ObjCRuntime.Selector("setProxyType");
@@ -133,7 +132,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = false,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("12")),
+				Font = NSFont.SystemFontOfSize(12),
 				TextColor = UIExtensions.FadedTextColor,
 				Alignment = NSTextAlignment.Left
 			};
@@ -142,7 +141,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 
 			_manualRadioButton = new NSButton();
 			var title2 = new NSMutableAttributedString(Strings.clouddrive_desktop_preferences_proxy_manual);
-			title2.AddAttributes(new NSStringAttributes { Font = NSFont.SystemFontOfSize(NFloat.Parse("13")), ForegroundColor = UIExtensions.PrimaryTextColor }, new NSRange(0, title2.Length));
+			title2.AddAttributes(new NSStringAttributes { Font = NSFont.SystemFontOfSize(13), ForegroundColor = UIExtensions.PrimaryTextColor }, new NSRange(0, title2.Length));
 			_manualRadioButton.AttributedTitle = title2;
 			_manualRadioButton.TranslatesAutoresizingMaskIntoConstraints = false;
 			_manualRadioButton.Action = new ObjCRuntime.Selector("setProxyType");
@@ -155,7 +154,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = false,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("12")),
+				Font = NSFont.SystemFontOfSize(12),
 				TextColor = UIExtensions.FadedTextColor,
 				Alignment = NSTextAlignment.Left
 			};
@@ -169,7 +168,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = false,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("13")),
+				Font = NSFont.SystemFontOfSize(13),
 				TextColor = UIExtensions.NormalNonTitleTextColor,
 				Alignment = NSTextAlignment.Left
 			};
@@ -183,7 +182,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = true,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("13")),
+				Font = NSFont.SystemFontOfSize(13),
 				TextColor = UIExtensions.NonSelectableTextColor,
 				BackgroundColor = NSColor.White,
 				Alignment = NSTextAlignment.Right
@@ -197,7 +196,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = false,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("13")),
+				Font = NSFont.SystemFontOfSize(13),
 				TextColor = UIExtensions.NormalNonTitleTextColor,
 				Alignment = NSTextAlignment.Left
 			};
@@ -209,7 +208,7 @@ namespace Amazon.CloudDrive.UI.PreferencesWindow
 				Selectable = false,
 				DrawsBackground = true,
 				Bezeled = false,
-				Font = NSFont.SystemFontOfSize(NFloat.Parse("13")),
+				Font = NSFont.SystemFontOfSize(13),
 				TextColor = UIExtensions.NonSelectableTextColor,
 				BackgroundColor = NSColor.White,
 				Alignment = NSTextAlignment.Right
