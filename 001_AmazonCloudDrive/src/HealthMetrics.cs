@@ -32,22 +32,22 @@ namespace Amazon.CloudDrive
         /// The requirement reads: "the backup status events must have a sampling rate less than 1".  
         /// This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
         /// </summary>
-        private const double BackupStatusSamplingRate = 50e-2;
+        private const double BackupStatusSamplingRate = 0.5;
 
         /// <summary>
         /// The requirement reads: "the upload status events must have a sampling rate less than 1". This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
         /// </summary>
-        private const double UploadStatusSamplingRate = 50e-2;
+        private const double UploadStatusSamplingRate = 0.5;
 
         /// <summary>
         /// The requirement reads: "the download status events must have a sampling rate less than 1". This constant has a value of 0.5 in response to that. We discussed and decided 0.5 was good.
         /// </summary>
-        private const double DownloadStatusSamplingRate = 50e-2;
+        private const double DownloadStatusSamplingRate = 0.5;
 
         /// <summary>
         /// 25%.
         /// </summary>
-        private const double TwentyFivePercentSamplingRate = 25e-2;
+        private const double TwentyFivePercentSamplingRate = 0.25;
 
         /// <summary>
         /// Each member below is a separate event, but all five share one metric id and key, so the
