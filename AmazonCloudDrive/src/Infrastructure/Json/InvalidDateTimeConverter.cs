@@ -13,8 +13,8 @@ namespace Amazon.CloudDrive.Infrastructure.Json
     {
         public InvalidDateTimeConverter()
         {
-            // Writes UTC with millisecond precision, e.g. 2020-01-02T03:04:05.678Z.
-            DateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fffZ";
+            // Writes millisecond precision with the offset, e.g. 2020-01-02T03:04:05.678+00:00.
+            DateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fffK";
         }
 
         [CanBeNull]
