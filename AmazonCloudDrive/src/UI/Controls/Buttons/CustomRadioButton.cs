@@ -53,7 +53,7 @@ namespace Amazon.CloudDrive.UI.Controls.Buttons
             Font = UIExtensions.GetEmberFontOrDefault(14, UIExtensions.FontWeight.Regular);
             // Replacing the cell routes sizing and drawing through CustomRadioButtonCell, which
             // supplies its own 14-point font when drawing the title.
-            Cell = new CustomRadioButtonCell();
+            Cell = new CustomRadioButtonCell { Font = Font };
         }
 
         private class CustomRadioButtonCell : NSButtonCell
