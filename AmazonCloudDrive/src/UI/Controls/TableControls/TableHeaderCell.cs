@@ -45,11 +45,10 @@ namespace Amazon.CloudDrive.UI.Controls.TableControls
                 throw new ArgumentNullException(nameof(inView));
             }
 
-            // The background fill comes after base drawing, so it paints over what base drew in
-            // the frame.
-            base.DrawWithFrame(cellFrame, inView);
+            // Fill first so base drawing stays visible on top of the background.
             BackgroundColor?.SetFill();
             NSBezierPath.FromRect(cellFrame).Fill();
+            base.DrawWithFrame(cellFrame, inView);
         }
 
         public override void DrawInteriorWithFrame(CGRect cellFrame, NSView inView)
