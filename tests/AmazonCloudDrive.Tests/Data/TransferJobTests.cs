@@ -172,6 +172,22 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("at the root", File.ReadAllText(restored));
         }
 
+        [Fact]
+        public async Task AFolderAndItsSidecarSentOnceBothCountAmongTheOtherFiles()
+        {
+            using var app = await Started(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Raw " + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "a beach");
+            File.WriteAllText(Path.Combine(folder, "beach.xmp"), "its edits");
+            await UploadOnce(app, folder);
+            var state = app.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalBackupTransferState>();
+
+            state.Refresh();
+
+            // The folder (no kind) and the sidecar are two database rows of the other files.
+            Assert.Equal(2, state.OneTimeBackupTransferState.OtherStats.CompletedCount);
+        }
+
         private async Task<byte[]> Download(string nodeId)
         {
             using var client = new System.Net.Http.HttpClient();

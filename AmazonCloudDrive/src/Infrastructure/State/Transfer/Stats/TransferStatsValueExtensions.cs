@@ -13,7 +13,7 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer.Stats
         /// </summary>
         /// <param name="toStatsValue">The stats value to which the member count values will be added to.</param>
         /// <param name="statsToAdd">The instance of the transfer stats to add to the stats value reference.</param>
-        public static void Add(this TransferStatsValue toStatsValue, ITransferStats statsToAdd)
+        public static void Add(this ref TransferStatsValue toStatsValue, ITransferStats statsToAdd)
         {
             // Only the source is checked, because a struct argument cannot be null.
             if (statsToAdd == null) throw new ArgumentNullException("statsToAdd");
