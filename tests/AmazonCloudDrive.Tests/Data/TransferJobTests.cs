@@ -188,6 +188,21 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal(2, state.OneTimeBackupTransferState.OtherStats.CompletedCount);
         }
 
+        [Fact]
+        public async Task AFolderAPhotoAndItsSidecarSentOnceCountThreeFilesInAll()
+        {
+            using var app = await Started(_server);
+            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Raw " + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "a beach");
+            File.WriteAllText(Path.Combine(folder, "beach.xmp"), "its edits");
+            await UploadOnce(app, folder);
+            var state = app.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalBackupTransferState>();
+
+            state.Refresh();
+
+            Assert.Equal(3, state.OneTimeBackupTransferState.Stats.CompletedCount);
+        }
+
         private async Task<byte[]> Download(string nodeId)
         {
             using var client = new System.Net.Http.HttpClient();

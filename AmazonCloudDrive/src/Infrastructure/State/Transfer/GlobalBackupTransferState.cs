@@ -635,6 +635,10 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                 CanceledBytes = stat.CanceledBytes,
                 SuspendedBytes = stat.SuspendedBytes,
             };
+
+            // The overall stats only accumulate here, so they rely on the clear done earlier in
+            // InternalRefresh. The row alone is added, before the per-kind totals join it below.
+            transferState.Stats.Add(statValue);
             
             switch (stat.ContentType)
             {
@@ -659,10 +663,6 @@ namespace Amazon.CloudDrive.Infrastructure.State.Transfer
                     // mapped here first.
                     throw new ArgumentException($"Stats obtained for unknown ContentType = {stat.ContentType}");
             }
-
-            // The overall stats only accumulate here, so they rely on the clear done earlier in
-            // InternalRefresh.
-            transferState.Stats.Add(statValue);
         }
 
         /// <summary>
