@@ -52,9 +52,6 @@ namespace Amazon.CloudDrive.Helpers
 
 		protected override void Dispose(bool disposing)
 		{
-			// The base stream is disposed before observers are completed.
-			base.Dispose(disposing);
-
 			lock (_disposeLock)
 			{
 				if (!_disposed)
@@ -64,6 +61,9 @@ namespace Amazon.CloudDrive.Helpers
 					_disposed = true;
 				}
 			}
+
+			// Observers complete while the inner stream can still be read for its length.
+			base.Dispose(disposing);
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
