@@ -110,6 +110,19 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.Equal(2, Assert.Single(nodes).Version);
         }
 
+        [Fact]
+        public void DeletingAFolderRecordKeepsTheRecordsOfASiblingItsNameBegins()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
+            var kept = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "album2")).FullName, "photo.jpg");
+            File.WriteAllText(kept, "jpg");
+            Save(folder);
+            Save(kept);
+
+            Assert.True(_db.DeleteFile(_db.GetFileByLocalPath(folder)));
+            Assert.NotNull(_db.GetFileByLocalPath(kept));
+        }
+
         // The watcher as the container builds it: the reconciliation worker scans folders and the
         // cloud, the file scanner paths; the resolver records what it is given.
         private (SyncWatcherWorker, RecordingResolver) Watcher()

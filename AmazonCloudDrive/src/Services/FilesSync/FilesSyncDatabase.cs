@@ -1552,8 +1552,8 @@ set reported_status = ifnull(
             {
                 // Removes all descendants by parent-path prefix, in the same transaction as the
                 // record itself.
-                conn.Execute("delete from files where local_parent_path = ? or local_parent_path like ? || '%'", path, path);
-                result = conn.ExecuteScalar<int>("select count(*) from files where local_parent_path = ? or local_parent_path like ? || '%'", path, path) == 0;
+                conn.Execute("delete from files where local_parent_path = ? or local_parent_path like ? || '%'", path, PathEx.NormalizePathWithTrailingSlash(path));
+                result = conn.ExecuteScalar<int>("select count(*) from files where local_parent_path = ? or local_parent_path like ? || '%'", path, PathEx.NormalizePathWithTrailingSlash(path)) == 0;
             }
 
             if (result)
