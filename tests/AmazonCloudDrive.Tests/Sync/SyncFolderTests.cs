@@ -123,6 +123,17 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.NotNull(_db.GetFileByLocalPath(kept));
         }
 
+        [Fact]
+        public void AFolderHasNoUnsyncedChildrenForTheFilesOfASiblingItsNameBegins()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
+            var unsynced = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "album2")).FullName, "photo.jpg");
+            File.WriteAllText(unsynced, "jpg");
+            _db.Write(conn => conn.Insert(new FilesSyncRecord(_fileSystem.GetPath(unsynced))));
+
+            Assert.False(_db.HasUnsyncedChildren(folder));
+        }
+
         // The watcher as the container builds it: the reconciliation worker scans folders and the
         // cloud, the file scanner paths; the resolver records what it is given.
         private (SyncWatcherWorker, RecordingResolver) Watcher()

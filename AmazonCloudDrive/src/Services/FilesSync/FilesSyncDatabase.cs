@@ -1197,15 +1197,15 @@ where
 
             parentPath = PathEx.NormalizePathWithoutTrailingSlash(parentPath);
 
-            // LIKE prefix match, so every descendant is included, not just direct children. The
-            // trailing arguments go beyond the one '?' in this query.
+            // Parent path equal or LIKE prefix match under a separator, so every descendant is
+            // included, not just direct children. The trailing arguments go beyond the two '?' in this query.
             var unsyncedChildrenQuery =
-                $@"select f.* from files f where f.local_parent_path like ? || '%' and f.local_path is not null and (((f.cloud_status & {(int)CloudStatus.Unsynced}) = {(int)CloudStatus.Unsynced} and f.node_id is not null) or f.node_id is null) limit 1";
+                $@"select f.* from files f where (f.local_parent_path = ? or f.local_parent_path like ? || '%') and f.local_path is not null and (((f.cloud_status & {(int)CloudStatus.Unsynced}) = {(int)CloudStatus.Unsynced} and f.node_id is not null) or f.node_id is null) limit 1";
 
             return Read((conn) =>
             {
                 // Stops at the first hit because the query has limit 1.
-                return conn.Query<FilesSyncRecord>(unsyncedChildrenQuery, parentPath, CloudStatus.Unsynced, CloudStatus.Unsynced).Any();
+                return conn.Query<FilesSyncRecord>(unsyncedChildrenQuery, parentPath, PathEx.NormalizePathWithTrailingSlash(parentPath), CloudStatus.Unsynced, CloudStatus.Unsynced).Any();
             });
         }
 
