@@ -15,6 +15,7 @@ using Amazon.CloudDrive.Resources;
 using Amazon.CloudDrive.UI.AutoConnectWindow;
 using Amazon.CloudDrive.UI.DriveWindow.DriveBackupTab;
 using AppKit;
+using Autofac;
 using Amazon.CloudDrive.Database.ManualUpload;
 using Amazon.CloudDrive.Infrastructure.State.Workers;
 using Amazon.CloudDrive.Intervals;
@@ -382,6 +383,27 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         /// <summary>A photo of a folder the app backs up, once sent: its upload record, read again at each call.</summary>
+        [Fact]
+        public void AnUploadKeptFromVersion16IsGivenItsContentTypeByTheMigration()
+        {
+            using var app = new DataContainer();
+            var uploads = (ManualUploadDatabase)app.Resolve<IManualUploadDatabase>();
+            // The database taken back to version 16, holding one photo to upload.
+            uploads.Write(conn =>
+            {
+                conn.Insert(new UploadRecord { Path = Path.Combine(app.Folder, "a.JPG"), TargetType = Amazon.CloudDrive.Services.TargetType.File });
+                foreach (var column in new[] { "content_type", "upload_id", "is_expanded", "is_visible", "manual_retries" })
+                    conn.Execute($"alter table uploads drop column {column}");
+                conn.Execute("drop table upload_parts");
+                return conn.Execute("update settings set value = '16' where name = 'DatabaseVersion'");
+            });
+
+            using var scope = app.Container.BeginLifetimeScope(b => b.RegisterType<ManualUploadDatabase>().WithParameter("databasePath", uploads.DatabasePath).AsSelf());
+            var migrated = scope.Resolve<ManualUploadDatabase>().Read(conn => conn.Table<UploadRecord>().Single());
+
+            Assert.Equal(Amazon.CloudDrive.Database.ContentType.Image, migrated.ContentType);
+        }
+
         private static async Task<Func<UploadRecord>> BackedUpPhotoAsync(DataContainer app, string folderName, string name, string content)
         {
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, folderName)).FullName;

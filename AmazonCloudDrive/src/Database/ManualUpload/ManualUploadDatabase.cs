@@ -1057,23 +1057,22 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
                         // The SQL extracts the text from the last '.' onward and lowercases it,
                         // then matches it against the known extension lists. Files with no match
                         // become Other; folders were already set to None.
-                        string migrateContentTypesSql = @"update uploads
+                        var allMimeTypes = MimeTypeMap.LazyContentMap.Value;
+                        string migrateContentTypesSql = $@"update uploads
                                                         set content_type =
                                                             (case
-                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in (?) then ?
-                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in (?) then ?
-                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in (?) then ?
+                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in ({string.Join(",", allMimeTypes[ContentType.Image].Select(_ => "?"))}) then ?
+                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in ({string.Join(",", allMimeTypes[ContentType.Video].Select(_ => "?"))}) then ?
+                                                                when lower(replace(path, rtrim(path, replace(path, '.', '')), '.')) in ({string.Join(",", allMimeTypes[ContentType.Sidecar].Select(_ => "?"))}) then ?
                                                                 else ?
                                                             end)
                                                         where type = ? and content_type is null";
-                        // Each list is passed as a single string parameter, so IN (?) compares
-                        // against the whole joined text rather than each item.
-                        var allMimeTypes = MimeTypeMap.LazyContentMap.Value;
+                        // Each extension of a list is bound to its own '?' of the IN list.
                         conn.Execute(migrateContentTypesSql,
-                            string.Join(",", allMimeTypes[ContentType.Image].Select(s => $"'{s}'")), ContentType.Image,
-                            string.Join(",", allMimeTypes[ContentType.Video].Select(s => $"'{s}'")), ContentType.Video,
-                            string.Join(",", allMimeTypes[ContentType.Sidecar].Select(s => $"'{s}'")), ContentType.Sidecar,
-                            ContentType.Other, TargetType.File);
+                            allMimeTypes[ContentType.Image].Cast<object>().Append(ContentType.Image)
+                            .Concat(allMimeTypes[ContentType.Video]).Append(ContentType.Video)
+                            .Concat(allMimeTypes[ContentType.Sidecar]).Append(ContentType.Sidecar)
+                            .Append(ContentType.Other).Append(TargetType.File).ToArray());
                         return 17;
                     });
                     break;
