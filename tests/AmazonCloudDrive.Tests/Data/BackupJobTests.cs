@@ -404,6 +404,22 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal(Amazon.CloudDrive.Database.ContentType.Image, migrated.ContentType);
         }
 
+        [Fact]
+        public void DeletingTheBackupRecordsOfANestedFolderKeepsATopLevelFileOfItsName()
+        {
+            using var app = new DataContainer();
+            var backups = app.Resolve<IAutoSaveDatabase>();
+            var pictures = Path.Combine(app.Folder, "Pictures");
+            foreach (var relative in new[] { "deep.jpg", Path.Combine("sub", "deep", "x.jpg") })
+            {
+                var upload = new UploadRecord { Path = Path.Combine(pictures, relative), ScheduleId = "S1", TargetType = Amazon.CloudDrive.Services.TargetType.File };
+                Assert.True(backups.SaveAutoSaveRecord(upload, new AutoSaveRecord(upload, pictures, new Amazon.CloudDrive.Services.FileSystem.Model.SystemFileIdentifier("", relative))));
+            }
+
+            Assert.Equal(1, backups.DeleteAutoSaveRecordsByLocalPath(Path.Combine(pictures, "sub", "deep"), pictures, "S1"));
+            Assert.Equal("deep.jpg", Assert.Single(backups.GetRecordsForScheduleId("S1")).RelativePath);
+        }
+
         private static async Task<Func<UploadRecord>> BackedUpPhotoAsync(DataContainer app, string folderName, string name, string content)
         {
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, folderName)).FullName;

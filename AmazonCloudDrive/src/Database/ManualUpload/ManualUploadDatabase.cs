@@ -3015,10 +3015,11 @@ where id not in (select id from uploads where CAST(upload_type as decimal) < 99)
             }
 
             List<AutoSaveRecord> recordsToDelete = Read(conn => {
-                // Only the file name of the current path is used as the prefix, not its full
-                // relative path.
-                return conn.Query<AutoSaveRecord>(@"select * from backup where schedule_path = ? and relative_path like ? || '%' and schedule_id = ?", schedulePath,
-                                                  PathEx.GetFileName(currentPath), scheduledId);
+                // The current path relative to the schedule folder, as the records keep it, and
+                // everything under it.
+                var relativePath = currentPath.Replace(PathEx.NormalizePathWithTrailingSlash(schedulePath), string.Empty);
+                return conn.Query<AutoSaveRecord>(@"select * from backup where schedule_path = ? and (relative_path = ? or relative_path like ? || '%') and schedule_id = ?", schedulePath,
+                                                  relativePath, PathEx.NormalizePathWithTrailingSlash(relativePath), scheduledId);
             });
 
             return DeleteAutoSaveRecords(recordsToDelete);
