@@ -420,6 +420,18 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("deep.jpg", Assert.Single(backups.GetRecordsForScheduleId("S1")).RelativePath);
         }
 
+        [Fact]
+        public void TheCloudChangesOfAScheduleLeaveOutAnotherSchedulesRenamedPhoto()
+        {
+            using var app = new DataContainer();
+            var upload = new UploadRecord { Path = Path.Combine(app.Folder, "Other", "a.jpg"), ScheduleId = "S2", TargetType = Amazon.CloudDrive.Services.TargetType.File };
+            var identifier = new Amazon.CloudDrive.Services.FileSystem.Model.SystemFileIdentifier("", "a");
+            app.Resolve<IAutoSaveDatabase>().SaveAutoSaveRecord(upload, new AutoSaveRecord(upload, Path.Combine(app.Folder, "Other"), identifier) { NodeId = "n1", Version = 1 });
+            app.Resolve<ICloudDriveDatabase>().SaveNode(new Node { NodeId = "n1", Name = "renamed.jpg", Kind = "FILE", Status = "AVAILABLE", Version = 2 });
+
+            Assert.Empty(app.Resolve<IAutoSaveCloudChanges>().GetCloudChanges("S1"));
+        }
+
         private static async Task<Func<UploadRecord>> BackedUpPhotoAsync(DataContainer app, string folderName, string name, string content)
         {
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, folderName)).FullName;

@@ -53,7 +53,8 @@ namespace Amazon.CloudDrive.Services.Schedules
                           select backup_modified_files.* from backup backup_modified_files 
                           join nodes on backup_modified_files.node_id = nodes.id
                               where backup_modified_files.version != nodes.version and backup_modified_files.target_type={(int)TargetType.File}
-                                  and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_files.node_parents);", scheduleId),
+                                  and backup_modified_files.schedule_id = ?
+                                  and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_files.node_parents);", scheduleId, scheduleId),
                     5, nameof(GetCloudChanges));
 
             return cloudChangesRecords;
