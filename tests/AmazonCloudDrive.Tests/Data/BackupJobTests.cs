@@ -432,6 +432,22 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Empty(app.Resolve<IAutoSaveCloudChanges>().GetCloudChanges("S1"));
         }
 
+        [Fact]
+        public void TheCloudChangesOfARenamedFolderLeaveOutASiblingItsNameBegins()
+        {
+            using var app = new DataContainer();
+            var pictures = Path.Combine(app.Folder, "Pictures");
+            foreach (var name in new[] { "album", "album2" })
+            {
+                var upload = new UploadRecord { Path = Path.Combine(pictures, name), ScheduleId = "S1", TargetType = Amazon.CloudDrive.Services.TargetType.Folder };
+                var identifier = new Amazon.CloudDrive.Services.FileSystem.Model.SystemFileIdentifier("", name);
+                app.Resolve<IAutoSaveDatabase>().SaveAutoSaveRecord(upload, new AutoSaveRecord(upload, pictures, identifier) { NodeId = name, Version = 1 });
+            }
+            app.Resolve<ICloudDriveDatabase>().SaveNode(new Node { NodeId = "album", Name = "holiday", Kind = "FOLDER", Status = "AVAILABLE", Version = 2 });
+
+            Assert.Equal("album", Assert.Single(app.Resolve<IAutoSaveCloudChanges>().GetCloudChanges("S1")).RelativePath);
+        }
+
         private static async Task<Func<UploadRecord>> BackedUpPhotoAsync(DataContainer app, string folderName, string name, string content)
         {
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, folderName)).FullName;

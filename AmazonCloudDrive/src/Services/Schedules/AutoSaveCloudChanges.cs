@@ -48,13 +48,13 @@ namespace Amazon.CloudDrive.Services.Schedules
                                         and backup_modified_folders.schedule_id = ?
                                         and (backup_modified_folders.local_name != nodes.name or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_folders.node_parents)
                                      )
-                                     where rtrim(backup_original_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_original_folders.relative_path, '{PathEx.DirectorySeparatorString}') like modified_parent_path || '%'
+                                     where rtrim(backup_original_folders.schedule_path || '{PathEx.DirectorySeparatorString}' || backup_original_folders.relative_path, '{PathEx.DirectorySeparatorString}') || ? like modified_parent_path || ? || '%'
                           union
                           select backup_modified_files.* from backup backup_modified_files 
                           join nodes on backup_modified_files.node_id = nodes.id
                               where backup_modified_files.version != nodes.version and backup_modified_files.target_type={(int)TargetType.File}
                                   and backup_modified_files.schedule_id = ?
-                                  and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_files.node_parents);", scheduleId, scheduleId),
+                                  and (backup_modified_files.cloud_name != nodes.name or backup_modified_files.content_version != nodes.content_version or nodes.status != '{NodeStatus.Available}' or nodes.parents != backup_modified_files.node_parents);", scheduleId, PathEx.DirectorySeparatorString, PathEx.DirectorySeparatorString, scheduleId),
                     5, nameof(GetCloudChanges));
 
             return cloudChangesRecords;
