@@ -134,6 +134,20 @@ namespace AmazonCloudDrive.Tests.Sync
             Assert.False(_db.HasUnsyncedChildren(folder));
         }
 
+        [Fact]
+        public void AFolderStatusTakesNoStatusFromTheFilesOfASiblingItsNameBegins()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
+            var waiting = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "album2")).FullName, "photo.jpg");
+            File.WriteAllText(waiting, "jpg");
+            Save(folder);
+            _db.Write(conn => conn.Insert(new FilesSyncRecord(_fileSystem.GetPath(waiting)) { Status = SyncStatus.Waiting }));
+
+            _db.BulkUpdateFolderReportedStatus();
+            Assert.Equal(SyncStatus.Synced, _db.GetFileByLocalPath(folder).ReportedStatus);
+            Assert.DoesNotContain(_db.ComputeBubbledStatus(), s => s.FolderPath == folder && s.Status == SyncStatus.Waiting);
+        }
+
         // The watcher as the container builds it: the reconciliation worker scans folders and the
         // cloud, the file scanner paths; the resolver records what it is given.
         private (SyncWatcherWorker, RecordingResolver) Watcher()

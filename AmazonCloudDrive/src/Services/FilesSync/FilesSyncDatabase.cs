@@ -1257,13 +1257,13 @@ where
             var query = $@"select folder.local_path as folder_path, count(*) as file_count, file.status as status
                     from files folder
                     inner join (select local_path, local_parent_path, status from files where target_type = ? AND status <> ? AND status <> ?) file
-                        on file.local_parent_path like folder.local_path || '%' AND folder.reported_status <> file.status
+                        on file.local_parent_path || '{PathEx.DirectorySeparatorString}' like folder.local_path || '{PathEx.DirectorySeparatorString}%' AND folder.reported_status <> file.status
                     where folder.target_type = ?
                     group by folder.local_path, file.status
                 union
                 select folder.local_path as folder_path, count(*) as file_count, ? as status
 	                from files folder
-	                where not exists (select file.id from files file where file.target_type = ? AND file.status <> ? AND file.status <> ? AND file.local_parent_path like folder.local_path || '%')
+	                where not exists (select file.id from files file where file.target_type = ? AND file.status <> ? AND file.status <> ? AND file.local_parent_path || '{PathEx.DirectorySeparatorString}' like folder.local_path || '{PathEx.DirectorySeparatorString}%')
 	                    AND folder.target_type = ? AND folder.reported_status <> ?
 	                group by folder.local_path";
 
@@ -1446,13 +1446,13 @@ where
 
         public bool BulkUpdateFolderReportedStatus()
         {
-            // Sets each folder to the lowest status among all its descendants, matched by prefix,
+            // Sets each folder to the lowest status among all its descendants, matched by prefix and separator,
             // or to Synced when it has none.
             var query = $@"update files
 set reported_status = ifnull(
     (select min(file.status) as status
     from files folder
-        inner join files file on file.local_parent_path like folder.local_path || '%'
+        inner join files file on file.local_parent_path || '{PathEx.DirectorySeparatorString}' like folder.local_path || '{PathEx.DirectorySeparatorString}%'
     where folder.node_id = files.node_id
     group by folder.local_path), {(int)SyncStatus.Synced})
 	where target_type={(int)TargetType.Folder};";
