@@ -91,6 +91,24 @@ namespace AmazonCloudDrive.Tests.UI
         }
 
         [Fact]
+        public void AnUploadGoingFromProcessingToCompletingStaysOneRowOfTheProcessingList()
+        {
+            var path = Queue("c.jpg", TransferStatus.Processing);
+            var db = Resolve<IManualUploadDatabase>();
+            var record = db.GetAll().Single(r => r.Path == path);
+            var field = typeof(Amazon.CloudDrive.UI.WindowServiceCore<ActivityViewModel>).GetField("ViewModel", BindingFlags.NonPublic | BindingFlags.Instance);
+            ActivityViewModel model = null;
+
+            Resolve<IEventService>().Publish(new ShowActivityWindowIntent());
+            WaitUntil(() => (model = field.GetValue(Resolve<IActivityWindowService>()) as ActivityViewModel) != null && model.ProcessingItems.ToArray().Any(i => i.Id == record.Id));
+            db.UpdateStatus(record, TransferStatus.Completing, DateTimeOffset.UtcNow, TransferError.None, RetryReason.ResumableCompleting);
+
+            WaitUntil(() => model.ProcessingItems.ToArray().Any(i => i.Id == record.Id && i.Status == TransferStatus.Completing));
+            Assert.Single(model.ProcessingItems.ToArray(), i => i.Id == record.Id);
+            AppUi.OnMain(() => Resolve<IActivityWindowService>().Close());
+        }
+
+        [Fact]
         public void BackupErrorWindowListsTheFailedUploadAndRetryAllQueuesItAgain()
         {
             var schedule = "errors-" + Guid.NewGuid().ToString("N");

@@ -271,7 +271,9 @@ public class ActivityViewModel : ReactiveLiteObject
     /// <summary>
     /// Skips only when the id is already tracked with the same status, so a repeated event does not
     /// count the item twice. Otherwise the item is added and replaces the map entry, and its size
-    /// is reported through sizeChanged. sizeChanged is 0 when nothing is added.
+    /// is reported through sizeChanged. A copy tracked in this same list under another status (for
+    /// example Processing to Completing) is removed first and false is returned, as the item is
+    /// already counted. sizeChanged is 0 when false is returned.
     /// </summary>
     private bool TryAddItem(TransferItem item, SortedObservableCollection<TransferItem> toCollection, out long sizeChanged)
     {
@@ -281,10 +283,11 @@ public class ActivityViewModel : ReactiveLiteObject
             return false;
         }
 
-        sizeChanged = item.SizeBytes;
+        var replaced = TryRemoveItem(item.Id, toCollection, out _);
+        sizeChanged = replaced ? 0 : item.SizeBytes;
         toCollection.Add(item);
         _itemsMap[item.Id] = item;
-        return true;
+        return !replaced;
     }
 
     /// <summary>
