@@ -415,6 +415,36 @@ namespace AmazonCloudDrive.Tests.UIDrive
         }
 
         [Fact]
+        public async Task CoversOfFewerThanTenAlbumsReachTheAlbumPickerOnTheMainThread()
+        {
+            var name = "lake" + Guid.NewGuid().ToString("N")[..6];
+            var root = (await Resolve<INodeService>().GetRootNode()).NodeId;
+            Assert.True((await Resolve<ICloudDriveService>().CreateFolder(new AlbumMetadata { Name = name, Parents = new List<string> { root } })).Data != null);
+            await Resolve<ICloudDriveChangesService>().GetLatestChanges();
+            // The main-thread scheduler the start gives ReactiveUI (App), which this container leaves unset.
+            var rxMain = ReactiveUI.RxApp.MainThreadScheduler;
+            ReactiveUI.RxApp.MainThreadScheduler = (System.Reactive.Concurrency.IScheduler)typeof(App).Assembly.GetType("Amazon.CloudDrive.Services.Scheduler").GetProperty("MainThreadScheduler", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            try
+            {
+                using var picker = Resolve<Amazon.CloudDrive.UI.AlbumPicker.AlbumPickerViewModel>();
+                await picker.LoadAlbums();
+                var album = picker.Albums.Single(a => a.AlbumMetadata.Title == name);
+                var covers = new[] { Amazon.CloudDrive.Services.Photos.Cover.AsEmptyAlbum() };
+                var onMain = false;
+                // Pickers of earlier jobs share the albums and set them too, off the main thread in this container.
+                album.PropertyChanged += (_, _) => onMain |= album.Covers == covers && NSThread.IsMain;
+
+                Resolve<IEventService>().Publish(new Amazon.CloudDrive.Services.Events.Models.AlbumCoversReadyEvent(album.AlbumMetadata.NodeId, covers));
+
+                WaitUntil(() => onMain, 10);
+            }
+            finally
+            {
+                ReactiveUI.RxApp.MainThreadScheduler = rxMain;
+            }
+        }
+
+        [Fact]
         public void SyncUsersGetTheMigrationBannerThatAsksToMigrate()
         {
             var settings = Resolve<ICustomerSettings>();
