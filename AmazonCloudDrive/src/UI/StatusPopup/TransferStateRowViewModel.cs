@@ -129,21 +129,18 @@ public abstract class TransferStateRowViewModel<TGlobalState> : ReactiveLiteObje
         }
         else if (GlobalState.Completed() && GlobalState.WithoutErrors())
         {
-            // This branch and the next write the backing fields directly, so no change
-            // notification is raised. Only the cold-boot branch goes through the notifying
-            // setters.
-            _statusIcon = CompletedIcon;
-            _statusText = CompletedText;
+            StatusIcon = CompletedIcon;
+            StatusText = CompletedText;
         }
         else if (GlobalState.Completed() && GlobalState.WithErrors())
         {
-            _statusIcon = ErroredIcon;
-            _statusText = CompletedText;
+            StatusIcon = ErroredIcon;
+            StatusText = CompletedText;
         }
         else if (GlobalState.Pending())
         {
-            _statusIcon = TransferringIcon;
-            _statusText = TransferringText;
+            StatusIcon = TransferringIcon;
+            StatusText = TransferringText;
         }
     }
 
