@@ -178,15 +178,15 @@ public abstract class TransferStateRowViewModel<TGlobalState> : ReactiveLiteObje
     }
 
     /// <summary>
-    /// async void, so an exception thrown by Action after the await starts is not observed by any
-    /// caller. _isActionExecuting only stays true while the awaited Action runs.
+    /// async void, so a fault of Action is observed (logged) here rather than thrown to a caller.
+    /// _isActionExecuting only stays true while the awaited Action runs, even when it throws.
     /// </summary>
     private async void ExecuteAction(object obj)
     {
         _isActionExecuting = true;
         // Action runs off the calling thread. ConfigureAwait(true) resumes on the captured context
         // before the flag is cleared.
-        await Task.Run(() => Action()).ConfigureAwait(true);
+        await Task.Run(() => Action()).ObserveFaults().ConfigureAwait(true);
         _isActionExecuting = false;
     }
 
