@@ -382,7 +382,6 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("small c", await Download(Record("c.jpg").NodeId));
         }
 
-        /// <summary>A photo of a folder the app backs up, once sent: its upload record, read again at each call.</summary>
         [Fact]
         public void AnUploadKeptFromVersion16IsGivenItsContentTypeByTheMigration()
         {
@@ -448,6 +447,7 @@ namespace AmazonCloudDrive.Tests.Data
             Assert.Equal("album", Assert.Single(app.Resolve<IAutoSaveCloudChanges>().GetCloudChanges("S1")).RelativePath);
         }
 
+        /// <summary>A photo of a folder the app backs up, once sent: its upload record, read again at each call.</summary>
         private static async Task<Func<UploadRecord>> BackedUpPhotoAsync(DataContainer app, string folderName, string name, string content)
         {
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, folderName)).FullName;

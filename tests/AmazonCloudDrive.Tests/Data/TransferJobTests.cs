@@ -173,7 +173,7 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
-        public async Task AFolderAndItsSidecarSentOnceBothCountAmongTheOtherFiles()
+        public async Task AFolderAPhotoAndItsSidecarSentOnceCountTwoOtherFilesAndThreeInAll()
         {
             using var app = await Started(_server);
             var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Raw " + Guid.NewGuid().ToString("N"))).FullName;
@@ -186,20 +186,6 @@ namespace AmazonCloudDrive.Tests.Data
 
             // The folder (no kind) and the sidecar are two database rows of the other files.
             Assert.Equal(2, state.OneTimeBackupTransferState.OtherStats.CompletedCount);
-        }
-
-        [Fact]
-        public async Task AFolderAPhotoAndItsSidecarSentOnceCountThreeFilesInAll()
-        {
-            using var app = await Started(_server);
-            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Raw " + Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "a beach");
-            File.WriteAllText(Path.Combine(folder, "beach.xmp"), "its edits");
-            await UploadOnce(app, folder);
-            var state = app.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalBackupTransferState>();
-
-            state.Refresh();
-
             Assert.Equal(3, state.OneTimeBackupTransferState.Stats.CompletedCount);
         }
 
