@@ -182,11 +182,13 @@ namespace AmazonCloudDrive.Tests.Data
             await UploadOnce(app, folder);
             var state = app.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalBackupTransferState>();
 
-            state.Refresh();
-
-            // The folder (no kind) and the sidecar are two database rows of the other files.
-            Assert.Equal(2, state.OneTimeBackupTransferState.OtherStats.CompletedCount);
-            Assert.Equal(3, state.OneTimeBackupTransferState.Stats.CompletedCount);
+            // The folder (no kind) and the sidecar are two database rows of the other files. A
+            // refresh asked for while another runs is dropped, so it is asked for until one has run.
+            await DataContainer.WaitUntil(() =>
+            {
+                state.Refresh();
+                return state.OneTimeBackupTransferState.OtherStats.CompletedCount == 2 && state.OneTimeBackupTransferState.Stats.CompletedCount == 3;
+            });
         }
 
         private async Task<byte[]> Download(string nodeId)
