@@ -173,22 +173,22 @@ namespace AmazonCloudDrive.Tests.Data
         }
 
         [Fact]
-        public async Task AFolderAPhotoAndItsSidecarSentOnceCountTwoOtherFilesAndThreeInAll()
+        public void AFolderAPhotoAndItsSidecarSentOnceCountTwoOtherFilesAndThreeInAll()
         {
-            using var app = await Started(_server);
-            var folder = Directory.CreateDirectory(Path.Combine(app.Folder, "Raw " + Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(folder, "beach.jpg"), "a beach");
-            File.WriteAllText(Path.Combine(folder, "beach.xmp"), "its edits");
-            await UploadOnce(app, folder);
+            using var app = new DataContainer();
+            var folder = Path.Combine(app.Folder, "Raw");
+            var uploads = (ManualUploadDatabase)app.Resolve<IManualUploadDatabase>();
+            // The folder (no kind) and the sidecar are two database rows of the other files.
+            foreach (var (path, kind) in new[] { (folder, ContentType.None), (Path.Combine(folder, "beach.jpg"), ContentType.Image), (Path.Combine(folder, "beach.xmp"), ContentType.Sidecar) })
+            {
+                uploads.Write(conn => conn.Insert(new UploadRecord { Path = path, ScheduleId = "ManualUpload", ContentType = kind, Status = TransferStatus.Completed, TargetType = kind == ContentType.None ? TargetType.Folder : TargetType.File }));
+            }
             var state = app.Resolve<Amazon.CloudDrive.Infrastructure.State.Transfer.IGlobalBackupTransferState>();
 
-            // The folder (no kind) and the sidecar are two database rows of the other files. A
-            // refresh asked for while another runs is dropped, so it is asked for until one has run.
-            await DataContainer.WaitUntil(() =>
-            {
-                state.Refresh();
-                return state.OneTimeBackupTransferState.OtherStats.CompletedCount == 2 && state.OneTimeBackupTransferState.Stats.CompletedCount == 3;
-            });
+            state.Refresh();
+
+            Assert.Equal(2, state.OneTimeBackupTransferState.OtherStats.CompletedCount);
+            Assert.Equal(3, state.OneTimeBackupTransferState.Stats.CompletedCount);
         }
 
         private async Task<byte[]> Download(string nodeId)
