@@ -124,7 +124,18 @@ namespace AmazonCloudDrive.Tests.Sync
         }
 
         [Fact]
-        public void AFolderTakesNoUnsyncedChildOrStatusFromTheFilesOfASiblingItsNameBegins()
+        public void AFolderHasNoUnsyncedChildrenForTheFilesOfASiblingItsNameBegins()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
+            var unsynced = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "album2")).FullName, "photo.jpg");
+            File.WriteAllText(unsynced, "jpg");
+            _db.Write(conn => conn.Insert(new FilesSyncRecord(_fileSystem.GetPath(unsynced))));
+
+            Assert.False(_db.HasUnsyncedChildren(folder));
+        }
+
+        [Fact]
+        public void AFolderStatusTakesNoStatusFromTheFilesOfASiblingItsNameBegins()
         {
             var folder = Directory.CreateDirectory(Path.Combine(_folder, "album")).FullName;
             var waiting = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "album2")).FullName, "photo.jpg");
@@ -132,7 +143,6 @@ namespace AmazonCloudDrive.Tests.Sync
             Save(folder);
             _db.Write(conn => conn.Insert(new FilesSyncRecord(_fileSystem.GetPath(waiting)) { Status = SyncStatus.Waiting }));
 
-            Assert.False(_db.HasUnsyncedChildren(folder));
             _db.BulkUpdateFolderReportedStatus();
             Assert.Equal(SyncStatus.Synced, _db.GetFileByLocalPath(folder).ReportedStatus);
             Assert.DoesNotContain(_db.ComputeBubbledStatus(), s => s.FolderPath == folder && s.Status == SyncStatus.Waiting);
